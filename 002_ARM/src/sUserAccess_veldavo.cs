@@ -1,0 +1,11 @@
+namespace ARM
+{
+    /// <summary>
+    /// Pairs an application with the access level a user holds in it.
+    /// </summary>
+    public struct sUserAccess_veldavo
+    {
+        public AppList appId;
+        public AppAccess appAccess;
+    }
+}

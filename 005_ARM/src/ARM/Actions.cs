@@ -1,0 +1,27 @@
+using FastColoredTextBoxNS;
+using System.CodeDom.Compiler;
+using System.CodeDom;
+using Microsoft.CSharp;
+
+namespace ARM
+{
+    /// <summary>
+    /// Mode in which an edit form is opened. Numbering starts at 1, so the default value 0 of this
+    /// enum is not a defined member.
+    /// </summary>
+    public enum addMode
+    {
+        addNew = 1,
+        changeCur = 2,
+        viewInfo = 3
+    };
+
+    /// <summary>
+    /// Pairs an application with the access level a user has to it.
+    /// </summary>
+    public struct sUserAccess
+    {
+        public AppList appId;
+        public AppAccess appAccess;
+    }
+}

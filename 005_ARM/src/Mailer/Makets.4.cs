@@ -1,0 +1,22 @@
+using Common;
+using Mailer;
+using Npgsql;
+using ARM;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+using ESignLib;
+using MimeKit.Text;
+using System.Net.NetworkInformation;
+using System.Collections.Concurrent;
+using System.Web.UI;
+using Log;
+using ConsumptionSMS;
+using FastColoredTextBoxNS;
+using WUFC;
+
+namespace Mailer
+{
+    public partial class Makets : Form
+    {
+    }
+}

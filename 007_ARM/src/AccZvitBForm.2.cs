@@ -1,0 +1,512 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using ComponentFactory.Krypton.Toolkit;
+using ComponentFactory.Krypton.Navigator;
+using ARM.Properties;
+
+namespace ARM
+{
+    public partial class AccZvitBForm : Form
+    {
+        private void RefreshGridInput()
+        {
+            grdInput.Rows.Clear();
+            if (Tree.SelectedNode == null)
+                return;
+            // The region is the REM ancestor of the selected node, or the RES ancestor if there is
+            // no REM. Without either, the grid stays empty.
+            curNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "REM");
+            if (curNode == null)
+                curNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "RES");
+            if (curNode == null)
+                return;
+            if (waitForm == null)
+                waitForm = new DoWait((DoWait.DoSomeWork)null, (object)null, CommonResource.lbMessage + "...", (Exception)null)
+                {
+                    FormStyle = DoWait.Style.Marquee
+                };
+            waitForm.Busy();
+            string str1 = GetNodeListDown(curNode, "OBJECT");
+            string nodeListDown = GetNodeListDown(curNode, "");
+            string str2 = GetNodeListDown(curNode, "PL");
+            // "0" keeps the split from producing an empty id list.
+            if (str1 == "")
+                str1 = "0";
+            string str3 = "";
+            string str4 = "";
+            List<string> list1 = ((IEnumerable<string>)str1.Split(',')).ToList<string>();
+            List<string> list2 = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
+            List<string> list3 = ((IEnumerable<string>)str2.Split(',')).ToList<string>();
+            // This keeps the nodes under the region that are neither OBJECT nor PL nodes. It is
+            // then limited to nodes that lie under one of the nodes selected in the tree.
+            List<string> list4 = list2.Except<string>((IEnumerable<string>)list1).ToList<string>().Except<string>((IEnumerable<string>)list3).ToList<string>();
+            List<string> list5 = new List<string>();
+            foreach (MWControls.MWTreeNodeWrapper selNodeW in Tree.SelNodes.Values)
+            {
+                List<string> list7 = ((IEnumerable<string>)GetNodeListDown((ConfTreeNode)selNodeW.Node, "").Split(',')).ToList<string>();
+                list5 = ((IEnumerable<string>)list5.Union<string>((IEnumerable<string>)list7)).ToList<string>();
+            }
+            List<string> list6 = ((IEnumerable<string>)list4.Intersect<string>((IEnumerable<string>)list5)).ToList<string>();
+            List<string> stringList = new List<string>();
+            List<string> list8 = new List<string>();
+            foreach (string str5 in list6)
+            {
+                // Feeder ids are collected per node and merged with Union, so a feeder reached
+                // from several nodes is listed once. A node whose query throws is skipped
+                // silently.
+                str3 = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
+                {
+          (object) str5
+                });
+                try
+                {
+                    list8.Clear();
+                    List<DataRow> list7 = MainVar.localDM.ExecQryNE(str3).Rows.Cast<DataRow>().ToList<DataRow>();
+                    Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
+                    List<string> list9 = ((IEnumerable<DataRow>)list7).Select<DataRow, string>(func).ToList<string>();
+                    list8 = ((IEnumerable<string>)list8.Union<string>((IEnumerable<string>)list9)).ToList<string>();
+                    stringList = ((IEnumerable<string>)stringList.Union<string>((IEnumerable<string>)list8)).ToList<string>();
+                }
+                catch
+                {
+                }
+            }
+            if (stringList.Count > 0)
+                str4 = string.Join(",", (IEnumerable<string>)stringList);
+            // If no feeders are found, the grid stays empty and the wait form is closed.
+            if (str4 == "")
+            {
+                waitForm.NotBusy();
+                return;
+            }
+            string str6 = "1";
+            string cs = string.Join(",", (IEnumerable<string>)list6);
+            List<string> list10 = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+            cs = string.Join(",", list10.ToArray());
+            if (cs == "")
+            {
+                waitForm.NotBusy();
+                return;
+            }
+            string dateToDateFormat1 = MainVar.DateToDateFormat(dtBeg.Value.Date);
+            // One day is added to the end date so that the whole end day falls inside the range.
+            string dateToDateFormat2 = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
+            string tableName = "tblInput";
+            int num1 = 1;
+            string str7 = MainVar.cDB_TYPE == "MS" ? " Cross apply dbo.channels_get(f.idfiders) tdr " : " join channels_get_all() tdr on f.idfiders=tdr.idfiders ";
+            // The format arguments fix the query's shape: {1} is "1 <> 1", so the CASE always
+            // takes its ELSE branch and every name gets the meter serial in brackets. {4} is 1, so
+            // real_potr is (eval - bval) * koef. {8} is "1", so only rows with dr = 1 are
+            // returned. The t_schet join keeps only meters whose validity overlaps the period.
+            string pgTransaction = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)num1, (object)dateToDateFormat1, (object)dateToDateFormat2, (object)str4, (object)str6, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)str7, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateToDateFormat1, (object)dateToDateFormat2), (object)nodeKTP);
+            if (string.IsNullOrEmpty(pgTransaction) || !TreeDM.ExecQry(ds, tableName, pgTransaction))
+            {
+                waitForm.NotBusy();
+            }
+            else
+            {
+                DataGridViewCellStyle columnHeadersDefaultCellStyle1 = grdInputH.ColumnHeadersDefaultCellStyle;
+                DataGridViewCellStyle columnHeadersDefaultCellStyle2 = grdInputH2.ColumnHeadersDefaultCellStyle;
+                DataGridViewCellStyle columnHeadersDefaultCellStyle3 = grdInputH3.ColumnHeadersDefaultCellStyle;
+                DataGridViewContentAlignment gridViewContentAlignment1 = DataGridViewContentAlignment.MiddleCenter;
+                columnHeadersDefaultCellStyle3.Alignment = gridViewContentAlignment1;
+                DataGridViewContentAlignment gridViewContentAlignment2 = gridViewContentAlignment1;
+                columnHeadersDefaultCellStyle2.Alignment = gridViewContentAlignment2;
+                DataGridViewContentAlignment gridViewContentAlignment3 = gridViewContentAlignment2;
+                columnHeadersDefaultCellStyle1.Alignment = gridViewContentAlignment3;
+                grdInput.DefaultCellStyle.BackColor = grdInput.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
+                grdInputH2.Columns["col206"].HeaderText = MainVar.GetMonthName(dtBeg.Value.Month);
+                int num3 = -1;
+                double n1 = 0.0;
+                double n2 = 0.0;
+                double n3 = 0.0;
+                double n4 = 0.0;
+                double num4 = 0.0;
+                double num5 = 0.0;
+                double num6 = 0.0;
+                string str8 = "0";
+                // The query orders rows by parOBJ, parKTP, idfiders, so all feeders of one
+                // substation arrive together. Totals rely on that grouping. num3 is the grid row
+                // where the current substation's group starts, and num6 is the running sum of its
+                // metered consumption.
+                foreach (DataRow row in ds.Tables[tableName].Rows)
+                {
+                    int num7 = grdInput.Rows.Add();
+                    // The grid's Tag remembers the region of the first row.
+                    if (num7 == 0)
+                        grdInput.Tag = (object)row["parRES"].ToString();
+                    string stringNe1 = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    {
+            (object) row["parKTP"].ToString()
+                    });
+                    string stringNe2 = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    {
+            (object) row["parOBJ"].ToString()
+                    });
+                    string str9 = row["namefider"].ToString();
+                    grdInput.Rows[num7].Cells["col601"].Value = (object)(stringNe1 == "" ? str9 : stringNe1 + " (" + TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    {
+            (object) row["parOBJ"].ToString()
+                    }) + ")");
+                    // This Tag is the substation id used below for the parameter lookups. The Tag
+                    // on col602 holds the feeder id.
+                    grdInput.Rows[num7].Cells["col601"].Tag = (object)row["parKTP"].ToString();
+                    grdInput.Rows[num7].Cells["col602"].Value = (object)row["serial"].ToString();
+                    grdInput.Rows[num7].Cells["col602"].Tag = (object)row["idfiders"].ToString();
+                    n3 = Convert.ToDouble(row["real_potr"].ToString() == "" ? "0" : row["real_potr"].ToString());
+                    // Each feeder value is rounded away from zero to a whole number before it is
+                    // added, so the group sum equals the sum of the displayed figures.
+                    n3 = (double)Math.Round((decimal)n3, 0, MidpointRounding.AwayFromZero);
+                    // A change of parKTP starts a new group: the sum restarts at this feeder's
+                    // value and this row becomes the group's head row. Otherwise the feeder is
+                    // added to the running sum.
+                    if (str8 != row["parKTP"].ToString())
+                    {
+                        num6 = n3;
+                        num3 = num7;
+                    }
+                    else
+                        num6 += n3;
+                    grdInput.Rows[num7].Cells["col603"].Value = (object)n3.ToString("F0");
+                    // col601's Tag holds the parKTP node id, so the user-entered F and U values
+                    // are read per substation, keyed on the period's start date. A missing value
+                    // counts as 0.
+                    string stringNe3 = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                    {
+            (object) grdInput.Rows[num7].Cells["col601"].Tag.ToString(),
+            (object) "ACC_CONSUMP_F",
+            (object) MainVar.DateToDateFormat(dtBeg.Value)
+                    });
+                    string stringNe4 = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                    {
+            (object) grdInput.Rows[num7].Cells["col601"].Tag.ToString(),
+            (object) "ACC_CONSUMP_U",
+            (object) MainVar.DateToDateFormat(dtBeg.Value)
+                    });
+                    string str10 = stringNe3 == "" ? "0" : stringNe3;
+                    string str11 = stringNe4 == "" ? "0" : stringNe4;
+                    n1 = Convert.ToDouble(str10);
+                    n1 = (double)Math.Round((decimal)n1, 0, MidpointRounding.AwayFromZero);
+                    n2 = Convert.ToDouble(str11);
+                    n2 = (double)Math.Round((decimal)n2, 0, MidpointRounding.AwayFromZero);
+                    num4 = n1 + n2;
+                    // The group totals are written to the head row on every feeder, so after the
+                    // last feeder of a group they hold that group's final figures.
+                    grdInput.Rows[num3].Cells["col605"].Value = (object)n1.ToString("F0");
+                    grdInput.Rows[num3].Cells["col606"].Value = (object)n2.ToString("F0");
+                    grdInput.Rows[num3].Cells["col604"].Value = (object)num4.ToString("F0");
+                    // Loss is metered consumption minus user-entered consumption. For example,
+                    // metered 1000 with F 600 and U 300 gives entered 900, a loss of 100 and a
+                    // loss percentage of 10. With zero metered consumption the percentage is shown
+                    // as 100.
+                    num5 = num6 - num4;
+                    n4 = num6 != 0.0 ? num5 / num6 * 100.0 : 100.0;
+                    n4 = (double)Math.Round((decimal)n4, 0, MidpointRounding.AwayFromZero);
+                    grdInput.Rows[num3].Cells["col607"].Value = (object)num5.ToString("F0");
+                    grdInput.Rows[num3].Cells["col608"].Value = (object)n4.ToString("F0");
+                    grdInput.Rows[num3].Cells["col611"].Value = (object)"";
+                    // Rows with parKTP "-1" have no substation, so their note stays blank.
+                    if (row["parKTP"].ToString() == "-1")
+                        grdInput.Rows[num3].Cells["col611"].Value = (object)"";
+                    else
+                        grdInput.Rows[num7].Cells["col611"].Value = (object)TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                        {
+              (object) row["parKTP"].ToString(),
+              (object) "ACC_PRIM_INPUT",
+              (object) dateToDateFormat1
+                        });
+                    // This remembers the substation so the next row can tell whether a new group
+                    // starts.
+                    str8 = row["parKTP"].ToString();
+                }
+                waitForm.NotBusy();
+            }
+        }
+
+        /// <summary>
+        /// This fills the list of acts, photos and seals per object, line and substation for the
+        /// period. It does nothing unless at least one of the three boxes is checked.
+        /// </summary>
+        private void RefreshGridPerelik()
+        {
+            grdP.Rows.Clear();
+            if (!cbAct.Checked && !cbFoto.Checked && !cbPlomb.Checked)
+                return;
+            if (Tree.SelectedNode == null)
+                return;
+            if (waitForm == null)
+                waitForm = new DoWait((DoWait.DoSomeWork)null, (object)null, CommonResource.lbMessage + "...", (Exception)null)
+                {
+                    FormStyle = DoWait.Style.Marquee
+                };
+            waitForm.Busy();
+            ConfTreeNode resObjNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "REM");
+            // curNode here is the nearest ancestor found with an empty type filter. resObjNode
+            // supplies the region name shown in the first column.
+            curNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "");
+            if (curNode == null)
+                return;
+            string nodeListDown = GetNodeListDown(curNode, "");
+            if (nodeListDown == "")
+                nodeListDown = "0";
+            string str1 = "";
+            string str2 = "";
+            List<string> list1 = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
+            List<string> stringList1 = new List<string>();
+            List<string> stringList2 = new List<string>();
+            foreach (string str3 in list1)
+            {
+                str1 = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
+                {
+          (object) str3
+                });
+                try
+                {
+                    stringList2.Clear();
+                    List<DataRow> list2 = MainVar.localDM.ExecQryNE(str1).Rows.Cast<DataRow>().ToList<DataRow>();
+                    Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
+                    List<string> list3 = ((IEnumerable<DataRow>)list2).Select<DataRow, string>(func).ToList<string>();
+                    stringList2 = ((IEnumerable<string>)stringList2.Union<string>((IEnumerable<string>)list3)).ToList<string>();
+                    stringList1 = ((IEnumerable<string>)stringList1.Union<string>((IEnumerable<string>)stringList2)).ToList<string>();
+                }
+                catch
+                {
+                }
+            }
+            if (stringList1.Count > 0)
+                str2 = string.Join(",", (IEnumerable<string>)stringList1);
+            if (str2 == "")
+            {
+                waitForm.NotBusy();
+            }
+            else
+            {
+                string cs = nodeListDown;
+                List<string> list4 = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+                cs = string.Join(",", list4.ToArray());
+                if (cs == "")
+                {
+                    waitForm.NotBusy();
+                }
+                else
+                {
+                    DateTime date1 = dtBeg.Value.Date;
+                    string dateToDateFormat1 = MainVar.DateToDateFormat(date1.Date);
+                    date1 = dtEnd.Value.Date;
+                    date1 = date1.Date;
+                    // As in the consumption grid, the end date is pushed one day forward so that
+                    // docdate < end includes the whole end day.
+                    string dateToDateFormat2 = MainVar.DateToDateFormat(date1.AddDays(1.0));
+                    date1 = dtEnd.Value.Date;
+                    date1 = date1.Date;
+                    string dateToDateFormat3 = MainVar.DateToDateFormat(date1.AddDays(-1.0));
+                    DataGridViewCellStyle columnHeadersDefaultCellStyle1 = grdPH.ColumnHeadersDefaultCellStyle;
+                    DataGridViewCellStyle columnHeadersDefaultCellStyle2 = grdPH2.ColumnHeadersDefaultCellStyle;
+                    DataGridViewContentAlignment gridViewContentAlignment1 = DataGridViewContentAlignment.MiddleCenter;
+                    columnHeadersDefaultCellStyle2.Alignment = gridViewContentAlignment1;
+                    DataGridViewContentAlignment gridViewContentAlignment2 = gridViewContentAlignment1;
+                    columnHeadersDefaultCellStyle1.Alignment = gridViewContentAlignment2;
+                    grdP.DefaultCellStyle.BackColor = grdP.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
+                    string pgTransaction1 = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
+                    if (string.IsNullOrEmpty(pgTransaction1) || !TreeDM.ExecQry(ds, "dsPS", pgTransaction1))
+                        return;
+                    foreach (DataRow row1 in ds.Tables["dsPS"].Rows)
+                    {
+                        string pgTransaction2 = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)row1["idnode"].ToString());
+                        if (!string.IsNullOrEmpty(pgTransaction2) && TreeDM.ExecQry(ds, "dsPL", pgTransaction2))
+                        {
+                            foreach (DataRow row2 in ds.Tables["dsPL"].Rows)
+                            {
+                                // These are the child nodes of the line, excluding LINK nodes;
+                                // each one is listed as a substation row.
+                                string pgTransaction3 = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)row2["idnode"].ToString());
+                                if (!string.IsNullOrEmpty(pgTransaction3) && TreeDM.ExecQry(ds, "dsKTP", pgTransaction3))
+                                {
+                                    foreach (DataRow row3 in ds.Tables["dsKTP"].Rows)
+                                    {
+                                        string str4 = "";
+                                        string str5 = "";
+                                        string str6 = " ) b ";
+                                        // With only acts checked, doctype is filtered to '1'; with
+                                        // only photos, to '2'. With neither, '111' matches no
+                                        // document, so only seals come back. With both checked, no
+                                        // filter is applied.
+                                        if (cbAct.Checked && !cbFoto.Checked)
+                                            str4 = " and doctype = '1' ";
+                                        if (!cbAct.Checked && cbFoto.Checked)
+                                            str4 = " and doctype = '2' ";
+                                        if (!cbAct.Checked && !cbFoto.Checked)
+                                            str4 = " and doctype = '111' ";
+                                        // Seals are added as doctype 3 through a union placed
+                                        // inside the derived table. They are limited to this
+                                        // substation node and to seals that start within the
+                                        // period.
+                                        if (cbPlomb.Checked)
+                                            str5 = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)row3["idnode"].ToString(), (object)dateToDateFormat1, (object)dateToDateFormat2);
+                                        // str6 closes the derived table opened after FROM. Rows
+                                        // are sorted by doctype, and within each type by newest
+                                        // date first; the layout below depends on the doctype
+                                        // order.
+                                        string pgTransaction4 = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)row3["idnode"].ToString(), (object)dateToDateFormat1, (object)dateToDateFormat2, (object)str4, (object)str5, (object)str6);
+                                        if (!string.IsNullOrEmpty(pgTransaction4) && TreeDM.ExecQry(ds, "dsFider", pgTransaction4))
+                                        {
+                                            // A substation with no documents still gets a single
+                                            // highlighted row with its names.
+                                            if (ds.Tables["dsFider"].Rows.Count == 0)
+                                            {
+                                                int num2 = grdP.Rows.Add();
+                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[num2].Cells["col901"].Value = (object)resObjNode.Text;
+                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[num2].Cells["col902"].Value = (object)row1["nodename"].ToString();
+                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[num2].Cells["col903"].Value = (object)row2["nodename"].ToString();
+                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[num2].Cells["col904"].Value = (object)row3["nodename"].ToString();
+                                            }
+                                            else
+                                            {
+                                                // The three document kinds share rows side by side.
+                                                // num3 is the substation's head row, and num4, num5
+                                                // and num6 are the last rows used by acts, photos
+                                                // and seals. The first document of each kind goes on
+                                                // the head row. A later one moves down into an
+                                                // existing row when one is free, and otherwise a new
+                                                // row is added. For example, with 2 acts and 3
+                                                // photos, the acts take rows h and h+1, and the
+                                                // photos take h, h+1 and a new row h+2.
+                                                string str7 = "";
+                                                string str8 = "";
+                                                int num2 = 0;
+                                                int num3 = num2;
+                                                int num4 = num2;
+                                                int num5 = num2;
+                                                int num6 = num2;
+                                                int num7 = num2;
+                                                foreach (DataRow row4 in ds.Tables["dsFider"].Rows)
+                                                {
+                                                    if (str7 != row3["nodename"].ToString())
+                                                    {
+                                                        num2 = grdP.Rows.Add();
+                                                        num3 = num2;
+                                                        str7 = row3["nodename"].ToString();
+                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[num2].Cells["col901"].Value = (object)resObjNode.Text;
+                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[num2].Cells["col902"].Value = (object)row1["nodename"].ToString();
+                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[num2].Cells["col903"].Value = (object)row2["nodename"].ToString();
+                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[num2].Cells["col904"].Value = (object)row3["nodename"].ToString();
+                                                        num4 = num2;
+                                                        num5 = num2;
+                                                        num6 = num2;
+                                                    }
+                                                    // This is the index of the last grid row, which is
+                                                    // used to tell whether a row below the current one
+                                                    // already exists.
+                                                    num7 = grdP.Rows.Count - 1;
+                                                    if (row4["doctype"].ToString() == "1")
+                                                    {
+                                                        if (str8 != row4["doctype"].ToString())
+                                                        {
+                                                            num4 = num3;
+                                                            str8 = row4["doctype"].ToString();
+                                                        }
+                                                        else if (num4 >= num5 && num4 >= num6)
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num4 = num2;
+                                                        }
+                                                        else if (num7 > num4)
+                                                        {
+                                                            ++num4;
+                                                        }
+                                                        else
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num4 = num2;
+                                                        }
+                                                        grdP.Rows[num4].Cells["col905"].Value = (object)row4["docname"].ToString();
+                                                        grdP.Rows[num4].Cells["col906"].Value = (object)row4["docnum"].ToString();
+                                                        // The text is cut at the first space to drop the
+                                                        // time part; this requires the date string to
+                                                        // contain a space.
+                                                        grdP.Rows[num4].Cells["col907"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                    }
+                                                    if (row4["doctype"].ToString() == "2")
+                                                    {
+                                                        if (str8 != row4["doctype"].ToString())
+                                                        {
+                                                            num5 = num3;
+                                                            str8 = row4["doctype"].ToString();
+                                                        }
+                                                        else if (num5 >= num4 && num5 >= num6)
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num5 = num2;
+                                                        }
+                                                        else if (num7 > num5)
+                                                        {
+                                                            ++num5;
+                                                        }
+                                                        else
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num5 = num2;
+                                                        }
+                                                        grdP.Rows[num5].Cells["col908"].Value = (object)row4["docname"].ToString();
+                                                        grdP.Rows[num5].Cells["col909"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                    }
+                                                    if (row4["doctype"].ToString() == "3")
+                                                    {
+                                                        if (str8 != row4["doctype"].ToString())
+                                                        {
+                                                            num6 = num3;
+                                                            str8 = row4["doctype"].ToString();
+                                                        }
+                                                        else if (num6 >= num4 && num6 >= num5)
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num6 = num2;
+                                                        }
+                                                        else if (num7 > num6)
+                                                        {
+                                                            ++num6;
+                                                        }
+                                                        else
+                                                        {
+                                                            num2 = grdP.Rows.Add();
+                                                            num6 = num2;
+                                                        }
+                                                        grdP.Rows[num6].Cells["col910"].Value = (object)row4["docname"].ToString();
+                                                        grdP.Rows[num6].Cells["col911"].Value = (object)row4["docnum"].ToString();
+                                                        grdP.Rows[num6].Cells["col912"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                        // A seal with no end date shows an empty cell.
+                                                        grdP.Rows[num6].Cells["col913"].Value = (object)(row4["docdate2"].ToString().Length > 0 ? row4["docdate2"].ToString().Substring(0, row4["docdate2"].ToString().IndexOf(' ')) : "");
+                                                    }
+                                                    // This records the kind just placed, so the next
+                                                    // document of the same kind moves down instead of
+                                                    // going back to the head row.
+                                                    str8 = row4["doctype"].ToString();
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    // The column-width handler is run with null arguments once the grid is filled.
+                    grdP_ColumnWidthChanged((object)null, (DataGridViewColumnEventArgs)null);
+                    waitForm.NotBusy();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace ARM
+{
+    public partial class AccZvitBForm : Form
+    {
+    }
+}

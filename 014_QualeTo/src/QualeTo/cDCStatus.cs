@@ -1,0 +1,7 @@
+namespace QualeTo {
+    /// <summary>
+    /// Статус ДЦ
+    /// </summary>
+    public class cDCStatus {
+    }
+}

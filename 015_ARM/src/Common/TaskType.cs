@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using Common;
+using Protocols2.IEC10x;
+
+using static Common.HelpFunction;
+using static PostgreSQL.DB_Tables;
+
+namespace Common
+{
+    /// <summary>
+    /// The backing type is short so that the values fit the column used to store them.
+    /// </summary>
+    public enum TaskType : short
+    {
+        Mailer = 1,
+        Requester = 2
+    }
+}
