@@ -317,10 +317,10 @@ SELECT idfiders FROM t_fiders WHERE idtypefider = -2";
                         sql =
                                 $@"
                         SELECT f.idfiders, idtypefider, 
-                         {MainVar.FuncPrefix}fgetnamenodetype_veldavo(f.idfiders, 'DISTRICT') as Res,
-                         {MainVar.FuncPrefix}fgetnamenodetype_veldavo(f.idfiders, 'TYPEST') as objectGroup,
-                         {MainVar.FuncPrefix}fgetnamenodetype_veldavo(f.idfiders, 'OBJECT') as object,
-                         {MainVar.FuncPrefix}fgetnamenodetype_veldavo(f.idfiders, 'SHINA') as shina,
+                         {MainVar.FuncPrefix}fgetnamenodetype(f.idfiders, 'DISTRICT') as Res,
+                         {MainVar.FuncPrefix}fgetnamenodetype(f.idfiders, 'TYPEST') as objectGroup,
+                         {MainVar.FuncPrefix}fgetnamenodetype(f.idfiders, 'OBJECT') as object,
+                         {MainVar.FuncPrefix}fgetnamenodetype(f.idfiders, 'SHINA') as shina,
                          {MainVar.FuncPrefix}fgetfiderpath(f.idfiders, 0) as objectpath, 
                           f.namefider, f.idobjects, f.etype, c.idnode as idnodefider, s.idSchet, c.typedenom, f.eiccode, ' ' as nametypeschet,' ' as namedr, {ids} as drds
                          FROM t_fiders f, t_schet s, t_conftree c

@@ -550,7 +550,7 @@ namespace ARM
                     break;
             }
 
-            Form f = new ARM.Common.Statistic_veldavo(grd, (int)GetTabIndex, dtStartfilt, dtEndfilt);
+            Form f = new ARM.Common.Statistic(grd, (int)GetTabIndex, dtStartfilt, dtEndfilt);
             f.Owner = this;
             f.ShowDialog();
         }

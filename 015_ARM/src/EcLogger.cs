@@ -10,9 +10,8 @@ using ARM.Properties;
 namespace ARM
 {
   /// <summary>
-  /// Entries shown in the window are handed over through this shared queue rather than by a window
-  /// message; any logger with a window handle adds to it, and the window side is expected to drain
-  /// it.
+  /// A shared queue of window entries. Loggers with a window handle post their lines to the window
+  /// as WM_UPDATE_UI messages; nothing adds to this queue.
   /// </summary>
   public static class LogQueue
   {
@@ -71,11 +70,37 @@ namespace ARM
     /// </summary>
     private static string defDir = "." + Path.DirectorySeparatorChar + "log";
 
-    [DllImport("user32.dll")]
-    public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+    /// <summary>
+    /// Hands a message to the WndProc of a window of this process (user32 is not there under Mono):
+    /// SendMessage waits for it to be handled, PostMessage does not.
+    /// </summary>
+    public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam)
+    {
+      var win = System.Windows.Forms.Control.FromHandle(hWnd);
+      if (win == null || win.IsDisposed)
+        return IntPtr.Zero;
+      var m = System.Windows.Forms.Message.Create(hWnd, Msg, wParam, lParam);
+      if (win.InvokeRequired)
+        win.Invoke(new Action(() => win.WindowTarget.OnMessage(ref m)));
+      else
+        win.WindowTarget.OnMessage(ref m);
+      return m.Result;
+    }
 
-    [DllImport("user32.dll")]
-    private static extern bool PostMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+    public static bool PostMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam)
+    {
+      var win = System.Windows.Forms.Control.FromHandle(hWnd);
+      if (win == null || win.IsDisposed || !win.IsHandleCreated)
+        return false;
+      var m = System.Windows.Forms.Message.Create(hWnd, Msg, wParam, lParam);
+      win.BeginInvoke(new Action(() => win.WindowTarget.OnMessage(ref m)));
+      return true;
+    }
+
+    /// <summary>
+    /// The message that carries each log line to the window (a BSTR in wParam, the port in lParam).
+    /// </summary>
+    public int WM_UPDATE_UI { get; set; } = WM_ecLOGGER;
 
     /// <summary>
     /// Имя общего файла лога
@@ -285,6 +310,11 @@ namespace ARM
       FileName = string.Empty;
       Port = portId;
       PortName = portName;
+    }
+
+    public ecLogger(string dir, MsgType max, IntPtr win)
+        : this(dir, max, win, null)
+    {
     }
 
     /// <summary>
@@ -551,7 +581,7 @@ namespace ARM
 
           if (WinPtr != IntPtr.Zero)
           {
-            LogQueue.Queue.Enqueue(new LogItem() { Port = Port, Text = portstr + msg + "\r\n" });
+            PostMessage(WinPtr, WM_UPDATE_UI, Marshal.StringToBSTR(portstr + msg + "\r\n"), (IntPtr)Port);
           }
 
           // Cleanup runs after every written entry, so each write also scans the log directory.

@@ -38,11 +38,6 @@ namespace ARM
     /// </summary>
     public delegate void updateProgressDelegate(cMassTask task, int? idDcu, int? idonDcu, float progres);
 
-    public struct sUserAccess
-    {
-        public AppList appId;
-        public AppAccess appAccess;
-    }
 
     /// <summary>
     /// The values are the task kinds stored with each task, so renumbering would misread tasks that

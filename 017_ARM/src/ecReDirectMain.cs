@@ -53,7 +53,7 @@ namespace ARM
 
         void ecReDirectMain_Load(object sender, EventArgs e)
         {
-            logger = new ecLogger(Config.Instance.LogDir, "ReDirect.log", MsgType.DEBUG, this.Handle, this);
+            logger = new ecLogger(Config.Instance.LogDir, "ReDirect.log", MsgType.DEBUG, this.Handle, this) { WM_UPDATE_UI = WM_ADDTOLOG };
             logger.ToLog("==================================================", MsgType.MSG);
             logger.ToLog("Запуск программы. Версия [" + Application.ProductVersion + "]", MsgType.MSG);
             cbAutoRun.Checked = Config.Instance.AutoRun;

@@ -16,12 +16,4 @@ namespace ARM
         viewInfo = 3
     };
 
-    /// <summary>
-    /// Pairs an application with the access level a user has to it.
-    /// </summary>
-    public struct sUserAccess
-    {
-        public AppList appId;
-        public AppAccess appAccess;
-    }
 }

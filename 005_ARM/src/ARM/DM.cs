@@ -15,7 +15,7 @@ using Oracle.DataAccess.Client;
 
 namespace ARM
 {
-    public class DM
+    public partial class DM
     {
         public IDbConnection DBCon;
         public IDbDataAdapter DBAdap;
@@ -40,7 +40,7 @@ namespace ARM
             if (MainVar.cDB_TYPE == "PG")
             {
                 DBCon = new NpgsqlConnection();
-                ((Npgsql.NpgsqlConnection)DBCon).ClearPool();
+                NpgsqlConnection.ClearPool((Npgsql.NpgsqlConnection)DBCon);
                 DBAdap = new NpgsqlDataAdapter();
                 DBDS = new DataSet();
                 DBAdap.SelectCommand = new NpgsqlCommand();
@@ -127,6 +127,15 @@ namespace ARM
             }
         }
 
+        /// <summary>Connects with the given connection string, or with MainVar.ConStr when it is null.</summary>
+        public bool Connect(string conStr)
+        {
+            string current = MainVar.ConStr;
+            MainVar.ConStr = conStr ?? current;
+            try { return Connect(); }
+            finally { MainVar.ConStr = current; }
+        }
+
         public bool ConnectWithoutMessage(out string exStr)
         {
             Init(MainVar.CommandTimeout);
@@ -156,7 +165,7 @@ namespace ARM
                 DBCon.Close();
                 DBCon.ConnectionString = "";
                 if (MainVar.cDB_TYPE == "PG")
-                    ((Npgsql.NpgsqlConnection)DBCon).ClearPool();
+                    NpgsqlConnection.ClearPool((Npgsql.NpgsqlConnection)DBCon);
                 else if (MainVar.cDB_TYPE == "ORA")
                 { }
                 else
@@ -1120,6 +1129,36 @@ namespace ARM
                     return null;
                 }
             }
+        }
+
+        /// <summary>As Select, but a failed query comes back as null without a message.</summary>
+        public IDataReader SelectNE(string query)
+        {
+            try
+            {
+                return Select(query, false);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public bool IsTableExists(string table, string schema)
+        {
+            if (MainVar.cDB_TYPE == "ORA")
+                return GetNumberNE("select count(*) from all_tables where lower(table_name)=lower('{0}') and lower(owner)=lower('{1}')", table, schema) > 0;
+            return GetNumberNE("select count(*) from information_schema.tables where lower(table_name)=lower('{0}') and lower(table_schema)=lower('{1}')", table, schema) > 0;
+        }
+
+        /// <summary>The next value of a sequence; where the database has no such sequence, max(field) + 1 of the table.</summary>
+        public int GetNextIdFromSequence(string seqName, string tabName, string fName)
+        {
+            if (MainVar.cDB_TYPE == "PG" && GetNumberNE("select count(*) from pg_class where relkind='S' and relname=lower('{0}')", seqName) > 0)
+                return GetNumber("select nextval('{0}')", seqName.ToLower());
+            if (MainVar.cDB_TYPE == "ORA" && GetNumberNE("select count(*) from user_sequences where sequence_name=upper('{0}')", seqName) > 0)
+                return GetNumber("select {0}.nextval from dual", seqName);
+            return GetMaxInt(fName, tabName);
         }
 
         #endregion NewDb funcs

@@ -75,5 +75,14 @@ namespace ARM {
             }
             return str2;
         }
+
+        /// <summary>
+        /// As Dec; with returnDataOnError a text that does not decrypt (kept in the clear) comes back
+        /// as it is instead of empty.
+        /// </summary>
+        public static string Dec(string data, bool returnDataOnError) {
+            string str = string.IsNullOrEmpty(data) ? string.Empty : Dec(data);
+            return str.Length == 0 && returnDataOnError ? data : str;
+        }
     }
 }

@@ -174,6 +174,11 @@ namespace QualeTo
         AllMetersEvents = 39,
         // <summary>ExecCommand</summary>
         AllMetersQualityParams = 40,
+        /// <summary>The AllMeters* answers carry the compact cMeter*List bytes (FromBytes), not BinaryFormatter</summary>
+        autoreadFileToDC = AllMetersAutoread,
+        profileFileToDC = AllMetersProfiles,
+        journalFileToDC = AllMetersEvents,
+        multimetrFileToDC = AllMetersQualityParams,
         /// <summary>ExecCommand</summary>
         DirectOutput = 99,
         Login = 100,

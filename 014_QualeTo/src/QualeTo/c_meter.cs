@@ -4,7 +4,6 @@ using System.Data.Common;
 using ARM;
 using System.Data;
 using System.Text;
-using i_DCX;
 
 namespace QualeTo
 {

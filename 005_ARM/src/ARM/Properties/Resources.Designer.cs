@@ -120,6 +120,16 @@ namespace ARM.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap back_256x256 {
+            get {
+                object obj = ResourceManager.GetObject("back_256x256", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap Be_Edit {
             get {
                 object obj = ResourceManager.GetObject("Be Edit", resourceCulture);
@@ -133,6 +143,26 @@ namespace ARM.Properties {
         internal static System.Drawing.Bitmap BeEdit {
             get {
                 object obj = ResourceManager.GetObject("BeEdit", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap BtnDown {
+            get {
+                object obj = ResourceManager.GetObject("BtnDown", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap BtnUp {
+            get {
+                object obj = ResourceManager.GetObject("BtnUp", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -203,6 +233,16 @@ namespace ARM.Properties {
         internal static System.Drawing.Bitmap clock4 {
             get {
                 object obj = ResourceManager.GetObject("clock4", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap colorLegend {
+            get {
+                object obj = ResourceManager.GetObject("colorLegend", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -460,6 +500,16 @@ namespace ARM.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap Find {
+            get {
+                object obj = ResourceManager.GetObject("Find", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap Find16 {
             get {
                 object obj = ResourceManager.GetObject("Find16", resourceCulture);
@@ -600,9 +650,29 @@ namespace ARM.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap next_page_256x256 {
+            get {
+                object obj = ResourceManager.GetObject("next_page_256x256", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap nm_signal_75 {
             get {
                 object obj = ResourceManager.GetObject("nm_signal_75", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap ok24 {
+            get {
+                object obj = ResourceManager.GetObject("ok24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -680,6 +750,16 @@ namespace ARM.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap Resource {
+            get {
+                object obj = ResourceManager.GetObject("Resource", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap run {
             get {
                 object obj = ResourceManager.GetObject("run", resourceCulture);
@@ -723,6 +803,16 @@ namespace ARM.Properties {
         internal static System.Drawing.Bitmap Service_Manager {
             get {
                 object obj = ResourceManager.GetObject("Service Manager", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap setting16 {
+            get {
+                object obj = ResourceManager.GetObject("setting16", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }

@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace ARM
 {
-    public class LangMenu_veldavo
+    public class LangMenu
     {
         private ToolStripMenuItem dbRoot;
         private ToolStripMenuItem appRoot;
@@ -20,7 +20,7 @@ namespace ARM
 
         public enum LangType { DataBase, Module, AllModules }
 
-        public LangMenu_veldavo(Action setLang)
+        public LangMenu(Action setLang)
         {
             setLandFunc = setLang;
         }
@@ -71,7 +71,7 @@ namespace ARM
             switch (type)
             {
                 case LangType.DataBase:
-                    currLang = MainVar_veldavo.localDM.GetParamStr("DB_LANG");
+                    currLang = MainVar.localDM.GetParamStr("DB_LANG");
                     break;
                 case LangType.Module:
                     currLang = Config.Instance.activeLanguage;
@@ -107,7 +107,7 @@ namespace ARM
                 Config.Instance.activeLanguage = lang;
             }
 
-            MainVar_veldavo.SetLanguage(temoLng);
+            MainVar.SetLanguage(temoLng);
             setLandFunc();
             // Rebuilt so the check mark moves and item texts appear in the new language.
             CreateLangMenu(appRoot, LangType.Module);
@@ -133,7 +133,7 @@ namespace ARM
         /// <param name="descr">описание</param>
         private bool SetDataBaseLanguage(string dbLang, string scriptPath, string descr)
         {
-            if (MainVar_veldavo.localDM == null) return false;
+            if (MainVar.localDM == null) return false;
             try
             {
                 // Each language needs a script file dblang_<code>.sql; without one nothing
@@ -143,16 +143,16 @@ namespace ARM
 
                 // No answer other than Yes leaves the database untouched; No is the default
                 // button.
-                string oldDBLang = MainVar_veldavo.localDM.GetParamStr("DB_LANG");
+                string oldDBLang = MainVar.localDM.GetParamStr("DB_LANG");
                 if (MessageBox.Show(string.Format(Properties.CommonResource.wQLang, descr), Properties.CommonResource.wSetLang, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
                     return false;
 
-                if (MainVar_veldavo.cDB_TYPE == "PG")
+                if (MainVar.cDB_TYPE == "PG")
                 {//если PG
                     // PostgreSQL runs the whole script as one command; scripts are read as
                     // Windows-1251.
                     string allTXT = File.ReadAllText(trFile, Encoding.GetEncoding(1251));
-                    return MainVar_veldavo.localDM.ExecCommand(allTXT);
+                    return MainVar.localDM.ExecCommand(allTXT);
                 }
                 //если MSQ или ORA
                 StreamReader sr = new StreamReader(trFile, Encoding.GetEncoding(1251));
@@ -172,12 +172,12 @@ namespace ARM
                         if (emptyLn)
                         {
                             //если Oracle убираем ";" в конце
-                            if (MainVar_veldavo.cDB_TYPE == "ORA")
+                            if (MainVar.cDB_TYPE == "ORA")
                                 qs = qs.TrimEnd(' ', ';');
 
                             // The first failing statement stops the run; earlier statements stay
                             // applied.
-                            if (!MainVar_veldavo.localDM.ExecCommand(qs))
+                            if (!MainVar.localDM.ExecCommand(qs))
                                 return false;
 
                             qs = "";

@@ -5,7 +5,7 @@ namespace ARM
     /// <summary>
     /// Вывод сообщений об ошибках
     /// </summary>
-    public static class Err_veldavo
+    public static class Err
     {
         /// <summary>
         /// Вывод сообщения об ошибке (расширенный)
@@ -18,11 +18,11 @@ namespace ARM
         {
             // In service mode no dialog is shown at all, so the error is silently dropped rather
             // than blocking a windowless process.
-            if (!MainVar_veldavo.isService)
+            if (!MainVar.isService)
             {
                 Form errForm = new ErrForm(title, err, detail, showFullStack);
                 // Owning the dialog by the main form keeps it above that window while it is modal.
-                errForm.Owner = MainVar_veldavo.mainForm;
+                errForm.Owner = MainVar.mainForm;
                 errForm.ShowDialog();
             }
         }

@@ -7,13 +7,13 @@ namespace ARM
     /// Button column for opening an editor from a grid row; every cell shows the same "..." caption
     /// and the column stays a fixed 20 pixels wide.
     /// </summary>
-    public class GridEditButton_veldavo: DataGridViewButtonColumn
+    public class GridEditButton: DataGridViewButtonColumn
     {
         /// <summary>
         /// Конструктор кнопки редактирования, отображаемой в Grid
         /// </summary>
         /// <param name="btName">Название кнопки</param>
-        public GridEditButton_veldavo(string btName)
+        public GridEditButton(string btName)
         {
             this.HeaderText = "...";
             this.Name = btName;

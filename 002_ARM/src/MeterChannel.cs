@@ -5,7 +5,7 @@ using System.Data;
 
 namespace ARM
 {
-    public class MeterChannel_veldavo
+    public class MeterChannel
     {
         /// <summary>
         /// Канал данных (1-4)
@@ -35,16 +35,16 @@ namespace ARM
         /// <summary>
         /// Загрузить список каналов
         /// </summary>
-        public static List<MeterChannel_veldavo> LoadChannels(DM dm, Int32 idFider)
+        public static List<MeterChannel> LoadChannels(DM dm, Int32 idFider)
         {
             // Loads channels for a feeder either from the channel function or from the meter's
             // drMeter bitmask, depending on UseNewChannels.
-            List<MeterChannel_veldavo> res;
+            List<MeterChannel> res;
             try
             {
-                if (MainVar_veldavo.UseNewChannels)
+                if (MainVar.UseNewChannels)
                 {
-                    IDataReader reader = dm.Select(string.Format("select * from {0}channels_get({1})", MainVar_veldavo.FuncPrefix, idFider), false);
+                    IDataReader reader = dm.Select(string.Format("select * from {0}channels_get({1})", MainVar.FuncPrefix, idFider), false);
                     res = LoadChannels(reader);
                     // The reader is closed only on success; if parsing throws, control jumps to
                     // the fallback without closing it.
@@ -52,27 +52,27 @@ namespace ARM
                 }
                 else
                 {
-                    res = new List<MeterChannel_veldavo>();
-                    Int32 drMeter = dm.GetNumberNE("select drMeter from t_schet where idschet={0}fgetidschet({1}, null)", MainVar_veldavo.FuncPrefix, idFider);
+                    res = new List<MeterChannel>();
+                    Int32 drMeter = dm.GetNumberNE("select drMeter from t_schet where idschet={0}fgetidschet({1}, null)", MainVar.FuncPrefix, idFider);
                     // Bit 0 of drMeter enables channel 1, bit 1 channel 2, bit 2 channel 3 and bit
                     // 3 channel 4; a value of 5 gives channels 1 and 3, and 0 gives an empty list.
                     if ((drMeter & 1) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 1 });
+                        res.Add(new MeterChannel { dr = 1 });
                     if ((drMeter & 2) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 2 });
+                        res.Add(new MeterChannel { dr = 2 });
                     if ((drMeter & 4) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 3 });
+                        res.Add(new MeterChannel { dr = 3 });
                     if ((drMeter & 8) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 4 });
+                        res.Add(new MeterChannel { dr = 4 });
                 }
             }
             catch
             {
                 // Any failure, including a bad query or an unparsable field, falls back to all
                 // four channels with only dr set.
-                res = new List<MeterChannel_veldavo>();
+                res = new List<MeterChannel>();
                 for (Int32 ch = 1; ch <= 4; ch++)
-                    res.Add(new MeterChannel_veldavo { dr = ch});
+                    res.Add(new MeterChannel { dr = ch});
             }
             return res;
         }
@@ -80,31 +80,31 @@ namespace ARM
         /// Same rules as the feeder overload, but the caller supplies the reader and bitmask and
         /// keeps ownership of the reader.
         /// </summary>
-        public static List<MeterChannel_veldavo> LoadChannels(bool useChannels, IDataReader reader, Int32 drMeter)
+        public static List<MeterChannel> LoadChannels(bool useChannels, IDataReader reader, Int32 drMeter)
         {
-            List<MeterChannel_veldavo> res;
+            List<MeterChannel> res;
             try
             {
                 if (useChannels)
                     res = LoadChannels(reader);
                 else
                 {
-                    res = new List<MeterChannel_veldavo>();
+                    res = new List<MeterChannel>();
                     if ((drMeter & 1) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 1 });
+                        res.Add(new MeterChannel { dr = 1 });
                     if ((drMeter & 2) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 2 });
+                        res.Add(new MeterChannel { dr = 2 });
                     if ((drMeter & 4) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 3 });
+                        res.Add(new MeterChannel { dr = 3 });
                     if ((drMeter & 8) > 0)
-                        res.Add(new MeterChannel_veldavo { dr = 4 });
+                        res.Add(new MeterChannel { dr = 4 });
                 }
             }
             catch
             {
-                res = new List<MeterChannel_veldavo>();
+                res = new List<MeterChannel>();
                 for (Int32 ch = 1; ch <= 4; ch++)
-                    res.Add(new MeterChannel_veldavo { dr = ch });
+                    res.Add(new MeterChannel { dr = ch });
             }
             return res;
         }
@@ -112,13 +112,13 @@ namespace ARM
         /// Each column is parsed with int.Parse, so a null or non-numeric value throws rather than
         /// yielding zero.
         /// </summary>
-        public static List<MeterChannel_veldavo> LoadChannels(IDataReader reader)
+        public static List<MeterChannel> LoadChannels(IDataReader reader)
         {
-            List<MeterChannel_veldavo> l = new List<MeterChannel_veldavo>();
+            List<MeterChannel> l = new List<MeterChannel>();
             while (reader.Read())
                 if (int.Parse(reader["dr"].ToString()) > 0)
                 {
-                    MeterChannel_veldavo m = new MeterChannel_veldavo
+                    MeterChannel m = new MeterChannel
                     {
                         dr = int.Parse(reader["dr"].ToString()),
                         id = int.Parse(reader["paramref"].ToString()),

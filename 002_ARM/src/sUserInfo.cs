@@ -11,7 +11,7 @@ namespace ARM
     /// <summary>
     /// Информация для пользователя
     /// </summary>
-    public class sUserInfo_veldavo
+    public class sUserInfo
     {
         public bool useEcRole;
         public int userId;
@@ -31,7 +31,7 @@ namespace ARM
         public string TransportList;
         public List<string> UzelFullListArr;
         public List<string> UzelDownListArr;
-        public List<sUserAccess_veldavo> UserAccess;
+        public List<sUserAccess> UserAccess;
         public bool UseFunc;
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace ARM
         /// </summary>
         public bool UseGroupAccess = true;
 
-        public sUserInfo_veldavo()
+        public sUserInfo()
         {
             useEcRole = false;
             userId = -1;
@@ -80,18 +80,27 @@ namespace ARM
             TransportList = "";
             UzelFullListStr = "0";
             UzelDownListStr = "0";
-            UserAccess = new List<sUserAccess_veldavo>();
+            UserAccess = new List<sUserAccess>();
             FuncList = "";
             UseGroupAccess = true;
         }
 
-        private static string loadList(IDbConnection con, int Id, int tp, sUserInfo_veldavo userInfo)
+        private static string loadList(IDbConnection con, int Id, int tp, sUserInfo userInfo)
         {
-            return "";
+            IDbCommand cmd = con.CreateCommand();
+            cmd.CommandText = string.Format(userInfo.UseGroupAccess ? "select idlink from web_GroupLink where idGr={0} and tp={1}"
+                : "select idlink from web_UserLink where iduser={0} and tp={1}", Id, tp);
+            List<string> ids = new List<string>();
+            using (IDataReader reader = cmd.ExecuteReader())
+                while (reader.Read())
+                    ids.Add(reader[0].ToString());
+            return string.Join(",", ids);
         }
 
         private bool getAllowedFunctions(IDbConnection con, int Id)
         {
+            FuncList = loadList(con, Id, MainVar.FUNC_CODE, this);
+            UseFunc = FuncList != "";
             return true;
         }
 
@@ -165,7 +174,7 @@ namespace ARM
             // The mode is concatenated into the query text, and the function name gets the DB
             // function prefix; each node contributes its whole subtree.
             return idList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .SelectMany(x => MainVar_veldavo.localDM.ExecQryNE("SELECT * FROM {0}nodetree({1}, " + mode + ")", new object[] { MainVar_veldavo.FuncPrefix, x })
+                .SelectMany(x => MainVar.localDM.ExecQryNE("SELECT * FROM {0}nodetree({1}, " + mode + ")", new object[] { MainVar.FuncPrefix, x })
                     .Rows.Cast<DataRow>()
                     .Select(r => r["id"].ToString()))
                 .ToArray();
@@ -177,7 +186,7 @@ namespace ARM
             UzelFullListStr = "0";
             UzelDownListStr = "0";
             // Databases older than 3.4.2 keep just the "0" entries.
-            if (MainVar_veldavo.CompareVersion(MainVar_veldavo.DB_VERS, "3.4.2") < 0) return;
+            if (MainVar.CompareVersion(MainVar.DB_VERS, "3.4.2") < 0) return;
 
             if (UzelList != "")
             {
@@ -189,7 +198,7 @@ namespace ARM
             {
                 // Feeders, calculated data and links are mapped to their tree nodes so their
                 // subtrees also count as accessible.
-                string nodes = string.Join(",", MainVar_veldavo.localDM.ExecQryNE(@"
+                string nodes = string.Join(",", MainVar.localDM.ExecQryNE(@"
 select idnode from t_conftree
  where (typedenom = 'FIDER' OR typedenom = 'CALCDATA' OR typedenom = 'LINK')
   and objref in({0})
@@ -219,11 +228,11 @@ select idnode from t_conftree
         {
             UzelList = loadList(con, Id, 0, this);
             // If "0" appears anywhere the list collapses to "0", that is, unrestricted.
-            if (MainVar_veldavo.FindInList(UzelList, "0")) UzelList = "0";
+            if (MainVar.FindInList(UzelList, "0")) UzelList = "0";
             SchList = loadList(con, Id, 1, this);
             GrpList = loadList(con, Id, 2, this);
             FidList = loadList(con, Id, 3, this);
-            if (MainVar_veldavo.FindInList(FidList, "0")) FidList = "0";
+            if (MainVar.FindInList(FidList, "0")) FidList = "0";
             RepList = loadList(con, Id, 4, this);
             MaketList = loadList(con, Id, 5, this);
             TransportList = loadList(con, Id, 6, this);
@@ -233,9 +242,9 @@ select idnode from t_conftree
             UserAccess.Clear();
             // Only link types from 100 up to FUNC_CODE are read as per-application access rows.
             if (UseGroupAccess)
-                cmd.CommandText = string.Format("select * from web_GroupLink where idGr={0} and tp>=100 and tp<{1}", Id, MainVar_veldavo.FUNC_CODE);
+                cmd.CommandText = string.Format("select * from web_GroupLink where idGr={0} and tp>=100 and tp<{1}", Id, MainVar.FUNC_CODE);
             else
-                cmd.CommandText = string.Format("select * from web_UserLink where iduser={0} and tp>=100 and tp<{1}", Id, MainVar_veldavo.FUNC_CODE);
+                cmd.CommandText = string.Format("select * from web_UserLink where iduser={0} and tp>=100 and tp<{1}", Id, MainVar.FUNC_CODE);
 
             IDataReader reader = cmd.ExecuteReader();
             while (reader.Read())
@@ -243,7 +252,7 @@ select idnode from t_conftree
                 try
                 {
                     // Rows whose tp or idlink do not parse are skipped by the empty catch below.
-                    sUserAccess_veldavo access = new sUserAccess_veldavo()
+                    sUserAccess access = new sUserAccess()
                     {
                         appId = (AppList)int.Parse(reader["tp"].ToString()),
                         appAccess = (AppAccess)int.Parse(reader["idlink"].ToString())
@@ -262,7 +271,7 @@ select idnode from t_conftree
         public AppAccess getAppAccess(AppList app)
         {
             // An entry for the exact application wins over everything else.
-            foreach (sUserAccess_veldavo access in UserAccess)
+            foreach (sUserAccess access in UserAccess)
             {
                 if (access.appId == app)
                     return access.appAccess;
@@ -271,7 +280,7 @@ select idnode from t_conftree
             // without it every application is fully accessible.
             if (useEcRole)
             {
-                foreach (sUserAccess_veldavo access in UserAccess)
+                foreach (sUserAccess access in UserAccess)
                 {
                     if (access.appId == AppList.ALL)
                         return access.appAccess;
@@ -291,7 +300,7 @@ select idnode from t_conftree
             // when feeders are unrestricted.
             if (SchList == "" && FidList != "")
             {
-                if (MainVar_veldavo.FindInList(FidList, "0"))
+                if (MainVar.FindInList(FidList, "0"))
                     schemas = "0";
                 else
                     schemas = dm.GetStrObjectList("select distinct idtree from t_treemembers where idmember in({0})", new object[] { FidList });
@@ -315,10 +324,10 @@ select idnode from t_conftree
             string fiders = FidList;
             string nodeFiders = "";
             // Feeders under explicitly allowed nodes; stays empty when nodes are unrestricted.
-            if (UzelList != "" && !MainVar_veldavo.FindInList(UzelList, "0"))
+            if (UzelList != "" && !MainVar.FindInList(UzelList, "0"))
             {
                 nodeFiders = string.Join(",", UzelList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                    .SelectMany(x => dm.ExecQryNE("SELECT * FROM {0}fgetnodefidersid({1})", new object[] { MainVar_veldavo.FuncPrefix, x })
+                    .SelectMany(x => dm.ExecQryNE("SELECT * FROM {0}fgetnodefidersid({1})", new object[] { MainVar.FuncPrefix, x })
                         .Rows.Cast<DataRow>()
                         .Select(r => r["id"].ToString()))
                     .ToArray());
@@ -331,14 +340,14 @@ select idnode from t_conftree
             }
             else if (schemes != "")
             {
-                if (!MainVar_veldavo.FindInList(schemes, "0"))
+                if (!MainVar.FindInList(schemes, "0"))
                 {
                     fiders = dm.GetStrObjectList("select distinct idmember from t_treemembers where idtree in({0})", new object[] { schemes });
                     // "-1" stands for an empty result so an IN list never ends up empty.
                     if (fiders == "") fiders = "-1";
                     // Scheme "-1" also brings in feeders that belong to no scheme, unless node
                     // feeders exist.
-                    if (MainVar_veldavo.FindInList(schemes, "-1") && nodeFiders == "")
+                    if (MainVar.FindInList(schemes, "-1") && nodeFiders == "")
                     {
                         string freeFiders = dm.GetStrObjectList("SELECT idfiders FROM t_fiders WHERE idfiders NOT IN (SELECT idmember FROM t_treemembers)", new object[0]);
                         if (freeFiders != "") fiders = fiders + "," + freeFiders;
@@ -357,7 +366,7 @@ select idnode from t_conftree
             {
                 if (FidList != "")
                 {
-                    if (!MainVar_veldavo.FindInList(FidList, "0"))
+                    if (!MainVar.FindInList(FidList, "0"))
                     {
                         // A restricted feeder list narrows the result to their intersection; e.g.
                         // FidList "1,2,3" and fiders "2,5" give "2", and no overlap gives "-1".

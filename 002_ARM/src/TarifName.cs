@@ -6,7 +6,7 @@ namespace ARM
     /// Tariff names default to localized resources and may be replaced by names stored in the
     /// database.
     /// </summary>
-    public static class TarifName_veldavo
+    public static class TarifName
     {
         private static string tarif1 = Properties.CommonResource.cTarBase;
         private static string tarif2 = Properties.CommonResource.cTarA;

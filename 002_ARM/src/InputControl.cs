@@ -7,7 +7,7 @@ namespace ARM
     /// <summary>
     /// Контрол по вводу данных
     /// </summary>
-    public static class InputControl_veldavo
+    public static class InputControl
     {
         /// <summary>
         /// Создает мини форму для ввода только строки (значения) и возвращает его ввиде 

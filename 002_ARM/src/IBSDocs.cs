@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace ARM
 {
-    public class IBSDocs_veldavo
+    public class IBSDocs
     {
         public static readonly Dictionary<string, string> Bills = new Dictionary<string, string> { { "IBS_BA1", "1" }, { "IBS_BA2", "2" }, { "IBS_BA3", "3" }, { "IBS_BA4", "4" }, { "IBS_BA5", "5" } };
         public static readonly Dictionary<string, string> DistrBills = new Dictionary<string, string> { { "IBS_BR", "1Р" }, { "IBS_BR2", "2Р" }, { "IBS_BR3", "3Р" }, { "IBS_BR4", "4Р" }, { "IBS_BR5", "5Р" }, { "IBS_BRI", "1РП" } };

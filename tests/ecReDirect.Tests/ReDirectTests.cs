@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using ARM;
+using Xunit;
+
+namespace ecReDirect.Tests
+{
+    public class ReDirectTests
+    {
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static TcpClient ConnectWithRetry(int port)
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return new TcpClient("127.0.0.1", port); }
+                catch (SocketException) when (i < 50) { System.Threading.Thread.Sleep(100); }
+            }
+        }
+
+        static string Receive(TcpClient client, int count)
+        {
+            client.ReceiveTimeout = 5000;
+            var buf = new byte[count];
+            int got = 0;
+            while (got < count)
+            {
+                int n = client.GetStream().Read(buf, got, count - got);
+                if (n == 0) break;
+                got += n;
+            }
+            return Encoding.ASCII.GetString(buf, 0, got);
+        }
+
+        static ReDirectThread StartRelay(int inPort, TcpListener outListener)
+        {
+            var portIn = new ecPort { TypePort = 2, IPPort = inPort.ToString(), PortMode = "IN" };
+            var portOut = new ecPort { TypePort = 2, IPAddr = "127.0.0.1", IPPort = ((IPEndPoint)outListener.LocalEndpoint).Port.ToString(), PortMode = "OUT" };
+            var logger = new ecLogger(Path.GetTempPath(), "ReDirect.Tests.log", MsgType.DEBUG, IntPtr.Zero, null);
+            var relay = new ReDirectThread(portIn, portOut, logger);
+            relay.StartReDirect();
+            return relay;
+        }
+
+        [Fact]
+        public void RelayCarriesBytesBothWaysBetweenTwoSockets()
+        {
+            var outListener = new TcpListener(IPAddress.Loopback, 0);
+            outListener.Start();
+            int inPort = FreePort();
+            var relay = StartRelay(inPort, outListener);
+            try
+            {
+                using (var active = ConnectWithRetry(inPort))
+                {
+                    active.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+                    using (var passive = outListener.AcceptTcpClient())
+                    {
+                        Assert.Equal("ping", Receive(passive, 4));
+                        passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
+                        Assert.Equal("pong!", Receive(active, 5));
+                    }
+                }
+            }
+            finally
+            {
+                relay.StopReDirect();
+                outListener.Stop();
+            }
+        }
+
+        [Fact]
+        public void SessionEndsAfterThirtySecondsOfSilenceAndTheRelayWaitsAgain()
+        {
+            var outListener = new TcpListener(IPAddress.Loopback, 0);
+            outListener.Start();
+            int inPort = FreePort();
+            var relay = StartRelay(inPort, outListener);
+            try
+            {
+                using (var active = ConnectWithRetry(inPort))
+                {
+                    active.GetStream().Write(new byte[] { 1 }, 0, 1);
+                    using (var passive = outListener.AcceptTcpClient())
+                    {
+                        Assert.Equal(1, passive.GetStream().ReadByte());
+                        var start = DateTime.Now;
+                        passive.ReceiveTimeout = 40000;
+                        // The relay closes the passive side when the session ends.
+                        Assert.Equal(-1, passive.GetStream().ReadByte());
+                        double silence = (DateTime.Now - start).TotalSeconds;
+                        Assert.InRange(silence, 29, 39);
+                    }
+                }
+                using (var again = ConnectWithRetry(inPort))
+                {
+                    again.GetStream().Write(new byte[] { 2 }, 0, 1);
+                    using (var passive = outListener.AcceptTcpClient())
+                        Assert.Equal(2, passive.GetStream().ReadByte());
+                }
+            }
+            finally
+            {
+                relay.StopReDirect();
+                outListener.Stop();
+            }
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        }
+
+        [Fact]
+        public void PortSetInTheWindowIsKeptInTheConfig()
+        {
+            using (var form = new ecReDirectMain())
+            {
+                Field<ComboBox>(form, "cbTypePortIn").SelectedIndex = 2;
+                Field<TextBox>(form, "edIPPortIn").Text = "5017";
+                Field<TextBox>(form, "edIPAddrOut").Text = "127.0.0.1";
+                form.GetType().GetMethod("SavePortConf", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+            }
+            // A fresh read of the file, as at the next start.
+            typeof(Config).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Assert.Equal("5017", Config.Instance.PortIn.IPPort);
+            Assert.Equal(2, Config.Instance.PortIn.TypePort);
+            using (var form = new ecReDirectMain())
+                Assert.Equal("127.0.0.1", Field<TextBox>(form, "edIPAddrOut").Text);
+        }
+    }
+}
