@@ -10,7 +10,7 @@ namespace ARM
     /// The settings object is serialized whole to XML. Every public field becomes an element, and
     /// fields missing from the file keep their initializer values on load.
     /// </summary>
-    public class Config
+    public partial class Config
     {
         private static readonly object lockFlag = new object();
         private static Config instance;
