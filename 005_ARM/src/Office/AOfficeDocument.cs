@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace Office
 {
@@ -25,7 +26,7 @@ namespace Office
     /// Установлен ли офисный документ в данной ОС.
     /// </summary>
     /// <returns>True - установлен</returns>
-    public bool IsInstalled()
+    public virtual bool IsInstalled()
     {
         try
         {
@@ -370,6 +371,23 @@ namespace Office
     }
 
       /// <summary>
+      /// Диапазон "B3:D5" как { 2, 3, 4, 5 } (столбец, строка, столбец, строка); "J:J" - все строки, "3:5" - все столбцы.
+      /// </summary>
+      protected int[] ParseRange(string range)
+      {
+          string[] parts = range.Replace("$", "").Replace(" ", "").Split(':');
+          string last = parts[parts.Length - 1];
+          string c1 = Regex.Match(parts[0], "^[A-Za-z]*").Value, c2 = Regex.Match(last, "^[A-Za-z]*").Value;
+          string r1 = Regex.Match(parts[0], @"\d*$").Value, r2 = Regex.Match(last, @"\d*$").Value;
+          int[] used = GetLastUsedCellXY();
+          return new[]
+          {
+              c1 == "" ? 1 : CollumnName2Number(c1), r1 == "" ? 1 : int.Parse(r1),
+              c2 == "" ? used[0] : CollumnName2Number(c2), r2 == "" ? used[1] : int.Parse(r2)
+          };
+      }
+
+      /// <summary>
       /// Создает резернвую копию диапазон
       /// </summary>
       /// <param name="range">Диапазон</param>
@@ -482,6 +500,27 @@ namespace Office
       /// </summary>
       /// <param name="page">Лист, который необходимо открыть.</param>
       public abstract void OpenSheet(int page);
+
+      /// <summary>
+      /// Обводит границей ячейки строки со столбца 1 по столбец <paramref name="colCount"/>.
+      /// </summary>
+      /// <param name="row">Строка</param>
+      /// <param name="colCount">Последний столбец</param>
+      /// <param name="lineStyle">Тип линии Excel: 1 - xlContinuous, -4119 - xlDouble</param>
+      public abstract void SetRangeBorder(int row, int colCount, int lineStyle);
+
+      /// <summary>
+      /// Закрашивает ячейку цветом (Color.Empty - без заливки).
+      /// </summary>
+      public abstract void SetCellColor(int row, int col, System.Drawing.Color color);
+
+      /// <summary>
+      /// Расширение шаблона нового формата (xlsx), без точки.
+      /// </summary>
+      public virtual string GetDefaultTemplateExtX()
+      {
+          return GetDefaultTemplateExt();
+      }
     
     public enum DeleteMode
     { 
