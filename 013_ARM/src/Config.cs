@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using ARM;
 using System.Drawing;
 using System.Windows.Forms;
-using ecCOMServices;              
 
 namespace ARM
 {
@@ -153,8 +152,9 @@ namespace ARM
 
 		private static string GetConfigName()  
 		{   
-			// The file always sits next to the executable, whatever the working directory.
-			return Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar + "aldaRo.cfg";
+			// The file always sits next to the executable, whatever the working directory (under
+			// mono-service Application.ExecutablePath is mono-service's).
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "aldaRo.cfg");
 		} 
 
 	}

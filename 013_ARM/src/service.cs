@@ -128,6 +128,16 @@ namespace ARM
         {
             FileService ds = new FileService();
 
+            // Mono has no service manager: mono-service sets ServiceBase's runner (RunService)
+            // before it calls Main, and ServiceBase.Run hands the service to it.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                if (typeof(ServiceBase).GetField("RunService", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) == null)
+                    return false;
+                ServiceBase.Run(ds);
+                return true;
+            }
+
             typeof(ServiceBase).InvokeMember("Initialize", System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod, null, ds, new object[] { false });
             object scheduledServicesEntry = typeof(ServiceBase).InvokeMember("GetEntry", System.Reflection.BindingFlags.Instance
@@ -145,7 +155,7 @@ namespace ARM
         public static void StartStateWritter()
         {
             _writter = new StateWritter(MainVar.localDM, "UPSERVERSTATE",
-                Application.ProductVersion, MainVar.isService ? StateWritter.EnumAppType.Service : StateWritter.EnumAppType.App,
+                Application.ProductVersion, MainVar.isService ? StateWritter.EnumAppType.Service : StateWritter.EnumAppType.Exe,
                 false, GetState, Config.Instance.WriteStateInterval, 1504);
             _writter.Start();
         }
@@ -185,7 +195,7 @@ namespace ARM
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            MainVar.CurrentAppName = AppList.aldaRo;
+            MainVar.CurrentAppName = AppList.ecFileService;
             Config.Reload();
 
             if (!isFirstInstance)

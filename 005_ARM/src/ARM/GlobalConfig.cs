@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace ARM
@@ -24,7 +23,7 @@ namespace ARM
                 {
                     try
                     {
-                        using (FileStream fs = new FileStream(Path.Combine(Application.StartupPath, "GlobalConfig.cfg"), FileMode.Open, FileAccess.Read))
+                        using (FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GlobalConfig.cfg"), FileMode.Open, FileAccess.Read))
                             instance = (GlobalConfig)new XmlSerializer(typeof(GlobalConfig)).Deserialize(fs);
                     }
                     catch (Exception)

@@ -164,11 +164,11 @@ namespace ARM
         /// <summary>Full path of a config file (the program's own when null): beside the program, or in the user profile when MultiUser.</summary>
         public static string GetConfPath(string fileName)
         {
-            string dir = GlobalConfig.Instance.MultiUser ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : Application.StartupPath;
+            string dir = GlobalConfig.Instance.MultiUser ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : AppDomain.CurrentDomain.BaseDirectory;
             return Path.Combine(dir, (fileName ?? cConfFileName).TrimStart('\\', '/'));
         }
 
-        /// <summary>A field or property of the program's Config by name, or the default where it has none.</summary>
+        /// <summary>A field or property of the program's Config by name, or the default where it has none or it is null.</summary>
         public static object GetConfigValue(string name, object defaultValue)
         {
             try
@@ -177,10 +177,10 @@ namespace ARM
                 object instance = config.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null, null);
                 FieldInfo field = config.GetField(name);
                 if (field != null)
-                    return field.GetValue(instance);
+                    return field.GetValue(instance) ?? defaultValue;
                 PropertyInfo prop = config.GetProperty(name);
                 if (prop != null)
-                    return prop.GetValue(instance, null);
+                    return prop.GetValue(instance, null) ?? defaultValue;
             }
             catch { }
             return defaultValue;

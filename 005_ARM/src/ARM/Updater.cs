@@ -25,7 +25,7 @@ namespace ARM
         private static readonly string versionPath;
         private static readonly string tempPath;
 
-        private static readonly DM dm = MainVar.localDM;
+        private static readonly DM dm;
         private static readonly Hashtable updateFiles;
 
         private static Version selfVerion = null;
@@ -38,6 +38,13 @@ namespace ARM
 
         static Updater()
         {
+            // Pwd runs the check right after the login, before the program has made its connection.
+            if (MainVar.localDM == null)
+            {
+                MainVar.localDM = new DM();
+                MainVar.localDM.Connect();
+            }
+            dm = MainVar.localDM;
             ecPath = Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar;
             if(ecPath.EndsWith("Utils" + Path.DirectorySeparatorChar))
             {
