@@ -376,6 +376,9 @@ namespace ARM
                 {
                     // An empty DB_VERSION is treated as "not a product database". Exit code -6 is
                     // set, and in auto mode the application quits.
+                    // MainVar.GetParamStr reads through localDM: a new one connects with ConStr.
+                    MainVar.localDM?.Disconnect();
+                    MainVar.localDM = new DM();
                     vers = MainVar.GetParamStr("DB_VERSION");
                     if (string.IsNullOrEmpty(vers))
                     {

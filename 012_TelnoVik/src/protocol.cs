@@ -69,6 +69,7 @@ namespace TelnoVik
     Profile = 3,
     Multim = 4,
     Events = 5,
+    OK = 6,
     Normal = 6, //возвращается команда успешного выполнения запроса
     MeterTime = 7,
     RelayState = 8,
@@ -102,6 +103,7 @@ namespace TelnoVik
     ReadMetersCntError = 9,
     ReadMetersListError = 10,
     AutoAddMetersError = 11,
+    ER_DEVICE_NOT_BUSORDER = 12,
 
     UnsupportedVersion = 253,
     UnknownCommand = 254,
@@ -147,6 +149,9 @@ namespace TelnoVik
     ECO_UNKNOWN = 0,
     ECO_Torgrids = 'C', // = 67
     ECO_LEB = 'D', //68
+    METER_EC_1F = ECO_Torgrids,
+    METER_EC_3F = ECO_LEB,
+    METER_EC_H1 = 'H',
   }
 
   public enum eControllerType

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Collections;
-using AddDevices;
 using ARM.Properties;
 
 namespace ARM

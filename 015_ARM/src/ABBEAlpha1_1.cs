@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 using System.Threading;
 using System.Collections.Generic;
-using P32Client.Entity;
 using System.Linq;
 using ARM.Properties;
 

@@ -5,13 +5,10 @@ using System.Linq;
 using System.Collections;
 using System.Text;
 using ARM.Properties;
-using Prometr;
 using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using ExceptionCommon;
-using IEC61107;
 
 namespace ARM
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Data;
 using System.Net;
-using EnergyLib.Exceptions;
 using System.Globalization;
 using System.Collections;
 using ARM.Properties;
-using ARM.Global.Tools;
 using Newtonsoft.Json;
 using System.IO;
 using System.Web.Script.Serialization;

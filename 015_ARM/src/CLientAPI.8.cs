@@ -1,4 +1,3 @@
-using ARM.Class;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

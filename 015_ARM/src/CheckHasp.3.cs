@@ -5,77 +5,9 @@ namespace ARM
 {
     public static partial class CheckHasp
     {
-        public static bool useGuard = true;
         public static bool useOnlyGuard = false;
-        public static bool useFileLic = false;
         public static bool useRocket = false;
-
-        private static cLicense _license = null;
-        private static bool isTimeDemo = false;
-        private static bool isTimeDemo2 = false;
-        private static bool isReserv = false;
-        private static bool isSlave = false;
-        private static bool isDomestic = false;
-        private static bool isTestKey = false;
-        private static DateTime endDate = new DateTime(0);
-        private static bool isl = false;
-        private static string mvers = "";
-
-
- 
-        public static bool getKeyParams(out int hid, out int mask, out DateTime dtFlash, out DateTime dtEnd, out DateTime dtTechEnd, out int meterCount)
-        {
-            hid = -1;
-            mask = 0;
-            dtFlash = DateTime.MinValue;
-            dtEnd = dtFlash;
-            dtTechEnd = dtFlash;
-            meterCount = -1;
-
-            // A successful network connection returns false here, so no local key data is read.
-            // The out values stay at their defaults: hid -1, meterCount -1 and MinValue dates.
-            if (CheckHasp.useNetworkHasp && NetConnect())
-                return false;
-
-            try
-            {
-                if (useGuard || useRocket)
-                {
-                    // The lock keeps the shared grd reader from being switched or logged into from
-                    // another thread while this one reads.
-                    lock (lockObject)
-                    {
-                        if (useRocket)
-                            grd = RocketReader.getInstance();
-                        else
-                            grd = GuardReader.getInstance();
-
-                        if (grd.login())
-                        {
-                            hid = grd.getHaspId();
-                            dtTechEnd = grd.getDateTechEnd();
-                            meterCount = grd.getLicenseCounters();
-                            mask = grd.getHaspMask();
-                            dtFlash = grd.getFlashDate();
-                            dtEnd = grd.getDateEnd();
-                            // Log out right after reading so the key session is not left held.
-                            HaspLogout();
-                            return true; //ключ есть
-                        }
-                        else
-                        {
-                            return false; //ключа нет
-                        }
-                    }
-                }
-            }
-            catch
-            {
-                return false;
-            }
-
-            return false;
-        }
+        public static bool useFileLicSlave { get { return _license is cLicenseSlave; } }
 
         public static bool CheckMasterInDB(out string err, int maxSec = 0)
         {
@@ -158,23 +90,5 @@ namespace ARM
                 return false;
             }
         }
-
-        public static bool useNetworkHasp = false;
-        private static TcpClient client = null;
-        public static string ip = "";
-        public static int port = 1212;
-
-        static TimeSpan pingDelay = new TimeSpan(0, 0, 30);
-
-        public static IntPtr winPtr = IntPtr.Zero;
-        /// <summary>
-        /// The window message is raised as 0x0802 when the network key disconnects.
-        /// </summary>
-        public static int WM_ecHASP_disconnect = 0x0802; //2050
-
-        public static GetMagicNum MagicProc = null;
-
-        private static readonly object lockObject = new object();
-        private static readonly object lockObject2 = new object();
     }
 }

@@ -1,6 +1,4 @@
 using Npgsql;
-using ProtocolStep;
-using RealNetworks;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -111,6 +109,7 @@ namespace ARM
         public enum Operation
         {
             None,
+            NoOperation = None,
             Create,
             Update,
             Delete

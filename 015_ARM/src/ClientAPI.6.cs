@@ -5,28 +5,18 @@ using System.Windows.Forms;
 using System.ServiceProcess;
 using QualeTo;
 using Newtonsoft.Json;
-using P32Client;
-using r4_base;
 using System.Runtime.CompilerServices;
 using System.Data.Common;
 using Npgsql;
-using Oracle.DataAccess.Types;
 using Oracle.DataAccess.Client;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Linq.Expressions;
-using ScriptDotNet;
-using SourceGridView.Chart;
-using ScriptDotNet.Extended;
-using ScriptDotNet.Script;
 using System.Xml.Linq;
-using R4SmartClass;
-using GuardantDotNetApi;
 using System.Web.Script.Serialization;
 using JWT;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
-using static ARM.ClientGlobal;
 using System.Management;
 
 namespace ARM

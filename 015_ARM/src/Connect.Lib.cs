@@ -4,7 +4,6 @@ using System.Data;
 using System.IO.Ports;
 using System.Net.Sockets;
 using ARM.Properties;
-using ARM.ProtocolNetwork;
 
 namespace ARM
 {
@@ -174,11 +173,13 @@ namespace ARM
                     ALUnits.Add(new SerialPort2(myRead) { UseDump = Config.Instance.useDump_ });
                     ALUnits.Add(new DeviceModem2(myRead, this));
                     break;
+#if !NO_UDP_PORT
                 case ((int)PortType.NetWorkUdp):
                 case ((int)PortType.NetWorkUdpToComPort):
                     NetworkPortUdp netPortUdp = new NetworkPortUdp(myRead) { Active = (itype == (int)PortType.NetWorkUdp), HoldGprs = Config.Instance.HoldGprs, UseDump = Config.Instance.useDump_ };
                     ALUnits.Add(netPortUdp);
                     break;
+#endif
                 case ((int)PortType.FilePort):// Файл, в который пишем результаты запроса
                     ALUnits.Add(new FilePort(myRead) { UseDump = Config.Instance.useDump_ });
                     break;

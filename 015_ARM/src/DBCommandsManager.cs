@@ -13,10 +13,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
-using R4R;
 using System.Management;
 using System.ComponentModel;
-using EnergyServices;
 
 namespace ARM
 {
@@ -144,8 +142,8 @@ namespace ARM
                     while ((DateTime.Now - startTm).TotalSeconds < waitTmSec)  /// Команда выполняется асинхронно. Ждём её выполнения или ошибки по истечении некоторого таймаута
                     {
                         Thread.Sleep(1000);
-                        rdr = dm.Select(string.Format("select state,dtres,res from t_command where modref={0} and dt={1} and cmdId={2}",
-                                                        modId, MainVar.DateToDateTimeFormat(dt), (int)cmd));
+                        using (rdr = dm.Select(string.Format("select state,dtres,res from t_command where modref={0} and dt={1} and cmdId={2}",
+                                                        modId, MainVar.DateToDateTimeFormat(dt), (int)cmd)))
                         if (rdr.Read() && !(rdr[0] is System.DBNull))
                         {
                             if (Convert.ToInt32(rdr[0]) == 1) /// Команда выполнилась успешно

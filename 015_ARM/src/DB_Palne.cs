@@ -5,8 +5,6 @@ using System.Data;
 using System.IO;
 using System.Globalization;
 
-using ARM.ModemWorks;
-using ARM.FormSets;
 using System.Data.OleDb;
 
 namespace ARM

@@ -969,7 +969,7 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 				{
 					// Here the gateway echoes the meter's logical name byte-reversed, while the
 					// data-read loops compare HT[0] unreversed.
-					if (!((byte[])HT[0]).Reverse().ToArray().SequenceEqual(meter.LName))
+					if (!Enumerable.Reverse((byte[])HT[0]).ToArray().SequenceEqual(meter.LName))
 					{
 						WWErrors.ToConsole("Error: Get data from another meter: " + BitConverter.ToString((byte[])HT[0]).Replace("-", ""));
 						return false;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using System.Data;
-using QualeTo;
 using TelnoVik;
-using ARM.ModuleNet;
 using System.Windows.Forms;
 
 

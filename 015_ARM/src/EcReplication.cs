@@ -58,7 +58,9 @@ namespace ARM
       /// <summary>
       /// графики мощности нагрузки
       /// </summary>
-      Graphic2 = 0x0C
+      Graphic2 = 0x0C,
+      Profile = 0x0D,
+      ProfileV2 = 0x0E
     }   // enum RequestType
 
     public enum ResponseType
@@ -66,6 +68,7 @@ namespace ARM
       Normal = 0x00,
       WrongInterval = 0x01,
       FiderNotFound = 0x02,
+      InsufficientData = 0x03,
       Error = 0xFF
     }
 

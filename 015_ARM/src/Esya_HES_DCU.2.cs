@@ -8,7 +8,6 @@ using JWT.Algorithms;
 using JWT.Serializers;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using System.DirectoryServices;
 
 namespace ARM
 {

@@ -4,18 +4,9 @@ using System.Net.Sockets;
 
 using Npgsql;
 using NpgsqlTypes;
-using CoAP;
-using CoAP.Util;
-using CoAP.Channel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Gurux.DLMS;
-using Gurux.DLMS.ASN;
-using Gurux.DLMS.Ecdsa;
-using Gurux.DLMS.Enums;
-using Gurux.DLMS.Objects;
-using Gurux.DLMS.Objects.Enums;
 
 namespace ARM
 {

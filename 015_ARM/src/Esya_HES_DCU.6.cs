@@ -11,7 +11,10 @@ namespace ARM
             Cur = 1,
             Daily = 2,
             Hours = 3,
-            Events = 4
+            Events = 4,
+            Snap = 5,
+            jFull = 6,
+            jDate = 7
         }
     }
 }

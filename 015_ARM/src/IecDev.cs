@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Protocols2;
-using Logs = Protocols2.Logs;
 
 namespace ARM
 {

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO.Ports;
 using Npgsql;
-using CommonBase;
 
 namespace ARM {
     public class LZQM : MeterDevice {

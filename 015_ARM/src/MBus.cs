@@ -182,7 +182,7 @@ namespace ARM {
         /// <summary>
         /// True only for the single-byte 0xE5 acknowledge; a long-frame reply counts as failure.
         /// </summary>
-        public bool ReadOk(byte type, byte cmd, byte[] param, bool useFCBbit = false, int tryCnt = 1) {
+        public bool ReadOk(byte type, byte cmd, byte[] param = null, bool useFCBbit = false, int tryCnt = 1) {
             var rx = ReadData(type, cmd, param, useFCBbit, tryCnt);
             return rx != null && rx.Length == 1 && rx[0] == 0xE5;
         }

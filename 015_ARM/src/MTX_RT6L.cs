@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
-using WinFormsTest;
 
 namespace ARM
 {

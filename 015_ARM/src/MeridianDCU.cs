@@ -145,7 +145,7 @@ namespace ARM
                 if (this.comPort is NetworkPort || this.comPort is FilePort)
                 {
                     if (this.comPort is NetworkPort)
-                        ((comPort as NetworkPort).SetReopenCount(0));
+                        (comPort as NetworkPort).SetReopenCount(0);
                 }
 
                 string[] flags = myRead["ModemStr"].ToString().Split(" ".ToCharArray(),

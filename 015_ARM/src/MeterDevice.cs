@@ -101,6 +101,12 @@ namespace ARM
         }
 
         public int deviceType;
+
+        /// <summary>deviceType of the importers: the meters whose data they take.</summary>
+        public static class Role
+        {
+            public const int Consumer = 0;
+        }
         private readonly int idConnect;
         public int drMeter;
         protected DateTime setDate;
@@ -1187,10 +1193,20 @@ namespace ARM
         /// <summary>
         /// Î÷èñòêà âõîäíîãî áóôåðà
         /// </summary>
+        /// <summary>After a fault of the link (systemError) the input of any port is cleared.</summary>
+        protected void ClearInputDataExt(bool systemError, bool forcedReset, int reserved = 0)
+        {
+            ClearInputDataExt(systemError || forcedReset, systemError || forcedReset);
+        }
+
         protected void ClearInputDataExt(bool useSerial, bool useNetwork, uint timeOut)
         {
             if (!(useSerial && comPort is SerialPort2) &&
+#if !NO_UDP_PORT
                 !(useNetwork && (comPort is NetworkPort || comPort is NetworkPortUdp)))
+#else
+                !(useNetwork && comPort is NetworkPort))
+#endif
                 return;
 
             if (useDump)
@@ -1673,7 +1689,7 @@ namespace ARM
         /// If the profile table already holds a value at or after the stored last point, the start
         /// moves forward one interval so it is not read again.
         /// </summary>
-        public static DateTime GetLastPointProfilV2(int idMeter, int idPort)
+        public static DateTime GetLastPointProfilV2(int idMeter, int idPort = 0)
         {
             DateTime res = GetLastDate(20, idMeter, idPort);
 
@@ -1788,7 +1804,7 @@ namespace ARM
         /// If no autoread row exists for the last date at midnight, the previous day is returned so
         /// that day is read again.
         /// </summary>
-        public static System.DateTime GetLastDataBillingV2(int idMeter, int idPort)
+        public static System.DateTime GetLastDataBillingV2(int idMeter, int idPort = 0)
         {
             DateTime res = GetLastDate(26, idMeter, idPort);
 
@@ -1829,17 +1845,17 @@ namespace ARM
             return res;
         }
 
-        public static System.DateTime GetLastDataBilling(int idMeter, int idPort)
+        public static System.DateTime GetLastDataBilling(int idMeter, int idPort = 0)
         {
             return MeterDevice.GetLastDate(26, idMeter, idPort);
         }
 
-        public static System.DateTime GetLastDataJurnal(int idMeter, int idPort)
+        public static System.DateTime GetLastDataJurnal(int idMeter, int idPort = 0)
         {
             return MeterDevice.GetLastDate(49, idMeter, idPort);
         }
 
-        public static DateTime GetLastDataJurnalV2(int idMeter, int idPort)
+        public static DateTime GetLastDataJurnalV2(int idMeter, int idPort = 0)
         {
             DateTime res = GetLastDate(49, idMeter, idPort);
 
@@ -1869,7 +1885,7 @@ namespace ARM
             return MeterDevice.GetLastDate(59, idMeter, idPort);
         }
 
-        public static System.DateTime GetLastDataGrPokazV2(int idMeter, int idPort)
+        public static System.DateTime GetLastDataGrPokazV2(int idMeter, int idPort = 0)
         {
             var res = GetLastDate(59, idMeter, idPort);
 

@@ -119,10 +119,12 @@ namespace ARM
                 (comPort as NetworkPort).SetReopenCount(0);
             }
 
+#if !NO_UDP_PORT
             if (comPort is NetworkPortUdp)
             {
                 (comPort as NetworkPortUdp).UseOldUDP = true;
             }
+#endif
 
             OnlyCurrent = false;
 
@@ -658,7 +660,7 @@ namespace ARM
             try
             {
                 buffer = null;
-                buffer = comPort.Read(tim);
+                buffer = comPort.Read(tim, false);
                 ib = buffer == null ? 0 : buffer.Length;
                 if (ib < 15)
                 {

@@ -1,6 +1,6 @@
 namespace ARM {
     using ARM.Properties;
-    using RPoint;
+    using static RPoint;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -65,6 +65,13 @@ namespace ARM {
         public static void ExecNonQuery(string sql)
         {
             SQLQuery.ExecNonQuery(DBToolKit.sqlConn, new string[] { sql });
+        }
+
+        public static void ExecNonQuery(string sql, object arg0, params object[] args)
+        {
+            List<object> all = new List<object> { arg0 };
+            all.AddRange(args);
+            ExecNonQuery(string.Format(sql, all.ToArray()));
         }
 
         public static void ExecNonQuery(string sql, int timeout)

@@ -8,7 +8,7 @@ namespace ARM
     {
         None = 0,
         Success = 1,
-        Error = 2
+        Fail = 2
     }
 
     public enum eCmdModuleType

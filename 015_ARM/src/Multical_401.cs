@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using ARM.Properties;
-using WinFormsTest;
 
 namespace ARM
 {

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Data;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
-using CoAP;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace ARM

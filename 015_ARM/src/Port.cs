@@ -29,7 +29,7 @@ namespace ARM
 		public abstract string Read(bool useDump, uint timeOut, bool allChars, int charTimeOut, byte lastByte);
 		public abstract void Read(uint timeOut, byte[] buffer, byte firstByte, int count);
 		public abstract void Read(uint timeOut, byte[] buffer, byte firstByte, int count, bool useDump);
-		public abstract int ReadOffset(uint timeOut, byte[] buffer, int offset, int count);
+		public virtual int ReadOffset(uint timeOut, byte[] buffer, int offset, int count) { return 0; }
 		public bool UsePool
 		{
 			get

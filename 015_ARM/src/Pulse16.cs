@@ -1,5 +1,4 @@
 using ARM.Properties;
-using R4SmartClass;
 using System;
 using System.Collections.Generic;
 using System.Data;

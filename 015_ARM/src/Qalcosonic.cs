@@ -1375,12 +1375,12 @@ namespace ARM
 			HTCurent.Clear();
 			// The meter must acknowledge with the single byte 229 before the data request that
 			// follows.
-			byte[] array = mBus.ReadData(104, 115, new byte[1] { 80 }, isSetTime: false, 1);
+			byte[] array = mBus.ReadData(104, 115, new byte[1] { 80 }, useFCBbit: false, 1);
 			if (array == null || array[0] != 229)
 			{
 				throw new System.Exception("Помилка читання параметрів лічильника!");
 			}
-			array = mBus.ReadData(16, 123, null, isSetTime: false, 1);
+			array = mBus.ReadData(16, 123, null, useFCBbit: false, 1);
 			if (array == null)
 			{
 				throw new System.Exception("Помилка читання параметрів лічильника!");
@@ -1477,7 +1477,7 @@ namespace ARM
 			}
 			// A single 229 byte is the required acknowledgement. Any other first byte, or no
 			// response, counts as no answer.
-			byte[] array = mBus.ReadData(16, 64, null, isSetTime: false, 1);
+			byte[] array = mBus.ReadData(16, 64, null, useFCBbit: false, 1);
 			if (array == null || array[0] != 229)
 			{
 				WWErrors.ToConsole(ARM.Properties.CommonResource.logMeterNotAnswer, this);
@@ -1567,7 +1567,7 @@ namespace ARM
 				System.DateTime t2 = System.DateTime.MaxValue;
 				// Selects the hourly archive before reading starts; the acknowledgement byte must
 				// be 229.
-				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 96 }, isSetTime: false, 1);
+				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 96 }, useFCBbit: false, 1);
 				if (array == null || array[0] != 229)
 				{
 					throw new System.Exception("Помилка читання погодинного профіля!");
@@ -1583,7 +1583,7 @@ namespace ARM
 						System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
 						// The first read in each pair uses control 123 and the second uses 91.
 						// This alternation repeats on every pass of the outer loop.
-						array = ((i != 0) ? mBus.ReadData(16, 91, null, isSetTime: false, 1) : mBus.ReadData(16, 123, null, isSetTime: false, 1));
+						array = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
 						if (array == null)
 						{
 							throw new System.Exception("Помилка читання погодинного профіля!");
@@ -1735,7 +1735,7 @@ namespace ARM
 				System.DateTime t = System.DateTime.Now;
 				System.DateTime t2 = System.DateTime.Now;
 				// Selects the daily archive; the same walk as the hourly one follows.
-				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 48 }, isSetTime: false, 1);
+				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 48 }, useFCBbit: false, 1);
 				if (array == null || array[0] != 229)
 				{
 					throw new System.Exception("Помилка читання подобових даних!");
@@ -1746,7 +1746,7 @@ namespace ARM
 					for (int i = 0; i < 2; i++)
 					{
 						System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
-						array = ((i != 0) ? mBus.ReadData(16, 91, null, isSetTime: false, 1) : mBus.ReadData(16, 123, null, isSetTime: false, 1));
+						array = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
 						if (array == null)
 						{
 							throw new System.Exception("Помилка читання подобових даних!");

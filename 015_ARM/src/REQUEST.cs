@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using Common;
 using System.Globalization;
-using P30X;
 using ARM.Properties;
 using System.IO;
 using Protocols2.IEC10x;
@@ -1044,7 +1043,7 @@ namespace ARM
             ecErrors ret = iec.RunMaster(s, WWErrors.ToConsole, WWErrors.Logger, NextData);
             // Statistics are saved whether or not the session succeeded.
             SaveStat(iec.LastSessionDuration, iec.InTraffic, iec.OutTrafic, ModuleDB.GetPortName(idPort), ret, id_session, idPort);
-            if (ret == ecErrors.ecErrNone)
+            if (ret == ecErrors.NO_ERRORS)
             {
                 // Readings are recalculated and the platform time is updated only after an
                 // error-free session.

@@ -7,8 +7,8 @@ using System.Linq;
 using System.Media;
 using System.Text;
 using System.Threading;
-using ARM.Common;
 using ARM.Properties;
+using Common;
 
 namespace ARM
 {
@@ -745,7 +745,7 @@ namespace ARM
                             string msgText = Translit.ToTranslit(msg ?? pname);
                             WWErrors.ToConsole("[Events] SMS:" + msgText);
                             modemConnection = new ModemConnection(phone, port.Trim(), 9600, true) { ConnectTryMax = 0 };
-                            if (modemConnection.SendSms(msgText) != Result.Ok)
+                            if (modemConnection.SendSms(msgText) != ecErrors.NO_ERRORS)
                                 throw new Exception("Send error");
                             modemConnection.Close();
                             WWErrors.ToConsole("[Events] Send OK");

@@ -8,16 +8,13 @@ using Newtonsoft.Json.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using Npgsql;
 
-using MySqlConnector;
 
-using P32Client;
 
 using Protocols2;
 using Protocols2.IEC10x;
 using Protocols2.IEC10x.IEC101;
 using Protocols2.IEC10x.IEC104;
 
-using ProtoRetransmitter;
 
 using Common;
 
@@ -26,9 +23,7 @@ using RocketInit;
 
 using System.Collections.Concurrent;
 using System.Security.Policy;
-using Requester.Properties;
 
-using static Common.HelpFunction;
 
 namespace ARM
 {
@@ -227,6 +222,7 @@ namespace Protocols2.IEC10x
         C_CS_NA_1 = 103,
 
         C_AS_TB_1 = 160,
+        C_EV_NA_1 = 161,
 
         C_IC_NA_1 = 100,
 
@@ -321,12 +317,14 @@ namespace Protocols2.IEC10x
         acRetLoc = 12,
         acFile = 13,
         ecWrongAsdu = 14,
-        acReqResp = 20
+        acReqResp = 20,
+        Retern20 = 20
     }
 
     public enum UserClass : byte
     {
         None = 0,
+        UserClass0 = 0,
         UserClass1 = 1,
         UserClass2 = 2,
         UserClass3 = 3,
@@ -367,108 +365,6 @@ namespace Protocols2.IEC10x
         TestNetwork = 3
     }
 }
-
-namespace RocketInit
-{
-    public static class RocketVar
-    {
-        /// <summary>
-        /// All bits set marks that no user id has been written.
-        /// </summary>
-        public const uint emptyUser = 0xFFFFFFFF; // 32位
-        public const uint defaultUser = 0x12345678; // 32位，用户ID与此相同时，软件无密码复位
-        /// <summary>
-        /// The data area for the key starts at this offset.
-        /// </summary>
-        public const int reservStart = 820; // w, w/o id:   816;
-        public const int R4masterType = 0xB21D34;
-
-    }
-
-    /// <summary>
-    /// Command codes passed to the hardware key call; 18 to 28 and 31 to 40 are not defined.
-    /// </summary>
-    public static class RocketCommand
-    {
-        public const ushort RY_FIND = 1;
-        public const ushort RY_FIND_NEXT = 2;
-        public const ushort RY_OPEN = 3;
-        public const ushort RY_CLOSE = 4;
-        public const ushort RY_READ = 5;
-        public const ushort RY_WRITE = 6;
-        public const ushort RY_RANDOM = 7;
-        public const ushort RY_SEED = 8;
-        public const ushort RY_WRITE_USERID = 9;
-        public const ushort RY_READ_USERID = 10;
-        public const ushort RY_SET_MOUDLE = 11;
-        public const ushort RY_CHECK_MOUDLE = 12;
-        public const ushort RY_WRITE_ARITHMETIC = 13;
-        public const ushort RY_CALCULATE1 = 14;
-        public const ushort RY_CALCULATE2 = 15;
-        public const ushort RY_CALCULATE3 = 16;
-        public const ushort RY_DECREASE = 17;
-
-        public const ushort RY_SET_RSAKEY_N = 29;
-        public const ushort RY_SET_RSAKEY_D = 30;
-        public const ushort RY_SET_DES_KEY = 41;
-        public const ushort RY_DES_ENC = 42;
-        public const ushort RY_DES_DEC = 43;
-        public const ushort RY_RSA_ENC = 44;
-        public const ushort RY_RSA_DEC = 45;
-        public const ushort RY_READ_EX = 46;
-        public const ushort RY_WRITE_EX = 47;
-    }
-
-    /// <summary>
-    /// Error results from the key call. ERR_SUCCESS is 0, and the codes overlap the command
-    /// numbers, so a result must not be read as a command.
-    /// </summary>
-    public static class RocketError
-    {
-        public const ushort ERR_SUCCESS = 0;
-        public const ushort ERR_NO_ROCKEY = 3;
-        public const ushort ERR_INVALID_PASSWORD = 4;
-        public const ushort ERR_INVALID_PASSWORD_OR_ID = 5;
-        public const ushort ERR_SETID = 6;
-        public const ushort ERR_INVALID_ADDR_OR_SIZE = 7;
-        public const ushort ERR_UNKNOWN_COMMAND = 8;
-        public const ushort ERR_NOTBELEVEL3 = 9;
-        public const ushort ERR_READ = 10;
-        public const ushort ERR_WRITE = 11;
-        public const ushort ERR_RANDOM = 12;
-        public const ushort ERR_SEED = 13;
-        public const ushort ERR_CALCULATE = 14;
-        public const ushort ERR_NO_OPEN = 15;
-        public const ushort RR_OPEN_OVERFLOW = 16;
-        public const ushort ERR_NOMORE = 17;
-        public const ushort ERR_NEED_FIND = 18;
-        public const ushort ERR_DECREASE = 19;
-
-        public const ushort ERR_AR_BADCOMMAND = 20;
-        public const ushort ERR_AR_UNKNOWN_OPCODE = 21;
-        public const ushort ERR_AR_WRONGBEGIN = 22;
-        public const ushort ERR_AR_WRONG_END = 23;
-        public const ushort ERR_AR_VALUEOVERFLOW = 24;
-
-        public const ushort ERR_TOOMUCHTHREAD = 25;
-        /// <summary>
-        /// These two codes are above 0xFF, so they cannot fit in a single byte.
-        /// </summary>
-        public const ushort ERR_RECEIVE_NULL = 0x0100;
-        public const ushort ERR_UNKNOWN_SYSTEM = 0x0102;
-        public const ushort ERR_INVALID_RY4S = 30;
-        public const ushort ERR_SET_DES_KEY = 40;
-        public const ushort RR_DES_ENCRYPT = 41;
-        public const ushort ERR_DES_DECRYPT = 42;
-        public const ushort ERR_SET_RSAKEY_N = 43;
-        public const ushort RR_SET_RSAKEY_D = 44;
-        public const ushort ERR_RSA_ENCRYPT = 45;
-        public const ushort ERR_RSA_DECRYPT = 46;
-        public const ushort ERR_INAVLID_LENGTH = 47;
-        public const ushort ERR_UNKNOWN = 0xFFFF;
-    }
-}
-
 
 namespace Solar
 {

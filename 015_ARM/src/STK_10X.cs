@@ -994,6 +994,7 @@ namespace ARM
                 {
                     byte Type = 0;
                     ushort cntrTotl = 0;
+                    ushort newRecord = 0;
                     do
                     {
                         if (!SendMeterCommand(3, new byte[] { 0x1A, (byte)sob[k], (byte)(Type & 0xFF) }, out answer))
@@ -1011,7 +1012,7 @@ namespace ARM
                                 MeterErrorToLog(0x06);
                             break;
                         }
-                        ushort newRecord = BitConverter.ToUInt16(answer.pack, 8);
+                        newRecord = BitConverter.ToUInt16(answer.pack, 8);
                         int bufLen = answer.pack[4];
                         for (int j = 0; j < bufLen; j++)
                         {

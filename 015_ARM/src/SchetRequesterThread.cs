@@ -17,8 +17,7 @@ namespace ARM
     public class SchetRequesterThread
     {
         
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+        public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) { return ecLogger.SendMessage(hWnd, Msg, wParam, lParam); }
         public static int WM_METERS_DONE = 2003;
 
         private static string cSupplyMonitoring = "SupplyMonitoring";
@@ -476,20 +475,6 @@ namespace ARM
                     string TypeSchet = schetReader["NameTypeSchet"].ToString();
                     switch (TypeSchet)
                     {
-                        case "LZQJ":
-                        case "NXT4":
-                        case "ED2500":
-                        case "ITZ":
-                            list.Add(new LZQJ(schetReader, connect));
-                            break;
-                        case "Energomera":
-                        case "CE10x":
-                            list.Add(new Energomera(schetReader, connect));
-                            break;
-                        case "CE68xx":
-                        case "CE30x":
-                            list.Add(new CE30x(schetReader, connect));
-                            break;
                         case "TechInno":
                             list.Add(new TechInno(schetReader, connect));
                             break;
@@ -504,56 +489,14 @@ namespace ARM
                         case "ABBEAlpha1_1":
                             list.Add(new ABBEAlpha1_1(schetReader, connect));
                             break;
-                        case "SL7000": //СЛ7000
-                        case "EM600": //ЭМ600
-                            list.Add(new SL7000(schetReader, connect));
-                            break;
-                        case "Elvin":
-                            list.Add(new Elvin(schetReader, connect));
-                            break;
-                        case "ZMD":
-                        case "ZMY":
-                            list.Add(new ZMD(schetReader, connect));
-                            break;
-                        case ("ZMDIEC"):
-                            {
-                                // ZMDIEC meters switch to the ZMD (DLMS) driver only when USE_DLMS
-                                // is exactly "1". If the parameter is missing, ZMDIEC is used.
-                                var dlmsUse = ModuleDB.SelectScalar("select val from t_schetparam where idschet={0} and paramname='USE_DLMS'", 
-                                    schetReader["idDevice"]);
-                                if (dlmsUse != null && dlmsUse.ToString() == "1")
-                                {
-                                    list.Add(new ZMD(schetReader, connect));
-                                }
-                                else
-                                {
-                                    list.Add(new ZMDIEC(schetReader, connect));
-                                }
-                            }
-                            break;
                         case "EPQS":
                             list.Add(new EPQS(schetReader, connect));
-                            break;
-                        case "A1140":
-                            list.Add(new A1140(schetReader, connect));
-                            break;
-                        case "A1700":
-                            list.Add(new A1700(schetReader, connect));
-                            break;
-                        case ("KitSL1"):
-                            list.Add(new KitSL1(schetReader, connect));
-                            break;
-                        case "A1800":
-                            list.Add(new A1800(schetReader, connect));
                             break;
                         case "RMaus":
                             list.Add(new RMaus(schetReader, connect));
                             break;
                         case "ZB":
                             list.Add(new ZB(schetReader, connect));
-                            break;
-                        case "SINET":
-                            list.Add(new SINET(schetReader, connect));
                             break;
                         case "RNDC":
                             list.Add(new RNDC(schetReader, connect));
@@ -567,69 +510,8 @@ namespace ARM
                         case "LZQM":
                             list.Add(new LZQM(schetReader, connect));
                             break;
-                        case "NIK":
-                            list.Add(new NIK(schetReader, connect));
-                            break;
-                        case "NIK_PLC":
-                            list.Add(new NIK_PLC(schetReader, connect));
-                            break;
-                        case "NIK_ZigBee":
-                            list.Add(new NIK_ZigBee(schetReader, connect));
-                            break;
-                        case "Energo9":
-                            list.Add(new Energo9(schetReader, connect));
-                            break;
-                        case "Mercury":
-                            list.Add(new Mercury(schetReader, connect));
-                            break;
-                        case "KitSL16":
-                            list.Add(new KitSL16(schetReader, connect));
-                            break;
-                        case "Oblik":
-                        case "Oblik_I":
-                            list.Add(new Oblik(schetReader, connect));
-                            break;
-                        case "EMS":
-                            list.Add(new EMS(schetReader, connect));
-                            break;
-                        case "UMG96S":
-                            list.Add(new UMG96S(schetReader, connect));
-                            break;
                         case "DB_RalroLor":
                             list.Add(new DB_RalroLor(schetReader, connect));
-                            break;
-                        case "MT17x":
-                        case "ME172":
-                        case "MT37x":
-                        case "ME37x":
-                        case "MT83x":
-                        case "Iskrasi":
-                            list.Add(new Iskrasi(schetReader, connect));
-                            break;
-                        case "MT880":
-                        case "Iskrasi_DLMS":
-                        case "MT37xDLMS":
-                        case "MT38xDLMS":
-                            list.Add(new Iskrasi_DLMS(schetReader, connect));
-                            break;
-                        case "P2LPC":
-                            list.Add(new P2LPC(schetReader, connect));
-                            break;
-                        case "P2LPC-K587":
-                            list.Add(new P2LPC(schetReader, connect));
-                            break;
-                        case "Gas_OE22DM":
-                        case "Gas_Meter":
-                            list.Add(new GasMeter(schetReader, connect));
-                            break;
-                        case "Gas_OE22DM_New":
-                            list.Add(new IzodromOE(schetReader, connect));
-                            break;
-                        case "Heat_OE32LA":
-                            list.Add(new HeatMeter(schetReader, connect));
-                            break;
-                        case "Heat_OE32LA_New":
-                            list.Add(new IzodromOE(schetReader, connect));
                             break;
                         case "PROMETER":
                             list.Add(new ProMeter(schetReader, connect));
@@ -640,21 +522,6 @@ namespace ARM
                         case "Indigo":
                             list.Add(new Indigo(schetReader, connect));
                             break;
-                        case "ZB_Metcom":
-                            list.Add(new ZB_Metcom(schetReader, connect));
-                            break;
-                        case "HeatSvtu":
-                            list.Add(new Svtu10MMX(schetReader, connect));
-                            break;
-                        case "MTX3R":
-                            list.Add(new MTX(schetReader, connect));
-                            break;
-                        case "MTX1":
-                            list.Add(new MTX1(schetReader, connect));
-                            break;
-                        case "Mercury1F":
-                            list.Add(new Mercury1F(schetReader, connect));
-                            break;
                         case "DB_Intera":
                             list.Add(new DB_Intera(schetReader, connect));
                             break;
@@ -664,34 +531,14 @@ namespace ARM
                         case "IRKA_P":
                             list.Add(new Irka(schetReader, connect, MainVar.eTYPE.Pressure));
                             break;
-                        case "Universal2":
-                        case "Universal1":
-                            list.Add(new Universal2(schetReader, connect));
-                            break;
                         case "ADDAX":
                             list.Add(new ADDAX(schetReader, connect));
-                            break;
-                        case "Gama100":
-                        case "Gama300":
-                            list.Add(new Gama300(schetReader, connect));
                             break;
                         case "OE_VT":
                             list.Add(new OE_VT(schetReader, connect));
                             break;
-                        case "Svtu10M5MX":
-                            list.Add(new Svtu10M5MX(schetReader, connect));
-                            break;
-                        case "SKS3M":
-                            list.Add(new SKS3M(schetReader, connect));
-                            break;
-                        case "SpiraxSarcoTVA":
-                            list.Add(new SpiraxSarcoTVA(schetReader, connect));
-                            break;
                         case "DB_Altair":
                             list.Add(new DB_Altair(schetReader, connect));
-                            break;
-                        case "Multical":
-                            list.Add(new Multical(schetReader, connect));
                             break;
                         case "Multical_66":
                             list.Add(new Multical_66(schetReader, connect));
@@ -701,12 +548,6 @@ namespace ARM
                             break;
                         case "SA9x":
                             list.Add(new Sa9x(schetReader, connect));
-                            break;
-                        case "Conext":
-                            list.Add(new ConextCL(schetReader, connect));
-                            break;
-                        case "Svtu10M5MXRP":
-                            list.Add(new Svtu10M5MXRP(schetReader, connect));
                             break;
                         case "EmbeeUNIVERSAL":
                             list.Add(new EmbeeUniversal(schetReader, connect));
@@ -718,15 +559,6 @@ namespace ARM
                         case "EC_DC":
                             list.Add(new EC_DC(schetReader, connect));
                             break;
-                        case "Svtu11":
-                            list.Add(new Svtu11(schetReader, connect));
-                            break;
-                        case "DB_RealNet":
-                            list.Add(new DB_RealNet(schetReader, connect));
-                            break;
-                        case "Welbero_DCU":
-                            list.Add(new GamaDCU(schetReader, connect));
-                            break;
                         case "APATOR_CORAX1":
                         case "APATOR_CORAX3":
                             list.Add(new Apator(schetReader, connect));
@@ -737,47 +569,17 @@ namespace ARM
                         case "DB_RMDM":
                             list.Add(new DB_RMDM(schetReader, connect));
                             break;
-                        case "Vega":
-                            list.Add(new Vega(schetReader, connect));
-                            break;
                         case "Tandem":
                             list.Add(new Tandem(schetReader, connect));
-                            break;
-                        case "EnergomeraDC":
-                            list.Add(new EnergomeraDC(schetReader, connect));
                             break;
                         case "B25":
                             list.Add(new B25(schetReader, connect));
                             break;
-                        case "Svtu10MMXRP":
-                            list.Add(new Svtu10MMXRP(schetReader, connect));
-                            break;
-                        case "SEA_ASOE":
-                            list.Add(new Sea_Asoe(schetReader, connect));
-                            break;
                         case "MTX_RT6L":
                             list.Add(new MTX_RT6L(schetReader, connect));
                             break;
-                        case "UVR011":
-                            list.Add(new UVR011(schetReader, connect));
-                            break;
-                        case "KitGSM":
-                            list.Add(new KitGSM(schetReader, connect));
-                            break;
-                        case "RegMik":
-                            list.Add(new RegMik(schetReader, connect));
-                            break;
                         case "SPE542":
                             list.Add(new SPE542(schetReader, connect));
-                            break;
-                        case "DirisA40":
-                            list.Add(new DirisA40(schetReader, connect));
-                            break;
-                        case "M2M":
-                            list.Add(new ABB_M2M(schetReader, connect));
-                            break;
-                        case "Svtu11TRP":
-                            list.Add(new Svtu11TRP(schetReader, connect));
                             break;
                         case "QUALETO":
                             list.Add(new QUALETO(schetReader, connect));
@@ -785,46 +587,17 @@ namespace ARM
                         case "WELBERO_DC24":
                             list.Add(new WELBERO_DC24(schetReader, connect));
                             break;
-                        case "Schneider_iEM31xx":
-                        case "Schneider_PM2xxx":
-                            list.Add(new Schneider_iEM31xx(schetReader, connect));
-                            break;
                         case "MTX_RT2":
                             list.Add(new MTX_RT2(schetReader, connect));
                             break;
-                        case "ADDRTR":
-                            list.Add(new ADDAX_DCU(schetReader, connect));
-                            break;
                         case "DB_INTEP":
                             list.Add(new DB_Intep(schetReader, connect));
-                            break;
-                        case "Energomera_SMP":
-                            list.Add(new Energomera_SMP(schetReader, connect));
                             break;
                         case "Mercury_DCU":
                             list.Add(new Mercury_DCU(schetReader, connect));
                             break;
                         case "MERIDIAN_DC":
                             list.Add(new MeridianDCU(schetReader, connect));
-                            break;
-                        case "Meridian_LTE":
-                            list.Add(new Meridian_DLMS(schetReader, connect));
-                            break;
-                        case "LE03MQ":
-                            list.Add(new LE03MQ(schetReader, connect));
-                            break;
-                        case "KCM_DCU":
-                            list.Add(new KCM_DCU(schetReader, connect));
-                            break;
-                        case "KCM_DCU05":
-                            list.Add(new KCM_DCU_05(schetReader, connect));
-                            break;
-                        case "KCM_LET":
-                            list.Add(new KCM_LET(schetReader, connect));
-                            break;
-                        case "KCM_MIPA1":
-                        case "KCM_MIPA3":
-                            list.Add(new KCM_MIPA(schetReader, connect));
                             break;
                         case "DB_Palne":
                             list.Add(new DB_Palne(schetReader, connect));
@@ -834,9 +607,6 @@ namespace ARM
                             break;
                         case "QALCOSONIC":
                             list.Add(new Qalcosonic(schetReader, connect));
-                            break;
-                        case "SM_200":
-                            list.Add(new SM_200(schetReader, connect));
                             break;
                         case "GAMA_G1M":
                         case "GAMA_G3M":
@@ -851,130 +621,30 @@ namespace ARM
                         case "IoT_DCU":
                             list.Add(new IoT_DCU(schetReader, connect));
                             break;
-                        case "EnergomeraDC2":
-                            list.Add(new Energomera_JSON_DC(schetReader, connect));
-                            break;
                         case "MCL_5_10":
                             list.Add(new MCL_5_10(schetReader, connect));
                             break;
-                        case "Smartico_DCU":
-                            list.Add(new Smartico_DCU(schetReader, connect));
-                            break;
-                        case "Satec_PM_EM":
-                            list.Add(new Satec_PM_EM(schetReader, connect));
-                            break;
                         case "Pulse16":
                             list.Add(new Pulse16(schetReader, connect));
-                            break;
-                        case "MTX_RT1":
-                            list.Add(new MTX_RT1(schetReader, connect));
                             break;
                         case "T550":
                         case "UltraHeat_UH50":
                             list.Add(new UltraHeat_UH50(schetReader, connect));
                             break;
-                        case "Ergomera125V":
-                        case "Ergomera125":
-                            list.Add(new Ergomera125(schetReader, connect));
-                            break;
-                        case "Ergomera126G":
-                            list.Add(new Ergomera126G(schetReader, connect));
-                            break;
-                        case "Ergomera126_09":
-                            list.Add(new Ergomera126G(schetReader, connect));
-                            break;
-                        case "Ergomera126P":
-                            list.Add(new Ergomera126G(schetReader, connect));
-                            break;
-                        case "Ergomera126":
-                            list.Add(new Ergomera126(schetReader, connect));
-                            break;
-                        case "Ergomera126T":
-                            list.Add(new Ergomera126T(schetReader, connect));
-                            break;
-                        case "ATElectro_BM23":
-                            list.Add(new ATElectro_BM23(schetReader, connect));
-                            break;
-                        case "Koda_2":
-                            list.Add(new Koda_2(schetReader, connect));
-                            break;
-                        case "Nemo96HD":
-                            list.Add(new Nemo96HD(schetReader, connect));
-                            break;
-                        case "Floutek":
-                            list.Add(new Floutek(schetReader, connect));
-                            break;
-                        case "Svtu10":
-                            list.Add(new Svtu10(schetReader, connect));
-                            break;
-                        case "TB-07":
-                            list.Add(new TB_07(schetReader, connect));
-                            break;
-                        case "ModbusDev":
-                            list.Add(new ModbusDev(schetReader, connect));
-                            break;
                         case "BidDCU":
                             list.Add(new BID_DCU(schetReader, connect));
-                            break;
-                        case "SanPlatDCU":
-                            list.Add(new SanPlat_DCU(schetReader, connect));
-                            break;
-                        case "MCS301":
-                            // MCS301 is the reverse of ZMDIEC: the DLMS driver is the default, and
-                            // the plain MetCom driver is used only when METCOM_USE_DLMS is exactly
-                            // "0".
-                            var metkomDlmsUse = ModuleDB.SelectScalar("select val from t_schetparam where idschet={0} and paramname='METCOM_USE_DLMS'", 
-                                    schetReader["idDevice"]);
-                            if (metkomDlmsUse != null && metkomDlmsUse.ToString() == "0")
-                            {
-                                list.Add(new MetCom(schetReader, connect));
-                            }
-                            else
-                            {
-                                list.Add(new MetCom_DLMS(schetReader, connect));
-                            }
-                            break;
-                        case "Zlit_V":
-                            list.Add(new Zlit_V(schetReader, connect));
                             break;
                         case "X12_V":
                             list.Add(new X12_V(schetReader, connect));
                             break;
-                        case "MicontP":
-                            list.Add(new Micont(schetReader, connect));
-                            break;
                         case "Esya_HES_DCU":
                             list.Add(new Esya_HES_DCU(schetReader, connect));
-                            break;
-                        case "FRER_NANO5H":
-                            list.Add(new FRER_NANO5H(schetReader, connect));
-                            break;
-                        case "Eastron_SDM72DM":
-                            list.Add(new Eastron_SDM72DM(schetReader, connect));
-                            break;
-                        case "Eastron_SDM120":
-                            list.Add(new Eastron_SDM120(schetReader, connect));
-                            break;
-                        case "Tesmec_SMT":
-                            list.Add(new Tesmec_SMT(schetReader, connect));
                             break;
                         case "CHINT_CHS320":
                             list.Add(new Chint_CHS320(schetReader, connect));
                             break;
-                        case "E.NEXT":
-                            list.Add(new E_NEXT(schetReader, connect));
-                            break;
-                        case "Hiconics":
-                            list.Add(new Hiconics(schetReader, connect));
-                            break;
                         case "API_Lora_KTE":
                             list.Add(new API_Lora_KTE(schetReader, connect));
-                            break;
-                        case "IRKA_MB":
-                            list.Add(new Irka_MB(schetReader, connect));
-                            break;
-                        case "LE03M":
-                            list.Add(new LE03M(schetReader, connect));
                             break;
                         case "DB_NovaSysHeat":
                             list.Add(new DB_NovaSys_Heat(schetReader, connect));
@@ -982,48 +652,14 @@ namespace ARM
                         case "DB_NovaSys":
                             list.Add(new DB_NovaSys(schetReader, connect));
                             break;
-                        case "Tense_EM07":
-                            list.Add(new Tense_EM07(schetReader, connect));
-                            break;
                         case "We826T216":
                             list.Add(new We826T216(schetReader, connect));
-                            break;
-                        case "OMNIA1":
-                        case "OMNIA3":
-                            list.Add(new OMNIA_DLMS(schetReader, connect));
                             break;
                         case "IRKA_ASCII":
                             list.Add(new Irka_ASCII(schetReader, connect));
                             break;
-                        case "SempalS10F":
-                        case "SempalS10H":
-                            list.Add(new SempalS10F(schetReader, connect));
-                            break;
-                        case "Siemens_S7":
-                            list.Add(new Siemens_S7(schetReader, connect));
-                            break;
-                        case "Holley_DTSx54x":
-                        case "Holley_DDSY":
-                            list.Add(new Holley_Meters(schetReader, connect));
-                            break;
-                        case "Holley_DCU":
-                            list.Add(new Holley_DCU(schetReader, connect));
-                            break;
-                        case "HXF300":
-                        case "HXE110":
-                            list.Add(new Hexing_Meters(schetReader, connect));
-                            break;
-                        case "Acrel_ADL400":
-                            list.Add(new Acrel_ADL400(schetReader, connect));
-                            break;
                         case "Sharky":
                             list.Add(new Sharky(schetReader, connect));
-                            break;
-                        case "ModbusMeter":
-                            list.Add(new ModbusMeter(schetReader, connect));
-                            break;
-                        case "API_Smartlink":
-                            list.Add(new API_Smartlink(schetReader, connect));
                             break;
                         case "API_OREE":
                             list.Add(new API_OREE(schetReader, connect));
@@ -1335,6 +971,7 @@ namespace ARM
                 point.Connect = con;
             }
             else // если соединение уже есть - проверим, не поменялось ли в нем что-то важное
+#if !NO_UDP_PORT
                 if (point.Connect.ALUnits != null && point.Connect.ALUnits.Count == 1 &&
                     point.Connect.ALUnits[0] is NetworkPortUdp && ((NetworkPortUdp)point.Connect.ALUnits[0]).UdpModem != null)
                 {
@@ -1343,6 +980,7 @@ namespace ARM
                     ((MeterDevice)list[0]).comPort = (Port)point.Connect.ALUnits[0];
                 }
                 else
+#endif
                 {
                     point.Connect = con;
                 }
@@ -1523,7 +1161,7 @@ namespace ARM
                             {
                                 // A serial port that never opened points to missing local
                                 // hardware, so the dispatcher is not asked to retry soon.
-                                bool toDispatcher = !(Meter.comPort is SerialPort2) || (Meter.comPort is SerialPort2 && (Meter.comPort as SerialPort2).IsOpen());
+                                bool toDispatcher = !(Meter.comPort is SerialPort2) || (Meter.comPort is SerialPort2 && (Meter.comPort as SerialPort2).IsOpen);
                                 if (con != null) con.Close();
                                 errCode = ecErrors.CreateConnectionFail;
                                 // This null check sits after con.Close() above, so it only runs
@@ -1947,6 +1585,7 @@ namespace ARM
                 {
                     // A UDP modem session where exactly one meter succeeded is marked DataSuccess
                     // before closing.
+#if !NO_UDP_PORT
                     if (countAllOK == 1 && con.ALUnits != null && con.ALUnits.Count == 1 &&
                         con.ALUnits[0] is NetworkPortUdp)
                     {
@@ -1956,6 +1595,7 @@ namespace ARM
                             np.DataSuccess = true;
                         }
                     }
+#endif
                     con.Close();
                 }
 
@@ -2124,7 +1764,9 @@ namespace ARM
                                         break;
                                     }
                                     WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.CopyGrToGr30", meter.useDump);
+#if !NO_RECALC
                                     Recalc.CopyGrToGr30(false, MainVar.localDM, meter.IdFider, fDay, DateTime.MinValue);
+#endif
                                     WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.CopyGrToGr30 Done", meter.useDump);
                                 }
                                 if (runCalcAutoread && CanCalculate(meter.deviceType) && meter.readAu)
@@ -2136,7 +1778,11 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcArchiveData - 1", meter.useDump);
+#if !NO_RECALC
                                         Object omas = Recalc.RecalcArchiveData(MainVar.localDM, meter.IdDevice, meter.IdFider, 0, DateTime.MinValue, 109, 1);
+#else
+                                        Object omas = null;
+#endif
                                         if (omas is string)
                                         {
                                             WWErrors.ToConsole(omas.ToString());
@@ -2147,7 +1793,11 @@ namespace ARM
                                             meter.ExecSqls();
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcArchiveData - 2", meter.useDump);
+#if !NO_RECALC
                                         omas = Recalc.RecalcArchiveData(MainVar.localDM, meter.IdDevice, meter.IdFider, 0, DateTime.MinValue, 109, 2);
+#else
+                                        omas = null;
+#endif
                                         if (omas is string)
                                         {
                                             WWErrors.ToConsole(omas.ToString());
@@ -2168,7 +1818,11 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcPakazGr - 1", meter.useDump);
+#if !NO_RECALC
                                         string echo_str= Recalc.RecalcPakazGr(MainVar.localDM, meter.IdDevice, meter.IdFider, DateTime.MinValue, 1);
+#else
+                                        string echo_str = null;
+#endif
                                         if (!String.IsNullOrEmpty(echo_str))
                                         {
                                             if (meter.showSqls) WWErrors.ToConsole("SQL: {0}", echo_str);
@@ -2185,7 +1839,11 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcPakazGr - 2", meter.useDump);
+#if !NO_RECALC
                                         string echo_str= Recalc.RecalcPakazGr(MainVar.localDM, meter.IdDevice, meter.IdFider, DateTime.MinValue, 2);
+#else
+                                        string echo_str = null;
+#endif
                                         if (!String.IsNullOrEmpty(echo_str))
                                         {
                                             if (meter.showSqls) WWErrors.ToConsole("SQL: {0}", echo_str);
@@ -2202,7 +1860,9 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.Logger.ToLog(String.Format(Properties.CommonResource.cAnalysisСompensationMeterData,"", meter.nMeter), MsgType.MSG);
+#if !NO_RECALC
                                         Recalc.CompensationMeterData(MainVar.localDM, meter.IdFider, WWErrors.Logger, false);
+#endif
                                     }
                                     catch (Exception e)
                                     {
@@ -2217,7 +1877,9 @@ namespace ARM
                                     }
                                     if (errCode != ecErrors.CreateConnectionFail) //если ошибка создания соединения, скрипты работать не будут, при этом подавляются ошибки по сети
                                     {
+#if !NO_RECALC
                                         Recalc.ExecuteScripts(MainVar.localDM, WWErrors.Logger, meter.IdFider, Config.Instance.CalcScriptEnable);
+#endif
                                     }
                                 }
                                 catch (Exception e)
@@ -2478,7 +2140,11 @@ namespace ARM
             outResult = ecErrors.NO_ERRORS;
             try
             {
+#if !NO_RECALC
                 string cmd = ScriptFunc.ReplaceTags(point.RemoteTaskName, point.ScriptVals);
+#else
+                string cmd = point.RemoteTaskName;
+#endif
                 WWErrors.ToConsole("----------------------------------------------------------------------------------------------------");
                 WWErrors.ToConsole(MainVar.ToLang(Config.Instance.activeLanguage, "Відправка СМС '{0}'", "Send SMS '{0}'", "Отправка СМС '{0}'"), cmd);
                 con.SendSms(cmd);
@@ -2489,7 +2155,7 @@ namespace ARM
                 // As in MeterCycle, a serial port that never opened means local hardware is
                 // missing, so the fail time is MinValue rather than now.
                 SerialPort2 sp2 = con.ALUnits[0] as SerialPort2;
-                bool toDispatcher = sp2 == null || (sp2 != null && sp2.IsOpen());
+                bool toDispatcher = sp2 == null || (sp2 != null && sp2.IsOpen);
                 outResult = ecErrors.CreateConnectionFail;
                 if (con.IsBusy)
                     outResult = ecErrors.CreateConnectionFail_Busy;
@@ -4084,7 +3750,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                 // Only channels 1 to 4 are filled.
                 if (chn.dr >= 1 && chn.dr <= 4)
                 {
+#if !NO_RECALC
                     object owr = Recalc.FillMeterData(MainVar.localDM, idFider, idMeter, chn.dr, null, null, true, 0);
+#else
+                    object owr = null;
+#endif
                     if (owr is string)
                     {
                         WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterData, serial, chn.dr));
@@ -4127,7 +3797,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                     int idSchetSlave = int.Parse(drLink["idSchet"].ToString());
                     for (int m = 1; m < 5; m++)
                     {
+#if !NO_RECALC
                         object owr = Recalc.FillMeterTechPrognosis(dm, idFiderSlave, idSchetSlave, m, false);
+#else
+                        object owr = null;
+#endif
                         if (owr is string)
                         {
                             WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterTechPrognosis, drLink["serial"], m));
@@ -4154,7 +3828,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                 for (int m = 1; m < 5; m++)
                 {
                     ArrayList list1 = null;
+#if !NO_RECALC
                     object owr = Recalc.FillMeterTechPrognosis(dm, Meter.IdFider, Meter.IdDevice, m, false);
+#else
+                    object owr = null;
+#endif
                     if (owr is string)
                     {
                         WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterTechPrognosis, Meter.nMeter, m), true);
@@ -4191,7 +3869,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                     int idFiderSlave = int.Parse(drLink["idSlave"].ToString());
                     int idSchetSlave = int.Parse(drLink["idSchet"].ToString());
                     {
+#if !NO_RECALC
                         object owr = Recalc.FillMeterCommPrognosis(dm, idFiderSlave, idSchetSlave, false, false, 0, default(DateTime));
+#else
+                        object owr = null;
+#endif
                         if (owr is string)
                         {
                             WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterCommPrognosis, drLink["serial"]));
@@ -4216,7 +3898,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
             {
                 // для счетчиков прогнозы считаем всегда
                 {
+#if !NO_RECALC
                     object owr = Recalc.FillMeterCommPrognosis(dm, Meter.IdFider, Meter.IdDevice, false, false, 0, default(DateTime));
+#else
+                    object owr = null;
+#endif
                         
                     if (owr is string)
                     {
@@ -4247,7 +3933,11 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
             try
             {
                 DateTime startCalcDt = DateTime.MaxValue;
+#if !NO_RECALC
                 object owr = Recalc.CalcSaldo(MainVar.localDM, Meter.IdFider, calcSource, 0, DateTime.MinValue, DateTime.MinValue, ref startCalcDt, 1);
+#else
+                object owr = null;
+#endif
                 
                 if (owr is string)
                 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Data;
 using System.Globalization;
-using MainLib;
 
 namespace ARM
 {

@@ -1,7 +1,7 @@
 namespace ARM
 {
     using ARM.Properties;
-    using MainVar;
+    using static MainVar;
     using System;
     using System.Collections;
     using System.Collections.Generic;

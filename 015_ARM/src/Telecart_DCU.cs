@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Linq;
-using ARM.Meters;
 
 namespace ARM
 {

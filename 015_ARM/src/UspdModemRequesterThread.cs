@@ -23,8 +23,7 @@ namespace ARM
         public readonly static uint WM_USPD_MODEM_DONE = 0x7D1;
         public              Thread thread;
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+        public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) { return ecLogger.SendMessage(hWnd, Msg, wParam, lParam); }
 
 
         public UspdModemRequesterThread(Object param)

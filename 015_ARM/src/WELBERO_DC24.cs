@@ -1,6 +1,5 @@
 namespace ARM
 {
-	using R4SmartClass;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
-using static ARM.GlobalVars;
 using System.IO.Ports;
 using System.Threading;
 

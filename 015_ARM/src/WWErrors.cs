@@ -11,9 +11,7 @@ namespace ARM
 {
 	public sealed class WWErrors
 	{
-		[System.Runtime.InteropServices.DllImport("user32.dll")]
-		public static extern IntPtr SendMessage(IntPtr hWnd, int Msg,
-					IntPtr wParam, IntPtr lParam);
+		public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) { return ecLogger.SendMessage(hWnd, Msg, wParam, lParam); }
 
 		public static int WM_USER = 2000;
 		/// <summary>
@@ -55,13 +53,19 @@ namespace ARM
 			return exObj;
 		}
 
-		public static Exception CatchException(Exception exObj, bool a, bool b, string errorMessage)
+		public static Exception CatchException(Exception exObj, bool isWrire, bool isForm, string logMsg)
 		{
-			if (errorMessage != "")
+			if (logMsg != "")
 			{
-				ToConsole(errorMessage);
+				ToConsole(logMsg);
 			}
 			return exObj;
+		}
+
+		/// <summary>The same, named by the callers that throw or clear the input after it.</summary>
+		public static Exception CatchException(Exception exObj, bool? throwEx, bool cleanInput, string errorMessage)
+		{
+			return CatchException(exObj, throwEx ?? false, cleanInput, errorMessage);
 		}
 
 		public static void SendState(int state, int port, int error)

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
-using static ARM.GlobalVars;
 using System.Management;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -28,6 +28,15 @@ namespace ARM
         private static bool StartService()
         {
             ecServiceInspector ecService = new ecServiceInspector();
+            // Mono has no service control dispatcher: there mono-service runs the service through
+            // ServiceBase.Run, and any other start is the desktop one.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                bool underMonoService = Environment.GetCommandLineArgs()[0].EndsWith("mono-service.exe");
+                if (underMonoService)
+                    ServiceBase.Run(ecService);
+                return underMonoService;
+            }
             // Calls ServiceBase's non-public Initialize through reflection so the instance can be
             // handed to the dispatcher without ServiceBase.Run, letting the caller fall back to
             // the desktop UI on failure.

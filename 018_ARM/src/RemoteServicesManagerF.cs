@@ -48,7 +48,7 @@ namespace ARM
             string FullFileNameSchema = SchemaPath + Path.DirectorySeparatorChar + cSchemas + "_.xml";
 
             // If either the schema file or the data file is missing, both are rewritten from the
-            // built-in column list. This overwrites an existing file that lost its partner.
+            // built-in column list, keeping the rows of an existing data file.
             if (!File.Exists(FullFileNameSchema) || !File.Exists(FullFileName))
             {
                 dsSchemas.Tables.Add(cSchemas);
@@ -59,6 +59,8 @@ namespace ARM
                 dsSchemas.Tables[cSchemas].Columns.Add("UserName", Type.GetType("System.String"));
                 dsSchemas.Tables[cSchemas].Columns.Add("Passw", Type.GetType("System.String"));
                 dsSchemas.Tables[cSchemas].Columns.Add("StorePassw", Type.GetType("System.String"));
+                if (File.Exists(FullFileName))
+                    dsSchemas.ReadXml(FullFileName);
                 dsSchemas.Tables[cSchemas].WriteXmlSchema(FullFileNameSchema);
                 dsSchemas.Tables[cSchemas].WriteXml(FullFileName);
             }
@@ -404,7 +406,7 @@ namespace ARM
                 string serr;
                 // The same button removes an installed service and creates one that is not
                 // installed. The whole descriptor is sent in both cases.
-                var reply = await DBCommandManager.ExecuteCommand(localDM, managID, currentServ.Installed ? eCmdManager.RemoveServiceInfo : eCmdManager.CreateServiceInfo, currentServ, out serr);
+                var reply = await DBCommandManager.ExecuteCommand(localDM, managID, currentServ.Installed ? eCmdManager.UninstallService : eCmdManager.InstallService, currentServ, out serr);
                 if (reply is ecServiceDescr)
                 {
                     ecServiceDescr sq = reply as ecServiceDescr;
@@ -438,7 +440,7 @@ namespace ARM
             {
                 string serr;
                 var reply = await DBCommandManager.ExecuteCommand(localDM, managID,
-                    (currentServ.Status == ServiceControllerStatus.Stopped) ? eCmdManager.StartServiceCommand : eCmdManager.StopServiceCommand,
+                    (currentServ.Status == ServiceControllerStatus.Stopped) ? eCmdManager.StartService : eCmdManager.StopService,
                         currentServ, out serr);
                 if (reply is ecServiceDescr)
                 {
@@ -498,7 +500,7 @@ namespace ARM
                         string serr;
                         // The argument is the service name, a semicolon and the numeric value of
                         // the start type.
-                        var reply = await DBCommandManager.ExecuteCommand(localDM, managID, eCmdManager.SetStartTypeInfo, currentServ.ServiceName + ";" + ((int)sType).ToString(), out serr);
+                        var reply = await DBCommandManager.ExecuteCommand(localDM, managID, eCmdManager.SetServiceStartType, currentServ.ServiceName + ";" + ((int)sType).ToString(), out serr);
                         if (reply is ecServiceDescr)
                         {
                             ecServiceDescr sq = reply as ecServicesManager.ecServiceDescr;

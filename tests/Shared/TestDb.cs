@@ -48,8 +48,10 @@ namespace Tests.Shared
         /// <summary>Creates the database anew from the install scripts and connects MainVar to it.</summary>
         public static DM Create(string name)
         {
-            Execute("postgres", "drop database if exists " + name);
+            Execute("postgres", "drop database if exists " + name + " with (force)");
             Execute("postgres", "create database " + name);
+            // What BaseUpdate adds to a new database before the scripts.
+            Execute(name, "create cast (varchar as integer) with inout as implicit");
             for (int n = 2; n <= 5; n++)
             {
                 string script = Path.Combine(OutDir, "DataBase", "PostgreSQL", "Install_Base_" + n + ".sql");

@@ -1,7 +1,3 @@
-using FastColoredTextBoxNS;
-using System.CodeDom.Compiler;
-using System.CodeDom;
-using Microsoft.CSharp;
 
 namespace ARM
 {

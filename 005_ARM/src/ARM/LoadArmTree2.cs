@@ -298,7 +298,7 @@ namespace ARM
             string order = string.Empty;
             switch (param.sort)
             {
-                case (TreeSortOrder.SortNum):
+                case (TreeSortOrder.Number):
                     order = "sortnum, objref, nodename";
                     break;
                 case (TreeSortOrder.Alphabet):

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using M=ARM.MainVar;
-using U=ARM.MainUnit;
-using A=ARM.Actions;
 using _=ARM.Properties.CommonResource;
 
 namespace ARM

@@ -149,7 +149,7 @@ namespace ARM
         /// <param name="tbl">Таблица</param>
         /// <param name="row">Строка записи</param>
         /// <param name="tblName">Имя таблицы для вставки</param>
-        private String MakeInsertSQL(DataTable tbl, DataRow row, string tblName)
+        internal static String MakeInsertSQL(DataTable tbl, DataRow row, string tblName)
         {
             string str = string.Empty;
             StringBuilder sb = new StringBuilder("INSERT INTO ");
@@ -244,7 +244,7 @@ namespace ARM
         /// Создание zip архива копии базы данных
         /// </summary>
         /// <param name="srcFile">Имя создаваемого файла</param>
-        private void Zip(string srcFile)
+        internal static void Zip(string srcFile)
         {
             try
             {
@@ -693,7 +693,14 @@ namespace ARM
                 return;
 
             fileName = sfd.FileName;
+            Recover();
+        }
 
+        /// <summary>
+        /// Восстановление из архива fileName после проверки версии БД
+        /// </summary>
+        internal void Recover()
+        {
             // The archive is unpacked next to itself. The script and "_dt" are then read from that
             // folder by name.
             MainForm.UnzipArchive(fileName, string.Empty);

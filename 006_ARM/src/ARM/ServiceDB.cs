@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using System.Globalization;
-using ARM.ManagerBackup;
 using System.Text;
 using calriVex;
 
@@ -92,7 +91,7 @@ namespace ARM
             }
 
             gbPartition.Visible = false;
-            bool b = dm.IsTableExists("d_gr_future", "public");
+            bool b = MainVar.ExistsMonthPartition = dm.IsTableExists("d_gr_future", "public");
             btCreatePartition.Text = (!b ? MainVar.ToLang(Config.Instance.activeLanguage, "Створити партиції в БД", "Create partitions in DB", "Создать партиции в БД") :
                 MainVar.ToLang(Config.Instance.activeLanguage, "Оновити партиції в БД", "Update partitions in DB", "Обновить партиции в БД"));
 
@@ -151,7 +150,7 @@ namespace ARM
             logger.ToLog(str);
         }
 
-        private void btnExec_Click(object sender, EventArgs e)
+        internal void btnExec_Click(object sender, EventArgs e)
         {
             // Guards against a second click while a run is still in progress; the flag is cleared
             // in the finally block even if the run throws.
@@ -459,6 +458,9 @@ namespace ARM
         {
             try
             {
+                using (MakePartitionF partForm = new MakePartitionF())
+                    partForm.ShowDialog();
+
                 this.Close();
             }
             catch (Exception exp) { Program.Logger.ToLog("Create/update partition in DB exception: " + exp.Message); }

@@ -33,6 +33,16 @@ namespace calriVex
         {
             var service = new calriVexService();
 
+            // Mono has neither the service manager nor these members: mono-service sets
+            // ServiceBase.RunService before it runs Main, and ServiceBase.Run hands the service to it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
+            {
+                if (typeof(ServiceBase).GetField("RunService", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) == null)
+                    return false;
+                ServiceBase.Run(service);
+                return true;
+            }
+
             // ServiceBase builds its dispatcher table entry only through these non-public members,
             // so they are reached by reflection.
             typeof(ServiceBase).InvokeMember("Initialize", BindingFlags.NonPublic | BindingFlags.Instance |

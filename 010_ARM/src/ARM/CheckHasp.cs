@@ -13,7 +13,7 @@ namespace ARM
     /// Static licence state for the whole process. The source is picked in order: a licence file
     /// beside the executable, then the network key server, then the local key.
     /// </summary>
-    public static class CheckHasp
+    public static partial class CheckHasp
     {
         public static bool useGuard = true;
         public static bool useFileLic = false;
@@ -146,8 +146,7 @@ namespace ARM
         private static TimeSpan pingDelay = new TimeSpan(0, 0, 30);
         public static IntPtr winPtr = IntPtr.Zero;
         public static int WM_ecHASP_disconnect = 2050;
-        [DllImport("user32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+        private static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) { return ecLogger.SendMessage(hWnd, Msg, wParam, lParam); }
 
         public delegate string GetMagicNum();
         public static GetMagicNum MagicProc = null;
@@ -970,7 +969,9 @@ namespace ARM
 
                 // The name is prefixed by a one-byte length, so it is at most 255 bytes.
                 data = new byte[client.GetStream().ReadByte()];
-                client.GetStream().Read(data, 0, data.Length);
+                // An empty name is not read: under Mono a read of no bytes waits for the timeout.
+                if (data.Length > 0)
+                    client.GetStream().Read(data, 0, data.Length);
                 
                 return Encoding.ASCII.GetString(data);
             }

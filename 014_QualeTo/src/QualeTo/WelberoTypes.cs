@@ -78,6 +78,10 @@ namespace QualeTo
         WriteXMLTemplate = 58,
         GetFileFromDCU = 59,
         SetDCImage2 = 60,
+        UpgradeArchive = SetDCImage,
+        UpgradeProject = SetDCImage2,
+        C_ExecImgDC_36 = SetDCImage,
+        C_UploadNoHeadDC = SetDCImage2,
         AllMetersAutoread = 61,
         Meters2 = 62,
         AllMetersProfiles = 63,
@@ -107,6 +111,9 @@ namespace QualeTo
         Events = 5,
         /// <summary>ExecCommand</summary>
         Normal = 6,
+        Success = Normal,
+        ack_ok = Normal,
+        RequestCompletedSuccessfully = Normal,
         /// <summary>ExecCommand</summary>
         MeterTime = 7,
         /// <summary>ExecCommand</summary>
@@ -239,6 +246,8 @@ namespace QualeTo
         Create = 1,
         Update = 2,
         Delete = 3,
+        NoLoad = None,
+        OverwriteAll = 4,
     }
 
     /// <summary>
@@ -248,6 +257,8 @@ namespace QualeTo
     public enum eMeterType : int
     {
         UNKNOWN = 0,
+        StrUnknown = UNKNOWN,
+        StrR4TM3_jp = 'R',
         GAMA100 = '9',
         GAMA300 = '7'
     }

@@ -4,8 +4,6 @@ using Newtonsoft.Json.Linq;
 using Common;
 using Protocols2.IEC10x;
 
-using static Common.HelpFunction;
-using static PostgreSQL.DB_Tables;
 
 namespace Common
 {

@@ -27,6 +27,15 @@ namespace ARM
         private static bool StartService()
         {
             ServiceBase service = new ecHaspManagerService();
+            // Under Mono the service host is mono-service: it calls Main after taking over
+            // ServiceBase.Run (its RunService hook).
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                if (typeof(ServiceBase).GetField("RunService", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) == null)
+                    return false;
+                ServiceBase.Run(service);
+                return true;
+            }
             // Calls ServiceBase's non-public Initialize and GetEntry by reflection to build the
             // native table entry that ServiceBase.Run would otherwise build; both depend on
             // internal member names of the framework.
@@ -116,7 +125,7 @@ namespace ARM
         /// Each failed check shows a message box on the desktop or writes an error log entry when
         /// running as a service, then returns false.
         /// </summary>
-        private static bool HaspPresent()
+        internal static bool HaspPresent()
         {
             MainForm.logger.ToLog(CommonResource.cHaspVerif);
             // Key.All also selects the Guardant path.

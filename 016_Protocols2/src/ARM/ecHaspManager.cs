@@ -411,7 +411,7 @@ namespace ARM
 				DataBaseConnection.ExecNonQuery("insert into t_SysParam (idParam, ParamType, ParamName, Val, ParamDescr) values (2002, 0, 'HASPMAN_MAGIC', '" + (encStr ?? "").Replace("'", "''") + "', '')");
 
 				// получаем ответ
-				connect.Write(new[] { (byte)CheckHasp.HaspManCmds.cmdOK }, 0, 1);
+				connect.Write(new[] { (byte)CheckHasp.HaspManCmds.cmdMagicNum }, 0, 1);
 				connect.Read(data, 0, 1);
 
 				bool result = data[0] == 0;

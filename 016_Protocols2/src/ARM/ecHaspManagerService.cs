@@ -50,7 +50,7 @@ namespace ARM
             mythread.Start();
         }
 
-        private static void ExecHaspManager()
+        private void ExecHaspManager()
         {
             try
             {
@@ -58,7 +58,9 @@ namespace ARM
                 Config.Reload();
                 //и включить автологин
                 Config.Instance.AutoLogin = true;
-                var f = new MainForm();
+                if (!Program.HaspPresent())
+                    return;
+                var f = frm = new MainForm();
                 // Reading Handle creates the window on this thread before the loop starts, so
                 // CheckHasp gets a valid handle.
                 CheckHasp.winPtr = f.Handle;

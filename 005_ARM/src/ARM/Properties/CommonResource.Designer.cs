@@ -11678,5 +11678,17 @@ namespace ARM.Properties {
                 return ResourceManager.GetString("ZoneCheck", resourceCulture);
             }
         }
+        
+        public static string cHaspIgnoreLocal {
+            get {
+                return ResourceManager.GetString("cHaspIgnoreLocal", resourceCulture);
+            }
+        }
+        
+        public static string cToTray {
+            get {
+                return ResourceManager.GetString("cToTray", resourceCulture);
+            }
+        }
     }
 }

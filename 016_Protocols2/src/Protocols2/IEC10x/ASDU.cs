@@ -7,10 +7,7 @@ using System.Data;
 using System.Xml.Serialization;
 using Common;
 using System.Threading;
-using Protocols2.IEC10x.Response;
-using Protocols2.IEC10x.Request;
 using ARM;
-using Protocols2.IEC10x.Common;
 
 namespace Protocols2.IEC10x
 {

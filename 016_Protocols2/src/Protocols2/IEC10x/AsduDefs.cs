@@ -28,6 +28,7 @@ namespace Protocols2.IEC10x
         /// <summary>
         /// C_AS_TB_1 = 160
         /// </summary>
+        C_EV_NA_1 = 161,
         C_AS_TB_1 = 160,        // по запросу архив
 
         /// <summary>
@@ -151,6 +152,7 @@ namespace Protocols2.IEC10x
         /// This is set explicitly at 20, so the causes from 15 to 19 have no member.
         /// </summary>
         acReqResp = 20,
+        Retern20 = 20,
 
         /*
          * 
@@ -198,6 +200,7 @@ namespace Protocols2.IEC10x
     {
         None = 0x00,
 
+        UserClass0 = 0,
         UserClass1 = 1,
         UserClass2 = 2,
         UserClass3 = 3,

@@ -660,8 +660,9 @@ namespace Protocols2.IEC10x.IEC104
             FrameType104 ftConfirm = FrameType104.ft104ASDU;
             DateTime[] array = new DateTime[1];
             UserClass idType = GetUserClass(_asduType, null);
-            foreach (GetIoaListMethodObject getIoaListMethodObject in IoaListForResponse(idType))
+            foreach (GetIoaListMethodObject ioaObject in IoaListForResponse(idType))
             {
+                GetIoaListMethodObject getIoaListMethodObject = ioaObject;
                 object[][] array2 = null;
                 try
                 {
