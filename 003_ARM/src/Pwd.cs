@@ -57,7 +57,7 @@ namespace ARM
                 // GetFullPath.
                 if (SchemaPath.StartsWith("."))
                 {
-                    SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + SchemaPath);
+                    SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + SchemaPath);
                 }
             }
             else
@@ -67,7 +67,7 @@ namespace ARM
                 if (GlobalConfig.Instance.MultiUser)
                     SchemaPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + System.IO.Path.DirectorySeparatorChar;
                 else
-                    SchemaPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath) + System.IO.Path.DirectorySeparatorChar;
+                    SchemaPath = System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + System.IO.Path.DirectorySeparatorChar;
             }
             PasswF pForm = new PasswF(title, Un, useUn, isDB, SchemaPath, needAutoConnect, ecLog) { ShowInTaskbar = showInTaskBar };
             // Preselecting the schema is best effort. Any failure leaves the form's own choice.

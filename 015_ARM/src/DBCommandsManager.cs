@@ -549,7 +549,7 @@ namespace ARM
         {
             if (string.IsNullOrEmpty(dbStr))
                 return null;
-            else if (dbStr.StartsWith("ERROR:"))
+            else if (dbStr.StartsWith("ERROR:") || dbStr == "OK") // a command done with no answer (DoCommand)
             {
                 return dbStr;
             }
