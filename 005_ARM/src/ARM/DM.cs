@@ -176,9 +176,6 @@ namespace ARM
 
         public void StartTransaction()
         {
-            if (MainVar.cDB_TYPE == "PG")
-                ExecCommand("BEGIN;");
-
             Tran = DBCon.BeginTransaction();
             DBAdap.SelectCommand.Transaction = Tran;
             NonQryComm.Transaction = Tran;
@@ -202,6 +199,8 @@ namespace ARM
         {
             if (MainVar.cDB_TYPE == "PG")
                 ExecCommand("ROLLBACK;");
+            if (Tran == null)
+                return;
             try
             {
                 Tran.Rollback();

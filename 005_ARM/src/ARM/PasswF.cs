@@ -58,13 +58,15 @@ namespace ARM
             DataRow[] last = schemas.Select("Server='" + server.Replace("'", "''") + "' and BaseName='" + dataBase.Replace("'", "''") + "'");
             if (last.Length > 0)
                 cbSchema.Text = last[0]["BS"].ToString();
-            else if (cbSchema.Items.Count > 0)
+            else if (cbSchema.Items.Count > 0 && server == "")
                 cbSchema.SelectedIndex = 0;
 
             edUser.Text = useUn && !string.IsNullOrEmpty(un) ? un : (string)MainVar.GetConfigValue("UserName", "");
             if ((bool)MainVar.GetConfigValue("isStorePwd", false) || needAutoConnect)
                 edPassword.Text = (string)MainVar.GetConfigValue("Password", "");
-            cbUseLDAP.Checked = useLDAP = !(bool)MainVar.GetConfigValue("dntUseLDAP", true);
+            // A domain to ask (LDAP) exists only on Windows.
+            cbUseLDAP.Enabled = Environment.OSVersion.Platform == PlatformID.Win32NT;
+            cbUseLDAP.Checked = useLDAP = cbUseLDAP.Enabled && !(bool)MainVar.GetConfigValue("dntUseLDAP", true);
         }
 
         void InitializeComponent()
