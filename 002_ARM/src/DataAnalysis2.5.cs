@@ -359,7 +359,7 @@ namespace ARM
             cbScript.CheckedChanged -= cbScript_CheckedChanged;
             needFilterRefresh = false;
 
-            Office2.ATableDocument document = Office2.ATableDocument.GetInstance();
+            Office.ATableDocument document = Office.ATableDocument.GetInstance();
             try
             {
                 if (document == null)
@@ -432,7 +432,7 @@ namespace ARM
         {
             if (grd.Columns.Count == 0)
                 return;
-            Office2.ATableDocument document = Office2.ATableDocument.GetInstance();
+            Office.ATableDocument document = Office.ATableDocument.GetInstance();
             try
             {
                 if (document == null)

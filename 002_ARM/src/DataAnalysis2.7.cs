@@ -223,14 +223,14 @@ namespace ARM
             grd.Rows[_row].Cells[1].Style.BackColor = Color.Violet;
             _row = grd.Rows.Add(false, CommonResource.lbCalcD);
             // The checkbox cell is swapped for an empty text cell, so the informational rows show
-            // no checkbox.
-            grd.Rows[_row].Cells[0] = new DataGridViewTextBoxCell { Value = "" };
+            // no checkbox. It is removed and inserted (Mono's cell indexer inserts without removing).
+            grd.Rows[_row].Cells.RemoveAt(0); grd.Rows[_row].Cells.Insert(0, new DataGridViewTextBoxCell { Value = "" });
             _row = grd.Rows.Add(false, CommonResource.lbCalcC);
-            grd.Rows[_row].Cells[0] = new DataGridViewTextBoxCell { Value = "" };
+            grd.Rows[_row].Cells.RemoveAt(0); grd.Rows[_row].Cells.Insert(0, new DataGridViewTextBoxCell { Value = "" });
             _row = grd.Rows.Add(false, CommonResource.lbDifferent);
-            grd.Rows[_row].Cells[0] = new DataGridViewTextBoxCell { Value = "" };
+            grd.Rows[_row].Cells.RemoveAt(0); grd.Rows[_row].Cells.Insert(0, new DataGridViewTextBoxCell { Value = "" });
             _row = grd.Rows.Add(false, CommonResource.lbAnalysisRcodesAttention + @" ");
-            grd.Rows[_row].Cells[0] = new DataGridViewTextBoxCell { Value = "" };
+            grd.Rows[_row].Cells.RemoveAt(0); grd.Rows[_row].Cells.Insert(0, new DataGridViewTextBoxCell { Value = "" });
             (grd.Rows[_row].Cells[1] as TextAndImageCell).Image = imgs[0];
 
             // Rows 0 to 5 keep their colour when selected, so the colour code stays visible.

@@ -10,10 +10,7 @@ using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Toolkit;
 using MWControls;
 using ARM.Common;
-using ARM.Reports;
 using ARM.Properties;
-using tableRole;
-using ARM.ExportImportExcel;
 
 namespace ARM
 {
@@ -94,7 +91,6 @@ namespace ARM
         private DateTime dtStartfilt;
         private DateTime dtEndfilt;
 
-        private IContainer components;
         private KryptonDataGridView GrdGr;
         private KryptonPanel kryptonPanel1;
         private KryptonButton BtRefresh;

@@ -5,6 +5,7 @@ using System.Data;
 using Npgsql;
 using System.Text.RegularExpressions;
 using Office;
+using fensaVel;
 
 namespace ARM
 {
@@ -131,7 +132,7 @@ namespace ARM
                 ParamElementList = new List<ParamElement>();
                 DataSet ds = new DataSet();
                 Dm.ExecQry(ds, "ElementList", "select re.FieldName, isShow, colNum, rowNum, sortInd, rp.elementName from rep_ElementList re, "
-                    + "rep_paramelements rp where paramListRef = {0} and re.FieldName=rp.FieldName", Id);
+                    + "rep_paramelements rp, rep_paramlist pl where paramListRef = {0} and re.FieldName=rp.FieldName and pl.paramListId = re.paramListRef and rp.paramRef = pl.paramRef", Id);
                 ParamElement el;
                 foreach (DataRow row in ds.Tables["ElementList"].Rows)
                 {
@@ -368,7 +369,8 @@ namespace ARM
                     }
                 }
             }
-            catch {
+            catch (Exception exc) {
+                LastException = exc;
                 return false;
             }
             return true;
@@ -391,7 +393,7 @@ namespace ARM
             Values = new DataSet();
             // Query markers: {0} is the object id list, {1} is empty, and {2} and {3} are the
             // start and end of the date range.
-            Dm.ExecQry(Values, "data", Sql, objectsStr, "", Report.DateFrom.ToString(MainVar.cDTime), Report.DateTo.ToString(MainVar.cDTime));
+            Dm.ExecQryCommon(Values, "data", Sql, true, DM.ExceptionAction.ThrowException, objectsStr, "", Report.DateFrom.ToString(MainVar.cDTime), Report.DateTo.ToString(MainVar.cDTime));
             int num = 1;
             if (Values.Tables["data"] != null)
             {

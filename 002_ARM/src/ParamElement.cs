@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 
 
-namespace ARM
+namespace fensaVel
 {
     /// <summary>
     /// One displayed field of a parameter, with its output position, display mode and sort index,

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using ARM;
-using ARM.Forms;
 using ZedGraph;
 using ARM.Properties;
-using ARM.Models;
 using System.Drawing.Imaging;
 namespace ARM
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using ARM.Localization;
 using ARM.Properties;
 using ComponentFactory.Krypton.Toolkit;
 using ZedGraph;

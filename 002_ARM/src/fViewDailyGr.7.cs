@@ -7,12 +7,7 @@ using ComponentFactory.Krypton.Toolkit;
 using ZedGraph;
 using ICSharpCode.SharpZipLib.Zip;
 
-using ARM.Forms;
-using ARM.Forms.ViewForms;
-using ARM.Agreements;
 using System.IO;
-using ARM.Controller;
-using ARM.Services;
 using ARM.Properties;
 
 namespace ARM
@@ -149,13 +144,13 @@ namespace ARM
                 }
 
                 // Templates are searched by name in three languages; the first one found is used.
-                string fileNameTemplate = Application.StartupPath + "\\Reports\\Templates\\Cуточный график." + doc.GetDefaultTemplateExt();
+                string fileNameTemplate = Path.Combine(Application.StartupPath, "Reports", "Templates", "Cуточный график." + doc.GetDefaultTemplateExt());
                 if (!File.Exists(fileNameTemplate))
                 {
-                    fileNameTemplate = Application.StartupPath + "\\Reports\\Templates\\Daily load profile." + doc.GetDefaultTemplateExt();
+                    fileNameTemplate = Path.Combine(Application.StartupPath, "Reports", "Templates", "Daily load profile." + doc.GetDefaultTemplateExt());
                     if (!File.Exists(fileNameTemplate))
                     {
-                        fileNameTemplate = Application.StartupPath + "\\Reports\\Templates\\Добовий графік." + doc.GetDefaultTemplateExt();
+                        fileNameTemplate = Path.Combine(Application.StartupPath, "Reports", "Templates", "Добовий графік." + doc.GetDefaultTemplateExt());
                         if (!File.Exists(fileNameTemplate))
                         {
                             MessageBox.Show(CommonResource.mReportNotFound + fileNameTemplate);

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
-using SYVINEX.ISTOK;
-using SYVINEX.ISTOK.Daily;
 using DataGridViewColumn = System.Windows.Forms.DataGridViewColumn;
 using DateTimePicker = System.Windows.Forms.DateTimePicker;
 

@@ -222,7 +222,7 @@ namespace ARM
 
             // Builds a comma list of the selected node ids plus the nodes linked to them. Every
             // item is prefixed by a comma, so the string starts with one.
-            string selNodes = viewF.TreeFider.SelNodes.Values.Select(x => (MWTreeNodeWrapper)x).Aggregate("", (current, node) => current + ("," + viewF.GetSelectedFiderLinkNodes(node.Node) + "," + (node.Node.Name)));
+            string selNodes = viewF.TreeFider.SelNodes.Values.Cast<object>().Select(x => (MWTreeNodeWrapper)x).Aggregate("", (current, node) => current + ("," + viewF.GetSelectedFiderLinkNodes(node.Node) + "," + (node.Node.Name)));
             try
             {
                 // Drops the leading comma. On an empty string Substring(1) throws, the exception

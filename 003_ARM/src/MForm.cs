@@ -1188,6 +1188,8 @@ namespace ARM
                     {
                         if (isOnlyCreateMode)
                         {
+                            // What the scripts left in the open transaction is kept.
+                            tran?.Commit();
                             exCode = 1;
                             Environment.ExitCode = exCode;
                             if (MainVar.cDB_TYPE == "ORA")

@@ -4,21 +4,9 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.ServiceProcess;
 using System.Text;
 using System.Windows.Forms;
 
-using ARM.Import;
-using ARM.Meter;
-using ARM.Msg;
-using ARM.StoredProcedures;
-using ARM.TreeConf;
-using ARM.Zvit;
-using ARM.Zvit.Distribution;
-
-using ARM.Enums;
-using ARM.Projects;
-using ARM.Interfaces;
 using PelleLia;
 
 namespace ARM

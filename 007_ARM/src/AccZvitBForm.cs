@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using ARM.Properties;
 using ComponentFactory.Krypton.Toolkit;
-using ZedGraph;
 
 namespace ARM
 {

@@ -7,6 +7,8 @@ namespace ARM
     using System.Windows.Forms;
     using System.Xml.Serialization;
 
+    // mfWindowsList holds sizes and window states beside strings, ints and bools.
+    [XmlInclude(typeof(Size)), XmlInclude(typeof(FormWindowState))]
     public class Config
     {
         /// <summary>
@@ -81,6 +83,8 @@ namespace ARM
         public int UcIcColorB;
         public Size TreeFidersSelectSize;
         public Point TreeFidersSelectPoint;
+        public Size FiderSummarySize;
+        public Point FiderSummaryPoint;
         /// <summary>
         /// XmlSerializer cannot store Color, so the Color fields are skipped. Their values are
         /// written through the int properties below as ARGB numbers. For example, Color.Red is

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Media;
 using System.Windows.Forms;
@@ -41,7 +42,7 @@ namespace ARM
             TreeNode selectedElem;
             TreeNode scheme = GetCurrentSNode(tv, out selectedElem);
             panel.Controls.Clear();
-            foreach (Control cntr in box.Controls)
+            foreach (Control cntr in new List<Control>(box.Controls.Cast<Control>()))
             {
                 // Controls are disposed before clearing so each DrawLabel stops its alarm; Clear
                 // alone would leave them undisposed.
@@ -297,7 +298,7 @@ namespace ARM
                     if ((type == NodeType.ntScheme)) { form = new SchemeEditor(selectedNode.Parent.Name, selectedNode.Parent.Text); }
                     break;
                 case 2:
-                    if ((int)type == 0) { form = new GroupEditor(int.Parse(selectedNode.Name), selectedNode.Tag.ToString(), selectedNode.Text); }
+                    if ((int)type == 0) { form = new GroupEditor(int.Parse(selectedNode.Name), selectedNode.Parent != null ? selectedNode.Parent.Name : "-1", selectedNode.Text); }
                     if ((type == NodeType.ntScheme)) { form = new SchemeEditor(selectedNode.Name); }
                     if ((type == NodeType.ntElem)) { form = new ElemEditor(selectedNode.Name); }
                     break;
@@ -339,8 +340,8 @@ namespace ARM
             var elemId = SchemeDataModule.InsertElement(GetCurrentSid(tv), realid, (int)type, selectStart.X, selectEnd.X, selectStart.Y, selectEnd.Y);
             SchemeDataModule.InsertDatas(elemId, hdirect, captions, datas);
 
-            // The new element's Id field is not set, unlike elements built from rows.
             DrawElement dEl = new DrawElement();
+            dEl.Id = elemId;
             dEl.RealId = realid;
             dEl.Rect = new Rectangle(selectStart, new Size(selectEnd.X - selectStart.X, selectEnd.Y - selectStart.Y));
             dEl.Mode = type;

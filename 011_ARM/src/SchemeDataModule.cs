@@ -35,6 +35,7 @@ namespace ARM
                 {
                     localDM = new DM();
                     localDM.Connect();
+                    MainVar.localDM = localDM;
                 }
                 catch
                 {
@@ -143,8 +144,8 @@ namespace ARM
             try
             {
                 DataSet myDs = new DataSet();
-                localDM.ExecQry(myDs, "datas", @"SELECT * FROM t_sysparam WHERE paramname in ('DATATYPE_METER', 'DATATYPE_FIDER') ORDER BY paramname"
-                    );
+                localDM.ExecQry(myDs, "datas", @"SELECT * FROM t_sysparam WHERE paramname in ('DATATYPE_METER', 'DATATYPE_FIDER', '{0}') ORDER BY paramname",
+                    Funcs.Type2ParamName(type));
                 return myDs.Tables["datas"];
             }
             catch (Exception)
@@ -1149,7 +1150,7 @@ WHERE d.d_eid = {0}";
             {
                 val = val * 2;
                 double limitVal = MainVar.CompareVersion(MainVar.DB_VERS, "3.0.6") > 0 ?
-                                    GetPowerLimit(dataid, last_dt):
+                                    GetPowerLimit(localDM.GetNumberNE("select idfiders from t_schet where idschet = {0}", dataid), last_dt):
                                     GetPowerLimit("idfiders= (select idfiders from t_schet where idschet = " + dataid.ToString() + ")", last_dt);
                 if (Double.IsNaN(limitVal))
                     return;
@@ -1224,7 +1225,7 @@ WHERE d.d_eid = {0}";
             private double GetPowerLimit(int fiderId, DateTime lastDt)
             {
                 return localDM.GetDoubleNEv2("SELECT {0}fgetzonelimit((SELECT idnode FROM v_view_tree WHERE objref = {1} AND typedenom = 'FIDER'), {2}, {3}, 1, {4}){5}",
-                        MainVar.FuncPrefix, fiderId, Config.Instance.zoneGroup, MainVar.StrToDateTimeFormatNoZone(lastDt.ToString("dd.MM.yyyy HH:mm:ss")), MainVar.OraDual);
+                        MainVar.FuncPrefix, fiderId, Config.Instance.zoneGroup, 0, MainVar.StrToDateTimeFormatNoZone(lastDt.ToString("dd.MM.yyyy HH:mm:ss")), MainVar.OraDual);
             }
         }
     }

@@ -479,6 +479,7 @@ namespace ARM
             if (_parent == null)
                 _parent = this.MdiParent;
             this.TopMost = false;
+            MonoMdi.DetachManager(this);
             this.MdiParent = null;
             // Hiding the tree here also saves the splitter position through its CheckStateChanged
             // handler.

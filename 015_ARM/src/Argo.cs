@@ -17,7 +17,7 @@ namespace ARM
         /// </summary>
         private readonly byte[] _localBuf = new byte[1024];
 
-        public Argo(IDataReader myRead, Rebus.Connect con)
+        public Argo(IDataReader myRead, Connect con)
             : base(myRead, con)
         {
             // nCall must hold a decimal number from 0 to 65535, otherwise ushort.Parse throws and

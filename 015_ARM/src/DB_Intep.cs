@@ -1889,9 +1889,7 @@ namespace ARM
                                 if (useDump) WWErrors.ToConsole(ARM.Properties.CommonResource.logRun + " Recalc.CopyGrToGr30");
 
                                 //Перенос данных в таблицу за 30 минут.
-#if !NO_RECALC
                                 Recalc.CopyGrToGr30(false, MainVar.localDM, idDev, startDate, endDate);
-#endif
                             }
 
                             // The month advances even when the recalculation failed. That failure

@@ -491,9 +491,7 @@ namespace ARM
 		                  MainVar.localDM.Connect(null);
 	                   }
                         WWErrors.ToConsole(ARM.Properties.CommonResource.logRun + " Recalc.CopyGrToGr30", useDump);
-#if !NO_RECALC
                         Recalc.CopyGrToGr30(false, MainVar.localDM, sm.idSlaveFider, dtFirst, DateTime.MinValue);
-#endif
                         WWErrors.ToConsole(ARM.Properties.CommonResource.logRun + " Recalc.CopyGrToGr30 Done", useDump);
                     }
 

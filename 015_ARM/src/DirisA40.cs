@@ -1,4 +1,3 @@
-using Gurux.DLMS.Objects;
 using System;
 using System.Collections.Generic;
 using System.Data;

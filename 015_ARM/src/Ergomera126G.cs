@@ -4,7 +4,6 @@ using System.Collections;
 using System.Data;
 using System.Linq;
 using System.Text;
-using ArmCOM;
 
 namespace ARM
 {

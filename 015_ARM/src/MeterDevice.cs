@@ -107,6 +107,19 @@ namespace ARM
         {
             public const int Consumer = 0;
         }
+
+        private modbus _modbus;
+        /// <summary>The Modbus master over this meter's port (drivers that frame their own requests take its CRC).</summary>
+        protected modbus modbus
+        {
+            get { return _modbus ?? (_modbus = new modbus(this)); }
+        }
+
+        /// <summary>This meter, for the log lines of drivers that name it so.</summary>
+        protected Device Device
+        {
+            get { return this; }
+        }
         private readonly int idConnect;
         public int drMeter;
         protected DateTime setDate;
@@ -208,7 +221,8 @@ namespace ARM
 
         public abstract void HandShake(int repeat);
 
-        public abstract DateTime GetTime();
+        /// <summary>A meter without a clock: the PC time stands in for it.</summary>
+        public virtual DateTime GetTime() { return DateTime.Now; }
 
         public virtual void SetConnectParameters()
         {
@@ -1187,16 +1201,16 @@ namespace ARM
 
         protected void ClearInputDataExt(bool useSerial, bool useNetwork)
         {
-            ClearInputDataExt(useSerial, useNetwork, 800);
+            ClearInputDataExt(useSerial, useNetwork, 800u);
         }
 
         /// <summary>
         /// Î÷èñòêà âõîäíîãî áóôåðà
         /// </summary>
-        /// <summary>After a fault of the link (systemError) the input of any port is cleared.</summary>
-        protected void ClearInputDataExt(bool systemError, bool forcedReset, int reserved = 0)
+        /// <summary>After a fault of the link (systemError) the input of any port is cleared, waiting timeOut ms for each byte.</summary>
+        protected void ClearInputDataExt(bool systemError, bool forcedReset, int timeOut = 0)
         {
-            ClearInputDataExt(systemError || forcedReset, systemError || forcedReset);
+            ClearInputDataExt(systemError || forcedReset, systemError || forcedReset, (uint)Math.Max(timeOut, 0));
         }
 
         protected void ClearInputDataExt(bool useSerial, bool useNetwork, uint timeOut)

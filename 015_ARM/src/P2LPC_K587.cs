@@ -467,7 +467,7 @@ namespace ARM
                                                     // HT is a shared field reused across records and
                                                     // meters. CreateHT fills it from the hex buffer in
                                                     // column 3, unordered.
-                                                    Iskrasi_DLMS.CreateHT(StringToByteArray(reader[3].ToString()), false, HT); // распарсить буферную запись в неупорядоченном виде
+                                                    Chint_CHS320.CreateHT(StringToByteArray(reader[3].ToString()), false, HT); // распарсить буферную запись в неупорядоченном виде
                                                     // Only records stamped exactly at local midnight
                                                     // become daily billing values. The parsed buffer
                                                     // must also hold at least four entries, because keys

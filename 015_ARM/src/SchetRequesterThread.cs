@@ -510,8 +510,17 @@ namespace ARM
                         case "LZQM":
                             list.Add(new LZQM(schetReader, connect));
                             break;
+                        case "EMS":
+                            list.Add(new EMS(schetReader, connect));
+                            break;
                         case "DB_RalroLor":
                             list.Add(new DB_RalroLor(schetReader, connect));
+                            break;
+                        case "P2LPC":
+                            list.Add(new P2LPC(schetReader, connect));
+                            break;
+                        case "P2LPC-K587":
+                            list.Add(new P2LPC(schetReader, connect));
                             break;
                         case "PROMETER":
                             list.Add(new ProMeter(schetReader, connect));
@@ -537,6 +546,12 @@ namespace ARM
                         case "OE_VT":
                             list.Add(new OE_VT(schetReader, connect));
                             break;
+                        case "Svtu10M5MX":
+                            list.Add(new Svtu10M5MX(schetReader, connect));
+                            break;
+                        case "SpiraxSarcoTVA":
+                            list.Add(new SpiraxSarcoTVA(schetReader, connect));
+                            break;
                         case "DB_Altair":
                             list.Add(new DB_Altair(schetReader, connect));
                             break;
@@ -548,6 +563,12 @@ namespace ARM
                             break;
                         case "SA9x":
                             list.Add(new Sa9x(schetReader, connect));
+                            break;
+                        case "Conext":
+                            list.Add(new ConextCL(schetReader, connect));
+                            break;
+                        case "Svtu10M5MXRP":
+                            list.Add(new Svtu10M5MXRP(schetReader, connect));
                             break;
                         case "EmbeeUNIVERSAL":
                             list.Add(new EmbeeUniversal(schetReader, connect));
@@ -575,11 +596,32 @@ namespace ARM
                         case "B25":
                             list.Add(new B25(schetReader, connect));
                             break;
+                        case "Svtu10MMXRP":
+                            list.Add(new Svtu10MMXRP(schetReader, connect));
+                            break;
+                        case "SEA_ASOE":
+                            list.Add(new Sea_Asoe(schetReader, connect));
+                            break;
                         case "MTX_RT6L":
                             list.Add(new MTX_RT6L(schetReader, connect));
                             break;
+                        case "UVR011":
+                            list.Add(new UVR011(schetReader, connect));
+                            break;
+                        case "RegMik":
+                            list.Add(new RegMik(schetReader, connect));
+                            break;
                         case "SPE542":
                             list.Add(new SPE542(schetReader, connect));
+                            break;
+                        case "DirisA40":
+                            list.Add(new DirisA40(schetReader, connect));
+                            break;
+                        case "M2M":
+                            list.Add(new ABB_M2M(schetReader, connect));
+                            break;
+                        case "Svtu11TRP":
+                            list.Add(new Svtu11TRP(schetReader, connect));
                             break;
                         case "QUALETO":
                             list.Add(new QUALETO(schetReader, connect));
@@ -599,6 +641,12 @@ namespace ARM
                         case "MERIDIAN_DC":
                             list.Add(new MeridianDCU(schetReader, connect));
                             break;
+                        case "LE03MQ":
+                            list.Add(new LE03MQ(schetReader, connect));
+                            break;
+                        case "KCM_DCU05":
+                            list.Add(new KCM_DCU_05(schetReader, connect));
+                            break;
                         case "DB_Palne":
                             list.Add(new DB_Palne(schetReader, connect));
                             break;
@@ -607,6 +655,9 @@ namespace ARM
                             break;
                         case "QALCOSONIC":
                             list.Add(new Qalcosonic(schetReader, connect));
+                            break;
+                        case "SM_200":
+                            list.Add(new SM_200(schetReader, connect));
                             break;
                         case "GAMA_G1M":
                         case "GAMA_G3M":
@@ -624,6 +675,9 @@ namespace ARM
                         case "MCL_5_10":
                             list.Add(new MCL_5_10(schetReader, connect));
                             break;
+                        case "Satec_PM_EM":
+                            list.Add(new Satec_PM_EM(schetReader, connect));
+                            break;
                         case "Pulse16":
                             list.Add(new Pulse16(schetReader, connect));
                             break;
@@ -631,20 +685,78 @@ namespace ARM
                         case "UltraHeat_UH50":
                             list.Add(new UltraHeat_UH50(schetReader, connect));
                             break;
+                        case "Ergomera125V":
+                        case "Ergomera125":
+                            list.Add(new Ergomera125(schetReader, connect));
+                            break;
+                        case "Ergomera126G":
+                            list.Add(new Ergomera126G(schetReader, connect));
+                            break;
+                        case "Ergomera126_09":
+                            list.Add(new Ergomera126G(schetReader, connect));
+                            break;
+                        case "Ergomera126P":
+                            list.Add(new Ergomera126G(schetReader, connect));
+                            break;
+                        case "Ergomera126":
+                            list.Add(new Ergomera126(schetReader, connect));
+                            break;
+                        case "Ergomera126T":
+                            list.Add(new Ergomera126T(schetReader, connect));
+                            break;
+                        case "Koda_2":
+                            list.Add(new Koda_2(schetReader, connect));
+                            break;
+                        case "Nemo96HD":
+                            list.Add(new Nemo96HD(schetReader, connect));
+                            break;
+                        case "Svtu10":
+                            list.Add(new Svtu10(schetReader, connect));
+                            break;
+                        case "ModbusDev":
+                            list.Add(new ModbusDev(schetReader, connect));
+                            break;
                         case "BidDCU":
                             list.Add(new BID_DCU(schetReader, connect));
+                            break;
+                        case "Zlit_V":
+                            list.Add(new Zlit_V(schetReader, connect));
                             break;
                         case "X12_V":
                             list.Add(new X12_V(schetReader, connect));
                             break;
+                        case "MicontP":
+                            list.Add(new Micont(schetReader, connect));
+                            break;
                         case "Esya_HES_DCU":
                             list.Add(new Esya_HES_DCU(schetReader, connect));
+                            break;
+                        case "FRER_NANO5H":
+                            list.Add(new FRER_NANO5H(schetReader, connect));
+                            break;
+                        case "Eastron_SDM72DM":
+                            list.Add(new Eastron_SDM72DM(schetReader, connect));
+                            break;
+                        case "Eastron_SDM120":
+                            list.Add(new Eastron_SDM120(schetReader, connect));
                             break;
                         case "CHINT_CHS320":
                             list.Add(new Chint_CHS320(schetReader, connect));
                             break;
+                        case "E.NEXT":
+                            list.Add(new E_NEXT(schetReader, connect));
+                            break;
+                        case "Hiconics":
+                            list.Add(new Hiconics(schetReader, connect));
+                            break;
                         case "API_Lora_KTE":
                             list.Add(new API_Lora_KTE(schetReader, connect));
+                            break;
+                        case "IRKA_MB":
+                            list.Add(new Irka_MB(schetReader, connect));
+                            break;
+                        case "LE03M":
+                            list.Add(new LE03M(schetReader, connect));
                             break;
                         case "DB_NovaSysHeat":
                             list.Add(new DB_NovaSys_Heat(schetReader, connect));
@@ -658,8 +770,14 @@ namespace ARM
                         case "IRKA_ASCII":
                             list.Add(new Irka_ASCII(schetReader, connect));
                             break;
+                        case "Acrel_ADL400":
+                            list.Add(new Acrel_ADL400(schetReader, connect));
+                            break;
                         case "Sharky":
                             list.Add(new Sharky(schetReader, connect));
+                            break;
+                        case "ModbusMeter":
+                            list.Add(new ModbusMeter(schetReader, connect));
                             break;
                         case "API_OREE":
                             list.Add(new API_OREE(schetReader, connect));
@@ -1764,9 +1882,7 @@ namespace ARM
                                         break;
                                     }
                                     WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.CopyGrToGr30", meter.useDump);
-#if !NO_RECALC
                                     Recalc.CopyGrToGr30(false, MainVar.localDM, meter.IdFider, fDay, DateTime.MinValue);
-#endif
                                     WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.CopyGrToGr30 Done", meter.useDump);
                                 }
                                 if (runCalcAutoread && CanCalculate(meter.deviceType) && meter.readAu)
@@ -1778,11 +1894,7 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcArchiveData - 1", meter.useDump);
-#if !NO_RECALC
                                         Object omas = Recalc.RecalcArchiveData(MainVar.localDM, meter.IdDevice, meter.IdFider, 0, DateTime.MinValue, 109, 1);
-#else
-                                        Object omas = null;
-#endif
                                         if (omas is string)
                                         {
                                             WWErrors.ToConsole(omas.ToString());
@@ -1793,11 +1905,7 @@ namespace ARM
                                             meter.ExecSqls();
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcArchiveData - 2", meter.useDump);
-#if !NO_RECALC
                                         omas = Recalc.RecalcArchiveData(MainVar.localDM, meter.IdDevice, meter.IdFider, 0, DateTime.MinValue, 109, 2);
-#else
-                                        omas = null;
-#endif
                                         if (omas is string)
                                         {
                                             WWErrors.ToConsole(omas.ToString());
@@ -1818,11 +1926,7 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcPakazGr - 1", meter.useDump);
-#if !NO_RECALC
                                         string echo_str= Recalc.RecalcPakazGr(MainVar.localDM, meter.IdDevice, meter.IdFider, DateTime.MinValue, 1);
-#else
-                                        string echo_str = null;
-#endif
                                         if (!String.IsNullOrEmpty(echo_str))
                                         {
                                             if (meter.showSqls) WWErrors.ToConsole("SQL: {0}", echo_str);
@@ -1839,11 +1943,7 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.ToConsole(Properties.CommonResource.logRun + " Recalc.RecalcPakazGr - 2", meter.useDump);
-#if !NO_RECALC
                                         string echo_str= Recalc.RecalcPakazGr(MainVar.localDM, meter.IdDevice, meter.IdFider, DateTime.MinValue, 2);
-#else
-                                        string echo_str = null;
-#endif
                                         if (!String.IsNullOrEmpty(echo_str))
                                         {
                                             if (meter.showSqls) WWErrors.ToConsole("SQL: {0}", echo_str);
@@ -1860,9 +1960,7 @@ namespace ARM
                                             break;
                                         }
                                         WWErrors.Logger.ToLog(String.Format(Properties.CommonResource.cAnalysisСompensationMeterData,"", meter.nMeter), MsgType.MSG);
-#if !NO_RECALC
                                         Recalc.CompensationMeterData(MainVar.localDM, meter.IdFider, WWErrors.Logger, false);
-#endif
                                     }
                                     catch (Exception e)
                                     {
@@ -1877,9 +1975,7 @@ namespace ARM
                                     }
                                     if (errCode != ecErrors.CreateConnectionFail) //если ошибка создания соединения, скрипты работать не будут, при этом подавляются ошибки по сети
                                     {
-#if !NO_RECALC
                                         Recalc.ExecuteScripts(MainVar.localDM, WWErrors.Logger, meter.IdFider, Config.Instance.CalcScriptEnable);
-#endif
                                     }
                                 }
                                 catch (Exception e)
@@ -2140,11 +2236,7 @@ namespace ARM
             outResult = ecErrors.NO_ERRORS;
             try
             {
-#if !NO_RECALC
                 string cmd = ScriptFunc.ReplaceTags(point.RemoteTaskName, point.ScriptVals);
-#else
-                string cmd = point.RemoteTaskName;
-#endif
                 WWErrors.ToConsole("----------------------------------------------------------------------------------------------------");
                 WWErrors.ToConsole(MainVar.ToLang(Config.Instance.activeLanguage, "Відправка СМС '{0}'", "Send SMS '{0}'", "Отправка СМС '{0}'"), cmd);
                 con.SendSms(cmd);
@@ -3750,11 +3842,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                 // Only channels 1 to 4 are filled.
                 if (chn.dr >= 1 && chn.dr <= 4)
                 {
-#if !NO_RECALC
                     object owr = Recalc.FillMeterData(MainVar.localDM, idFider, idMeter, chn.dr, null, null, true, 0);
-#else
-                    object owr = null;
-#endif
                     if (owr is string)
                     {
                         WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterData, serial, chn.dr));
@@ -3797,11 +3885,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                     int idSchetSlave = int.Parse(drLink["idSchet"].ToString());
                     for (int m = 1; m < 5; m++)
                     {
-#if !NO_RECALC
                         object owr = Recalc.FillMeterTechPrognosis(dm, idFiderSlave, idSchetSlave, m, false);
-#else
-                        object owr = null;
-#endif
                         if (owr is string)
                         {
                             WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterTechPrognosis, drLink["serial"], m));
@@ -3828,11 +3912,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                 for (int m = 1; m < 5; m++)
                 {
                     ArrayList list1 = null;
-#if !NO_RECALC
                     object owr = Recalc.FillMeterTechPrognosis(dm, Meter.IdFider, Meter.IdDevice, m, false);
-#else
-                    object owr = null;
-#endif
                     if (owr is string)
                     {
                         WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterTechPrognosis, Meter.nMeter, m), true);
@@ -3869,11 +3949,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
                     int idFiderSlave = int.Parse(drLink["idSlave"].ToString());
                     int idSchetSlave = int.Parse(drLink["idSchet"].ToString());
                     {
-#if !NO_RECALC
                         object owr = Recalc.FillMeterCommPrognosis(dm, idFiderSlave, idSchetSlave, false, false, 0, default(DateTime));
-#else
-                        object owr = null;
-#endif
                         if (owr is string)
                         {
                             WWErrors.ToConsole(String.Format(Properties.CommonResource.logFillMeterCommPrognosis, drLink["serial"]));
@@ -3898,11 +3974,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
             {
                 // для счетчиков прогнозы считаем всегда
                 {
-#if !NO_RECALC
                     object owr = Recalc.FillMeterCommPrognosis(dm, Meter.IdFider, Meter.IdDevice, false, false, 0, default(DateTime));
-#else
-                    object owr = null;
-#endif
                         
                     if (owr is string)
                     {
@@ -3933,11 +4005,7 @@ where dt - prev_dt > interval '{2} minutes' and prev_val_pokaz is not null {3}
             try
             {
                 DateTime startCalcDt = DateTime.MaxValue;
-#if !NO_RECALC
                 object owr = Recalc.CalcSaldo(MainVar.localDM, Meter.IdFider, calcSource, 0, DateTime.MinValue, DateTime.MinValue, ref startCalcDt, 1);
-#else
-                object owr = null;
-#endif
                 
                 if (owr is string)
                 {

@@ -84,7 +84,9 @@ namespace ARM
 		{
 			try
 			{
-				MainVar.ToDbLog(DBToolKit.sqlConn, type, value, mes, session, port);
+				System.Data.IDbConnection con = DBToolKit.OpenConnection(DBToolKit.sqlConn);
+				lock (con)
+					MainVar.ToDbLog(con, type, value, mes, session, port);
 				// The window is notified only after the database write returns; if it throws, the
 				// catch logs the error and no message is sent.
 				if (type == MainVar.DbLogMessageType.StartRequestPort || type == MainVar.DbLogMessageType.StartRequestUsdp)

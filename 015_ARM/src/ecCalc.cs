@@ -67,9 +67,8 @@ namespace ARM
               scriptVars[kvp.Key] = kvp.Value;
           }
           object o;
-          // R is read only when the caller passes a dictionary, and only when R is a double;
-          // otherwise the result stays 0.
-          if (scriptVars != null && scriptVars.TryGetValue("R", out o) && o is double)
+          // R is read only when it is a double; otherwise the result stays 0.
+          if (Scr.var_tab.TryGetValue("R", out o) && o is double)
           {
             // Truncates toward zero, so 3.9 gives 3 and -3.9 gives -3.
             int ires = (int)(double)o;

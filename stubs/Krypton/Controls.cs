@@ -12,6 +12,9 @@ namespace ComponentFactory.Krypton.Toolkit
     public class KryptonForm : Form
     {
         public PaletteMode PaletteMode { get; set; } = PaletteMode.Global;
+        public PaletteState StateActive { get; } = new PaletteState(null);
+        public PaletteState StateCommon { get; } = new PaletteState(null);
+        public PaletteState StateInactive { get; } = new PaletteState(null);
     }
 
     /// <summary>A label that draws its image, text and extra text in one line, and sizes itself to them.</summary>

@@ -6,7 +6,6 @@ using ARM;
 using ARM.Properties;
 using Office;
 using System.IO;
-using SMR2.ServerCommand;
 using System.Windows.Forms;
 
 
@@ -17,6 +16,7 @@ namespace Common
     /// </summary>
     public static partial class GetDataClass
     {
+#if GETDATACLASS_001_REPEATS // 005's GetDataClass holds the loadVolume that is built
         /// <summary>
         /// Перезагружает объемы 
         /// </summary>
@@ -213,6 +213,7 @@ from(select {6}fgetnodefidersid({0}) idd)  p1 ) p2 where UH >= {1} and UH < {2} 
                 }
             }
         }
+#endif
 
         public static void loadVolumeP(DM dm, List<string> lstNode, DateTime dtLoad)
         {            
@@ -312,6 +313,7 @@ from(select {6}fgetnodefidersid({0}) idd)  p1 ) p2 where UH >= {1} and UH < {2} 
             }
         }
 
+#if GETDATACLASS_001_REPEATS // 005's GetDataClass holds the GetFine that is built
         public static DataTable GetFine(DM dm, string nodeId, DateTime dtBegB, DateTime dtEndB, 
             DateTime dtFine, DataTable dataT)
         {
@@ -546,6 +548,7 @@ and dt = (select max(dt) from ibs_tarif where comp_ref=-1 and class_ref=0 and dt
 
             return dt;
         }
+#endif
         public static string ExportToExcell(DM dm, DataTable tbE, string pName, DateTime dPeriod)
         {
             string result = "1";

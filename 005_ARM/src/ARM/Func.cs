@@ -12,6 +12,8 @@ namespace ARM
     public static int FiderId = 0;
     public static DateTime Dt = DateTime.MinValue;
     public static int DR = 0;
+    /// <summary>The type and subtype of the meter the script runs for (ecCalc sets them; null when not given).</summary>
+    public static int? sType, sSubType;
 
     #endregion
 

@@ -50,7 +50,7 @@ namespace ARM
             {
                 DateTime v_date_end = (DateTime)dm.GetObject(selectSql, "max(dt)");
                 DateTime v_date_start = (DateTime)dm.GetObject(selectSql, "min(dt)");
-                sqlLst.Add(string.Format("delete from {0} where dt >= {1} and dt <= {2}", tblName, MainVar.DateToDateTimeFormat(v_date_start, baseType), MainVar.DateToDateTimeFormat(v_date_end, baseType)));
+                sqlLst.Add(string.Format("delete from {0} where dt >= {1} and dt <= {2}", tblName, MainVar.DateToDateTimeFormat(v_date_start, MainVar.UsedDB[baseType].dbType), MainVar.DateToDateTimeFormat(v_date_end, MainVar.UsedDB[baseType].dbType)));
             }
         }
 

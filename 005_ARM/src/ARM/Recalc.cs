@@ -681,7 +681,7 @@ namespace ARM
                 string sqls = String.Format(@"SELECT * FROM t_script
 WHERE s_active = 1 AND s_id in (SELECT s_ref FROM t_script_nodes WHERE isactive = 1
 	AND idnode in (SELECT * FROM {0}nodetree((SELECT idnode FROM t_conftree WHERE objref = {1} AND typedenom in ('FIDER', 'CALCDATA')), 2)))", MainVar.FuncPrefix, fiderId);
-                IDataReader reader = dm.Select(sqls);
+                IDataReader reader = dm.ExecQry(sqls)?.CreateDataReader();
                 if (reader != null)
                 {
                     while (reader.Read())
@@ -707,7 +707,7 @@ SELECT l.idslave, g.value, s.idschet
 FROM t_fiderlink l, t_schet s, sp_grcom g
 WHERE l.idslave = s.idfiders AND s.dt_end is null AND s.idgrcom = g.idgrcom AND l.idmaster = {0}
 GROUP BY l.idslave, g.value, s.idschet", idMaster);
-            IDataReader reader = dm.Select(sqls);
+            IDataReader reader = dm.ExecQry(sqls)?.CreateDataReader();
             bool canRead = reader.Read();
             if (canRead)
             {
@@ -741,7 +741,7 @@ GROUP BY l.idslave, g.value, s.idschet", idMaster);
                     else if (sType == 4) archiveTable = "d_jurnal";
                     sqls = String.Format("select dt{0} from {1} where idfiders={2} and dt>{3} group by dt{0} order by dt", dtrField, archiveTable, fiderId, MainVar.DateToDateTimeFormat(lastScriptDate));
                 }
-                IDataReader calcReader = dm.Select(sqls);
+                IDataReader calcReader = dm.ExecQry(sqls)?.CreateDataReader();
                 if (calcReader == null) return false;
 
                 List<string> ExecQuery = new List<string>();
@@ -818,6 +818,58 @@ GROUP BY l.idslave, g.value, s.idschet", idMaster);
         public static object FillMeterData(DM dm, int idFider, int idMeter, int drMeter)
         {
             return FillMeterData(dm, idFider, idMeter, drMeter, -1, "", DateTime.MinValue, DateTime.MinValue, -1, MainVar.Rcode.FillData, false, false);
+        }
+
+        /// <summary>
+        /// Fills the channel of a data source (its dr offset, 0 the meter's own) by the feeder's fill
+        /// method over the period (null: from the last complete day to today).
+        /// </summary>
+        public static object FillMeterData(DM dm, int idFider, int idMeter, int drMeter, DateTime? dtStart, DateTime? dtEnd, bool allowMeterDataEdit, int source)
+        {
+            return FillMeterData(dm, idFider, idMeter, drMeter + source, -1, "", dtStart ?? DateTime.MinValue, dtEnd ?? DateTime.MinValue, -1, MainVar.Rcode.FillData, false, allowMeterDataEdit);
+        }
+
+        /// <summary>
+        /// The saldo (net) profile of a metering point: for each interval of the source's A+ and A-
+        /// (dr source+1, source+2) from dtStart (MinValue: after the last saldo interval) to dtEnd
+        /// (MinValue: open), A+ - A- goes to dr calcSource+1 when positive, its opposite to
+        /// calcSource+2 (rcode 109). mode 1: the profile (d_gr); calcSource 0 deletes nothing and
+        /// writes nothing. startCalcDt becomes the first interval written. Returns the commands or
+        /// an error text.
+        /// </summary>
+        public static object CalcSaldo(DM dm, int idFider, int calcSource, int source, DateTime dtStart, DateTime dtEnd, ref DateTime startCalcDt, int mode)
+        {
+            ArrayList execL = new ArrayList();
+            if (calcSource == 0 || mode != 1)
+                return execL;
+            try
+            {
+                if (dtStart == DateTime.MinValue)
+                {
+                    string last = dm.GetStringNE("select max(dt) from d_gr where idfiders = {0} and dr in ({1}, {2})", idFider, calcSource + 1, calcSource + 2);
+                    if (last != "")
+                        dtStart = DateTime.Parse(last).AddMinutes(1);
+                }
+                DataTable t = dm.ExecQryNE(@"select dt, ind, h25, sum(case when dr = {1} then val else 0 end) as ap, sum(case when dr = {2} then val else 0 end) as am
+from d_gr where idfiders = {0} and dr in ({1}, {2}) and val is not null and dt >= {3} and dt < {4} group by dt, ind, h25 order by dt, ind",
+                    idFider, source + 1, source + 2, MainVar.DateToDateTimeFormat(dtStart == DateTime.MinValue ? new DateTime(2000, 1, 1) : dtStart),
+                    MainVar.DateToDateTimeFormat(dtEnd == DateTime.MinValue ? DateTime.MaxValue.Date : dtEnd));
+                foreach (DataRow r in t.Rows)
+                {
+                    DateTime dt = (DateTime)r["dt"];
+                    double net = Convert.ToDouble(r["ap"]) - Convert.ToDouble(r["am"]);
+                    for (int k = 1; k <= 2; k++)
+                        execL.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + MainVar.ToDot(Math.Max(k == 1 ? net : -net, 0)) + ", 1, 1, "
+                            + (calcSource + k) + ", 29, " + r["h25"] + ", 255, " + (int)MainVar.Rcode.CalculatedData + ", " + r["ind"]));
+                    if (dt < startCalcDt)
+                        startCalcDt = dt;
+                }
+                return execL;
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
         }
 
         /// <summary>

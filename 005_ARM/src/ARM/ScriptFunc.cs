@@ -35,7 +35,7 @@ namespace ARM
 
 			try
 			{
-				IDataReader dr = dm.Select("select * from t_script where s_active=1");
+				IDataReader dr = dm.ExecQry("select * from t_script where s_active=1")?.CreateDataReader();
 				if (dr != null)
 				{
 					while (dr.Read())
@@ -116,7 +116,7 @@ WHERE s_active = 1 AND s_id = {0} AND s_id in (SELECT s_ref FROM t_script_nodes 
                         sch, tn, fiderId, MainVar.DateToDateTimeFormat(dt), MainVar.DateToDateTimeFormat(eDate ?? DateTime.MaxValue));
 				}
 
-				IDataReader dr = dm.Select(sql, false);
+				IDataReader dr = dm.ExecQryNE(sql)?.CreateDataReader();
 				if (dr != null)
 				{
 					List<string> lstSql = new List<string>();
@@ -209,6 +209,24 @@ WHERE s_active = 1 AND s_id = {0} AND s_id in (SELECT s_ref FROM t_script_nodes 
                         scriptId, fiderId, MainVar.DateToDateTimeFormat(dt), rez));
             }
             return strResult;
+        }
+
+        /// <summary>
+        /// The text with each tag {name} replaced by the value of that script variable; vals holds
+        /// the variables as name=value pairs separated by ';' (a remote task's result). Tags
+        /// without a value stay as they are.
+        /// </summary>
+        public static string ReplaceTags(string text, string vals)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(vals))
+                return text;
+            foreach (string pair in vals.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0)
+                    text = text.Replace("{" + pair.Substring(0, eq).Trim() + "}", pair.Substring(eq + 1).Trim());
+            }
+            return text;
         }
 
         /// <summary>

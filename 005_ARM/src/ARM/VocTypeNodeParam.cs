@@ -144,9 +144,9 @@ namespace ARM
             cboParamType.Items.Add("FIDER");
             cboParamType.Name = "ParamType";
             cboParamType.HeaderText = _.fType;
-            cboParamType.DataPropertyName = "ParamType";
+            cboParamType.DataPropertyName = "paramtype";
             
-            VocGrd.Columns.Remove(VocGrd.Columns["ParamType"]);
+            VocGrd.Columns.Remove(VocGrd.Columns["paramtype"]);
             VocGrd.Columns.Insert(2, cboParamType);
         }
         void VocGrd_CellMouseClick(object sender, DataGridViewCellMouseEventArgs e)

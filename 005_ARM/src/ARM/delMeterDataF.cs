@@ -76,7 +76,7 @@ namespace ARM
 				dtEnd.Tag = DateTime.MaxValue;
 
 				dtBeg.Value = DateTime.Today >= dtBeg.MinDate ? DateTime.Today : dtBeg.MinDate;
-				dtBeg.MaxDate = DateTime.MaxValue;
+				dtBeg.MaxDate = DateTimePicker.MaximumDateTime;
 			}
 			else
 			{

@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using PelleLia;
 
 namespace Common {
 	public struct fiders_info {
@@ -38,6 +37,8 @@ namespace Common {
 	/// </summary>
 	public enum TransferDirections {
 		SENDING = -1,
+		NONE = 0,
+		AUTO = 2,
 		RECEIVING = 1
 	}
 

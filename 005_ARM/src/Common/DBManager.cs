@@ -6,13 +6,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Windows.Forms;
 using ARM;
-using ARM.Agregator;
-using ARM.Dictionaries;
-using ARM.Forecast;
-using ARM.HierarchyValues;
 using ARM.Properties;
-using ARM.SystemPlate;
-using ARM.TreeValues;
 using ARM.UI;
 
 namespace Common

@@ -9,6 +9,7 @@ namespace Common
         Header,
         Body,
         Footer,
-        C_Group
+        C_Group,
+        EnergyGroupType = C_Group
     }
 }

@@ -7,7 +7,7 @@ using ARM;
 
 namespace Common
 {
-    public static class GetDataClass
+    public static partial class GetDataClass
     {
         public static readonly DataSet ds = new DataSet();
 

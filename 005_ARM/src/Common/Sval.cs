@@ -10,5 +10,16 @@ namespace Common
         public int rcode;
         public bool DataPresent;
         public string str_val;
+        public bool wasCorrected;
+
+        /// <summary>A value that is there, with its result code.</summary>
+        public Sval(int rcode, double val)
+        {
+            this.rcode = rcode;
+            this.val = real_val = val;
+            DataPresent = true;
+            str_val = null;
+            wasCorrected = false;
+        }
     }
 }

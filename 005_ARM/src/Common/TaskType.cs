@@ -14,7 +14,11 @@ namespace Common
         /// <summary>
         /// Запрос программы на считывание данных
         /// </summary>
-        Requester = 2
+        Requester = 2,
+        /// <summary>Layouts built or received by the mail server (the same as Mailer).</summary>
+        MAKET = Mailer,
+        /// <summary>Requests a user queued for the mail server (ms_remoterequest).</summary>
+        RemoteRequest = 3
     }
     /// <summary>
     /// Bit flags combined into one integer. Each flag is a distinct power of two, so 1 | 8 = 9

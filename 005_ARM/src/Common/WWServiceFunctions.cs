@@ -5,9 +5,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.IO;
-using ARM.Expressions.Builtin;
 using ARM;
-using dbORM;
 
 namespace Common
 {
@@ -57,6 +55,22 @@ namespace Common
             Grouping = grouping;
             ValueDenom = valueDenom;
             Value = value;
+        }
+
+        /// <summary>A node parameter read from the database (typedenom, paramdenom, paramval, type: INT, FLOAT, DATE or text).</summary>
+        public AddParam(System.Data.DataRow row)
+        {
+            Grouping = row["typedenom"].ToString();
+            ValueDenom = row["paramdenom"].ToString();
+            string val = row["paramval"] is DBNull ? null : row["paramval"].ToString();
+            int i; double d; DateTime dt;
+            switch ((row["type"]?.ToString() ?? string.Empty).ToUpper())
+            {
+                case "INT": Value = int.TryParse(val, out i) ? (object)i : val; break;
+                case "FLOAT": Value = double.TryParse((val ?? "").Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? (object)d : val; break;
+                case "DATE": Value = DateTime.TryParse(val, out dt) ? (object)dt : val; break;
+                default: Value = val; break;
+            }
         }
     }
 
@@ -182,8 +196,20 @@ namespace Common
 
     public sealed class WWErrors
     {
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
+        /// <summary>The level of a message of the parsers, as ToConsole's int levels.</summary>
+        public enum MessageType { Error = 1, Info = 2, PInfo = 3, Debug = 4 }
+
+        public static void ToConsole(MessageType type, int inTransport, String message, params object[] args)
+        {
+            ToConsole((int)type, inTransport, message, args);
+        }
+
+        public static void ToConsole(MessageType type, int inSession, int inTransport, Boolean isError, String message, params object[] args)
+        {
+            ToConsole((int)type, inSession, inTransport, isError, message, args);
+        }
+
+        public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) => ecLogger.SendMessage(hWnd, Msg, wParam, lParam);
         public static int WM_USER = 2001;
 
         private static Object _lockObject = new Object();//блокировка работы с журналом
@@ -286,6 +312,11 @@ namespace Common
         public static void ToConsole(int inLogLevel, int inTransport, String message, params object[] args)
         {
             ToLogFile(inLogLevel, inTransport, true, message, args);
+        }
+
+        public static void ToConsole(MailServerLib.Common.WorkLevel inLogLevel, int inTransport, String message, params object[] args)
+        {
+            ToConsole((int)inLogLevel, inTransport, message, args);
         }
 
         /// <summary>
@@ -652,11 +683,17 @@ namespace Common
             }
         }
 
-        public static T Get<T>(this Dictionary<String, String> options, String key, T defaultVal)
+        /// <summary>Whether the list holds the value, whatever its case.</summary>
+        public static bool ContainsEx(this IEnumerable<String> list, String value)
+        {
+            return list.Any(s => String.Equals(s, value, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static T Get<T>(this Dictionary<String, String> options, String key, T defValue)
         {
             T res;
             if (!options.Get<T>(key, out res))
-                return defaultVal;
+                return defValue;
 
             return res;
         }

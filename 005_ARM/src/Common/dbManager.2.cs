@@ -7,14 +7,11 @@ using Oracle.DataAccess.Client;
 using ARM;
 using ARM.UI;
 using MySql.Data.MySqlClient;
-using ASMMaket;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using NpgsqlTypes;
-using ARM.Docs;
 using System.Security.Cryptography.X509Certificates;
 using ESignLib;
-using System.DirectoryServices.AccountManagement;
 using System.Security.Cryptography;
 using SettingsObject = ARM.UI.SettingsObject;
 
@@ -432,7 +429,7 @@ WHERE r.fider_ref = f.idfiders AND r.s_ref = sc.s_id AND f.idfiders = s.idfiders
         /// inAlias is prepended as it stands, so it must end with a dot or be empty. For example,
         /// "d." gives d.real_val.
         /// </summary>
-        public static string GetDataField(bool inUseLoss, bool inLossOnly, bool inUseKoef, string inAlias, bool isPokaz, bool isForecast) {
+        public static string GetDataField(bool inUseLoss, bool inLossOnly, bool inUseKoef, string inAlias, bool isPokaz = false, bool isForecast = false) {
             // выбираем поле данных с учетом РСК, потерь и прочего
             string tmpField;
             string tmpKoef = string.Format("{0}fgetfiderkoef({1}idfiders, {1}dt)", ARM.MainVar.FuncPrefix, inAlias);

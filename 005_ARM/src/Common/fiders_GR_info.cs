@@ -39,6 +39,43 @@ namespace Common
         public bool UseSufix;
         public double Koef;
 
+        // The results of scripts and the events of a feeder (GetScriptResults, GetFiderEventsInfo).
+        public int RcodeType;
+        public int MeterModelID;
+        public int num32_1;
+        public int num32_2;
+        public string str1;
+        public string str2;
+        public string str3;
+        public string str4;
+        public DateTime MaxPowerRecordDt;
+        public double MaxPower;
+        public double SumImp;
+        public double SumExp;
+        /// <summary>The feeder a row belongs to, whose rows of all directions a template groups together.</summary>
+        public int sortFiderNum => IdFiders;
+
+        /// <summary>The interval (or zone) a row of an interval grouping stands for.</summary>
+        public int zones;
+        public int forGUID;
+        public int event_ind;
+        public int? event_val;
+        public Dictionary<int, int> event_info;
+        public int[] event_info_f;
+        public string EventType;
+        public string val_descr;
+        public ARM.UI.SettingsObject ObjectSettings;
+
+        /// <summary>Sets the value of a slot; an index outside the slots is no slot and changes nothing.</summary>
+        public void SetValue(int index, double value, int rcode)
+        {
+            if (val == null || index < 0 || index >= val.Length)
+                return;
+            val[index].val = val[index].real_val = value;
+            val[index].rcode = rcode;
+            val[index].DataPresent = true;
+        }
+
         /// <summary>
         /// With the default arrLength of 50, val gets 50 entries. The i argument selects FiderType
         /// through MainVar.ToFiderAccTypes, and the calculation type starts as NotDefined.

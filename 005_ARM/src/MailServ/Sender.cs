@@ -7,7 +7,6 @@ using System.Net.Mail;
 using ARM;
 using MimeKit.Text;
 using System.Net.Sockets;
-using ConsumptionSMS;
 
 namespace MailServ
 {

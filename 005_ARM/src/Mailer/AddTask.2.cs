@@ -7,7 +7,6 @@ using System.Linq;
 using System.Data;
 using System.Data.Common;
 using ComponentFactory.Krypton.Navigator;
-using System.Web.UI;
 
 namespace Mailer
 {
@@ -171,7 +170,7 @@ namespace Mailer
         nudDirRPlus.Value = 3;
         nudDirRMinus.Value = 4;
 
-        cbbMaketClass.SelectedValue = (int)Common.MaketClass.standard;
+        cbbMaketClass.SelectedValue = (int)Common.MaketTypeClasse.Base;
         // Called by hand because setting SelectedValue in code does not raise
         // SelectionChangeCommitted, and the format list depends on the class.
         cbbMaketClass_SelectionChangeCommitted(null, null);
@@ -359,7 +358,7 @@ SELECT typedenom, typename FROM sp_typenode WHERE {(MainVar.cDB_TYPE == "MS" ? "
         Without4950HH = chbWithout49_50HalfHour.Checked,
         FinalColon = chbFinalColon.Checked,
         FinalCR = chbFinalCR.Checked,
-        EnergyUnit = rbtKWt.Checked ? Common.EnergyUnits.kWt : Common.EnergyUnits.Mwt,
+        EnergyUnit = rbtKWt.Checked ? Common.EnergyUnits.kWt : Common.EnergyUnits.MWt,
         UseLoss = cbbLossesUseType.SelectedIndex == 1,
         LossOnly = cbbLossesUseType.SelectedIndex >= 2,
         DateMask = txtDateMask.Text,
@@ -442,14 +441,14 @@ SELECT typedenom, typename FROM sp_typenode WHERE {(MainVar.cDB_TYPE == "MS" ? "
 
       // Only the two listed receiving formats offer the raw id option.
       chbNonUseRawIDasGroupID.Visible = cbbTransportType.SelectedValue != null && cbbMaketTypes.SelectedValue != null &&
-        (CurrMaket == (int)Common.MaketType.ikSchetchikiOpros || CurrMaket == (int)Common.MaketType.akPoterikoeMultiplier_2) && !isSending;
+        (CurrMaket == (int)Common.MaketTypes.Maket_30817 || CurrMaket == (int)Common.MaketTypes.Maket_30817P) && !isSending;
 
-      lblTextEncoding.Visible = cbbTextEncoding.Visible = CurrMaket == (int)Common.MaketType.akObmen && !isSending;
+      lblTextEncoding.Visible = cbbTextEncoding.Visible = CurrMaket == (int)Common.MaketTypes.Paradox && !isSending;
 
       chbForecast.Tag = chbForecast.Visible = isTemplate || !isSending;
 
       if (ARM.Program.dbManager.IsNewFields)
-        ShowAdditionalControls(isTemplate, isSending, (CurrTr?.TransportType ?? Common.TransportType.ttEmail) == Common.TransportType.ttEmail, IsHideDisablePokazRecalc);
+        ShowAdditionalControls(isTemplate, isSending, (CurrTr?.TransportType ?? Common.TransportType.ByEmail) == Common.TransportType.ByEmail, IsHideDisablePokazRecalc);
       else if (TC.Pages.Contains(tsAdditional))
         TC.Pages.Remove(tsAdditional);
     }

@@ -1,6 +1,5 @@
 using ARM;
 using ARM.Dispatcher;
-using ARM.Mailer;
 using ARM.MailService;
 using ARM.Properties;
 using Common;
@@ -46,7 +45,7 @@ namespace Mailer
             }
             // The UPPD template is accepted only with an FTS transport. With no transport
             // selected, CurrTr is null, the comparison is true, and the task is rejected.
-            if (record.MaketId == Convert.ToInt32(MaketTypes.Maket_UPPD) && CurrTr?.TransportType != TransportType.FTS)
+            if (record.MaketId == Convert.ToInt32(MaketTypes.Maket_UPPD) && CurrTr?.TransportType != TransportType.ByUPPD)
             {
                 Common.WWErrors.ToConsole(1, record.TransportId, CommonResource.cWatnUPPDOff);
                 Err.ShowError(CommonResource.cWarning + "!", CommonResource.cWatnUPPDOff2);
@@ -217,7 +216,7 @@ namespace Mailer
             SetBtnOkEnable();
         }
 
-        private void SetMaketDirection(TransferDirections? dir)
+        private void SetMaketDirection(TransferDirections? dir = null)
         {
             if (dir.HasValue)
             {
@@ -570,7 +569,7 @@ namespace Mailer
             bool isTemplate = this.CurrDir == TransferDirections.SENDING;
             bool useTemplate = ARM.Program.dbManager.GetMaketTemplate(this.CurrMaket) != null;
             STransportInfo? currTr = this.CurrTr;
-            this.ShowAdditionalControls(useTemplate, isTemplate, (currTr?.TransportType ?? TransportType.Email) == TransportType.Email, this.IsHideDisablePokazRecalc);
+            this.ShowAdditionalControls(useTemplate, isTemplate, (currTr?.TransportType ?? TransportType.ByEmail) == TransportType.ByEmail, this.IsHideDisablePokazRecalc);
         }
 
         protected override void Dispose(bool disposing)

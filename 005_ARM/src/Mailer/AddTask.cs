@@ -5,11 +5,8 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
-using ARM.Classes;
 using ARM.MailService;
 using Common;
-using DataServiceProvider;
-using ESigLib;
 using ComponentFactory.Krypton.Toolkit;
 using ComponentFactory.Krypton.Navigator;
 using ARM.Properties;
@@ -243,7 +240,7 @@ namespace Mailer {
                                MaketTypes.Maket_IBS_SupplierData_MMS,
                                MaketTypes.BillingParadox,
                                MaketTypes.Maket_DataHub,
-                               MaketTypes.Maket_30918
+                               MaketTypes.Maket_30818
                             }).Cast<int>());
     
     /// <summary>

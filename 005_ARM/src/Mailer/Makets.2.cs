@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Data;
-using ARM.Mailer;
 using ARM.GUI;
 using ARM.Properties;
 using System.Net;
@@ -13,6 +12,7 @@ using ComponentFactory.Krypton.Toolkit;
 using Common;
 using ARM;
 using PelleLia;
+using TransportType = Common.TransportType;
 
 namespace Mailer
 {

@@ -6,18 +6,13 @@ using System.Net.Mail;
 using System.Windows.Forms;
 using ARM;
 using ARM.Properties;
-using ARM.Msg;
 using ARM.GUI;
-using ARM.License;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Mailer.Web;
 using ESignLib;
 using Common;
-using Mailer.Web.ClientOperations;
 using ComponentFactory.Krypton.Toolkit;
 using ComponentFactory.Krypton.Navigator;
-using IConf;
 
 namespace Mailer
 {

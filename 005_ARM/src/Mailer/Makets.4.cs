@@ -8,11 +8,6 @@ using ESignLib;
 using MimeKit.Text;
 using System.Net.NetworkInformation;
 using System.Collections.Concurrent;
-using System.Web.UI;
-using Log;
-using ConsumptionSMS;
-using FastColoredTextBoxNS;
-using WUFC;
 
 namespace Mailer
 {

@@ -93,7 +93,7 @@ namespace Mailer
         /// reloaded; 1 reloads both grids; 2 reloads only the objects grid; 3 or more reloads
         /// nothing and only reselects rows.
         /// </summary>
-        private void ReloadControlsMaket(int level, MaketTreeNode node, int taskId, int objId)
+        private void ReloadControlsMaket(int level, MaketTreeNode node = null, int taskId = 0, int objId = 0)
         {
             if (level < 1)
             {

@@ -28,8 +28,9 @@ namespace ARM
                     {
                         try
                         {
-                            // The file sits beside the program, not in the current directory.
-                            using (FileStream fs = new FileStream(Application.StartupPath + "\\calriVex.cfg", FileMode.Open, FileAccess.Read))
+                            // The file sits beside the program, not in the current directory (under
+                            // mono-service Application.StartupPath is the folder of mono-service).
+                            using (FileStream fs = new FileStream(Path.GetDirectoryName(typeof(Config).Assembly.Location) + "\\calriVex.cfg", FileMode.Open, FileAccess.Read))
                             {
                                 XmlSerializer xmlizer = new XmlSerializer(typeof(Config));
                                 instance = (Config)xmlizer.Deserialize(fs);
@@ -147,7 +148,7 @@ namespace ARM
             Instance.Password = EnCrypt(Instance.Password);
             // FileMode.Create truncates any earlier file, so the whole settings set is rewritten
             // each time.
-            using (FileStream fs = new FileStream(Application.StartupPath + "\\calriVex.cfg", FileMode.Create))
+            using (FileStream fs = new FileStream(Path.GetDirectoryName(typeof(Config).Assembly.Location) + "\\calriVex.cfg", FileMode.Create))
             {
                 XmlSerializer xmlizer = new XmlSerializer(typeof(Config));
                 // The stored password goes out encrypted, so it is encrypted just before writing

@@ -692,15 +692,16 @@ namespace ARM
             if (sfd.ShowDialog() != DialogResult.OK)
                 return;
 
-            fileName = sfd.FileName;
-            Recover();
+            Recover(sfd.FileName);
         }
 
         /// <summary>
-        /// Восстановление из архива fileName после проверки версии БД
+        /// Восстановление из архива после проверки версии БД
         /// </summary>
-        internal void Recover()
+        internal void Recover(string file)
         {
+            fileName = file;
+
             // The archive is unpacked next to itself. The script and "_dt" are then read from that
             // folder by name.
             MainForm.UnzipArchive(fileName, string.Empty);

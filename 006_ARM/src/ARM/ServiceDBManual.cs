@@ -257,7 +257,7 @@ namespace ARM
             {
                 Program.Logger.ToLog($"Start VACUUM ANALYZE " + tblName);
                 string sSQL = $"VACUUM (VERBOSE, ANALYZE) {tblName};";
-                if (MainVar.SUBD_VERS >= 12) sSQL = $"VACUUM (ANALYZE, SKIP_LOCKED);";
+                if (MainVar.SUBD_VERS >= 12) sSQL = $"VACUUM (ANALYZE, SKIP_LOCKED) {tblName};";
                 sw.Restart();
                 if (dm.ExecCommandNE(sSQL))
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
@@ -14,6 +15,7 @@ namespace calriVex
     internal static class Program
     {
         public static ecLogger Logger;
+        private static FileStream instanceLock;
 
         /// <summary>
         /// Registers the service table with the service control manager. The call blocks while the
@@ -70,6 +72,17 @@ namespace calriVex
             // The Global prefix makes the name visible across sessions, so a running service also
             // blocks a desktop copy, and the reverse.
             var mutex = new Mutex(true, "Global\\calriVex", out createdNew);
+            // Mono's named mutexes stay inside the process; a locked file does the same across them.
+            if (createdNew && Environment.OSVersion.Platform == PlatformID.Unix)
+                try
+                {
+                    instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), "calriVex.instance.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    instanceLock.Lock(0, 1);
+                }
+                catch (IOException)
+                {
+                    createdNew = false;
+                }
 
             if (!createdNew)
             {

@@ -188,5 +188,7 @@ namespace ARM
       public int adminPageSelectedParamGroup = -1;
       public Size TreeFidersSelectSize = Size.Empty;
       public Point TreeFidersSelectPoint = Point.Empty;
+      public Size FiderSummarySize = Size.Empty;
+      public Point FiderSummaryPoint = Point.Empty;
     }
 }

@@ -139,12 +139,12 @@ namespace ARM
                     {
                         id_Action = 0;
                         // A non-numeric id leaves id_Action at 0 and stops parsing; a numeric id
-                        // must exist in rt_report.
+                        // must exist in rep_report.
                         isDeep = int.TryParse(curValue, out id_Action);
                         if (isDeep)
                         {
                             // проверим, есть ли такой Id m.r_id=id_Action
-                            isDeep = DataModule.localDM.GetNumber("select count(*) from rt_report where r_id = {0}", id_Action) > 0;
+                            isDeep = DataModule.localDM.GetNumber("select count(*) from rep_report where r_id = {0}", id_Action) > 0;
                         }
                     }
                     else if (vars[i] == ExecKeys[1])
@@ -240,11 +240,11 @@ namespace ARM
                     }
                     else if (vars[i] == ExecKeys[3])
                     {
-                        // A "<" marks a file-name mask, which must follow the last backslash; a
-                        // mask without a folder fails the run.
+                        // A "<" marks a file-name mask, which must follow the last backslash (or
+                        // slash); a mask without a folder fails the run.
                         if (curValue.Contains("<"))
                         {
-                            int ind = curValue.LastIndexOf('\\');
+                            int ind = curValue.LastIndexOfAny(new[] { '\\', '/' });
                             if (ind > -1)
                             {
                                 curDir = curValue.Substring(0, ind + 1);
@@ -353,8 +353,8 @@ namespace ARM
                         end++;
                     }
                     string sDate = mask.Substring(start, end - start + 1);
-                    // просто отбросим буквы в начале и конце формата
-                    string newDate = dt.ToString(sDate.Substring(1, sDate.Length - 2));
+                    // просто отбросим буквы в начале и конце формата ("<:" и ":>")
+                    string newDate = dt.ToString(sDate.Substring(1, sDate.Length - 2).Trim(':'));
                     // Replace also fills any identical later placeholders in the same pass.
                     mask = mask.Replace(sDate, newDate);
                 }

@@ -18,7 +18,7 @@ namespace ARM
         // список ПЕРЕДАВАЕМЫХ отчету параметров
         public ArrayList arr_rt_paramlist;
         // шаблон
-        public rt_xls template;
+        public rt_xls template = new rt_xls();
 
         /// <summary>
         /// Returns null on any failure (missing file, bad XML, wrong type), so callers must check

@@ -92,15 +92,14 @@ namespace ARM
         Row[KeyField] = 1;
       else
         Row[KeyField] = int.Parse(Str) + 1;
-      // The name is read from column "r_name", while SelectStr selects only p_id and p_name.
-      if (VocDM.ExecProc(InsNum, groupId.ToString(), Row[KeyField].ToString(), Row["r_name"].ToString()) == "OK")
+      if (VocDM.ExecProc(InsNum, groupId.ToString(), Row[KeyField].ToString(), Row["p_name"].ToString()) == "OK")
         return true;
       return false;
     }
 
     public override bool UpdateRecord(DataRow Row)
     {
-      if (VocDM.ExecProc(UpdNum, Row["r_name"].ToString(), groupId.ToString(), Row[KeyField].ToString()) == "OK")
+      if (VocDM.ExecProc(UpdNum, Row["p_name"].ToString(), groupId.ToString(), Row[KeyField].ToString()) == "OK")
         return true;
       return false;
     }
@@ -221,6 +220,7 @@ namespace ARM
       // at position 1.
       VocGrd.Columns.Remove(VocGrd.Columns["ch"]);
       VocGrd.Columns.Insert(1, cbCol);
+      VocGrd.ReadOnly = false;
       VocGrd.Columns["ch"].ReadOnly = false;
       VocGrd.Columns["idfiders"].ReadOnly = true;
       VocGrd.Columns["namefider"].ReadOnly = true;

@@ -115,7 +115,7 @@ namespace fensaVel
                     report.DocMode = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_docmode"].ToString());
                     report.ReportXls = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_xls"].ToString());
                     report.UseSelect = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_choosefid"].ToString());
-                    report.UseSelect = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_isvedom"].ToString());
+                    report.ArmTab = ds.Tables["GetReportParams"].Rows[0]["r_isvedom"].ToString() == "1";
                     report.CopyRow = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_copyRow"].ToString());
                     report.CoordRow = ds.Tables["GetReportParams"].Rows[0]["r_coordRow"].ToString();
                     report.CntTypeRow = int.Parse(ds.Tables["GetReportParams"].Rows[0]["r_cntTypeRow"].ToString());
@@ -140,8 +140,8 @@ namespace fensaVel
             // Takes the largest object count among this report's parameter lists whose parameter
             // group has voc_gid 1. Lists with 3 and 5 objects give 5, and no lists give 0.
             int cnt = localDM.GetNumber("select coalesce(max(cnt), 0) as cnt from (select count(*) as cnt from " +
-                                        "rep_paramlist, rep_param, rep_vocab, rep_object where pl_pid=p_id and p_gid=voc_id and " +
-                                        "voc_gid=1 and pl_rid={0} and pl_id=o_plid group by pl_id) t", reportId);
+                                        "rep_paramlist, rep_param, rep_vocab, rep_object where paramRef=p_id and p_gid=voc_id and " +
+                                        "voc_gid=1 and reportRef={0} and paramListId=o_plid group by paramListId) t", reportId);
             // Zero falls back to the total row count of t_fiders.
             if (cnt == 0)
                 cnt = localDM.GetNumber("select count(*) as cnt from t_fiders");
@@ -182,7 +182,8 @@ namespace fensaVel
 
         public static DataTable GetParamList(int reportId)
         {
-            return localDM.ExecQryNE("select paramListId, p_name from rep_paramlist, rep_param where paramRef = p_id " +
+            // The quoted names keep their case on every database: the grids look their columns up by them.
+            return localDM.ExecQryNE("select paramListId as \"paramListId\", p_name from rep_paramlist, rep_param where paramRef = p_id " +
                                      "and reportRef = {0} order by paramListId", reportId);
         }
 
@@ -190,8 +191,8 @@ namespace fensaVel
         {
             // Rows with isShow 0 are excluded. Codes 1 to 3 get display text, and any other code
             // gets null text.
-            return localDM.ExecQryNE("select ElementName, isShow, case isShow when 0 then 'Не выводить' when 1 then 'В заголовок' when " +
-                                     "2 then 'В данные' when 3 then 'В данные один раз' else null end as isShowTxt " +
+            return localDM.ExecQryNE("select ElementName as \"ElementName\", isShow as \"isShow\", case isShow when 0 then 'Не выводить' when 1 then 'В заголовок' when " +
+                                     "2 then 'В данные' when 3 then 'В данные один раз' else null end as \"isShowTxt\" " +
                                      "from rep_ElementList el, rep_paramElements pe, rep_paramlist pl where el.FieldName = " +
                                      "pe.FieldName and el.paramListRef = pl.paramListId and pe.paramRef = pl.paramRef and " +
                                      "paramListId = {0} and isShow <> 0 order by ElementName", paramListId);

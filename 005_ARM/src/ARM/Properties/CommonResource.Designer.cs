@@ -11690,5 +11690,113 @@ namespace ARM.Properties {
                 return ResourceManager.GetString("cToTray", resourceCulture);
             }
         }
+        
+        public static string mnPrintPreview {
+            get {
+                return ResourceManager.GetString("mnPrintPreview", resourceCulture);
+            }
+        }
+        
+        public static string cTaskState {
+            get {
+                return ResourceManager.GetString("cTaskState", resourceCulture);
+            }
+        }
+        public static string mnRecalcFider {
+            get {
+                return ResourceManager.GetString("mnRecalcFider", resourceCulture);
+            }
+        }
+        
+        public static string mnFillMeterData {
+            get {
+                return ResourceManager.GetString("mnFillMeterData", resourceCulture);
+            }
+        }
+        
+        public static string mnCompensation {
+            get {
+                return ResourceManager.GetString("mnCompensation", resourceCulture);
+            }
+        }
+        
+        public static string mnRunScripts {
+            get {
+                return ResourceManager.GetString("mnRunScripts", resourceCulture);
+            }
+        }
+        
+        public static string mnExportConf {
+            get {
+                return ResourceManager.GetString("mnExportConf", resourceCulture);
+            }
+        }
+        
+        public static string mnImportConf {
+            get {
+                return ResourceManager.GetString("mnImportConf", resourceCulture);
+            }
+        }
+        
+        public static string mnImportCalcData {
+            get {
+                return ResourceManager.GetString("mnImportCalcData", resourceCulture);
+            }
+        }
+        
+        public static string mnUnbalance {
+            get {
+                return ResourceManager.GetString("mnUnbalance", resourceCulture);
+            }
+        }
+        
+        public static string colIncoming {
+            get {
+                return ResourceManager.GetString("colIncoming", resourceCulture);
+            }
+        }
+        
+        public static string colOutgoing {
+            get {
+                return ResourceManager.GetString("colOutgoing", resourceCulture);
+            }
+        }
+        
+        public static string colUnbalance {
+            get {
+                return ResourceManager.GetString("colUnbalance", resourceCulture);
+            }
+        }
+        
+        public static string colAUnbalance {
+            get {
+                return ResourceManager.GetString("colAUnbalance", resourceCulture);
+            }
+        }
+        
+        public static string colDataFull {
+            get {
+                return ResourceManager.GetString("colDataFull", resourceCulture);
+            }
+        }
+        
+        public static string colReason {
+            get {
+                return ResourceManager.GetString("colReason", resourceCulture);
+            }
+        }
+        
+        public static string mScriptResults {
+            get {
+                return ResourceManager.GetString("mScriptResults", resourceCulture);
+            }
+        }
+        
+        public static string colResult {
+            get {
+                return ResourceManager.GetString("colResult", resourceCulture);
+            }
+        }
+        
     }
 }

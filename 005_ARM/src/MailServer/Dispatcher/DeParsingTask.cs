@@ -1,4 +1,5 @@
 using ARM.MailService.UPPD2;
+using ARM;
 using Common;
 using ESignLib;
 using MailServer.Parser;
@@ -15,6 +16,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Linq;
 using System.Collections.Generic;
+using TransportType = Common.TransportType;
 
 namespace MailServer.Dispatcher
 {
@@ -55,6 +57,10 @@ namespace MailServer.Dispatcher
             addr = clone.addr;
             transportType = clone.transportType;
             delAfterSend = clone.delAfterSend;
+            taskName = clone.taskName;
+            // A saved task is read again from the database, as it is now.
+            TaskDescription = ARM.Program.dbManager.GetTaskById(clone.taskId, date);
+            Transport = ARM.Program.dbManager.GetTransportRecord(clone.transportId);
         }
 
         public DeParsingTask(MaketTypes maketType, MailTaskRecord task, STransportInfo transport)
@@ -153,7 +159,9 @@ namespace MailServer.Dispatcher
                     fileName = fileName,
                     maketType = maketType,
                     transportType = transportType,
-                    taskName = taskName
+                    taskName = taskName,
+                    taskId = TaskDescription.TaskId,
+                    transportId = Transport.TransportId
                 };
         }
 
@@ -228,7 +236,7 @@ namespace MailServer.Dispatcher
                     WWErrors.ToConsole(1, TaskDescription.TransportId, ARM.Properties.CommonResource.txtSendingData);
                 return ETaskResult.AllOk;
             }                
-            else if((DataResult.ReturnCode != eMaketReturnCode.Ok) && TaskDescription.SendFullDataOnly)
+            else if((DataResult.ReturnCode != eMaketReturnCode.DataOk) && TaskDescription.SendFullDataOnly)
             {
                 ARM.Program.dbManager.SaveToArchive(TaskDescription.TaskId, TaskDescription.MaketId, deParser.SessionId, deParser.FileName, TaskDescription.ReportTime, isManual, DataResult, false, ref ArchFileName);
                 return ETaskResult.DataError;
@@ -500,7 +508,7 @@ namespace MailServer.Dispatcher
 
             if (sendingResult)
             {
-                if (DataResult.ReturnCode != eMaketReturnCode.Ok)
+                if (DataResult.ReturnCode != eMaketReturnCode.DataOk)
                     return ETaskResult.DataError;
                 else
                     return ETaskResult.AllOk;

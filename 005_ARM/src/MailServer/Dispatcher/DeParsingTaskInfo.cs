@@ -78,5 +78,8 @@ namespace MailServer.Dispatcher
         /// message carrying the file.
         /// </summary>
         public string simpleName = ARM.Properties.CommonResource.txtMaketSend; //Тема письма в сообщении о готовности
+
+        /// <summary>The task and the transport, read again when a saved task is restored.</summary>
+        public int taskId, transportId;
     }
 }

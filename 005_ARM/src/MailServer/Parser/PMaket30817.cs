@@ -28,19 +28,19 @@ namespace MailServer.Parser
         
         public PMaket30817(Common.MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            mCodeCompany = inTaskRecord.ObjectId;
             DrMask = inTaskRecord.DrMask;
             // Maket number 9 selects the variant that accepts future header dates and writes the
             // next day's date in outgoing headers.
-            is30817P = inTaskRecord.IDMaket == 9;
-            lUseRawIDasGroupID = inTaskRecord.RawIDasGroupID;
+            is30817P = inTaskRecord.MaketId == 9;
+            lUseRawIDasGroupID = inTaskRecord.RawIdAsGroupId;
             // Twenty-four hourly values per row; the arrays hold one more slot for a 25-hour day.
             IntPeriod = 24;
         }
@@ -251,14 +251,14 @@ namespace MailServer.Parser
 
             try
             {
-                fidersList = Program.dbManager.getFiderDataGR(Task, date, true, true, 60);
+                fidersList = Program.dbManager.GetFiderDataGR(Task, date, true, true, 60);
 
-                switch (Task.UPPD_ManualStep)
+                switch (Task.UPPDManualStep)
                 {
                     // In the asking step the data is only archived and nothing is sent.
                     case UPPDManualStep.UPPD_DATA_ASKING:
                         Program.dbManager.SaveManualData(fidersList, 25, 23);
-                        WWErrors.ToConsole(1, Task.IDTransport, CommonResource.logProcessWriteArc);
+                        WWErrors.ToConsole(1, Task.TransportId, CommonResource.logProcessWriteArc);
                         return new SMaketProcessingResult(0) { ReturnCode = eMaketReturnCode.DontSend };
 
                     case UPPDManualStep.UPPD_DATA_SENDING:
@@ -268,7 +268,7 @@ namespace MailServer.Parser
                         fidersList.CopyTo(arr);
                         fidersList.Clear();
                         Program.dbManager.RestoreManualData(arr, ref fidersList);
-                        WWErrors.ToConsole(1, Task.IDTransport, CommonResource.logProcessWriteArc1);
+                        WWErrors.ToConsole(1, Task.TransportId, CommonResource.logProcessWriteArc1);
                         break;
                 }
             }
@@ -276,7 +276,7 @@ namespace MailServer.Parser
             {
                 SMaketProcessingResult outResult = new SMaketProcessingResult(0);
                 outResult.ReturnCode = eMaketReturnCode.DataError;
-                WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errProcessCreateMaket + " " + e);
+                WWErrors.ToConsole(1, Task.TransportId, CommonResource.errProcessCreateMaket + " " + e);
                 // A lost database connection is passed up; other errors become a DataError result.
                 if (e.Source == "DB_CONN_LOST")
                 {
@@ -296,9 +296,9 @@ namespace MailServer.Parser
             SMaketProcessingResult ret = Program.dbManager.MPRConsolidation(arrD);
 
             // Incomplete data is still written unless the task asks for full data only.
-            if (ret.ReturnCode != eMaketReturnCode.DataError || (!Task.sendFullDataOnly))
+            if (ret.ReturnCode != eMaketReturnCode.DataError || (!Task.SendFullDataOnly))
             {
-                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.objectid, Task.IDTransport);
+                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.ObjectId, Task.TransportId);
             }
 
             ret.DataArchiveRequest = Program.dbManager.setArchivDataGPRequest(fidersList, Task, 25);

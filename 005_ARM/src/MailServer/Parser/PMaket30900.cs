@@ -24,17 +24,17 @@ namespace MailServer.Parser
         /// </summary>
         public PMaket30900(Common.MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            mCodeCompany = inTaskRecord.ObjectId;
             DrMask = inTaskRecord.DrMask;
             IntPeriod = 24;
-            without4950HH = inTaskRecord.without4950HH;
+            without4950HH = inTaskRecord.Without4950HH;
         }
 
         #endregion
@@ -291,14 +291,14 @@ namespace MailServer.Parser
             List<Common.fiders_GR_info> fidersList;
             try
             {
-                fidersList = ARM.Program.dbManager.getFiderDataGR(Task, date, true, false, 60);
+                fidersList = ARM.Program.dbManager.GetFiderDataGR(Task, date, true, false, 60);
             }
             catch (Exception ex)
             {
                 Common.SMaketProcessingResult ret = new Common.SMaketProcessingResult();
                 ret.ReturnCode = Common.eMaketReturnCode.DataError;
 
-                Common.WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex);
+                Common.WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex);
 
                 if (ex.Source == "DB_CONN_LOST")
                     throw ex;
@@ -315,8 +315,8 @@ namespace MailServer.Parser
             Common.SMaketProcessingResult tmpDataResult = ARM.Program.dbManager.MPRConsolidation(tmpDataResultList);
 
             // Incomplete data is still written unless the task demands full data only.
-            if (tmpDataResult.ReturnCode != Common.eMaketReturnCode.DataError || !Task.sendFullDataOnly)
-                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.objectid, Task.IDTransport);
+            if (tmpDataResult.ReturnCode != Common.eMaketReturnCode.DataError || !Task.SendFullDataOnly)
+                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.ObjectId, Task.TransportId);
 
             // Archive requests cover 25 hourly slots so the extra hour of a summer-to-winter day
             // is included.

@@ -19,15 +19,15 @@ namespace MailServer.Parser
 
         public PMaket30917(Common.MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            is30917T = inTaskRecord.IDMaket == 2;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            is30917T = inTaskRecord.MaketId == 2;
+            mCodeCompany = inTaskRecord.ObjectId;
             DrMask = inTaskRecord.DrMask;
             IntPeriod = 48;
         }
@@ -101,7 +101,7 @@ namespace MailServer.Parser
                     mDate = mDate.AddYears(-1);
                 }
 
-                maket = Is30917T ? Common.MaketTypes.Maket_30917_Type_2 : Common.MaketTypes.Maket_30917;
+                maket = Is30917T ? Common.MaketTypes.Maket_30917T : Common.MaketTypes.Maket_30917;
             }
             catch (Exception ex)
             {
@@ -207,22 +207,22 @@ namespace MailServer.Parser
             List<Common.fiders_GR_info> fidersList;
             try
             {
-                fidersList = ARM.Program.dbManager.getFiderDataGR(Task, date, true, true, 30);
+                fidersList = ARM.Program.dbManager.GetFiderDataGR(Task, date, true, true, 30);
 
                 // In the asking step data is only saved for manual preparation and nothing is
                 // sent; in the sending step the saved manual data replaces what was loaded.
-                switch (Task.UPPD_ManualStep)
+                switch (Task.UPPDManualStep)
                 {
                     case Common.UPPDManualStep.UPPD_DATA_ASKING:
                         ARM.Program.dbManager.SaveManualData(fidersList, 50, 47);
-                        Common.WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.logProcessWriteArc);
+                        Common.WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.logProcessWriteArc);
                         return new Common.SMaketProcessingResult() { ReturnCode = Common.eMaketReturnCode.DontSend };
                     case Common.UPPDManualStep.UPPD_DATA_SENDING:
                         Common.fiders_GR_info[] restoredFiders = new Common.fiders_GR_info[fidersList.Count];
                         fidersList.CopyTo(restoredFiders);
                         fidersList.Clear();
                         ARM.Program.dbManager.RestoreManualData(restoredFiders, ref fidersList);
-                        Common.WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.logProcessWriteArc1);
+                        Common.WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.logProcessWriteArc1);
                         break;
                 }
 
@@ -232,7 +232,7 @@ namespace MailServer.Parser
                 Common.SMaketProcessingResult ret = new Common.SMaketProcessingResult();
                 ret.ReturnCode = Common.eMaketReturnCode.DataError;
 
-                Common.WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex);
+                Common.WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex);
 
                 if (ex.Source == "DB_CONN_LOST")
                     throw ex;
@@ -248,8 +248,8 @@ namespace MailServer.Parser
 
             Common.SMaketProcessingResult tmpDataResult = ARM.Program.dbManager.MPRConsolidation(tmpDataResultList);
 
-            if (tmpDataResult.ReturnCode != Common.eMaketReturnCode.DataError || !Task.sendFullDataOnly)
-                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.objectid, Task.without4950HH, Task.IDTransport);
+            if (tmpDataResult.ReturnCode != Common.eMaketReturnCode.DataError || !Task.SendFullDataOnly)
+                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.ObjectId, Task.Without4950HH, Task.TransportId);
 
             // Archive requests cover 50 half-hour slots so the extra day of the changeover is
             // included.

@@ -21,14 +21,14 @@ namespace MailServer.Parser
 
 		public PMaket4024(MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            mCodeCompany = inTaskRecord.ObjectId;
             DrMask = inTaskRecord.DrMask;
             IntPeriod = 48;
 		}
@@ -221,13 +221,13 @@ namespace MailServer.Parser
 
 			try
 			{
-				fidersList = Program.dbManager.getFiderDataGR(Task, date, true, true, 30, 2);
+				fidersList = Program.dbManager.GetFiderDataGR(Task, date, true, true, 30, 2);
 			}
 			catch (Exception e)
 			{
 				SMaketProcessingResult MPR = new SMaketProcessingResult(0);
 				MPR.ReturnCode = eMaketReturnCode.DataError;
-				WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessCreateMaket + " " + e);
+				WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessCreateMaket + " " + e);
 				// Если здесь будет сгенерирована ошибка, то это критическая ошибка
 				if (e.Source == "DB_CONN_LOST")
 					throw e;
@@ -245,9 +245,9 @@ namespace MailServer.Parser
 
 			// The report is written unless the data is incomplete and the task demands complete
 			// data only; the archive request is set in either case.
-			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.sendFullDataOnly)
+			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.SendFullDataOnly)
 			{
-                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.IDTask, Task.objectid, Task.without4950HH, Task.IDTransport);
+                DoDeParsingCommon(fidersList, date, newFile, true, true, Task.TaskId, Task.ObjectId, Task.Without4950HH, Task.TransportId);
 			}
             tmpSMPR.DataArchiveRequest = Program.dbManager.setArchivDataGPRequest(fidersList, Task, 50);
 			return tmpSMPR;
@@ -307,7 +307,7 @@ namespace MailServer.Parser
 								// report is read.
 								newFile.Write(":{0}", (w.val * 2).ToStringOur(w.val == 0 ? ZeroMask : NumberMask).Replace('.', DecSeparator));
 							}
-							else if (!wo4950HalfHour || (j <= IntPeriod) || ARM.UI.DayLightSavingTime.GetDayLightSavingTime(date, ARM.Config.Instance.IsUseDaylightSavingTime) == ARM.UI.DayLightSavingTime.EDayLightSavingTime.dstNormal)
+							else if (!wo4950HalfHour || (j <= IntPeriod) || ARM.UI.DayLightSavingTime.GetDayLightSavingTime(date, ARM.Config.Instance.IsUseDaylightSavingTime) == ARM.UI.EDayLightSavingType.RegularDate)
 							{
 								newFile.Write(":{0}", NullMask);
 							}

@@ -20,13 +20,13 @@ namespace MailServer.Parser
 
 		public PMaketDES(MailTaskRecord inTaskRecord)
 		{
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
 		}
 
 		public override IPMaket DoParsing(FileStream fin, ref SMaketProcessingResult outDataResult, int inTransport)
@@ -43,13 +43,13 @@ namespace MailServer.Parser
 
 			try
 			{
-				fidersList = Program.dbManager.getFiderDataGR(Task, date, true, false, 60);
+				fidersList = Program.dbManager.GetFiderDataGR(Task, date, true, false, 60);
 			}
 			catch (Exception e)
 			{
 				SMaketProcessingResult MPR = new SMaketProcessingResult(0); // не важно что указывать создаем только для возврата кода
 				MPR.ReturnCode = eMaketReturnCode.DataError;
-				WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessCreateMaket + " " + e);
+				WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessCreateMaket + " " + e);
 				// Если здесь будет сгенерирована ошибка, то это критическая ошибка
 				if (e.Source == "DB_CONN_LOST")
 					throw e;
@@ -66,7 +66,7 @@ namespace MailServer.Parser
 
 			SMaketProcessingResult tmpSMPR = Program.dbManager.MPRConsolidation(dArrayResult1);
 
-			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.sendFullDataOnly)
+			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.SendFullDataOnly)
 			{
 				DoDeParsingCommon(fidersList, date, newFile, true, true, Task);
 			}
@@ -102,7 +102,7 @@ namespace MailServer.Parser
 		{
 			if (fidersList == null)
 			{
-				WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.logNoData);
+				WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.logNoData);
 				return;
 			}
 			try
@@ -110,7 +110,7 @@ namespace MailServer.Parser
 				if (begin_file)
                 {
 					newFile.WriteLine("{0}",System.DateTime.Now.ToString("dd.MM.yy HH:mm:ss"));
-					newFile.WriteLine("< DATE={0}; FORMAT={1}WT.H >", date.ToString("ddMMyy"), Task.energyUnit == ENERGY_UNITS.WATT ? "K" : "M");
+					newFile.WriteLine("< DATE={0}; FORMAT={1}WT.H >", date.ToString("ddMMyy"), Task.EnergyUnit == EnergyUnits.kWt ? "K" : "M");
 				}
 
 				int genDir = -1;
@@ -125,7 +125,7 @@ namespace MailServer.Parser
 						// Feeder codes longer than 13 characters stop the whole report.
 						if (tmpGR.CodeInMaket.ToString().Length > 13)
 						{
-							WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessLengthStr);
+							WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessLengthStr);
 							throw new Exception();
 						}
 
@@ -154,7 +154,7 @@ namespace MailServer.Parser
 							if (tmpGR.FiderTypeCalc == ARM.MainVar.FiderAccCalcTypes.Selling && genDir > 0 && GFider[genDir - 1] >= 0)
 							{
 								double StepTailValue = 0.0;
-								if ((Task.roundtype == ERoundType.TAILED_TRUNC) || (Task.roundtype == ERoundType.TAILED_MATH) || (Task.roundtype == ERoundType.TAILED_MATH_TRANSIT) || (Task.roundtype == ERoundType.INVERTED_TMT))// Округление с "хвостами"
+								if ((Task.RoundingType == ERoundType.TAILED_TRUNC) || (Task.RoundingType == ERoundType.TAILED_MATH) || (Task.RoundingType == ERoundType.TAILED_MATH_TRANSIT) || (Task.RoundingType == ERoundType.INVERTED_TMT))// Округление с "хвостами"
 								{
 									if (!Program.dbManager.FiderTailsCalculation(Task, int.Parse(tmpGR.CodeInMaket), tmpGR.dr, date, out StepTailValue))
 										throw new Exception();
@@ -164,7 +164,7 @@ namespace MailServer.Parser
 								{
 									GenVal = fidersList[GFider[genDir - 1]].val[i].val;
 
-									if (Task.roundtype == ERoundType.TAILED_TRUNC)// Округление с "хвостами"
+									if (Task.RoundingType == ERoundType.TAILED_TRUNC)// Округление с "хвостами"
 									{
 
 										// With tailed rounding, the remainder lost in one hour is
@@ -173,17 +173,17 @@ namespace MailServer.Parser
 										// place gives 1.3 and then 1.2, a sum of 2.5 against an
 										// actual 2.52.
 										currTail = StepTailValue + TmpRow[i].real_val;
-										double tmp1 = ARM.MainVar.TruncTo(currTail, Task.roundplace);
+										double tmp1 = ARM.MainVar.TruncTo(currTail, Task.RoundingPlace);
 										if (tmp1 > GenVal)
 											tmp1 = GenVal;
 										StepTailValue = currTail - tmp1;
 
 										TmpRow[i].val = tmp1;
 									}
-									if ((Task.roundtype == ERoundType.TAILED_MATH) || (Task.roundtype == ERoundType.INVERTED_TMT))// Округление с "хвостами"
+									if ((Task.RoundingType == ERoundType.TAILED_MATH) || (Task.RoundingType == ERoundType.INVERTED_TMT))// Округление с "хвостами"
 									{
 										currTail = StepTailValue + TmpRow[i].real_val;
-										double tmp1 = Math.Round(currTail, Task.roundplace,MidpointRounding.AwayFromZero);
+										double tmp1 = Math.Round(currTail, Task.RoundingPlace,MidpointRounding.AwayFromZero);
 										if (tmp1 > GenVal)
 											tmp1 = GenVal;
 										StepTailValue = currTail - tmp1;
@@ -191,15 +191,15 @@ namespace MailServer.Parser
 										TmpRow[i].val = tmp1;
 									}
 
-									if ((Task.roundtype == ERoundType.TAILED_MATH_TRANSIT) || (Task.roundtype == ERoundType.TAILED_MT_DAY))// Округление с "хвостами"
+									if ((Task.RoundingType == ERoundType.TAILED_MATH_TRANSIT) || (Task.RoundingType == ERoundType.TAILED_MT_DAY))// Округление с "хвостами"
 									{
 										currTail = StepTailValue + TmpRow[i].real_val;
-										double tmp1 = Math.Round(currTail, Task.roundplace, MidpointRounding.AwayFromZero);
-										WWErrors.ToConsole((int)TError.debug, Task.IDTransport, " TmpRow[i].real_val = " + TmpRow[i].real_val + " StepTailValue = " + StepTailValue + " NewCuttedValue = " + tmp1);
+										double tmp1 = Math.Round(currTail, Task.RoundingPlace, MidpointRounding.AwayFromZero);
+										WWErrors.ToConsole((int)TError.debug, Task.TransportId, " TmpRow[i].real_val = " + TmpRow[i].real_val + " StepTailValue = " + StepTailValue + " NewCuttedValue = " + tmp1);
 										if (tmp1 > GenVal)
 											tmp1 = GenVal;
 
-										WWErrors.ToConsole((int)TError.debug, Task.IDTransport, "GenerationValue = " + GenVal);
+										WWErrors.ToConsole((int)TError.debug, Task.TransportId, "GenerationValue = " + GenVal);
 
 										// When a non-negative reading would round to a negative
 										// value, the hour keeps its value and the tail is carried
@@ -211,14 +211,14 @@ namespace MailServer.Parser
 										{
 											StepTailValue = currTail - tmp1;
 
-											WWErrors.ToConsole((int)TError.debug, Task.IDTransport, "StepTailValue = " + StepTailValue + " TmpRow[i].real_val = " + TmpRow[i].real_val);
+											WWErrors.ToConsole((int)TError.debug, Task.TransportId, "StepTailValue = " + StepTailValue + " TmpRow[i].real_val = " + TmpRow[i].real_val);
 											TmpRow[i].val = tmp1;
-											WWErrors.ToConsole((int)TError.debug, Task.IDTransport, "Finally: TmpRow[i].real_val" + TmpRow[i].real_val);
+											WWErrors.ToConsole((int)TError.debug, Task.TransportId, "Finally: TmpRow[i].real_val" + TmpRow[i].real_val);
 										}
 									}
 
 
-									if ((Task.roundtype == ERoundType.CUT) && (TmpRow[i].val > GenVal)) // Обрезка
+									if ((Task.RoundingType == ERoundType.TRUNC) && (TmpRow[i].val > GenVal)) // Обрезка
 									{
 										TmpRow[i].val = GenVal;
 									}
@@ -274,7 +274,7 @@ namespace MailServer.Parser
 
 		public override SMaketProcessingResult AddToDataBase(int inTaskID, SMaketItem myIMaket)
 		{
-			WWErrors.ToConsole((int)TError.error, Program.dbManager.getTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "Донбасский регион");
+			WWErrors.ToConsole((int)TError.error, Program.dbManager.GetTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "Донбасский регион");
 			return new SMaketProcessingResult(0);
 		}
 

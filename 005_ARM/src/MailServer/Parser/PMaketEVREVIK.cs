@@ -20,14 +20,14 @@ namespace MailServer.Parser
 
 		public PMaketEVREVIK(MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-			mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+			mCodeCompany = inTaskRecord.ObjectId;
         }
 
 		public override IPMaket DoParsing(FileStream fin, ref SMaketProcessingResult outDataResult, int inTransport)
@@ -46,7 +46,7 @@ namespace MailServer.Parser
 			{
 				// Hourly data is requested with a 60-minute interval; only the daily totals are
 				// written.
-				fidersList = Program.dbManager.getFiderDataGR(Task, date, true, false, 60);
+				fidersList = Program.dbManager.GetFiderDataGR(Task, date, true, false, 60);
 			}
 			catch (Exception e)
 			{
@@ -54,7 +54,7 @@ namespace MailServer.Parser
 				// connection is thrown again as a critical error.
 				SMaketProcessingResult MPR = new SMaketProcessingResult(0); // не важно что указывать создаем только для возврата кода
 				MPR.ReturnCode = eMaketReturnCode.DataError;
-				WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessCreateMaket + " " + e);
+				WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessCreateMaket + " " + e);
 				// Если здесь будет сгенерирована ошибка, то это критическая ошибка
 				if (e.Source == "DB_CONN_LOST")
 					throw e;
@@ -73,9 +73,9 @@ namespace MailServer.Parser
 
 			// The report is skipped only when the data is incomplete and the task sends complete
 			// data only.
-			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.sendFullDataOnly)
+			if (tmpSMPR.ReturnCode != eMaketReturnCode.DataError || !Task.SendFullDataOnly)
 			{
-				DoDeParsingCommon(fidersList, date, newFile, true, true, Task.objectid, Task.IDTransport);
+				DoDeParsingCommon(fidersList, date, newFile, true, true, Task.ObjectId, Task.TransportId);
 			}
 			// The archive request is made even when no report was written.
 			tmpSMPR.DataArchiveRequest = Program.dbManager.setArchivDataGPRequest(fidersList,Task,25);
@@ -116,7 +116,7 @@ namespace MailServer.Parser
 
 		public override SMaketProcessingResult AddToDataBase(int inTaskID, SMaketItem myIMaket)
 		{
-			WWErrors.ToConsole((int)TError.error, Program.dbManager.getTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "EVREVIK");
+			WWErrors.ToConsole((int)TError.error, Program.dbManager.GetTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "EVREVIK");
 			return new SMaketProcessingResult(0);
 		}
 

@@ -18,14 +18,14 @@ namespace MailServer.Parser
 
         public PMaketExcel(MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            mCodeCompany = inTaskRecord.ObjectId;
         }
 
         public override IPMaket DoParsing(FileStream fin, ref SMaketProcessingResult outDataResult, int inTransport)
@@ -42,13 +42,13 @@ namespace MailServer.Parser
             try
             {
                 // Readings are taken for the day before the report date.
-                fidersList = Program.dbManager.getFiderDataAUTOREAD(date.AddDays(-1), Task, false);
+                fidersList = Program.dbManager.GetFiderDataAUTOREAD(date.AddDays(-1), Task, false);
             }
             catch (Exception e)
             {
-                WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessGetData);
+                WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessGetData);
                 dArrayResult2.ReturnCode = eMaketReturnCode.DataError;
-                WWErrors.ToConsole((int)TError.error, Task.IDTransport, Properties.CommonResource.errProcessCreateMaket + " " + e);
+                WWErrors.ToConsole((int)TError.error, Task.TransportId, Properties.CommonResource.errProcessCreateMaket + " " + e);
                 // Если здесь будет сгенерирована ошибка, то это критическая ошибка
                 if (e.Source == "DB_CONN_LOST")
                     throw e;
@@ -63,9 +63,9 @@ namespace MailServer.Parser
             }
 
             dArrayResult2 = Program.dbManager.MPRConsolidation(dArrayResult1);
-            if (dArrayResult2.ReturnCode != eMaketReturnCode.DataError || !Task.sendFullDataOnly)
+            if (dArrayResult2.ReturnCode != eMaketReturnCode.DataError || !Task.SendFullDataOnly)
             {
-                DoDeParsingCommon(fidersList, date, newFile, Task.objectid, Task.IDTransport);
+                DoDeParsingCommon(fidersList, date, newFile, Task.ObjectId, Task.TransportId);
             }
             dArrayResult2.DataArchiveRequest = Program.dbManager.setArchivDataAutoreadRequest(fidersList,Task);
 
@@ -111,7 +111,7 @@ namespace MailServer.Parser
 
         public override SMaketProcessingResult AddToDataBase(int inTaskID, SMaketItem myIMaket)
         {
-            WWErrors.ToConsole((int)TError.error, Program.dbManager.getTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "Билинг КиевОбл-excel");
+            WWErrors.ToConsole((int)TError.error, Program.dbManager.GetTransportByTaskId(inTaskID), Properties.CommonResource.errProcessNotImplem, "Билинг КиевОбл-excel");
             return new SMaketProcessingResult(0);
         }
 

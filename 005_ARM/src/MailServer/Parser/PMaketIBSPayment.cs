@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.IO;
 using ARM;
 using ARM.Properties;
-using ARM.PlugIn;
 using Common;
 using System.Globalization;
 
@@ -65,7 +64,7 @@ namespace MailServer.Parser
         public PMaketIBSPayment(MailTaskRecord task)
         {
             maket = MaketTypes.Maket_IBS_Payments;
-            mCodeCompany = task.objectid;
+            mCodeCompany = task.ObjectId;
         }
 
         /// <summary>
@@ -351,7 +350,7 @@ WHERE typedenom = (select val FROM t_sysparam WHERE paramname = 'MIN_TREE_LEVEL'
 
         public override SMaketProcessingResult AddToDataBase(int inTaskID, IPMaket.SMaketItem myIMaket)
         {
-            int mTransportID = Program.dbManager.getTransportByTaskId(inTaskID);
+            int mTransportID = Program.dbManager.GetTransportByTaskId(inTaskID);
 
             List<Payment> paymentList = myIMaket.Maket.ParamList.Cast<Payment>().ToList();
 
@@ -369,7 +368,7 @@ WHERE typedenom = (select val FROM t_sysparam WHERE paramname = 'MIN_TREE_LEVEL'
             return new SMaketProcessingResult()
             {
                 DataPercentage = (paymentList.Count() == 0) ? 0 : (Double)paymentList.Where(pm => !pm.IsError).Count() / paymentList.Count() * 100,
-                ReturnCode = (paymentList.Count > 0) && paymentList.Any(pm => pm.IsError) ? eMaketReturnCode.DataErrorsFound : eMaketReturnCode.DataOk
+                ReturnCode = (paymentList.Count > 0) && paymentList.Any(pm => pm.IsError) ? eMaketReturnCode.DataError : eMaketReturnCode.DataOk
             };
         }
     }

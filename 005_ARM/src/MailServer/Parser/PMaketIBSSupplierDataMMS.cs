@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using ARM;
-using ARM.PlugIn;
 using ARM.Properties;
 using Common;
 
@@ -30,7 +29,7 @@ namespace MailServer.Parser
             maket = MaketTypes.Maket_IBS_SupplierData_MMS;
             IntPeriod = 24;
             DrMask = task.DrMask;
-            mCodeCompany = task.objectid;
+            mCodeCompany = task.ObjectId;
         }
 
         public override IPMaket DoParsing(FileStream fin, ref SMaketProcessingResult outDataResult, int inTransport)

@@ -5,9 +5,7 @@ using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
 using ARM;
-using ARM.PlugIn;
 using ARM.Properties;
-using ARM.IODF;
 using Common;
 
 namespace MailServer.Parser
@@ -102,7 +100,7 @@ namespace MailServer.Parser
 
         public override SMaketProcessingResult AddToDataBase(int inTaskID, IPMaket.SMaketItem myIMaket)
         {
-            int mTransportID = Program.dbManager.getTransportByTaskId(inTaskID);
+            int mTransportID = Program.dbManager.GetTransportByTaskId(inTaskID);
 
             // Every tariff is stored for company 1.
             int companyId = 1;

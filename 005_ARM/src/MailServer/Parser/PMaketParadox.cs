@@ -26,14 +26,14 @@ namespace MailServer.Parser
 
         public PMaketParadox(MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
-            mCodeCompany = inTaskRecord.objectid;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
+            mCodeCompany = inTaskRecord.ObjectId;
             DrMask = inTaskRecord.DrMask;
             textEncoding = inTaskRecord.TextEncoding;
         }
@@ -238,24 +238,24 @@ namespace MailServer.Parser
             List<fiders_GR_info> fidersDataGR;
             try
             {
-                fidersDataGR = Program.dbManager.getFiderDataGR(Task, date, false, false, 30);
+                fidersDataGR = Program.dbManager.GetFiderDataGR(Task, date, false, false, 30);
             }
             catch (Exception e)
             {
                 var myError = new SMaketProcessingResult(0);
                 myError.ReturnCode = eMaketReturnCode.DataError;
-                WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errProcessCreateMaket + " " + e?.ToString());
+                WWErrors.ToConsole(1, Task.TransportId, CommonResource.errProcessCreateMaket + " " + e?.ToString());
                 if (e.Source == "DB_CONN_LOST") throw e;
                 return myError;
             }
-            WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 1");
+            WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 1");
             if (fidersDataGR == null)
             {
-                WWErrors.ToConsole(1, Task.IDTransport, CommonResource.logNoData);
+                WWErrors.ToConsole(1, Task.TransportId, CommonResource.logNoData);
                 return new SMaketProcessingResult(0) { ReturnCode = eMaketReturnCode.DataAbsent };
             }
 
-            WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 2");
+            WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 2");
             //собираем статистику в SMaketProcessingResult 
             var fidersStat = new SMaketProcessingResult[fidersDataGR.Count];
             var id = 0;
@@ -266,10 +266,10 @@ namespace MailServer.Parser
             var Result1 = Program.dbManager.MPRConsolidation(fidersStat);
 
             //если на входе "данные не полные - не отправляем!", а данных недостаточно - выход
-            if (Result1.ReturnCode == eMaketReturnCode.DataError && Task.sendFullDataOnly)
+            if (Result1.ReturnCode == eMaketReturnCode.DataError && Task.SendFullDataOnly)
                 return Result1;
 
-            WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 3");
+            WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 3");
             try
             {
                 var filename = ((FileStream)newFile.BaseStream).Name; //во временном файле лежит ative.txt
@@ -277,7 +277,7 @@ namespace MailServer.Parser
                 if (!Directory.Exists(path))
                 {
                     //каталог из конфигурации просто не существует
-                    WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errProcessTransportDir, path);
+                    WWErrors.ToConsole(1, Task.TransportId, CommonResource.errProcessTransportDir, path);
                     return new SMaketProcessingResult(0) { ReturnCode = eMaketReturnCode.DataAbsent };
                 }
                 filename = Path.GetFileName(filename);//теперь здесь просто имя временного файла
@@ -290,7 +290,7 @@ namespace MailServer.Parser
 
 
                 //Создаем пустую бызу данных Paradox
-                WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 4");
+                WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 4");
                 string ConnectStr = Config.Instance.ParadoxConnectionStr + "Data Source=" + path + ";";
                 DataSet objDataSet = new DataSet();
 
@@ -314,16 +314,16 @@ namespace MailServer.Parser
 	CONSTRAINT {0} PRIMARY KEY(Podstan, Point, NumberCounter, Period, [Date], Channel)
 )"
 , "TmpBase", string.Join(", ", Enumerable.Range(0, 48).Select(j => { var z = DateTime.MinValue; return string.Format("T{0:HH_mm} double precision", z.AddMinutes(j * 30)); }).ToArray()));
-                    WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 5");
+                    WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 5");
                     OleDbDataAdapter objAdapter = new OleDbDataAdapter(cmd, ConnectionPar);
 
-                    WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 5.1");
+                    WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 5.1");
                     ConnectionPar.Open();
-                    WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 5.2");
+                    WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 5.2");
                     objAdapter.Fill(objDataSet, "TmpBase");
 
 
-                    WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 6");
+                    WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 6");
                     var commonInfo = date.ToString("dd/MM/yyyy");
                     foreach (var fid in fidersDataGR)
                     {
@@ -335,10 +335,10 @@ namespace MailServer.Parser
                             EscapeSqlText(string.IsNullOrEmpty(fid.SerialBilNumber) ? fid.SerialNumber : fid.SerialBilNumber),
                             commonInfo,
                             fid.dr,
-                            GetAutoread(fid.zn1, Task.roundplace),
-                            GetAutoread(fid.zn2, Task.roundplace),
-                            GetAutoread(fid.zn3, Task.roundplace),
-                            GetAutoread(fid.zn4, Task.roundplace),
+                            GetAutoread(fid.zn1, Task.RoundingPlace),
+                            GetAutoread(fid.zn2, Task.RoundingPlace),
+                            GetAutoread(fid.zn3, Task.RoundingPlace),
+                            GetAutoread(fid.zn4, Task.RoundingPlace),
                             string.Join(", ", Enumerable.Range(0, 48).Select(j => (fid.val[j].val*Koeff).ToString()).ToArray()));
 
                         objAdapter.SelectCommand = new OleDbCommand(zapros3, ConnectionPar);
@@ -346,14 +346,14 @@ namespace MailServer.Parser
 
                         counter++;
                     }
-                    WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 7");
+                    WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 7");
                     //Завершение работы
                     ConnectionPar.Close();
                 }
 
                 if (filename.Length < 32)
                 {
-                    WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errProcessMaketName);
+                    WWErrors.ToConsole(1, Task.TransportId, CommonResource.errProcessMaketName);
                     throw new Exception();
                 }
 
@@ -363,7 +363,7 @@ namespace MailServer.Parser
                 File.Move(Path.Combine(path, "TmpBase.db"), Path.Combine(path, filename + ".db"));
                 File.Delete(Path.Combine(path, "TmpBase.px"));
 
-                WWErrors.ToConsole(3, Task.IDTransport, CommonResource.errStep + " 8");
+                WWErrors.ToConsole(3, Task.TransportId, CommonResource.errStep + " 8");
                 //Архивация файла, если это указано в конфигурации.
                 if (Config.Instance.UseZipPacking)
                 {
@@ -417,7 +417,7 @@ namespace MailServer.Parser
                     }
                     catch (Exception ex)
                     {
-                        WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errArc, ex.Message);
+                        WWErrors.ToConsole(1, Task.TransportId, CommonResource.errArc, ex.Message);
                     }
                 }
                 else
@@ -426,11 +426,11 @@ namespace MailServer.Parser
                     SpecialFileName = Path.Combine(path, filename + ".db");
                 }
                 SpecialEmailSubject = "CodPredpr=" + filename.Substring(22, 10) + ";CountRecord=" + counter.ToString();
-                WWErrors.ToConsole(1, Task.IDTransport, CommonResource.logProcessCreateStr, counter);
+                WWErrors.ToConsole(1, Task.TransportId, CommonResource.logProcessCreateStr, counter);
             }
             catch (Exception ex)
             {
-                WWErrors.ToConsole(1, Task.IDTransport, CommonResource.errProcessCreateMaket2, ex.ToString());
+                WWErrors.ToConsole(1, Task.TransportId, CommonResource.errProcessCreateMaket2, ex.ToString());
                 throw new Exception();
             }
             var Result2 = Result1;

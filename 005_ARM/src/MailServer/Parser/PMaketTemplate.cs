@@ -9,7 +9,6 @@ using ARM;
 using ARM.Properties;
 using ARM.UI;
 using Common;
-using Common.PluginInterfaces;
 
 namespace MailServer.Parser
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using ARM;
-using ARM.Reports;
 using Common;
 
 namespace MailServer.Parser

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ARM;
 using Common;
 using System.IO;
 using System.Xml;
@@ -22,13 +23,13 @@ namespace MailServer.Parser
         /// </summary>
         public PMaketXML(MailTaskRecord inTaskRecord)
         {
-            HeaderDateMask = inTaskRecord.date_mask;
-            NumberMask = inTaskRecord.number_mask;
-            DecSeparator = inTaskRecord.decimal_separator;
-            ZeroMask = inTaskRecord.zero_value;
-            NullMask = inTaskRecord.null_value;
-            NeedCRAfterData = inTaskRecord.final_cr;
-            NeedLastDot = inTaskRecord.final_colon;
+            HeaderDateMask = inTaskRecord.DateMask;
+            NumberMask = inTaskRecord.NumberMask;
+            DecSeparator = inTaskRecord.DecimalSeparator;
+            ZeroMask = inTaskRecord.ZeroValue;
+            NullMask = inTaskRecord.NullValue;
+            NeedCRAfterData = inTaskRecord.FinalCR;
+            NeedLastDot = inTaskRecord.FinalColon;
         }       
         #region  Приём
         /// <summary>
@@ -58,14 +59,14 @@ namespace MailServer.Parser
             try
             {
                 // получаем показания по счетчикам
-                listFiderInfo = ARM.Program.dbManager.getFiderDataAUTOREAD(date, Task, false);
-                fSQ = ARM.Program.dbManager.GetFiderSQuadrantByTaskId(Task.IDTask, date); 
+                listFiderInfo = ARM.Program.dbManager.GetFiderDataAUTOREAD(date, Task, false);
+                fSQ = ARM.Program.dbManager.GetFiderSQuadrantByTaskId(Task.TaskId, date); 
             }
             catch (Exception ex1)
             {
-                WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.errProcessGetData);
+                WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.errProcessGetData);
                 prr.ReturnCode = eMaketReturnCode.DataError;
-                WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex1);
+                WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.errProcessCreateMaket + " " + ex1);
                 // A lost database connection is rethrown so the caller can react. Any other read
                 // failure is reported as DataError.
                 if (ex1.Source == @"DB_CONN_LOST")
@@ -76,7 +77,7 @@ namespace MailServer.Parser
             }
             if (listFiderInfo == null)
             {
-                WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.logNoData);
+                WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.logNoData);
                 prr.ReturnCode = eMaketReturnCode.DataError;
                 return prr;
             }
@@ -88,11 +89,11 @@ namespace MailServer.Parser
                 prr2[j2++] = ffinfo.DataIntegrity;
             }
             prr = ARM.Program.dbManager.MPRConsolidation(prr2);
-            if (Task.sendFullDataOnly)
+            if (Task.SendFullDataOnly)
             {
                 if ((prr.ReturnCode == eMaketReturnCode.DataError) || (prr.ReturnCode == eMaketReturnCode.DataAbsent) || (prr.ReturnCode == eMaketReturnCode.DataNotFull))
                 {
-                    WWErrors.ToConsole(1, Task.IDTransport, ARM.Properties.CommonResource.errProcessNotFullData);
+                    WWErrors.ToConsole(1, Task.TransportId, ARM.Properties.CommonResource.errProcessNotFullData);
                     // When only full data may be sent, the prepared empty file is closed and
                     // deleted so nothing partial gets sent.
                     if (newFile != null)
@@ -144,7 +145,7 @@ namespace MailServer.Parser
                         // With final_colon set, the billing serial number is used unless it is
                         // empty, in which case the serial number is used. Without final_colon, the
                         // serial number is always used.
-                        writer.WriteAttributeString("Number", Task.final_colon ? string.Empty == ff1.SerialBilNumber ? ff1.SerialNumber 
+                        writer.WriteAttributeString("Number", Task.FinalColon ? string.Empty == ff1.SerialBilNumber ? ff1.SerialNumber 
                             : ff1.SerialBilNumber : ff1.SerialNumber);
                         ssn = ff1.idFider;
                         isFirst = true;
@@ -152,7 +153,7 @@ namespace MailServer.Parser
                     SQuadrant q = fSQ.ContainsKey(ff1.idFid) ? fSQ[ff1.idFid] : new SQuadrant();
                     // If all four of the meter's own quadrant codes are zero, or the meter has no
                     // entry, the task-level quadrant is used instead.
-                    SQuadrant q2 = (new[] { q.ROne, q.RTwo, q.RThree, q.RFour }.Any(qq => qq != 0)) ? q : Task.Quadrant;
+                    SQuadrant q2 = (new[] { q.ROne, q.RTwo, q.RThree, q.RFour }.Any(qq => qq != 0)) ? q : Task.QuadrantMask;
                     int quadrNum = ff1.dr;
                     // A negative quadrant number after unmasking marks a reading that is not
                     // allowed. It is written as an inactive Scale using only Zn1, and its quadrant
@@ -164,7 +165,7 @@ namespace MailServer.Parser
                         writer.WriteAttributeString("IsActive", "false");
                         // Odd quadrant numbers mean backward unless revertDr is set. For example,
                         // -3 & 1 = 1 gives "true", or "false" with revertDr.
-                        bd = Task.revertDr ? (quadrNum & 1) != 0 ? "false" : "true" : (quadrNum & 1) != 0 ? "true" : "false";
+                        bd = Task.RevertDr ? (quadrNum & 1) != 0 ? "false" : "true" : (quadrNum & 1) != 0 ? "true" : "false";
                         writer.WriteAttributeString("IsBackward", bd);
                         writer.WriteAttributeString("Quadrant", Math.Abs(quadrNum).ToString());
                         writer.WriteAttributeString("Value", ff1.Zn1.ToStringOur(ff1.Zn1 == 0 ? ZeroMask : NumberMask).Replace('.', DecSeparator));
@@ -175,7 +176,7 @@ namespace MailServer.Parser
                         // Directions 0–2 count as active, and 3 and above as reactive. Odd numbers
                         // mean backward, unless revertDr inverts this.
                         x1 = ff1.dr < 3 ? "true" : "false";
-                        if (Task.revertDr)
+                        if (Task.RevertDr)
                         {
                             bd = (ff1.dr & 1) != 0 ? "false" : "true";
                         }
@@ -243,7 +244,7 @@ namespace MailServer.Parser
             }
             catch (Exception ex2)
             {
-                WWErrors.ToConsole(1, Task.IDTransport, @"Exception during processing. {0}", ex2.Message);
+                WWErrors.ToConsole(1, Task.TransportId, @"Exception during processing. {0}", ex2.Message);
                 // The detail is only logged. The rethrown exception carries no message.
                 throw new Exception();
             }
@@ -255,7 +256,7 @@ namespace MailServer.Parser
 
         public override SMaketProcessingResult AddToDataBase(int inTaskID, IPMaket.SMaketItem myIMaket)
         {
-            WWErrors.ToConsole(1,ARM.Program.dbManager.getTransportByTaskId(inTaskID), ARM.Properties.CommonResource.errProcessNotImplem, "XML");
+            WWErrors.ToConsole(1,ARM.Program.dbManager.GetTransportByTaskId(inTaskID), ARM.Properties.CommonResource.errProcessNotImplem, "XML");
             return new SMaketProcessingResult(0);
         }
     }

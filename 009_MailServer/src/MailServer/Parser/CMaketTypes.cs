@@ -1,4 +1,5 @@
 namespace MailServer.Parser {
+    using Common;
     using System.Runtime.CompilerServices;
 
     /// <summary>

@@ -4,6 +4,7 @@ namespace MailServer.Parser
   using System.Linq;
   using Common;
   using Newtonsoft.Json;
+  using WPTemplateType = Common.ETemplateType;
 
   /// <summary>
   /// Класс с информацией о теге
@@ -29,6 +30,19 @@ namespace MailServer.Parser
       Key = key;
       Options = options;
       Grouping = null;
+    }
+
+    /// <summary>
+    /// The text of the tag for a value: the value between the tag's options "textbefore" and
+    /// "textafter"; a missing value gives the option "default" (or nothing).
+    /// </summary>
+    public string Value(string value)
+    {
+      var opts = Options ?? new Dictionary<string, string>();
+      string s;
+      if (string.IsNullOrEmpty(value))
+        return opts.TryGetValue("default", out s) ? s : string.Empty;
+      return (opts.TryGetValue("textbefore", out s) ? s : string.Empty) + value + (opts.TryGetValue("textafter", out s) ? s : string.Empty);
     }
   }
 
@@ -71,7 +85,7 @@ namespace MailServer.Parser
     /// <summary>
     /// Вернуть элемент списка по условию
     /// </summary>
-    public static TemplateWorkingArray GetWorkingElem(this List<TemplateWorkingArray> wa, WPTemplateType type, string group)
+    public static TemplateWorkingArray GetWorkingElem(this List<TemplateWorkingArray> wa, WPTemplateType type, string group = null)
     {
       // For C_Group elements are matched by GroupingType only; for any other type by TemplateType
       // only, and the group argument is ignored. Returns null when nothing matches.

@@ -215,6 +215,7 @@ namespace Protocols2.IEC10x
 
         UserClass100 = 100, UserClass101 = 101, UserClass102 = 102, UserClass103 = 103, UserClass104 = 104,
         UserClass106 = 105,
+        UserClass107 = 106,
     }
 
     /// <summary>

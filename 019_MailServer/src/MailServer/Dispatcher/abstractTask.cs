@@ -32,7 +32,7 @@ namespace MailServer.Dispatcher
 			this.id = TaskDispatcher.getUID();
 			// The scheduled time is appended to the name, so each period of the same task gets a
 			// distinct name.
-			this.taskContext.newName(this.taskContext.getSimpleName() + this.taskTime.ToLongTimeString());
+			this.taskContext.NewName(this.taskContext.GetSimpleName() + this.taskTime.ToLongTimeString());
 		}
 
 		public abstractTask(ITask taskContext, DateTime taskTime, int attemptCount, DateTime periodicity, bool periodicaly)
@@ -135,7 +135,7 @@ namespace MailServer.Dispatcher
 
 		public string getSizializableFileName()
 		{
-			return this.taskContext.getSimpleName() + "_" + this.id.ToString();
+			return this.taskContext.GetSimpleName() + "_" + this.id.ToString();
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace MailServer.Dispatcher
 		/// </summary>
 		public DeParsingTaskInfo addSerializableInfo()
 		{
-			DeParsingTaskInfo infoClone = ((DeParsingTask)this.taskContext).getInfoClone();
+			DeParsingTaskInfo infoClone = ((DeParsingTask)this.taskContext).GetInfoClone();
 			infoClone.periodicaly = this.periodicaly;
 			infoClone.taskTime = this.taskTime;
 			infoClone._periodicity = this._periodicity;
@@ -162,7 +162,7 @@ namespace MailServer.Dispatcher
 				{
 					this.immediate = false;
 					this.taskTime = this.taskTime.Add(this._periodicity);
-					this.taskContext.newName(this.taskContext.getSimpleName() + this.taskTime.ToLongTimeString());
+					this.taskContext.NewName(this.taskContext.GetSimpleName() + this.taskTime.ToLongTimeString());
 					// Requires setDispatcher to have been called first; otherwise the exception is
 					// only written to the console.
 					this.dispatcher.addTask(this);
@@ -202,7 +202,7 @@ namespace MailServer.Dispatcher
 
 		public string getTaskName()
 		{
-			return this.taskContext.getTaskName();
+			return this.taskContext.GetTaskName();
 		}
 
 		public DateTime getTaskCreationTime()
@@ -230,7 +230,9 @@ namespace MailServer.Dispatcher
 			try
 			{
 				// Any exception here goes to the retry path, not the success callback.
-				taskContext.taskRealization(false, true);
+				// A transport that failed counts as a failed attempt, as an exception does.
+				if (taskContext.TaskRealization(false, true) == ETaskResult.TransportError)
+					throw new Exception(CommonResource.cError);
 				// The callbacks run only once beginTask has wired these events.
 				if (this.ThreadTerminated != null)
 				{

@@ -1,0 +1,3 @@
+-- The meter drivers (Requester): a meter's call number is a number (its address on the line or
+-- in a concentrator); the concentrator drivers write it unquoted and read coalesce(callnum, 0).
+ ALTER TABLE t_schet ALTER COLUMN callnum TYPE bigint USING nullif(trim(callnum), '')::bigint;

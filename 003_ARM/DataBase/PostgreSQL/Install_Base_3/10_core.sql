@@ -1,0 +1,1 @@
+-- Views of the suite: the core has none; the areas add theirs in their own pieces.

@@ -1,0 +1,8 @@
+-- The programs work as the role ec: rights on everything in schema public, also on what later
+-- updates create.
+GRANT ALL ON ALL TABLES IN SCHEMA public TO ec;
+GRANT ALL ON ALL SEQUENCES IN SCHEMA public TO ec;
+GRANT EXECUTE ON ALL FUNCTIONS IN SCHEMA public TO ec;
+ ALTER DEFAULT PRIVILEGES IN SCHEMA public GRANT ALL ON TABLES TO ec;
+ ALTER DEFAULT PRIVILEGES IN SCHEMA public GRANT ALL ON SEQUENCES TO ec;
+ ALTER DEFAULT PRIVILEGES IN SCHEMA public GRANT EXECUTE ON FUNCTIONS TO ec;

@@ -1,0 +1,5 @@
+-- Language of the database texts: en (BaseUpdate and the language menu run it as one command).
+UPDATE t_sysparam SET val = 'en' WHERE paramname = 'DB_LANG';
+UPDATE web_groups SET name = 'Administrators' WHERE id = 1;
+UPDATE web_users SET fio = 'Administrator' WHERE id = 1 AND login = 'ec';
+UPDATE t_sysparam SET paramdescr = 'Tariff ' || val WHERE paramname = 'TARIF_NAME';

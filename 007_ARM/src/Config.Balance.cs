@@ -1,0 +1,7 @@
+namespace ARM
+{
+    /// <summary>Config: the settings of the balance meters (Balance).</summary>
+    public partial class Config
+    {
+    }
+}

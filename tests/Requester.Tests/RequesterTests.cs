@@ -1,0 +1,280 @@
+using System;
+using System.Data;
+using System.Linq;
+using ARM;
+using Tests.Shared;
+using Xunit;
+
+namespace Requester.Tests
+{
+    public class RequesterTests
+    {
+        /// <summary>One database for the class: DBToolKit keeps its connections for the process.</summary>
+        private static readonly Lazy<DM> db = new Lazy<DM>(() =>
+        {
+            DM dm = TestDb.Create("ectest_requester");
+            DBToolKit.strCon = MainVar.ConStr;
+            // the network pool (read once by the Requester): one TCP-to-serial converter with meters 81 and 82
+            poolLine = Stubs.GamaMeter.Listen(0, Gama(81), Gama(82));
+            ModuleDB.ExecNonQuery("insert into t_sysparam (idparam, paramtype, paramname, val) values (0, 0, 'NETWORK_POOL1', '127.0.0.1:" + ((System.Net.IPEndPoint)poolLine.LocalEndpoint).Port + "')");
+            return dm;
+        });
+
+        private static System.Net.Sockets.TcpListener poolLine;
+
+        private static DM Db()
+        {
+            return db.Value;
+        }
+
+        static RequesterTests()
+        {
+            Config.Instance.logDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requester-tests-log");
+            Config.Instance.SleepBetweenMeters = 0;
+            Config.Instance.NetReopenTimeout = 1;
+        }
+
+        /// <summary>
+        /// A port (t_ports) with GAMA G3M meters (t_schet, address = call number). fullRead: one day
+        /// back of billing, profile and events, the instant values and the clock set; else the
+        /// current readings only.
+        /// </summary>
+        private static void AddGamaPort(int port, int type, string ip, int ipPort, bool fullRead, params int[] meters)
+        {
+            Db();
+            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) select 107, 'GAMA_G3M' where not exists (select 1 from sp_typeschet where idtypeschet = 107)");
+            ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, rsport, ipadres, ipport, period, lastconn, active, readtm, writetm, repeatcnt) values ({0}, 'Port {0}', {1}, 1, '{2}', {3}, 30, now() - interval '1 day', 1, 1500, 1000, 1)", port, type, ip, ipPort));
+            foreach (int m in meters)
+            {
+                ModuleDB.ExecNonQuery(string.Format("insert into t_fiders (idfiders, namefider) values ({0}, 'Feeder {0}')", m));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum, passw, needsync, minsync, maxsync) values ({0}, {0}, 107, 1, {1}, current_date - 400, '{0}', '', {2}, 5, 600)", m, 5000 + m, fullRead ? 1 : 0));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_portdescr (idports, idfiders) values ({0}, {1})", port, m));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_schetextparam (idschet, idtable, active, deep) values ({0}, 1, {1}, 1), ({0}, 2, {1}, 1), ({0}, 3, {1}, 1), ({0}, 4, {1}, 0)", m, fullRead ? 1 : 0));
+            }
+        }
+
+        private static Stubs.GamaMeter Gama(int id, int clockOffset = 0)
+        {
+            return new Stubs.GamaMeter { Address = id.ToString(), Serial = (ulong)(5000 + id), ClockOffset = TimeSpan.FromSeconds(clockOffset) };
+        }
+
+        /// <summary>The scheduler's pass: the ports due are started; waits for them to end.</summary>
+        private static System.Collections.Generic.List<RPoint> RunDuePorts()
+        {
+            FuncClass.RequestRunning = true;
+            FuncClass.LoadPoints();
+            var started = FuncClass.CheckPoints(DateTime.Now);
+            foreach (RPoint p in started)
+                Assert.True(p.RThread.Join(TimeSpan.FromMinutes(2)));
+            ModuleDB.ExecNonQuery("update t_ports set active = 0");
+            return started;
+        }
+
+        [Fact]
+        public void Poll_DuePortReadsMeterIntoDatabase()
+        {
+            var meter = Gama(31, -20);
+            var line = Stubs.GamaMeter.Listen(0, meter);
+            try
+            {
+                AddGamaPort(30, (int)PortType.NetWork, "127.0.0.1", ((System.Net.IPEndPoint)line.LocalEndpoint).Port, true, 31);
+                var started = RunDuePorts();
+                Assert.Contains(started, p => p.ID == 30);
+            }
+            finally
+            {
+                line.Stop();
+            }
+            string fider = " where idfiders = 31";
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread" + fider + " and zn1 is not null and zn2 is not null")) > 0);
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_gr" + fider + " and val is not null")) > 0);
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_jurnal" + fider)) > 0);
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_quality" + fider)) > 0);
+            // the meter clock was 20 s behind: set through its W5 1.0.0
+            Assert.True(Math.Abs(meter.ClockOffset.TotalSeconds) < 10);
+            Assert.Contains(meter.Received, r => r.StartsWith("W5 1.0.0("));
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_log where idports = 30")) > 0);
+        }
+
+        [Fact]
+        public void MakeExecSQL_ByDatabaseType()
+        {
+            string current = MainVar.cDB_TYPE;
+            try
+            {
+                MainVar.cDB_TYPE = "PG";
+                Assert.Equal("select AddToData(1,2)", MainVar.MakeExecSQL("AddToData", "1,2"));
+                MainVar.cDB_TYPE = "ORA";
+                Assert.Equal("begin AddToData(1,2); end;", MainVar.MakeExecSQL("AddToData", "1,2"));
+                MainVar.cDB_TYPE = "MS";
+                Assert.Equal("exec dbo.AddToData 1,2", MainVar.MakeExecSQL("AddToData", "1,2"));
+            }
+            finally
+            {
+                MainVar.cDB_TYPE = current;
+            }
+        }
+
+        [Fact]
+        public void PortSchedule_SnapsToPeriodAndNeverAhead()
+        {
+            DateTime t = new DateTime(2024, 1, 25, 10, 47, 33);
+            Assert.Equal(new DateTime(2024, 1, 25, 10, 45, 0), RPoint.GetLastConnection(t, 15));
+            Assert.Equal(new DateTime(2024, 1, 25, 9, 0, 0), RPoint.GetLastConnection(t, 180));
+            Assert.True(RPoint.GetLastConnection(DateTime.Now.AddDays(1), 0) <= DateTime.Now);
+            Assert.Equal(new DateTime(0), RPoint.GetLastConnection("", 30));
+        }
+
+        [Fact]
+        public void MeterClock_ComparedWithSyncWindow()
+        {
+            DateTime now = DateTime.Now;
+            Assert.Equal(1, FuncClass.CompareTimes(now.AddSeconds(400), now, 300, 15));
+            Assert.Equal(-1, FuncClass.CompareTimes(now.AddSeconds(5), now, 300, 15));
+            Assert.Equal(0, FuncClass.CompareTimes(now.AddSeconds(-60), now, 300, 15));
+        }
+
+        [Fact]
+        public void StoredProcedures_WriteProfileReadingAndQuality()
+        {
+            Db();
+            MainVar.cDB_TYPE = "PG";
+            SQLQuery.ExecNonQuery(DBToolKit.sqlConn,
+                MainVar.MakeExecSQL("AddToData", "7,'25.01.2024 10:30:00',5.5,1,1,1,29,0,255,100,0"),
+                MainVar.MakeExecSQL("AddToData", "7,'25.01.2024 00:00:00',123.4,1,1,1,8,0,255,1,0"),
+                MainVar.MakeExecSQL("AddToQuality", "7,'25.01.2024 10:31:00',11,230.1"));
+            Assert.Equal(22, Convert.ToInt32(SQLQuery.SelectScalar("select ind from d_gr where idfiders=7 and dr=1", DBToolKit.sqlConn)));
+            Assert.Equal(123.4, Convert.ToDouble(SQLQuery.SelectScalar("select zn1 from d_autoread where idfiders=7 and dr=1", DBToolKit.sqlConn)), 3);
+            Assert.Equal(230.1, Convert.ToDouble(SQLQuery.SelectScalar("select val from d_quality where idfiders=7 and idparam=11", DBToolKit.sqlConn)), 3);
+        }
+
+        [Fact]
+        public void MeterThatDoesNotAnswer_LoggedAndTheNextMeterRead()
+        {
+            var line = Stubs.GamaMeter.Listen(0, Gama(42));     // meter 41 is not on the line
+            try
+            {
+                AddGamaPort(40, (int)PortType.NetWork, "127.0.0.1", ((System.Net.IPEndPoint)line.LocalEndpoint).Port, false, 41, 42);
+                RunDuePorts();
+            }
+            finally
+            {
+                line.Stop();
+            }
+            Assert.Equal(0, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 41")));
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 42 and zn1 > 0")) > 0);
+            Assert.Equal(1, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_log where idports = 40 and idtypemes = " + (int)MainVar.DbLogMessageType.Error + " and val = " + (int)ecErrors.HandShakeError)));
+            Assert.Equal((int)ecErrors.NotFullData, Convert.ToInt32(ModuleDB.SelectScalar("select val from d_log where idports = 40 and idtypemes = " + (int)MainVar.DbLogMessageType.EndRequestPort)));
+        }
+
+        [Fact]
+        public void RemoteCommand_ExecutedOnItsMeterAndTheTaskClosed()
+        {
+            var meter = Gama(52);
+            var line = Stubs.GamaMeter.Listen(0, meter);
+            try
+            {
+                AddGamaPort(50, (int)PortType.NetWork, "127.0.0.1", ((System.Net.IPEndPoint)line.LocalEndpoint).Port, false, 52);
+                // meter clock, then set it 30 s back, then the relay (none on this meter)
+                ModuleDB.ExecNonQuery("insert into remotetasks (idtask, idport, nametask, devlist, dtstart) values (7, 50, 'clock', '52 #19#23@-30#20', now())");
+                Assert.Contains(RunDuePorts(), p => p.ID == 50);
+            }
+            finally
+            {
+                line.Stop();
+            }
+            Assert.Equal("1", ModuleDB.SelectString("select isdone from remotetasks where idtask = 7"));
+            string[] result = ModuleDB.SelectString("select result from remotetasks where idtask = 7").Split('#');
+            Assert.Equal(3, result.Length);
+            Assert.InRange(double.Parse(result[1], System.Globalization.CultureInfo.InvariantCulture), 25, 35);
+            Assert.Equal("-1", result[2]);
+            Assert.InRange(meter.ClockOffset.TotalSeconds, -35, -25);
+        }
+
+        [Fact]
+        public void Iec104_ListenerPollsTheUspdThatConnects()
+        {
+            Db();
+            // a USPD at 127.0.0.1 (port 60, common address 0001) with meter 61 at its platform 01
+            ModuleDB.ExecNonQuery("insert into t_ports (idports, nameports, idtypeport, ipadres, period, lastconn, active, iduspd) values (60, 'USPD 60', 4, '127.0.0.1', 30, now(), 0, 6)");
+            ModuleDB.ExecNonQuery("insert into t_systemuspd (iduspd, idports, asdu) values (6, 60, '0001')");
+            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) values (108, 'USPD meter')");
+            ModuleDB.ExecNonQuery("insert into t_fiders (idfiders, namefider) values (61, 'Feeder 61')");
+            ModuleDB.ExecNonQuery("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, np) values (61, 61, 108, 1, 61, current_date - 10, 1)");
+            ModuleDB.ExecNonQuery("insert into t_sostavuspd (iduspd, idcontroller, idfiders) values (6, 1, 61)");
+            DateTime half = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(-30);
+            FuncClass.RequestRunning = true;
+            new System.Threading.Thread(REQUEST.IEC10x_BeginToListen) { IsBackground = true }.Start();
+            try
+            {
+                // the USPD: the suite's own IEC 60870-5-104 slave, answering the interrogations of
+                // user class 1 (the last half hour) and 2 (the day-start reading) from its state
+                var slave = new Protocols2.IEC10x.IEC104.IEC104(false, (ushort)1);
+                var con = new Common.NetworkConnection("127.0.0.1", 2404) { Rtm = 5000, Wtm = 5000 };
+                for (int i = 0; i < 50 && con.Open() != ecErrors.NO_ERRORS; i++)
+                    System.Threading.Thread.Sleep(100);
+                slave.RunSlave(con, WWErrors.Logger,
+                    (string asdu, Protocols2.GetIoaListMethodObject ioa, Protocols2.IEC10x.UserClass uc, ref DateTime[] dt) =>
+                    {
+                        dt[0] = uc == Protocols2.IEC10x.UserClass.UserClass1 ? half : DateTime.Today;
+                        return uc == Protocols2.IEC10x.UserClass.UserClass1 ? new[] { new object[] { 1.25d, (byte)108 } } : new[] { new object[] { 4321.5d * 10000 } };
+                    },
+                    dt => true,
+                    (uc, asdu, ioa, log) => new[] { new Protocols2.GetIoaListMethodObject { ioa = "0001011" } },
+                    null);
+                for (int i = 0; i < 50 && ModuleDB.SelectString("select count(*) from d_log where idports = 60 and idtypemes = " + (int)MainVar.DbLogMessageType.EndRequestUspd) == "0"; i++)
+                    System.Threading.Thread.Sleep(100);
+            }
+            finally
+            {
+                FuncClass.RequestRunning = false;
+                REQUEST.iecListener.Stop();
+            }
+            Assert.Equal(1.25, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select val from d_gr where idfiders = 61 and dr = 1 and ind = {0}", half.Hour * 2 + half.Minute / 30 + 1))), 3);
+            Assert.Equal(4321.5, Convert.ToDouble(ModuleDB.SelectScalar("select zn1 from d_autoread where idfiders = 61 and dr = 1")), 3);
+        }
+
+        [Fact]
+        public void PortPool_TwoPortsShareThePooledLineInTurn()
+        {
+            // ports 80 and 85 take their line from the network pool 1 (ipport -1)
+            AddGamaPort(80, (int)PortType.NetWork, "", -1, false, 81);
+            AddGamaPort(85, (int)PortType.NetWork, "", -1, false, 82);
+            Assert.Equal(2, RunDuePorts().Count);
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 81 and zn1 > 0")) > 0);
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 82 and zn1 > 0")) > 0);
+            // the window's statistics: the pooled line is free again and nothing waits for it
+            var stat = PoolController.GetStat().Single(s => s.PortName == "127.0.0.1:" + ((System.Net.IPEndPoint)poolLine.LocalEndpoint).Port);
+            Assert.Equal(0, stat.Owner);
+            Assert.Empty(stat.Query);
+        }
+
+        [Fact]
+        public void Modem_DataCallToTheMeterAndSms()
+        {
+            var meterLine = Stubs.GamaMeter.Listen(0, Gama(71));
+            var modem = new Stubs.GsmModem();
+            modem.Numbers["5550171"] = "127.0.0.1:" + ((System.Net.IPEndPoint)meterLine.LocalEndpoint).Port;
+            var modemLine = modem.Listen(0);
+            int modemPort = ((System.Net.IPEndPoint)modemLine.LocalEndpoint).Port;
+            try
+            {
+                // a meter called through the modem; a port that only sends an SMS (mode 7) on request
+                AddGamaPort(70, (int)PortType.NetWork, "127.0.0.1", modemPort, false, 71);
+                ModuleDB.ExecNonQuery("update t_ports set modemstr = 'ATD5550171' where idports = 70");
+                ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, ipadres, ipport, period, lastconn, active, portmode, readtm, writetm, repeatcnt, modemstr) values (75, 'SMS 75', 1, '127.0.0.1', {0}, 30, now(), 0, 7, 1500, 1000, 1, 'ATD5550175')", modemPort));
+                ModuleDB.ExecNonQuery("insert into remotetasks (idtask, idport, nametask, devlist, dtstart) values (8, 75, 'Feeder 71 is on', '', now())");
+                RunDuePorts();
+            }
+            finally
+            {
+                meterLine.Stop();
+                modemLine.Stop();
+            }
+            Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 71 and zn1 > 0")) > 0);
+            Assert.Contains("ATD5550171", modem.Commands);
+            Assert.Contains("ATH", modem.Commands);
+            Assert.Contains(modem.Sms, m => m.Item1 == "5550175" && m.Item2 == "Feeder 71 is on");
+        }
+    }
+}
