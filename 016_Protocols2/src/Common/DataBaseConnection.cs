@@ -6,10 +6,8 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using ARM;
-#if !NO_PROTOCOLS2
 using Protocols2;
 using Protocols2.IEC10x;
-#endif
 
 namespace Common
 {
@@ -170,7 +168,6 @@ namespace Common
             return Select(string.Format(sqlSelectPortsAndUspds, condition));
         }
 
-#if !NO_PROTOCOLS2
         private static List<int> GetDrs(UserClass uc)
         {
             List<int> energyDirs = new List<int>();
@@ -228,7 +225,6 @@ order by np
             return ioaList.ToArray();
         }
 
-#endif
         /// <summary>Возвращает все порты по заданным типам порта</summary>
         public static ArrayList GetPorts(string portModes)
         {
@@ -255,7 +251,6 @@ order by np
             return list;
         }
 
-#if !NO_PROTOCOLS2
         public static bool NextData(string ioa, object value, int valueIndx, UserClass uc, DateTime dt, ASDU dataUnit)
         {
             ioa = ioa.PadLeft(7, '0');
@@ -352,7 +347,6 @@ order by np
             }
         }
 
-#endif
 		public static bool GetPowerFromAutoread(int idfider, int dr, object[][] result, DateTime[] dt)
 		{
 			bool ret = false;
