@@ -236,7 +236,7 @@ CREATE TABLE t_treemembers (
 -- Interval data (ind = interval of the day), 30-minute data and daily readings.
 CREATE TABLE d_gr (
   idfiders integer NOT NULL,
-  dt date NOT NULL,
+  dt timestamp NOT NULL,
   ind integer NOT NULL,
   val double precision,
   rcode integer,
@@ -253,7 +253,7 @@ CREATE TABLE d_gr30 (
   val_pokaz double precision,
   rcode integer,
   idfiders integer NOT NULL,
-  dt date NOT NULL,
+  dt timestamp NOT NULL,
   ind integer NOT NULL,
   dr integer NOT NULL,
   h25 integer DEFAULT 0,
@@ -263,7 +263,7 @@ CREATE TABLE d_gr30 (
 CREATE INDEX i_gr30 ON d_gr30 (idfiders, dt, dr);
 CREATE TABLE d_autoread (
   idfiders integer NOT NULL,
-  dt date NOT NULL,
+  dt timestamp NOT NULL,
   dr integer NOT NULL,
   zn1 double precision,
   zn2 double precision,

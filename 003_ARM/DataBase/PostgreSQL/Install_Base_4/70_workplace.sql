@@ -20,11 +20,12 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql VOLATILE;
 
--- The result codes of a point's 30-minute data of a channel in [p_dt1, p_dt2): "code_count" items,
--- the most frequent first, joined by commas; null with no data.
+-- The result codes of a point's 30-minute data of a channel in [p_dt1, p_dt2): "code_count" items
+-- joined by commas, the codes other than the meter's own data (100) first, each by its count; null
+-- with no data.
 CREATE OR REPLACE FUNCTION rcode_gr_stat(p_idfiders integer, p_dr varchar, p_dt1 timestamp with time zone, p_dt2 timestamp with time zone) RETURNS varchar AS $$
 BEGIN
-  RETURN (SELECT string_agg(rcode || '_' || cnt, ',' ORDER BY cnt DESC, rcode)
+  RETURN (SELECT string_agg(rcode || '_' || cnt, ',' ORDER BY rcode = 100, cnt DESC, rcode)
     FROM (SELECT coalesce(rcode, 100) AS rcode, count(*) AS cnt FROM d_gr30
       WHERE idfiders = p_idfiders AND dr = p_dr::integer AND dt >= p_dt1 AND dt < p_dt2 AND (val IS NOT NULL OR rcode = 202)
       GROUP BY coalesce(rcode, 100)) t);
@@ -34,7 +35,7 @@ $$ LANGUAGE plpgsql VOLATILE;
 -- The same for the point's readings (d_autoread).
 CREATE OR REPLACE FUNCTION rcode_au_stat(p_idfiders integer, p_dr varchar, p_dt1 timestamp with time zone, p_dt2 timestamp with time zone) RETURNS varchar AS $$
 BEGIN
-  RETURN (SELECT string_agg(rcode || '_' || cnt, ',' ORDER BY cnt DESC, rcode)
+  RETURN (SELECT string_agg(rcode || '_' || cnt, ',' ORDER BY rcode = 100, cnt DESC, rcode)
     FROM (SELECT coalesce(rcode, 100) AS rcode, count(*) AS cnt FROM d_autoread
       WHERE idfiders = p_idfiders AND dr = p_dr::integer AND dt >= p_dt1 AND dt < p_dt2
       GROUP BY coalesce(rcode, 100)) t);
