@@ -6,7 +6,6 @@ namespace ARM
     public static partial class CheckHasp
     {
         public static bool useOnlyGuard = false;
-        public static bool useRocket = false;
         public static bool useFileLicSlave { get { return _license is cLicenseSlave; } }
 
         public static bool CheckMasterInDB(out string err, int maxSec = 0)

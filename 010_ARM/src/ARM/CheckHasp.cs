@@ -16,6 +16,7 @@ namespace ARM
     public static partial class CheckHasp
     {
         public static bool useGuard = true;
+        public static bool useRocket = false;
         public static bool useFileLic = false;
         public static bool useFileLicTmp
         {
@@ -761,9 +762,11 @@ namespace ARM
                     return 0;
 
                 // The file is re-validated on every call. A plain file licence reports 2 meters,
-                // and temporary and test licences report their own count.
+                // and slave, temporary and test licences report their own count.
                 if (CheckLic(_license.FilePath))
                 {
+                    if (_license is cLicenseSlave)
+                        return (_license as cLicenseSlave).getMeterCnt();
                     if (_license is cLicenseTemp)
                         return (_license as cLicenseTemp).getMeterCnt();
                     else
@@ -788,11 +791,11 @@ namespace ARM
 
             try
             {
-                if (useGuard)
+                if (useGuard || useRocket)
                 {
                     lock (lockObject)
                     {
-                        grd = GuardReader.getInstance();
+                        grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                         
                             if (grd != null)
                             {
@@ -810,7 +813,7 @@ namespace ARM
                                     // made with a fresh GuardReader instance.
                                     HaspLogout();
 
-                                    grd = GuardReader.getInstance();
+                                    grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                                     if (grd.login())
                                     {
                                         int res = grd.getLicenseCounters();
@@ -868,11 +871,11 @@ namespace ARM
             try
             {
 
-                if (useGuard)
+                if (useGuard || useRocket)
                 {
                     lock (lockObject)
                     {
-                        grd = GuardReader.getInstance();
+                        grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                         if (grd.login())
                         {
                             int tmp = grd.getHaspMask();
@@ -922,7 +925,7 @@ namespace ARM
             try
             {
 
-                if (useGuard)
+                if (useGuard || useRocket)
                 {
                     // For this key kind the firm name is always empty. Only the other key path
                     // reads it.
@@ -1003,11 +1006,11 @@ namespace ARM
                 if (NetConnect())
                     return -1;
 
-            if (useGuard)
+            if (useGuard || useRocket)
             {
                 lock (lockObject)
                 {
-                    grd = GuardReader.getInstance();
+                    grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                     if (grd.login())
                     {
                         int tmp = grd.getHaspType();
@@ -1030,11 +1033,11 @@ namespace ARM
                 if (NetConnect())
                     return "";
 
-            if (useGuard)
+            if (useGuard || useRocket)
             {
                 lock (lockObject)
                 {
-                    grd = GuardReader.getInstance();
+                    grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                     if (grd.login())
                     {
                         string tmp = grd.KeyID();
@@ -1184,11 +1187,11 @@ namespace ARM
 
             try
             {
-                if (useGuard)
+                if (useGuard || useRocket)
                 {
                     lock (lockObject)
                     {
-                        grd = GuardReader.getInstance();
+                        grd = useRocket ? RocketReader.getInstance() : GuardReader.getInstance();
                         if (grd.login())
                         {
                             hid = grd.getHaspId();
