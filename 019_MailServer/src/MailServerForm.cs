@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ARM.Properties;
 using ComponentFactory.Krypton.Toolkit;
 using MailServer.Dispatcher;
+using WWErrors = global::Common.WWErrors;
 
 namespace ARM
 {
@@ -93,14 +94,14 @@ namespace ARM
         /// <summary>Every sending transport's tasks for the previous day, now.</summary>
         private void SendNow()
         {
-            foreach (var tr in Program.dbManager.GetTransportPeriodity().Where(t => t.Direction == Common.TransferDirections.SENDING))
+            foreach (var tr in Program.dbManager.GetTransportPeriodity().Where(t => t.Direction == global::Common.TransferDirections.SENDING))
                 work.EnqueueTransport(tr.TransportId, DateTime.Today.AddDays(-1), true, true);
         }
 
         /// <summary>A line of the log (WWErrors: a BSTR in wParam).</summary>
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == Common.WWErrors.WM_USER && m.WParam != IntPtr.Zero)
+            if (m.Msg == global::Common.WWErrors.WM_USER && m.WParam != IntPtr.Zero)
             {
                 string text = Marshal.PtrToStringBSTR(m.WParam);
                 Marshal.FreeBSTR(m.WParam);

@@ -32,7 +32,7 @@ namespace ARM
             // mono-service sets ServiceBase's runner before it calls Main: the service goes to it.
             if (Type.GetType("Mono.Runtime") != null && typeof(ServiceBase).GetField("RunService", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) != null)
             {
-                ServiceBase.Run(new MailService());
+                ServiceBase.Run(new MailServerService());
                 return;
             }
             Application.EnableVisualStyles();
@@ -73,11 +73,11 @@ namespace ARM
     }
 
     /// <summary>The mail server as a service: the same window and queue on a thread of their own.</summary>
-    public class MailService : ServiceBase
+    public class MailServerService : ServiceBase
     {
         private Thread thread;
 
-        public MailService()
+        public MailServerService()
         {
             ServiceName = "MailServer";
         }

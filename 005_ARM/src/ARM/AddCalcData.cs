@@ -472,7 +472,7 @@ VALUES ( 0, {0}, -2, '{1}', {2}, {2}, 0, {3}, {4}, {5}, {6}, '{7}'); ",
                                 "VALUES ({0}, '{1}', '', '', 0, 10); ", this.formulaId, SqlText(this.txtName.Text + ext));
                             // Positional insert into t_schet. The value order must follow the
                             // table's column order exactly.
-                            sql.AppendFormat("INSERT INTO t_schet VALUES ({0}, {1}, -1, {2}, 0, {3}, null, '', null, {3}, null, '', 0, 5, 600, '', 0, 1, 1, 15, '', -1); ",
+                            sql.AppendFormat("INSERT INTO t_schet VALUES ({0}, {1}, -1, {2}, 0, {3}, null, null, null, {3}, null, '', 0, 5, 600, '', 0, 1, 1, 15, '', -1); ",
                                 idSchet, this.id, this.cbbGraphType.SelectedValue, MainVar.DateToDateFormat(new DateTime(2010, 1, 1)));
 
                             if (this.formType == 1)

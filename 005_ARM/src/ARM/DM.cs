@@ -1113,8 +1113,12 @@ namespace ARM
                 cmd.CommandTimeout = 120;//2 minutes
                 try
                 {
-                    IDataReader ret = cmd.ExecuteReader();
-                    return ret;
+                    // Read at once (as the older Npgsql's preloaded readers did), so the connection is free
+                    // for the queries a caller runs while it goes through the rows.
+                    DataTable rows = new DataTable();
+                    using (IDataReader reader = cmd.ExecuteReader())
+                        rows.Load(reader);
+                    return rows.CreateDataReader();
                 }
                 catch (Exception ex)
                 {

@@ -208,19 +208,21 @@ where mf.idtask = {2} and mf.codeinmaket = '{3}' and mf.subelement_type = 'F'" +
         /// 29): its feeder by code (a group when no feeder has it), checked against its meter's
         /// integration period (sp_grcom.value); an empty string when it can't be stored.
         /// </summary>
-        public string AddToD_GR(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int integrationPeriod, out int realIdFider, int rcode)
+        public string AddToD_GR(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int periodsPerDay, out int realIdFider, int rcode)
         {
-            return IntervalValues(taskId, code, data, dr, date, integrationPeriod, out realIdFider, rcode, false);
+            return IntervalValues(taskId, code, data, dr, date, periodsPerDay, out realIdFider, rcode, false);
         }
 
         /// <summary>As AddToD_GR, into the forecast (AddToForecast).</summary>
-        public string AddForecast(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int integrationPeriod, out int realIdFider, int rcode)
+        public string AddForecast(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int periodsPerDay, out int realIdFider, int rcode)
         {
-            return IntervalValues(taskId, code, data, dr, date, integrationPeriod, out realIdFider, rcode, true);
+            return IntervalValues(taskId, code, data, dr, date, periodsPerDay, out realIdFider, rcode, true);
         }
 
-        private string IntervalValues(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int integrationPeriod, out int realIdFider, int rcode, bool forecast)
+        private string IntervalValues(int taskId, string code, IPMaket.AcceptibleValues[] data, int dr, DateTime date, int periodsPerDay, out int realIdFider, int rcode, bool forecast)
         {
+            // The layout gives its periods a day (24 hourly, 48 half-hourly values).
+            int integrationPeriod = 24 * 60 / Math.Max(periodsPerDay, 1);
             realIdFider = -1;
             int transport = GetTransportByTaskId(taskId);
             int idFider = GetFiderIDFromTaskByFiderByCodeinmaket(taskId, code, true, true);

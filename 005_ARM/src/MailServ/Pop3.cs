@@ -148,9 +148,8 @@ namespace MailServ
 				{
 					break;
 				}
-				// Every line keeps its CRLF, so message is the raw text; dot-stuffed lines are not
-				// unescaped.
-				mailinfo.message += response;
+				// Every line keeps its CRLF; a line the server dot-stuffed loses its added dot.
+				mailinfo.message += response.StartsWith("..") ? response.Substring(1) : response;
 			}
 
 			// DELE only marks the message; the server removes it when QUIT in Disconnect succeeds.

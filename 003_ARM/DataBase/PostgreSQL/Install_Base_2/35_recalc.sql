@@ -7,7 +7,7 @@ CREATE TABLE IF NOT EXISTS t_calc (
   dtbegin timestamp,
   dtend timestamp,
   calcmode integer DEFAULT 0,
-  modify_date timestamp DEFAULT localtimestamp
+  modify_date timestamp(3) DEFAULT localtimestamp
 );
 CREATE TABLE IF NOT EXISTS t_script (
   s_id integer PRIMARY KEY,
@@ -45,10 +45,6 @@ CREATE TABLE IF NOT EXISTS t_vocdate (
 );
  ALTER TABLE t_formula_member ADD COLUMN IF NOT EXISTS sign varchar(1) DEFAULT '+';
  ALTER TABLE t_formula_member ADD COLUMN IF NOT EXISTS priority integer DEFAULT 1;
--- The interval tables keep the start time of each interval in dt (with ind its number in the day):
--- the recalculation reads the time of the last interval and fills the intervals between.
- ALTER TABLE d_gr ALTER COLUMN dt TYPE timestamp;
- ALTER TABLE d_gr30 ALTER COLUMN dt TYPE timestamp;
 -- Billing (GetDataClass): the bills of a node with their lines (par = the line's name, val its
 -- value), the payments (month_index: the number of the bill paid), the tariffs (comp_ref -1 with
 -- class_ref 0: the bank rate of the fines), the companies and the declared volumes.

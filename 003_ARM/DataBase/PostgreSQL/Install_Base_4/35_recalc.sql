@@ -77,3 +77,11 @@ BEGIN
   RETURN QUERY SELECT c.idnode FROM t_conftree c WHERE c.idnode IN (SELECT n.id FROM nodetree(p_idnode, 1) n) AND c.typedenom = p_type;
 END;
 $$ LANGUAGE plpgsql VOLATILE;
+
+-- The number of a node's next bill (GetDataClass.GetBill): the node, the count of its bills plus
+-- one and the bill type, as node-count/type.
+CREATE OR REPLACE FUNCTION fgetnumbillstr(p_idnode integer, p_type varchar, p_prt varchar, p_dt varchar) RETURNS varchar AS $$
+BEGIN
+  RETURN p_idnode || '-' || ((SELECT count(*) FROM ibs_bill WHERE noderef = p_idnode) + 1) || '/' || p_type;
+END;
+$$ LANGUAGE plpgsql VOLATILE;

@@ -11798,5 +11798,221 @@ namespace ARM.Properties {
             }
         }
         
+        public static string lblAct {
+            get {
+                return ResourceManager.GetString("lblAct", resourceCulture);
+            }
+        }
+        
+        public static string lblPhoto {
+            get {
+                return ResourceManager.GetString("lblPhoto", resourceCulture);
+            }
+        }
+        
+        public static string lblAddAct {
+            get {
+                return ResourceManager.GetString("lblAddAct", resourceCulture);
+            }
+        }
+        
+        public static string lblAddPhoto {
+            get {
+                return ResourceManager.GetString("lblAddPhoto", resourceCulture);
+            }
+        }
+        
+        public static string btShowDoc {
+            get {
+                return ResourceManager.GetString("btShowDoc", resourceCulture);
+            }
+        }
+        
+        public static string lblKtp {
+            get {
+                return ResourceManager.GetString("lblKtp", resourceCulture);
+            }
+        }
+        
+        public static string lblActs {
+            get {
+                return ResourceManager.GetString("lblActs", resourceCulture);
+            }
+        }
+        
+        public static string lblPhotos {
+            get {
+                return ResourceManager.GetString("lblPhotos", resourceCulture);
+            }
+        }
+        
+        public static string lblSeals {
+            get {
+                return ResourceManager.GetString("lblSeals", resourceCulture);
+            }
+        }
+        
+        public static string lblRem {
+            get {
+                return ResourceManager.GetString("lblRem", resourceCulture);
+            }
+        }
+        
+        public static string tabDocList {
+            get {
+                return ResourceManager.GetString("tabDocList", resourceCulture);
+            }
+        }
+        
+        public static string lblDaysNoData {
+            get {
+                return ResourceManager.GetString("lblDaysNoData", resourceCulture);
+            }
+        }
+        
+        public static string lblLastDate {
+            get {
+                return ResourceManager.GetString("lblLastDate", resourceCulture);
+            }
+        }
+        
+        public static string lblMeters {
+            get {
+                return ResourceManager.GetString("lblMeters", resourceCulture);
+            }
+        }
+        
+        public static string lblBalanceReport {
+            get {
+                return ResourceManager.GetString("lblBalanceReport", resourceCulture);
+            }
+        }
+        
+        public static string lblReadHistory {
+            get {
+                return ResourceManager.GetString("lblReadHistory", resourceCulture);
+            }
+        }
+        
+        public static string cbYear {
+            get {
+                return ResourceManager.GetString("cbYear", resourceCulture);
+            }
+        }
+        
+        public static string lblDetail {
+            get {
+                return ResourceManager.GetString("lblDetail", resourceCulture);
+            }
+        }
+        
+        public static string btLoadBilling {
+            get {
+                return ResourceManager.GetString("btLoadBilling", resourceCulture);
+            }
+        }
+        
+        public static string lblTransType {
+            get {
+                return ResourceManager.GetString("lblTransType", resourceCulture);
+            }
+        }
+        
+        public static string lblKoef {
+            get {
+                return ResourceManager.GetString("lblKoef", resourceCulture);
+            }
+        }
+        
+        public static string lblPrimWork {
+            get {
+                return ResourceManager.GetString("lblPrimWork", resourceCulture);
+            }
+        }
+        
+        public static string lblPrimOwner {
+            get {
+                return ResourceManager.GetString("lblPrimOwner", resourceCulture);
+            }
+        }
+        
+        public static string tabBalance {
+            get {
+                return ResourceManager.GetString("tabBalance", resourceCulture);
+            }
+        }
+        
+        public static string lblBilling {
+            get {
+                return ResourceManager.GetString("lblBilling", resourceCulture);
+            }
+        }
+        
+        public static string lblNote {
+            get {
+                return ResourceManager.GetString("lblNote", resourceCulture);
+            }
+        }
+        
+        public static string lblFromYearStart {
+            get {
+                return ResourceManager.GetString("lblFromYearStart", resourceCulture);
+            }
+        }
+        
+        public static string lblInclude {
+            get {
+                return ResourceManager.GetString("lblInclude", resourceCulture);
+            }
+        }
+        
+        public static string lblConsF {
+            get {
+                return ResourceManager.GetString("lblConsF", resourceCulture);
+            }
+        }
+        
+        public static string lblConsU {
+            get {
+                return ResourceManager.GetString("lblConsU", resourceCulture);
+            }
+        }
+        
+        public static string lblShowPanForm {
+            get {
+                return ResourceManager.GetString("lblShowPanForm", resourceCulture);
+            }
+        }
+        
+        public static string lblAskExit {
+            get {
+                return ResourceManager.GetString("lblAskExit", resourceCulture);
+            }
+        }
+        
+        public static string lblBillingUrl {
+            get {
+                return ResourceManager.GetString("lblBillingUrl", resourceCulture);
+            }
+        }
+        
+        public static string lblBillingParam {
+            get {
+                return ResourceManager.GetString("lblBillingParam", resourceCulture);
+            }
+        }
+        
+        public static string lblTransPowerNom {
+            get {
+                return ResourceManager.GetString("lblTransPowerNom", resourceCulture);
+            }
+        }
+        
+        public static string lblTransVoltNom {
+            get {
+                return ResourceManager.GetString("lblTransVoltNom", resourceCulture);
+            }
+        }
+        
     }
 }

@@ -33,7 +33,7 @@ namespace ARM.UI
             IsAutostart = false;
             IsAutosend = false;
             MailerVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            ApplicationType = EnumAppType.Exe;
+            ApplicationType = MainVar.isService ? EnumAppType.Service : EnumAppType.Exe;
             LastMaketSendingDate = "";
             LastMaketSendingResult = CommonResource.txtNotSend;
         }
@@ -68,7 +68,7 @@ namespace ARM.UI
         public String Get(DateTime inUpdateDate)
         {
             return String.Format("{0}|{1}|{2}|{3}|{4}|{5} {6}",
-                inUpdateDate,
+                inUpdateDate.ToString(MainVar.cDTime),
                 IsAutostart ? "1" : "0",
                 IsAutosend ? "1" : "0",
                 MailerVersion,

@@ -344,7 +344,7 @@ namespace MailServer.Parser
                 #region Собираем сумму для проекта-эксперимента
                 // Sums all objects per hour and overall, counting only hours marked present; this
                 // total is the "3.1" line when the extended layout is off.
-                Common.fiders_GR_info AggrData = new Common.fiders_GR_info();
+                Common.fiders_GR_info AggrData = new Common.fiders_GR_info(0);
                 foreach (Common.fiders_GR_info Item in fidersList)
                 {
                     for (int t = 0; t < 25; t++)

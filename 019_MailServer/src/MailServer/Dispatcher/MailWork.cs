@@ -11,6 +11,7 @@ using Common;
 using MailServ;
 using MailServer.Parser;
 using MimeKit;
+using TransportType = Common.TransportType;
 
 namespace MailServer.Dispatcher
 {

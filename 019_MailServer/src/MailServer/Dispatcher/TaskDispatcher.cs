@@ -99,16 +99,15 @@ namespace MailServer.Dispatcher
             thread = null;
         }
 
-        /// <summary>Starts every task whose time has come, the earliest first.</summary>
+        /// <summary>Starts the earliest task whose time has come, when none runs (the tasks share the data layer's connection).</summary>
         public void RunDueTasks()
         {
             var due = new List<abstractTask>();
             lock (queueLock)
             {
-                foreach (abstractTask t in tasks.Cast<abstractTask>().ToList())
+                var t = tasksInProcessing.Count > 0 ? null : tasks.Cast<abstractTask>().FirstOrDefault(x => x.isImmediate() || x.getTaskTime() <= DateTime.Now);
+                if (t != null)
                 {
-                    if (!t.isImmediate() && t.getTaskTime() > DateTime.Now)
-                        continue;
                     tasks.Remove(t);
                     tasksInProcessing.Add(t);
                     due.Add(t);

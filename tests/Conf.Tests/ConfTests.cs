@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ARM;
+using Tests.Shared;
+using Xunit;
+
+namespace Conf.Tests
+{
+    /// <summary>
+    /// The configurator's jobs on a fresh database: its tree, the feeder editor, groups, meter start
+    /// values, node parameters and the deletion of meter data; and the rules they rest on.
+    /// </summary>
+    [Collection("db")]
+    public class ConfTests : IDisposable
+    {
+        private readonly DM dm;
+
+        public ConfTests()
+        {
+            // Errors are not shown in windows that would wait for a click.
+            MainVar.isService = true;
+            dm = TestDb.Create("ectest_conf");
+            MainVar.SetDecSeparator(".");
+            dm.ExecCommand("insert into t_conftree values (1, 'OBJECT', 'Substation', 0, 0, 1, 0)");
+            dm.ExecCommand("insert into t_fiders (idfiders, namefider, idtypefider, etype) values (1, 'B feeder', 10, 1), (2, 'A feeder', 10, 1)");
+            dm.ExecCommand("insert into t_conftree values (2, 'FIDER', 'B feeder', 1, 1, 1, 1), (3, 'FIDER', 'A feeder', 2, 1, 2, 1)");
+            dm.ExecCommand("insert into sp_typeschet (idtypeschet, nametypeschet, nametype, schetmode, etype) values (1, 'EM', 'E-meter', 1, 1)");
+            dm.ExecCommand("insert into t_schet (idschet, idfiders, idtypeschet, serial, dt_start) values (1, 1, 1, 100, {0})", MainVar.DateToDateFormat(DateTime.Today.AddMonths(-2)));
+            dm.ExecCommand("insert into t_conftree values (4, 'METER', 'E-meter 100', 1, 2, 0, 1)");
+        }
+
+        public void Dispose()
+        {
+            dm.Disconnect();
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+
+        private static List<string> Children(TreeNodeCollection nodes, string parent)
+        {
+            return nodes.Find(parent, true)[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
+        }
+
+        [Fact]
+        public void ConfigurationTreeShowsFeedersAndMetersInTheChosenOrder()
+        {
+            var tree = new TreeControl { Type = TreeControl.eTreeType.ConfTree, TreeDM = dm };
+            tree.Param.sort = TreeSortOrder.Number;
+            tree.LoadTree("0", true, null);
+            Assert.Equal(new[] { "B feeder", "A feeder" }, Children(tree.Nodes, "1"));
+            Assert.Equal(new[] { "E-meter 100" }, Children(tree.Nodes, "2"));
+            Assert.Equal("METER", ((ConfTreeNode)tree.Nodes.Find("4", true)[0]).TypeDenom);
+
+            tree.Param.sort = TreeSortOrder.Alphabet;
+            tree.LoadTree("0", true, null);
+            Assert.Equal(new[] { "A feeder", "B feeder" }, Children(tree.Nodes, "1"));
+        }
+
+        [Fact]
+        public void FeederEditorAddsAFeederWithItsParametersAndRefusesAnEmptyName()
+        {
+            using (var frm = new addFider(dm, addMode.addNew, 0, 1, 1))
+            {
+                frm.Show();
+                Field<TextBox>(frm, "edName").Text = "";
+                Call(frm, "btnOK_Click", frm, EventArgs.Empty);
+                Assert.Equal(0, dm.GetNumber("select count(*) from t_fiders where namefider = ''"));
+
+                Field<TextBox>(frm, "edName").Text = "New feeder";
+                Call(frm, "btnOK_Click", frm, EventArgs.Empty);
+                Assert.Equal(DialogResult.OK, frm.DialogResult);
+                int id = frm.FiderId;
+                Assert.Equal("New feeder", dm.GetString("select namefider from t_fiders where idfiders = {0}", id));
+                Assert.Equal(1, dm.GetNumber("select parentref from t_conftree where typedenom = 'FIDER' and objref = {0}", id));
+                Assert.Equal("1001", dm.GetString("select val from t_fidersparam where idfiders = {0} and paramname = 'ZONE_SUT'", id));
+                Assert.Equal(1, dm.GetNumber("select count(*) from t_fiderskoef where idfiders = {0} and dtend is null", id));
+            }
+        }
+
+        [Fact]
+        public void GroupMemberKeepsDirectionAndSignAndTheSignIsMultipliedIntoParentGroups()
+        {
+            dm.ExecCommand("insert into gr_descr (idgr, namegr) values (1, 'Parent'), (2, 'Child')");
+            dm.ExecCommand("insert into gr_tree (parentref, sonref, znak) values (1, 2, -1)");
+            using (var frm = new addGroupFider(dm, 2, 0, 0))
+            {
+                frm.Show();
+                LoadSelectFidersTree2.SetCheckedFiders(frm.Tree.SchemeTree, "1");
+                Field<RadioButton>(frm, "rbA_m").Checked = true;
+                Field<RadioButton>(frm, "rbM").Checked = true;
+                Assert.Equal(2, frm.SelectedDr);
+                Assert.Equal('-', frm.SelectedSign);
+                Call(frm, "btOK_Click", frm, EventArgs.Empty);
+            }
+            Assert.Equal("2|-1", dm.GetString("select dr || '|' || znak from gr_sostav where idgr = 2 and idfiders = 1 and parentref = -1"));
+            // A "-" member under a "-" link counts "+" in the parent group.
+            Assert.Equal("2|1", dm.GetString("select dr || '|' || znak from gr_sostav where idgr = 1 and idfiders = 1 and parentref = 2"));
+        }
+
+        [Fact]
+        public void MeterStartValueIsWrittenAsReadingAndMeterParameter()
+        {
+            var meter = new DBMeter(dm, 1, 1);
+            DateTime dt = DateTime.Today.AddDays(-10);
+            meter.SetStartValue(dt, DateTime.MinValue, new List<Autoread> { new Autoread { dr = 1, zn = 0, val = "1234.5" } });
+            Assert.Equal(1234.5, dm.GetDouble("select zn1 from d_autoread where idfiders = 1 and dr = 1 and rcode = {0}", (int)MainVar.Rcode.StartVal));
+            Assert.Equal("1234.5", dm.GetString("select val from t_schetparam where idschet = 1 and paramname = 'VAL_POKAZ_START1'"));
+        }
+
+        [Fact]
+        public void NodeParametersOfTheNodeTypeAreSavedAndReadBack()
+        {
+            dm.ExecCommand("insert into sp_typenodeparam (idparam, paramdenom, paramtype, nameparam, defval) values (1, 'ADDRESS', 'STR', 'Address', '-')");
+            dm.ExecCommand("insert into sp_typenodeparamset values ('FIDER', 'ADDRESS')");
+            var p = new AddNodeParams { Dm = dm, NodeId = 2, TypeDenom = "FIDER", EtypeParam = "1" };
+            p.LoadParams();
+            var grid = (DataGridView)p.Controls[0];
+            ((DataTable)grid.DataSource).Rows[0]["paramval"] = "Main street 1";
+            p.DeleteParams();
+            Assert.True(p.SaveParams());
+            var again = new AddNodeParams { Dm = dm, NodeId = 2, TypeDenom = "FIDER", EtypeParam = "1" };
+            again.LoadParams();
+            Assert.Equal("Main street 1", ((DataTable)((DataGridView)again.Controls[0]).DataSource).Rows[0]["paramval"]);
+        }
+
+        [Fact]
+        public void DeletingAllMeterDataKeepsWhatCameBeforeTheMeterAndItsStartAndEndReadings()
+        {
+            DateTime start = DateTime.Today.AddMonths(-2);
+            dm.ExecCommand("insert into d_gr (idfiders, dt, ind, val, rcode, dr) values (1, {0}, 1, 5, 100, 1), (1, {1}, 1, 6, 100, 1)",
+                MainVar.DateToDateFormat(start.AddDays(-1)), MainVar.DateToDateFormat(start.AddDays(3)));
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (1, {0}, 1, 10, 100), (1, {1}, 1, 9, 211)",
+                MainVar.DateToDateFormat(start.AddDays(5)), MainVar.DateToDateFormat(start.AddDays(1)));
+            using (var frm = new delMeterDataF(dm, 1, 1))
+            {
+                frm.Show();
+                Field<CheckBox>(frm, "cbGr").Checked = true;
+                Field<CheckBox>(frm, "cbAutoread").Checked = true;
+                frm.DellAllMeterData();
+            }
+            Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1"));
+            Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1 and dt < {0}", MainVar.DateToDateFormat(start)));
+            Assert.Equal(211, dm.GetNumber("select rcode from d_autoread where idfiders = 1"));
+        }
+
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("10YDE-VE-------2", true)]
+        [InlineData("10YDE-VE-------3", false)]
+        [InlineData("10yde-ve-------2", false)]
+        [InlineData("10YDE-VE------2", false)]
+        public void EicCodeCheckCharacter(string code, bool ok)
+        {
+            Assert.Equal(ok, MainVar.IsEICCodeOK(code));
+        }
+    }
+}
