@@ -123,7 +123,7 @@ namespace Mailer
                     lastDt = Convert.ToDateTime(r["dt"]);
                     log.AppendText(lastDt.ToString(MainVar.cDTime) + " " + r["mes"] + Environment.NewLine);
                 }
-            int notDone = MainVar.localDM.GetNumberNE("SELECT count(*) FROM ms_remoterequest WHERE isdone = 0 AND idrequest in ({0})", ids);
+            int notDone = MainVar.localDM.GetNumberNE("SELECT count(*) FROM ms_remoterequest WHERE isdone not in (1, 2) AND idrequest in ({0})", ids);
             if (notDone == 0)
             {
                 timer.Stop();

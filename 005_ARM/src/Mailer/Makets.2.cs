@@ -90,7 +90,7 @@ namespace Mailer
             cbb.DisplayMember = "Value";
             // Without secure options enabled, only the options with keys 0 and 2 are offered.
             cbb.DataSource = new BindingSource(MainVar.SecureOptionsList
-                .Where(o => Program.dbManager.IsSecureOptions || o.Key == 0 || o.Key == 2), null);
+                .Where(o => Program.dbManager.IsSecureOptions || o.Key == 0 || o.Key == 2).ToList(), null);
         }
 
         /// <summary>

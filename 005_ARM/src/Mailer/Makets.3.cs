@@ -471,23 +471,13 @@ GROUP BY l.idsession, r.isdone";
         }
 
         /// <summary>
-        /// Sends a test mail through the transport as the form holds it, to the address asked for
-        /// (the sender's by default), and tells whether it went.
+        /// Sends a test mail through the transport as the form holds it, to its own sender's
+        /// address, and shows beside the button whether it went.
         /// </summary>
         private void btnTestEmail_Click(object sender, EventArgs e)
         {
             if (GrdTransports.CurrentRow == null) return;
-            string address = txtEmailSender.Text;
-            using (var frm = new KryptonForm { Text = CommonResource.btTestEmail, StartPosition = FormStartPosition.CenterParent, ClientSize = new System.Drawing.Size(320, 76), MinimizeBox = false, MaximizeBox = false })
-            {
-                var txt = new KryptonTextBox { Text = address, Location = new System.Drawing.Point(10, 10), Width = 300 };
-                var ok = new KryptonButton { Text = CommonResource.btOk, DialogResult = DialogResult.OK, Location = new System.Drawing.Point(220, 42) };
-                frm.Controls.AddRange(new Control[] { txt, ok });
-                frm.AcceptButton = ok;
-                if (frm.ShowDialog(this) != DialogResult.OK || string.IsNullOrEmpty(txt.Text.Trim()))
-                    return;
-                address = txt.Text.Trim();
-            }
+            string address = txtEmailSender.Text.Trim();
             STransportInfo transport = GetFromTransportForm();
             var task = new MailTaskRecord
             {
@@ -498,10 +488,8 @@ GROUP BY l.idsession, r.isdone";
             Cursor = Cursors.WaitCursor;
             bool sent = new MailServ.Sender(transport.TransportId).Sending(transport, task, task.EmailBodyText, null);
             Cursor = Cursors.Default;
-            if (sent)
-                MessageBox.Show(this, CommonResource.logCheckEmailOK, CommonResource.btTestEmail, MessageBoxButtons.OK, MessageBoxIcon.Information);
-            else
-                Err.ShowError(CommonResource.btTestEmail, CommonResource.logCheckEmailBad);
+            lblTestEmail.Text = sent ? CommonResource.logCheckEmailOK : CommonResource.logCheckEmailBad;
+            lblTestEmail.ForeColor = sent ? System.Drawing.Color.DarkGreen : System.Drawing.Color.Red;
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ ORDER BY mf.sortnum, mf.subelement_id", idTask);
 
         private void GrdMakets_SelectionChanged(object sender, EventArgs e)
         {
-            if (!afterselect)
+            if (!afterselect && !Disposing && !IsDisposed)
                 LoadObjectsGrid();
         }
 
@@ -339,7 +339,9 @@ ORDER BY mf.sortnum, mf.subelement_id", idTask);
                 foreach (DataRow r in t.Rows)
                 {
                     string dir = r["direction"].ToString();
-                    if (node != null && (node.Level == 1 && dir != node.Tag.ToString() || node.Level == 2 && node.Name != r["idtransport"].ToString()))
+                    // A transport just added shows wherever it was added, until it is saved.
+                    bool isNew = Convert.ToInt32(r["idtransport"]) == newTransportId || r["idtransport"].ToString() == node?.Name;
+                    if (node != null && !isNew && (node.Level == 1 && dir != node.Tag.ToString() || node.Level == 2 && node.Name != r["idtransport"].ToString()))
                         continue;
                     GrdTransports.Rows.Add(r["idtransport"], r["transportname"], null, dir);
                 }

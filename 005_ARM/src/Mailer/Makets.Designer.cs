@@ -80,7 +80,7 @@ namespace Mailer
         private KryptonCheckBox chbUUEncode, chbOneSmtpPop3Password, chbDelAfterRead, chbPop3SSL, chbSmtpSSL, chbOldSendingType, chbUseProxy;
         private KryptonTextBox txtFtpAddress, txtFtpPort, txtFtpPath, txtFtpLogin, txtFtpPassword;
         private KryptonComboBox cbTypeFTP;
-        private KryptonLabel lblFtpAddressExample, lblFtpPathExample;
+        private KryptonLabel lblFtpAddressExample, lblFtpPathExample, lblTestEmail;
         private KryptonTextBox txtUppdAddress, txtUppdPort, txtUppdUser, txtUppdPassword;
         private KryptonDropButton btnWebPreinstalled;
         private ContextMenuStrip cmsWebPreinstalled;
@@ -126,7 +126,7 @@ namespace Mailer
             var pgTransports = new KryptonPage { Text = "Transports" };
             TCTree.Pages.AddRange(new[] { pgMakets, pgTransports });
             TCTree.SelectedIndexChanged += TCTree_SelectedIndexChanged;
-            HGMakets = new KryptonHeaderGroup { Dock = DockStyle.Top, Height = 51 };
+            HGMakets = new KryptonHeaderGroup { Dock = DockStyle.Top, Height = 51, HeaderVisibleSecondary = false };
             HGMakets.ValuesPrimary.Heading = "View";
             cbbMaketsTreeMode = new KryptonComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
             cbbMaketsTreeMode.Items.AddRange(new object[] { "By transport", "By format", "By direction", "By folder" });
@@ -236,6 +236,15 @@ namespace Mailer
             Load += Makets_Load;
             FormClosing += Makets_FormClosing;
             ResumeLayout(false);
+            // The splitters where no layout was saved, once the window has its size.
+            Shown += (s, e) =>
+            {
+                if (Config.Instance.MaketsSpliterDist == 0)
+                    spMainCont.SplitterDistance = 300;
+                if (Config.Instance.MaketsRightMaketsSpliterDist == 0)
+                    spRightMakets.SplitterDistance = 330;
+                spRightTransports.SplitterDistance = 180;
+            };
         }
 
         private void InitializeTransportForm()
@@ -318,7 +327,8 @@ namespace Mailer
             Row(email, "Domain", txtSmtpDomain, "Authorization", cbbSmtpAuthType);
             Row(email, "Security", cbbSmtpSecureOptions, string.Empty, chbOldSendingType);
             Row(email, chbUseProxy, Flow(txtProxyAddress, txtProxyPort), "Proxy login", Flow(txtProxyLogin, txtProxyPassword));
-            Row(email, string.Empty, btnTestEmail, string.Empty, null);
+            lblTestEmail = new KryptonLabel { AutoSize = true };
+            Row(email, string.Empty, btnTestEmail, string.Empty, lblTestEmail);
 
             // FTP.
             grbFtp = new GroupBox { Text = "FTP", Visible = false };

@@ -122,6 +122,7 @@ namespace MailServer.Dispatcher
             foreach (DataRow r in ARM.Program.dbManager.chkRemoteRequest())
             {
                 int id = Convert.ToInt32(r["idrequest"]);
+                // Taken (3) until it is done, so the next check does not queue it again.
                 ARM.Program.dbManager.SetDoneFlag(id, 3);
                 dispatcher.addTask(new abstractTask(new RequestTask(this, id, Convert.ToInt32(r["command"]), r["addinfo"].ToString(), r["dtdata"] is DBNull ? DateTime.Today.AddDays(-1) : Convert.ToDateTime(r["dtdata"])), true));
             }

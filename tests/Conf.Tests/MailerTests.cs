@@ -1,0 +1,120 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ARM;
+using Mailer;
+using Tests.Shared;
+using Xunit;
+
+namespace Conf.Tests
+{
+    /// <summary>The Mailer window of Conf: its trees of tasks and transports, a transport made and a test mail sent through it, a task copied and deleted.</summary>
+    [Collection("db")]
+    public class MailerTests : IDisposable
+    {
+        private readonly DM dm;
+        private readonly Makets form;
+
+        public MailerTests()
+        {
+            MainVar.isService = true;
+            dm = TestDb.Create("ectest_mailer");
+            MainVar.SetDecSeparator(".");
+            dm.ExecCommand("insert into t_fiders (idfiders, namefider, idtypefider) values (1, 'Feeder 1', 10)");
+            dm.ExecCommand("insert into t_conftree values (2, 'FIDER', 'Feeder 1', 1, 0, 1, 1)");
+            dm.ExecCommand("insert into ms_transport (idtransport, transportname, direction, transport_type) values (1, 'Folder out', 'O', 3)");
+            dm.ExecCommand("insert into t_mailertree (idnode, namenode, objref, parentref, sortnum) values (1, 'Daily', 0, 0, 1)");
+            dm.ExecCommand("insert into ms_tasks (idtask, idmaket, idtransport, taskname, filemask, combine_bitmap, date_mask, number_mask, decimal_separator, zero_value) values (1, 30817, 1, 'Balance 30817', '30817_<yyyyMMdd>.txt', 1, 'yyMMdd', '0.000', '.', '0')");
+            dm.ExecCommand("insert into t_mailertree (idnode, namenode, objref, parentref, sortnum) values (2, 'Balance 30817', 1, 1, 1)");
+            dm.ExecCommand("insert into ms_mailfiders (idtask, subelement_id, subelement_type, codeinmaket, sortnum) values (1, 1, 'F', '101', 1)");
+            form = new Makets(dm);
+            form.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            form.Close();
+            dm.Disconnect();
+        }
+
+        private T Field<T>(string name)
+        {
+            return (T)typeof(Makets).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
+        }
+
+        private object Call(string method, params object[] args)
+        {
+            return typeof(Makets).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
+        }
+
+        [Fact]
+        public void TaskTree_FoldersHoldTheirTasks_CopyAndDelete()
+        {
+            var tree = Field<TreeView>("tvMakets");
+            var folder = tree.Nodes.Find("1", true).Cast<MaketTreeNode>().Single(n => n.IsDir);
+            Assert.Equal("Daily", folder.Text);
+            Assert.Equal(new[] { "Balance 30817" }, folder.Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+            tree.SelectedNode = folder;
+            var grid = Field<DataGridView>("GrdMakets");
+            Assert.Equal(1, grid.Rows.Count);
+            grid.CurrentCell = grid.Rows[0].Cells["taskname"];
+            int copy = (int)Call("CopyTask", false);
+            Assert.Equal(2, dm.GetNumber("select count(*) from ms_tasks where taskname = 'Balance 30817'"));
+            Assert.Equal(1, dm.GetNumber("select count(*) from ms_mailfiders where idtask = {0} and codeinmaket = '101'", copy));
+            Assert.Equal(1, dm.GetNumber("select parentref from t_mailertree where objref = {0}", copy));
+
+            Assert.True((bool)Call("DeleteTask", copy));
+            Assert.Equal(0, dm.GetNumber("select count(*) from ms_tasks where idtask = {0}", copy));
+            Assert.Equal(0, dm.GetNumber("select count(*) from t_mailertree where objref = {0}", copy));
+        }
+
+        [Fact]
+        public void Transport_MadeInTheForm_SendsATestMail()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int smtp = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            string root = Path.Combine(Path.GetTempPath(), "mailer-test-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            using (var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} 0", Path.Combine(TestDb.OutDir, "LoopbackMail.exe"), root, smtp)) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    server.StandardOutput.ReadLine();
+                    ((TabControl)Field<Control>("TCTree")).SelectedIndex = 1;
+                    Application.DoEvents();
+                    var trees = Field<TreeView>("tvTransports");
+                    trees.SelectedNode = trees.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Name == "O");
+                    Call("btnAddTransport_Click", null, EventArgs.Empty);
+                    Field<TextBox>("txtTransportName").Text = "Mail out";
+                    Field<ComboBox>("cbbTransportType").SelectedIndex = 0;
+                    Field<RadioButton>("rbtOutcom").Checked = true;
+                    Field<TextBox>("txtEmailSender").Text = "ops@localhost";
+                    Field<TextBox>("txtSmtpServer").Text = "127.0.0.1";
+                    Field<TextBox>("txtSmtpPort").Text = smtp.ToString();
+                    Field<ComboBox>("cbbPeriodity").SelectedIndex = 2;
+                    Call("btnAddEdit_Click", null, EventArgs.Empty);
+
+                    Assert.Equal(1, dm.GetNumber("select count(*) from ms_transport where transportname = 'Mail out' and direction = 'O' and transport_type = 0 and email_smtp_port = {0} and periodity = 2", smtp));
+
+                    Call("btnTestEmail_Click", null, EventArgs.Empty);
+                    Assert.Equal(ARM.Properties.CommonResource.logCheckEmailOK, Field<Label>("lblTestEmail").Text);
+                    Assert.Single(Directory.GetFiles(Path.Combine(root, "ops"), "*.eml"));
+                }
+                finally
+                {
+                    server.Kill();
+                    try { Directory.Delete(root, true); } catch { }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using ARM;
+using Common;
+using MailServer.Dispatcher;
+using Xunit;
+
+namespace MailServer.Tests
+{
+    /// <summary>The layout formats built by the mail server's DeParser for a task and a day, and the rules of their values.</summary>
+    [Collection("mail")]
+    public class LayoutTests
+    {
+        private readonly MailFixture fx;
+
+        public LayoutTests(MailFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        private string Build(MaketTypes format, DateTime day, out SMaketProcessingResult result, string extra = "drrplus = 0, drrminus = 0")
+        {
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(format, tr, day, extra);
+            string file = Path.Combine(fx.Dir, format + "_" + Guid.NewGuid().ToString("N") + ".txt");
+            var parser = new DeParser(file, format, task, day) { SessionId = fx.Dm.GetMaxInt("idarc", "ms_archive") };
+            result = parser.Start();
+            return File.ReadAllText(parser.FileName, System.Text.Encoding.GetEncoding(1251));
+        }
+
+        [Theory]
+        [InlineData(MaketTypes.Maket_30817, "((//30817:230510:0001:++", "(1011):60.000:2.500:2.500:")]
+        [InlineData(MaketTypes.Maket_30917, "((//30917:230510:1:++", "(1011):60.000:1.250:1.250:")]
+        [InlineData(MaketTypes.Maket_30900, "((//30900:230510:0001:1:++", "(3.1.N):60.000:2.500:")]
+        [InlineData(MaketTypes.Maket_4024, "((//4024:230510:0++", "(101:01:30):000120.000:5.000:")]
+        [InlineData(MaketTypes.Maket_DES, "< DATE=100523; FORMAT=KWT.H >", "< ID=101; E=60.000:2.500,2.500,")]
+        [InlineData(MaketTypes.Maket_EvreVik, "230510", "101   60.000")]
+        [InlineData(MaketTypes.Maket_UPPD, "((//UPPD:230510:1:++", "(101):60.000:2.500_100:")]
+        [InlineData(MaketTypes.Maket_XML, "<Package", "<Scale IsActive=\"true\" IsBackward=\"true\" Value=\"1000.500\" />")]
+        [InlineData(MaketTypes.Maket_Excel, "", "101;00;01;1001.000;")]
+        public void Format_OfTheDay(MaketTypes format, string header, string row)
+        {
+            var day = new DateTime(2023, 5, 10);
+            fx.Profile(day, 1, i => 1.25);
+            fx.Profile(day, 2, i => 0.5);
+            fx.Reading(day, 1, 1000.5);
+            fx.Reading(day.AddDays(-1), 1, 1000.5);
+            fx.Reading(day, 2, 10);
+            fx.Reading(day.AddDays(-1), 2, 10);
+            SMaketProcessingResult res;
+            string text = Build(format, day, out res);
+            Assert.Contains(header, text);
+            Assert.Contains(row, text);
+            Assert.Equal(eMaketReturnCode.DataOk, res.ReturnCode);
+        }
+
+        [Fact]
+        public void Template_TagsFilledPerRow()
+        {
+            var day = new DateTime(2023, 5, 12);
+            fx.Profile(day, 1, i => 1.25);
+            fx.Profile(day, 2, i => 0.5);
+            fx.Dm.ExecCommand("INSERT INTO ms_maket (idmaket, maketname, idclass) VALUES (50, 'Template', 4)");
+            fx.Dm.ExecCommand("INSERT INTO ms_template (idmaket, templatemaket) VALUES (50, '<header>HDR <ReportDateTime format=\"dd.MM.yyyy\"/><CRLF/></header><body><Fider_Name/>;<Dr/>;<SumGR/><CRLF/></body><footer>END</footer>')");
+            SMaketProcessingResult res;
+            string text = Build((MaketTypes)50, day, out res);
+            string[] lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(new[] { "HDR 12.05.2023", "Feeder 1;1;60.000", "Feeder 1;2;24.000", "END" }, lines);
+        }
+
+        [Fact]
+        public void Sending_TakesTheNewestFileOfTheMask()
+        {
+            var day = new DateTime(2023, 5, 13);
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_Sending, tr, day, "filemask = 'ready_<yyyyMMdd>.csv'");
+            string outbox = Program.dbManager.GetTransportRecord(tr).OutboxPath;
+            File.WriteAllText(Path.Combine(outbox, "ready_20230512.csv"), "old");
+            File.SetCreationTime(Path.Combine(outbox, "ready_20230512.csv"), DateTime.Now.AddHours(-1));
+            File.WriteAllText(Path.Combine(outbox, "ready_20230513.csv"), "new");
+            var parser = new DeParser(Path.Combine(fx.Dir, "sending.txt"), MaketTypes.Maket_Sending, task, day);
+            parser.Start();
+            Assert.Equal("new", File.ReadAllText(parser.FileName));
+        }
+
+        [Fact]
+        public void Completeness_MissingHalfHoursLowerIt()
+        {
+            var day = new DateTime(2023, 5, 14);
+            fx.Profile(day, 1, i => 1, 46);
+            SMaketProcessingResult res;
+            Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            Assert.Equal(eMaketReturnCode.DataNotFull, res.ReturnCode);
+            Assert.Equal((1 - 2 / 48.0) * 100, res.DataPercentage, 6);
+        }
+
+        [Fact]
+        public void Day25Hours_TheRepeatedHourIsTheTwentyFifthValue()
+        {
+            // The last Sunday of October: 03:00 - 04:00 comes twice (ind 7 and 8 again, h25).
+            var day = new DateTime(2023, 10, 29);
+            fx.Profile(day, 1, i => i == 7 || i == 8 ? 2 : 1, 48, new[] { 7, 8 });
+            SMaketProcessingResult res;
+            string text = Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            string row = text.Split('\n').First(l => l.StartsWith("(1011)")).TrimEnd();
+            string[] values = row.Split(':');
+            Assert.Equal(1 + 1 + 25, values.Length);
+            Assert.Equal("54.000", values[1]);
+            Assert.Equal("4.000", values[2 + 3]);
+            Assert.Equal("4.000", values[2 + 24]);
+            Assert.Equal(eMaketReturnCode.DataOk, res.ReturnCode);
+        }
+
+        [Fact]
+        public void Day23Hours_IsCompleteWithoutTheSkippedHour()
+        {
+            // The last Sunday of March: 03:00 - 04:00 does not exist (ind 7 and 8).
+            var day = new DateTime(2023, 3, 26);
+            fx.Profile(day, 1, i => 1);
+            fx.Dm.ExecCommand("DELETE FROM d_gr30 WHERE idfiders = 1 AND dr = 1 AND dt >= '2023-03-26' AND dt < '2023-03-27' AND ind in (7, 8)");
+            SMaketProcessingResult res;
+            Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            Assert.Equal(100, res.DataPercentage, 6);
+            Assert.Equal(100, Program.dbManager.DataIntegrutyCheck(24, 23, day).DataPercentage, 6);
+            Assert.Equal(100, Program.dbManager.DataIntegrutyCheck(48, 50, new DateTime(2023, 10, 29)).DataPercentage, 6);
+        }
+
+        [Fact]
+        public void TailedRounding_CarriesTheRemainderToTheNextValue()
+        {
+            double tail = 0;
+            var rounded = new[] { 1.4, 1.4, 1.4 }.Select(v => { Program.dbManager.RoundProcessing(ERoundType.TAILED_MATH, 0, ref tail, ref v); return v; }).ToArray();
+            Assert.Equal(new double[] { 1, 2, 1 }, rounded);
+            Assert.Equal(0.2, tail, 6);
+
+            // Through a layout: hours of 0.7 rounded to integers keep the day's total (16.8 -> 17): 1, 0, 1, ...
+            var day = new DateTime(2023, 5, 15);
+            fx.Profile(day, 1, i => 0.35);
+            SMaketProcessingResult res;
+            string text = Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0, roundtype = 4, roundplace = 0, number_mask = '0'");
+            string[] values = text.Split('\n').First(l => l.StartsWith("(1011)")).TrimEnd().Split(':');
+            Assert.Equal(17, values.Skip(2).Sum(v => int.Parse(v)));
+            Assert.Equal(new[] { "1", "0", "1" }, values.Skip(2).Take(3));
+        }
+
+        [Fact]
+        public void NoData_EndsWithItsCode()
+        {
+            var day = new DateTime(2023, 5, 16);
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_30817, tr, day, "draminus = 0, drrplus = 0, drrminus = 0");
+            var t = new DeParsingTask(MaketTypes.Maket_30817, task, Program.dbManager.GetTransportRecord(tr));
+            Assert.Equal(ETaskResult.DataError, t.TaskRealization(true, true));
+            Assert.EndsWith(":2 " + ARM.Properties.CommonResource.colTrans + " :Ok", fx.Dm.GetString("select result from ms_archive where idtask = {0}", task.TaskId));
+        }
+    }
+}
