@@ -173,13 +173,11 @@ namespace ARM
                     ALUnits.Add(new SerialPort2(myRead) { UseDump = Config.Instance.useDump_ });
                     ALUnits.Add(new DeviceModem2(myRead, this));
                     break;
-#if !NO_UDP_PORT
                 case ((int)PortType.NetWorkUdp):
                 case ((int)PortType.NetWorkUdpToComPort):
                     NetworkPortUdp netPortUdp = new NetworkPortUdp(myRead) { Active = (itype == (int)PortType.NetWorkUdp), HoldGprs = Config.Instance.HoldGprs, UseDump = Config.Instance.useDump_ };
                     ALUnits.Add(netPortUdp);
                     break;
-#endif
                 case ((int)PortType.FilePort):// Файл, в который пишем результаты запроса
                     ALUnits.Add(new FilePort(myRead) { UseDump = Config.Instance.useDump_ });
                     break;

@@ -122,6 +122,35 @@ namespace ARM
             point.AfterStart();
         }
 
+        /// <summary>
+        /// Polls the meter with this serial (UDP modems and pushing meters, which call in) over the port that its
+        /// packets came through: the meter's port (t_portdescr) runs for that meter alone on that connection.
+        /// False, with the reason, when no such meter or port is loaded, or its port is polling already.
+        /// </summary>
+        public static bool RunPointBySerial(uint serial, NetworkPortUdp port, out string err)
+        {
+            int meter = -1;
+            RPoint point = null;
+            IDataReader r = ModuleDB.Select("select d.idports, s.idschet from t_schet s, t_portdescr d where d.idfiders = s.idfiders and s.dt_end is null and s.serial = " + serial, true);
+            if (r.Read())
+            {
+                meter = Convert.ToInt32(r["idschet"]);
+                point = Point(Convert.ToInt32(r["idports"]));
+            }
+            r.Close();
+            err = meter < 0 ? "no meter " + serial : point == null ? "no port of meter " + serial : point.IsRunning() ? point.Name + " is polling" : "";
+            if (err != "")
+                return false;
+            Connect con = new Connect(point.ID);
+            con.ALUnits.Clear();
+            con.ALUnits.Add(port);
+            point.Connect = con;
+            point.ParamList.Clear();
+            point.ParamList.Add(meter);
+            RunPoint(point);
+            return true;
+        }
+
         /// <summary>True when the current port's run must end (polling stopped, or its point aborted).</summary>
         public static bool IsRequestInterrupted()
         {
@@ -537,7 +566,7 @@ namespace ARM
             {
                 int len = BitConverter.ToInt32(values, 1) - 2;
                 ushort crc = BitConverter.ToUInt16(values, 5 + len);
-                if (len < 0 || Functions.CRC16(values, 5, len) != crc)
+                if (len < 0 || Functions.CRC16(values, 5, 5 + len) != crc)
                     return -1;
                 string[] sqls = Encoding.Unicode.GetString(values, 5, len).Split(new[] { ";\r\n", ";\n", ";" }, StringSplitOptions.RemoveEmptyEntries);
                 List<string> list = sqls.Select(s => idFider > 0 ? s.Replace("{idfiders}", idFider.ToString()) : s).Where(s => s.Trim().Length > 0).ToList();

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using AxComWWTypes;
 using QualeTo;
 using System.Threading;
-using Formats;
 
 namespace ARM
 {
@@ -788,7 +786,7 @@ namespace ARM
                             // The register scaler gives the divisor: scaler -1 gives 1000*10 =
                             // 10000.
                             cKoef = 1000d*Math.Pow(10, -elA);
-                            SetMeterParam(cHX_Coef, cKoef.ToDot());
+                            SetMeterParam(cHX_Coef, MainVar.ToDot(cKoef));
                             WWErrors.ToConsole("Koef=" + cKoef.ToString());
                             koeffReaded = true;
                         }
@@ -1085,7 +1083,7 @@ namespace ARM
                             
                             if (!noHdlc)
                             {
-                                if (comPort is RealNet.NetworkPort)
+                                if (comPort is NetworkPort)
                                     comPort.Read(ReadTm, hbuff, hbuff.Length);
                                 else comPort.Read(ReadTm, hbuff, (byte)0x7e, hbuff.Length);
                                 // In HDLC the third header byte is the frame length counted after

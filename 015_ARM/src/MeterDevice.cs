@@ -1216,11 +1216,7 @@ namespace ARM
         protected void ClearInputDataExt(bool useSerial, bool useNetwork, uint timeOut)
         {
             if (!(useSerial && comPort is SerialPort2) &&
-#if !NO_UDP_PORT
                 !(useNetwork && (comPort is NetworkPort || comPort is NetworkPortUdp)))
-#else
-                !(useNetwork && comPort is NetworkPort))
-#endif
                 return;
 
             if (useDump)

@@ -119,12 +119,10 @@ namespace ARM
                 (comPort as NetworkPort).SetReopenCount(0);
             }
 
-#if !NO_UDP_PORT
             if (comPort is NetworkPortUdp)
             {
                 (comPort as NetworkPortUdp).UseOldUDP = true;
             }
-#endif
 
             OnlyCurrent = false;
 

@@ -1191,11 +1191,13 @@ namespace ARM
                     }
                     return;
                 }
+#if !NO_NIK
                 if (NIK.ReceivingPushData(data))
                 {
                     waitNextUdp = true;
                     return;
                 }
+#endif
                 uint mS;
                 CoAP.Message message;
                 // IsCoAPData also writes waitNextUdp, but the flag is then set to true or false

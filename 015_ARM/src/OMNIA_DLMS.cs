@@ -6,8 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using Gurux.DLMS;
-using Gurux.DLMS.ManufacturerSettings;
-using Gurux.DLMS.Objects;
 using Gurux.DLMS.Objects.Enums;
 using Gurux.DLMS.Secure;
 
@@ -1350,7 +1348,7 @@ namespace ARM
 				translator.AuthenticationKey = authKey;
 
 
-				var invBytes = BitConverter.ToUInt32(invocationCounter.Reverse().ToArray(), 0);
+				var invBytes = BitConverter.ToUInt32(Enumerable.Reverse(invocationCounter).ToArray(), 0);
 				translator.InvocationCounter = invBytes;
 				translator.InvocationCounter = 0;
 				translator.Comments = true;

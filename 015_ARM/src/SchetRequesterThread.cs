@@ -580,6 +580,9 @@ namespace ARM
                         case "EC_DC":
                             list.Add(new EC_DC(schetReader, connect));
                             break;
+                        case "DB_RealNet":
+                            list.Add(new DB_RealNet(schetReader, connect));
+                            break;
                         case "APATOR_CORAX1":
                         case "APATOR_CORAX3":
                             list.Add(new Apator(schetReader, connect));
@@ -631,6 +634,9 @@ namespace ARM
                             break;
                         case "MTX_RT2":
                             list.Add(new MTX_RT2(schetReader, connect));
+                            break;
+                        case "ADDRTR":
+                            list.Add(new ADDAX_DCU(schetReader, connect));
                             break;
                         case "DB_INTEP":
                             list.Add(new DB_Intep(schetReader, connect));
@@ -767,8 +773,16 @@ namespace ARM
                         case "We826T216":
                             list.Add(new We826T216(schetReader, connect));
                             break;
+                        case "OMNIA1":
+                        case "OMNIA3":
+                            list.Add(new OMNIA_DLMS(schetReader, connect));
+                            break;
                         case "IRKA_ASCII":
                             list.Add(new Irka_ASCII(schetReader, connect));
+                            break;
+                        case "HXF300":
+                        case "HXE110":
+                            list.Add(new Hexing_Meters(schetReader, connect));
                             break;
                         case "Acrel_ADL400":
                             list.Add(new Acrel_ADL400(schetReader, connect));
@@ -1089,7 +1103,6 @@ namespace ARM
                 point.Connect = con;
             }
             else // если соединение уже есть - проверим, не поменялось ли в нем что-то важное
-#if !NO_UDP_PORT
                 if (point.Connect.ALUnits != null && point.Connect.ALUnits.Count == 1 &&
                     point.Connect.ALUnits[0] is NetworkPortUdp && ((NetworkPortUdp)point.Connect.ALUnits[0]).UdpModem != null)
                 {
@@ -1098,7 +1111,6 @@ namespace ARM
                     ((MeterDevice)list[0]).comPort = (Port)point.Connect.ALUnits[0];
                 }
                 else
-#endif
                 {
                     point.Connect = con;
                 }
@@ -1703,7 +1715,6 @@ namespace ARM
                 {
                     // A UDP modem session where exactly one meter succeeded is marked DataSuccess
                     // before closing.
-#if !NO_UDP_PORT
                     if (countAllOK == 1 && con.ALUnits != null && con.ALUnits.Count == 1 &&
                         con.ALUnits[0] is NetworkPortUdp)
                     {
@@ -1713,7 +1724,6 @@ namespace ARM
                             np.DataSuccess = true;
                         }
                     }
-#endif
                     con.Close();
                 }
 

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
 using ARM;
 using Xunit;
 
@@ -24,14 +25,14 @@ namespace Requester.Tests
             return (List<RPoint>)typeof(RequesterTests).GetMethod("RunDuePorts", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
-        /// <summary>A port (t_ports, a network converter at 127.0.0.1:ipPort) with one meter of the given type and its parameters.</summary>
+        /// <summary>A port (t_ports, a network converter at 127.0.0.1:ipPort) with one meter of the named type (its row made under the given id where none is installed) and its parameters.</summary>
         private static void AddMeter(int port, int ipPort, int meter, int type, string typeName, string callNum, string serial, params string[] param)
         {
             Db();
-            ModuleDB.ExecNonQuery(string.Format("insert into sp_typeschet (idtypeschet, nametypeschet) select {0}, '{1}' where not exists (select 1 from sp_typeschet where idtypeschet = {0})", type, typeName));
+            ModuleDB.ExecNonQuery(string.Format("insert into sp_typeschet (idtypeschet, nametypeschet) select {0}, '{1}' where not exists (select 1 from sp_typeschet where nametypeschet = '{1}')", type, typeName));
             ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, rsport, ipadres, ipport, period, lastconn, active, readtm, writetm, repeatcnt) values ({0}, 'Port {0}', {1}, 1, '127.0.0.1', {2}, 30, now() - interval '1 day', 1, 1500, 1000, 1)", port, (int)PortType.NetWork, ipPort));
             ModuleDB.ExecNonQuery(string.Format("insert into t_fiders (idfiders, namefider) values ({0}, 'Feeder {0}')", meter));
-            ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum, passw, needsync, minsync, maxsync) values ({0}, {0}, {1}, 1, '{2}', current_date - 400, '{3}', '', 0, 5, 600)", meter, type, serial, callNum));
+            ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum, passw, needsync, minsync, maxsync) values ({0}, {0}, (select idtypeschet from sp_typeschet where nametypeschet = '{1}'), 1, '{2}', current_date - 400, '{3}', '', 0, 5, 600)", meter, typeName, serial, callNum));
             ModuleDB.ExecNonQuery(string.Format("insert into t_portdescr (idports, idfiders) values ({0}, {1})", port, meter));
             ModuleDB.ExecNonQuery(string.Format("insert into t_schetextparam (idschet, idtable, active, deep) values ({0}, 1, 1, 1), ({0}, 2, 1, 1), ({0}, 4, 1, 0)", meter));
             for (int i = 0; i + 1 < param.Length; i += 2)
@@ -49,15 +50,15 @@ namespace Requester.Tests
         }
 
         [Theory]
-        [InlineData(true, 40, 41)]
-        [InlineData(false, 42, 43)]
+        [InlineData(true, 90, 91)]
+        [InlineData(false, 92, 93)]
         public void ModbusMeter_ReadOverTcpAndRtuIntoDatabase(bool tcp, int port, int meter)
         {
             var slave = new Stubs.ModbusSlave(77001) { Tcp = tcp, Slave = 5, Power = 2300 };
             var line = slave.Listen(0);
             try
             {
-                AddMeter(port, Port(line), meter, 140, "Eastron_SDM120", "5", "77001", "MODBUS_MODE", tcp ? "0" : "1");
+                AddMeter(port, Port(line), meter, 1140, "Eastron_SDM120", "5", "77001", "MODBUS_MODE", tcp ? "0" : "1");
                 Assert.Contains(RunDuePorts(), p => p.ID == port);
             }
             finally
@@ -80,7 +81,7 @@ namespace Requester.Tests
             try
             {
                 // the factory names no WUZ_UA: the type reaches its default branch, which finds the class
-                AddMeter(44, Port(line), 45, 141, "WUZ_UA", "9", "24681357");
+                AddMeter(44, Port(line), 45, 1141, "WUZ_UA", "9", "24681357");
                 Assert.Contains(RunDuePorts(), p => p.ID == 44);
             }
             finally
@@ -117,7 +118,7 @@ namespace Requester.Tests
             dcu.Start(0);
             try
             {
-                AddMeter(48, dcu.Port, 49, 143, "GWX_DCU", "0", "1");
+                AddMeter(48, dcu.Port, 49, 1143, "GWX_DCU", "0", "1");
                 AddSlave(49, 50, "710001", 1);
                 AddSlave(49, 51, "710002", 2);
                 Assert.Contains(RunDuePorts(), p => p.ID == 48);
@@ -136,21 +137,101 @@ namespace Requester.Tests
         public void Importer_ReadsDailyReadingsFromAnotherSystemsDatabase()
         {
             Db();
-            global::Tests.Shared.TestDb.Execute("postgres", "drop database if exists ectest_novasys with (force)");
-            global::Tests.Shared.TestDb.Execute("postgres", "create database ectest_novasys");
+            string source = "ectest_novasys_" + System.Diagnostics.Process.GetCurrentProcess().Id;
+            global::Tests.Shared.TestDb.Execute("postgres", "create database " + source);
             string dir = global::Tests.Shared.TestDb.OutDir;
-            global::Tests.Shared.TestDb.Execute("ectest_novasys", File.ReadAllText(Path.Combine(dir, "..", "stubs", "NovaSysDb", "source.sql")));
-            AddMeter(52, 1, 53, 144, "DB_NovaSys", "0", "1",
-                "DBTYPE", "PG", "SRVNAME", global::Tests.Shared.TestDb.Host + ":" + global::Tests.Shared.TestDb.Port, "DBNAME", "ectest_novasys",
+            global::Tests.Shared.TestDb.Execute(source, File.ReadAllText(Path.Combine(dir, "..", "stubs", "NovaSysDb", "source.sql")));
+            AddMeter(52, 1, 53, 1144, "DB_NovaSys", "0", "1",
+                "DBTYPE", "PG", "SRVNAME", global::Tests.Shared.TestDb.Host + ":" + global::Tests.Shared.TestDb.Port, "DBNAME", source,
                 "USRNAME", global::Tests.Shared.TestDb.User, "USRPWD", global::Tests.Shared.TestDb.Password);
             AddSlave(53, 54, "900001", 1);
             AddSlave(53, 55, "900002", 2);
-            Assert.Contains(RunDuePorts(), p => p.ID == 52);
+            try
+            {
+                Assert.Contains(RunDuePorts(), p => p.ID == 52);
+            }
+            finally
+            {
+                global::Tests.Shared.TestDb.Execute("postgres", "drop database " + source + " with (force)");
+            }
             DateTime today = DateTime.Today;
             // the total and the zones of each channel as the source database holds them for today
             Assert.Equal(1000 + 7 * 24, Reading(54, 1, today), 3);
             Assert.Equal(2000 + 7 * 24 * 2, Reading(55, 2, today), 3);
             Assert.Equal(800 + 2 + 7 * 8 * 2, Reading(55, 2, today, "zn3"), 3);
+        }
+
+        /// <summary>DLMS data of a meter (its system title KAME + serial) as general-glo-ciphering: AES-GCM, security control 0x30, counter 1.</summary>
+        private static byte[] GloCiphered(byte[] title, byte[] key, byte[] apdu)
+        {
+            var gcm = new Org.BouncyCastle.Crypto.Modes.GcmBlockCipher(new Org.BouncyCastle.Crypto.Engines.AesEngine());
+            gcm.Init(true, new Org.BouncyCastle.Crypto.Parameters.AeadParameters(new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key), 96,
+                title.Concat(new byte[] { 0, 0, 0, 1 }).ToArray(), new byte[] { 0x30 }.Concat(key).ToArray()));
+            byte[] enc = new byte[gcm.GetOutputSize(apdu.Length)];
+            gcm.DoFinal(enc, gcm.ProcessBytes(apdu, 0, apdu.Length, enc, 0));
+            var res = new MemoryStream();
+            res.Write(new byte[] { 0xDB, 8 }, 0, 2);
+            res.Write(title, 0, 8);
+            res.Write(new byte[] { (byte)(5 + enc.Length), 0x30, 0, 0, 0, 1 }, 0, 6);
+            res.Write(enc, 0, enc.Length);
+            return res.ToArray();
+        }
+
+        [Fact]
+        public void DlmsMeter_PushOverCoapAcknowledgedAndDeciphered()
+        {
+            Db();
+            var probe = new UdpClient(0);
+            int udpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            probe.Close();
+            // the UDP server port 100 (with its meter 101), and the port 102 of meter 103 (serial 1002), which calls in
+            string key = "000102030405060708090A0B0C0D0E0F";
+            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) values (1145, 'OMNIA_DLMS')");
+            ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, ipadres, ipport, period, lastconn, active, readtm, writetm, repeatcnt) values (100, 'Port 100', {0}, '127.0.0.1', {1}, 30, now() - interval '1 day', 1, 500, 500, 1), (102, 'Port 102', {2}, '127.0.0.1', 1, 30, now(), 0, 500, 500, 1)",
+                (int)PortType.NetWorkUdpToComPort, udpPort, (int)PortType.NetWorkUdp));
+            foreach (int m in new[] { 101, 103 })
+            {
+                ModuleDB.ExecNonQuery(string.Format("insert into t_fiders (idfiders, namefider) values ({0}, 'Feeder {0}')", m));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum) values ({0}, {0}, 1145, 1, {1}, current_date - 400, '1')", m, 900 + m - 1));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_portdescr (idports, idfiders) values ({0}, {1})", m - 1, m));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_schetparam (idschet, paramname, val) values ({0}, 'MKEYS', '{1}')", m, key));
+            }
+            // its data notification (1.0.1.8.0.255 = 12345), ciphered, in a CoAP POST (token A1..A4, client SAP 0x12, server SAP 1)
+            byte[] apdu = { 0x0F, 0, 0, 0, 1, 0, 2, 2, 9, 6, 1, 0, 1, 8, 0, 0xFF, 6, 0, 0, 0x30, 0x39 };
+            byte[] push = new byte[] { 0x44, 0x02, 0x12, 0x34, 0xA1, 0xA2, 0xA3, 0xA4, 0xE1, 0xFC, 0xDC, 0x01, 0x21, 0x12, 0x21, 0x01, 0xFF }
+                .Concat(GloCiphered(new byte[] { 0x4B, 0x41, 0x4D, 0x45, 0, 0, 3, 0xEA }, MeterDevice.HexToBytes(key), apdu)).ToArray();
+            var meter = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 300 } };
+            var to = new IPEndPoint(IPAddress.Loopback, udpPort);
+            IPEndPoint from = null;
+            byte[] ack = null;
+            FuncClass.RequestRunning = true;
+            FuncClass.LoadPoints();
+            var started = FuncClass.CheckPoints(DateTime.Now);
+            try
+            {
+                for (int i = 0; i < 30 && ack == null; i++)
+                {
+                    meter.Send(push, push.Length, to);
+                    try { ack = meter.Receive(ref from); }
+                    catch (SocketException) { }
+                }
+                // the server port listens for the next caller until a datagram that is no CoAP data ends it
+                while (started.Any(p => p.IsRunning()) || FuncClass.rPointList.Single(p => p.ID == 102).IsRunning())
+                {
+                    meter.Send(new byte[] { 0 }, 1, to);
+                    System.Threading.Thread.Sleep(300);
+                }
+            }
+            finally
+            {
+                ModuleDB.ExecNonQuery("update t_ports set active = 0");
+                meter.Close();
+            }
+            // acknowledged (2.01 Created, its message id and token) by the meter's own port, where its data was deciphered
+            Assert.NotNull(ack);
+            Assert.Equal(new byte[] { 0x64, 0x41, 0x12, 0x34, 0xA1, 0xA2, 0xA3, 0xA4 }, ack.Take(8).ToArray());
+            string log = Directory.GetFiles(Config.Instance.logDir, "*id102.log", SearchOption.AllDirectories).Select(File.ReadAllText).Single();
+            Assert.Contains("DECRYPTED DATA --" + BitConverter.ToString(apdu), log);
         }
 
         [Fact]
@@ -160,7 +241,7 @@ namespace Requester.Tests
             var line = slave.Listen(0);
             try
             {
-                AddMeter(46, Port(line), 47, 142, "NoSuchMeter", "1", "1");
+                AddMeter(46, Port(line), 47, 1142, "NoSuchMeter", "1", "1");
                 Assert.Contains(RunDuePorts(), p => p.ID == 46);
             }
             finally

@@ -9,10 +9,17 @@ namespace Requester.Tests
 {
     public class RequesterTests
     {
-        /// <summary>One database for the class: DBToolKit keeps its connections for the process.</summary>
+        /// <summary>
+        /// One database for the test classes of the process (DBToolKit keeps its connections for the process),
+        /// named after it so that runs side by side keep apart; dropped when the tests end.
+        /// </summary>
         private static readonly Lazy<DM> db = new Lazy<DM>(() =>
         {
-            DM dm = TestDb.Create("ectest_requester");
+            string name = "ectest_requester_" + System.Diagnostics.Process.GetCurrentProcess().Id;
+            DM dm = TestDb.Create(name);
+            EventHandler drop = (s, e) => TestDb.Execute("postgres", "drop database if exists " + name + " with (force)");
+            AppDomain.CurrentDomain.DomainUnload += drop;
+            AppDomain.CurrentDomain.ProcessExit += drop;
             DBToolKit.strCon = MainVar.ConStr;
             // the network pool (read once by the Requester): one TCP-to-serial converter with meters 81 and 82
             poolLine = Stubs.GamaMeter.Listen(0, Gama(81), Gama(82));
@@ -29,25 +36,24 @@ namespace Requester.Tests
 
         static RequesterTests()
         {
-            Config.Instance.logDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requester-tests-log");
+            Config.Instance.logDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requester-tests-log", System.Diagnostics.Process.GetCurrentProcess().Id.ToString());
             Config.Instance.SleepBetweenMeters = 0;
             Config.Instance.NetReopenTimeout = 1;
         }
 
         /// <summary>
-        /// A port (t_ports) with GAMA G3M meters (t_schet, address = call number). fullRead: one day
+        /// A port (t_ports) with GAMA G3M meters (t_schet, address = call number; the type as installed). fullRead: one day
         /// back of billing, profile and events, the instant values and the clock set; else the
         /// current readings only.
         /// </summary>
         private static void AddGamaPort(int port, int type, string ip, int ipPort, bool fullRead, params int[] meters)
         {
             Db();
-            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) select 107, 'GAMA_G3M' where not exists (select 1 from sp_typeschet where idtypeschet = 107)");
             ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, rsport, ipadres, ipport, period, lastconn, active, readtm, writetm, repeatcnt) values ({0}, 'Port {0}', {1}, 1, '{2}', {3}, 30, now() - interval '1 day', 1, 1500, 1000, 1)", port, type, ip, ipPort));
             foreach (int m in meters)
             {
                 ModuleDB.ExecNonQuery(string.Format("insert into t_fiders (idfiders, namefider) values ({0}, 'Feeder {0}')", m));
-                ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum, passw, needsync, minsync, maxsync) values ({0}, {0}, 107, 1, {1}, current_date - 400, '{0}', '', {2}, 5, 600)", m, 5000 + m, fullRead ? 1 : 0));
+                ModuleDB.ExecNonQuery(string.Format("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, callnum, passw, needsync, minsync, maxsync) values ({0}, {0}, (select idtypeschet from sp_typeschet where nametypeschet = 'GAMA_G3M'), 1, {1}, current_date - 400, '{0}', '', {2}, 5, 600)", m, 5000 + m, fullRead ? 1 : 0));
                 ModuleDB.ExecNonQuery(string.Format("insert into t_portdescr (idports, idfiders) values ({0}, {1})", port, m));
                 ModuleDB.ExecNonQuery(string.Format("insert into t_schetextparam (idschet, idtable, active, deep) values ({0}, 1, {1}, 1), ({0}, 2, {1}, 1), ({0}, 3, {1}, 1), ({0}, 4, {1}, 0)", m, fullRead ? 1 : 0));
             }
@@ -64,9 +70,15 @@ namespace Requester.Tests
             FuncClass.RequestRunning = true;
             FuncClass.LoadPoints();
             var started = FuncClass.CheckPoints(DateTime.Now);
-            foreach (RPoint p in started)
-                Assert.True(p.RThread.Join(TimeSpan.FromMinutes(2)));
-            ModuleDB.ExecNonQuery("update t_ports set active = 0");
+            try
+            {
+                foreach (RPoint p in started)
+                    Assert.True(p.RThread.Join(TimeSpan.FromMinutes(2)));
+            }
+            finally
+            {
+                ModuleDB.ExecNonQuery("update t_ports set active = 0");
+            }
             return started;
         }
 
@@ -155,11 +167,13 @@ namespace Requester.Tests
             try
             {
                 AddGamaPort(40, (int)PortType.NetWork, "127.0.0.1", ((System.Net.IPEndPoint)line.LocalEndpoint).Port, false, 41, 42);
+                ModuleDB.ExecNonQuery("update t_sysparam set val = '1' where paramname = 'HANDSHAKE_REPEAT'");    // one try a meter
                 RunDuePorts();
             }
             finally
             {
                 line.Stop();
+                ModuleDB.ExecNonQuery("update t_sysparam set val = '3' where paramname = 'HANDSHAKE_REPEAT'");
             }
             Assert.Equal(0, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 41")));
             Assert.True(Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_autoread where idfiders = 42 and zn1 > 0")) > 0);
@@ -198,9 +212,9 @@ namespace Requester.Tests
             // a USPD at 127.0.0.1 (port 60, common address 0001) with meter 61 at its platform 01
             ModuleDB.ExecNonQuery("insert into t_ports (idports, nameports, idtypeport, ipadres, period, lastconn, active, iduspd) values (60, 'USPD 60', 4, '127.0.0.1', 30, now(), 0, 6)");
             ModuleDB.ExecNonQuery("insert into t_systemuspd (iduspd, idports, asdu) values (6, 60, '0001')");
-            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) values (108, 'USPD meter')");
+            ModuleDB.ExecNonQuery("insert into sp_typeschet (idtypeschet, nametypeschet) values (1008, 'USPD meter')");
             ModuleDB.ExecNonQuery("insert into t_fiders (idfiders, namefider) values (61, 'Feeder 61')");
-            ModuleDB.ExecNonQuery("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, np) values (61, 61, 108, 1, 61, current_date - 10, 1)");
+            ModuleDB.ExecNonQuery("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, np) values (61, 61, 1008, 1, 61, current_date - 10, 1)");
             ModuleDB.ExecNonQuery("insert into t_sostavuspd (iduspd, idcontroller, idfiders) values (6, 1, 61)");
             DateTime half = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(-30);
             FuncClass.RequestRunning = true;
@@ -232,6 +246,40 @@ namespace Requester.Tests
             }
             Assert.Equal(1.25, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select val from d_gr where idfiders = 61 and dr = 1 and ind = {0}", half.Hour * 2 + half.Minute / 30 + 1))), 3);
             Assert.Equal(4321.5, Convert.ToDouble(ModuleDB.SelectScalar("select zn1 from d_autoread where idfiders = 61 and dr = 1")), 3);
+        }
+
+        [Fact]
+        public void Uspd_ClockMeterListAndProfileOverItsProtocol()
+        {
+            Db();
+            // a USPD 100 s behind with the meter of controller 5 (metering point 111); its settings older than its meter list
+            // (named localhost: the IEC 104 listener of the other test finds its USPD by the address 127.0.0.1)
+            var uspd = new Stubs.Uspd { ClockOffset = TimeSpan.FromSeconds(-100) };
+            uspd.Load[5] = 2;
+            var line = uspd.Listen(0);
+            try
+            {
+                ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, ipadres, ipport, period, lastconn, active, iduspd, readtm, writetm, repeatcnt) values (110, 'USPD 110', 1, 'localhost', {0}, 30, now() - interval '1 day', 1, 11, 1500, 1000, 1)",
+                    ((System.Net.IPEndPoint)line.LocalEndpoint).Port));
+                ModuleDB.ExecNonQuery("insert into t_systemuspd (iduspd, idports, asdu, needsync, minsync, maxsync) values (11, 110, '0011', 1, 5, 600)");
+                ModuleDB.ExecNonQuery("insert into t_fiders (idfiders, namefider) values (111, 'Feeder 111')");
+                ModuleDB.ExecNonQuery("insert into t_sostavuspd (iduspd, idcontroller, auth, idfiders) values (11, 5, 0, 111)");
+                ModuleDB.ExecNonQuery("update t_sysparam set val = '1' where paramname = 'USPD_UPDATE_MODE'");
+                Assert.Contains(RunDuePorts(), p => p.ID == 110);
+            }
+            finally
+            {
+                line.Stop();
+                ModuleDB.ExecNonQuery("update t_sysparam set val = '0' where paramname = 'USPD_UPDATE_MODE'");
+            }
+            Assert.InRange(uspd.ClockOffset.TotalSeconds, -5, 5);
+            Assert.Equal(new[] { 5, 0, 111 }, uspd.Meters.Single());
+            Assert.NotEqual("", ModuleDB.SelectString("select last_update from t_systemuspd where iduspd = 11"));
+            // the profile of the day before, each half hour in d_gr (ind 1..48)
+            DateTime day = DateTime.Today.AddDays(-1);
+            Assert.Equal(48, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_gr where idfiders = 111 and dr = 1 and cast(dt as date) = '" + day.ToString("yyyy-MM-dd") + "'")));
+            Assert.Equal(uspd.Energy(5, day.AddHours(13)), Convert.ToDouble(ModuleDB.SelectScalar("select val from d_gr where idfiders = 111 and dr = 1 and ind = 27 and cast(dt as date) = '" + day.ToString("yyyy-MM-dd") + "'")), 3);
+            Assert.Equal("0", ModuleDB.SelectString("select val from d_log where idports = 110 and idtypemes = " + (int)MainVar.DbLogMessageType.EndRequestUspd));
         }
 
         [Fact]

@@ -8,6 +8,9 @@
  ALTER TABLE t_ports ADD COLUMN IF NOT EXISTS modemstr varchar(255);
  ALTER TABLE t_ports ADD COLUMN IF NOT EXISTS reserveport integer DEFAULT 0;
  ALTER TABLE t_ports ADD COLUMN IF NOT EXISTS reservportlist varchar(255);
+-- A port made without its last connection counts from its making, as the code making ports fills it
+-- (NetworkPort reads it as a date).
+ ALTER TABLE t_ports ALTER COLUMN lastconn SET DEFAULT now();
 -- The interval of the profile (minutes) of a meter's data set; the text of an event.
  ALTER TABLE sp_grcom ADD COLUMN IF NOT EXISTS value integer DEFAULT 30;
  ALTER TABLE d_jurnal ADD COLUMN IF NOT EXISTS descr varchar(1000);
