@@ -30,6 +30,13 @@ namespace ecReDirect.Tests
             }
         }
 
+        static TcpClient Accept(TcpListener listener)
+        {
+            var accepted = listener.AcceptTcpClientAsync();
+            Assert.True(accepted.Wait(15000), "the relay did not open the passive side");
+            return accepted.Result;
+        }
+
         static string Receive(TcpClient client, int count)
         {
             client.ReceiveTimeout = 5000;
@@ -66,7 +73,7 @@ namespace ecReDirect.Tests
                 using (var active = ConnectWithRetry(inPort))
                 {
                     active.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
-                    using (var passive = outListener.AcceptTcpClient())
+                    using (var passive = Accept(outListener))
                     {
                         Assert.Equal("ping", Receive(passive, 4));
                         passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
@@ -93,7 +100,7 @@ namespace ecReDirect.Tests
                 using (var active = ConnectWithRetry(inPort))
                 {
                     active.GetStream().Write(new byte[] { 1 }, 0, 1);
-                    using (var passive = outListener.AcceptTcpClient())
+                    using (var passive = Accept(outListener))
                     {
                         Assert.Equal(1, passive.GetStream().ReadByte());
                         var start = DateTime.Now;
@@ -107,7 +114,7 @@ namespace ecReDirect.Tests
                 using (var again = ConnectWithRetry(inPort))
                 {
                     again.GetStream().Write(new byte[] { 2 }, 0, 1);
-                    using (var passive = outListener.AcceptTcpClient())
+                    using (var passive = Accept(outListener))
                         Assert.Equal(2, passive.GetStream().ReadByte());
                 }
             }
