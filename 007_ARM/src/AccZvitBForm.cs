@@ -147,7 +147,7 @@ from t_conftree ct
  left join t_nodeparam np2 on ct.idnode=np2.idnode and np2.paramdenom='HP_CALC_DR_IN'
  left join t_nodeparam np3 on ct.idnode=np3.idnode and np3.paramdenom='HP_CALC_DR_OUT'
  left join t_fidersparam fp1 on ct.objref=fp1.idfiders and fp1.paramname='CALC_DR_IN'
- left join t_fidersparam fp2 on ct.idnode=fp2.idfiders and fp2.paramname='CALC_DR_OUT'
+ left join t_fidersparam fp2 on ct.objref=fp2.idfiders and fp2.paramname='CALC_DR_OUT'
 where ct.parentref={0} and (typedenom='FIDER' or typedenom='LINK')";
             #endregion
 

@@ -45,7 +45,12 @@ namespace ARM
             Controls.Add(bar);
             CancelButton = btCancel;
 
+            grid.DataBindingComplete += (s, e) => SetColumns();
             grid.DataSource = table;
+        }
+
+        private void SetColumns()
+        {
             foreach (DataGridViewColumn c in grid.Columns)
             {
                 switch (c.Name.ToLower())

@@ -114,7 +114,8 @@ namespace ARM
         /// </summary>
         public string PlombaServerRequestParam = "departmentCode={0}&number={1}";
 
-        public string BillingServerRequestUrl = "https://billing.example/promcalccab/api/NodeConsumption";
+        /// <summary>The billing server's web API the consumption of the nodes is loaded from (by default the stand-in stubs/BillingServer on this machine).</summary>
+        public string BillingServerRequestUrl = "http://127.0.0.1:18090/promcalccab/api/NodeConsumption";
         /// <summary>
         /// Format string with four positional placeholders, {0} to {3}. The caller must supply all
         /// four arguments.

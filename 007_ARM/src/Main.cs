@@ -65,6 +65,7 @@ namespace ARM
         private System.Windows.Forms.ToolStripMenuItem mnVocVoc;
         private System.Windows.Forms.ToolStripMenuItem mnTransPower;
         private System.Windows.Forms.ToolStripMenuItem mnTransVolt;
+        private System.Windows.Forms.ToolStripMenuItem mnConfNodeParam;
         private ToolStripMenuItem mnSetup;
 
         // Переменные класса
@@ -140,6 +141,14 @@ namespace ARM
 			}
 
 
+			// A connection made elsewhere is reused. A new one is created only when none exists.
+			if (MainVar.localDM == null)
+			{
+				MainVar.localDM = new DM();
+				MainVar.localDM.Connect(null);
+			}
+			dm = MainVar.localDM;
+
 			// Read only after a successful login, since it needs the connection. It is shown in
 			// the status bar and passed to the version check.
 			DB_VERS = GetParamStr("DB_VERSION", false);
@@ -160,14 +169,6 @@ namespace ARM
 				SetAccess();
 
 			MainVar.UserInfo.SetAllowedFunctions(this);
-
-			// A connection made elsewhere is reused. A new one is created only when none exists.
-			if (MainVar.localDM == null)
-			{
-				MainVar.localDM = new DM();
-				MainVar.localDM.Connect(null);
-			}
-			dm = MainVar.localDM;
 
 			Program.dbManager = global::Common.dbManager.newInstance();
 
@@ -205,6 +206,7 @@ namespace ARM
             mnVocVoc.Text = CommonResource.titleVocabList;
             mnTransPower.Text = CommonResource.vocTransPower;
             mnTransVolt.Text = CommonResource.vocTransVolt;
+            mnConfNodeParam.Text = CommonResource.cNodeParamJournal;
             mnWindows.Text = CommonResource.mnWindows;
             mnCascade.Text = CommonResource.mnCascade;
             mnTileVertical.Text = CommonResource.mnTileVertical;
@@ -693,6 +695,7 @@ namespace ARM
 			this.mnVocVoc = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnTransPower = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnTransVolt = new System.Windows.Forms.ToolStripMenuItem();
+			this.mnConfNodeParam = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnWindows = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnCascade = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnTileVertical = new System.Windows.Forms.ToolStripMenuItem();
@@ -769,7 +772,8 @@ namespace ARM
 			this.mnSPSchet,
 			this.mnVocVoc,
 			this.mnTransPower,
-			this.mnTransVolt});
+			this.mnTransVolt,
+			this.mnConfNodeParam});
 			this.mnSP.Name = "mnSP";
 			this.mnSP.Size = new System.Drawing.Size(94, 20);
 			this.mnSP.Text = "Справочники";
@@ -802,6 +806,9 @@ namespace ARM
 			this.mnTransVolt.Size = new System.Drawing.Size(273, 22);
 			this.mnTransVolt.Text = "Довідник трансформаторів напруги";
 			this.mnTransVolt.Click += new System.EventHandler(this.mnTransVolt_Click);
+			this.mnConfNodeParam.Name = "mnConfNodeParam";
+			this.mnConfNodeParam.Size = new System.Drawing.Size(273, 22);
+			this.mnConfNodeParam.Click += new System.EventHandler(this.mnConfNodeParam_Click);
 			// 
 			// mnWindows
 			// 
@@ -981,6 +988,7 @@ namespace ARM
 			this.MainMenuStrip = this.mnMain;
 			this.Name = "Main";
 			this.Text = "Учет балансовых счетчиков";
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Main_FormClosing);
 			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Main_FormClosed);
 			this.Load += new System.EventHandler(this.Main_Load);
 			this.mnMain.ResumeLayout(false);

@@ -237,7 +237,7 @@ namespace ARM
                     {
                         parentNode = findedNode[0].Parent;
                         parentIndex = findedNode[0].Index;
-                        treeView.Nodes.Remove(findedNode[0]);
+                        findedNode[0].Remove();
                     }
                 }
                 loadTreeFromPoint(treeView, ds, dsParam, parentNode, parentIndex, param);

@@ -12014,5 +12014,17 @@ namespace ARM.Properties {
             }
         }
         
+        public static string mnMassOperations {
+            get {
+                return ResourceManager.GetString("mnMassOperations", resourceCulture);
+            }
+        }
+        
+        public static string tabFunctions {
+            get {
+                return ResourceManager.GetString("tabFunctions", resourceCulture);
+            }
+        }
+        
     }
 }

@@ -1,7 +1,0 @@
-namespace ARM
-{
-    /// <summary>Config: the settings of the balance meters (Balance).</summary>
-    public partial class Config
-    {
-    }
-}
