@@ -12,6 +12,7 @@ results=$(mktemp -d)
 export MONO_IOMAP=all runner results
 # One X server for all the test assemblies.
 xvfb-run -a -s "-screen 0 1280x1024x24" bash -c '
+for i in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.2; done
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   mono "$runner" "$dll" -noshadow -parallel none -xml "$results/$(basename "$dll" .dll).xml"
 done'
