@@ -21,7 +21,7 @@ namespace ARM.ViewForms
         private readonly KryptonDataGridView grd = new KryptonDataGridView
         {
             Dock = DockStyle.Fill, ColumnHeadersVisible = false, RowHeadersVisible = false, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
-            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells, ReadOnly = true, MultiSelect = false
+            ReadOnly = true, MultiSelect = false, ScrollBars = ScrollBars.None
         };
 
         public ColorLegend2(Dictionary<Color, bool> checkLocal, DataAnalysis2 dataAnalysis)
@@ -33,8 +33,9 @@ namespace ARM.ViewForms
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterParent;
             ShowInTaskbar = false;
-            grd.Columns.Add(new DataGridViewCheckBoxColumn());
+            grd.Columns.Add(new DataGridViewCheckBoxColumn { Width = 30 });
             grd.Columns.Add("name", "");
+            grd.Columns[1].Width = 260;
             var ok = new KryptonButton { Text = CommonResource.btOk, DialogResult = DialogResult.OK, Dock = DockStyle.Left, Width = 110 };
             var cancel = new KryptonButton { Text = CommonResource.btCancel, Dock = DockStyle.Right, Width = 110 };
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 30 };
@@ -62,8 +63,7 @@ namespace ARM.ViewForms
                 owner.InitCheckLocal(copy);
                 Close();
             };
-            Load += (s, e) => ClientSize = new Size(grd.Columns.GetColumnsWidth(DataGridViewElementStates.Visible) + 2,
-                grd.Rows.GetRowsHeight(DataGridViewElementStates.Visible) + bottom.Height + 2);
+            ClientSize = new Size(292, grd.RowTemplate.Height * grd.Rows.Count + bottom.Height + 4);
         }
 
         private void Add(MainVar.Rcode rcode, string text)

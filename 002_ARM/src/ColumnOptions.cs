@@ -89,7 +89,7 @@ namespace ARM
             foreach (string p in new[] { "kt_i", "kt_u", "typecalc", "eiccode", "name", "source" })
                 yield return new ColumnSetDataAnalysis { TypeDenom = "FIDERSPARAM", ParamDenom = p, NameParam = CommonResource.cPoint + ": " + p };
             foreach (string p in new[] { "eiccode", "name", "channel" })
-                yield return new ColumnSetDataAnalysis { TypeDenom = "CALCSPARAM", ParamDenom = p, NameParam = CommonResource.txtNewCalcPar + ": " + p };
+                yield return new ColumnSetDataAnalysis { TypeDenom = "CALCSPARAM", ParamDenom = p, NameParam = CommonResource.lbCalcC + ": " + p };
             DataTable t = dm.ExecQryNE(@"SELECT s.typedenom, s.paramdenom, coalesce(p.nameparam, s.paramdenom) as nameparam, coalesce(n.typename, s.typedenom) as typename
 FROM sp_typenodeparamset s LEFT JOIN sp_typenodeparam p ON p.paramdenom = s.paramdenom LEFT JOIN sp_typenode n ON n.typedenom = s.typedenom ORDER BY 4, 3");
             if (t != null)

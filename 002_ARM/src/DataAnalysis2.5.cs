@@ -441,9 +441,10 @@ namespace ARM
                     return;
                 }
                 document.Create();
-                // These three columns are normally hidden. They are shown only for the export and
+                // These three columns are normally hidden (named exactly as PrepareGrid names them: Mono's
+                // column lookup is case-sensitive). They are shown only for the export and
                 // hidden again in finally, even after an error.
-                grd.Columns["eiccode"].Visible = grd.Columns["NamePorts"].Visible = grd.Columns["idPorts"].Visible = true;
+                grd.Columns["EICcode"].Visible = grd.Columns["nameports"].Visible = grd.Columns["idports"].Visible = true;
 
                 int kolCell = grd.Columns.Cast<DataGridViewColumn>().Count(c => c.Visible);
                 int kolCol = 1;
@@ -529,7 +530,7 @@ namespace ARM
             }
             finally
             {
-                grd.Columns["eiccode"].Visible = grd.Columns["NamePorts"].Visible = grd.Columns["idPorts"].Visible = false;
+                grd.Columns["EICcode"].Visible = grd.Columns["nameports"].Visible = grd.Columns["idports"].Visible = false;
             }
         }
 

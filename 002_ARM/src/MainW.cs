@@ -39,6 +39,7 @@ namespace ARM
             file.DropDownItems.Add(CommonResource.mnExit, null, (s, e) => Close());
             var tools = new ToolStripMenuItem(CommonResource.mnTools);
             tools.DropDownItems.Add(CommonResource.mnDataAnalysis, null, (s, e) => ShowChild(new DataAnalysis2(dm)));
+            tools.DropDownItems.Add(CommonResource.mnMassOperations, null, (s, e) => OpenFunction("21"));
             tools.DropDownItems.Add(mnLegend);
             var windows = new ToolStripMenuItem(CommonResource.mnWindows);
             windows.DropDownItems.Add(CommonResource.mnCascade, null, (s, e) => LayoutMdi(MdiLayout.Cascade));
@@ -112,6 +113,15 @@ namespace ARM
                 ShowChild(new fView(dm, this) { WindowState = FormWindowState.Maximized });
             else
                 view.Activate();
+        }
+
+        /// <summary>Opens the window of a function of the tree of functions (t_functree): 11 the data analysis, 21 the bulk meter operations.</summary>
+        public void OpenFunction(string id)
+        {
+            if (id == "11")
+                ShowChild(new DataAnalysis2(dm));
+            else if (id == "21")
+                ShowChild(new MassOperationsF(dm));
         }
 
         private void ShowChild(Form f)

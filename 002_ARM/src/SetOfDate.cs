@@ -12,14 +12,14 @@ namespace ARM.ViewForms
     public class SetOfDate : KryptonForm
     {
         private readonly List<DateTime> dates;
-        private readonly MonthCalendar calendar = new MonthCalendar { Dock = DockStyle.Top, MaxSelectionCount = 1 };
+        private readonly KryptonDateTimePicker calendar = new KryptonDateTimePicker { Dock = DockStyle.Top, Format = DateTimePickerFormat.Short };
         private readonly ListBox list = new ListBox { Dock = DockStyle.Fill, FormatString = MainVar.cDT, FormattingEnabled = true };
 
         public SetOfDate(List<DateTime> dates)
         {
             this.dates = dates;
             Text = CommonResource.cSetOfDate;
-            Size = new Size(260, 480);
+            Size = new Size(260, 400);
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = MaximizeBox = false;
             var add = new KryptonButton { Text = CommonResource.lblAdd, Dock = DockStyle.Top };
@@ -41,7 +41,7 @@ namespace ARM.ViewForms
                 list.Items.Add(d.Date);
             add.Click += (s, e) =>
             {
-                DateTime d = calendar.SelectionStart.Date;
+                DateTime d = calendar.Value.Date;
                 if (!list.Items.Cast<DateTime>().Contains(d))
                     list.Items.Add(d);
             };

@@ -297,11 +297,11 @@ WHERE s.idstree = {0} AND m.idseason = s.idseason AND z.idseason = s.idseason AN
                 return "SELECT {2}fIntervalToStr(max(tg.ind - 1) / ({0} / grinterval) + 1, {0}) as tms, " + dts + " as dts, cast(tg.dr as varchar(10)) as drs, tg.idfiders, tg.dr, min(tg.dt) as dt,"
                     + " max(tg.ind - 1) / ({0} / grinterval) + 1 as ind, sum(tg.val) as val, sum(tg.val * tg.koef) as real_val, sum(tg.val * tg.koef) as real_val2, max(tg.rcode) as rcode,"
                     + " ({0} / grinterval) / count(*) as cnt_koef, max(tg.koef) as koef"
-                    + " FROM v_tech_gr tg WHERE grinterval <= {0} {1} GROUP BY tg.idfiders, tg.dr, tg.dt, grinterval, (tg.ind - 1) / ({0} / grinterval)";
+                    + " FROM v_tech_gr tg WHERE grinterval <= {0} {1} GROUP BY tg.idfiders, tg.dr, " + dts + ", grinterval, (tg.ind - 1) / ({0} / grinterval)";
             return "SELECT {2}fIntervalToStr(max(tg.ind - 1) / ({0} / 30) + 1, {0}) as tms, " + dts + " as dts, cast(tg.dr as varchar(10)) as drs, tg.idfiders, tg.dr, min(tg.dt) as dt,"
                 + " max(tg.ind - 1) / ({0} / 30) + 1 as ind, sum(" + v + ") as val, sum(" + (prognoz ? v : "tg.real_val") + ") as real_val, sum(" + (prognoz ? v : "tg.real_val2") + ") as real_val2,"
                 + " max(tg.rcode) as rcode, ({0} / 30) / count(*) as cnt_koef, 1.0 as koef" + (prognoz ? ", sum(tg.pr_val) as pr_val" : "")
-                + " FROM d_gr30 tg WHERE 1=1 {1} GROUP BY tg.idfiders, tg.dr, tg.dt, (tg.ind - 1) / ({0} / 30)";
+                + " FROM d_gr30 tg WHERE 1=1 {1} GROUP BY tg.idfiders, tg.dr, " + dts + ", (tg.ind - 1) / ({0} / 30)";
         }
 
         /// <summary>The names of the tree nodes above the point, from the top.</summary>

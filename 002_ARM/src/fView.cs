@@ -30,13 +30,18 @@ namespace ARM
         private readonly SortButton sortBtn = new SortButton { Dock = DockStyle.Right };
         private readonly KryptonTreeView TreeGroups = new KryptonTreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly KryptonNavigator TCView = new KryptonNavigator { Dock = DockStyle.Fill };
+        /// <summary>The functions of the program the user's role grants (t_functree); a double click opens one.</summary>
+        private readonly KryptonPage tabFunctions = new KryptonPage { Text = CommonResource.tabFunctions };
+        private readonly KryptonTreeView TreeFunctions = new KryptonTreeView { Dock = DockStyle.Fill };
+        /// <summary>The card of the counterparty: its page shows while a counterparty node (FIRMA) is selected.</summary>
+        private readonly fViewVocFirm card;
 
         /// <summary>The object tree (the workplace tree, several nodes selectable).</summary>
         public readonly TreeControl TreeFider = new TreeControl { Dock = DockStyle.Fill, Type = TreeControl.eTreeType.ARMTree };
         /// <summary>The selected node of the object tree and its type.</summary>
         public TreeNode selNode;
         public string selNodeType = "";
-        /// <summary>The selected node is a counterparty (the card of issue 10 sets it); a view edits it.</summary>
+        /// <summary>The selected node is a counterparty (FIRMA): its card shows and may be edited.</summary>
         public bool isFirma;
         public bool isEdit;
         /// <summary>The resource type of the selected node (eParamType; a node without one is electricity).</summary>
@@ -68,7 +73,9 @@ namespace ARM
             tabObjects.Controls.Add(TreeFider);
             tabObjects.Controls.Add(finderPanel);
             tabGroups.Controls.Add(TreeGroups);
-            TCTree.Pages.AddRange(new[] { tabObjects, tabGroups });
+            tabFunctions.Controls.Add(TreeFunctions);
+            TCTree.Pages.AddRange(new[] { tabObjects, tabGroups, tabFunctions });
+            TreeFunctions.NodeMouseDoubleClick += (s, e) => this.mainW?.OpenFunction(e.Node.Name);
             sc.Panel1.Controls.Add(TCTree);
             sc.Panel2.Controls.Add(TCView);
             Controls.Add(sc);
@@ -93,6 +100,8 @@ namespace ARM
 
             AddView(new fViewDailyGr(dm, mainW, this), CommonResource.lblGraphDay.Trim());
             AddView(new fViewGr(dm, mainW, this), CommonResource.tab30Gr);
+            AddView(card = new fViewVocFirm(dm, mainW, this), CommonResource.mnFirma);
+            ((KryptonPage)card.Parent).Visible = false;
             Load += (s, e) =>
             {
                 sc.SplitterDistance = 280;
@@ -137,6 +146,7 @@ namespace ARM
         {
             TreeFider.LoadTree("0", true, null);
             LoadGroupTree.LoadTree(TreeGroups, dm, MainVar.ilConfTree, null, false, "0", "");
+            LoadFuncTree.LoadTree(TreeFunctions, dm, null, "");
         }
 
         private void TreeSelectionChanged()
@@ -144,6 +154,10 @@ namespace ARM
             selNode = TreeFider.SelectedNode;
             var node = selNode as ecTreeNode;
             selNodeType = node == null ? "" : node.TypeDenom;
+            isFirma = selNodeType == "FIRMA";
+            ((KryptonPage)card.Parent).Visible = isFirma;
+            if (isFirma)
+                TCView.SelectedPage = (KryptonPage)card.Parent;
             int eType = node == null || node.EType == 0 ? eParamType.ENERGY : node.EType;
             bool calc = !IsGroupSelected && node != null && (node.TypeDenom == "CALCDATA" || node.TypeDenom == "CDDIR");
             bool changed = eType != EType || calc != IsCalcData;

@@ -266,6 +266,17 @@ select idnode from t_conftree
         }
 
         /// <summary>
+        /// The user's rights grant the function (its id, a t_functree node, stands in FuncList);
+        /// funcName: its name in the tree of functions.
+        /// </summary>
+        public bool IsFuncAllowed(DM dm, Enum func, out string funcName)
+        {
+            int id = Convert.ToInt32(func);
+            funcName = dm.GetStringNE("select nodename from t_functree where idnode = {0}", id);
+            return MainVar.FindInList(FuncList, id.ToString());
+        }
+
+        /// <summary>
         /// Уровень доступа к приложению
         /// </summary>
         public AppAccess getAppAccess(AppList app)

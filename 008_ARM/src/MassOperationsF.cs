@@ -1,5 +1,4 @@
-using ClientAPI;
-using EnergyCateringDLL;
+using static ARM.ClientAPI;
 using Office;
 using System;
 using System.Collections.Generic;
@@ -97,7 +96,7 @@ namespace ARM
             grTasks.Columns["fProc"].HeaderText = MainVar.ToLang(Config.Instance.activeLanguage, "% Успішного виконання", "% of Success", "% Успешного выполнения");
 
             gbTaskOnDCU.Text = MainVar.ToLang(Config.Instance.activeLanguage, "Завдання на ДЦУ", "Task on DCU", "Задание на ДЦУ");
-            grTaskOnDCU.Columns["fdcuIdOnDCU"].HeaderText = MainVar.ToLang(Config.Instance.activeLanguage, "ID на ДЦУ", "ID on DCU", "ID на ДЦУ");
+            grTaskOnDCU.Columns["fdcuidOnDCU"].HeaderText = MainVar.ToLang(Config.Instance.activeLanguage, "ID на ДЦУ", "ID on DCU", "ID на ДЦУ");
             grTaskOnDCU.Columns["fdcuDCUInfo"].HeaderText = "DCU";
             grTaskOnDCU.Columns["fdcuSerial"].HeaderText = Properties.CommonResource.LSer;
             grTaskOnDCU.Columns["fdcudcuvers"].HeaderText = MainVar.ToLang(Config.Instance.activeLanguage, "Версія", "Vers", "Версия");
@@ -165,6 +164,8 @@ namespace ARM
             grTaskOnDCU.AutoGenerateColumns = false;
             grMeters.AutoGenerateColumns = false;
             SetLang();
+            // The re-check of the tasks that failed on a concentrator follows the setting.
+            btCheckIfFail.Checked = Config.Instance.AutoCheckFailTasks;
             // userId -1 always gets the grant.
             haveConfirmGrant = MainVar.UserInfo.userId == -1 || MainVar.UserInfo.IsFuncAllowed(dm, UserFunctions.MassTaskConfirm, out _);
             // Column indexes are looked up by data name so that CellFormatting still matches after
@@ -206,6 +207,12 @@ WHERE paramname = 'ETYPE' AND cast(val as int) > 0 AND cast(val as int) IN (SELE
 
         private void RefreshTasks(int? id = null)
         {
+            // The grid's table is read anew on the UI thread (a task's thread asks for it at its end).
+            if (grTasks.InvokeRequired)
+            {
+                grTasks.BeginInvoke((Action)(() => RefreshTasks(id)));
+                return;
+            }
             // proc_done is the share of the task's meters whose status is 'completed', rounded to
             // 2 places. Example: 3 of 4 gives 75.00. A task with no meters gives 0. The upper date
             // bound is the day after dtEnd, so the whole end day is included.
@@ -225,8 +232,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
 
             if (dm.ExecQry(ds, "Tasks", sql, false, true))
             {
-                grTasks.DataSource = ds;
-                grTasks.DataMember = "Tasks";
+                grTasks.DataSource = ds.Tables["Tasks"];
                 if (id != null)
                 {
                     try
@@ -361,7 +367,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 || !isNullorDBNull(currRow.Cells["fdtDone"]?.Value) && currRow.Cells["fTaskState"]?.Value.ToString() == ((int)eTaskState.DoneWithError).ToString()))
                 && !isTaskRunning(currRow.Cells["fIdTask"]?.Value) && grTaskOnDCU.Rows != null && grTaskOnDCU.Rows.Count > 0;
             // Edit is allowed only before confirmation and before any DCU has received a job id.
-            btEditTask.Enabled = currRow != null && (currRow.Cells["fdtDone"]?.Value == null) && isNullorDBNull(currRow.Cells["fdtConfirm"]?.Value) && grTaskOnDCU.Rows != null
+            btEditTask.Enabled = currRow != null && isNullorDBNull(currRow.Cells["fdtDone"]?.Value) && isNullorDBNull(currRow.Cells["fdtConfirm"]?.Value) && grTaskOnDCU.Rows != null
                 && grTaskOnDCU.Rows.Cast<DataGridViewRow>().Count(r => r.Cells["fdcuidOnDCU"]?.Value == null) == 0;
             btDelTask.Enabled = (haveConfirmGrant || allowConfirm) && currRow != null;
             // When editing is not allowed but deleting is, the edit button becomes read-only View.
@@ -454,8 +460,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                         "LEFT JOIN t_schetparam p ON p.idschet=s.idschet and p.paramname='SW_VERSION'\r\nWHERE idTask={1} order by 1,2", MainVar.FuncPrefix, idTask, MainVar.DbPlus);
             if (dm.ExecQry(ds, "TaskOnDCU", sql, false))
             {
-                grTaskOnDCU.DataSource = ds;
-                grTaskOnDCU.DataMember = "TaskOnDCU";
+                grTaskOnDCU.DataSource = ds.Tables["TaskOnDCU"];
                 grTaskOnDCU.CurrentCell = null;
             }
             if (reshButtons)
@@ -477,8 +482,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 "LEFT JOIN t_schetparam p ON p.idschet=s.idschet and p.paramname='SW_VERSION'\r\nWHERE idTask={1} order by 1,2", MainVar.FuncPrefix, idTask, MainVar.DbPlus);
             if (dm.ExecQry(ds, "Meters", sql, false))
             {
-                grMeters.DataSource = ds;
-                grMeters.DataMember = "Meters";
+                grMeters.DataSource = ds.Tables["Meters"];
                 grMeters.CurrentCell = null;
             }
             if (reshButtons)
@@ -721,14 +725,14 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 return null;
             try
             {
-                if (int.TryParse(row.Cells["ftype"].Value.ToString(), out int ttask))
+                if (int.TryParse(row.Cells["fType"].Value.ToString(), out int ttask))
                 {
                     cMassTask mtask = new cMassTask()
                     {
                         id = int.Parse(row.Cells[0].Value?.ToString()),
                         tp = (eTaskType)ttask,
                         name = row.Cells["fNameTask"].Value?.ToString(),
-                        data = row.Cells["fdata"].Value?.ToString(),
+                        data = row.Cells["fData"].Value?.ToString(),
                         useDump = true
                     };
                     if (mtask.id > 0)
@@ -781,16 +785,10 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                             frm.Icon = Properties.Resources.ConfIcon;
                             if (frm.ShowDialog(this) == DialogResult.OK)
                             {
-                                int idDCU = -1;
                                 string[] fids = frm.SelectedFiders.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                                List<string> lstSql = new List<string>();
-                                foreach (string idF in fids)
-                                {
-                                    // Meters are added with idDCU -1. The NOT EXISTS check keeps a
-                                    // repeated pick from adding a duplicate row.
-                                    lstSql.Add(string.Format("insert into t_MassFiders (idTask, idDCU, idF) select {0},{1},{2} where not exists (select 1 from t_MassFiders where idTask={3} and idDCU={4} and idF={5});", taskId, idDCU, idF, taskId, idDCU, idF));
-                                }
-                                dm.ExecSQL(lstSql.ToArray());
+                                // Each meter goes under the concentrator it hangs on, which the task then has.
+                                TaskF.AddMeters(dm, taskId, fids);
+                                RefreshDCUs(taskId, false);
                                 RefreshMeters(taskId);
                             }
                         }
@@ -943,13 +941,13 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                     }
                     catch (Exception ex)
                     {
-                        // When a confirm fails, the task goes back to Ready and the confirmation
+                        // When a confirm fails, the task goes back to New and the confirmation
                         // is dropped so it can be confirmed again. When a re-check fails, only the
                         // error text is stored.
                         if (!isCheck)
                         {
-                            dm.ExecCommand(string.Format("UPDATE t_MassTasks set state={0}, adminId=null, dtConfirm=null, info='{1} {2}' WHERE idTask={3}", (int)eTaskState.Ready, Properties.CommonResource.cError, ex.Message.Replace("'", "''"), taskId));
-                            dm.ExecCommand(string.Format("UPDATE t_MassDCU set state={0},error=null,data=null WHERE idTask={1}", (int)eTaskState.Ready, taskId));
+                            dm.ExecCommand(string.Format("UPDATE t_MassTasks set state={0}, adminId=null, dtConfirm=null, info='{1} {2}' WHERE idTask={3}", (int)eTaskState.New, Properties.CommonResource.cError, ex.Message.Replace("'", "''"), taskId));
+                            dm.ExecCommand(string.Format("UPDATE t_MassDCU set state={0},error=null,data=null WHERE idTask={1}", (int)eTaskState.New, taskId));
                         }
                         else
                         {
@@ -1066,9 +1064,9 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                     {
                         foreach (cMassTask task in tasksList)
                         {
-                            // A thread that died without setting done, for example after an abort,
-                            // is still treated as finished.
-                            if (!task.done && task.thread != null && task.thread.IsAlive == false)
+                            // A thread that ended, also one that died without setting done (for
+                            // example after an abort), leaves its task finished and threadless.
+                            if (task.thread != null && task.thread.IsAlive == false)
                             {
                                 task.done = true;
                                 task.thread = null;
@@ -1154,6 +1152,8 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 return;
 
             cMassTask task = t as cMassTask;
+            // A run (also a re-check) reports the errors of its own concentrators only.
+            task.dcuError = null;
 
             try
             {
@@ -1255,8 +1255,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 task.done = true;
                 UpdateDataInDCUGrid(task, 0, eTaskState.DoneWithError);
             }
-            // Runs on the worker thread. RefreshTasks binds grid data without marshalling; only
-            // refreshButtons switches to the UI thread.
+            // Called on the worker thread: RefreshTasks switches to the UI thread.
             RefreshTasks(task.id);
         }
 
@@ -1270,7 +1269,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
             ecLogger msgLogger = null;
             if (useLog)
             {
-                msgLogger = new ecLogger(".\\log", string.Format("MassTask_{0}_DCU_{1}.log", task.id, dcuId), MsgType.TRACE, IntPtr.Zero);
+                msgLogger = new ecLogger(".\\log", string.Format("MassTask_{0}_DCU_{1}.log", task.id, dcuId), MsgType.TRACE, IntPtr.Zero, null);
             }
 
             int tryCounter = 0;
@@ -1307,7 +1306,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                     if (task.cts.IsCancellationRequested)
                         break;
 
-                    ClientAPI.ClientAPI api = new ClientAPI.ClientAPI($"https://{dcuIP}:{dcuPort}", task.useDump, readTm, msgLogger);
+                    ClientAPI api = new ClientAPI($"https://{dcuIP}:{dcuPort}", task.useDump, readTm, msgLogger);
                     // When the stored password is empty or null, the admin/admin pair joined by
                     // ';' is used.
                     if (!api.GetToken(string.IsNullOrEmpty(passw) ? $"{"admin"};{"admin"}" : passw, out string err))
@@ -1515,7 +1514,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                 //поле Реле - получаем найстройки в зависимости от типа задачи (Реле/Лимиты), десериализуем и смотрим улучшенный статус
                 try
                 {
-                    if (int.TryParse(grTasks.CurrentRow?.Cells["ftype"].Value.ToString(), out int ttask))
+                    if (int.TryParse(grTasks.CurrentRow?.Cells["fType"].Value.ToString(), out int ttask))
                     {
                         cApiObj viewobj = null;
                         switch ((eTaskType)ttask)
@@ -1743,7 +1742,7 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                     if (info != null)
                         row.Cells["fdcuError"].Value = info;
                     if (clearProc)
-                        row.Cells["fdcuProc"].Value = null;
+                        row.Cells["fdcuProc"].Value = DBNull.Value;
                     grTaskOnDCU.Refresh();
                     break;
                 }

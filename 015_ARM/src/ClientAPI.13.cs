@@ -207,6 +207,7 @@ namespace ARM
                                         // A read job reports the current relay values directly,
                                         // while a set job reports them under before and after. An
                                         // empty disconnect_control leaves all fields null.
+                                        // HasValues through JToken: under Mono a dynamic JObject's members are only its JSON keys.
                                         var discCon = meter?.disconnect_control;
                                         cApiDisconnectControl dc;
                                         if (!isSet)
@@ -216,9 +217,9 @@ namespace ARM
                                                 ln = (string)meter?.logical_device_name?.ToString(),
                                                 state = state,
                                                 error = (string)meter[cError]?.ToString(),
-                                                output_state = (string)(discCon.HasValues ? discCon.output_state?.ToString() : null),
-                                                control_state = (string)(discCon.HasValues ? discCon.control_state?.ToString() : null),
-                                                control_mode = (string)(discCon.HasValues ? discCon.control_mode?.ToString() : null)
+                                                output_state = (string)(((JToken)discCon).HasValues ? discCon.output_state?.ToString() : null),
+                                                control_state = (string)(((JToken)discCon).HasValues ? discCon.control_state?.ToString() : null),
+                                                control_mode = (string)(((JToken)discCon).HasValues ? discCon.control_mode?.ToString() : null)
                                             };
                                         }
                                         else
@@ -228,12 +229,12 @@ namespace ARM
                                                 ln = (string)meter?.logical_device_name?.ToString(),
                                                 state = state,
                                                 error = (string)meter[cError]?.ToString(),
-                                                output_state = (string)(discCon.HasValues ? discCon.after.output_state?.ToString() : null),
-                                                control_state = (string)(discCon.HasValues ? discCon.after.control_state?.ToString() : null),
-                                                control_mode = (string)(discCon.HasValues ? discCon.after.control_mode?.ToString() : null),
-                                                before_output_state = (string)(discCon.HasValues ? discCon.before.output_state?.ToString() : null),
-                                                before_control_state = (string)(discCon.HasValues ? discCon.before.control_state?.ToString() : null),
-                                                before_control_mode = (string)(discCon.HasValues ? discCon.before.control_mode?.ToString() : null),
+                                                output_state = (string)(((JToken)discCon).HasValues ? discCon.after.output_state?.ToString() : null),
+                                                control_state = (string)(((JToken)discCon).HasValues ? discCon.after.control_state?.ToString() : null),
+                                                control_mode = (string)(((JToken)discCon).HasValues ? discCon.after.control_mode?.ToString() : null),
+                                                before_output_state = (string)(((JToken)discCon).HasValues ? discCon.before.output_state?.ToString() : null),
+                                                before_control_state = (string)(((JToken)discCon).HasValues ? discCon.before.control_state?.ToString() : null),
+                                                before_control_mode = (string)(((JToken)discCon).HasValues ? discCon.before.control_mode?.ToString() : null),
                                             };
                                         }
                                         ret.Add(dc);

@@ -244,7 +244,7 @@ namespace ARM
                                     dynamic monitoredValue;
                                     // An empty limiter object is treated as absent. A JSON null
                                     // limiter falls to the else branch instead.
-                                    if (limiter != null && !limiter.HasValues)
+                                    if (limiter != null && !((JToken)limiter).HasValues)
                                     {
                                         limiter = null;
                                         monitoredValue = null;
@@ -261,9 +261,9 @@ namespace ARM
                                         ln = item["logical_device_name"]?.ToString(),
                                         state = m_state,
                                         error = item[cError]?.ToString(),
-                                        output_state = disconnectControl.HasValues ? disconnectControl["output_state"]?.ToString() : null,
-                                        control_state = disconnectControl.HasValues ? disconnectControl["control_state"]?.ToString() : null,
-                                        control_mode = disconnectControl.HasValues ? disconnectControl["control_mode"]?.ToString() : null,
+                                        output_state = ((JToken)disconnectControl).HasValues ? disconnectControl["output_state"]?.ToString() : null,
+                                        control_state = ((JToken)disconnectControl).HasValues ? disconnectControl["control_state"]?.ToString() : null,
+                                        control_mode = ((JToken)disconnectControl).HasValues ? disconnectControl["control_mode"]?.ToString() : null,
                                     };
 
                                     if (monitoredValue != null)
@@ -276,7 +276,7 @@ namespace ARM
                                         };
                                     }
 
-                                    if (limiter != null && limiter.HasValues)
+                                    if (limiter != null && ((JToken)limiter).HasValues)
                                     {
                                         // Int32.Parse throws when a field is missing or
                                         // non-numeric, which aborts the whole read.

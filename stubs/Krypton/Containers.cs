@@ -102,6 +102,8 @@ namespace ComponentFactory.Krypton.Toolkit
         }
 
         public KryptonPanel Panel { get; }
+        /// <summary>The primary heading.</summary>
+        public override string Text { get { return primary?.Values.Heading ?? ""; } set { if (primary != null) primary.Values.Heading = value; } }
         public ContentValues ValuesPrimary { get { return primary.Values; } }
         public ContentValues ValuesSecondary { get { return secondary.Values; } }
         public ButtonSpecCollection<ButtonSpecHeaderGroup> ButtonSpecs { get; }
@@ -142,7 +144,11 @@ namespace ComponentFactory.Krypton.Toolkit
         private void SpecClicking(ButtonSpec spec)
         {
             if (AutoCollapseArrow && (spec.Type == PaletteButtonSpecStyle.ArrowUp || spec.Type == PaletteButtonSpecStyle.ArrowDown))
+            {
                 Collapsed = !Collapsed;
+                // The arrow points where the section will go on the next click.
+                spec.Type = Collapsed ? PaletteButtonSpecStyle.ArrowDown : PaletteButtonSpecStyle.ArrowUp;
+            }
         }
 
         public void BeginInit() { initializing = true; }

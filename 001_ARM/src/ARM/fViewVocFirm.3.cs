@@ -1,11 +1,7 @@
-using AdmCtrl;
-using ARM.ExportImport;
 using ARM.Properties;
 using Common;
 using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Toolkit;
-using EditCtrl2;
-using Equin.ApplicationFramework;
 using Office;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using ARM.Classes;
 using ARM.Properties;
 using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Toolkit;
-using Select.HtmlToPdf;
 using System;
 using System.Drawing;
 using System.IO;
@@ -10,11 +8,9 @@ using System.Windows.Forms;
 
 using System.Net.Mail;
 using ICSharpCode.SharpZipLib.Zip;
-using Mono.Security;
 using Npgsql;
 using NpgsqlTypes;
 using Oracle.DataAccess.Client;
-using Oracle.DataAccess.Types;
 
 namespace ARM
 {

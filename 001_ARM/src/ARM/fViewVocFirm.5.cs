@@ -444,7 +444,7 @@ namespace ARM
         /// <summary>
         /// This trims the value and swaps apostrophes for backticks. It does not shorten it.
         /// </summary>
-        private static string Cut100(string s)
+        private string Cut100(string s)
         {
             s = s.Trim();
             s = s.Replace("'", "`");

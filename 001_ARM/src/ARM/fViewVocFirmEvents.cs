@@ -7,7 +7,6 @@ using System.Data.OleDb;
 using ComponentFactory.Krypton.Toolkit;
 using ComponentFactory.Krypton.Navigator;
 using System.Drawing;
-using ARM.Fider;
 using System.Data;
 
 namespace ARM 

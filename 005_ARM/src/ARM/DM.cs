@@ -320,13 +320,15 @@ namespace ARM
                     DBDS.Reset();
                     DBAdap.SelectCommand.CommandText = exScr;
                     ((DbDataAdapter)DBAdap).Fill(DBDS, Alias);
+                    // Clearing a bound table may run a query of a grid's event on this DM (DBDS anew).
+                    DataTable filled = DBDS.Tables[Alias];
                     if (DS != null)
                     {
                         if (!DS.Tables.Contains(Alias))
-                            DS.Tables.Add(DBDS.Tables[Alias].Clone());
+                            DS.Tables.Add(filled.Clone());
                         else
                             DS.Tables[Alias].Clear();
-                        DS.Tables[Alias].Load(DBDS.Tables[Alias].CreateDataReader());
+                        DS.Tables[Alias].Load(filled.CreateDataReader());
                     }
                 }
                 return true;

@@ -236,7 +236,7 @@ namespace ARM
             tree.Nodes.Clear();
             if (param.ilTree != null)
                 tree.ImageList = param.ilTree;
-            DataTable table = param.dm == null ? null : param.dm.ExecQry(@"SELECT r.idnode, r.parentref, r.typenode, r.nodename, r.objref,
+            DataTable table = param.dm == null ? null : param.dm.ExecQry(@"SELECT r.idnode, r.parentref, r.typenode, r.namenode, r.objref,
  coalesce(p.active, 1) as active, coalesce(ts.schetmode, 0) as mode, coalesce(s.idschet, 0) as idschet
 FROM t_reqtree r
  LEFT JOIN t_ports p ON r.typenode = 'PORT' AND p.idports = r.objref
@@ -244,7 +244,7 @@ FROM t_reqtree r
  LEFT JOIN sp_typeschet ts ON ts.idtypeschet = s.idtypeschet"
                 + (param.showMeters ? "" : " WHERE r.typenode != 'METER'"));
             if (table != null)
-                AddLevel(tree.Nodes, table, 0, param.sort == TreeSortOrder.Alphabet ? "nodename" : "idnode", param.ilTree);
+                AddLevel(tree.Nodes, table, 0, param.sort == TreeSortOrder.Alphabet ? "namenode" : "idnode", param.ilTree);
         }
 
         private static void AddLevel(TreeNodeCollection nodes, DataTable table, int parent, string order, ImageList il)
@@ -255,7 +255,7 @@ FROM t_reqtree r
                 var node = new ReqTreeNode
                 {
                     Name = row["idnode"].ToString(),
-                    Text = row["nodename"].ToString(),
+                    Text = row["namenode"].ToString(),
                     IdReal = Convert.ToInt32(row["objref"]),
                     TypeNode = row["typenode"].ToString(),
                     IsActive = Convert.ToInt32(row["active"]) == 1,

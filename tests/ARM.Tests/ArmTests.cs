@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ARM;
+using ARM.Properties;
+using Tests.Shared;
+using Xunit;
+
+namespace ARM.Tests
+{
+    /// <summary>A database made by the install scripts with the check data (CheckData.sql: October 2026).</summary>
+    public class ArmDb : IDisposable
+    {
+        public readonly DM Dm;
+        // A database of this run's own: runs at the same time do not drop each other's.
+        private readonly string name = "ectest_arm_" + System.Diagnostics.Process.GetCurrentProcess().Id;
+
+        public ArmDb()
+        {
+            // Errors are not shown in windows that would wait for a click.
+            MainVar.isService = true;
+            Dm = TestDb.Create(name);
+            TestDb.Execute(name, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckData.sql")));
+            MainVar.SetDecSeparator(".");
+            Config.Instance.saveWins = false;
+            Config.Instance.ShowGrInAnalysis = false;
+        }
+
+        public void Dispose()
+        {
+            Dm.Disconnect();
+            TestDb.Execute("postgres", "drop database if exists " + name + " with (force)");
+        }
+    }
+
+    /// <summary>
+    /// The workplace's jobs on the check data: the object tree, the data analysis of a month with its
+    /// drill-downs, the daily load profile as table and chart in other units and intervals, the
+    /// 30-minute table; and the rules they rest on (the colours by completeness and result code, the
+    /// days of 23 and 25 hours, the totals, the zones and the limits).
+    /// </summary>
+    public class ArmTests : IClassFixture<ArmDb>
+    {
+        private static readonly DateTime Oct1 = new DateTime(2026, 10, 1), Oct5 = new DateTime(2026, 10, 5), Oct13 = new DateTime(2026, 10, 13), Oct31 = new DateTime(2026, 10, 31);
+        private readonly DM dm;
+
+        public ArmTests(ArmDb db)
+        {
+            dm = db.Dm;
+            MainVar.useMW = false;
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (f != null)
+                    return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        private static void Pump()
+        {
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+        }
+
+        /// <summary>The view window, shown, with the node of the point selected in its tree.</summary>
+        private fView OpenView(string idnode)
+        {
+            var view = new fView(dm, null);
+            view.Show();
+            Pump();
+            view.TreeFider.SelectNode(view.TreeFider.Nodes.Find(idnode, true)[0], false);
+            Pump();
+            return view;
+        }
+
+        private static DataGridViewRow Row(DataGridView grid, string idfiders)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["idfiders"].Value.ToString() == idfiders);
+        }
+
+        private DataAnalysis2 Analysis(string fiders, DateTime beg, DateTime end, int tab)
+        {
+            var da = new DataAnalysis2(dm, fiders, beg, end, tab);
+            // The rows are points (the type list of the hidden tree panel is not read).
+            Field<ARM.Common.NodeTypeSelect>(da, "nodeTypeSelect").SelectedValue = "FIDER";
+            da.Show();
+            Pump();
+            return da;
+        }
+
+        [Fact]
+        public void TheViewWindowShowsTheObjectTree()
+        {
+            using (var view = new fView(dm, null))
+            {
+                view.Show();
+                Pump();
+                TreeNode root = view.TreeFider.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal("Substation 1", root.Text);
+                Assert.Equal(new[] { "Feeder 1", "Feeder 2", "Feeder 3" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            }
+        }
+
+        [Fact]
+        public void TheAnalysisOfAMonthColoursEachPointAndDayByItsCompleteness()
+        {
+            // 50 values on a day of 24 hours are too many.
+            dm.ExecCommand("insert into d_gr30 (val, real_val, real_val2, rcode, idfiders, dt, ind, dr, h25) select 40, 40, 40, 100, 1, '2026-10-24', i, 1, 1 from generate_series(5, 6) as i");
+            try
+            {
+            using (DataAnalysis2 da = Analysis("1,2,3", Oct1, Oct31, 1))
+            {
+                var grid = Field<DataGridView>(da, "GrdGr30");
+                DataGridViewRow f1 = Row(grid, "1"), f2 = Row(grid, "2"), f3 = Row(grid, "3");
+                Assert.Equal(Color.LightGreen, f1.Cells["13.10.2026"].Style.BackColor);
+                Assert.Equal(Color.OrangeRed, f2.Cells["10.10.2026"].Style.BackColor);
+                Assert.Equal(Color.Gold, f2.Cells["20.10.2026"].Style.BackColor);
+                // Without a request point the days are violet, not missing.
+                Assert.Equal(Color.Violet, f3.Cells["13.10.2026"].Style.BackColor);
+                // The 25th has 25 hours: its 50 values are complete, on the 24th they are not.
+                Assert.Equal(Color.LightGreen, f1.Cells["25.10.2026"].Style.BackColor);
+                Assert.Equal(Color.Gold, f1.Cells["24.10.2026"].Style.BackColor);
+                // The counters: three points, two with a complete day, two complete on the last day.
+                Assert.Equal(3, Field<int>(da, "kolAll"));
+                Assert.Equal(2, Field<int>(da, "kolFull"));
+                Assert.Equal(2, Field<int>(da, "endMonth"));
+            }
+            }
+            finally
+            {
+                dm.ExecCommand("delete from d_gr30 where idfiders = 1 and dt = '2026-10-24' and h25 = 1");
+            }
+        }
+
+        [Fact]
+        public void ACellTakesTheColourOfItsDataResultCodeOtherThanTheMetersOwn()
+        {
+            using (DataAnalysis2 da = Analysis("1", Oct1, Oct31, 1))
+            {
+                DataGridViewRow f1 = Row(Field<DataGridView>(da, "GrdGr30"), "1");
+                Assert.Equal(MainVar.Rcode2Color(MainVar.Rcode.Manual), ((TextAndImageCell)f1.Cells["05.10.2026"]).BackgroundExt);
+                Assert.Equal(Color.Empty, ((TextAndImageCell)f1.Cells["06.10.2026"]).BackgroundExt);
+                Assert.Contains("107 - 2", f1.Cells["05.10.2026"].ToolTipText);
+            }
+        }
+
+        [Fact]
+        public void TheReadingsAndEventsTabsShowWhatIsMissingAndWhatHappened()
+        {
+            using (DataAnalysis2 da = Analysis("1,2,3", Oct1, Oct31, 2))
+            {
+                var grid = Field<DataGridView>(da, "GrdAutoread");
+                Assert.Equal(Color.LightGreen, Row(grid, "1").Cells["05.10.2026"].Style.BackColor);
+                Assert.Equal(Color.Gold, Row(grid, "2").Cells["05.10.2026"].Style.BackColor);
+            }
+            using (DataAnalysis2 da = Analysis("1,2,3", Oct1, Oct31, 3))
+            {
+                DataGridViewRow f1 = Row(Field<DataGridView>(da, "GrdEvent"), "1");
+                Assert.Equal(Color.OrangeRed, f1.Cells["03.10.2026"].Style.BackColor);
+                Assert.Equal(2, ((object[])f1.Cells["03.10.2026"].Tag).Length);
+                Assert.Equal(Color.Gold, f1.Cells["07.10.2026"].Style.BackColor);
+                Assert.Equal(Color.OrangeRed, f1.Cells["idfiders"].Style.BackColor);
+                Assert.Null(f1.Cells["04.10.2026"].Tag);
+            }
+        }
+
+        [Fact]
+        public void TheDayOf23HoursIsCompleteWith46IntervalsOnTheMetersTab()
+        {
+            dm.ExecCommand("insert into d_gr (idfiders, dt, ind, val, rcode, dr, h25) select 2, d, i, 1, 100, 1, 0 from generate_series(1, 46) as i, (values (date '2026-03-28'), (date '2026-03-29')) as t(d)");
+            try
+            {
+                using (DataAnalysis2 da = Analysis("2", new DateTime(2026, 3, 28), new DateTime(2026, 3, 29), 0))
+                {
+                    DataGridViewRow f2 = Row(Field<DataGridView>(da, "GrdGr"), "2");
+                    Assert.Equal(Color.LightGreen, f2.Cells["29.03.2026"].Style.BackColor);
+                    Assert.Equal(Color.Gold, f2.Cells["28.03.2026"].Style.BackColor);
+                }
+            }
+            finally
+            {
+                dm.ExecCommand("delete from d_gr where idfiders = 2 and dt < date '2026-04-01'");
+            }
+        }
+
+        [Fact]
+        public void ADayDrillsDownToItsChartAndTheMetersLog()
+        {
+            using (var lite = new ViewDailyGr_Lite(dm, 1, Oct5, Oct5, "1", false))
+            {
+                var grid = Field<DataGridView>(lite, "grid");
+                Assert.Equal(48, grid.Rows.Count);
+                Assert.Equal(MainVar.Rcode2Color(MainVar.Rcode.Manual), grid.Rows[19].Cells["dr1"].Style.BackColor);
+                Assert.Equal(48, Field<ZedGraph.ZedGraphControl>(lite, "chart").GraphPane.CurveList[0].Points.Count);
+            }
+            string day = string.Format(" DT>={0} and DT<={1}", MainVar.DateToDateTimeFormat(Oct5), MainVar.DateToDateTimeFormat(Oct5.AddDays(1)));
+            using (var log = new LogForm(dm, day + " and l.Mes like '%1001%' and l.idapp=103 ", day + " and l.idports=1"))
+            {
+                Assert.Equal(2, Field<DataGridView>(log, "grdLog").Rows.Count);
+                Assert.Equal(3, Field<DataGridView>(log, "grdPort").Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void TheDailyProfileShowsATableAndAChartInTheChosenUnitsAndIntervals()
+        {
+            using (fView view = OpenView("1"))
+            {
+                fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                Pump();
+                var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(daily, "gridSut");
+                const string col = "2_1_13.10.2026";
+                Assert.Equal(53.916, Convert.ToDouble(grid.RowByInd(1).Cells[col].Value), 3);
+                double sum = dm.GetDoubleNE("select sum(real_val2) from d_gr30 where idfiders = 1 and dr = 1 and dt = '2026-10-13'");
+                Assert.Equal(CommonResource.cOverall, grid.Rows[grid.Rows.Count - 2].Cells[0].Value);
+                Assert.Equal(sum, Convert.ToDouble(grid.Rows[grid.Rows.Count - 2].Cells[col].Value), 2);
+
+                // Power of the hours in MW: the hour's two half hours of energy.
+                Field<RadioButton>(daily, "rbM").Checked = true;
+                Field<RadioButton>(daily, "rb60min").Checked = true;
+                Field<RadioButton>(daily, "rbMW").Checked = true;
+                Pump();
+                Assert.Equal(24, grid.Rows.Cast<DataGridViewRow>().Count(r => r.Tag is int));
+                Assert.Equal((53.916 + 57.765) / 1000, Convert.ToDouble(grid.RowByInd(1).Cells[col].Value), 6);
+
+                var tabs = Field<TabControl>(daily, "TCSut");
+                tabs.SelectedTab = Field<TabPage>(daily, "tabSutGr");
+                Pump();
+                ZedGraph.GraphPane pane = Field<ZedGraph.ZedGraphControl>(daily, "zedGrSut").GraphPane;
+                Assert.Equal(2, pane.CurveList.Count);
+                ZedGraph.CurveItem feeder1 = pane.CurveList.Single(c => c.Label.Text.Contains("Feeder 1"));
+                Assert.Equal(24, feeder1.Points.Count);
+                Assert.Equal(0.111681, feeder1.Points[0].Y, 6);
+            }
+            MainVar.useMW = false;
+        }
+
+        [Fact]
+        public void ZonesColourTheTableAndLimitsHoldForTheZoneOfTheMoment()
+        {
+            using (fView view = OpenView("1"))
+            {
+                fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                Field<ComboBox>(daily, "cbZoneSut").SelectedValue = 1001;
+                Pump();
+                var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(daily, "gridSut");
+                // Intervals 1..14 are the night, 15..46 the day (sp_zonenames colours).
+                Assert.Equal(Color.FromArgb(-3355393).ToArgb(), grid.RowByInd(14).Cells["2_1_13.10.2026"].Style.BackColor.ToArgb());
+                Assert.Equal(Color.FromArgb(-13447).ToArgb(), grid.RowByInd(15).Cells["2_1_13.10.2026"].Style.BackColor.ToArgb());
+            }
+            Assert.Equal(150, dm.GetDoubleNE("select fgetlimit(2, 1001, 1, '2026-10-13 07:00')"));
+            // The night zone has no limit.
+            Assert.Equal("True", dm.GetStringNE("select fgetlimit(2, 1001, 1, '2026-10-13 06:30') is null"));
+        }
+
+        [Fact]
+        public void TheHalfHourTableShowsThePointsOfTheSelection()
+        {
+            using (fView view = OpenView("1"))
+            {
+                Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                Pump();
+                fViewGr gr = view.Views.OfType<fViewGr>().Single();
+                Field<DateTimePicker>(gr, "dtSutBeg").Value = Oct13;
+                Pump();
+                var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(gr, "gridSut");
+                Assert.Equal(53.916, Convert.ToDouble(grid.RowByInd(1).Cells["2_1_13.10.2026"].Value), 3);
+                Assert.Equal(21.0, Convert.ToDouble(grid.RowByInd(1).Cells["3_1_13.10.2026"].Value), 3);
+                // Feeder 3 has no data: it gets no column rather than an error.
+                Assert.False(grid.Columns.Contains("4_1_13.10.2026"));
+            }
+        }
+
+        [Fact]
+        public void TotalsJoinTheIntervalRowsOnlyByTheChannelsIntegration()
+        {
+            var grid = new DataGridView { AllowUserToAddRows = false };
+            grid.Columns.Add("a", "a");
+            grid.Columns.Add("b", "b");
+            grid.Rows.Add(1.5, 4);
+            grid.Rows.Add(2.25, null);
+            grid.Rows.Add(100, 100);
+            grid.Rows[0].Tag = 1;
+            grid.Rows[1].Tag = 2;
+            var both = grid.Columns.Cast<DataGridViewColumn>().ToList();
+            Assert.Equal(7.75, MainVar.Compute(both, MainVar.Operations.Plus, 3));
+            Assert.Equal(1.5, MainVar.Compute(both, MainVar.Operations.Min, 3));
+            Assert.Equal(2.583, MainVar.Compute(both, MainVar.Operations.Avg, 3));
+            Assert.Equal(2.25, MainVar.Compute(new List<DataGridViewColumn> { grid.Columns["a"] }, MainVar.Operations.Max, 2));
+            // Integration 4 (the last value) is taken as the maximum, as the queries take it.
+            Assert.Equal(4, MainVar.Compute(both, (MainVar.Operations)4, 3));
+            grid.Rows[0].Tag = grid.Rows[1].Tag = null;
+            Assert.Null(MainVar.Compute(both, MainVar.Operations.Plus, 3));
+        }
+    }
+}
