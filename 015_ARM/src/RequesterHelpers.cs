@@ -131,13 +131,6 @@ namespace ARM
     /// <summary>The extensions of the Requester's drivers beside ClassExtentions (005).</summary>
     public static class RequesterExtentions
     {
-        /// <summary>A number text with the current decimal separator; spaces become groupSeparator.</summary>
-        public static string ReplaceDecSeparator(this string value, string groupSeparator)
-        {
-            string sep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            return value.Trim().Replace(" ", groupSeparator).Replace(",", sep).Replace(".", sep);
-        }
-
         private static readonly Random random = new Random();
 
         /// <summary>Shuffles the list in place.</summary>

@@ -69,6 +69,26 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void FastTreeKeepsANodeSelectedInCodeWhileTheLevelsAboveItLoad()
+        {
+            Config.Instance.DB_TYPE = "PG";
+            dm.ExecCommand("insert into t_conftree values (5, 'OBJECT', 'Level 2', 0, 1, 3, 0), (6, 'OBJECT', 'Level 3', 0, 5, 1, 0), (7, 'OBJECT', 'Level 4', 0, 6, 1, 0)");
+            using (var form = new Form())
+            {
+                var tree = new TreeControl { Type = TreeControl.eTreeType.ConfTree, TreeDM = dm };
+                form.Controls.Add(tree);
+                form.Show();
+                tree.LoadTree("0", false, null);
+                tree.SelectedNode = tree.Nodes.Find("6", true)[0];
+                for (int i = 0; i < 20; i++)
+                    Application.DoEvents();
+                Assert.Equal("6", tree.SelectedNode.Name);
+                Assert.Same(tree.SchemeTree, tree.SelectedNode.TreeView);
+                Assert.Equal(new[] { "Level 4" }, Children(tree.Nodes, "6"));
+            }
+        }
+
+        [Fact]
         public void FeederEditorAddsAFeederWithItsParametersAndRefusesAnEmptyName()
         {
             using (var frm = new addFider(dm, addMode.addNew, 0, 1, 1))

@@ -50,6 +50,13 @@ namespace ARM
             return value.Replace(".", sep).Replace(",", sep);
         }
 
+        /// <summary>A number text with the current decimal separator; spaces become groupSeparator.</summary>
+        public static string ReplaceDecSeparator(this string value, string groupSeparator)
+        {
+            string sep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            return value.Trim().Replace(" ", groupSeparator).Replace(",", sep).Replace(".", sep);
+        }
+
         public static string[] SplitRemoveEmpty(this string value, params char[] separators)
         {
             return value.Split(separators, StringSplitOptions.RemoveEmptyEntries);

@@ -135,7 +135,7 @@ namespace ARM.Common
             Tree.Param.treeView = Tree.SchemeTree;
 
             //Это для того чтобы все image лист-бокса и даже полностью все размеры объеты все совпадали 
-            if (MainVar.ilConfTree == null)
+            if (MainVar.ilConfTree.Images.Count == 0)
             {
                 MainVar.ilConfTree = new imListControl().ilConfTree;
                 dm.LoadTreeImg(MainVar.ilConfTree);

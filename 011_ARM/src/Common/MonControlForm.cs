@@ -99,7 +99,7 @@ namespace ARM.Common
             Tree.Param.treeView = Tree.SchemeTree;
             // The image list must exist before RefreshSchemesList, because FillTree passes
             // MainVar.ilConfTree to the tree loader.
-            if (MainVar.ilConfTree == null)
+            if (MainVar.ilConfTree.Images.Count == 0)
             {
                 MainVar.ilConfTree = new imListControl().ilConfTree;
                 dm.LoadTreeImg(MainVar.ilConfTree);

@@ -114,9 +114,17 @@ CREATE TABLE t_schetextparam (
   deep integer DEFAULT 0,
   idport integer DEFAULT 0
 );
+-- The instant values of a metering point: currents, voltages, angles U^I of the phases and of
+-- Ub, Uc to Ua (radians), frequency, active and reactive values of the phases.
 CREATE TABLE IF NOT EXISTS d_multim (
   idfiders integer NOT NULL,
   dt timestamp NOT NULL,
   idparam integer,
-  val double precision
+  val double precision,
+  ia double precision, ib double precision, ic double precision,
+  ua double precision, ub double precision, uc double precision,
+  pfanga double precision, pfangb double precision, pfangc double precision,
+  phangb double precision, phangc double precision, freq double precision,
+  wa double precision, wb double precision, wc double precision,
+  vaa double precision, vab double precision, vac double precision
 );

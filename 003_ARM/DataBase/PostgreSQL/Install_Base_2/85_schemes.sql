@@ -73,23 +73,3 @@ CREATE TABLE IF NOT EXISTS t_limits (
   pm integer NOT NULL DEFAULT 1,
   val double precision
 );
--- The instant values of a metering point: currents, voltages, angles U^I of the phases and of
--- Ub, Uc to Ua (radians), frequency, active and reactive values of the phases.
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS ia double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS ib double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS ic double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS ua double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS ub double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS uc double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS pfanga double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS pfangb double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS pfangc double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS phangb double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS phangc double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS freq double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS wa double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS wb double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS wc double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS vaa double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS vab double precision;
- ALTER TABLE d_multim ADD COLUMN IF NOT EXISTS vac double precision;

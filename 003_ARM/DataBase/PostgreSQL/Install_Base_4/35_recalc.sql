@@ -16,8 +16,8 @@ BEGIN
     (SELECT calcdatadr FROM t_fiders WHERE idfiders = p_idfiders), 1);
   v_face := coalesce((SELECT cast(replace(val, ',', '.') AS double precision) FROM t_fidersparam WHERE idfiders = p_idfiders AND paramname = 'CALC_FACE' LIMIT 1), 1);
   DELETE FROM d_gr30 WHERE idfiders = p_idfiders AND dr = v_dr AND dt >= p_t1 AND dt < p_t2;
-  INSERT INTO d_gr30 (val, real_val, rcode, idfiders, dt, ind, dr, h25)
-  SELECT s.v, s.v, CASE WHEN s.n < s.total THEN 110 ELSE 109 END, p_idfiders, s.dt, s.ind, v_dr, s.h25
+  INSERT INTO d_gr30 (val, real_val, real_val2, rcode, idfiders, dt, ind, dr, h25)
+  SELECT s.v, s.v, s.v, CASE WHEN s.n < s.total THEN 110 ELSE 109 END, p_idfiders, s.dt, s.ind, v_dr, s.h25
   FROM (
     WITH m AS (SELECT idfiders, dr, CASE WHEN sign = '-' THEN -1 ELSE 1 END AS k, coalesce(priority, 1) AS pr
         FROM t_formula_member WHERE idformula = v_formula AND idmission <> 2),

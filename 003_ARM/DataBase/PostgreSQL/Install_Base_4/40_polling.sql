@@ -1,9 +1,9 @@
 -- The stored procedures the Requester writes values through (MainVar.MakeExecSQL).
 
 -- A value of a metering point (30_conf's addtodata with the kinds the meters write): p_kind 8 a
--- reading (d_autoread: p_dr the channel, p_zn the tariff zone, 0 the total in zn1, 1 to 3 in zn2
--- to zn4); 29 the interval's value and 30 the reading at the interval (d_gr val and val_pokaz:
--- p_zn 1 the repeated hour, p_c the interval or 0 to take it from the time); 7 a quality
+-- reading at its moment (d_autoread: p_dr the channel, p_zn the tariff zone, 0 the total in zn1,
+-- 1 to 3 in zn2 to zn4); 29 the interval's value and 30 the reading at the interval (d_gr val and
+-- val_pokaz: p_zn 1 the repeated hour, p_c the interval or 0 to take it from the time); 7 a quality
 -- parameter (d_quality: p_dr its code, p_zn its index, as the phase); p_rcode the result code.
 DROP FUNCTION IF EXISTS addtodata(integer, varchar, double precision, integer, integer, integer, integer, integer, integer, integer, integer);
 CREATE OR REPLACE FUNCTION addtodata(p_idfiders integer, p_dt varchar, p_val double precision, p_a integer, p_b integer, p_dr integer,
@@ -15,11 +15,11 @@ DECLARE
   v_ind integer;
 BEGIN
   IF p_kind = 8 THEN
-    IF NOT EXISTS (SELECT 1 FROM d_autoread WHERE idfiders = p_idfiders AND dt = d AND dr = p_dr AND rcode = p_rcode) THEN
-      INSERT INTO d_autoread (idfiders, dt, dr, rcode) VALUES (p_idfiders, d, p_dr, p_rcode);
+    IF NOT EXISTS (SELECT 1 FROM d_autoread WHERE idfiders = p_idfiders AND dt = t AND dr = p_dr AND rcode = p_rcode) THEN
+      INSERT INTO d_autoread (idfiders, dt, dr, rcode) VALUES (p_idfiders, t, p_dr, p_rcode);
     END IF;
     EXECUTE format('UPDATE d_autoread SET %I = $1 WHERE idfiders = $2 AND dt = $3 AND dr = $4 AND rcode = $5', col)
-      USING p_val, p_idfiders, d, p_dr, p_rcode;
+      USING p_val, p_idfiders, t, p_dr, p_rcode;
     RETURN 1;
   ELSIF p_kind IN (29, 30) THEN
     v_ind := CASE WHEN coalesce(p_c, 0) > 0 THEN p_c ELSE ind(p_idfiders, t) END;

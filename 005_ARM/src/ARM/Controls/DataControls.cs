@@ -118,12 +118,17 @@ namespace ARM
         {
             loading = true;
             list.Items.Clear();
+            string[] names = { "A+", "A-", "R+", "R-" };
             DataTable table = dm?.ExecQryNE("SELECT DISTINCT c.dr, c.cname FROM channels_get_all() c JOIN t_fiders f ON f.idfiders = c.idfiders WHERE f.etype = {0} ORDER BY c.dr", eType);
             if (table != null && table.Rows.Count > 0)
                 foreach (DataRow r in table.Rows)
-                    list.Items.Add(new Channel { Dr = Convert.ToInt32(r["dr"]), Name = r["cname"].ToString() }, checkAll);
+                {
+                    int dr = Convert.ToInt32(r["dr"]);
+                    string name = r["cname"].ToString();
+                    list.Items.Add(new Channel { Dr = dr, Name = name != "" ? name : dr > 0 && dr <= 4 ? names[dr - 1] : dr.ToString() }, checkAll);
+                }
             else
-                foreach (var c in new[] { "A+", "A-", "R+", "R-" }.Select((n, i) => new Channel { Dr = i + 1, Name = n }))
+                foreach (var c in names.Select((n, i) => new Channel { Dr = i + 1, Name = n }))
                     list.Items.Add(c, checkAll);
             loading = false;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using ARM.Common;
 using MWControls;
@@ -143,22 +144,30 @@ namespace ARM
             }
         }
 
-        /// <summary>The fast tree reads the levels below a node when it is first opened.</summary>
+        /// <summary>
+        /// The fast tree reads the levels below a node when it is first opened, unless the children's
+        /// children are read already (a full load, or the load of a node above it); the node selected
+        /// in the reloaded part is selected again.
+        /// </summary>
         private void SchemeTree_BeforeExpand(object sender, TreeViewCancelEventArgs e)
         {
             if (!MainVar.UseSpeedTree || (type != eTreeType.ConfTree && type != eTreeType.ARMTree) || !string.IsNullOrEmpty(Param.filterNodes))
                 return;
             var expanded = TreeData.ExpandedList(type);
-            if (expanded.Contains(e.Node.Name))
+            if (expanded.Contains(e.Node.Name) || e.Node.Nodes.Cast<TreeNode>().Any(n => n.Nodes.Count > 0))
                 return;
             expanded.Add(e.Node.Name);
             string id = e.Node.Name;
             BeginInvoke((MethodInvoker)(() =>
             {
                 bool select = Param.doSelectNode;
+                TreeNode selected = SchemeTree.SelectedNode;
                 Param.doSelectNode = false;
                 LoadTree(id, false, null);
                 Param.doSelectNode = select;
+                TreeNode[] again = selected == null || selected.TreeView != null ? new TreeNode[0] : SchemeTree.Nodes.Find(selected.Name, true);
+                if (again.Length > 0)
+                    SchemeTree.SelectedNode = again[0];
             }));
         }
     }

@@ -181,7 +181,8 @@ namespace ARM.Common
     {
         private readonly KryptonLabel header = new KryptonLabel { Dock = DockStyle.Top };
         private readonly KryptonComboBox cbb = new KryptonComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
-        private string selected = "";
+        private string selected = "FIDER";
+        private bool binding;
 
         public NodeTypeSelect()
         {
@@ -190,7 +191,7 @@ namespace ARM.Common
             Controls.Add(header);
             cbb.SelectedIndexChanged += (s, e) =>
             {
-                if (cbb.SelectedValue == null)
+                if (cbb.SelectedValue == null || binding)
                     return;
                 selected = cbb.SelectedValue.ToString();
                 CbbChangeIndexEvent?.Invoke(this, EventArgs.Empty);
@@ -210,7 +211,7 @@ namespace ARM.Common
         public string SelectedValue
         {
             get { return selected; }
-            set { selected = value ?? ""; if (cbb.DataSource != null) cbb.SelectedValue = selected; }
+            set { selected = string.IsNullOrEmpty(value) ? "FIDER" : value; if (cbb.DataSource != null) cbb.SelectedValue = selected; }
         }
 
         protected override void OnHandleCreated(EventArgs e)
@@ -222,11 +223,10 @@ namespace ARM.Common
             if (table == null)
                 return;
             cbb.DisplayMember = cbb.ValueMember = "typedenom";
+            binding = true;
             cbb.DataSource = table;
-            if (selected != "")
-                cbb.SelectedValue = selected;
-            else if (cbb.SelectedValue != null)
-                selected = cbb.SelectedValue.ToString();
+            cbb.SelectedValue = selected;
+            binding = false;
         }
     }
 }
