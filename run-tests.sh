@@ -10,8 +10,9 @@ packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //'
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=$(mktemp -d)
 export MONO_IOMAP=all runner results
-# One X server for all the test assemblies.
-xvfb-run -a -s "-screen 0 1280x1024x24" bash -c '
+# One X server for all the test assemblies; -noreset keeps it from resetting (and dropping new
+# connections) each time a test process closes the last one.
+xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" bash -c '
 for i in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.2; done
 for dll in tests/*/bin/Debug/*.Tests.dll; do
   mono "$runner" "$dll" -noshadow -parallel none -xml "$results/$(basename "$dll" .dll).xml"
