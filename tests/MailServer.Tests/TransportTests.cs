@@ -72,6 +72,8 @@ namespace MailServer.Tests
             int tr = fx.Transport(TransportType.ByFile, 'O');
             MailTaskRecord task;
             Send(tr, new DateTime(2023, 6, 5), out task);
+            // Conf asks the date and sends through the transport only for a sending task.
+            Assert.Equal(TransferDirections.SENDING, task.Direct);
             fx.Dm.ExecCommand("INSERT INTO ms_remoterequest VALUES (7, now(), 0, '{0}|1', '2023-06-06', 0)", task.TaskId);
             fx.Profile(new DateTime(2023, 6, 6), 1, i => 1);
             var work = new MailWork(Program.dispatcher);
@@ -150,7 +152,7 @@ namespace MailServer.Tests
                 }
 
                 int tr = fx.Transport(TransportType.ByEmail, 'I', string.Format("email_pop3_addres = 'P:127.0.0.1', email_pop3_port = {0}, email_pop3_login = 'in', email_pop3_passwd = 'x', combine_bitmap = 8192", server.Pop3Port));
-                fx.Task(MaketTypes.Maket_30817, tr, new DateTime(2023, 6, 10), "draminus = 0, drrplus = 0, drrminus = 0, objectid = '1'");
+                Assert.Equal(TransferDirections.RECEIVING, fx.Task(MaketTypes.Maket_30817, tr, new DateTime(2023, 6, 10), "draminus = 0, drrplus = 0, drrminus = 0, objectid = '1'").Direct);
                 Assert.Equal(ETaskResult.AllOk, new ParsingTask(Program.dbManager.GetTransportRecord(tr)).TaskRealization(false, true));
 
                 Assert.Empty(server.Messages("in"));

@@ -37,8 +37,6 @@ namespace Common {
 	/// </summary>
 	public enum TransferDirections {
 		SENDING = -1,
-		NONE = 0,
-		AUTO = 2,
 		RECEIVING = 1
 	}
 

@@ -406,9 +406,7 @@ WHERE {1} AND {2}", IsDisablePokazIsSQLFields ? "mkt.is_sql" : "0", refadmin, sq
                         IsManual = false
                     };
                     string dir = line["transport_direction"]?.ToString();
-                    // Only transport direction "I" gives AUTO. "O", empty, null and every other
-                    // value give NONE.
-                    dataLine.Direct = string.IsNullOrEmpty(dir) || dir.ToUpper() == "O" ? TransferDirections.NONE : dir.ToUpper() == "I" ? TransferDirections.AUTO : TransferDirections.NONE;
+                    dataLine.Direct = dir?.ToUpper() == "I" ? TransferDirections.RECEIVING : TransferDirections.SENDING;
                     // These columns are read only when the database version is above 3.4.3, and
                     // written under the same test in SetTasksByID.
                     if (MainVar.CompareVersion(MainVar.DB_VERS, "3.4.3") > 0)

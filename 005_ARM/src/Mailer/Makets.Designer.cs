@@ -120,7 +120,7 @@ namespace Mailer
             mnTransport.Opening += mnTransport_Opening;
 
             // Left: the trees.
-            spMainCont = new KryptonSplitContainer { Dock = DockStyle.Fill, SplitterDistance = 280 };
+            spMainCont = new KryptonSplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1, SplitterDistance = 280 };
             TCTree = new KryptonNavigator { Dock = DockStyle.Fill };
             var pgMakets = new KryptonPage { Text = CommonResource.cMakets };
             var pgTransports = new KryptonPage { Text = "Transports" };
@@ -161,7 +161,7 @@ namespace Mailer
             btnCopyMaket = new KryptonDropButton { Text = "Copy", AutoSize = true, ContextMenuStrip = cmsCopyMaket };
             btnCopyMaket.Click += (s, e) => btnCopyMaket.PerformDropDown();
             btnDelMaket = Button(CommonResource.btDelete, btDelMaket_Click);
-            btnRunMaket = Button("Run", mnRunTask_Click);
+            btnRunMaket = Button("Run", (s, e) => { if (GrdMakets.CurrentRow != null) RunMakets(new System.Collections.Generic.List<int> { Convert.ToInt32(GrdMakets.CurrentRow.Cells["idtask"].Value) }, false); });
             cbbMaketsFilter = new KryptonComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
             cbbMaketsFilter.Items.AddRange(new object[] { "All", "Sending", "Receiving" });
             cpMakets = new GridFilter { Width = 220 };
@@ -236,6 +236,7 @@ namespace Mailer
             Load += Makets_Load;
             FormClosing += Makets_FormClosing;
             ResumeLayout(false);
+            PerformLayout();
             // The splitters where no layout was saved, once the window has its size.
             Shown += (s, e) =>
             {
@@ -397,7 +398,7 @@ namespace Mailer
             btnCancel = Button(CommonResource.btCancel, btnCancel_Click);
             var buttons = Bar(btnAddEdit, btnCancel);
             buttons.Dock = DockStyle.Bottom;
-            var typePanel = new Panel { Dock = DockStyle.Top, Height = 330 };
+            var typePanel = new Panel { Dock = DockStyle.Top, Height = 400 };
             typePanel.Controls.AddRange(new Control[] { grbEmail, grbFtp, grbUPPD, grbWebAPI });
             panTransport.Controls.Add(typePanel);
             panTransport.Controls.Add(common);
@@ -479,7 +480,7 @@ namespace Mailer
         {
             box.AutoSize = true;
             box.Dock = DockStyle.Top;
-            var t = new TableLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, ColumnCount = 4 };
+            var t = new TableLayoutPanel { Location = new Point(3, 16), AutoSize = true, ColumnCount = 4 };
             box.Controls.Add(t);
             return t;
         }
