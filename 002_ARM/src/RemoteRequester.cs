@@ -72,13 +72,15 @@ namespace ARM
 
         private void ShowState()
         {
+            bool all = tasks.Count > 0;
             foreach (var task in tasks)
             {
                 int done = dm.GetNumberNE("SELECT isdone FROM remotetasks WHERE idtask = {0}", task.Value);
                 string result = dm.GetStringNE("SELECT result FROM remotetasks WHERE idtask = {0}", task.Value);
                 grid.Rows[task.Key].Cells["state"].Value = (done == 1 ? CommonResource.cOk : done == 2 ? CommonResource.cError : "...") + " " + result;
+                all &= done != 0;
             }
-            if (tasks.Count > 0 && tasks.All(t => dm.GetNumberNE("SELECT isdone FROM remotetasks WHERE idtask = {0}", t.Value) != 0))
+            if (all)
                 timer.Stop();
         }
     }

@@ -25,7 +25,7 @@ namespace ARM
     /// (RefreshTextData) or as a chart (RefreshGraphData); the helpers of the zones, limits and charts
     /// the views share.
     /// </summary>
-    public class fBaseViewForm : KryptonForm
+    public partial class fBaseViewForm : KryptonForm
     {
         /// <summary>The date modes the view window keeps in fixType.</summary>
         protected enum dtType { day, month, period, year, lastval, dayshift, periodshift }
@@ -52,8 +52,6 @@ namespace ARM
         protected DateTime curSutDate = DateTime.Today;
         /// <summary>The zones of curSutDate's month (getZoneWorkDataSet with the cache); null reads them anew.</summary>
         protected DataSet zoneDS;
-        /// <summary>The colour of each interval of the day by its zone (fillZoneColorArray).</summary>
-        protected Color[] zoneColors = new Color[0];
         protected string Sql = "";
         protected string Sql1 = "";
         /// <summary>The view follows the clock (a timed refresh): the dates are not edited by hand.</summary>
@@ -251,18 +249,9 @@ WHERE s.idstree = {0} AND m.idseason = s.idseason AND z.idseason = s.idseason AN
             return set;
         }
 
-        /// <summary>The colour (sp_zonenames) of each interval of the day (48 half hours, or 24 hours) by its zone.</summary>
+        /// <summary>The zones' colours by interval: the views colour their tables and charts from the zones themselves (v_zones, sp_zonenames), so none are kept.</summary>
         protected void fillZoneColorArray(DataTable zones, bool hours)
         {
-            zoneColors = new Color[hours ? 24 : 48];
-            if (zones == null)
-                return;
-            foreach (DataRow r in zones.Rows)
-            {
-                var color = Color.FromArgb(gn.GetNumberNE("SELECT color FROM sp_zonenames WHERE idzone = {0}", Convert.ToInt32(r[0])));
-                for (int half = Convert.ToInt32(r["StartW"]); half <= Convert.ToInt32(r["EndW"]) && half <= 48; half++)
-                    zoneColors[hours ? (half - 1) / 2 : half - 1] = color;
-            }
         }
 
         /// <summary>The start of an interval of a day: its number of half hours after midnight.</summary>

@@ -8,9 +8,9 @@ using DateTimePicker = System.Windows.Forms.DateTimePicker;
 
 namespace ARM
 {
-    public partial class fViewDailyGr : fBaseViewForm
+    public partial class fBaseViewForm
     {
-        class FiderNameSortNum
+        protected class FiderNameSortNum
         {
             public readonly int id;
             public readonly string name;

@@ -16,24 +16,6 @@ namespace ARM
     /// </summary>
     public partial class fViewGr : fBaseViewForm
     {
-        internal class FiderNameSortNum
-        {
-            public readonly int id;
-            public readonly string name;
-            public readonly long sortNum;
-            public readonly byte eType;
-            public readonly int idnode;
-
-            public FiderNameSortNum(int id, string name, long sortNum, byte eType, int idnode)
-            {
-                this.id = id;
-                this.name = name;
-                this.sortNum = sortNum;
-                this.eType = eType;
-                this.idnode = idnode;
-            }
-        }
-
         private readonly int grdHeadersRowHeight;
         /// <summary>Day columns under each point and channel header.</summary>
         private int gridSutColumnCount;

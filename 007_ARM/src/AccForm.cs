@@ -21,11 +21,6 @@ namespace ARM
     /// </summary>
     public class AccForm : KryptonForm
     {
-        /// <summary>The node type of the transformer substations.</summary>
-        public const string KtpType = "KTP";
-        /// <summary>The date of a KTP's first connection to its feeder (before any switching).</summary>
-        public static readonly DateTime FirstSwitchDate = new DateTime(2000, 1, 1);
-
         private readonly DM dm;
         private readonly TreeControl Tree = new TreeControl { Dock = DockStyle.Fill, Type = TreeControl.eTreeType.ConfTree };
         private readonly TreeFinder finder = new TreeFinder { Dock = DockStyle.Fill };
@@ -121,7 +116,7 @@ namespace ARM
 
         private bool IsFider { get { return SelNode != null && (SelNode.TypeDenom == "FIDER" || SelNode.TypeDenom == "LINK"); } }
 
-        private bool IsKtp { get { return SelNode != null && SelNode.TypeDenom == KtpType; } }
+        private bool IsKtp { get { return SelNode != null && SelNode.TypeDenom == "KTP"; } }
 
         public void LoadTree()
         {
@@ -239,7 +234,7 @@ where s.idktp = {0} order by s.dt", SelNode.Name);
         {
             if (!IsKtp || cbFider.SelectedValue == null)
                 return;
-            DateTime dt = grdSwitch.Rows.Count == 0 ? FirstSwitchDate : dtSwitch.Value.Date.AddHours(dtSwitch.Value.Hour).AddMinutes(dtSwitch.Value.Minute);
+            DateTime dt = grdSwitch.Rows.Count == 0 ? new DateTime(2000, 1, 1) : dtSwitch.Value.Date.AddHours(dtSwitch.Value.Hour).AddMinutes(dtSwitch.Value.Minute);
             dm.ExecCommand("insert into t_switchktp (idktp, idfider, dt) values ({0}, {1}, {2})", SelNode.Name, cbFider.SelectedValue, MainVar.DateToDateTimeFormat(dt));
             ShowNode();
         }

@@ -23,7 +23,7 @@ namespace ARM
         /// <summary>The node parameters keep their user and end date (database 4.1.4 and later).</summary>
         private readonly bool boolUser = MainVar.CompareVersion(MainVar.DB_VERS, "4.1.4") >= 0;
         /// <summary>The node type of the transformer substations.</summary>
-        private readonly string nodeKTP = AccForm.KtpType;
+        private readonly string nodeKTP = "KTP";
         private readonly string strTarif = "";
 
         public AccZvitBForm(DM dm)
@@ -139,8 +139,7 @@ where {2} order by f.namefider", MainVar.FuncPrefix, node.Name, noDataOnly ? "a.
 
         private int AddNoDataRow(string name, int cnt, int noData)
         {
-            int i = grdND2.Rows.Add(name, cnt, noData, cnt == 0 ? "0" : (noData * 100.0 / cnt).ToString("F0"));
-            return i;
+            return grdND2.Rows.Add(name, cnt, noData, cnt == 0 ? "0" : (noData * 100.0 / cnt).ToString("F0"));
         }
 
         /// <summary>

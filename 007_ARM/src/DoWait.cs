@@ -7,7 +7,7 @@ namespace ARM
 {
     /// <summary>
     /// The "please wait" window a long query shows: Busy shows it with its message and a running bar
-    /// (Marquee) and runs the work it was given, NotBusy hides it again.
+    /// (Marquee), NotBusy hides it again. The callers give it no work and no error (null).
     /// </summary>
     public class DoWait : KryptonForm
     {
@@ -15,18 +15,10 @@ namespace ARM
 
         public enum Style { Marquee, Blocks }
 
-        private readonly DoSomeWork work;
-        private readonly object param;
         private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Bottom, Height = 18, MarqueeAnimationSpeed = 30 };
-
-        /// <summary>The error the work ended with (the one given, until Busy runs it).</summary>
-        public Exception Error { get; private set; }
 
         public DoWait(DoSomeWork work, object param, string message, Exception error = null)
         {
-            this.work = work;
-            this.param = param;
-            Error = error;
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterScreen;
             ShowInTaskbar = false;
@@ -35,12 +27,10 @@ namespace ARM
             Text = message;
             Controls.Add(new KryptonLabel { Text = message, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, AutoSize = false });
             Controls.Add(bar);
-            FormStyle = Style.Marquee;
         }
 
         public Style FormStyle
         {
-            get { return bar.Style == ProgressBarStyle.Marquee ? Style.Marquee : Style.Blocks; }
             set { bar.Style = value == Style.Marquee ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks; }
         }
 
@@ -50,16 +40,6 @@ namespace ARM
             if (!Visible)
                 Show(MainVar.mainForm);
             Refresh();
-            if (work == null)
-                return;
-            try
-            {
-                work(param);
-            }
-            catch (Exception ex)
-            {
-                Error = ex;
-            }
         }
 
         public void NotBusy()

@@ -1119,7 +1119,7 @@ namespace ARM
 		public override void LoadArchiveData()
 		{
 			WWErrors.ToConsole(ARM.Properties.CommonResource.logLoadArchiveData, this);
-			GetArhiveData();
+			GetArhiveDataEMP();
 		}
 
 		public override void LoadEnergyParam()

@@ -529,7 +529,7 @@ namespace ARM
                                 {
                                     if (dataCounter >= _repeatOnError) throw new Exception(ARM.Properties.CommonResource.cNoDataCommand);
                                     dataCounter++;
-                                    ClearInputDataExt(systemError: true,forcedReset:true);
+                                    ClearInputDataExt(true, true);
 
                                     SetADP(int.Parse(adp.ToString("X2")) - 1);
                                     continue;
@@ -721,7 +721,7 @@ namespace ARM
                                 if (reqCounter >= _repeatOnError) throw new Exception(ARM.Properties.CommonResource.cNoDataCommand);
 
                                 reqCounter++;
-                                ClearInputDataExt(systemError: true, forcedReset: true);
+                                ClearInputDataExt(true, true);
                                 SetADP(int.Parse(adp.ToString("X2")) - 1);
                                 continue;
                             }

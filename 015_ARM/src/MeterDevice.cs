@@ -1201,18 +1201,12 @@ namespace ARM
 
         protected void ClearInputDataExt(bool useSerial, bool useNetwork)
         {
-            ClearInputDataExt(useSerial, useNetwork, 800u);
+            ClearInputDataExt(useSerial, useNetwork, 800);
         }
 
         /// <summary>
         /// Î÷èñòêà âõîäíîãî áóôåðà
         /// </summary>
-        /// <summary>After a fault of the link (systemError) the input of any port is cleared, waiting timeOut ms for each byte.</summary>
-        protected void ClearInputDataExt(bool systemError, bool forcedReset, int timeOut = 0)
-        {
-            ClearInputDataExt(systemError || forcedReset, systemError || forcedReset, (uint)Math.Max(timeOut, 0));
-        }
-
         protected void ClearInputDataExt(bool useSerial, bool useNetwork, uint timeOut)
         {
             if (!(useSerial && comPort is SerialPort2) &&

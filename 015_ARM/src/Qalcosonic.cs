@@ -1503,7 +1503,7 @@ namespace ARM
 			}
 			catch (System.Exception ex)
 			{
-				throw WWErrors.CatchException(ex, throwEx: true, cleanInput: true, ARM.Properties.CommonResource.cReadTimeError);
+				throw WWErrors.CatchException(ex, true, true, ARM.Properties.CommonResource.cReadTimeError);
 			}
 		}
 
@@ -1709,7 +1709,7 @@ namespace ARM
 			}
 			catch (System.Exception ex)
 			{
-				throw WWErrors.CatchException(ex, throwEx: true, cleanInput: true, "Помилка читання погодинного профіля!");
+				throw WWErrors.CatchException(ex, true, true, "Помилка читання погодинного профіля!");
 			}
 		}
 
@@ -1842,7 +1842,7 @@ namespace ARM
 			}
 			catch (System.Exception ex)
 			{
-				throw WWErrors.CatchException(ex, throwEx: true, cleanInput: true, "Помилка при читанні подобових даних!");
+				throw WWErrors.CatchException(ex, true, true, "Помилка при читанні подобових даних!");
 			}
 		}
 
@@ -1871,7 +1871,7 @@ namespace ARM
 			catch (System.Exception ex)
 			{
 				string cleanInputMessage = "Помилка читання параметрів!";
-				throw WWErrors.CatchException(ex, throwEx: true, cleanInput: true, cleanInputMessage);
+				throw WWErrors.CatchException(ex, true, true, cleanInputMessage);
 			}
 		}
 

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Threading;
 
 namespace ARM
 {
@@ -62,19 +60,9 @@ namespace ARM
             return ExecNonQuery(tcon, 0, false, query);
         }
 
-        public static int ExecNonQuery(IDbConnection tcon, IEnumerable<string> query)
-        {
-            return ExecNonQuery(tcon, 0, false, new List<string>(query).ToArray());
-        }
-
         public static int ExecNonQuery(string sql, IDbConnection tcon)
         {
             return ExecNonQuery(tcon, 0, false, sql);
-        }
-
-        public static int ExecNonQuery(IDbConnection tcon, ArrayList query)
-        {
-            return ExecNonQuery(tcon, 0, false, (string[])query.ToArray(typeof(string)));
         }
 
         /// <summary>With a time limit in seconds (0: none); inTransaction runs them all or none.</summary>

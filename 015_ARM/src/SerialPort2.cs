@@ -27,7 +27,7 @@ namespace ARM
             string rs = myRead["rsport"].ToString();
             string portName = rs;
             if (int.TryParse(rs, out n))
-                portName = PortName(n);
+                portName = Common.Rs232Connection.PortName(n);
             int speed = 9600;
             try
             {
@@ -50,15 +50,8 @@ namespace ARM
                 base.Name = value;
                 int n;
                 if (value != null && value.StartsWith("COM") && int.TryParse(value.Substring(3), out n) && !sp.IsOpen)
-                    sp.PortName = PortName(n);
+                    sp.PortName = Common.Rs232Connection.PortName(n);
             }
-        }
-
-        /// <summary>The device of serial port n: COMn on Windows, else the one EC_COM_PATTERN names ({0} is n - 1).</summary>
-        public static string PortName(int n)
-        {
-            return Path.DirectorySeparatorChar == '\\' ? "COM" + n
-                : string.Format(Environment.GetEnvironmentVariable("EC_COM_PATTERN") ?? "/dev/ttyS{0}", n - 1);
         }
 
         /// <summary>Milliseconds since the system started (a tick counter for read timeouts).</summary>

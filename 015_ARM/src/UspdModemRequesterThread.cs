@@ -317,7 +317,7 @@ namespace ARM
             RS = new ModemSerialPort();
             RS.BaudRate = RSSpeed;
             RS.use101 = use101;
-            RS.PortName = SerialPort2.PortName(RSPort);
+            RS.PortName = Common.Rs232Connection.PortName(RSPort);
             RS.ReceivedBytesThreshold = 1;
             RS.WriteTimeout = wtm;
             RS.ReadTimeout = rtm;

@@ -62,12 +62,6 @@ namespace ARM
 			return exObj;
 		}
 
-		/// <summary>The same, named by the callers that throw or clear the input after it.</summary>
-		public static Exception CatchException(Exception exObj, bool? throwEx, bool cleanInput, string errorMessage)
-		{
-			return CatchException(exObj, throwEx ?? false, cleanInput, errorMessage);
-		}
-
 		public static void SendState(int state, int port, int error)
 		{
 			// The port number goes in wParam and the error or value in lParam.

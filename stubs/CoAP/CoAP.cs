@@ -10,10 +10,10 @@ using System.Linq;
 
 namespace CoAP
 {
-    public enum MessageType { CON = 0, NON = 1, ACK = 2, RST = 3 }
+    public enum MessageType { CON = 0 }
 
     /// <summary>Request codes (class 0).</summary>
-    public enum Method { GET = 1, POST = 2, PUT = 3, DELETE = 4 }
+    public enum Method { POST = 2 }
 
     /// <summary>Response codes, as the code byte (class &lt;&lt; 5 | detail): 2.01 Created, 2.31 Continue.</summary>
     public enum StatusCode { Created = 65, Continue = 95 }

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -248,13 +247,7 @@ namespace Stubs
             s.Flush();
         }
 
-        /// <summary>Answers on a line until it closes: the meters of the list share it by address.</summary>
-        public static void Serve(Stream s, params GamaMeter[] meters)
-        {
-            Serve(s, s, meters);
-        }
-
-        /// <summary>The same with the line's input and output apart (a device file is read and written through two streams).</summary>
+        /// <summary>Answers on a line until it closes: the meters of the list share it by address (a device file is read and written through two streams).</summary>
         public static void Serve(Stream input, Stream s, params GamaMeter[] meters)
         {
             GamaMeter meter = null;     // the meter of the session
@@ -353,26 +346,7 @@ namespace Stubs
         /// <summary>Serves the meters on TCP connections to 127.0.0.1:port, each on its own thread (a network-to-serial converter).</summary>
         public static TcpListener Listen(int port, params GamaMeter[] meters)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient c = l.AcceptTcpClient();
-                        new Thread(() =>
-                        {
-                            try { using (c) Serve(c.GetStream(), meters); }
-                            catch (IOException) { }
-                        }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }) { IsBackground = true }.Start();
-            return l;
+            return DeviceLine.Listen(port, s => Serve(s, s, meters));
         }
 
         public static GamaMeter Parse(string s)

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -241,26 +240,7 @@ namespace Stubs
         /// <summary>Serves the modem on TCP connections to 127.0.0.1:port (a TCP-to-serial converter).</summary>
         public TcpListener Listen(int port)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient c = l.AcceptTcpClient();
-                        new Thread(() =>
-                        {
-                            try { using (c) Serve(c.GetStream(), c.GetStream()); }
-                            catch (IOException) { }
-                        }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }) { IsBackground = true }.Start();
-            return l;
+            return DeviceLine.Listen(port, s => Serve(s, s));
         }
 
         public static void Main(string[] args)

@@ -17,18 +17,18 @@ using Org.BouncyCastle.Crypto.Parameters;
 
 namespace Gurux.DLMS.Enums
 {
-    public enum TranslatorOutputType { SimpleXml, StandardXml }
-    public enum Security { None = 0, Authentication = 0x10, Encryption = 0x20, AuthenticationEncryption = 0x30 }
-    public enum Authentication { None, Low, High, HighMD5, HighSHA1, HighGMAC }
-    public enum InterfaceType { HDLC, WRAPPER }
+    public enum TranslatorOutputType { SimpleXml }
+    public enum Security { None = 0, AuthenticationEncryption = 0x30 }
+    public enum Authentication { HighGMAC }
+    public enum InterfaceType { WRAPPER }
     public enum Priority { Normal, High }
     public enum ObjectType { Disconnector = 70 }
-    public enum DataType { None = 0, Boolean = 3 }
+    public enum DataType { Boolean = 3 }
 }
 
 namespace Gurux.DLMS.Objects.Enums
 {
-    public enum SecuritySuite { Suite0, Suite1, Suite2 }
+    public enum SecuritySuite { Suite0 }
 }
 
 namespace Gurux.DLMS
@@ -107,7 +107,6 @@ namespace Gurux.DLMS
 
     public class GXDLMSTranslator
     {
-        public TranslatorOutputType OutputType;
         public SecuritySuite SecuritySuite;
         public Security Security;
         public byte[] SystemTitle;
@@ -120,7 +119,6 @@ namespace Gurux.DLMS
 
         public GXDLMSTranslator(TranslatorOutputType type)
         {
-            OutputType = type;
         }
 
         /// <summary>

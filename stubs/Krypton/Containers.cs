@@ -17,8 +17,8 @@ namespace ComponentFactory.Krypton.Toolkit
         public PaletteState StateCommon { get; }
         public PaletteState StateNormal { get; }
         public PaletteState StateDisabled { get; } = new PaletteState(null);
-        public virtual void BeginInit() { }
-        public virtual void EndInit() { }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     /// <summary>A bordered group whose content goes into <see cref="Panel"/>.</summary>
@@ -52,7 +52,6 @@ namespace ComponentFactory.Krypton.Toolkit
         public LabelStyle CaptionStyle { get; set; } = LabelStyle.GroupBoxCaption;
         public PaletteBackStyle GroupBackStyle { get; set; }
         public PaletteBorderStyle GroupBorderStyle { get; set; }
-        public PaletteMode PaletteMode { get; set; } = PaletteMode.Global;
         public void BeginInit() { }
         public void EndInit() { }
     }
@@ -95,7 +94,6 @@ namespace ComponentFactory.Krypton.Toolkit
             Controls.Add(Panel);
             Controls.Add(primary);
             Controls.Add(secondary);
-            StateCommon = new PaletteState(this) { HeaderPrimary = new PaletteState(primary) };
             StateNormal = new PaletteState(this) { HeaderPrimary = new PaletteState(primary) };
             ButtonSpecs = new ButtonSpecCollection<ButtonSpecHeaderGroup>(this,
                 () => ButtonSpecView.Show(primary, ButtonSpecs.Cast<ButtonSpec>(), SpecClicking));
@@ -107,13 +105,9 @@ namespace ComponentFactory.Krypton.Toolkit
         public ContentValues ValuesPrimary { get { return primary.Values; } }
         public ContentValues ValuesSecondary { get { return secondary.Values; } }
         public ButtonSpecCollection<ButtonSpecHeaderGroup> ButtonSpecs { get; }
-        public PaletteState StateCommon { get; }
         public PaletteState StateNormal { get; }
-        public bool AutoCollapseArrow { get; set; } = true;
         public PaletteBackStyle GroupBackStyle { get; set; }
-        public PaletteMode PaletteMode { get; set; } = PaletteMode.Global;
         public HeaderStyle HeaderStylePrimary { get { return primary.HeaderStyle; } set { primary.HeaderStyle = value; } }
-        public HeaderStyle HeaderStyleSecondary { get { return secondary.HeaderStyle; } set { secondary.HeaderStyle = value; } }
         public bool HeaderVisiblePrimary { get { return primary.Visible; } set { primary.Visible = value; } }
         public bool HeaderVisibleSecondary { get { return secondary.Visible; } set { secondary.Visible = value; } }
 
@@ -143,7 +137,7 @@ namespace ComponentFactory.Krypton.Toolkit
 
         private void SpecClicking(ButtonSpec spec)
         {
-            if (AutoCollapseArrow && (spec.Type == PaletteButtonSpecStyle.ArrowUp || spec.Type == PaletteButtonSpecStyle.ArrowDown))
+            if (spec.Type == PaletteButtonSpecStyle.ArrowUp || spec.Type == PaletteButtonSpecStyle.ArrowDown)
             {
                 Collapsed = !Collapsed;
                 // The arrow points where the section will go on the next click.
@@ -154,8 +148,6 @@ namespace ComponentFactory.Krypton.Toolkit
         public void BeginInit() { initializing = true; }
         public void EndInit() { initializing = false; if (collapsed) ApplyCollapse(); }
     }
-
-    public class KryptonSplitterPanel : KryptonPanel { }
 
     /// <summary>Two panels with a movable splitter between them (side by side when Orientation is
     /// Vertical, one above the other when Horizontal).</summary>
@@ -168,8 +160,8 @@ namespace ComponentFactory.Krypton.Toolkit
 
         public KryptonSplitContainer()
         {
-            Panel1 = new KryptonSplitterPanel();
-            Panel2 = new KryptonSplitterPanel { Dock = DockStyle.Fill };
+            Panel1 = new KryptonPanel();
+            Panel2 = new KryptonPanel { Dock = DockStyle.Fill };
             splitter = new Splitter { Width = 5 };
             splitter.SplitterMoved += (s, e) => SplitterMoved?.Invoke(this, e);
             Controls.Add(Panel2);
@@ -183,8 +175,8 @@ namespace ComponentFactory.Krypton.Toolkit
 
         public event SplitterEventHandler SplitterMoved;
 
-        public KryptonSplitterPanel Panel1 { get; }
-        public KryptonSplitterPanel Panel2 { get; }
+        public KryptonPanel Panel1 { get; }
+        public KryptonPanel Panel2 { get; }
         public FixedPanel FixedPanel { get; set; }
         public SeparatorStyle SeparatorStyle { get; set; }
         public PaletteBackStyle ContainerBackStyle { get; set; }

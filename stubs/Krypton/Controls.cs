@@ -11,7 +11,6 @@ namespace ComponentFactory.Krypton.Toolkit
 {
     public class KryptonForm : Form
     {
-        public PaletteMode PaletteMode { get; set; } = PaletteMode.Global;
         public PaletteState StateActive { get; } = new PaletteState(null);
         public PaletteState StateCommon { get; } = new PaletteState(null);
         public PaletteState StateInactive { get; } = new PaletteState(null);
@@ -77,7 +76,7 @@ namespace ComponentFactory.Krypton.Toolkit
         {
             Rectangle r = new Rectangle(Padding.Left, Padding.Top, ClientSize.Width - Padding.Horizontal, ClientSize.Height - Padding.Vertical);
             int w = ContentSize().Width;
-            int x = TextH == PaletteRelativeAlign.Center ? r.Left + (r.Width - w) / 2 : TextH == PaletteRelativeAlign.Far ? r.Right - w : r.Left;
+            int x = TextH == PaletteRelativeAlign.Center ? r.Left + (r.Width - w) / 2 : r.Left;
             if (Image != null)
             {
                 e.Graphics.DrawImage(Image, x, r.Top + (r.Height - Image.Height) / 2, Image.Width, Image.Height);
@@ -150,7 +149,6 @@ namespace ComponentFactory.Krypton.Toolkit
     public class KryptonCheckSet : Component, ISupportInitialize
     {
         private KryptonCheckButton checkedButton;
-        public event EventHandler CheckedButtonChanged;
 
         public KryptonCheckSet() { CheckButtons = new CheckButtonCollection(this); }
         public KryptonCheckSet(IContainer container) : this() { container?.Add(this); }
@@ -165,7 +163,6 @@ namespace ComponentFactory.Krypton.Toolkit
                 if (checkedButton == value) return;
                 checkedButton = value;
                 foreach (KryptonCheckButton b in CheckButtons) b.Checked = b == value;
-                CheckedButtonChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

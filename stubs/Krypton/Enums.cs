@@ -7,9 +7,9 @@ namespace ComponentFactory.Krypton.Toolkit
     public enum PaletteImageStyle { Inherit = -1, TileFlipXY = 4, TopMiddle = 6, CenterMiddle = 9 }
     public enum PaletteImageEffect { Inherit = -1 }
     public enum PaletteTextTrim { Inherit = -1 }
-    public enum PaletteRelativeAlign { Inherit = -1, Near, Center, Far }
+    public enum PaletteRelativeAlign { Near, Center }
     public enum PaletteDrawBorders { Inherit = -1, None = 0 }
-    public enum PaletteButtonSpecStyle { Generic, Close, ArrowUp, ArrowDown }
+    public enum PaletteButtonSpecStyle { Close, ArrowUp, ArrowDown }
     public enum VisualOrientation { Top, Bottom, Left, Right }
     public enum LabelStyle { NormalControl, NormalPanel, TitleControl, TitlePanel, BoldControl, GroupBoxCaption, ToolTip, KeyTip }
     public enum ButtonStyle { Standalone, Alternate, ListItem, InputControl, ButtonSpec, CalendarDay, BreadCrumbDrop, NavigatorMini, StackItem }

@@ -17,18 +17,9 @@ namespace ComponentFactory.Krypton.Navigator
     public enum ContextButtonAction { None }
     public enum NavigatorMode { BarTabGroup, BarTabOnly, HeaderGroupTab, Group, OutlookFull }
 
-    public class KryptonPageEventArgs : EventArgs
-    {
-        public KryptonPageEventArgs(KryptonPage page, int index) { Item = page; Index = index; }
-        public KryptonPage Item { get; }
-        public int Index { get; }
-    }
+    public class KryptonPageEventArgs : EventArgs { }
 
-    public class KryptonPageCancelEventArgs : KryptonPageEventArgs
-    {
-        public KryptonPageCancelEventArgs(KryptonPage page, int index) : base(page, index) { }
-        public bool Cancel { get; set; }
-    }
+    public class KryptonPageCancelEventArgs : KryptonPageEventArgs { }
 
     public class NavigatorBar
     {
@@ -138,7 +129,6 @@ namespace ComponentFactory.Krypton.Navigator
         public NavigatorHeader Header { get; } = new NavigatorHeader();
         public bool AllowPageReorder { get; set; } = true;
         public PaletteBackStyle PageBackStyle { get; set; }
-        public PaletteMode PaletteMode { get; set; } = PaletteMode.Global;
 
         public KryptonPage SelectedPage
         {
@@ -212,23 +202,6 @@ namespace ComponentFactory.Krypton.Navigator
             base.OnSelectedIndexChanged(e);
             ShowButtonSpecs();
             SelectedPageChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            base.OnSelecting(e);
-            if (Selecting != null && e.TabPage is KryptonPage page)
-            {
-                var args = new KryptonPageCancelEventArgs(page, Pages.IndexOf(page));
-                Selecting(this, args);
-                e.Cancel = args.Cancel;
-            }
-        }
-
-        protected override void OnSelected(TabControlEventArgs e)
-        {
-            base.OnSelected(e);
-            if (Selected != null && e.TabPage is KryptonPage page) Selected(this, new KryptonPageEventArgs(page, Pages.IndexOf(page)));
         }
 
         public void BeginInit() { }

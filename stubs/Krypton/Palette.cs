@@ -30,7 +30,7 @@ namespace ComponentFactory.Krypton.Toolkit
     {
         private readonly Control owner;
         private Font font;
-        private PaletteRelativeAlign textH = PaletteRelativeAlign.Inherit;
+        private PaletteRelativeAlign textH;
         internal PaletteText(Control owner) { this.owner = owner; }
         public Font Font { get { return font; } set { font = value; if (owner != null) owner.Font = value; } }
         public PaletteRelativeAlign TextH
@@ -120,10 +120,8 @@ namespace ComponentFactory.Krypton.Toolkit
     {
         internal static void SetTextAlign(Control c, PaletteRelativeAlign h)
         {
-            ContentAlignment a = h == PaletteRelativeAlign.Center ? ContentAlignment.MiddleCenter
-                : h == PaletteRelativeAlign.Far ? ContentAlignment.MiddleRight : ContentAlignment.MiddleLeft;
             if (c is KryptonLabel l) { l.TextH = h; l.Invalidate(); }
-            else if (c is ButtonBase b) b.TextAlign = a;
+            else if (c is ButtonBase b) b.TextAlign = h == PaletteRelativeAlign.Center ? ContentAlignment.MiddleCenter : ContentAlignment.MiddleLeft;
         }
     }
 }

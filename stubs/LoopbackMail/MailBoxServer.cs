@@ -1,8 +1,8 @@
 // Stand-in for a mail server (no Debian package runs one as a plain user on loopback without
-// setup): SMTP (HELO/EHLO, MAIL, RCPT, DATA, RSET, NOOP, QUIT) stores each message as a .eml file in
-// the folder of each recipient's name (the part before '@') under the root; POP3 (USER, PASS,
-// STAT, LIST, UIDL, RETR, DELE, NOOP, RSET, QUIT) serves the folder of the user, and deletes the
-// messages marked when the session quits. Any password is taken.
+// setup): SMTP (EHLO, MAIL, RCPT, DATA, QUIT) stores each message as a .eml file in the folder of
+// each recipient's name (the part before '@') under the root; POP3 (USER, PASS, LIST, RETR, DELE,
+// QUIT) serves the folder of the user, and deletes the messages marked when the session quits.
+// Any password is taken.
 //   mono LoopbackMail.exe <root folder> <smtp port> <pop3 port>
 using System;
 using System.Collections.Generic;
@@ -92,7 +92,6 @@ namespace LoopbackMail
                 switch (cmd)
                 {
                     case "EHLO": Send(s, "250-localhost"); Send(s, "250 8BITMIME"); break;
-                    case "HELO": Send(s, "250 localhost"); break;
                     case "MAIL": rcpt.Clear(); Send(s, "250 OK"); break;
                     case "RCPT":
                         int a = line.IndexOf('<'), b = line.IndexOf('>');
@@ -113,8 +112,6 @@ namespace LoopbackMail
                         Send(s, "250 OK queued");
                         break;
                     case "QUIT": Send(s, "221 Bye"); return;
-                    case "RSET": rcpt.Clear(); Send(s, "250 OK"); break;
-                    case "NOOP": Send(s, "250 OK"); break;
                     default: Send(s, "502 Command not implemented"); break;
                 }
             }
@@ -129,9 +126,8 @@ namespace LoopbackMail
             for (string line; (line = reader.ReadLine()) != null;)
             {
                 string[] p = line.Split(' ');
-                int n;
+                int n = 0;
                 bool hasN = p.Length > 1 && int.TryParse(p[1], out n) && n >= 1 && n <= files.Length && !deleted.Contains(n);
-                n = hasN ? int.Parse(p[1]) : 0;
                 switch (p[0].ToUpper())
                 {
                     case "USER": user = p.Length > 1 ? p[1].Split('@')[0] : string.Empty; Send(s, "+OK"); break;
@@ -139,13 +135,10 @@ namespace LoopbackMail
                         files = Messages(user ?? string.Empty);
                         Send(s, "+OK " + files.Length + " messages");
                         break;
-                    case "STAT": Send(s, string.Format("+OK {0} {1}", Live(files, deleted).Count(), Live(files, deleted).Sum(i => new FileInfo(files[i - 1]).Length))); break;
                     case "LIST":
-                    case "UIDL":
-                        bool uidl = p[0].ToUpper() == "UIDL";
                         Send(s, "+OK");
-                        foreach (int i in Live(files, deleted))
-                            Send(s, i + " " + (uidl ? Path.GetFileNameWithoutExtension(files[i - 1]) : new FileInfo(files[i - 1]).Length.ToString()));
+                        foreach (int i in Enumerable.Range(1, files.Length).Where(i => !deleted.Contains(i)))
+                            Send(s, i + " " + new FileInfo(files[i - 1]).Length);
                         Send(s, ".");
                         break;
                     case "RETR":
@@ -160,8 +153,6 @@ namespace LoopbackMail
                         deleted.Add(n);
                         Send(s, "+OK");
                         break;
-                    case "RSET": deleted.Clear(); Send(s, "+OK"); break;
-                    case "NOOP": Send(s, "+OK"); break;
                     case "QUIT":
                         foreach (int i in deleted)
                             File.Delete(files[i - 1]);
@@ -170,11 +161,6 @@ namespace LoopbackMail
                     default: Send(s, "-ERR"); break;
                 }
             }
-        }
-
-        private static IEnumerable<int> Live(string[] files, HashSet<int> deleted)
-        {
-            return Enumerable.Range(1, files.Length).Where(i => !deleted.Contains(i));
         }
     }
 

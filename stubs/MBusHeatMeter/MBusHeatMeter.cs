@@ -10,9 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace Stubs
 {
@@ -76,20 +74,6 @@ namespace Stubs
             return f.ToArray();
         }
 
-        static byte[] ReadExact(Stream s, int n)
-        {
-            byte[] b = new byte[n];
-            int got = 0;
-            while (got < n)
-            {
-                int r = s.Read(b, got, n - got);
-                if (r <= 0)
-                    throw new IOException("closed");
-                got += r;
-            }
-            return b;
-        }
-
         bool Mine(byte a)
         {
             return a == Address || (a == 0xFD && selected);
@@ -114,11 +98,11 @@ namespace Stubs
         {
             while (true)
             {
-                byte start = ReadExact(s, 1)[0];
+                byte start = DeviceLine.ReadExact(s, 1)[0];
                 byte[] answer = null;
                 if (start == 0x10)
                 {
-                    byte[] b = ReadExact(s, 4);
+                    byte[] b = DeviceLine.ReadExact(s, 4);
                     if (b[3] != 0x16 || Sum(b, 0, 2) != b[2])
                         continue;
                     lock (Received)
@@ -134,10 +118,10 @@ namespace Stubs
                 }
                 else if (start == 0x68)
                 {
-                    byte[] h = ReadExact(s, 3);
+                    byte[] h = DeviceLine.ReadExact(s, 3);
                     if (h[0] != h[1] || h[2] != 0x68)
                         continue;
-                    byte[] b = ReadExact(s, h[0] + 2);
+                    byte[] b = DeviceLine.ReadExact(s, h[0] + 2);
                     if (b[b.Length - 1] != 0x16 || Sum(b, 0, h[0]) != b[h[0]])
                         continue;
                     byte c = b[0], a = b[1], ci = h[0] > 2 ? b[2] : (byte)0;
@@ -165,26 +149,7 @@ namespace Stubs
         /// <summary>Serves the meter on TCP connections to 127.0.0.1:port (0: any free port).</summary>
         public TcpListener Listen(int port)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient c = l.AcceptTcpClient();
-                        new Thread(() =>
-                        {
-                            try { using (c) Serve(c.GetStream()); }
-                            catch (IOException) { }
-                        }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }) { IsBackground = true }.Start();
-            return l;
+            return DeviceLine.Listen(port, Serve);
         }
 
         public static void Main(string[] args)
@@ -199,17 +164,7 @@ namespace Stubs
                 Address = args.Length > 1 ? byte.Parse(args[1]) : (byte)1,
                 Id = args.Length > 2 ? uint.Parse(args[2]) : 12345678
             };
-            if (args[0].StartsWith("tcp:"))
-            {
-                m.Listen(int.Parse(args[0].Substring(4)));
-                Console.WriteLine("Listening on 127.0.0.1:" + args[0].Substring(4));
-                Thread.Sleep(Timeout.Infinite);
-            }
-            using (FileStream f = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
-            {
-                Console.WriteLine("Answering on " + args[0]);
-                m.Serve(f);
-            }
+            DeviceLine.Run(args[0], m.Serve);
         }
     }
 }

@@ -69,17 +69,14 @@ namespace MWControls
             {
                 SelNodes.Add(node.GetHashCode(), new MWTreeNodeWrapper(node));
                 if (MultiSelect == TreeViewMultiSelect.Multi)
-                    HighlightNode(node);
+                {
+                    node.BackColor = SystemColors.Highlight;
+                    node.ForeColor = SystemColors.HighlightText;
+                }
             }
             SelNode = node;
             if (SelectedNode != node)
                 SelectedNode = node;
-        }
-
-        public void HighlightNode(TreeNode node)
-        {
-            node.BackColor = SystemColors.Highlight;
-            node.ForeColor = SystemColors.HighlightText;
         }
 
         public void LowlightNode(TreeNode node)

@@ -10,9 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace Stubs
 {
@@ -120,20 +118,6 @@ namespace Stubs
             return new byte[] { (byte)(f | 0x80), 1 };
         }
 
-        static byte[] ReadExact(Stream s, int n)
-        {
-            byte[] b = new byte[n];
-            int got = 0;
-            while (got < n)
-            {
-                int r = s.Read(b, got, n - got);
-                if (r <= 0)
-                    throw new IOException("closed");
-                got += r;
-            }
-            return b;
-        }
-
         /// <summary>Answers the requests on a line until it closes; requests to other slaves stay unanswered.</summary>
         public void Serve(Stream s)
         {
@@ -141,9 +125,9 @@ namespace Stubs
             {
                 if (Tcp)
                 {
-                    byte[] head = ReadExact(s, 7);
+                    byte[] head = DeviceLine.ReadExact(s, 7);
                     int len = (head[4] << 8) | head[5];
-                    byte[] pdu = ReadExact(s, len - 1);
+                    byte[] pdu = DeviceLine.ReadExact(s, len - 1);
                     if (head[6] != Slave)
                         continue;
                     byte[] ans = Answer(pdu);
@@ -157,19 +141,19 @@ namespace Stubs
                 }
                 else
                 {
-                    byte[] head = ReadExact(s, 2);
+                    byte[] head = DeviceLine.ReadExact(s, 2);
                     byte f = head[1];
                     int rest = f == 15 || f == 16 ? 5 : 4;
-                    byte[] body = ReadExact(s, rest);
+                    byte[] body = DeviceLine.ReadExact(s, rest);
                     if (f == 15 || f == 16)
                     {
-                        byte[] more = ReadExact(s, body[4]);
+                        byte[] more = DeviceLine.ReadExact(s, body[4]);
                         byte[] all = new byte[body.Length + more.Length];
                         body.CopyTo(all, 0);
                         more.CopyTo(all, body.Length);
                         body = all;
                     }
-                    byte[] crc = ReadExact(s, 2);
+                    byte[] crc = DeviceLine.ReadExact(s, 2);
                     byte[] req = new byte[2 + body.Length];
                     head.CopyTo(req, 0);
                     body.CopyTo(req, 2);
@@ -195,26 +179,7 @@ namespace Stubs
         /// <summary>Serves the meter on TCP connections to 127.0.0.1:port (0: any free port).</summary>
         public TcpListener Listen(int port)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient c = l.AcceptTcpClient();
-                        new Thread(() =>
-                        {
-                            try { using (c) Serve(c.GetStream()); }
-                            catch (IOException) { }
-                        }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }) { IsBackground = true }.Start();
-            return l;
+            return DeviceLine.Listen(port, Serve);
         }
 
         public static void Main(string[] args)
@@ -229,17 +194,7 @@ namespace Stubs
                 Tcp = args.Length > 1 && args[1] == "tcp",
                 Slave = args.Length > 2 ? byte.Parse(args[2]) : (byte)1
             };
-            if (args[0].StartsWith("tcp:"))
-            {
-                m.Listen(int.Parse(args[0].Substring(4)));
-                Console.WriteLine("Listening on 127.0.0.1:" + args[0].Substring(4));
-                Thread.Sleep(Timeout.Infinite);
-            }
-            using (FileStream f = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
-            {
-                Console.WriteLine("Answering on " + args[0]);
-                m.Serve(f);
-            }
+            DeviceLine.Run(args[0], m.Serve);
         }
     }
 }

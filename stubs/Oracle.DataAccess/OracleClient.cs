@@ -38,7 +38,6 @@ namespace Oracle.DataAccess.Client
         protected override DbConnection DbConnection { get; set; }
         protected override DbParameterCollection DbParameterCollection { get { return parameters; } }
         protected override DbTransaction DbTransaction { get; set; }
-        public new OracleParameterCollection Parameters { get { return parameters; } }
         public override void Cancel() { }
         public override int ExecuteNonQuery() { throw NotOpen(); }
         public override object ExecuteScalar() { throw NotOpen(); }
@@ -51,7 +50,7 @@ namespace Oracle.DataAccess.Client
     public sealed class OracleParameter : DbParameter
     {
         public OracleParameter() { }
-        public OracleParameter(string name, OracleDbType type) { ParameterName = name; OracleDbType = type; }
+        public OracleParameter(string name, OracleDbType type) { ParameterName = name; }
         public OracleParameter(string name, OracleDbType type, int size) : this(name, type) { Size = size; }
         public OracleParameter(string name, OracleDbType type, int size, ParameterDirection direction, bool isNullable,
             byte precision, byte scale, string srcColumn, DataRowVersion srcVersion, object value) : this(name, type, size)
@@ -59,7 +58,6 @@ namespace Oracle.DataAccess.Client
             Direction = direction;
             Value = value;
         }
-        public OracleDbType OracleDbType { get; set; }
         public override DbType DbType { get; set; }
         public override ParameterDirection Direction { get; set; }
         public override bool IsNullable { get; set; }
@@ -77,7 +75,6 @@ namespace Oracle.DataAccess.Client
         public override int Count { get { return list.Count; } }
         public override object SyncRoot { get { return list; } }
         public override int Add(object value) { list.Add((DbParameter)value); return list.Count - 1; }
-        public OracleParameter Add(OracleParameter value) { list.Add(value); return value; }
         public override void AddRange(Array values) { foreach (object v in values) Add(v); }
         public override void Clear() { list.Clear(); }
         public override bool Contains(object value) { return list.Contains((DbParameter)value); }
@@ -108,8 +105,4 @@ namespace Oracle.DataAccess.Client
         public static void SetThreadInfo(OracleGlobalization info) { }
         public void Dispose() { }
     }
-}
-
-namespace Oracle.DataAccess.Types
-{
 }

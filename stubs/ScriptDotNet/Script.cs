@@ -16,11 +16,8 @@ namespace ScriptDotNet
     /// <summary>A syntax or run-time error of a script; the message names the line.</summary>
     public class ScriptException : Exception
     {
-        public int Line { get; private set; }
-
-        public ScriptException(int line, string message) : base(message)
+        public ScriptException(string message) : base(message)
         {
-            Line = line;
         }
     }
 
@@ -171,7 +168,7 @@ namespace ScriptDotNet
 
         private static ScriptException Error(int line, int col, string message)
         {
-            return new ScriptException(line, string.Format("Syntax error at line {0}, column {1}: {2}", line, col, message));
+            return new ScriptException(string.Format("Syntax error at line {0}, column {1}: {2}", line, col, message));
         }
 
         private Token Cur { get { return tokens[pos]; } }
@@ -467,7 +464,7 @@ namespace ScriptDotNet
         public override Flow Exec(Script s)
         {
             var items = list.Eval(s) as IEnumerable;
-            if (items == null) throw new ScriptException(Line, string.Format("Line {0}: foreach needs a list", Line));
+            if (items == null) throw new ScriptException(string.Format("Line {0}: foreach needs a list", Line));
             foreach (object item in items)
             {
                 s.var_tab[name] = Ops.Norm(item);
@@ -514,7 +511,7 @@ namespace ScriptDotNet
         public readonly int Line;
         protected Expr(int line) { Line = line; }
         public abstract object Eval(Script s);
-        protected ScriptException Error(string message) { return new ScriptException(Line, string.Format("Line {0}: {1}", Line, message)); }
+        protected ScriptException Error(string message) { return new ScriptException(string.Format("Line {0}: {1}", Line, message)); }
     }
 
     internal class Const : Expr
@@ -744,12 +741,12 @@ namespace ScriptDotNet
             if (v is bool) return (bool)v;
             if (v == null) return false;
             if (IsNum(v)) return Convert.ToDouble(v) != 0;
-            throw new ScriptException(line, string.Format("Line {0}: a condition must be true or false", line));
+            throw new ScriptException(string.Format("Line {0}: a condition must be true or false", line));
         }
 
         public static int Int(object v, int line)
         {
-            if (!IsNum(v)) throw new ScriptException(line, string.Format("Line {0}: an index must be a number", line));
+            if (!IsNum(v)) throw new ScriptException(string.Format("Line {0}: an index must be a number", line));
             return Convert.ToInt32(v);
         }
 
@@ -772,7 +769,7 @@ namespace ScriptDotNet
         {
             object r;
             int sc;
-            if (!TryTo(v, t, out r, out sc)) throw new ScriptException(line, string.Format("Line {0}: the value does not fit {1}", line, t.Name));
+            if (!TryTo(v, t, out r, out sc)) throw new ScriptException(string.Format("Line {0}: the value does not fit {1}", line, t.Name));
             return r;
         }
 
@@ -803,7 +800,7 @@ namespace ScriptDotNet
             if (a is DateTime && b is DateTime && op == "-") return (DateTime)a - (DateTime)b;
             if (a is TimeSpan && b is TimeSpan && (op == "+" || op == "-")) return op == "+" ? (TimeSpan)a + (TimeSpan)b : (TimeSpan)a - (TimeSpan)b;
             if (cmp && a is IComparable && a.GetType() == b.GetType()) return Compare(op, ((IComparable)a).CompareTo(b));
-            throw new ScriptException(line, string.Format("Line {0}: '{1}' cannot take {2} and {3}", line, op, a.GetType().Name, b.GetType().Name));
+            throw new ScriptException(string.Format("Line {0}: '{1}' cannot take {2} and {3}", line, op, a.GetType().Name, b.GetType().Name));
         }
 
         private static bool Compare(string op, int c)

@@ -37,10 +37,6 @@ namespace Select.HtmlToPdf
             File.WriteAllBytes(fileName, Build());
         }
 
-        public void Close()
-        {
-        }
-
         private byte[] Build()
         {
             var pages = new List<string>();

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -85,19 +84,6 @@ namespace Stubs
             return new[] { type }.Concat(BitConverter.GetBytes(from.Ticks)).Concat(BitConverter.GetBytes(to.Ticks)).ToArray();
         }
 
-        private static byte[] ReadBytes(Stream s, int n)
-        {
-            byte[] b = new byte[n];
-            for (int i = 0; i < n; )
-            {
-                int r = s.Read(b, i, n - i);
-                if (r <= 0)
-                    throw new EndOfStreamException();
-                i += r;
-            }
-            return b;
-        }
-
         /// <summary>Answers one Requester until it ends the session or closes.</summary>
         public void Serve(Stream s)
         {
@@ -119,13 +105,13 @@ namespace Stubs
                             answer = new byte[] { 106 }.Concat(BitConverter.GetBytes(Now.Ticks)).ToArray();
                             break;
                         case 4:
-                            ClockOffset = new DateTime(BitConverter.ToInt64(ReadBytes(s, 8), 0)) - DateTime.Now;
+                            ClockOffset = new DateTime(BitConverter.ToInt64(DeviceLine.ReadExact(s, 8), 0)) - DateTime.Now;
                             answer = new byte[] { 107 };
                             break;
                         case 2:
                             {
-                                int len = BitConverter.ToInt32(ReadBytes(s, 4), 0);
-                                byte[] body = ReadBytes(s, len);
+                                int len = BitConverter.ToInt32(DeviceLine.ReadExact(s, 4), 0);
+                                byte[] body = DeviceLine.ReadExact(s, len);
                                 if (len < 2 || Crc(body, 0, len - 2) != BitConverter.ToUInt16(body, len - 2))
                                 {
                                     answer = new byte[] { 104 };
@@ -147,7 +133,7 @@ namespace Stubs
                             break;
                         case 7:
                             {
-                                byte[] r = ReadBytes(s, 5);
+                                byte[] r = DeviceLine.ReadExact(s, 5);
                                 int id = BitConverter.ToInt32(r, 0);
                                 Received[Received.Count - 1] += ":" + id;
                                 answer = Range(109, Load.ContainsKey(id) ? DataFrom : Now, Now);
@@ -155,7 +141,7 @@ namespace Stubs
                             }
                         case 8:
                             {
-                                byte[] r = ReadBytes(s, 22);
+                                byte[] r = DeviceLine.ReadExact(s, 22);
                                 int id = BitConverter.ToInt32(r, 16);
                                 Received[Received.Count - 1] += ":" + id;
                                 answer = Statements(110, Profile(id, new DateTime(BitConverter.ToInt64(r, 0)), new DateTime(BitConverter.ToInt64(r, 8)), "{idfiders}"));
@@ -163,7 +149,7 @@ namespace Stubs
                             }
                         case 1:
                             {
-                                byte[] r = ReadBytes(s, 16);
+                                byte[] r = DeviceLine.ReadExact(s, 16);
                                 DateTime from = new DateTime(BitConverter.ToInt64(r, 0)), to = new DateTime(BitConverter.ToInt64(r, 8));
                                 answer = Statements(101, string.Concat(Meters.Select(m => Profile(m[0], from, to, m[2].ToString()))));
                                 break;
@@ -181,26 +167,7 @@ namespace Stubs
 
         public TcpListener Listen(int port)
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient c = l.AcceptTcpClient();
-                        new Thread(() =>
-                        {
-                            try { using (c) Serve(c.GetStream()); }
-                            catch (IOException) { }
-                        }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }) { IsBackground = true }.Start();
-            return l;
+            return DeviceLine.Listen(port, Serve);
         }
 
         public static void Main(string[] args)

@@ -21,7 +21,7 @@ namespace BaseUpdate.Tests
         public void Window_ChecksCreatesAndUpdatesTheDatabase()
         {
             const string db = "ectest_bu_window";
-            Stage.Drop(db);
+            TestDb.Drop(db);
             string dir = Stage.Make("window");
             using (var w = new Window(dir))
             {
@@ -79,7 +79,7 @@ namespace BaseUpdate.Tests
         public void CreateMode_StopsAfterCreatingWithExitCode1()
         {
             const string db = "ectest_bu_create";
-            Stage.Drop(db);
+            TestDb.Drop(db);
             using (var w = new Window(Stage.Make("create")))
             {
                 MForm.isOnlyCreateMode = true;
@@ -116,7 +116,7 @@ namespace BaseUpdate.Tests
         public void Create_SplitsTheInstallScriptsIntoStatements()
         {
             const string db = "ectest_bu_split";
-            Stage.Drop(db);
+            TestDb.Drop(db);
             string dir = Stage.Make("split");
             string pg = Path.Combine(dir, "..", "PostgreSQL");
             File.WriteAllText(Path.Combine(pg, "Install_Base_1.sql"), "CREATE DATABASE \"RalroLor\" WITH ENCODING 'UTF8' TEMPLATE template0;\n");

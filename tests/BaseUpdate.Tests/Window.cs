@@ -170,10 +170,5 @@ namespace BaseUpdate.Tests
                     return cmd.ExecuteScalar();
             }
         }
-
-        public static void Drop(string dataBase)
-        {
-            TestDb.Execute("postgres", "drop database if exists " + dataBase + " with (force)");
-        }
     }
 }

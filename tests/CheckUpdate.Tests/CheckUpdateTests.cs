@@ -58,18 +58,6 @@ namespace CheckUpdate.Tests
         const string Db = "ectest_checkupdate";
         readonly string root = Path.Combine(Path.GetTempPath(), "CheckUpdate.Tests", Guid.NewGuid().ToString("N"));
 
-        static void Sql(string sql, params object[] values)
-        {
-            using (var con = new NpgsqlConnection(TestDb.ConnectionString(Db)))
-            {
-                con.Open();
-                var cmd = new NpgsqlCommand(sql, con);
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, values[i]);
-                cmd.ExecuteNonQuery();
-            }
-        }
-
         /// <summary>aldaRo's part: each request is answered with the etalon file, zipped, as hex bytes.</summary>
         static void Serve(string etalon, List<string> asked, CancellationToken stop)
         {
@@ -119,11 +107,11 @@ namespace CheckUpdate.Tests
             File.SetLastAccessTime(cli + "version", new DateTime(2020, 1, 1));
 
             TestDb.Create(Db);
-            Sql("update t_sysparam set val = '1' where paramname = 'UPDATE_ENABLE'");
-            Sql("update t_sysparam set val = to_char(localtimestamp, 'DD.MM.YYYY HH24:MI:SS') || '|0|0|1.0|0' where paramname = 'UPSERVERSTATE'");
+            TestDb.Execute(Db, "update t_sysparam set val = '1' where paramname = 'UPDATE_ENABLE'");
+            TestDb.Execute(Db, "update t_sysparam set val = to_char(localtimestamp, 'DD.MM.YYYY HH24:MI:SS') || '|0|0|1.0|0' where paramname = 'UPSERVERSTATE'");
             foreach (var file in new[] { "a.dll", "same.dll", "sub/new.dll" })
-                Sql("insert into t_update (path, sha1, update_mode) values (@p0, @p1, 1)", file, Updater.GetSha1(Path.Combine(etalon, file)));
-            Sql("insert into t_update (path, sha1, update_mode) values ('../evil.dll', 'AAAA', 1)");
+                TestDb.Execute(Db, "insert into t_update (path, sha1, update_mode) values (@p0, @p1, 1)", file, Updater.GetSha1(Path.Combine(etalon, file)));
+            TestDb.Execute(Db, "insert into t_update (path, sha1, update_mode) values ('../evil.dll', 'AAAA', 1)");
             foreach (var field in new[] { Tuple.Create("ecPath", cli), Tuple.Create("versionPath", cli + "version") })
                 typeof(Updater).GetField(field.Item1, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field.Item2);
 

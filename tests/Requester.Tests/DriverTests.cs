@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Net;
 using System.Net.Sockets;
@@ -14,21 +12,10 @@ namespace Requester.Tests
     /// <summary>The meter drivers of 015: a family each read through the engine from its stand-in, and the rules they rest on.</summary>
     public class DriverTests
     {
-        /// <summary>The database and the scheduler's pass of RequesterTests (one database for the process).</summary>
-        private static void Db()
-        {
-            typeof(RequesterTests).GetMethod("Db", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        }
-
-        private static List<RPoint> RunDuePorts()
-        {
-            return (List<RPoint>)typeof(RequesterTests).GetMethod("RunDuePorts", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        }
-
         /// <summary>A port (t_ports, a network converter at 127.0.0.1:ipPort) with one meter of the named type (its row made under the given id where none is installed) and its parameters.</summary>
         private static void AddMeter(int port, int ipPort, int meter, int type, string typeName, string callNum, string serial, params string[] param)
         {
-            Db();
+            RequesterTests.Db();
             ModuleDB.ExecNonQuery(string.Format("insert into sp_typeschet (idtypeschet, nametypeschet) select {0}, '{1}' where not exists (select 1 from sp_typeschet where nametypeschet = '{1}')", type, typeName));
             ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, rsport, ipadres, ipport, period, lastconn, active, readtm, writetm, repeatcnt) values ({0}, 'Port {0}', {1}, 1, '127.0.0.1', {2}, 30, now() - interval '1 day', 1, 1500, 1000, 1)", port, (int)PortType.NetWork, ipPort));
             ModuleDB.ExecNonQuery(string.Format("insert into t_fiders (idfiders, namefider) values ({0}, 'Feeder {0}')", meter));
@@ -59,7 +46,7 @@ namespace Requester.Tests
             try
             {
                 AddMeter(port, Port(line), meter, 1140, "Eastron_SDM120", "5", "77001", "MODBUS_MODE", tcp ? "0" : "1");
-                Assert.Contains(RunDuePorts(), p => p.ID == port);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == port);
             }
             finally
             {
@@ -82,7 +69,7 @@ namespace Requester.Tests
             {
                 // the factory names no WUZ_UA: the type reaches its default branch, which finds the class
                 AddMeter(44, Port(line), 45, 1141, "WUZ_UA", "9", "24681357");
-                Assert.Contains(RunDuePorts(), p => p.ID == 44);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 44);
             }
             finally
             {
@@ -121,7 +108,7 @@ namespace Requester.Tests
                 AddMeter(48, dcu.Port, 49, 1143, "GWX_DCU", "0", "1");
                 AddSlave(49, 50, "710001", 1);
                 AddSlave(49, 51, "710002", 2);
-                Assert.Contains(RunDuePorts(), p => p.ID == 48);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 48);
             }
             finally
             {
@@ -136,7 +123,7 @@ namespace Requester.Tests
         [Fact]
         public void Importer_ReadsDailyReadingsFromAnotherSystemsDatabase()
         {
-            Db();
+            RequesterTests.Db();
             string source = "ectest_novasys_" + System.Diagnostics.Process.GetCurrentProcess().Id;
             global::Tests.Shared.TestDb.Execute("postgres", "create database " + source);
             string dir = global::Tests.Shared.TestDb.OutDir;
@@ -148,7 +135,7 @@ namespace Requester.Tests
             AddSlave(53, 55, "900002", 2);
             try
             {
-                Assert.Contains(RunDuePorts(), p => p.ID == 52);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 52);
             }
             finally
             {
@@ -180,7 +167,7 @@ namespace Requester.Tests
         [Fact]
         public void DlmsMeter_PushOverCoapAcknowledgedAndDeciphered()
         {
-            Db();
+            RequesterTests.Db();
             var probe = new UdpClient(0);
             int udpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             probe.Close();
@@ -242,7 +229,7 @@ namespace Requester.Tests
             try
             {
                 AddMeter(46, Port(line), 47, 1142, "NoSuchMeter", "1", "1");
-                Assert.Contains(RunDuePorts(), p => p.ID == 46);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 46);
             }
             finally
             {

@@ -29,7 +29,7 @@ namespace Requester.Tests
 
         private static System.Net.Sockets.TcpListener poolLine;
 
-        private static DM Db()
+        internal static DM Db()
         {
             return db.Value;
         }
@@ -65,7 +65,7 @@ namespace Requester.Tests
         }
 
         /// <summary>The scheduler's pass: the ports due are started; waits for them to end.</summary>
-        private static System.Collections.Generic.List<RPoint> RunDuePorts()
+        internal static System.Collections.Generic.List<RPoint> RunDuePorts()
         {
             FuncClass.RequestRunning = true;
             FuncClass.LoadPoints();

@@ -35,20 +35,29 @@ namespace Tests.Shared
             return string.Format("Server={0};Port={1};User Id={2};Password={3};Database={4};Timeout=15;Pooling=false", Host, Port, User, Password, database);
         }
 
-        public static void Execute(string database, string sql)
+        public static void Execute(string database, string sql, params object[] values)
         {
             using (var con = new NpgsqlConnection(ConnectionString(database)))
             {
                 con.Open();
                 using (var cmd = new NpgsqlCommand(sql, con) { CommandTimeout = 300 })
+                {
+                    for (int i = 0; i < values.Length; i++)
+                        cmd.Parameters.AddWithValue("p" + i, values[i]);
                     cmd.ExecuteNonQuery();
+                }
             }
+        }
+
+        public static void Drop(string name)
+        {
+            Execute("postgres", "drop database if exists " + name + " with (force)");
         }
 
         /// <summary>Creates the database anew from the install scripts and connects MainVar to it.</summary>
         public static DM Create(string name)
         {
-            Execute("postgres", "drop database if exists " + name + " with (force)");
+            Drop(name);
             Execute("postgres", "create database " + name);
             // What BaseUpdate adds to a new database before the scripts.
             Execute(name, "create cast (varchar as integer) with inout as implicit");

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Web.Script.Serialization;
 using ARM;
 using ICSharpCode.SharpZipLib.Zip;
-using Npgsql;
 using Tests.Shared;
 using Xunit;
 
@@ -48,19 +47,7 @@ namespace aldaRo.Tests
             Directory.CreateDirectory(Path.Combine(etalon, "sub", "deeper"));
             File.WriteAllText(Path.Combine(etalon, "a.dll"), "etalon a");
             File.WriteAllText(Path.Combine(etalon, "sub", "x.txt"), "etalon x");
-            Sql("delete from t_update_b; delete from t_update");
-        }
-
-        static void Sql(string sql, params object[] values)
-        {
-            using (var con = new NpgsqlConnection(TestDb.ConnectionString(AldaRoDb.Name)))
-            {
-                con.Open();
-                var cmd = new NpgsqlCommand(sql, con);
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, values[i]);
-                cmd.ExecuteNonQuery();
-            }
+            TestDb.Execute(AldaRoDb.Name, "delete from t_update_b; delete from t_update");
         }
 
         static DataRow Request(int id, string path)
@@ -81,8 +68,8 @@ namespace aldaRo.Tests
         public void ChangedFileIsSentZipped_OnlyWhenTheEtalonMatchesItsHash()
         {
             File.WriteAllText(Path.Combine(etalon, "b.dll"), "etalon b, changed after release");
-            Sql("insert into t_update (path, sha1, update_mode) values (@p0, @p1, 0), ('b.dll', 'AAAA', 0)", "a.dll", Updater.GetSha1(Path.Combine(etalon, "a.dll")));
-            Sql("insert into t_update_b (u_id, u_path, u_mode) values (7, 'a.dll', 0), (7, 'b.dll', 0)");
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update (path, sha1, update_mode) values (@p0, @p1, 0), ('b.dll', 'AAAA', 0)", "a.dll", Updater.GetSha1(Path.Combine(etalon, "a.dll")));
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update_b (u_id, u_path, u_mode) values (7, 'a.dll', 0), (7, 'b.dll', 0)");
 
             Assert.Equal(1, Serve(MainVar.TypeReq.GetUpdateAll));
 
@@ -124,7 +111,7 @@ namespace aldaRo.Tests
         [Fact]
         public void FilePutByTheClientIsWrittenIntoTheEtalon()
         {
-            Sql("insert into t_update_b (u_id, u_path, u_mode, u_type, u_text) values (9, 'put/c.txt', 0, 3, @p0)", MainForm.Bytes2Hex(System.Text.Encoding.ASCII.GetBytes("from client")));
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update_b (u_id, u_path, u_mode, u_type, u_text) values (9, 'put/c.txt', 0, 3, @p0)", MainForm.Bytes2Hex(System.Text.Encoding.ASCII.GetBytes("from client")));
 
             Assert.Equal(1, Serve(MainVar.TypeReq.PutFile));
 
@@ -140,8 +127,8 @@ namespace aldaRo.Tests
             File.WriteAllText(Path.Combine(outside, "o.txt"), "not to be sent");
             string file = "../" + Path.GetFileName(outside) + "/o.txt";
             string put = "../" + Path.GetFileName(outside) + "/p.txt";
-            Sql("insert into t_update (path, sha1, update_mode) values (@p0, @p1, 0)", file, Updater.GetSha1(Path.Combine(outside, "o.txt")));
-            Sql("insert into t_update_b (u_id, u_path, u_mode, u_type, u_text) values (11, @p0, 0, 0, null), (12, @p1, 0, 1, null), (13, @p0, 0, 2, null), (14, @p2, 0, 3, '41')",
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update (path, sha1, update_mode) values (@p0, @p1, 0)", file, Updater.GetSha1(Path.Combine(outside, "o.txt")));
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update_b (u_id, u_path, u_mode, u_type, u_text) values (11, @p0, 0, 0, null), (12, @p1, 0, 1, null), (13, @p0, 0, 2, null), (14, @p2, 0, 3, '41')",
                 file, "../" + Path.GetFileName(outside), put);
 
             foreach (MainVar.TypeReq type in Enum.GetValues(typeof(MainVar.TypeReq)))
@@ -158,7 +145,7 @@ namespace aldaRo.Tests
         [Fact]
         public void RequestsOlderThanADayArePurged()
         {
-            Sql("insert into t_update_b (u_id, u_path, u_mode, u_date) values (21, 'old.dll', 10, localtimestamp - interval '2 day'), (22, 'new.dll', 10, localtimestamp)");
+            TestDb.Execute(AldaRoDb.Name, "insert into t_update_b (u_id, u_path, u_mode, u_date) values (21, 'old.dll', 10, localtimestamp - interval '2 day'), (22, 'new.dll', 10, localtimestamp)");
 
             Serve(MainVar.TypeReq.PutFile);
 
@@ -169,7 +156,7 @@ namespace aldaRo.Tests
         [Fact]
         public void HeartbeatTellsTheProgramsTheServerIsWorking()
         {
-            Sql("update t_sysparam set val = '' where paramname = 'UPSERVERSTATE'");
+            TestDb.Execute(AldaRoDb.Name, "update t_sysparam set val = '' where paramname = 'UPSERVERSTATE'");
             Assert.False(MainVar.UpServerWorking());
             Config.Instance.WriteStateInterval = 1;
 

@@ -8,5 +8,5 @@ INSERT INTO t_sysparam (idparam, paramtype, paramname, val, paramdescr) SELECT 6
 UPDATE t_sysparam SET val = '5.3.1' WHERE paramname = 'DB_VERSION';
 -- [VERSION 5.3.1]
 --[MES] System log: index by session
-CREATE INDEX IF NOT EXISTS i_log_session ON d_log (idsession);
+CREATE INDEX IF NOT EXISTS idx_d_log_idsession ON d_log (idsession);
 UPDATE t_sysparam SET val = '5.3.2' WHERE paramname = 'DB_VERSION';

@@ -29,9 +29,6 @@ namespace ARM
             Logger = new ecLogger(Path.Combine(Application.StartupPath, "Log"), "Conf.log", MsgType.MSG, Handle, null) { AddPort = false };
         }
 
-        /// <summary>The text the window shows.</summary>
-        public string LogText { get { return tbLog.Text; } }
-
         protected override void WndProc(ref Message m)
         {
             if (Logger != null && m.Msg == Logger.WM_UPDATE_UI)

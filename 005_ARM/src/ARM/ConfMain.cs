@@ -147,19 +147,18 @@ namespace ARM
                 string.Format(CommonResource.logUserLogout, MainVar.CurrentAppName, MainVar.UserInfo.userName));
         }
 
-        /// <summary>Reloads both trees, keeping the selected node of the configuration tree.</summary>
-        public void LoadTrees()
+        /// <summary>Reloads both trees and selects the node (by default the one selected before).</summary>
+        public void LoadTrees(string idNode = null)
         {
-            string selected = Tree.SelectedNode == null ? null : Tree.SelectedNode.Name;
+            idNode = idNode ?? Tree.SelectedNode?.Name;
             Tree.LoadTree("0", true, null);
-            if (selected != null)
+            TreeNode[] found = string.IsNullOrEmpty(idNode) ? new TreeNode[0] : Tree.Nodes.Find(idNode, true);
+            if (found.Length > 0)
             {
-                TreeNode[] found = Tree.Nodes.Find(selected, true);
-                if (found.Length > 0)
-                    Tree.SelectedNode = found[0];
+                Tree.SelectedNode = found[0];
+                found[0].EnsureVisible();
             }
-            LoadGroupTree.LoadTree(TreeGroups, dm, MainVar.ilConfTree, pmGroups, true, "0", "");
-            TreeGroups.ExpandAll();
+            ReloadGroupsAt("0");
         }
 
         private ConfTreeNode SelNode { get { return Tree.SelectedNode as ConfTreeNode; } }
@@ -224,7 +223,7 @@ namespace ARM
             }
             items.Add(new ToolStripSeparator());
             items.Add(Item(CommonResource.mnExportConf, true, ExportConf));
-            items.Add(Item(CommonResource.btRefresh, true, LoadTrees));
+            items.Add(Item(CommonResource.btRefresh, true, () => LoadTrees()));
             pmConf.Items.AddRange(items.ToArray());
             e.Cancel = false;
         }
@@ -263,7 +262,7 @@ namespace ARM
                     idNode, name.Replace("'", "''"), ParentId(node), dm.GetNumberNE("select coalesce(max(sortnum), 0) + 1 from t_conftree where parentref = {0}", ParentId(node))))
             {
                 MainVar.ToDbLog(MainVar.DbLogMessageType.AddConfTreeNode, idNode, name);
-                ReloadAt(idNode.ToString());
+                LoadTrees(idNode.ToString());
             }
         }
 
@@ -283,7 +282,7 @@ namespace ARM
             int eType = node == null || node.EType == 0 ? 1 : node.EType;
             using (var frm = new addFider(dm, mode, mode == addMode.addNew ? 0 : node.IdReal, mode == addMode.addNew ? ParentId(node) : 0, eType) { Icon = Icon })
                 if (frm.ShowDialog(this) == DialogResult.OK)
-                    ReloadAt(dm.GetStringNE("select idnode from t_conftree where typedenom = 'FIDER' and objref = {0}", frm.FiderId));
+                    LoadTrees(dm.GetStringNE("select idnode from t_conftree where typedenom = 'FIDER' and objref = {0}", frm.FiderId));
         }
 
         private void EditCalcData(int id)
@@ -291,7 +290,7 @@ namespace ARM
             ConfTreeNode node = SelNode;
             using (var frm = new AddCalcData(dm, id, id == 0 ? ParentId(node) : int.Parse(node.Parent == null ? "0" : node.Parent.Name), 1) { Icon = Icon })
                 if (frm.ShowDialog(this) == DialogResult.OK)
-                    ReloadAt(frm.nodeId.ToString());
+                    LoadTrees(frm.nodeId.ToString());
         }
 
         /// <summary>Deletes a feeder (or calculated data) with its node, parameters, ratios and group rows.</summary>
@@ -491,20 +490,6 @@ namespace ARM
             }
         }
         #endregion
-
-        /// <summary>Reloads the tree and selects the node.</summary>
-        private void ReloadAt(string idNode)
-        {
-            Tree.LoadTree("0", true, null);
-            TreeNode[] found = Tree.Nodes.Find(idNode ?? "", true);
-            if (found.Length > 0)
-            {
-                Tree.SelectedNode = found[0];
-                found[0].EnsureVisible();
-            }
-            LoadGroupTree.LoadTree(TreeGroups, dm, MainVar.ilConfTree, pmGroups, true, "0", "");
-            TreeGroups.ExpandAll();
-        }
 
         #region Groups
         private GroupTreeNode SelGroupNode { get { return TreeGroups.SelectedNode as GroupTreeNode; } }

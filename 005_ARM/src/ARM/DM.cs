@@ -127,13 +127,10 @@ namespace ARM
             }
         }
 
-        /// <summary>Connects with the given connection string, or with MainVar.ConStr when it is null.</summary>
+        /// <summary>Connects with MainVar.ConStr (every caller passes null).</summary>
         public bool Connect(string conStr)
         {
-            string current = MainVar.ConStr;
-            MainVar.ConStr = conStr ?? current;
-            try { return Connect(); }
-            finally { MainVar.ConStr = current; }
+            return Connect();
         }
 
         public bool ConnectWithoutMessage(out string exStr)

@@ -124,19 +124,13 @@ namespace ARM
         /// <summary>The last Sunday of March: the clock goes from winter to summer time.</summary>
         public static bool WinterToSummer(DateTime dt)
         {
-            return dt.Date == LastSunday(dt.Year, 3);
+            return dt.isWinterToSummer();
         }
 
         /// <summary>The last Sunday of October: the day has 25 hours.</summary>
         public static bool SummerToWinter(DateTime dt)
         {
-            return dt.Date == LastSunday(dt.Year, 10);
-        }
-
-        private static DateTime LastSunday(int year, int month)
-        {
-            DateTime d = new DateTime(year, month, DateTime.DaysInMonth(year, month));
-            return d.AddDays(-(int)d.DayOfWeek);
+            return dt.isSummerToWinter();
         }
 
         /// <summary>

@@ -681,7 +681,7 @@ namespace ARM
                 string sqls = String.Format(@"SELECT * FROM t_script
 WHERE s_active = 1 AND s_id in (SELECT s_ref FROM t_script_nodes WHERE isactive = 1
 	AND idnode in (SELECT * FROM {0}nodetree((SELECT idnode FROM t_conftree WHERE objref = {1} AND typedenom in ('FIDER', 'CALCDATA')), 2)))", MainVar.FuncPrefix, fiderId);
-                IDataReader reader = dm.ExecQry(sqls)?.CreateDataReader();
+                IDataReader reader = dm.Select(sqls);
                 if (reader != null)
                 {
                     while (reader.Read())
@@ -707,7 +707,7 @@ SELECT l.idslave, g.value, s.idschet
 FROM t_fiderlink l, t_schet s, sp_grcom g
 WHERE l.idslave = s.idfiders AND s.dt_end is null AND s.idgrcom = g.idgrcom AND l.idmaster = {0}
 GROUP BY l.idslave, g.value, s.idschet", idMaster);
-            IDataReader reader = dm.ExecQry(sqls)?.CreateDataReader();
+            IDataReader reader = dm.Select(sqls);
             bool canRead = reader.Read();
             if (canRead)
             {
@@ -741,7 +741,7 @@ GROUP BY l.idslave, g.value, s.idschet", idMaster);
                     else if (sType == 4) archiveTable = "d_jurnal";
                     sqls = String.Format("select dt{0} from {1} where idfiders={2} and dt>{3} group by dt{0} order by dt", dtrField, archiveTable, fiderId, MainVar.DateToDateTimeFormat(lastScriptDate));
                 }
-                IDataReader calcReader = dm.ExecQry(sqls)?.CreateDataReader();
+                IDataReader calcReader = dm.Select(sqls);
                 if (calcReader == null) return false;
 
                 List<string> ExecQuery = new List<string>();

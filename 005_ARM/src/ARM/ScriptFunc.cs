@@ -35,7 +35,7 @@ namespace ARM
 
 			try
 			{
-				IDataReader dr = dm.ExecQry("select * from t_script where s_active=1")?.CreateDataReader();
+				IDataReader dr = dm.Select("select * from t_script where s_active=1");
 				if (dr != null)
 				{
 					while (dr.Read())
@@ -116,7 +116,7 @@ WHERE s_active = 1 AND s_id = {0} AND s_id in (SELECT s_ref FROM t_script_nodes 
                         sch, tn, fiderId, MainVar.DateToDateTimeFormat(dt), MainVar.DateToDateTimeFormat(eDate ?? DateTime.MaxValue));
 				}
 
-				IDataReader dr = dm.ExecQryNE(sql)?.CreateDataReader();
+				IDataReader dr = dm.Select(sql, false);
 				if (dr != null)
 				{
 					List<string> lstSql = new List<string>();

@@ -11,9 +11,7 @@ namespace Common
             error = string.Empty;
             try
             {
-                PdfDocument doc = new HtmlToPdf().ConvertHtmlString(html);
-                doc.Save(fileName);
-                doc.Close();
+                new HtmlToPdf().ConvertHtmlString(html).Save(fileName);
                 return true;
             }
             catch (Exception ex)

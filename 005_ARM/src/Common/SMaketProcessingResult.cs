@@ -35,14 +35,5 @@ namespace Common
             else
                 ReturnCode = eMaketReturnCode.DataNotFull;
         }
-
-        /// <summary>
-        /// The text of the result kept in ms_archive.result: "Data:completeness%:code", which
-        /// SendedAnalisysInfo reads back (the code 3 is a data error).
-        /// </summary>
-        public static string Serialize(SMaketProcessingResult result)
-        {
-            return string.Format("Data:{0:0.##}%:{1}", result.DataPercentage, (int)result.ReturnCode);
-        }
     }
 }

@@ -57,15 +57,10 @@ namespace Common
 
         public static bool dmExecQry(DataSet DS, string Alias, string SqlStr, params object[] args)
         {
-            return CommonExecQry(dm, DS, Alias, SqlStr, args);
-        }
-
-        private static bool CommonExecQry(DM inDM, DataSet DS, string Alias, string SqlStr, params object[] args)
-        {
             try
             {
                 lock (DS)
-                    return inDM.ExecQryCommon(DS, Alias, SqlStr, false, DM.ExceptionAction.ThrowException, args);
+                    return dm.ExecQryCommon(DS, Alias, SqlStr, false, DM.ExceptionAction.ThrowException, args);
             }
             catch (Exception e)
             {
@@ -85,11 +80,6 @@ namespace Common
         public void UseRequest(string inReq)
         {
             dm.ExecCommand(inReq);
-        }
-
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         #region Values of a row
@@ -113,6 +103,15 @@ namespace Common
         {
             return value ? combineBitmap | field : combineBitmap & ~field;
         }
+
+        private static DirectionMask DrMaskOf(DataRow r) => new DirectionMask { DrAPlus = GetInt(r["draplus"], 0), DrAMinus = GetInt(r["draminus"], 0), DrRPlus = GetInt(r["drrplus"], 0), DrRMinus = GetInt(r["drrminus"], 0) };
+
+        private static SQuadrant QuadrantOf(DataRow r) => new SQuadrant { ROne = GetInt(r["qrone"], 0), RTwo = GetInt(r["qrtwo"], 0), RThree = GetInt(r["qrthree"], 0), RFour = GetInt(r["qrfour"], 0) };
+
+        /// <summary>Whether a feeder sets a mask of its own (else the task's holds).</summary>
+        private static bool IsSet(DirectionMask m) => m.DrAPlus != 0 || m.DrAMinus != 0 || m.DrRPlus != 0 || m.DrRMinus != 0;
+
+        private static bool IsSet(SQuadrant q) => q.ROne != 0 || q.RTwo != 0 || q.RThree != 0 || q.RFour != 0;
         #endregion
 
         #region The schema
@@ -127,7 +126,7 @@ namespace Common
                 if (!fieldExists.TryGetValue(key, out res))
                 {
                     res = MainVar.cDB_TYPE == "PG"
-                        ? dm.GetNumberNE("SELECT count(*) FROM information_schema.columns WHERE table_name = '{0}' AND column_name = '{1}'", EscapeSql(table.ToLower()), EscapeSql(field.ToLower())) > 0
+                        ? dm.GetNumberNE("SELECT count(*) FROM information_schema.columns WHERE table_name = '{0}' AND column_name = '{1}'", SqlText(table.ToLower()), SqlText(field.ToLower())) > 0
                         : dm.ExecQryNE("SELECT " + field + " FROM " + table + " WHERE 1 = 0") != null;
                     fieldExists[key] = res;
                 }
@@ -171,8 +170,7 @@ namespace Common
 
         public STransportInfo GetTransportRecord(int transportId)
         {
-            var list = GetTransportBy(string.Format("idtransport = {0}", transportId));
-            return list.Count > 0 ? list[0] : new STransportInfo(0);
+            return GetTransportNullable(transportId) ?? new STransportInfo(0);
         }
 
         public STransportInfo? GetTransportNullable(int transportId)
@@ -310,16 +308,16 @@ namespace Common
                 (IsSignTrFields ? ", web_use_sign = {46}, web_sign_id = {47}" : string.Empty) +
                 " where idtransport = {43}";
             return dm.ExecCommand(sql,
-                EscapeSql(tr.TransportName), EscapeSql(tr.EmailSender), EscapeSql(tr.UPPDServerAddress), tr.UPPDServerPort,
-                EscapeSql(tr.UPPDUser), EscapeSql(tr.UPPDPassword), EscapeSql(tr.FTPConnectionString), (int)tr.FTPType,
-                EscapeSql(tr.EmailPOP3Type + ":" + tr.EmailPOP3Address), tr.EmailPOP3Port, EscapeSql(tr.EmailPOP3Login), EscapeSql(tr.EmailPOP3Password),
-                EscapeSql(tr.EmailSMTPAddress), tr.EmailSMTPPort, EscapeSql(tr.EmailSMTPLogin), EscapeSql(tr.EmailSMTPPassword), EscapeSql(tr.EmailSMTPADDomen),
-                EscapeSql(tr.EmailProxyAddress), tr.EmailProxyPort, EscapeSql(tr.EmailProxyLogin), EscapeSql(tr.EmailProxyPassword),
-                EscapeSql(tr.InboxPath), EscapeSql(tr.OutboxPath), tr.Periodity, tr.WeekSchedule, tr.RetryNumber,
-                EscapeSql(tr.IntervalStart), EscapeSql(tr.IntervalFinish), tr.Direction == TransferDirections.RECEIVING ? 'I' : 'O',
+                SqlText(tr.TransportName), SqlText(tr.EmailSender), SqlText(tr.UPPDServerAddress), tr.UPPDServerPort,
+                SqlText(tr.UPPDUser), SqlText(tr.UPPDPassword), SqlText(tr.FTPConnectionString), (int)tr.FTPType,
+                SqlText(tr.EmailPOP3Type + ":" + tr.EmailPOP3Address), tr.EmailPOP3Port, SqlText(tr.EmailPOP3Login), SqlText(tr.EmailPOP3Password),
+                SqlText(tr.EmailSMTPAddress), tr.EmailSMTPPort, SqlText(tr.EmailSMTPLogin), SqlText(tr.EmailSMTPPassword), SqlText(tr.EmailSMTPADDomen),
+                SqlText(tr.EmailProxyAddress), tr.EmailProxyPort, SqlText(tr.EmailProxyLogin), SqlText(tr.EmailProxyPassword),
+                SqlText(tr.InboxPath), SqlText(tr.OutboxPath), tr.Periodity, tr.WeekSchedule, tr.RetryNumber,
+                SqlText(tr.IntervalStart), SqlText(tr.IntervalFinish), tr.Direction == TransferDirections.RECEIVING ? 'I' : 'O',
                 tr.EmailSMTPAuthType, cb, tr.EmailCodepage, (int)tr.TransportType, tr.MailerSector,
-                EscapeSql(tr.WebMethod), EscapeSql(tr.WebContentType), EscapeSql(tr.WebUrl), (int)tr.WebAuthType, EscapeSql(tr.WebUser),
-                EscapeSql(tr.WebPassword), EscapeSql(tr.WebResponseOk), EscapeSql(tr.WebResponseFail), EscapeSql(tr.WebErrorTag),
+                SqlText(tr.WebMethod), SqlText(tr.WebContentType), SqlText(tr.WebUrl), (int)tr.WebAuthType, SqlText(tr.WebUser),
+                SqlText(tr.WebPassword), SqlText(tr.WebResponseOk), SqlText(tr.WebResponseFail), SqlText(tr.WebErrorTag),
                 tr.TransportId, tr.EmailPOP3SecureOptions, tr.EmailSMTPSecureOptions, tr.WebUseSign ? 1 : 0, tr.WebSignId);
         }
 
@@ -357,16 +355,6 @@ namespace Common
         public void WriteLST_Transport(int transportId, DateTime lastSuccessTransfer)
         {
             dm.ExecCommand("update ms_transport set lastsuccesstransfer = {0} where idtransport = {1}", MainVar.DateToDateTimeFormat(lastSuccessTransfer), transportId);
-        }
-
-        public DateTime ReadLWT_Transport(int transportId)
-        {
-            return dm.GetDateTimeNE("select lastwrongtransfer from ms_transport where idtransport = {0}", transportId);
-        }
-
-        public void WriteLWT_Transport(int transportId, DateTime lastWrongTransfer)
-        {
-            dm.ExecCommand("update ms_transport set lastwrongtransfer = {0} where idtransport = {1}", MainVar.DateToDateTimeFormat(lastWrongTransfer), transportId);
         }
         #endregion
 
@@ -406,8 +394,8 @@ ORDER BY mm.sortnum, mm.subelement_id", MainVar.DateToDateFormat(date), taskId, 
                     sortNum = GetInt(row["sortnum"], 0),
                     UseSufix = GetInt(row["usesufix"], 0) == 1,
                     Koef = 1,
-                    DrMask = new DirectionMask { DrAPlus = GetInt(row["draplus"], 0), DrAMinus = GetInt(row["draminus"], 0), DrRPlus = GetInt(row["drrplus"], 0), DrRMinus = GetInt(row["drrminus"], 0) },
-                    Quadrant = new SQuadrant { ROne = GetInt(row["qrone"], 0), RTwo = GetInt(row["qrtwo"], 0), RThree = GetInt(row["qrthree"], 0), RFour = GetInt(row["qrfour"], 0) }
+                    DrMask = DrMaskOf(row),
+                    Quadrant = QuadrantOf(row)
                 };
                 if (f.FiderType == MainVar.FiderAccTypes.Calculated)
                 {
@@ -444,7 +432,7 @@ SELECT typedenom, idnode FROM tree", f.FiderId);
         /// <summary>The feeder (or group) of a task by its code in the layout; a feeder first when both are asked for.</summary>
         private int GetFiderIDFromTaskByFiderByCodeinmaket(int idTask, string code, bool isFider, bool orGroup)
         {
-            int id = dm.GetNumberNE("SELECT subelement_id FROM ms_mailfiders WHERE idtask = {0} and codeinmaket = '{1}' and subelement_type = '{2}'", idTask, EscapeSql(code), isFider ? 'F' : 'G');
+            int id = dm.GetNumberNE("SELECT subelement_id FROM ms_mailfiders WHERE idtask = {0} and codeinmaket = '{1}' and subelement_type = '{2}'", idTask, SqlText(code), isFider ? 'F' : 'G');
             if (id <= 0 && orGroup && isFider)
                 id = GetFiderIDFromTaskByFiderByCodeinmaket(idTask, code, false, false);
             return id;
@@ -466,12 +454,6 @@ WHERE tf.idfiders = {1} AND tf.idfiders = tct.objref AND (typedenom = 'FIDER' OR
             return dm.ExecCommand("delete from ms_mailfiders where idtask = {0} and subelement_id = {1} and subelement_type = 'F'", taskId, GetInt(fiderId, 0));
         }
 
-        /// <summary>A group joins a task; its code in the layout is its id.</summary>
-        public bool GroupAccept(int taskId, string groupId)
-        {
-            return dm.ExecCommand("insert into ms_mailfiders (idtask, subelement_id, codeinmaket, subelement_type) values ({0}, {1}, '{1}', 'G')", taskId, GetInt(groupId, 0));
-        }
-
         public bool GroupReject(int taskId, string groupId)
         {
             return dm.ExecCommand("delete from ms_mailfiders where idtask = {0} and subelement_id = {1} and subelement_type <> 'F'", taskId, GetInt(groupId, 0));
@@ -479,12 +461,12 @@ WHERE tf.idfiders = {1} AND tf.idfiders = tct.objref AND (typedenom = 'FIDER' OR
 
         public bool FiderCodeinmaketChange(int taskId, string fiderId, string newCode)
         {
-            return dm.ExecCommand("update ms_mailfiders set codeinmaket = '{0}' where idtask = {1} and subelement_id = {2} and subelement_type = 'F'", EscapeSql(newCode), taskId, fiderId);
+            return dm.ExecCommand("update ms_mailfiders set codeinmaket = '{0}' where idtask = {1} and subelement_id = {2} and subelement_type = 'F'", SqlText(newCode), taskId, fiderId);
         }
 
         public bool GroupCodeinmaketChange(int taskId, string groupId, string newCode)
         {
-            return dm.ExecCommand("update ms_mailfiders set codeinmaket = '{0}' where idtask = {1} and subelement_id = {2} and subelement_type = 'G'", EscapeSql(newCode), taskId, groupId);
+            return dm.ExecCommand("update ms_mailfiders set codeinmaket = '{0}' where idtask = {1} and subelement_id = {2} and subelement_type = 'G'", SqlText(newCode), taskId, groupId);
         }
 
         public bool CopyFidersGroups(int fromTaskId, int toTaskId)
@@ -498,7 +480,7 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
         /// <summary>Whether another object of the task already has this code.</summary>
         public bool CodeinmaketDuplicationCheck(int taskId, string objId, string newCode)
         {
-            return dm.GetNumberNE("select count(*) from ms_mailfiders where idtask = {0} and subelement_id <> {1} and codeinmaket = '{2}'", taskId, objId, EscapeSql(newCode)) > 0;
+            return dm.GetNumberNE("select count(*) from ms_mailfiders where idtask = {0} and subelement_id <> {1} and codeinmaket = '{2}'", taskId, objId, SqlText(newCode)) > 0;
         }
 
         public bool ObjectSortnumChange(int taskId, string objId, char elemType, string sortNum)
@@ -664,15 +646,14 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
         #endregion
 
         #region Rounding tails
-        private static void GetTailDateNInputValue(int id, int dr, bool isFider, out double inputTail, out DateTime startingDate)
+        private static void GetTailDateNInputValue(int id, int dr, out double inputTail, out DateTime startingDate)
         {
-            string table = isFider ? "t_fidersparam where idfiders" : "gr_groupparam where idgr";
-            string tail = dm.GetStringNE("select val from " + table + " = {0} and paramname = 'TAIL_IN_VAL" + (isFider ? dr.ToString() : "") + "'", id);
+            string tail = dm.GetStringNE("select val from t_fidersparam where idfiders = {0} and paramname = 'TAIL_IN_VAL" + dr + "'", id);
             if (!double.TryParse((tail ?? "").Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out inputTail))
                 inputTail = 0;
             DateTime d;
-            if (!DateTime.TryParse(dm.GetStringNE("select val from " + table + " = {0} and paramname = 'TAIL_IN_DATE'", id), out d))
-                d = isFider ? dm.GetDateTimeNE("select data_set from t_fiders where idfiders = {0}", id) : DateTime.MinValue;
+            if (!DateTime.TryParse(dm.GetStringNE("select val from t_fidersparam where idfiders = {0} and paramname = 'TAIL_IN_DATE'", id), out d))
+                d = dm.GetDateTimeNE("select data_set from t_fiders where idfiders = {0}", id);
             startingDate = d.Year < 1970 ? d.AddYears(1970 - d.Year) : d;
         }
 
@@ -686,7 +667,7 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
             double originTail = 0;
             DateTime startDate = new DateTime(date.Year, date.Month, 1);
             if (task.RoundingType == ERoundType.TAILED_TRUNC)
-                GetTailDateNInputValue(fiderId, dr, true, out originTail, out startDate);
+                GetTailDateNInputValue(fiderId, dr, out originTail, out startDate);
             else if (task.RoundingType == ERoundType.TAILED_MT_DAY)
                 startDate = date.Date;
 
@@ -790,7 +771,8 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
                 }
             }
 
-            string result = SMaketProcessingResult.Serialize(maketResult) + " " + CommonResource.colTrans + " :" + (isTransportOk ? "Ok" : CommonResource.cError);
+            // "Data:completeness%:code", which SendedAnalisysInfo reads back.
+            string result = string.Format("Data:{0:0.##}%:{1} ", maketResult.DataPercentage, (int)maketResult.ReturnCode) + CommonResource.colTrans + " :" + (isTransportOk ? "Ok" : CommonResource.cError);
             if (result.Length > 50)
                 result = result.Substring(0, 50);
             if (dm.GetNumberNE("select count(*) from ms_archive where idarc = {0}", sessionId) > 0)
@@ -799,8 +781,8 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
                 return false;
             }
             bool b = dm.ExecCommand("INSERT INTO ms_archive (idarc, dt, idtask, filelink, dtdata, ismanual, result, maketbody, transportref, idmaket) values ({0}, {1}, {2}, '{3}', {4}, {5}, '{6}', '{7}', {8}, {9})",
-                sessionId, MainVar.DateToDateTimeFormat(DateTime.Now), idTask, EscapeSql(archFileName), MainVar.DateToDateFormat(dtData), isManual ? 1 : 0,
-                EscapeSql(result), EscapeSql(fileContent), transportId, idMaket);
+                sessionId, MainVar.DateToDateTimeFormat(DateTime.Now), idTask, SqlText(archFileName), MainVar.DateToDateFormat(dtData), isManual ? 1 : 0,
+                SqlText(result), SqlText(fileContent), transportId, idMaket);
             if (b && !string.IsNullOrEmpty(maketResult.DataArchiveRequest) && IsUseMsArchiveData() && !dm.ExecCommand(maketResult.DataArchiveRequest))
                 WWErrors.ToConsole(1, transportId, CommonResource.errArcRecSave + " " + maketResult.DataArchiveRequest);
             return b;
@@ -819,9 +801,9 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
             var q = new StringBuilder();
             foreach (var f in fidersList)
             {
-                q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, EscapeSql(f.CodeInMaket + f.dr), 0, f.val_summ, 0, f.IdFiders, f.dr));
+                q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, SqlText(f.CodeInMaket + f.dr), 0, f.val_summ, 0, f.IdFiders, f.dr));
                 for (int i = 0; i < dataCnt && i < f.val.Length; i++)
-                    q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, EscapeSql(f.CodeInMaket + f.dr), i + dataCnt - 24, f.val[i].val, f.val[i].rcode, f.IdFiders, f.dr));
+                    q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, SqlText(f.CodeInMaket + f.dr), i + dataCnt - 24, f.val[i].val, f.val[i].rcode, f.IdFiders, f.dr));
             }
             return q.ToString();
         }
@@ -850,7 +832,7 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
             {
                 double[] zn = { f.Zn1, f.Zn2, f.Zn3, f.Zn4 };
                 for (int i = 0; i < 4; i++)
-                    q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, EscapeSql(f.SerialNumber + f.dr), 76 + i, zn[i], 0, f.idFid, f.dr));
+                    q.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, DataArchReq, task.IdSession, SqlText(f.SerialNumber + f.dr), 76 + i, zn[i], 0, f.idFid, f.dr));
             }
             return q.ToString();
         }
@@ -872,7 +854,7 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
         /// <summary>Keeps the files of a finished request (its addinfo) for Conf's run log.</summary>
         public void SetRequestResult(int idRequest, int isDone, string files)
         {
-            dmStatus.ExecCommand("UPDATE ms_remoterequest SET isdone = {0}, addinfo = '{2}' WHERE idrequest = {1}", isDone, idRequest, EscapeSql(files));
+            dmStatus.ExecCommand("UPDATE ms_remoterequest SET isdone = {0}, addinfo = '{2}' WHERE idrequest = {1}", isDone, idRequest, SqlText(files));
         }
 
         /// <summary>Writes the mail server's status line (t_sysparam MAILERSTATE, read by the services' monitors).</summary>
@@ -884,7 +866,7 @@ FROM ms_mailfiders WHERE idtask = {1}", toTaskId, fromTaskId);
                 state.SetTaskResult(Convert.ToDateTime(t.Rows[0]["dt"]).ToString(MainVar.cDTime), t.Rows[0]["result"].ToString());
             state.SetAutosend(Config.Instance.IsPressedBt_StartAuto);
             state.SetAutostart(Config.Instance.autoStart);
-            string val = EscapeSql(state.Get(dmStatus.GetDBDateTime()));
+            string val = SqlText(state.Get(dmStatus.GetDBDateTime()));
             if (dmStatus.GetNumberNE("select count(*) from t_sysparam where idparam = 1501 and paramtype = 15 and paramname = 'MAILERSTATE'") == 0)
                 dmStatus.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1501, 15, 'MAILERSTATE', '{0}')", val);
             else

@@ -85,8 +85,8 @@ namespace Common
 
                     if (f.FiderType == MainVar.FiderAccTypes.Calculated && info.dr != 1)
                         continue;
-                    var drMask = new[] { f.DrMask.DrAPlus, f.DrMask.DrAMinus, f.DrMask.DrRPlus, f.DrMask.DrRMinus }.Any(d => d != 0) ? f.DrMask : task.DrMask;
-                    var quadrant = new[] { f.Quadrant.ROne, f.Quadrant.RTwo, f.Quadrant.RThree, f.Quadrant.RFour }.Any(q => q != 0) ? f.Quadrant : task.QuadrantMask;
+                    var drMask = IsSet(f.DrMask) ? f.DrMask : task.DrMask;
+                    var quadrant = IsSet(f.Quadrant) ? f.Quadrant : task.QuadrantMask;
                     if (f.FiderType == MainVar.FiderAccTypes.Calculated)
                         fid.Add(info);
                     else if (IsDrQdUsed(f.FiderId, date, drMask, quadrant, info.dr) && (info.dr > 0 ? MaskDirection(drMask, ref info.dr) : MaskQuadrant(quadrant, ref info.dr)))
@@ -101,7 +101,7 @@ namespace Common
         {
             var task = GetTaskById(taskId, date);
             return GetFidersInfoByTask(taskId, date).GroupBy(f => f.FiderId).ToDictionary(g => g.Key, g =>
-                new[] { g.First().Quadrant.ROne, g.First().Quadrant.RTwo, g.First().Quadrant.RThree, g.First().Quadrant.RFour }.Any(q => q != 0) ? g.First().Quadrant : task.QuadrantMask);
+                IsSet(g.First().Quadrant) ? g.First().Quadrant : task.QuadrantMask);
         }
         #endregion
 
@@ -130,10 +130,10 @@ WHERE mf.idtask = {2} AND mf.subelement_type = 'F'", MainVar.FuncPrefix, MainVar
                 string code = isParadox ? r["serial"].ToString() : r["codeinmaket"].ToString();
                 int typeFider = GetInt(r["idtypefider"], 0);
                 int direction = GetInt(r["direction"], 0);
-                var ownMask = new DirectionMask { DrAPlus = GetInt(r["draplus"], 0), DrAMinus = GetInt(r["draminus"], 0), DrRPlus = GetInt(r["drrplus"], 0), DrRMinus = GetInt(r["drrminus"], 0) };
-                var ownQuadrants = new SQuadrant { ROne = GetInt(r["qrone"], 0), RTwo = GetInt(r["qrtwo"], 0), RThree = GetInt(r["qrthree"], 0), RFour = GetInt(r["qrfour"], 0) };
-                var drMask = new[] { ownMask.DrAPlus, ownMask.DrAMinus, ownMask.DrRPlus, ownMask.DrRMinus }.Any(d => d != 0) ? ownMask : mask;
-                var qMask = new[] { ownQuadrants.ROne, ownQuadrants.RTwo, ownQuadrants.RThree, ownQuadrants.RFour }.Any(d => d != 0) ? ownQuadrants : quadrants;
+                var ownMask = DrMaskOf(r);
+                var ownQuadrants = QuadrantOf(r);
+                var drMask = IsSet(ownMask) ? ownMask : mask;
+                var qMask = IsSet(ownQuadrants) ? ownQuadrants : quadrants;
                 if (direction == 0)
                 {
                     for (int i = 1; i < 5; i++)
@@ -160,14 +160,14 @@ WHERE mf.idtask = {2} AND mf.subelement_type = 'F'", MainVar.FuncPrefix, MainVar
             badCodes = string.Join(", ", dup);
             if (dup.Count > 0)
                 return null;
-            return rows.GroupBy(r => r.Item1).Where(g => new[] { g.First().Item2.DrAPlus, g.First().Item2.DrAMinus, g.First().Item2.DrRPlus, g.First().Item2.DrRMinus }.Any(d => d != 0))
+            return rows.GroupBy(r => r.Item1).Where(g => IsSet(g.First().Item2))
                 .ToDictionary(g => g.Key, g => g.First().Item2);
         }
 
         public Dictionary<string, SQuadrant> GetFiderSQuadrantByCodeInMaket(int taskId, DateTime date, List<string> codes, bool isParadox)
         {
             return MaskRows(taskId, date, isParadox).GroupBy(r => r.Item1)
-                .Where(g => new[] { g.First().Item3.ROne, g.First().Item3.RTwo, g.First().Item3.RThree, g.First().Item3.RFour }.Any(d => d != 0))
+                .Where(g => IsSet(g.First().Item3))
                 .ToDictionary(g => g.Key, g => g.First().Item3);
         }
 
@@ -178,16 +178,14 @@ SELECT mf.codeinmaket, sc.serial, mf.draplus, mf.draminus, mf.drrplus, mf.drrmin
 FROM ms_mailfiders mf LEFT JOIN t_schet sc ON sc.idschet = {0}fgetidschet(mf.subelement_id, {1})
 WHERE mf.idtask = {2} AND mf.subelement_type = 'F'", MainVar.FuncPrefix, MainVar.DateToDateFormat(date), taskId);
             return t == null ? new List<Tuple<string, DirectionMask, SQuadrant>>() : t.Rows.Cast<DataRow>().Select(r => Tuple.Create(
-                isParadox ? r["serial"].ToString() : r["codeinmaket"].ToString(),
-                new DirectionMask { DrAPlus = GetInt(r["draplus"], 0), DrAMinus = GetInt(r["draminus"], 0), DrRPlus = GetInt(r["drrplus"], 0), DrRMinus = GetInt(r["drrminus"], 0) },
-                new SQuadrant { ROne = GetInt(r["qrone"], 0), RTwo = GetInt(r["qrtwo"], 0), RThree = GetInt(r["qrthree"], 0), RFour = GetInt(r["qrfour"], 0) })).ToList();
+                isParadox ? r["serial"].ToString() : r["codeinmaket"].ToString(), DrMaskOf(r), QuadrantOf(r))).ToList();
         }
 
         /// <summary>The meter of the feeder with this code on the date, or -1.</summary>
         public int GetIdSchetByCodeinmaket(int taskId, string code, DateTime date, bool isParadox)
         {
             int id = dm.GetNumberNE("select {0}fgetidschet(subelement_id, {1}) from ms_mailfiders where idtask = {2} and " + (isParadox ? "{0}fgetidschet(subelement_id, {1}) in (select idschet from t_schet where serial = '{3}')" : "codeinmaket = '{3}'") + " and subelement_type = 'F'",
-                MainVar.FuncPrefix, MainVar.DateToDateFormat(date), taskId, EscapeSql(code));
+                MainVar.FuncPrefix, MainVar.DateToDateFormat(date), taskId, SqlText(code));
             return id > 0 ? id : -1;
         }
 
@@ -197,7 +195,7 @@ WHERE mf.idtask = {2} AND mf.subelement_type = 'F'", MainVar.FuncPrefix, MainVar
             DataTable t = dm.ExecQryNE(@"select tf.idtypefider from t_fiders tf join ms_mailfiders mf on tf.idfiders = mf.subelement_id
 left join t_schet sc on sc.idschet = {0}fgetidschet(mf.subelement_id, {1})
 where mf.idtask = {2} and mf.codeinmaket = '{3}' and mf.subelement_type = 'F'" + (serial > 0 ? " and sc.serial = " + serial : string.Empty),
-                MainVar.FuncPrefix, MainVar.DateToDateFormat(date), taskId, EscapeSql(code));
+                MainVar.FuncPrefix, MainVar.DateToDateFormat(date), taskId, SqlText(code));
             return t == null || t.Rows.Count == 0 ? -3 : GetInt(t.Rows[0][0], 0);
         }
         #endregion
@@ -354,7 +352,7 @@ and sc.idschet = {1}fgetidschet(mf.subelement_id, {2}) and sc.serial = {3}", tas
                 for (int i = 0; i < size && i < g.val.Length; i++)
                     if (i <= lastElement || g.val[i].DataPresent)
                         dm.ExecCommand("INSERT INTO ms_datamanual (idfiders, dr, ind, value, rcode, codeinmaket, datapercentage) VALUES ({0}, {1}, {2}, {3}, {4}, '{5}', {6})",
-                            g.IdFiders, g.dr > 0 ? g.dr : -1, i, Num(g.val[i].val), g.val[i].rcode, EscapeSql(g.CodeInMaket), g.val[i].DataPresent ? 100 : 0);
+                            g.IdFiders, g.dr > 0 ? g.dr : -1, i, Num(g.val[i].val), g.val[i].rcode, SqlText(g.CodeInMaket), g.val[i].DataPresent ? 100 : 0);
         }
 
         public void RestoreManualData(fiders_GR_info[] originalGraphData, ref List<fiders_GR_info> graphData)
@@ -401,7 +399,7 @@ and sc.idschet = {1}fgetidschet(mf.subelement_id, {2}) and sc.serial = {3}", tas
         public void SaveReadyMaket(string fullMaket)
         {
             dm.ExecCommand("DELETE FROM ms_datamanual");
-            dm.ExecCommand("INSERT INTO ms_datamanual (idfiders, dr, ind, codeinmaket, fullmaket) VALUES (0, 0, 0, '', '{0}')", EscapeSql(fullMaket));
+            dm.ExecCommand("INSERT INTO ms_datamanual (idfiders, dr, ind, codeinmaket, fullmaket) VALUES (0, 0, 0, '', '{0}')", SqlText(fullMaket));
         }
 
         public string RestoreReadyMaket()

@@ -103,7 +103,8 @@ namespace Mailer
             this.closeWhenDone = closeWhenDone;
             DialogLayout.Setup(this, CommonResource.logReceiveMaket, new Size(640, 400));
             Controls.Add(log);
-            ok = (Button)DialogLayout.Buttons(this).Controls.Cast<Control>().First(c => ((Button)c).DialogResult == DialogResult.OK);
+            DialogLayout.Buttons(this);
+            ok = (Button)AcceptButton;
             ok.Enabled = false;
             timer.Tick += (s, e) => Poll();
             Shown += (s, e) => { Poll(); timer.Start(); };
@@ -367,9 +368,10 @@ namespace ARM
             foreach (DataRow r in table.Rows.Cast<DataRow>().ToList())
             {
                 if (r.RowState == DataRowState.Added)
+                {
                     r["idsign"] = dm.GetMaxInt("idsign", "sp_esign");
-                if (r.RowState == DataRowState.Added)
                     dm.ExecCommand("INSERT INTO sp_esign (idsign, namesign, keypath) VALUES ({0}, '{1}', '{2}')", r["idsign"], r["namesign"].ToString().Replace("'", "''"), r["keypath"].ToString().Replace("'", "''"));
+                }
                 else if (r.RowState == DataRowState.Modified)
                     dm.ExecCommand("UPDATE sp_esign SET namesign = '{1}', keypath = '{2}' WHERE idsign = {0}", r["idsign"], r["namesign"].ToString().Replace("'", "''"), r["keypath"].ToString().Replace("'", "''"));
             }

@@ -80,10 +80,7 @@ namespace PresentationControls
     {
         public CheckBoxComboBoxItemList(CheckBoxComboBox owner)
         {
-            Owner = owner;
         }
-
-        public CheckBoxComboBox Owner { get; }
     }
 
     /// <summary>The check box of one item of a CheckBoxComboBox.</summary>

@@ -37,27 +37,16 @@ namespace ARM.Common
                 double iMax = Math.Max(values["IA"], Math.Max(values["IB"], values["IC"]));
                 for (int p = 0; p < 3; p++)
                 {
-                    double uAngle = UAngle(values, p);
+                    double uAngle = p == 0 ? 0 : -values["PHANG" + Phases[p]];
                     double iAngle = uAngle - values["PFANG" + Phases[p]];
                     Color color = colors[p % colors.Count];
                     AddArrow(diagramPane, "U" + Phases[p].ToLower(), uMax > 0 ? values["U" + Phases[p]] / uMax : 0, uAngle, color, 2f);
                     AddArrow(diagramPane, "I" + Phases[p].ToLower(), iMax > 0 ? 0.7 * values["I" + Phases[p]] / iMax : 0, iAngle, color, 1f);
                     AddValue(valuePane, ref y, string.Format("U{0} = {1:0.##}  I{0} = {2:0.###}  \u03C6 = {3:0.#}\u00B0",
-                        Phases[p].ToLower(), values["U" + Phases[p]], values["I" + Phases[p]], ToDegrees(values["PFANG" + Phases[p]])), color);
+                        Phases[p].ToLower(), values["U" + Phases[p]], values["I" + Phases[p]], values["PFANG" + Phases[p]] * 180 / Math.PI), color);
                 }
                 AddValue(valuePane, ref y, string.Format("f = {0:0.##}", values["FREQ"]), Color.Black);
             }
-        }
-
-        /// <summary>The angle of the phase voltage p (0 A, 1 B, 2 C) in radians: Ua at 0, Ub and Uc lag by theirs.</summary>
-        public static double UAngle(Dictionary<string, double> values, int p)
-        {
-            return p == 0 ? 0 : -values["PHANG" + Phases[p]];
-        }
-
-        private static double ToDegrees(double radians)
-        {
-            return radians * 180 / Math.PI;
         }
 
         private static void PrepareDiagram(GraphPane pane)

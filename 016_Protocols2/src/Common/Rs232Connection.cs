@@ -17,13 +17,17 @@ namespace Common
         public Rs232Connection(string portNum, int baudRate)
         {
             int n;
-            string portName = portNum;
-            if (int.TryParse(portNum, out n))
-                portName = Path.DirectorySeparatorChar == '\\' ? "COM" + n
-                    : string.Format(Environment.GetEnvironmentVariable("EC_COM_PATTERN") ?? "/dev/ttyS{0}", n - 1);
+            string portName = int.TryParse(portNum, out n) ? PortName(n) : portNum;
             port = new SerialPort(portName, baudRate);
             Name = portName;
             active = true;
+        }
+
+        /// <summary>The device of serial port n (the Requester's ports too).</summary>
+        public static string PortName(int n)
+        {
+            return Path.DirectorySeparatorChar == '\\' ? "COM" + n
+                : string.Format(Environment.GetEnvironmentVariable("EC_COM_PATTERN") ?? "/dev/ttyS{0}", n - 1);
         }
 
         public Rs232Connection(string portNum, int baudRate, int writetm, int readtm) : this(portNum, baudRate)

@@ -24,28 +24,7 @@ INSERT INTO sp_backuptables (tablename, backuptype, description, sortnum) VALUES
 INSERT INTO sp_backuptables (tablename, backuptype, description, sortnum) VALUES ('d_report', 1, 'Meter reports', 105);
 -- 1 shows the archive database in the maintenance window; ARC_BASE_DATE is written by it.
 INSERT INTO t_sysparam (idparam, paramtype, paramname, val, paramdescr) VALUES (250, 0, 'CAN_USE_ARC_BASE', '0', 'The archive database may be made');
--- The mail archive (60) and the script results (35) in their plainest form where those areas
--- have not made them, so that every index of the maintenance list exists.
-CREATE TABLE IF NOT EXISTS ms_archive (
-  idarc integer NOT NULL,
-  dt timestamp,
-  idtask integer,
-  filelink varchar(500),
-  dtdata timestamp,
-  ismanual integer,
-  result varchar(4000),
-  maketbody text,
-  transportref integer
-);
-CREATE TABLE IF NOT EXISTS ms_archivedata (
-  idarc_ref integer NOT NULL,
-  row_code varchar(50),
-  data_code integer,
-  data_val double precision,
-  rcode integer,
-  fidersid integer,
-  dr integer
-);
+-- The script results (35), so that every index of the maintenance list exists.
 CREATE TABLE IF NOT EXISTS t_script_result (
   s_ref integer NOT NULL,
   fider_ref integer NOT NULL,

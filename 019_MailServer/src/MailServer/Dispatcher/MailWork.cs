@@ -208,13 +208,7 @@ namespace MailServer.Dispatcher
                 return false;
             var t = new DeParsingTask((MaketTypes)task.MaketId, task, ARM.Program.dbManager.GetTransportRecord(task.TransportId));
             ETaskResult res = t.TaskRealization(true, useTransport);
-            try
-            {
-                sessions.Add(t.GetSessionID().ToString());
-            }
-            catch (NullReferenceException)
-            {
-            }
+            sessions.Add(t.GetSessionID().ToString());
             return res == ETaskResult.AllOk;
         }
 

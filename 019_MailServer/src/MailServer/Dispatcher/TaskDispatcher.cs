@@ -43,12 +43,6 @@ namespace MailServer.Dispatcher
                 listeners.Add(listener);
         }
 
-        public void removeListener(dispatcherListener listener)
-        {
-            lock (listeners)
-                listeners.Remove(listener);
-        }
-
         public void addTask(abstractTask task)
         {
             task.setDispatcher(this);
@@ -102,23 +96,18 @@ namespace MailServer.Dispatcher
         /// <summary>Starts the earliest task whose time has come, when none runs (the tasks share the data layer's connection).</summary>
         public void RunDueTasks()
         {
-            var due = new List<abstractTask>();
+            abstractTask t;
             lock (queueLock)
             {
-                var t = tasksInProcessing.Count > 0 ? null : tasks.Cast<abstractTask>().FirstOrDefault(x => x.isImmediate() || x.getTaskTime() <= DateTime.Now);
-                if (t != null)
-                {
-                    tasks.Remove(t);
-                    tasksInProcessing.Add(t);
-                    due.Add(t);
-                }
+                t = tasksInProcessing.Count > 0 ? null : tasks.Cast<abstractTask>().FirstOrDefault(x => x.isImmediate() || x.getTaskTime() <= DateTime.Now);
+                if (t == null)
+                    return;
+                tasks.Remove(t);
+                tasksInProcessing.Add(t);
             }
-            foreach (abstractTask t in due)
-            {
-                FireListUpdated();
-                Fire(l => l.taskStarted(t.getTaskUID()));
-                t.beginTask(TaskFinished, TaskTerminated);
-            }
+            FireListUpdated();
+            Fire(l => l.taskStarted(t.getTaskUID()));
+            t.beginTask(TaskFinished, TaskTerminated);
         }
 
         private void Loop()

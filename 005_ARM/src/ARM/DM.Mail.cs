@@ -1,7 +1,0 @@
-namespace ARM
-{
-    /// <summary>DM: the members the mail code calls.</summary>
-    public partial class DM
-    {
-    }
-}
