@@ -9,6 +9,7 @@ using ARM;
 using ARM.Properties;
 using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Reflect;
 
 namespace ARM.Tests
 {
@@ -33,7 +34,7 @@ namespace ARM.Tests
         public void Dispose()
         {
             Dm.Disconnect();
-            TestDb.Execute("postgres", "drop database if exists " + name + " with (force)");
+            TestDb.Drop(name);
         }
     }
 
@@ -52,17 +53,6 @@ namespace ARM.Tests
         {
             dm = db.Dm;
             MainVar.useMW = false;
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null)
-                    return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         private static void Pump()

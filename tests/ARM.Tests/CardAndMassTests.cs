@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using ARM;
 using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Reflect;
 
 namespace ARM.Tests
 {
@@ -55,7 +56,7 @@ INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval) VALUES
         public void Dispose()
         {
             Dm.Disconnect();
-            TestDb.Execute("postgres", "drop database if exists " + Name + " with (force)");
+            TestDb.Drop(Name);
         }
     }
 
@@ -75,22 +76,6 @@ INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval) VALUES
             this.db = db;
             dm = db.Dm;
             MainVar.UserInfo = new sUserInfo { userId = 1, FuncList = "10,11,20,21,22" };
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
-                if (f != null)
-                    return (T)f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
-        private static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
         }
 
         private static void Handle(object target, string handler)

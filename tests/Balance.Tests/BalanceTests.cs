@@ -13,6 +13,7 @@ using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Toolkit;
 using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Reflect;
 
 namespace Balance.Tests
 {
@@ -38,16 +39,6 @@ namespace Balance.Tests
         public void Dispose()
         {
             dm.Disconnect();
-        }
-
-        private static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
         }
 
         private static void Select(object form, string idnode)

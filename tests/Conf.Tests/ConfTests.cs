@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using ARM;
 using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Reflect;
 
 namespace Conf.Tests
 {
@@ -36,16 +37,6 @@ namespace Conf.Tests
         public void Dispose()
         {
             dm.Disconnect();
-        }
-
-        private static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
         }
 
         private static List<string> Children(TreeNodeCollection nodes, string parent)

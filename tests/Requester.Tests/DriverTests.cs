@@ -139,7 +139,7 @@ namespace Requester.Tests
             }
             finally
             {
-                global::Tests.Shared.TestDb.Execute("postgres", "drop database " + source + " with (force)");
+                global::Tests.Shared.TestDb.Drop(source);
             }
             DateTime today = DateTime.Today;
             // the total and the zones of each channel as the source database holds them for today

@@ -17,7 +17,7 @@ namespace Requester.Tests
         {
             string name = "ectest_requester_" + System.Diagnostics.Process.GetCurrentProcess().Id;
             DM dm = TestDb.Create(name);
-            EventHandler drop = (s, e) => TestDb.Execute("postgres", "drop database if exists " + name + " with (force)");
+            EventHandler drop = (s, e) => TestDb.Drop(name);
             AppDomain.CurrentDomain.DomainUnload += drop;
             AppDomain.CurrentDomain.ProcessExit += drop;
             DBToolKit.strCon = MainVar.ConStr;
@@ -218,7 +218,8 @@ namespace Requester.Tests
             ModuleDB.ExecNonQuery("insert into t_sostavuspd (iduspd, idcontroller, idfiders) values (6, 1, 61)");
             DateTime half = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(-30);
             FuncClass.RequestRunning = true;
-            new System.Threading.Thread(REQUEST.IEC10x_BeginToListen) { IsBackground = true }.Start();
+            var listener = new System.Threading.Thread(REQUEST.IEC10x_BeginToListen) { IsBackground = true };
+            listener.Start();
             try
             {
                 // the USPD: the suite's own IEC 60870-5-104 slave, answering the interrogations of
@@ -243,6 +244,8 @@ namespace Requester.Tests
             {
                 FuncClass.RequestRunning = false;
                 REQUEST.iecListener.Stop();
+                // ended before the next test sets RequestRunning again, which would restart it
+                listener.Join(10000);
             }
             Assert.Equal(1.25, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select val from d_gr where idfiders = 61 and dr = 1 and ind = {0}", half.Hour * 2 + half.Minute / 30 + 1))), 3);
             Assert.Equal(4321.5, Convert.ToDouble(ModuleDB.SelectScalar("select zn1 from d_autoread where idfiders = 61 and dr = 1")), 3);

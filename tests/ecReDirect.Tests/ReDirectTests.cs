@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using ARM;
 using Xunit;
+using static Tests.Shared.Reflect;
 
 namespace ecReDirect.Tests
 {
@@ -123,11 +124,6 @@ namespace ecReDirect.Tests
                 relay.StopReDirect();
                 outListener.Stop();
             }
-        }
-
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         }
 
         [Fact]

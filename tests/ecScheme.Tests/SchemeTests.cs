@@ -13,6 +13,7 @@ using ARM.Common;
 using Tests.Shared;
 using Xunit;
 using ZedGraph;
+using static Tests.Shared.Reflect;
 
 namespace ecScheme.Tests
 {
@@ -45,21 +46,6 @@ namespace ecScheme.Tests
         public void Dispose()
         {
             dm.Disconnect();
-        }
-
-        private static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-        }
-
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
 
         private string MakeImage()
