@@ -151,6 +151,22 @@ namespace calriVex.Tests
         }
 
         [Fact]
+        public void BackupRestoredIntoAFreshDatabaseBringsBackItsUsers()
+        {
+            string file = Path.Combine(NewDir(), "users");
+            Assert.True(MainForm.MakeScriptBackup(TestDb.Create("ectest_calrivex"), file));
+            DM dm = TestDb.Create("ectest_calrivex");
+
+            using (MakeBackup form = ShowMakeBackup(dm))
+            using (new Answers(form, DialogResult.OK))
+            {
+                Restore(form, file + ".zip");
+                Assert.Contains(ARM.Properties.CommonResource.cBackupRestored, KryptonLog(form).Text);
+            }
+            Assert.Equal("ec", dm.GetString("select un from web_users where login = 'ec'"));
+        }
+
+        [Fact]
         public void MaintenanceRebuildsTheIndexesAndWritesItsState()
         {
             DM dm = TestDb.Create("ectest_calrivex");

@@ -5,8 +5,9 @@
 -- type: eTaskType; a meter's status is the concentrator's), and the tree of the functions of the
 -- program that the roles grant (web_grouplink tp 1000 holds t_functree ids).
  ALTER TABLE ibs_company ADD COLUMN IF NOT EXISTS typecomp integer DEFAULT 0;
--- The user's name as the bulk operations show who made and who confirmed a task.
- ALTER TABLE web_users ADD COLUMN IF NOT EXISTS un varchar(50) GENERATED ALWAYS AS (login) STORED;
+-- The user's name as the bulk operations show who made and who confirmed a task: the login, set by
+-- the trigger web_users_un, so that a restore of the users can write the column back.
+ ALTER TABLE web_users ADD COLUMN IF NOT EXISTS un varchar(50);
 CREATE TABLE IF NOT EXISTS ibs_manager (
   idmanager integer PRIMARY KEY,
   fio varchar(255),
