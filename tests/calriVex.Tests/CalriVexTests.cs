@@ -169,7 +169,11 @@ namespace calriVex.Tests
         [Fact]
         public void MaintenanceRebuildsTheIndexesAndWritesItsState()
         {
-            DM dm = TestDb.Create("ectest_calrivex");
+            TestDb.Create("ectest_calrivex");
+            // The programs work as the role ec.
+            MainVar.ConStr = MainVar.ConStr.Replace("User Id=" + TestDb.User + ";Password=" + TestDb.Password, "User Id=ec;Password=ec");
+            DM dm = new DM();
+            dm.Connect();
             string before = dm.GetString("select relfilenode from pg_class where relname = 'pk_d_gr'");
             Config.Instance.backupAnalyze = Config.Instance.backupVacuum = Config.Instance.backupReindex = true;
             MainVar.isService = true;
@@ -183,6 +187,7 @@ namespace calriVex.Tests
             }
 
             Assert.NotEqual(before, dm.GetString("select relfilenode from pg_class where relname = 'pk_d_gr'"));
+            Assert.Equal(1, dm.GetNumber("select count(*) from pg_stat_user_tables where relname = 'd_gr' and last_vacuum is not null and last_analyze is not null"));
             string[] state = dm.GetString("select val from t_sysparam where paramname = 'SERVDBSTATE' and idparam = 1505").Split('|');
             Assert.Equal(4, state.Length);
             Assert.Equal(state[0], state[3]);
