@@ -210,6 +210,20 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void DispatcherTakesTheTickedFeedersElseTheHighlightedSubtree()
+        {
+            using (var form = new DispControlForm())
+            {
+                Call(form, "FillTree");
+                var tree = Field<TreeControl>(form, "Tree");
+                tree.SelectedNode = tree.SchemeTree.Nodes.Find("100", true)[0];
+                Assert.Equal("1,2,3", LoadSelectFidersTree2.GetSelectedFiders(tree, false));
+                tree.SchemeTree.Nodes.Find("102", true)[0].Checked = true;
+                Assert.Equal("2", LoadSelectFidersTree2.GetSelectedFiders(tree, false));
+            }
+        }
+
+        [Fact]
         public void VectorDiagramShowsInstantValuesWithRatiosAndLineVoltage()
         {
             var dt = new DateTime(2024, 5, 1, 10, 0, 0);

@@ -125,11 +125,15 @@ namespace ARM
         }
 
         /// <summary>
-        /// The feeders under the selected nodes of the tree (the node itself only, when directOnly):
-        /// their ids, comma separated, or "0" when there are none.
+        /// The ticked feeders of a tree with check boxes, where any are ticked; else the feeders under
+        /// the selected nodes of the tree (the node itself only, when directOnly): their ids, comma
+        /// separated, or "0" when there are none.
         /// </summary>
         public static string GetSelectedFiders(TreeControl tree, bool directOnly)
         {
+            string ticked = tree.SchemeTree.CheckBoxes ? GetCheckedFiders(tree.SchemeTree) : "";
+            if (ticked != "")
+                return ticked;
             var nodes = tree.SelNodes.Count > 0 ? tree.SelNodes.Values.Cast<MWControls.MWTreeNodeWrapper>().Select(w => w.Node) : new[] { tree.SelectedNode };
             var ids = new List<string>();
             foreach (TreeNode node in nodes.Where(n => n != null))
