@@ -168,8 +168,11 @@ namespace Conf.Tests
         public void CompensationTakesTheFixedDataDifferenceOffTheFixedDay()
         {
             DateTime fix = FixedData(5);
-            Assert.True(Recalc.CompensationMeterData(dm, 2, logger, false));
             string day = MainVar.DateToDateFormat(fix), next = MainVar.DateToDateFormat(fix.AddDays(1));
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (2, {0}, 1, 1000, 100), (2, {1}, 1, 1100, 100)", day, next);
+            Assert.True(Recalc.CompensationMeterData(dm, 2, logger, false));
+            // The reading after the fixed day is rebuilt from the compensated day.
+            Assert.Equal(1095, Sum("select zn1 from d_autoread where idfiders = 2 and dr = 1 and dt = {0}", next));
             Assert.Equal(95, Sum("select sum(val) from d_gr30 where idfiders = 2 and dt >= {0} and dt < {1}", day, next));
             Assert.Equal(48, dm.GetNumber("select count(*) from d_gr30 where idfiders = 2 and dt >= {0} and dt < {1} and rcode = 112", day, next));
             Assert.Equal(100, Sum("select sum(val) from d_gr where idfiders = 2 and dt >= {0} and dt < {1}", day, next));

@@ -15,10 +15,10 @@ DECLARE
   v_ind integer;
 BEGIN
   IF p_kind = 8 THEN
-    IF NOT EXISTS (SELECT 1 FROM d_autoread WHERE idfiders = p_idfiders AND dt = t AND dr = p_dr AND rcode = p_rcode) THEN
+    IF NOT EXISTS (SELECT 1 FROM d_autoread WHERE idfiders = p_idfiders AND dt = t AND dr = p_dr) THEN
       INSERT INTO d_autoread (idfiders, dt, dr, rcode) VALUES (p_idfiders, t, p_dr, p_rcode);
     END IF;
-    EXECUTE format('UPDATE d_autoread SET %I = $1 WHERE idfiders = $2 AND dt = $3 AND dr = $4 AND rcode = $5', col)
+    EXECUTE format('UPDATE d_autoread SET %I = $1, rcode = $5 WHERE idfiders = $2 AND dt = $3 AND dr = $4', col)
       USING p_val, p_idfiders, t, p_dr, p_rcode;
     RETURN 1;
   ELSIF p_kind IN (29, 30) THEN
