@@ -234,6 +234,21 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void ImbalanceTakesEachRatioOverThePartOfThePeriodItHolds()
+        {
+            // In's ratio 10 gives way to 20 from the second day.
+            dm.ExecCommand("update t_fiderskoef set dtend = {0} where idfiders = 1; insert into t_fiderskoef (idfiders, dtstart, koef) values (1, {0}, 20)", MainVar.DateToDateFormat(D.AddDays(1)));
+            dm.ExecCommand("insert into t_fidersparam values (1, 'CALC_DR_IN', '1')");
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (1, {0}, 1, 100, 100), (1, {1}, 1, 110, 100), (1, {2}, 1, 130, 100)",
+                MainVar.DateToDateFormat(D), MainVar.DateToDateFormat(D.AddDays(1)), MainVar.DateToDateFormat(D.AddDays(2)));
+            using (var frm = new UnbalanceForm(dm, new ConfTreeNode { Name = "1", Text = "Substation", TypeDenom = "OBJECT" }))
+            {
+                Assert.True(frm.Calc(D, D.AddDays(1)));
+                Assert.Equal(10 * 10 + 20 * 20.0, frm.Grid.Rows[0].Cells["colIn"].Value);
+            }
+        }
+
+        [Fact]
         public void AllowedImbalanceIsUnknownWhenASideHasNoConsumption()
         {
             var recs = new List<UnbalanceCalc.UnbRec>

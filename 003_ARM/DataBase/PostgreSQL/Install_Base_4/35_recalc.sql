@@ -54,18 +54,23 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql VOLATILE;
 
--- The consumption of a metering point's channel over [p_dt1, p_dt2) for the imbalance: the
--- difference of its readings at both ends times its ratio, else the sum of its 30-minute values.
+-- The consumption of a metering point's channel over [p_dt1, p_dt2) for the imbalance: over each
+-- part of the period that one ratio holds, the difference of its readings at the part's ends times
+-- that ratio; else (a reading missing) the sum of its 30-minute values.
 CREATE OR REPLACE FUNCTION consumptionforunbalance(p_idfiders integer, p_dr integer, p_dt1 timestamp, p_dt2 timestamp) RETURNS double precision AS $$
 DECLARE
-  z1 double precision := (SELECT max(zn1) FROM d_autoread WHERE idfiders = p_idfiders AND dr = p_dr AND dt = p_dt1::date);
-  z2 double precision := (SELECT max(zn1) FROM d_autoread WHERE idfiders = p_idfiders AND dr = p_dr AND dt = p_dt2::date);
+  v double precision;
 BEGIN
   IF p_dr IS NULL THEN
     RETURN NULL;
   END IF;
-  IF z1 IS NOT NULL AND z2 IS NOT NULL THEN
-    RETURN (z2 - z1) * fgetfiderkoef(p_idfiders, p_dt1);
+  SELECT CASE WHEN every(d IS NOT NULL) THEN sum(d) END INTO v FROM (
+    SELECT ((SELECT max(zn1) FROM d_autoread WHERE idfiders = p_idfiders AND dr = p_dr AND dt = b::date)
+      - (SELECT max(zn1) FROM d_autoread WHERE idfiders = p_idfiders AND dr = p_dr AND dt = a::date)) * fgetfiderkoef(p_idfiders, a) AS d
+    FROM (SELECT a, lead(a, 1, p_dt2) OVER (ORDER BY a) AS b FROM (SELECT p_dt1 AS a UNION SELECT x FROM t_fiderskoef k, unnest(ARRAY[k.dtstart, k.dtend]) x
+      WHERE k.idfiders = p_idfiders AND x > p_dt1 AND x < p_dt2) s) p) q;
+  IF v IS NOT NULL THEN
+    RETURN v;
   END IF;
   RETURN (SELECT sum(real_val) FROM d_gr30 WHERE idfiders = p_idfiders AND dr = p_dr AND dt >= p_dt1 AND dt < p_dt2);
 END;
