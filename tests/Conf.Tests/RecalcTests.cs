@@ -82,6 +82,8 @@ namespace Conf.Tests
             Assert.Equal(480, Sum("select sum(real_val) from d_gr30 where idfiders = {0}", calc.IdFider));
             Assert.Equal(109, dm.GetNumber("select max(rcode) from d_gr30 where idfiders = {0}", calc.IdFider));
             Assert.Equal(1024, Sum("select zn1 from d_autoread where idfiders = 1 and dr = 1 and dt = {0}", MainVar.DateToDateFormat(D.AddDays(1))));
+            // The calculated data's own meter has the data set whose interval the readings' recalculation reads.
+            Assert.IsType<ArrayList>(Recalc.RecalcArchiveData(dm, dm.GetNumber("select idschet from t_schet where idfiders = {0}", calc.IdFider), calc.IdFider, 0, D, 109, 0));
 
             // The same name updates the calculated feeder: now In minus Out.
             Profile(2, D, 0.25);

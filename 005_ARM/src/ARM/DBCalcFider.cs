@@ -74,7 +74,7 @@ VALUES (0, {0}, -2, '{1}', {2}, {2}, 0, 0, {3}, {4}, 10, ''); ", IdFider, SqlTex
                 sql.AppendFormat("INSERT INTO t_conftree (idnode, typedenom, nodename, objref, parentref, sortnum, etype) VALUES ({0}, 'CALCDATA', '{1}', {2}, {3}, {4}, 0); ",
                     idNode, SqlText(name), IdFider, parentRef, sortNum);
                 sql.AppendFormat("INSERT INTO t_formula (idformula, nameformula, txt, pic, noderef, period) VALUES ({0}, '{1}', '', '', 0, 10); ", idFormula, SqlText(name));
-                sql.AppendFormat("INSERT INTO t_schet VALUES ({0}, {1}, -1, null, 0, {2}, null, null, null, {2}, null, '', 0, 5, 600, '', 0, 1, 1, 15, '', -1); ",
+                sql.AppendFormat("INSERT INTO t_schet VALUES ({0}, {1}, -1, 40, 0, {2}, null, null, null, {2}, null, '', 0, 5, 600, '', 0, 1, 1, 15, '', -1); ",
                     dm.GetMaxInt("idschet", "t_schet"), IdFider, MainVar.DateToDateFormat(new DateTime(2010, 1, 1)));
                 string cname = new[] { "A+", "A-", "R+", "R-" }[channel - 1];
                 sql.AppendFormat(@"INSERT INTO t_channels_tree (idnode, typedenom, nodename, descrnode, parentref, sortnum)
