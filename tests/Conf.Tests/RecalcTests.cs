@@ -82,6 +82,8 @@ namespace Conf.Tests
             Assert.Equal(480, Sum("select sum(real_val) from d_gr30 where idfiders = {0}", calc.IdFider));
             Assert.Equal(109, dm.GetNumber("select max(rcode) from d_gr30 where idfiders = {0}", calc.IdFider));
             Assert.Equal(1024, Sum("select zn1 from d_autoread where idfiders = 1 and dr = 1 and dt = {0}", MainVar.DateToDateFormat(D.AddDays(1))));
+            // The calculated data's own meter has the data set whose interval the readings' recalculation reads.
+            Assert.IsType<ArrayList>(Recalc.RecalcArchiveData(dm, dm.GetNumber("select idschet from t_schet where idfiders = {0}", calc.IdFider), calc.IdFider, 0, D, 109, 0));
 
             // The same name updates the calculated feeder: now In minus Out.
             Profile(2, D, 0.25);
@@ -168,8 +170,11 @@ namespace Conf.Tests
         public void CompensationTakesTheFixedDataDifferenceOffTheFixedDay()
         {
             DateTime fix = FixedData(5);
-            Assert.True(Recalc.CompensationMeterData(dm, 2, logger, false));
             string day = MainVar.DateToDateFormat(fix), next = MainVar.DateToDateFormat(fix.AddDays(1));
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (2, {0}, 1, 1000, 100), (2, {1}, 1, 1100, 100)", day, next);
+            Assert.True(Recalc.CompensationMeterData(dm, 2, logger, false));
+            // The reading after the fixed day is rebuilt from the compensated day.
+            Assert.Equal(1095, Sum("select zn1 from d_autoread where idfiders = 2 and dr = 1 and dt = {0}", next));
             Assert.Equal(95, Sum("select sum(val) from d_gr30 where idfiders = 2 and dt >= {0} and dt < {1}", day, next));
             Assert.Equal(48, dm.GetNumber("select count(*) from d_gr30 where idfiders = 2 and dt >= {0} and dt < {1} and rcode = 112", day, next));
             Assert.Equal(100, Sum("select sum(val) from d_gr where idfiders = 2 and dt >= {0} and dt < {1}", day, next));
@@ -227,6 +232,21 @@ namespace Conf.Tests
                 // Accuracy classes 0.5 (meter), 0.5 (CT), 1 (VT) on both sides: sqrt(1.5 + 1.5).
                 Assert.Equal("1.73%", parent.Cells["colAUnbalance"].Value);
                 Assert.Equal("4 / 4", parent.Cells["colDataFull"].Value);
+            }
+        }
+
+        [Fact]
+        public void ImbalanceTakesEachRatioOverThePartOfThePeriodItHolds()
+        {
+            // In's ratio 10 gives way to 20 from the second day.
+            dm.ExecCommand("update t_fiderskoef set dtend = {0} where idfiders = 1; insert into t_fiderskoef (idfiders, dtstart, koef) values (1, {0}, 20)", MainVar.DateToDateFormat(D.AddDays(1)));
+            dm.ExecCommand("insert into t_fidersparam values (1, 'CALC_DR_IN', '1')");
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (1, {0}, 1, 100, 100), (1, {1}, 1, 110, 100), (1, {2}, 1, 130, 100)",
+                MainVar.DateToDateFormat(D), MainVar.DateToDateFormat(D.AddDays(1)), MainVar.DateToDateFormat(D.AddDays(2)));
+            using (var frm = new UnbalanceForm(dm, new ConfTreeNode { Name = "1", Text = "Substation", TypeDenom = "OBJECT" }))
+            {
+                Assert.True(frm.Calc(D, D.AddDays(1)));
+                Assert.Equal(10 * 10 + 20 * 20.0, frm.Grid.Rows[0].Cells["colIn"].Value);
             }
         }
 
