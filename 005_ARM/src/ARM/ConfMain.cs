@@ -363,7 +363,9 @@ namespace ARM
         {
             ConfTreeNode node = SelNode;
             int port = dm.GetNumberNE("select coalesce(min(idports), 0) from t_portdescr where idfiders = {0}", MeterFider(node));
-            new ReadOptions(dm, port, node.IdReal) { Icon = Icon }.ShowDialog(this);
+            using (var frm = new ReadOptions(dm, port, node.IdReal) { Icon = Icon })
+                if (frm.ShowDialog(this) == DialogResult.OK)
+                    frm.CommitNewParams();
         }
 
         #region Recalculation, scripts, import and export
