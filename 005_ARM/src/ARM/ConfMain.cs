@@ -299,16 +299,17 @@ namespace ARM
             ConfTreeNode node = SelNode;
             if (MessageBox.Show(this, node.Text, CommonResource.cDelAccept, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return;
-            if (dm.Exists("select 1 from t_schet where idfiders = {0}", node.IdReal))
+            // Calculated data's own meter (made by AddCalcData) is deleted with it.
+            if (node.TypeDenom != "CALCDATA" && dm.Exists("select 1 from t_schet where idfiders = {0}", node.IdReal))
             {
-                Err.ShowError(CommonResource.cError, CommonResource.cErrAddFiderMet, node.Text);
+                Err.ShowError(CommonResource.cError, string.Format(CommonResource.cErrDelFiderMet, node.Text));
                 return;
             }
             try
             {
                 dm.StartTransaction();
                 foreach (string sql in new[] { "DELETE FROM gr_sostav WHERE idfiders = {0}", "DELETE FROM t_fidersparam WHERE idfiders = {0}",
-                    "DELETE FROM t_fiderskoef WHERE idfiders = {0}", "DELETE FROM t_bypassjournal WHERE idfider = {0}", "DELETE FROM t_fiders WHERE idfiders = {0}" })
+                    "DELETE FROM t_fiderskoef WHERE idfiders = {0}", "DELETE FROM t_bypassjournal WHERE idfider = {0}", "DELETE FROM t_schet WHERE idfiders = {0}", "DELETE FROM t_fiders WHERE idfiders = {0}" })
                     dm.ExecCommand(sql, node.IdReal);
                 dm.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0}", node.Name);
                 dm.ExecCommand("DELETE FROM t_conftree WHERE idnode = {0}", node.Name);

@@ -2055,6 +2055,12 @@ namespace ARM.Properties {
             }
         }
         
+        public static string cErrDelFiderMet {
+            get {
+                return ResourceManager.GetString("cErrDelFiderMet", resourceCulture);
+            }
+        }
+        
         public static string cErrDelNode {
             get {
                 return ResourceManager.GetString("cErrDelNode", resourceCulture);
