@@ -455,9 +455,9 @@ namespace ARM
             });
             using (var res = new Vocab(true, false)
             {
-                SelectStr = string.Format("select s.s_name, r.dt, r.res from t_script_result r join t_script s on s.s_id = r.s_ref where r.fider_ref = {0} and r.dt >= {1} and r.dt < {2} order by r.dt, s.s_name",
+                SelectStr = string.Format("select r.s_ref, s.s_name, r.dt, r.res from t_script_result r join t_script s on s.s_id = r.s_ref where r.fider_ref = {0} and r.dt >= {1} and r.dt < {2} order by r.dt, s.s_name",
                     node.IdReal, MainVar.DateToDateFormat(period.Item1), MainVar.DateToDateFormat(period.Item2)),
-                TblName = "t_script_result", KeyField = "dt", Fields = new[] { CommonResource.fScript, CommonResource.cDate, CommonResource.colResult },
+                TblName = "t_script_result", KeyField = "s_ref", Fields = new[] { CommonResource.fScript, CommonResource.cDate, CommonResource.colResult },
                 Text = CommonResource.mScriptResults + " - " + node.Text, Icon = Icon
             })
                 res.ShowDialog(this);
