@@ -21,3 +21,6 @@ INSERT INTO sp_typeschet (idtypeschet, nametypeschet, nametype, schetmode) VALUE
   (203, 'DB_NovaSys', 'DB_NovaSys', 3), (204, 'We826T216', 'We826T216', 1), (205, 'OMNIA1', 'OMNIA1', 1), (206, 'OMNIA3', 'OMNIA3', 1), (207, 'IRKA_ASCII', 'IRKA_ASCII', 1), (208, 'HXF300', 'HXF300', 1),
   (209, 'HXE110', 'HXE110', 1), (210, 'Acrel_ADL400', 'Acrel_ADL400', 1), (211, 'Sharky', 'Sharky', 1), (212, 'ModbusMeter', 'ModbusMeter', 1), (213, 'API_OREE', 'API_OREE', 1), (214, '4S4_TD12_DCU', '4S4_TD12_DCU', 3),
   (215, 'EDE1000', 'EDE1000', 1), (216, 'EDE3000', 'EDE3000', 1);
+-- Each type's own subtype: the configuration import and the concentrators write a meter's
+-- idsubtypeschet as its idtypeschet.
+INSERT INTO sp_usertypeschet (idsubtype, idbasictype, nametype) SELECT idtypeschet, idtypeschet, nametype FROM sp_typeschet;
