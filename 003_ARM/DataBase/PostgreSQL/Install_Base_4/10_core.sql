@@ -10,6 +10,13 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql VOLATILE;
 
+-- The serial of a metering point's meter at a moment (null: the current one); '' with none.
+CREATE OR REPLACE FUNCTION fgetschetserial(p_idfiders integer, p_dt timestamp) RETURNS varchar AS $$
+BEGIN
+  RETURN coalesce((SELECT serial::varchar FROM t_schet WHERE idschet = fgetidschet(p_idfiders, p_dt)), '');
+END;
+$$ LANGUAGE plpgsql VOLATILE;
+
 -- Nodes of the configuration tree around a node: 0 its ancestors, itself and its subtree,
 -- 1 itself and its subtree, 2 itself and its ancestors.
 CREATE OR REPLACE FUNCTION nodetree(p_idnode integer, p_mode integer) RETURNS TABLE (id integer) AS $$

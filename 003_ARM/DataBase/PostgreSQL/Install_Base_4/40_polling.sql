@@ -92,6 +92,20 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql VOLATILE;
 
+-- The names of the polling tree nodes above a port (t_ports.idports), from the top, joined by
+-- ' / ' (mode 0; any other mode ends with the port's own node).
+CREATE OR REPLACE FUNCTION getportpath(p_idports integer, p_mode integer) RETURNS varchar AS $$
+DECLARE
+  v_node integer;
+BEGIN
+  SELECT min(idnode) INTO v_node FROM t_reqtree WHERE objref = p_idports AND typenode = 'PORT';
+  RETURN (WITH RECURSIVE up(idnode, parentref, namenode, lvl) AS (
+      SELECT r.idnode, r.parentref, r.namenode, 0 FROM t_reqtree r WHERE r.idnode = v_node
+      UNION ALL SELECT r.idnode, r.parentref, r.namenode, u.lvl + 1 FROM t_reqtree r JOIN up u ON r.idnode = u.parentref)
+    SELECT string_agg(namenode, ' / ' ORDER BY lvl DESC) FROM up WHERE p_mode <> 0 OR lvl > 0);
+END;
+$$ LANGUAGE plpgsql VOLATILE;
+
 -- The number of the profile interval of a moment in its day (1 = the first), by the interval of
 -- the metering point's meter (sp_grcom.value, 30 minutes by default).
 CREATE OR REPLACE FUNCTION ind(p_idfiders integer, p_dt timestamp) RETURNS integer AS $$
