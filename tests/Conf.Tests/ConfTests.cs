@@ -13,7 +13,8 @@ namespace Conf.Tests
 {
     /// <summary>
     /// The configurator's jobs on a fresh database: its tree, the feeder editor, groups, meter start
-    /// values, node parameters and the deletion of meter data; and the rules they rest on.
+    /// values, node parameters, the deletion of meter data and the feeder summary; and the rules
+    /// they rest on.
     /// </summary>
     [Collection("db")]
     public class ConfTests : IDisposable
@@ -164,6 +165,32 @@ namespace Conf.Tests
             Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1"));
             Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1 and dt < {0}", MainVar.DateToDateFormat(start)));
             Assert.Equal(211, dm.GetNumber("select rcode from d_autoread where idfiders = 1"));
+        }
+
+        [Fact]
+        public void DataDeletionNamesTheMeterByTheSubtypeOfItsTypeInTheInstallData()
+        {
+            dm.ExecCommand("update t_schet set idtypeschet = 167, idsubtypeschet = 167 where idschet = 1");
+            using (var frm = new delMeterDataF(dm, 1, 1))
+                Assert.Equal("GAMA_G1M (100)", Field<TextBox>(frm, "txtMeter").Text);
+        }
+
+        [Fact]
+        public void FeederSummaryShowsTheMeterAndThePathsOfThePortAndTheLayout()
+        {
+            dm.ExecCommand("insert into t_reqtree values (1, 'FOLDER', 'Polling', 0, 0, 1), (2, 'PORT', 'COM1', 1, 1, 1)");
+            dm.ExecCommand("insert into t_ports (idports, nameports) values (1, 'COM1')");
+            dm.ExecCommand("insert into t_portdescr values (1, 1)");
+            dm.ExecCommand("insert into ms_tasks (idtask, taskname) values (1, 'Daily')");
+            dm.ExecCommand("insert into t_mailertree values (1, 'Layouts', 0, 0, 1), (2, 'Daily', 1, 1, 1)");
+            dm.ExecCommand("insert into ms_mailfiders (idtask, subelement_id, codeinmaket) values (1, 1, 'A')");
+            using (var frm = new Common.FiderSummary(dm, 1))
+            {
+                frm.Show();
+                Assert.Equal("B feeder (100)", Field<Label>(frm, "lblFiderName").Text);
+                Assert.Equal("Polling", Field<DataGridView>(frm, "grdReqPoints").Rows[0].Cells["colReqPointPath"].Value);
+                Assert.Equal("Layouts", Field<DataGridView>(frm, "grdMakets").Rows[0].Cells["colMaketPath"].Value);
+            }
         }
 
         [Theory]
