@@ -299,16 +299,17 @@ namespace ARM
             ConfTreeNode node = SelNode;
             if (MessageBox.Show(this, node.Text, CommonResource.cDelAccept, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return;
-            if (dm.Exists("select 1 from t_schet where idfiders = {0}", node.IdReal))
+            // Calculated data's own meter (made by AddCalcData) is deleted with it.
+            if (node.TypeDenom != "CALCDATA" && dm.Exists("select 1 from t_schet where idfiders = {0}", node.IdReal))
             {
-                Err.ShowError(CommonResource.cError, CommonResource.cErrAddFiderMet, node.Text);
+                Err.ShowError(CommonResource.cError, string.Format(CommonResource.cErrDelFiderMet, node.Text));
                 return;
             }
             try
             {
                 dm.StartTransaction();
                 foreach (string sql in new[] { "DELETE FROM gr_sostav WHERE idfiders = {0}", "DELETE FROM t_fidersparam WHERE idfiders = {0}",
-                    "DELETE FROM t_fiderskoef WHERE idfiders = {0}", "DELETE FROM t_bypassjournal WHERE idfider = {0}", "DELETE FROM t_fiders WHERE idfiders = {0}" })
+                    "DELETE FROM t_fiderskoef WHERE idfiders = {0}", "DELETE FROM t_bypassjournal WHERE idfider = {0}", "DELETE FROM t_schet WHERE idfiders = {0}", "DELETE FROM t_fiders WHERE idfiders = {0}" })
                     dm.ExecCommand(sql, node.IdReal);
                 dm.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0}", node.Name);
                 dm.ExecCommand("DELETE FROM t_conftree WHERE idnode = {0}", node.Name);
@@ -363,7 +364,9 @@ namespace ARM
         {
             ConfTreeNode node = SelNode;
             int port = dm.GetNumberNE("select coalesce(min(idports), 0) from t_portdescr where idfiders = {0}", MeterFider(node));
-            new ReadOptions(dm, port, node.IdReal) { Icon = Icon }.ShowDialog(this);
+            using (var frm = new ReadOptions(dm, port, node.IdReal) { Icon = Icon })
+                if (frm.ShowDialog(this) == DialogResult.OK)
+                    frm.CommitNewParams();
         }
 
         #region Recalculation, scripts, import and export
@@ -452,9 +455,9 @@ namespace ARM
             });
             using (var res = new Vocab(true, false)
             {
-                SelectStr = string.Format("select s.s_name, r.dt, r.res from t_script_result r join t_script s on s.s_id = r.s_ref where r.fider_ref = {0} and r.dt >= {1} and r.dt < {2} order by r.dt, s.s_name",
+                SelectStr = string.Format("select r.s_ref, s.s_name, r.dt, r.res from t_script_result r join t_script s on s.s_id = r.s_ref where r.fider_ref = {0} and r.dt >= {1} and r.dt < {2} order by r.dt, s.s_name",
                     node.IdReal, MainVar.DateToDateFormat(period.Item1), MainVar.DateToDateFormat(period.Item2)),
-                TblName = "t_script_result", KeyField = "dt", Fields = new[] { CommonResource.fScript, CommonResource.cDate, CommonResource.colResult },
+                TblName = "t_script_result", KeyField = "s_ref", Fields = new[] { CommonResource.fScript, CommonResource.cDate, CommonResource.colResult },
                 Text = CommonResource.mScriptResults + " - " + node.Text, Icon = Icon
             })
                 res.ShowDialog(this);
