@@ -132,6 +132,14 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void MeterReadParametersAreSavedAndReadBack()
+        {
+            new ExtMeterParam(dm) { IdSchet = 1, IdPort = 0, IdTable = 2, Active = true, Deep = 10 }.CommitUpdate();
+            ExtMeterParam saved = ExtMeterParam.GetParams(dm, 3, 1).Single();
+            Assert.Equal(new object[] { 3, 2, true, 10 }, new object[] { saved.IdPort, saved.IdTable, saved.Active, saved.Deep });
+        }
+
+        [Fact]
         public void NodeParametersOfTheNodeTypeAreSavedAndReadBack()
         {
             dm.ExecCommand("insert into sp_typenodeparam (idparam, paramdenom, paramtype, nameparam, defval) values (1, 'ADDRESS', 'STR', 'Address', '-')");

@@ -109,9 +109,9 @@ CREATE TABLE IF NOT EXISTS t_channels (
 -- What a meter reads on a port besides its profile (idport 0: on every port).
 CREATE TABLE t_schetextparam (
   idschet integer NOT NULL,
-  idtable integer NOT NULL,
-  active integer DEFAULT 1,
-  deep integer DEFAULT 0,
+  idtable smallint NOT NULL,
+  active smallint DEFAULT 1,
+  deep smallint DEFAULT 0,
   idport integer DEFAULT 0
 );
 -- The instant values of a metering point: currents, voltages, angles U^I of the phases and of
