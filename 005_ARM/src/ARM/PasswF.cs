@@ -114,8 +114,8 @@ namespace ARM
         {
             ErrStr = "";
             CheckResult = Login();
-            if (CheckResult == 0)
-                DialogResult = DialogResult.OK;
+            // Pwd reads CheckResult after the dialog closes, and answers a failure with the tries left.
+            DialogResult = DialogResult.OK;
         }
 
         int Login()
