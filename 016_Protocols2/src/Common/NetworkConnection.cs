@@ -79,7 +79,7 @@ namespace Common
                 client.NoDelay = true;
                 return ecErrors.NO_ERRORS;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 LastException = ex;
                 Log(ex.Message, MsgType.ERROR);
