@@ -62,6 +62,27 @@ namespace ecReDirect.Tests
             return relay;
         }
 
+        /// <summary>Waits (at most 10 s) until the relay listens on an in-side other than the one before, which it closed.</summary>
+        static void WaitForListening(ReDirectThread relay, object before)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                object inConnect = Field<object>(relay, "InConnect");
+                if (inConnect != null && inConnect != before && Field<TcpListener>(inConnect, "listener").Server.IsBound)
+                    return;
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(false, "the relay did not listen again");
+        }
+
+        /// <summary>Stops the relay as the window's Stop does; true when its thread ended within 10 s.</summary>
+        static bool Stop(ReDirectThread relay)
+        {
+            var thread = Field<System.Threading.Thread>(relay, "mainThread");
+            relay.StopReDirect();
+            return thread.Join(10000);
+        }
+
         [Fact]
         public void RelayCarriesBytesBothWaysBetweenTwoSockets()
         {
@@ -84,7 +105,7 @@ namespace ecReDirect.Tests
             }
             finally
             {
-                relay.StopReDirect();
+                Stop(relay);
                 outListener.Stop();
             }
         }
@@ -104,12 +125,15 @@ namespace ecReDirect.Tests
                     using (var passive = Accept(outListener))
                     {
                         Assert.Equal(1, passive.GetStream().ReadByte());
+                        object first = Field<object>(relay, "InConnect");
                         var start = DateTime.Now;
                         passive.ReceiveTimeout = 40000;
                         // The relay closes the passive side when the session ends.
                         Assert.Equal(-1, passive.GetStream().ReadByte());
                         double silence = (DateTime.Now - start).TotalSeconds;
                         Assert.InRange(silence, 29, 39);
+                        // A user connects again once the relay listens anew.
+                        WaitForListening(relay, first);
                     }
                 }
                 using (var again = ConnectWithRetry(inPort))
@@ -121,9 +145,30 @@ namespace ecReDirect.Tests
             }
             finally
             {
-                relay.StopReDirect();
+                Stop(relay);
                 outListener.Stop();
             }
+        }
+
+        [Fact]
+        public void StopWhileTheRelayWaitsForAConnectionFreesThePort()
+        {
+            var outListener = new TcpListener(IPAddress.Loopback, 0);
+            int inPort = FreePort();
+            var relay = StartRelay(inPort, outListener);
+            bool stopped;
+            try
+            {
+                WaitForListening(relay, null);
+            }
+            finally
+            {
+                stopped = Stop(relay);
+            }
+            Assert.True(stopped, "the relay thread did not end");
+            var again = new TcpListener(IPAddress.Any, inPort);
+            again.Start();
+            again.Stop();
         }
 
         [Fact]
