@@ -12,7 +12,7 @@ using static Tests.Shared.Reflect;
 namespace Conf.Tests
 {
     /// <summary>
-    /// The configurator's jobs on a fresh database: its tree, the feeder editor, groups, meter start
+    /// The configurator's jobs on a fresh database: its login, its tree, the feeder editor, groups, meter start
     /// values, node parameters and the deletion of meter data; and the rules they rest on.
     /// </summary>
     [Collection("db")]
@@ -42,6 +42,50 @@ namespace Conf.Tests
         private static List<string> Children(TreeNodeCollection nodes, string parent)
         {
             return nodes.Find(parent, true)[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
+        }
+
+        [Fact]
+        public void WrongPasswordIsAnsweredWithTheTriesLeftAndTheRightOneLogsIn()
+        {
+            Config.Instance.Server = TestDb.Host + ":" + TestDb.Port;
+            Config.Instance.DataBase = "ectest_conf";
+            Config.Instance.DB_TYPE = "PG";
+            var passwords = new Queue<string>(new[] { "wrong", "ec" });
+            var answers = new List<string>();
+            int idle = 0;
+            // Answers the login dialog and the error box in their modal loops; a dialog left unanswered 10 s is closed.
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (dialog is ErrForm)
+                {
+                    answers.Add(Field<Control>(dialog, "errMsg").Text);
+                    dialog.Close();
+                }
+                else if (dialog is PasswF login && passwords.Count > 0)
+                {
+                    Field<Control>(login, "edUser").Text = "ec";
+                    Field<Control>(login, "edPassword").Text = passwords.Dequeue();
+                    login.btOk_Click(null, null);
+                }
+                else if (dialog != null && ++idle > 100)
+                    dialog.Close();
+            };
+            sUserInfo user = MainVar.UserInfo;
+            MainVar.isService = false;
+            timer.Start();
+            try
+            {
+                Assert.Equal(0, Pwd.CheckPwd("", "", true, 3, true));
+            }
+            finally
+            {
+                timer.Dispose();
+                MainVar.isService = true;
+                MainVar.UserInfo = user;
+            }
+            Assert.Equal(new[] { string.Format(ARM.Properties.CommonResource.mTryOnesMore, ARM.Properties.CommonResource.mPasswordIncorrect, 2) }, answers);
         }
 
         [Fact]
