@@ -159,6 +159,12 @@ namespace MailServer.Tests
                 Assert.Equal(48, fx.Dm.GetDouble("select sum(val) from d_gr30 where idfiders = 1 and dr = 1 and dt >= '2023-06-10' and dt < '2023-06-11'"), 6);
                 Assert.Equal(3, fx.Dm.GetDouble("select val from d_gr30 where idfiders = 1 and dr = 1 and dt = '2023-06-10 05:00'"), 6);
                 Assert.Contains(":100%:0", fx.Dm.GetString("select result from ms_archive where transportref = {0}", tr));
+
+                // The day received is sent on again.
+                int outTr = fx.Transport(TransportType.ByFile, 'O');
+                var resend = fx.Task(MaketTypes.Maket_30817, outTr, new DateTime(2023, 6, 10), "draminus = 0, drrplus = 0, drrminus = 0");
+                new DeParsingTask(MaketTypes.Maket_30817, resend, Program.dbManager.GetTransportRecord(outTr)).TaskRealization(false, true);
+                Assert.StartsWith("((//30817:230610:", File.ReadAllText(Path.Combine(Program.dbManager.GetTransportRecord(outTr).OutboxPath, "30817_20230610.txt")));
             }
         }
     }

@@ -11,8 +11,8 @@ $$ LANGUAGE plpgsql VOLATILE;
 
 -- The 30-minute rows (d_gr30) of a metering point in [p_start, p_end) (text dd.MM.yyyy [HH:mm:ss];
 -- null leaves that end open), remade from its profile (d_gr): val as read, real_val (and real_val2,
--- the value without losses) times the transformer ratio in force at the interval. Forecast values
--- (pr_val) of the period stay.
+-- the value without losses) times the transformer ratio in force at the interval, integrity 100 (a
+-- whole interval). Forecast values (pr_val) of the period stay.
 CREATE OR REPLACE FUNCTION fupdate_gr30(p_idfiders integer, p_start varchar, p_end varchar) RETURNS integer AS $$
 DECLARE
   t1 timestamp := coalesce(to_timestamp(p_start, 'DD.MM.YYYY HH24:MI:SS')::timestamp, '-infinity'::timestamp);
@@ -21,12 +21,12 @@ DECLARE
 BEGIN
   DELETE FROM d_gr30 WHERE idfiders = p_idfiders AND dt >= t1 AND dt < t2 AND pr_val IS NULL;
   UPDATE d_gr30 SET val = NULL, real_val = NULL, real_val2 = NULL WHERE idfiders = p_idfiders AND dt >= t1 AND dt < t2;
-  INSERT INTO d_gr30 (val, real_val, real_val2, val_pokaz, rcode, idfiders, dt, ind, dr, h25)
-  SELECT g.val, g.val * fgetfiderkoef(g.idfiders, g.dt), g.val * fgetfiderkoef(g.idfiders, g.dt), g.val_pokaz, g.rcode, g.idfiders, g.dt, g.ind, g.dr, g.h25
+  INSERT INTO d_gr30 (val, real_val, real_val2, val_pokaz, rcode, idfiders, dt, ind, dr, h25, integrity)
+  SELECT g.val, g.val * fgetfiderkoef(g.idfiders, g.dt), g.val * fgetfiderkoef(g.idfiders, g.dt), g.val_pokaz, g.rcode, g.idfiders, g.dt, g.ind, g.dr, g.h25, 100
   FROM d_gr g WHERE g.idfiders = p_idfiders AND g.dt >= t1 AND g.dt < t2
     AND NOT EXISTS (SELECT 1 FROM d_gr30 x WHERE x.idfiders = g.idfiders AND x.dt = g.dt AND x.ind = g.ind AND x.dr = g.dr AND x.h25 = g.h25);
   GET DIAGNOSTICS n = ROW_COUNT;
-  UPDATE d_gr30 x SET val = g.val, real_val = g.val * fgetfiderkoef(g.idfiders, g.dt), real_val2 = g.val * fgetfiderkoef(g.idfiders, g.dt), val_pokaz = g.val_pokaz, rcode = g.rcode
+  UPDATE d_gr30 x SET val = g.val, real_val = g.val * fgetfiderkoef(g.idfiders, g.dt), real_val2 = g.val * fgetfiderkoef(g.idfiders, g.dt), val_pokaz = g.val_pokaz, rcode = g.rcode, integrity = 100
   FROM d_gr g WHERE x.idfiders = p_idfiders AND g.idfiders = x.idfiders AND g.dt = x.dt AND g.ind = x.ind AND g.dr = x.dr AND g.h25 = x.h25
     AND x.dt >= t1 AND x.dt < t2 AND x.val IS NULL;
   RETURN n;
