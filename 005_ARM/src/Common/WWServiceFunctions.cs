@@ -209,7 +209,11 @@ namespace Common
             ToConsole((int)type, inSession, inTransport, isError, message, args);
         }
 
-        public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) => ecLogger.SendMessage(hWnd, Msg, wParam, lParam);
+        /// <summary>
+        /// Posts the line to the window and does not wait: ToLogFile holds its lock here, and the
+        /// window's thread may itself be waiting for that lock to log.
+        /// </summary>
+        public static IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam) { ecLogger.PostMessage(hWnd, Msg, wParam, lParam); return IntPtr.Zero; }
         public static int WM_USER = 2001;
 
         private static Object _lockObject = new Object();//блокировка работы с журналом
@@ -415,8 +419,8 @@ namespace Common
                         // just once, before its first message.
                         File.Create(curlogfile).Close();
                         startText = String.Format("[{0}] {1} ({2} - {3}, {4} - {5})\r\n", DateTime.Now.ToString(MainVar.cDTime), ARM.Properties.CommonResource.cNewLog, ARM.Properties.CommonResource.logVersion, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(), ARM.Properties.CommonResource.logVersionDB, MainVar.DB_VERS);
-                        // The main window receives the text as a BSTR in wParam. SendMessage waits
-                        // until that window has handled it.
+                        // The main window receives the text as a BSTR in wParam and frees it when
+                        // it handles the message.
                         SendMessage(Program.GUIMainWnd, WM_USER, Marshal.StringToBSTR(startText), IntPtr.Zero);
                     }
 
