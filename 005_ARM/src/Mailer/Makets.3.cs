@@ -522,12 +522,10 @@ GROUP BY l.idsession, r.isdone";
         private void krbPOP_CheckedChanged(object sender, EventArgs e)
         {
             grbPOP3.Text = " " + CommonResource.txtPOP3 + " ";
-            chbDelAfterRead.Visible = krbIMAP.Checked;
         }
         private void krbIMAP_CheckedChanged(object sender, EventArgs e)
         {
             grbPOP3.Text = " " + CommonResource.txtIMAP + " ";
-            chbDelAfterRead.Visible = krbIMAP.Checked;
         }
 
         private void StartTimesCheck(object sender, EventArgs e)

@@ -328,12 +328,15 @@ ORDER BY mf.sortnum, mf.subelement_id", idTask);
             tvTransports.EndUpdate();
         }
 
-        /// <summary>The transports of the selected node.</summary>
+        /// <summary>
+        /// The transports of the selected node, added at once: where the grid's SelectionChanged is
+        /// attached (a node selected in the tree), it fills the form with the first of them.
+        /// </summary>
         private void LoadTransportsGrid()
         {
-            GrdTransports.SelectionChanged -= GrdTransports_SelectionChanged;
             GrdTransports.Rows.Clear();
             TreeNode node = tvTransports.SelectedNode;
+            var rows = new List<DataGridViewRow>();
             DataTable t = ConfDM.ExecQryNE("SELECT idtransport, transportname, direction FROM ms_transport ORDER BY idtransport");
             if (t != null)
                 foreach (DataRow r in t.Rows)
@@ -343,9 +346,10 @@ ORDER BY mf.sortnum, mf.subelement_id", idTask);
                     bool isNew = Convert.ToInt32(r["idtransport"]) == newTransportId || r["idtransport"].ToString() == node?.Name;
                     if (node != null && !isNew && (node.Level == 1 && dir != node.Tag.ToString() || node.Level == 2 && node.Name != r["idtransport"].ToString()))
                         continue;
-                    GrdTransports.Rows.Add(r["idtransport"], r["transportname"], null, dir);
+                    rows.Add(new DataGridViewRow());
+                    rows[rows.Count - 1].CreateCells(GrdTransports, r["idtransport"], r["transportname"], null, dir);
                 }
-            GrdTransports.SelectionChanged += GrdTransports_SelectionChanged;
+            GrdTransports.Rows.AddRange(rows.ToArray());
         }
         #endregion
 

@@ -302,7 +302,7 @@ namespace Mailer
             txtPop3Server = new KryptonTextBox { Width = 200 }; txtPop3Port = Port();
             txtPop3Login = new KryptonTextBox { Width = 160 }; txtPop3Pass = new KryptonTextBox { Width = 160, PasswordChar = '*' };
             chbOneSmtpPop3Password = new KryptonCheckBox { Text = "Same password for SMTP", AutoSize = true };
-            chbDelAfterRead = new KryptonCheckBox { Text = "Delete after reading", AutoSize = true, Visible = false };
+            chbDelAfterRead = new KryptonCheckBox { Text = "Delete after reading", AutoSize = true };
             chbPop3SSL = new KryptonCheckBox { Text = "SSL", AutoSize = true, Visible = false };
             cbbPop3SecureOptions = Combo(120);
             Row(pop, string.Empty, Flow(krbPOP, krbIMAP), string.Empty, Flow(chbDelAfterRead, chbPop3SSL));
