@@ -77,6 +77,36 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void Task_OpenedForEditing_ShowsItsClassAndType()
+        {
+            using (var frm = new AddTask(dm, 1))
+            {
+                frm.Show();
+                Application.DoEvents();
+                Assert.Equal("1", Reflect.Field<ComboBox>(frm, "cbbMaketClass").SelectedValue);
+                Assert.Equal(30817, Convert.ToInt32(Reflect.Field<ComboBox>(frm, "cbbMaketTypes").SelectedValue));
+            }
+        }
+
+        [Fact]
+        public void Transport_SelectedInTheTree_FillsTheForm_AndKeepsDeleteAfterReadForPop3()
+        {
+            dm.ExecCommand("insert into ms_transport (idtransport, transportname, direction, transport_type, email_pop3_addres) values (2, 'Mail in', 'I', 0, 'P:127.0.0.1')");
+            ((TabControl)Field<Control>("TCTree")).SelectedIndex = 1;
+            Call("LoadTreeTransports");
+            var trees = Field<TreeView>("tvTransports");
+            trees.SelectedNode = trees.Nodes.Find("1", true).Single();
+            trees.SelectedNode = trees.Nodes.Find("2", true).Single();
+            Application.DoEvents();
+            Assert.Equal("Mail in", Field<TextBox>("txtTransportName").Text);
+
+            Field<CheckBox>("chbDelAfterRead").Checked = true;
+            Call("btnAddEdit_Click", null, EventArgs.Empty);
+            Assert.Equal(1, dm.GetNumber("select count(*) from ms_transport where idtransport = 2 and transportname = 'Mail in' and combine_bitmap & 8192 <> 0"));
+            Assert.Equal("Folder out", dm.GetString("select transportname from ms_transport where idtransport = 1"));
+        }
+
+        [Fact]
         public void Transport_MadeInTheForm_SendsATestMail()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
