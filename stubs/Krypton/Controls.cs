@@ -324,6 +324,21 @@ namespace ComponentFactory.Krypton.Toolkit
         public PaletteState StateTracking { get; } = new PaletteState(null);
         public void BeginInit() { }
         public void EndInit() { }
+
+        /// <summary>As under .NET, a value of another type than the list's (the text "2" among integers)
+        /// selects the item whose value reads the same; Mono's list finds only an equal one.</summary>
+        public new object SelectedValue
+        {
+            get { return base.SelectedValue; }
+            set
+            {
+                if (value != null && DataManager != null)
+                    foreach (var item in DataManager.List)
+                        if (Equals(FilterItemOnProperty(item, ValueMember)?.ToString(), value.ToString()))
+                            value = FilterItemOnProperty(item, ValueMember);
+                base.SelectedValue = value;
+            }
+        }
     }
 
     public class KryptonNumericUpDown : NumericUpDown

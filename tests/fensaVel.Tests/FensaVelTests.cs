@@ -14,9 +14,9 @@ namespace fensaVel.Tests
 {
     /// <summary>
     /// The report generator's jobs on a fresh database with two points and their data of 10.05.2024: a
-    /// report run into its template, the unattended run, the export and import of a report definition;
-    /// and the rules they rest on (the period of each period type, the file-name mask, the row and column
-    /// copies, a parameter whose query fails).
+    /// report run into its template, the unattended run, the editing of a saved parameter, the export and
+    /// import of a report definition; and the rules they rest on (the period of each period type, the
+    /// file-name mask, the row and column copies, a parameter whose query fails).
     /// </summary>
     [Collection("db")]
     public class FensaVelTests : IDisposable
@@ -171,6 +171,24 @@ namespace fensaVel.Tests
             Assert.False(report.Execute(null));
             Assert.Contains("Energy by days", report.LastException.Message);
             Assert.Contains("no_such_function", report.LastException.InnerException.Message);
+        }
+
+        [Fact]
+        public void SavedParameterOpensWithItsValuesAndIsRewritten()
+        {
+            var report = MakeReport(Template());
+            int energy = dm.GetNumber("select paramlistid from rep_paramlist where paramref = 1");
+            using (var form = new ParamForm(report.Id, energy))
+            {
+                form.Show();
+                Assert.Equal(1, Reflect.Field<ComboBox>(form, "cbParamGroup").SelectedValue);
+                Assert.Equal(1, Reflect.Field<ComboBox>(form, "cbParam").SelectedValue);
+                Assert.Equal("A5:B5", Reflect.Field<TextBox>(form, "edRegion").Text);
+                Reflect.Field<TextBox>(form, "edRegion").Text = "A6:B6";
+                Reflect.Call(form, "BtnApply_Click", null, null);
+            }
+            Assert.Equal("A6:B6", dm.GetString("select paramcoord from rep_paramlist where paramlistid = {0}", energy));
+            Assert.Equal(2, dm.GetNumber("select count(*) from rep_elementlist where paramlistref = {0} and isshow = 2", energy));
         }
 
         /// <summary>Does what a user does in the next dialog the program shows (its modal loop runs the timer).</summary>
