@@ -170,7 +170,7 @@ namespace Mailer
         nudDirRPlus.Value = 3;
         nudDirRMinus.Value = 4;
 
-        cbbMaketClass.SelectedValue = ((int)Common.MaketTypeClasse.Base).ToString();
+        cbbMaketClass.SelectedValue = (int)Common.MaketTypeClasse.Base;
         // Called by hand because setting SelectedValue in code does not raise
         // SelectionChangeCommitted, and the format list depends on the class.
         cbbMaketClass_SelectionChangeCommitted(null, null);

@@ -400,7 +400,7 @@ namespace Mailer {
       // not raised by this programmatic change. It is then called directly once, with null sender
       // and args, so it must tolerate nulls.
       cbbMaketClass.SelectionChangeCommitted -= cbbMaketClass_SelectionChangeCommitted;
-      cbbMaketClass.SelectedValue = classId.ToString();
+      cbbMaketClass.SelectedValue = classId;
       // This call has to run before the maket type is set, because the class handler may
       // repopulate cbbMaketTypes. Setting the type first could leave it pointing at a value
       // missing from the new list.
