@@ -28,6 +28,8 @@ namespace ARM.Tests
             TestDb.Execute(name, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckData.sql")));
             MainVar.SetDecSeparator(".");
             Config.Instance.saveWins = false;
+            // As the login's cfg has it: a reload of a tree node keeps the rest of the tree.
+            Config.Instance.DB_TYPE = "PG";
             Config.Instance.ShowGrInAnalysis = false;
         }
 
@@ -269,6 +271,23 @@ namespace ARM.Tests
                 Assert.Equal(21.0, Convert.ToDouble(grid.RowByInd(1).Cells["3_1_13.10.2026"].Value), 3);
                 // Feeder 3 has no data: it gets no column rather than an error.
                 Assert.False(grid.Columns.Contains("4_1_13.10.2026"));
+            }
+        }
+
+        [Fact]
+        public void AFeederSelectedAloneOrWithAnotherIsShown()
+        {
+            using (fView view = OpenView("2"))
+            {
+                fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                Pump();
+                var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(daily, "gridSut");
+                Assert.Equal(53.916, Convert.ToDouble(grid.RowByInd(1).Cells["2_1_13.10.2026"].Value), 3);
+                view.TreeFider.SelectNode(view.TreeFider.Nodes.Find("3", true)[0], true);
+                Pump();
+                Assert.Equal(53.916, Convert.ToDouble(grid.RowByInd(1).Cells["2_1_13.10.2026"].Value), 3);
+                Assert.Equal(21.0, Convert.ToDouble(grid.RowByInd(1).Cells["3_1_13.10.2026"].Value), 3);
             }
         }
 
