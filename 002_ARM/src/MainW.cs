@@ -57,6 +57,8 @@ namespace ARM
             mnPrint.Click += (s, e) => (ActiveMdiChild as fView)?.PrintActiveView();
             mnLegend.Click += (s, e) => new ViewForms.ColorLegend { Owner = this }.Show();
             MdiChildActivate += (s, e) => RefreshMenu();
+            // Mono raises no MdiChildActivate for a window chosen from the Windows menu.
+            file.DropDownOpening += (s, e) => RefreshMenu();
 
             Load += MainW_Load;
             FormClosing += MainW_FormClosing;
@@ -105,12 +107,12 @@ namespace ARM
                 string.Format(CommonResource.logUserLogout, MainVar.CurrentAppName, MainVar.UserInfo.userName));
         }
 
-        /// <summary>The view window (one of it), maximized.</summary>
+        /// <summary>The view window (one of it).</summary>
         private void ShowView()
         {
             fView view = MdiChildren.OfType<fView>().FirstOrDefault();
             if (view == null)
-                ShowChild(new fView(dm, this) { WindowState = FormWindowState.Maximized });
+                ShowChild(new fView(dm, this));
             else
                 view.Activate();
         }
