@@ -92,6 +92,8 @@ namespace ARM
         protected virtual DateTime GetDtBeg() { return DateTime.Today; }
         protected virtual DateTime GetDtEnd() { return DateTime.Today; }
         protected virtual DataGridView GetCurrentGrid() { return null; }
+        /// <summary>The grid of headers above the view's grid: its column headers and visible rows name each grid column whose name begins with its column's name.</summary>
+        protected virtual DataGridView GetHeaderGrid() { return null; }
         protected virtual void DrawZoneWork(ZedGraphControl zgc, DateTime begDate, DateTime endDate, int zonetype) { }
 
         /// <summary>The grid the spreadsheet export takes, the names of its reports and whether its first column stays fixed.</summary>
@@ -313,7 +315,7 @@ WHERE s.idstree = {0} AND m.idseason = s.idseason AND z.idseason = s.idseason AN
             }
         }
 
-        /// <summary>The grid of the view in a new spreadsheet: its visible columns and rows.</summary>
+        /// <summary>The grid of the view in a new spreadsheet: its visible columns and rows under the headers shown above them.</summary>
         public void ExportToExcel()
         {
             DataGridView grid;
@@ -329,9 +331,19 @@ WHERE s.idstree = {0} AND m.idseason = s.idseason AND z.idseason = s.idseason AN
                 return;
             }
             List<DataGridViewColumn> columns = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).ToList();
+            DataGridView heads = GetHeaderGrid();
+            List<DataGridViewRow> headRows = heads == null ? new List<DataGridViewRow>() : heads.Rows.Cast<DataGridViewRow>().Where(r => r.Visible).ToList();
+            int top = heads != null && heads.ColumnHeadersVisible ? 1 : 0;
             for (int c = 0; c < columns.Count; c++)
-                doc.SetCellValue(1, c + 1, columns[c].HeaderText);
-            int row = 2;
+            {
+                DataGridViewColumn head = heads == null ? null : heads.Columns.Cast<DataGridViewColumn>().FirstOrDefault(h => h.Name == columns[c].Name || columns[c].Name.StartsWith(h.Name + "_"));
+                if (head != null && top == 1)
+                    doc.SetCellValue(1, c + 1, head.HeaderText);
+                for (int h = 0; head != null && h < headRows.Count; h++)
+                    doc.SetCellValue(top + h + 1, c + 1, headRows[h].Cells[head.Index].Value);
+                doc.SetCellValue(top + headRows.Count + 1, c + 1, columns[c].HeaderText);
+            }
+            int row = top + headRows.Count + 2;
             foreach (DataGridViewRow r in grid.Rows)
                 if (r.Visible)
                 {

@@ -59,6 +59,11 @@ namespace ARM
             return gridSut;
         }
 
+        protected override DataGridView GetHeaderGrid()
+        {
+            return gridSutHeaders;
+        }
+
         protected override DateTime GetDtBeg()
         {
             return SutType == 4 ? dateSet.First() : dtSutBeg.Value;

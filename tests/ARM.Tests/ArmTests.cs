@@ -292,6 +292,29 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheHalfHourTablesExportNamesThePointsAboveTheirColumns()
+        {
+            using (fView view = OpenView("1"))
+            {
+                Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                Pump();
+                Field<DateTimePicker>(view.Views.OfType<fViewGr>().Single(), "dtSutBeg").Value = Oct13;
+                Pump();
+                view.ExportActiveView();
+            }
+            string file = Path.Combine(Path.GetTempPath(), CommonResource.txtTable + ".xls");
+            Office.ATableDocument doc = Office.ATableDocument.GetInstance();
+            Assert.True(doc.Create(file, 1));
+            object[,] v = doc.GetRangeValues(1, 1, 3, 5);
+            doc.Release();
+            File.Delete(file);
+            // The path, point and channel rows above the dates, then the first interval.
+            Assert.Equal("Feeder 1", v[2, 2]);
+            Assert.Equal("Feeder 2", v[2, 3]);
+            Assert.Equal(53.916, Convert.ToDouble(v[5, 2]), 3);
+        }
+
+        [Fact]
         public void TotalsJoinTheIntervalRowsOnlyByTheChannelsIntegration()
         {
             var grid = new DataGridView { AllowUserToAddRows = false };
