@@ -157,14 +157,18 @@ namespace MailServer.Tests
 
                 Assert.Empty(server.Messages("in"));
                 Assert.Equal(48, fx.Dm.GetDouble("select sum(val) from d_gr30 where idfiders = 1 and dr = 1 and dt >= '2023-06-10' and dt < '2023-06-11'"), 6);
-                Assert.Equal(3, fx.Dm.GetDouble("select val from d_gr30 where idfiders = 1 and dr = 1 and dt = '2023-06-10 05:00'"), 6);
+                // The meter keeps 60-minute data: each hour fills its two half-hours with half its value.
+                Assert.Equal(48, fx.Dm.GetNumber("select count(*) from d_gr30 where idfiders = 1 and dr = 1 and dt >= '2023-06-10' and dt < '2023-06-11'"));
+                Assert.Equal(1.5, fx.Dm.GetDouble("select val from d_gr30 where idfiders = 1 and dr = 1 and ind = 12 and dt = '2023-06-10 05:30'"), 6);
                 Assert.Contains(":100%:0", fx.Dm.GetString("select result from ms_archive where transportref = {0}", tr));
 
                 // The day received is sent on again.
                 int outTr = fx.Transport(TransportType.ByFile, 'O');
                 var resend = fx.Task(MaketTypes.Maket_30817, outTr, new DateTime(2023, 6, 10), "draminus = 0, drrplus = 0, drrminus = 0");
                 new DeParsingTask(MaketTypes.Maket_30817, resend, Program.dbManager.GetTransportRecord(outTr)).TaskRealization(false, true);
-                Assert.StartsWith("((//30817:230610:", File.ReadAllText(Path.Combine(Program.dbManager.GetTransportRecord(outTr).OutboxPath, "30817_20230610.txt")));
+                string sent = File.ReadAllText(Path.Combine(Program.dbManager.GetTransportRecord(outTr).OutboxPath, "30817_20230610.txt"));
+                Assert.StartsWith("((//30817:230610:", sent);
+                Assert.Contains("(1011):48.000:" + string.Join(":", Enumerable.Range(1, 24).Select(h => h <= 12 ? "3.000" : "1.000")) + "\n", sent);
             }
         }
     }
