@@ -477,10 +477,12 @@ namespace Common
                         }
                     }
 
-                    // This pumps pending window messages while _lockObject is still held. The lock
-                    // is re-entrant on the same thread, so a nested log call from a handler will
-                    // not block.
-                    Application.DoEvents();
+                    // On the window's own thread this pumps pending window messages while
+                    // _lockObject is still held. The lock is re-entrant on the same thread, so a
+                    // nested log call from a handler will not block. A worker thread leaves the
+                    // window's messages to the window's thread, which may be handling them.
+                    if (Control.FromHandle(Program.GUIMainWnd)?.InvokeRequired != true)
+                        Application.DoEvents();
                 }
                 catch (Exception ex)
                 {
