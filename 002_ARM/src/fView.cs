@@ -226,11 +226,11 @@ namespace ARM
             return string.Join(",", nodes.Select(n => n.Name));
         }
 
-        /// <summary>The ids of the point, calculated data and link nodes of the node's subtree (the node itself included), comma separated.</summary>
+        /// <summary>The id of the node and those of the point, calculated data and link nodes below it, comma separated.</summary>
         public string GetSelectedFiderLinkNodes(TreeNode node)
         {
             return string.Join(",", LoadSelectFidersTree2.Subtree(node)
-                .Where(n => n.TypeDenom == "FIDER" || n.TypeDenom == "CALCDATA" || n.TypeDenom == "LINK")
+                .Where(n => n == node || n.TypeDenom == "FIDER" || n.TypeDenom == "CALCDATA" || n.TypeDenom == "LINK")
                 .Select(n => n.Name).Distinct());
         }
 

@@ -40,7 +40,7 @@ namespace ARM
             { }
             List<string> idLinksNotDuple = new List<string>();
             // Removes repeated ids, since a node can appear both on its own and as a link of
-            // another node. Empty parts from blank link lists can survive as one empty entry.
+            // another node.
             idLinksNotDuple = idLinks.Split(',').Select(x => x).Distinct().ToList();
             idLinks = string.Join(",", idLinksNotDuple.ToArray());
             if (idLinks == "") return;

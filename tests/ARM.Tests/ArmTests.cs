@@ -292,6 +292,33 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void AnEmptyFolderSelectedAloneOrWithAFeederLeavesTheFeedersValuesShown()
+        {
+            dm.ExecCommand("insert into t_conftree (idnode, typedenom, nodename, objref, parentref, sortnum, etype) values (5, 'OBJECT', 'Empty Bay', 0, 1, 4, 1)");
+            try
+            {
+            // The fast tree shows a folder with no point below it once the level is read again after the first load.
+            using (fView view = OpenView("2"))
+            {
+                view.TreeFider.SelectNode(view.TreeFider.Nodes.Find("5", true)[0], false);
+                Pump();
+                fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                Pump();
+                var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(daily, "gridSut");
+                Assert.DoesNotContain(grid.Columns.Cast<DataGridViewColumn>(), c => c.Name.EndsWith("_13.10.2026"));
+                view.TreeFider.SelectNode(view.TreeFider.Nodes.Find("3", true)[0], true);
+                Pump();
+                Assert.Equal(21.0, Convert.ToDouble(grid.RowByInd(1).Cells["3_1_13.10.2026"].Value), 3);
+            }
+            }
+            finally
+            {
+                dm.ExecCommand("delete from t_conftree where idnode = 5");
+            }
+        }
+
+        [Fact]
         public void TheHalfHourTablesExportNamesThePointsAboveTheirColumns()
         {
             using (fView view = OpenView("1"))
