@@ -210,6 +210,34 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void DispatcherBuildsOneItemPerPortWithItsOwnNamePeriodAndMeters()
+        {
+            dm.ExecCommand("insert into t_ports (idports, nameports, idtypeport, period) values (41, 'MON_North', 1, 2), (43, 'MON_South', 1, 5)");
+            dm.ExecCommand("insert into t_portdescr (idports, idfiders) values (41, 1), (43, 2), (43, 3)");
+            using (var form = new DispControlForm())
+            {
+                SetField(form, "selFiders", "1,2,3");
+                Assert.True((bool)Call(form, "FillAskedStruc"));
+                var ports = Field<List<DispControlForm.SPortItem>>(form, "PortList");
+                Assert.Equal(new[] { "41 MON_North 2 11", "43 MON_South 5 12,13" },
+                    ports.Select(p => p.idPort + " " + p.nameport + " " + p.Period + " " + string.Join(",", p.FidersId.OrderBy(m => m))).ToArray());
+                Call(form, "SendListPortToBD");
+                Assert.Equal(new[] { 41, 43 }, dm.ExecQry("select idport from remotetasks order by idport").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["idport"])).ToArray());
+
+                // Each port is started again after its own period once its task is done.
+                dm.ExecCommand("update remotetasks set isdone = 1");
+                int[] periods = { 2, 5 };
+                for (int i = 0; i < ports.Count; i++)
+                {
+                    DateTime before = DateTime.Now;
+                    Assert.True(form.ReadFromBd(i));
+                    Assert.InRange(ports[i].NewStart, before.AddMinutes(periods[i]), DateTime.Now.AddMinutes(periods[i]));
+                }
+                Call(form, "StopRequestTimer");
+            }
+        }
+
+        [Fact]
         public void DispatcherTakesTheTickedFeedersElseTheHighlightedSubtree()
         {
             using (var form = new DispControlForm())

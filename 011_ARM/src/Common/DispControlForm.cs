@@ -713,22 +713,21 @@ namespace ARM.Common
                         {
                             int idPorts = Convert.ToInt32(dr["idports"]);
 
-                            curData.nameport = dr["nameports"].ToString();
-                            curData.Period= Convert.ToInt32(dr["period"]);
-                            curData.CanStart = true;
-                            curData.NewStart = DateTime.Now;
-
-                            // When the port changes, the item being built is pushed with the
-                            // values of the new row's port already written over it, and only the
-                            // id and meters of the previous port are kept. Every port after the
-                            // first therefore shifts its name and period onto the item before it.
+                            // When the port changes, the item being built is pushed with its own
+                            // port's id, name, period and meters, and a new item is begun for the
+                            // new port; the new row's values are written over the new item only.
                             if (idPorts != curIdPorts)
                             {
                                 SetLog((int)DispControlForm.TaskState.Monitoring, "Добавлено порт ");
                                 PortList.Add(curData);
                                 curData = new SPortItem();
                                 curData.FidersId = new List<int>();
+                                curIdPorts = idPorts;
                             }
+                            curData.nameport = dr["nameports"].ToString();
+                            curData.Period= Convert.ToInt32(dr["period"]);
+                            curData.CanStart = true;
+                            curData.NewStart = DateTime.Now;
                             curData.idPort = idPorts;
                             curData.FidersId.Add(Convert.ToInt32(dr["idschet"]));
                         }
