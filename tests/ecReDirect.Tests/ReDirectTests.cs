@@ -111,6 +111,36 @@ namespace ecReDirect.Tests
         }
 
         [Fact]
+        public void RelayReachesADeviceThatComesUpAfterItsFirstTry()
+        {
+            // The device's port refuses until it listens, 2 s after the user connected; the relay
+            // tries again every 5 s, up to 3 tries.
+            var outListener = new TcpListener(IPAddress.Loopback, FreePort());
+            int inPort = FreePort();
+            var relay = StartRelay(inPort, outListener);
+            try
+            {
+                using (var active = ConnectWithRetry(inPort))
+                {
+                    active.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+                    System.Threading.Thread.Sleep(2000);
+                    outListener.Start();
+                    using (var passive = Accept(outListener))
+                    {
+                        Assert.Equal("ping", Receive(passive, 4));
+                        passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
+                        Assert.Equal("pong!", Receive(active, 5));
+                    }
+                }
+            }
+            finally
+            {
+                Stop(relay);
+                outListener.Stop();
+            }
+        }
+
+        [Fact]
         public void SessionEndsAfterThirtySecondsOfSilenceAndTheRelayWaitsAgain()
         {
             var outListener = new TcpListener(IPAddress.Loopback, 0);

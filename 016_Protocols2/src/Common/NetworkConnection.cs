@@ -70,7 +70,7 @@ namespace Common
                     }
                     client = listener.AcceptTcpClient();
                 }
-                else if (ip != null && (client == null || !client.Connected))
+                else if (ip != null && (client?.Client == null || !client.Connected))
                 {
                     client = new TcpClient();
                     if (!client.ConnectAsync(ip, ipPort).Wait(Math.Max(Wtm, 1000)))
