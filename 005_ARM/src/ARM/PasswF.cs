@@ -160,6 +160,8 @@ namespace ARM
                 p.Value = edUser.Text;
                 cmd.Parameters.Add(p);
                 sUserInfo user = new sUserInfo { userName = edUser.Text, userDbUn = edUser.Text, userDbPwd = edPassword.Text };
+                // Pwd names the typed user in its messages for a closed, blocked, unknown or barred user.
+                MainVar.UserInfo.userName = user.userName;
                 using (IDataReader reader = cmd.ExecuteReader())
                 {
                     if (!reader.Read())
