@@ -83,6 +83,17 @@ namespace ecReDirect.Tests
             return thread.Join(10000);
         }
 
+        /// <summary>The device side takes the relay's connection, reads the "ping" sent and answers "pong!", which reaches the user.</summary>
+        static void AssertPingPong(TcpClient active, TcpListener outListener)
+        {
+            using (var passive = Accept(outListener))
+            {
+                Assert.Equal("ping", Receive(passive, 4));
+                passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
+                Assert.Equal("pong!", Receive(active, 5));
+            }
+        }
+
         [Fact]
         public void RelayCarriesBytesBothWaysBetweenTwoSockets()
         {
@@ -95,12 +106,7 @@ namespace ecReDirect.Tests
                 using (var active = ConnectWithRetry(inPort))
                 {
                     active.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
-                    using (var passive = Accept(outListener))
-                    {
-                        Assert.Equal("ping", Receive(passive, 4));
-                        passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
-                        Assert.Equal("pong!", Receive(active, 5));
-                    }
+                    AssertPingPong(active, outListener);
                 }
             }
             finally
@@ -125,12 +131,7 @@ namespace ecReDirect.Tests
                     active.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
                     System.Threading.Thread.Sleep(2000);
                     outListener.Start();
-                    using (var passive = Accept(outListener))
-                    {
-                        Assert.Equal("ping", Receive(passive, 4));
-                        passive.GetStream().Write(Encoding.ASCII.GetBytes("pong!"), 0, 5);
-                        Assert.Equal("pong!", Receive(active, 5));
-                    }
+                    AssertPingPong(active, outListener);
                 }
             }
             finally
