@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ARM;
@@ -124,6 +125,33 @@ namespace MailServer.Tests
             Assert.Equal(100, res.DataPercentage, 6);
             Assert.Equal(100, Program.dbManager.DataIntegrutyCheck(24, 23, day).DataPercentage, 6);
             Assert.Equal(100, Program.dbManager.DataIntegrutyCheck(48, 50, new DateTime(2023, 10, 29)).DataPercentage, 6);
+        }
+
+        [Fact]
+        public void QuarterHourMeter_ItsPolledDayIsSentInHalfHours()
+        {
+            // A 15-minute meter's day as polling stores it (quarter of hour h holds h/4): quarters 2k - 1 and 2k make half-hour k.
+            var day = new DateTime(2023, 5, 17);
+            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
+            try
+            {
+                for (int q = 1; q <= 96; q++)
+                    fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+                fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '17.05.2023', '18.05.2023')");
+            }
+            finally
+            {
+                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
+            }
+            Assert.Equal(48, fx.Dm.GetNumber("select count(*) from d_gr30 where idfiders = 1 and dr = 1 and dt >= '2023-05-17' and dt < '2023-05-18'"));
+
+            SMaketProcessingResult res;
+            string text = Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            Assert.Contains("(1011):300.000:" + string.Join(":", Enumerable.Range(1, 24).Select(h => h + ".000")) + "\n", text);
+            Assert.Equal(eMaketReturnCode.DataOk, res.ReturnCode);
+            text = Build(MaketTypes.Maket_30917, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            Assert.Contains("(1011):300.000:" + string.Join(":", Enumerable.Range(1, 48).Select(k => ((k + 1) / 2 / 2.0).ToString("0.000", CultureInfo.InvariantCulture))) + "::", text);
+            Assert.Equal(eMaketReturnCode.DataOk, res.ReturnCode);
         }
 
         [Fact]

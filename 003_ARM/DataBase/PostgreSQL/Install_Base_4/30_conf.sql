@@ -11,14 +11,22 @@ $$ LANGUAGE plpgsql VOLATILE;
 
 -- The profile (d_gr) of a metering point from t1 to before t2 in half-hours: an hour of a 60-minute
 -- meter (sp_grcom.value) fills both its half-hours (ind 2h - 1 at its start, 2h half an hour on,
--- as the hourly layouts add them up) with half its value each, its reading in the first; any other
--- row stays as it is.
+-- as the hourly layouts add them up) with half its value each, its reading in the first; a quarter
+-- of a 15-minute meter fills none (n 0): quarters 2k - 1 and 2k make half-hour k, their values
+-- added, at the first's start with its reading, as the views add intervals up; any other row stays
+-- as it is.
 CREATE OR REPLACE FUNCTION fgr30rows(p_idfiders integer, t1 timestamp, t2 timestamp)
   RETURNS TABLE (idfiders integer, dt timestamp, ind integer, val double precision, val_pokaz double precision, rcode integer, dr integer, h25 integer) AS $$
   SELECT d.idfiders, d.dt + k * interval '30 minutes', (d.ind - 1) * c.n + k + 1, d.val / c.n, CASE WHEN k = 0 THEN d.val_pokaz END, d.rcode, d.dr, d.h25
-  FROM d_gr d, LATERAL (SELECT CASE WHEN (SELECT g.value FROM t_schet s JOIN sp_grcom g ON g.idgrcom = s.idgrcom WHERE s.idschet = fgetidschet(d.idfiders, d.dt)) = 60 THEN 2 ELSE 1 END AS n) c,
+  FROM d_gr d, LATERAL (SELECT CASE (SELECT g.value FROM t_schet s JOIN sp_grcom g ON g.idgrcom = s.idgrcom WHERE s.idschet = fgetidschet(d.idfiders, d.dt)) WHEN 60 THEN 2 WHEN 15 THEN 0 ELSE 1 END AS n) c,
     generate_series(0, c.n - 1) k
-  WHERE d.idfiders = p_idfiders AND d.dt >= t1 - interval '30 minutes' AND d.dt < t2;
+  WHERE d.idfiders = p_idfiders AND d.dt >= t1 - interval '30 minutes' AND d.dt < t2
+  UNION ALL
+  SELECT d.idfiders, min(d.dt), (d.ind + 1) / 2, sum(d.val), min(d.val_pokaz), max(d.rcode), d.dr, d.h25
+  FROM d_gr d
+  WHERE d.idfiders = p_idfiders AND d.dt >= t1 - interval '30 minutes' AND d.dt < t2
+    AND (SELECT g.value FROM t_schet s JOIN sp_grcom g ON g.idgrcom = s.idgrcom WHERE s.idschet = fgetidschet(d.idfiders, d.dt)) = 15
+  GROUP BY d.idfiders, d.dt::date, (d.ind + 1) / 2, d.dr, d.h25;
 $$ LANGUAGE sql STABLE;
 
 -- The 30-minute rows (d_gr30) of a metering point in [p_start, p_end) (text dd.MM.yyyy [HH:mm:ss];
