@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using Common;
 using MailServer.Dispatcher;
@@ -6,7 +7,7 @@ using Xunit;
 
 namespace MailServer.Tests
 {
-    /// <summary>The queue's retries and periodic tasks, and the transports' schedules.</summary>
+    /// <summary>The queue's retries and periodic tasks, the tasks it keeps at stop, and the transports' schedules.</summary>
     public class DispatcherTests
     {
         private class CountingTask : ITask
@@ -73,6 +74,24 @@ namespace MailServer.Tests
             Assert.True(dispatcher.IsBusy);
             dispatcher.RunDueTasks();
             Assert.Equal(1, work.Runs);
+        }
+
+        [Fact]
+        public void SaveTasks_LeavesOutAReceive()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mailserver-tasks-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var dispatcher = new TaskDispatcher();
+                dispatcher.addTask(new abstractTask(new ParsingTask(new STransportInfo { TransportName = "in" }), true));
+                dispatcher.SaveTasks(dir);
+                Assert.Empty(Directory.Exists(dir) ? Directory.GetFileSystemEntries(dir) : new string[0]);
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            }
         }
 
         private static STransportPeriodity Schedule(int periodity, int weekSchedule = 0, bool continuously = false)

@@ -177,7 +177,8 @@ namespace MailServer.Dispatcher
 
         /// <summary>
         /// Saves the waiting and terminated tasks, one folder each (named by the task), and empties
-        /// the queue.
+        /// the queue. Only a sending task can be restored (addSerializableInfo casts to DeParsingTask):
+        /// a receive is left out, its transport's schedule queues it again.
         /// </summary>
         public void SaveTasks(string dir)
         {
@@ -193,10 +194,14 @@ namespace MailServer.Dispatcher
             {
                 try
                 {
+                    DeParsingTaskInfo info = t.addSerializableInfo();
                     string taskDir = Path.Combine(dir, t.getSizializableFileName());
                     Directory.CreateDirectory(taskDir);
                     using (var fs = File.Create(Path.Combine(taskDir, TaskFileName)))
-                        serializer.WriteObject(fs, t.addSerializableInfo());
+                        serializer.WriteObject(fs, info);
+                }
+                catch (InvalidCastException)
+                {
                 }
                 catch (Exception ex)
                 {
