@@ -238,6 +238,35 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void DispatcherStopDropsEveryTaskTheSessionQueuedAndNoOtherTask()
+        {
+            dm.ExecCommand("insert into t_ports (idports, nameports, idtypeport, period) values (41, 'MON_North', 1, 1), (43, 'MON_South', 1, 3)");
+            dm.ExecCommand("insert into t_portdescr (idports, idfiders) values (41, 1), (43, 2), (43, 3)");
+            dm.ExecCommand("insert into remotetasks (idtask, idport, nametask, devlist, dtstart) values (900, 41, 'clock', '11 #19', now())");
+            using (var form = new DispControlForm())
+            {
+                SetField(form, "selFiders", "1,2,3");
+                Assert.True((bool)Call(form, "FillAskedStruc"));
+                var ports = Field<List<DispControlForm.SPortItem>>(form, "PortList");
+                Call(form, "SendListPortToBD");
+
+                // The Requester closes North's task and fails South's (isdone 2), which then times
+                // out; both ports are due again and the tick queues each a second task.
+                dm.ExecCommand("update remotetasks set isdone = 1 where idport = 41 and idtask <> 900");
+                dm.ExecCommand("update remotetasks set isdone = 2 where idport = 43");
+                ports[1].StartDT = DateTime.Now.AddHours(-1);
+                Assert.True(form.ReadFromBd(0));
+                Assert.False(form.ReadFromBd(1));
+                ports.ForEach(p => p.NewStart = DateTime.Now.AddSeconds(-1));
+                Call(form, "RefreshTimer_Tick", null, EventArgs.Empty);
+                Assert.Equal(5, dm.GetNumber("select count(*) from remotetasks"));
+
+                Call(form, "StopRequestTimer");
+                Assert.Equal(new[] { 900 }, dm.ExecQry("select idtask from remotetasks").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["idtask"])).ToArray());
+            }
+        }
+
+        [Fact]
         public void DispatcherTakesTheTickedFeedersElseTheHighlightedSubtree()
         {
             using (var form = new DispControlForm())

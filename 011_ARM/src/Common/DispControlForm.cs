@@ -46,6 +46,7 @@ namespace ARM.Common
             };
 
         private List<SPortItem> PortList = new List<SPortItem>();
+        private List<int> SessionTasks = new List<int>();
 
         private List<int> SelFidersList = new List<int>();
         private List<string> SelFidersNameList = new List<string>();
@@ -632,6 +633,7 @@ namespace ARM.Common
         private int SendItemListPortToBD(SPortItem it)
         {
             int MaxId = dm.GetNextIdFromSequence("seq_idTask_RemoteTasks", "RemoteTasks", "idTask");
+            SessionTasks.Add(MaxId);
             // A port with no meters gets no row, but its id is still returned and stored in
             // idTask.
             if (it.FidersId.Count > 0)
@@ -655,10 +657,11 @@ namespace ARM.Common
         private void StopRequestTimer()
         {
             RefreshTimer.Stop();
-            for (int i = 0; i < PortList.Count; i++)
+            for (int i = 0; i < SessionTasks.Count; i++)
             {
-                DeletePortItemTask(PortList[i].idTask);
+                DeletePortItemTask(SessionTasks[i]);
             }
+            SessionTasks.Clear();
         }
 
         private void SendListPortToBD()
