@@ -90,6 +90,41 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void RefusedLoginLeavesTheConnectionAsItWasAndNamesTheTypedUser()
+        {
+            Config.Instance.Server = TestDb.Host + ":" + TestDb.Port;
+            Config.Instance.DataBase = "ectest_conf";
+            Config.Instance.DB_TYPE = "PG";
+            dm.ExecCommand("update web_users set blocked = 1 where login = 'ec'");
+            string conStr = MainVar.ConStr;
+            sUserInfo user = MainVar.UserInfo;
+            MainVar.UserInfo = new sUserInfo { userName = "admin" };
+            // The login's pooled connections to a database of the same name made by another test are gone.
+            Npgsql.NpgsqlConnection.ClearAllPools();
+            try
+            {
+                using (var login = new PasswF("", "", false, true, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ectest_noschemas_" + Guid.NewGuid().ToString("N")), false, null))
+                {
+                    // A wrong password, then the right one of a blocked user.
+                    foreach (var attempt in new[] { Tuple.Create("wrong", 1), Tuple.Create("ec", 3) })
+                    {
+                        Field<Control>(login, "edUser").Text = "ec";
+                        Field<Control>(login, "edPassword").Text = attempt.Item1;
+                        login.btOk_Click(null, null);
+                        Assert.Equal(attempt.Item2, login.CheckResult);
+                        Assert.Equal(conStr, MainVar.ConStr);
+                    }
+                }
+                Assert.Equal(string.Format(ARM.Properties.CommonResource.mUserWasBlocked, "ec"), Pwd.GetResultStr(3, MainVar.UserInfo.userName));
+            }
+            finally
+            {
+                MainVar.UserInfo = user;
+                Npgsql.NpgsqlConnection.ClearAllPools();
+            }
+        }
+
+        [Fact]
         public void ConfigurationTreeShowsFeedersAndMetersInTheChosenOrder()
         {
             var tree = new TreeControl { Type = TreeControl.eTreeType.ConfTree, TreeDM = dm };

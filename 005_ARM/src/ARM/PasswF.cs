@@ -130,16 +130,17 @@ namespace ARM
             string dataBase = rows.Length > 0 ? rows[0]["BaseName"].ToString() : (string)MainVar.GetConfigValue("DataBase", "");
             string dbType = rows.Length > 0 ? DbTypeOf(rows[0]["BaseType"].ToString()) : (string)MainVar.GetConfigValue("DB_TYPE", "PG");
             string host = server;
+            int port = MainVar.DbPort;
             string[] hostPort = server.Split(':');
             if (hostPort.Length == 2)
             {
                 host = hostPort[0];
-                int.TryParse(hostPort[1], out MainVar.DbPort);
+                int.TryParse(hostPort[1], out port);
             }
-            MainVar.cDB_TYPE = dbType;
-            MainVar.ConStr = string.Format(MainVar.GetConStr(), MainVar.GetProviderName(), edUser.Text, edPassword.Text, host, dataBase, MainVar.DbPort);
+            // The program's connection (MainVar) changes only once the login is accepted.
+            string conStr = string.Format(MainVar.GetConStr(dbType), MainVar.GetProviderName(dbType), edUser.Text, edPassword.Text, host, dataBase, port);
 
-            IDbConnection con = DM.getNewDbConnection(MainVar.ConStr);
+            IDbConnection con = DM.getNewDbConnectionByType(dbType, conStr);
             try
             {
                 con.Open();
@@ -183,6 +184,9 @@ namespace ARM
                 cmd.CommandText = "select val from t_sysparam where paramname = 'DB_VERSION'";
                 MainVar.DB_VERS = Convert.ToString(cmd.ExecuteScalar());
                 MainVar.UserInfo = user;
+                MainVar.DbPort = port;
+                MainVar.cDB_TYPE = dbType;
+                MainVar.ConStr = conStr;
                 RememberLogin(server, dataBase, dbType);
                 return 0;
             }
