@@ -128,6 +128,32 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void QuarterHourMeter_AnUpdateFromInsideAHalfHourRemakesItWhole()
+        {
+            // Polled to 07:15 and updated, then the rest updated from the first new quarter's time, as the Requester does: half-hour 15 gets both its quarters.
+            var day = new DateTime(2023, 5, 18);
+            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
+            try
+            {
+                for (int q = 1; q <= 96; q++)
+                {
+                    fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+                    if (q == 29)
+                        fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023 00:00:00', '19.05.2023')");
+                }
+                fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023 07:15:00', '19.05.2023')");
+            }
+            finally
+            {
+                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
+            }
+
+            SMaketProcessingResult res;
+            string text = Build(MaketTypes.Maket_30917, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
+            Assert.Contains("(1011):300.000:" + string.Join(":", Enumerable.Range(1, 48).Select(k => ((k + 1) / 2 / 2.0).ToString("0.000", CultureInfo.InvariantCulture))) + "::", text);
+        }
+
+        [Fact]
         public void QuarterHourMeter_ItsPolledDayIsSentInHalfHours()
         {
             // A 15-minute meter's day as polling stores it (quarter of hour h holds h/4): quarters 2k - 1 and 2k make half-hour k.

@@ -39,6 +39,7 @@ DECLARE
   t2 timestamp := coalesce(to_timestamp(p_end, 'DD.MM.YYYY HH24:MI:SS')::timestamp, 'infinity'::timestamp);
   n integer;
 BEGIN
+  t1 := date_trunc('hour', t1) + coalesce(extract(minute FROM t1)::integer / 30, 0) * interval '30 minutes';
   DELETE FROM d_gr30 WHERE idfiders = p_idfiders AND dt >= t1 AND dt < t2 AND pr_val IS NULL;
   UPDATE d_gr30 SET val = NULL, real_val = NULL, real_val2 = NULL WHERE idfiders = p_idfiders AND dt >= t1 AND dt < t2;
   INSERT INTO d_gr30 (val, real_val, real_val2, val_pokaz, rcode, idfiders, dt, ind, dr, h25, integrity)
