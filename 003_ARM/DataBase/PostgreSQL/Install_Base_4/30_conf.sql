@@ -31,7 +31,7 @@ CREATE OR REPLACE FUNCTION fgr30rows(p_idfiders integer, t1 timestamp, t2 timest
 $$ LANGUAGE sql STABLE;
 
 -- The 30-minute rows (d_gr30) of a metering point in [p_start, p_end) (text dd.MM.yyyy [HH:mm:ss];
--- null leaves that end open), remade from its profile in half-hours (fgr30rows): val as read,
+-- null leaves that end open; a start inside a half-hour takes that whole half-hour), remade from its profile in half-hours (fgr30rows): val as read,
 -- real_val (and real_val2, the value without losses) times the transformer ratio in force at the
 -- interval, integrity as fgr30rows gives it. Forecast values (pr_val) of the period stay.
 CREATE OR REPLACE FUNCTION fupdate_gr30(p_idfiders integer, p_start varchar, p_end varchar) RETURNS integer AS $$
