@@ -104,7 +104,7 @@ namespace ARM
                 f.Close();
             Config.Instance.Save();
             MainVar.ToDbLog(MainVar.DbLogMessageType.UserInfo, MainVar.UserInfo.userId,
-                string.Format(CommonResource.logUserLogout, MainVar.CurrentAppName, MainVar.UserInfo.userName));
+                string.Format(CommonResource.logUserLogout, MainVar.UserInfo.userName, MainVar.CurrentAppName));
         }
 
         /// <summary>The view window (one of it).</summary>

@@ -144,7 +144,7 @@ namespace ARM
             Config.Instance.ConfTreeSortOrder = (int)sortBtn.SortOrder;
             Config.Instance.Save();
             MainVar.ToDbLog(MainVar.DbLogMessageType.UserInfo, MainVar.UserInfo.userId,
-                string.Format(CommonResource.logUserLogout, MainVar.CurrentAppName, MainVar.UserInfo.userName));
+                string.Format(CommonResource.logUserLogout, MainVar.UserInfo.userName, MainVar.CurrentAppName));
         }
 
         /// <summary>Reloads both trees and selects the node (by default the one selected before).</summary>
