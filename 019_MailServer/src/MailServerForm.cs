@@ -58,9 +58,9 @@ namespace ARM
             {
                 Config.Instance.IsPressedBt_StartAuto = btAuto.Checked;
                 WWErrors.ToConsole(0, 0, "MailServer {0} ({1})", Application.ProductVersion, MainVar.isService ? "service" : "window");
-                Program.dispatcher.Start();
                 ShowState();
                 Check();
+                Program.dispatcher.Start();
                 timer.Start();
                 if (MainVar.isService)
                     WindowState = FormWindowState.Minimized;
