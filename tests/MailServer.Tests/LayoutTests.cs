@@ -184,20 +184,20 @@ namespace MailServer.Tests
         public void QuarterHourMeter_AHalfHourLackingAQuarterIsIncomplete()
         {
             // The polled day without quarter 29 (07:00 - 07:15): half-hour 15 stands at 07:00 with its one quarter, half of it covered.
-            var day = new DateTime(2023, 5, 18);
+            var day = new DateTime(2023, 5, 19);
             fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
             try
             {
                 for (int q = 1; q <= 96; q++)
                     if (q != 29)
                         fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
-                fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023', '19.05.2023')");
+                fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '19.05.2023', '20.05.2023')");
             }
             finally
             {
                 fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
             }
-            Assert.Equal(50, fx.Dm.GetNumber("select integrity from d_gr30 where idfiders = 1 and dr = 1 and dt = '2023-05-18 07:00' and ind = 15"));
+            Assert.Equal(50, fx.Dm.GetNumber("select integrity from d_gr30 where idfiders = 1 and dr = 1 and dt = '2023-05-19 07:00' and ind = 15"));
 
             SMaketProcessingResult res;
             Build(MaketTypes.Maket_30817, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
