@@ -30,6 +30,12 @@ namespace MailServer.Tests
             return File.ReadAllText(parser.FileName, System.Text.Encoding.GetEncoding(1251));
         }
 
+        /// <summary>Quarter q of a 15-minute meter's day as polling writes it: that of hour h holds h/4.</summary>
+        private void PollQuarter(DateTime day, int q)
+        {
+            fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+        }
+
         [Theory]
         [InlineData(MaketTypes.Maket_30817, "((//30817:230510:0001:++", "(1011):60.000:2.500:2.500:")]
         [InlineData(MaketTypes.Maket_30917, "((//30917:230510:1:++", "(1011):60.000:1.250:1.250:")]
@@ -137,7 +143,7 @@ namespace MailServer.Tests
             {
                 for (int q = 1; q <= 96; q++)
                 {
-                    fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+                    PollQuarter(day, q);
                     if (q == 29)
                         fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023 00:00:00', '19.05.2023')");
                 }
@@ -162,7 +168,7 @@ namespace MailServer.Tests
             try
             {
                 for (int q = 1; q <= 96; q++)
-                    fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+                    PollQuarter(day, q);
                 fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '17.05.2023', '18.05.2023')");
             }
             finally
@@ -190,7 +196,7 @@ namespace MailServer.Tests
             {
                 for (int q = 1; q <= 96; q++)
                     if (q != 29)
-                        fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
+                        PollQuarter(day, q);
                 fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '19.05.2023', '20.05.2023')");
             }
             finally
