@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -104,6 +105,26 @@ namespace Conf.Tests
             Call("btnAddEdit_Click", null, EventArgs.Empty);
             Assert.Equal(1, dm.GetNumber("select count(*) from ms_transport where idtransport = 2 and transportname = 'Mail in' and combine_bitmap & 8192 <> 0"));
             Assert.Equal("Folder out", dm.GetString("select transportname from ms_transport where idtransport = 1"));
+        }
+
+        [Fact]
+        public void RunLog_ShowsEachLineOfTheRunOnce_ThoughLinesShareASecond()
+        {
+            dm.ExecCommand("insert into ms_remoterequest (idrequest, dtrequest, command, addinfo, dtdata, isdone) values (1, '2026-12-15 10:00:00', 0, '1|0', '2026-12-15', 0)");
+            string line = "insert into d_log (dt, idtypemes, val, mes, idapp) values ('2026-12-15 10:00:01.{0}', 0, 1, '{1}', {2})";
+            dm.ExecCommand(line, 2, "First", (int)AppList.MAILSERV);
+            dm.ExecCommand(line, 5, "Second", (int)AppList.MAILSERV);
+            using (var run = new RunLog(new List<int> { 1 }, true))
+            {
+                MethodInfo poll = typeof(RunLog).GetMethod("Poll", BindingFlags.Instance | BindingFlags.NonPublic);
+                poll.Invoke(run, null);
+                dm.ExecCommand(line, 8, "Third", (int)AppList.MAILSERV);
+                dm.ExecCommand("update ms_remoterequest set isdone = 1 where idrequest = 1");
+                poll.Invoke(run, null);
+                var log = (Control)typeof(RunLog).GetField("log", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(run);
+                Assert.Equal(new[] { "15.12.2026 10:00:01 First", "15.12.2026 10:00:01 Second", "15.12.2026 10:00:01 Third", ARM.Properties.CommonResource.txtSendOk },
+                    log.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            }
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace Mailer
         private readonly KryptonRichTextBox log = new KryptonRichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
         private readonly Timer timer = new Timer { Interval = 1000 };
         private readonly Button ok;
-        private DateTime lastDt = DateTime.MinValue;
+        private int shown;
 
         public RunLog(List<int> requests, bool closeWhenDone)
         {
@@ -116,14 +116,11 @@ namespace Mailer
             if (requests.Count == 0)
                 return;
             string ids = string.Join(", ", requests);
-            DataTable t = MainVar.localDM.ExecQryNE("SELECT l.dt, l.mes FROM d_log l, ms_remoterequest r WHERE r.idrequest = l.val AND (l.idports = -13 OR l.idapp = {0}) AND l.dt >= r.dtrequest AND r.idrequest in ({1}) AND l.dt > {2} ORDER BY l.dt",
-                (int)AppList.MAILSERV, ids, MainVar.DateToDateTimeFormat(lastDt));
+            DataTable t = MainVar.localDM.ExecQryNE("SELECT l.dt, l.mes FROM d_log l, ms_remoterequest r WHERE r.idrequest = l.val AND (l.idports = -13 OR l.idapp = {0}) AND l.dt >= r.dtrequest AND r.idrequest in ({1}) ORDER BY l.dt",
+                (int)AppList.MAILSERV, ids);
             if (t != null)
-                foreach (DataRow r in t.Rows)
-                {
-                    lastDt = Convert.ToDateTime(r["dt"]);
-                    log.AppendText(lastDt.ToString(MainVar.cDTime) + " " + r["mes"] + Environment.NewLine);
-                }
+                for (; shown < t.Rows.Count; shown++)
+                    log.AppendText(Convert.ToDateTime(t.Rows[shown]["dt"]).ToString(MainVar.cDTime) + " " + t.Rows[shown]["mes"] + Environment.NewLine);
             int notDone = MainVar.localDM.GetNumberNE("SELECT count(*) FROM ms_remoterequest WHERE isdone not in (1, 2) AND idrequest in ({0})", ids);
             if (notDone == 0)
             {
