@@ -36,6 +36,20 @@ namespace MailServer.Tests
             fx.Dm.ExecCommand("SELECT addtodata(1, '" + day.AddMinutes((q - 1) * 15).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "', " + ((q + 3) / 4 / 4.0).ToString(CultureInfo.InvariantCulture) + ", 1, 1, 1, 29, 0, 255, 100, 0)");
         }
 
+        /// <summary>Feeder 1's meter as a 15-minute one (idgrcom 3) while poll runs, then back to 30 minutes.</summary>
+        private void AsQuarterHourMeter(Action poll)
+        {
+            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
+            try
+            {
+                poll();
+            }
+            finally
+            {
+                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
+            }
+        }
+
         [Theory]
         [InlineData(MaketTypes.Maket_30817, "((//30817:230510:0001:++", "(1011):60.000:2.500:2.500:")]
         [InlineData(MaketTypes.Maket_30917, "((//30917:230510:1:++", "(1011):60.000:1.250:1.250:")]
@@ -138,8 +152,7 @@ namespace MailServer.Tests
         {
             // Polled to 07:15 and updated, then the rest updated from the first new quarter's time, as the Requester does: half-hour 15 gets both its quarters.
             var day = new DateTime(2023, 5, 18);
-            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
-            try
+            AsQuarterHourMeter(() =>
             {
                 for (int q = 1; q <= 96; q++)
                 {
@@ -148,11 +161,7 @@ namespace MailServer.Tests
                         fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023 00:00:00', '19.05.2023')");
                 }
                 fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '18.05.2023 07:15:00', '19.05.2023')");
-            }
-            finally
-            {
-                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
-            }
+            });
 
             SMaketProcessingResult res;
             string text = Build(MaketTypes.Maket_30917, day, out res, "draminus = 0, drrplus = 0, drrminus = 0");
@@ -164,17 +173,12 @@ namespace MailServer.Tests
         {
             // A 15-minute meter's day as polling stores it (quarter of hour h holds h/4): quarters 2k - 1 and 2k make half-hour k.
             var day = new DateTime(2023, 5, 17);
-            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
-            try
+            AsQuarterHourMeter(() =>
             {
                 for (int q = 1; q <= 96; q++)
                     PollQuarter(day, q);
                 fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '17.05.2023', '18.05.2023')");
-            }
-            finally
-            {
-                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
-            }
+            });
             Assert.Equal(48, fx.Dm.GetNumber("select count(*) from d_gr30 where idfiders = 1 and dr = 1 and dt >= '2023-05-17' and dt < '2023-05-18'"));
 
             SMaketProcessingResult res;
@@ -191,18 +195,13 @@ namespace MailServer.Tests
         {
             // The polled day without quarter 29 (07:00 - 07:15): half-hour 15 stands at 07:00 with its one quarter, half of it covered.
             var day = new DateTime(2023, 5, 19);
-            fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 3 WHERE idschet = 1");
-            try
+            AsQuarterHourMeter(() =>
             {
                 for (int q = 1; q <= 96; q++)
                     if (q != 29)
                         PollQuarter(day, q);
                 fx.Dm.ExecCommand("SELECT fupdate_gr30(1, '19.05.2023', '20.05.2023')");
-            }
-            finally
-            {
-                fx.Dm.ExecCommand("UPDATE t_schet SET idgrcom = 40 WHERE idschet = 1");
-            }
+            });
             Assert.Equal(50, fx.Dm.GetNumber("select integrity from d_gr30 where idfiders = 1 and dr = 1 and dt = '2023-05-19 07:00' and ind = 15"));
 
             SMaketProcessingResult res;
