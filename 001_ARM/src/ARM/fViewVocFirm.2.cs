@@ -417,7 +417,7 @@ namespace ARM
 
         private void tbC1_Enter(object sender, EventArgs e)
         {
-            sOld = tbC1.Tag.ToString();
+            sOld = tbC1.Tag == null ? "1" : tbC1.Tag.ToString();
         }
 
         private void tbC2_Enter(object sender, EventArgs e)
@@ -805,7 +805,7 @@ namespace ARM
 
         private void tbC2_Leave(object sender, EventArgs e)
         {
-            if (sOld != tbC2.Tag.ToString())
+            if (tbC2.Tag != null && sOld != tbC2.Tag.ToString())
             {
                 if (changeParam.ContainsKey("IBS_PAY"))
                 {
@@ -837,7 +837,11 @@ namespace ARM
                 int tarPrec = Config.Instance.PrecisionTAR;
                 string dblFromat = "#0.";
                 for (int i = 0; i < tarPrec; i++) { dblFromat += "0"; }
-                tbC6.Text = Convert.ToDouble(tbC6.Text).ToString(dblFromat);
+                double tarVal;
+                if (double.TryParse(tbC6.Text, out tarVal))
+                {
+                    tbC6.Text = tarVal.ToString(dblFromat);
+                }
                 if (changeParam.ContainsKey("IBS_CONTROL_TAR"))
                 {
                     changeParam["IBS_CONTROL_TAR"] = tbC6.Text;
