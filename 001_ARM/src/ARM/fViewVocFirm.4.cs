@@ -60,7 +60,7 @@ namespace ARM
 			// This compares Tag, which tbC432_SelectedValueChanged keeps in step with
 			// SelectedValue. A key is added only when the selection differs from the baseline
 			// taken on Enter.
-			if (this.sOld != this.tbC432.Tag.ToString())
+			if (this.tbC432.Tag != null && this.sOld != this.tbC432.Tag.ToString())
 			{
 				if (this.changeParam.ContainsKey("IBS_SIGNER2"))
 				{
