@@ -55,10 +55,10 @@ namespace ARM
             if (vs.ShowDialog(this) == DialogResult.OK)
             {
                 string idFider = vs.SelectedFiders;
+                sOld = Convert.ToString(tbC20.Tag);
                 tbC20.Tag = idFider;
-                // sOld is shared by every handler on this form, so this check compares against
-                // whatever value was stored last. That may belong to another field, not to this
-                // feeder's previous id.
+                // sOld is shared by every handler on this form, so it is set to this feeder's
+                // previous id just before the new one is stored.
                 if (sOld != tbC20.Tag.ToString())
                     if (changeParam.ContainsKey("IBS_COSTBAL"))
                         changeParam["IBS_COSTBAL"] = tbC20.Tag.ToString();
@@ -83,6 +83,7 @@ namespace ARM
                 // gets stored as the feeder id.
                 idFider = km.GetString("select objref from t_conftree where idnode={0}", vs.LastCheckedNode.Name);
 
+                sOld = Convert.ToString(tbC3_2.Tag);
                 tbC3_2.Tag = idFider;
                 if (sOld != tbC3_2.Tag.ToString())
                     if (changeParam.ContainsKey("IBS_GZA1"))
@@ -373,18 +374,22 @@ namespace ARM
                 changeParam.Add("IBS_ONPOST", sOld);
         }
 
+        private ToolTip toolTipD5;
+
         private void tbD5_MouseMove(object sender, MouseEventArgs e)
         {
             // The tooltip is shown only while the field is highlighted as invalid.
             if (tbD5.TextBox.BackColor == Color.Tomato)
             {
                 // Создаем объект ToolTip
-                var toolTip1 = new ToolTip();
+                if (toolTipD5 == null)
+                    toolTipD5 = new ToolTip();
+                var toolTip1 = toolTipD5;
 
                 // int AutoPopDelay - период времени в мс в течении которого ToolTip виден когда курсор над объектом.
                 const int MyAutoPopDelay = 1000;
 
-                // A new ToolTip is created on every mouse move while the field is highlighted.
+                // The same ToolTip is reused on every mouse move while the field is highlighted.
                 toolTip1.Show(CommonResource.mEnterNpp, tbD5, 50, 15, MyAutoPopDelay);
             }
         }
