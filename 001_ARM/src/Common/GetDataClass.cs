@@ -406,7 +406,7 @@ order by b_date, dt";
                     {
                         v_pays_sum = (b_num != b_num_old) ? Convert.ToDouble(r["vval"].ToString()) : (Convert.ToDouble(r["vval"].ToString()) - pays_sum1);
                     }
-                    pays_sum1 = (v_pays_sum > 0) ? pays_sum1 + Convert.ToDouble(r["suma"].ToString()) : pays_sum1;
+                    pays_sum1 = (v_pays_sum > 0 || days <= 0) ? pays_sum1 + Convert.ToDouble(r["suma"].ToString()) : pays_sum1;
 
                     newR["colSD"] = (v_pays_sum > 0) ? v_pays_sum.ToString("F2") : "0.00";
 
