@@ -26,6 +26,7 @@ namespace ARM
         {
             if (this.TCTree.SelectedIndex == 0)
             {
+                string activeFiders = string.Empty;
                 if (chbOnlyActive.Checked)
                 {
                     // DISTINCT applies only to the first SELECT. UNION ALL then appends every
@@ -36,9 +37,10 @@ WHERE typenode = 'FIDER' AND parentref IN
 	(SELECT idnode FROM t_reqtree WHERE typenode = 'PORT' AND objref IN (SELECT idports FROM t_ports WHERE active = 1))
 UNION ALL
 SELECT idfiders FROM t_fiders WHERE idtypefider = -2";
-                    dm.GetStrObjectList(sql);
+                    activeFiders = dm.GetStrObjectList(sql);
                 }
 
+                TreeFiders.Param.sqlFiders = activeFiders;
                 TreeFiders.LoadTree(string.Empty, false, null);
 
             }
@@ -477,7 +479,7 @@ SELECT idfiders FROM t_fiders WHERE idtypefider = -2";
             {
                 // In monthly mode each column is the start date plus whole months, so it keeps the
                 // start day. AddMonths clamps that day to the month's length.
-                for (DateTime tmpD = EdDtStart.Value.Date; tmpD <= EdDtEnd.Value.Date; tmpD = Config.Instance.DataAnalysis2Monthly ? tmpD.AddMonths(1) : tmpD.AddDays(1))
+                for (DateTime tmpD = EdDtStart.Value.Date; (Config.Instance.DataAnalysis2Monthly ? new DateTime(tmpD.Year, tmpD.Month, 1) : tmpD) <= EdDtEnd.Value.Date; tmpD = Config.Instance.DataAnalysis2Monthly ? tmpD.AddMonths(1) : tmpD.AddDays(1))
                 {
                     var text = Config.Instance.DataAnalysis2Monthly ? tmpD.ToString(@"MM.\'yy") : tmpD.Date.ToString("dd.MM");
                     // The name carries the full date, so each period column has a unique key,
