@@ -316,7 +316,7 @@ WHERE l.idmaster = s.idfiders AND s.dt_end is null AND idslave = {0}", idFiders)
                     {
                         // A full score is 3 per day, or 3 × days in month when monthly, e.g. a
                         // 31-day month needs 93.
-                        if (dr_found[0]["cnt"].ToString() == (Config.Instance.DataAnalysis2Monthly ? (countDate * 3).ToString() : "3"))
+                        if (dr_found[0]["cnt"].ToString() == (Config.Instance.DataAnalysis2Monthly && GetTabIndex != TabType.LastAutoread ? (countDate * 3).ToString() : "3"))
                         {
                             lastDt = dt;
                             if (GetTabIndex == TabType.LastAutoread)
