@@ -142,7 +142,7 @@ namespace ARM
             var count = grd.Rows.Count;
             foreach (DataGridViewRow row in grd.Rows)
                 row.Visible = true;
-            if (GetTabIndex == TabType.Event)
+            if (grd == GrdEvent)
             {
                 // 0 shows all rows. 1 shows only OrangeRed rows. 2 shows Gold or OrangeRed rows. 3
                 // shows rows whose haveScript value is "1".
@@ -212,11 +212,11 @@ namespace ARM
                         isFullfilt = true;
                     }
                 }
-                // Applied after the colour filter. A row hidden by both is decremented twice, so
-                // count can fall below the number of visible rows when both filters are on.
+                // Applied after the colour filter. Rows it already hid are skipped, so each hidden
+                // row is decremented only once.
                 if (checkAnalysisLocal.FirstOrDefault(x => x.Value && x.Key != Color.Empty).Value)
                     foreach (DataGridViewRow row in grd.Rows)
-                        if (!checkAnalysisLocal.Where(x => x.Key == row.Cells["idfiders"].Style.BackColor).FirstOrDefault().Value)
+                        if (row.Visible && !checkAnalysisLocal.Where(x => x.Key == row.Cells["idfiders"].Style.BackColor).FirstOrDefault().Value)
                         {
                             row.Visible = false;
                             count--;
@@ -274,7 +274,7 @@ namespace ARM
                 if (cbFilter.SelectedIndex == 0)
                     row.Visible = true;
                 else
-                    row.Visible = cbFilter.Text == namegostCode;
+                    row.Visible = cbFilter.Text.Trim() == namegostCode;
                 if (row.Visible)
                 {
                     if (cbDelDuplicates.Checked)//убрать дубликаты
@@ -292,12 +292,11 @@ namespace ARM
                     }
                 }
                 // Critical keeps rows whose numeric code appears anywhere in CodeArr. An empty
-                // code hides the row, and a non-numeric code makes int.Parse throw, which is
-                // outside the try.
+                // or non-numeric code hides the row.
                 if (row.Visible)
                     if (cbCritical.Checked)
-                        if (row.Cells["colGostCode"].Value.ToString() == "" || Array.IndexOf(CodeArr,
-                            int.Parse(row.Cells["colGostCode"].Value.ToString())) < 0)
+                        if (row.Cells["colGostCode"].Value.ToString() == "" || !int.TryParse(row.Cells["colGostCode"].Value.ToString(), out int gostCode) || Array.IndexOf(CodeArr,
+                            gostCode) < 0)
 
                             row.Visible = false;
                 // The script filter keeps only the code at index 0 of CodeArr. Any parse failure
@@ -382,13 +381,15 @@ namespace ARM
                 {
                     foreach (DataGridViewCell cell in row.Cells.Cast<DataGridViewCell>().Where(c => c.Tag != null))
                     {
-                        // The detail rows read below are whatever GrdDetail holds at this point.
-                        // Selecting the cell is the only step in this loop that could change them.
+                        // The detail rows read below are loaded from this cell's Tag.
                         cell.Selected = true;
+                        GrdDetail.Rows.Clear();
+                        foreach (string[] item in (object[])cell.Tag)
+                            GrdDetail.Rows.Add(item);
                         if (GrdDetail.Rows.Count != 0)
                         {
                             foreach (DataGridViewRow detrow in GrdDetail.Rows)
-                                data.Add(detrow.Cells.Cast<DataGridViewCell>().Where(c => c.Visible).Select(c =>
+                                data.Add(detrow.Cells.Cast<DataGridViewCell>().Where(c => c.OwningColumn.Visible).Select(c =>
                                 {
                                     if (c.Value is DateTime)
                                     {
@@ -418,13 +419,13 @@ namespace ARM
             }
             finally
             {
-                // The restored values are not reapplied to the rows. cbCritical has no handler
-                // attached yet, and needFilterRefresh is still false for cbDelDuplicates.
-                cbCritical.Checked = critical;
-                cbDelDuplicates.Checked = duplicates;
+                // The handlers are attached and needFilterRefresh is set first, so the restored
+                // values are reapplied to the rows.
                 cbCritical.CheckedChanged += cbCritical_CheckedChanged;
                 cbScript.CheckedChanged += cbScript_CheckedChanged;
                 needFilterRefresh = true;
+                cbCritical.Checked = critical;
+                cbDelDuplicates.Checked = duplicates;
             }
         }
 
@@ -489,6 +490,8 @@ namespace ARM
                                 // aligned under their headers.
                                 if (cell == null)
                                 {
+                                    if (document.GetDefaultTemplateExt() == "ots")
+                                        str[kolRows, kolCels] = string.Empty;
                                     kolCels++;
                                     continue;
                                 }
