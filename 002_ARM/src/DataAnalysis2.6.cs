@@ -60,7 +60,7 @@ namespace ARM
 
         private void GrdGr30_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.RowIndex < 0) return;
+            if (e.RowIndex < 0 || e.ColumnIndex < 0) return;
             DataGridViewCell dC = GrdGr30.Rows[e.RowIndex].Cells[e.ColumnIndex];
             // Only data cells carry an object[] Tag: [0] feeder id, [1] day as DateTime, [2] dr
             // list. The chart opens for that single day.
