@@ -612,16 +612,16 @@ namespace ARM
                 selSource.Add(0);
                 return;
             }
-            // This takes the control's list object itself rather than a copy. An empty selection
+            // This takes a copy of the control's list. An empty selection
             // becomes 0, meaning no filter. A -1 entry stands for every source, so the whole list
             // of available sources replaces the selection.
-            selSource = cbListS.DataSourcesList;
+            selSource = new List<int>(cbListS.DataSourcesList);
             if (selSource.Count == 0)
                 selSource.Add(0);
             if (selSource.Contains(-1))
             {
                 selSource.Clear();
-                selSource = cbListS.AllDataSourcesList;
+                selSource = new List<int>(cbListS.AllDataSourcesList);
             }
         }  
     }
