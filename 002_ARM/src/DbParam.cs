@@ -259,7 +259,7 @@ namespace ARM
                                             {
                                                 // вывод строк
                                                 if (elem.isShow == ParamElement.ShowMode.InData)
-                                                    while (cnt < maxGroupLength)
+                                                    while (cnt < maxGroupLength - 1)
                                                     {
                                                         cValue[0, 0] = "";
                                                         Report.CurrentDoc.SetCellValue(crow, col, cValue, cmode);
@@ -269,7 +269,7 @@ namespace ARM
                                                         fc++;
                                                     }
                                                 else if (elem.isShow == ParamElement.ShowMode.InDataOne)
-                                                    while (cnt < maxGroupLength)
+                                                    while (cnt < maxGroupLength - 1)
                                                     {
                                                         cValue[0, 0] = "";
                                                         Report.CurrentDoc.SetCellValue(crow, col, cValue, cmode);
