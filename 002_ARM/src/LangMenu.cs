@@ -165,10 +165,10 @@ namespace ARM
 
                     if (s != null && s.Trim().Length > 0)
                     {
-                        // A line ending with ";" ends a statement; shorter lines are joined with
-                        // no separator, so a space is needed at line ends.
+                        // A line ending with ";" ends a statement; lines are joined with a
+                        // space between them.
                         bool emptyLn = s[s.Length - 1] == ';';
-                        qs += s;
+                        qs += s + " ";
                         if (emptyLn)
                         {
                             //если Oracle убираем ";" в конце
