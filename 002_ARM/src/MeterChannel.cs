@@ -45,10 +45,15 @@ namespace ARM
                 if (MainVar.UseNewChannels)
                 {
                     IDataReader reader = dm.Select(string.Format("select * from {0}channels_get({1})", MainVar.FuncPrefix, idFider), false);
-                    res = LoadChannels(reader);
-                    // The reader is closed only on success; if parsing throws, control jumps to
-                    // the fallback without closing it.
-                    reader.Close();
+                    // The reader is closed whether parsing succeeds or throws.
+                    try
+                    {
+                        res = LoadChannels(reader);
+                    }
+                    finally
+                    {
+                        reader.Close();
+                    }
                 }
                 else
                 {
