@@ -354,9 +354,10 @@ namespace ARM
         {
             try
             {
-                // Element lists of the deleted parameters are not removed here, unlike in
+                // Element lists of the deleted parameters are removed here, as in
                 // RemoveReport.
                 localDM.ExecCommand("delete from rep_object where o_plid in (select paramlistid from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0}))", id);
+                localDM.ExecCommand("delete from rep_elementlist where paramlistref in (select paramlistid from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0}))", id);
                 localDM.ExecCommand("delete from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0})", id);
                 localDM.ExecCommand("delete from rep_report where r_gid = {0}", id);
                 DataTable tbl = localDM.ExecQryNE("select voc_id from rep_vocab where voc_gid = {0} and voc_param = {1}", 0, id);
@@ -376,8 +377,8 @@ namespace ARM
         // Таблица rep_xls
         public static int File2Blob(string path, string name)
         {
-            // This reads the next id from rt_xls, while the insert writes to rep_xls.
-            return File2Blob(path, name, localDM.GetMaxInt("x_id", "rt_xls"));
+            // This reads the next id from rep_xls, the table the insert writes to.
+            return File2Blob(path, name, localDM.GetMaxInt("x_id", "rep_xls"));
         }
         public static int File2Blob(string path, string name, int id)
         {
