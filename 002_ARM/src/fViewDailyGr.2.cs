@@ -102,7 +102,7 @@ namespace ARM
             // Forecast needs database version 3.3.0 or later, and is not offered for the technical
             // or interval-start views.
             cbUsePred.Visible = !rbTech.Checked && !rbBeginInt.Checked && !(MainVar.CompareVersion(MainVar.DB_VERS, "3.3.0") < 0);
-            if (!panPred.Visible)
+            if (!cbUsePred.Visible)
                 cbUsePred.Checked = false;
 
             panLoss.Left = AdjustTopPanel(panSut, 3, panLoss.Name, panPred.Name, panLegend.Name);
