@@ -144,13 +144,13 @@ namespace ARM
             // forecast because each day then has a value column and a forecast column.
             datesCount = (dtSutEnd.Value.Date - dtSutBeg.Value.Date).Days + 1;
             
-            if (cbUsePred.Checked)
+            if (cbUsePred.Checked && !isGroupSelected())
             {
                 datesCount *= 2;
             }
 
             // SutType 4 takes an arbitrary set of days: each day becomes its own bracketed range
-            // joined by "or". The column count becomes the set size.
+            // joined by "or". The column count becomes the set size, doubled with a forecast as above.
             if (SutType == 4)
             {
                 str = "(";
@@ -164,7 +164,7 @@ namespace ARM
                 }
                 str += ")";
                 str_postfix += ")";
-                datesCount = dateSet.Count;
+                datesCount = cbUsePred.Checked && !isGroupSelected() ? dateSet.Count * 2 : dateSet.Count;
             }
             else if (SutType == 5)
             {
@@ -362,7 +362,7 @@ ON ((g.ind - 1) >= (z.startw - 1) / ({4} / 30) AND g.ind <= z.endw / ({4} / 30) 
 WHERE d.idgr = s.idgr AND s.idgr IN ({6}) AND g.idfiders = s.idfiders AND g.dr = s.dr
 GROUP BY g.dts, g.tms, d.idgr, d.namegr, g.ind, z.color{7}",
                 MainVar.cDB_TYPE == "MS" ? string.Format("cast(str(sum(g.real_val2 * znak * 1 * {0}), 15, 6) as float)", interval24_str) : string.Format("cast(round(sum(g.real_val2 * znak * 1 * {0}) , 6) as float)", interval24_str),
-                rbTech.Checked ? ", grinterval" : string.Format(", sum(g.real_val * znak * 1 * {0}) / {1} as real_val, sum(g.loss) as loss", interval24_str, multiplier),
+                rbTech.Checked ? ", grinterval" : string.Format(", sum(g.real_val * znak * 1 * {0}) / {1} as real_val, sum(g.loss) / {1} as loss", interval24_str, multiplier),
                 sql24h,
                 cbZoneSut.SelectedValue,
                 interval24_SetTime,
@@ -1174,7 +1174,7 @@ WHERE idnode in ({3})
                                                                 r["idgr"], Convert.ToDateTime(r["dt"]).ToString(MainVar.cDT), r["ind"]));
                             if (tmpSum != null && tmpSum != DBNull.Value && r["real_val2"] != null && r["real_val2"] != DBNull.Value && Convert.ToDouble(r["real_val2"]) != 0)
                             {
-                                cell.Value = String.Format("{0} %", (Convert.ToDouble(r["real_val2"]) / Convert.ToDouble(tmpSum) * 100).ToString("#0.00"));
+                                cell.Value = String.Format("{0} %", (Convert.ToDouble(r["real_val2"]) * multiplier / Convert.ToDouble(tmpSum) * 100).ToString("#0.00"));
                             }
                             else
                             {
@@ -1296,7 +1296,7 @@ ON ((g.ind - 1) >= (z.startw - 1) / ({4} / 30) AND g.ind <= z.endw / ({4} / 30) 
 WHERE d.idgr = s.idgr AND s.idgr IN ({6}) AND g.idfiders = s.idfiders AND g.dr = s.dr
 GROUP BY g.dts, g.tms, d.idgr, d.namegr, g.ind, z.color{7}",
                         MainVar.cDB_TYPE == "MS" ? string.Format("cast(str(sum(g.real_val2 * znak * 1 * {0}), 15, 6) as float)", interval24_str) : string.Format("cast(round(sum(g.real_val2 * znak * 1 * {0}), 6) as float)", interval24_str),
-                        rbTech.Checked ? string.Format(", grinterval") : string.Format(", sum(g.real_val * znak * 1 * {0}) / {1} as real_val, sum(g.loss) as loss", interval24_str, multiplier),
+                        rbTech.Checked ? string.Format(", grinterval") : string.Format(", sum(g.real_val * znak * 1 * {0}) / {1} as real_val, sum(g.loss) / {1} as loss", interval24_str, multiplier),
                         sql24h,
                         cbZoneSut.SelectedValue,
                         interval24_SetTime,
@@ -1623,7 +1623,7 @@ GROUP BY g.dts, g.tms, d.idgr, d.namegr, g.ind, z.color{7}",
                                 }
                                 else
                                 {
-                                    gridSut.Rows[showTopTotal ? 1 : gridSut.Rows.Count - 1].Cells[String.Format("{0}_{1}_{2}", fiders[0].idnode, startDate.ToString(MainVar.cDT), "v")].Value = MainVar.Compute(gridSut.GetColumns(false, "_"), MainVar.Operations.Plus, deltaInd);
+                                    gridSut.Rows[showTopTotal ? 1 : gridSut.Rows.Count - 1].Cells[String.Format("{0}_{1}_{2}", fiders[0].idnode, startDate.ToString(MainVar.cDT), "v")].Value = MainVar.Compute(gridSut.GetColumns(false, "_v"), MainVar.Operations.Plus, deltaInd);
                                 }
                             }
 
