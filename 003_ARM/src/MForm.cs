@@ -726,9 +726,9 @@ namespace ARM
                 // '\r' characters are removed first because Oracle rejects them.
                 if (isFunc && n_Script != 3)
                 {
-                    int i = NextCommand.LastIndexOf(';');
+                    int i = _lastSQL.LastIndexOf(';');
                     if (i > 0)
-                        _lastSQL = NextCommand.Substring(0, i);
+                        _lastSQL = _lastSQL.Substring(0, i);
                 }
             }
             else
@@ -1005,8 +1005,9 @@ namespace ARM
                                 insSQL = insSQL.Replace("RalroLor", edNameDB.Text.Trim());
                             }
                             // CREATE DATABASE cannot run inside a transaction. Every other
-                            // statement commits the current transaction, runs, and then opens a
-                            // new one, except on Oracle.
+                            // statement commits the open transaction, runs, and then opens a new
+                            // one, except on Oracle or before there is one; a failing statement
+                            // ends the creation.
                             if (ExecCreateDB(insSQL, n_Script))
                             {
                                 ExecCommand(insSQL);
@@ -1015,15 +1016,17 @@ namespace ARM
                             {
                                 try
                                 {
-                                    if (dbType != 2)
+                                    if (dbType != 2 && tran != null)
                                         tran.Commit();
                                     ExecCommand(insSQL);
-                                    if (dbType != 2)
+                                    if (dbType != 2 && tran != null)
                                         tran = sqlConn.BeginTransaction();
                                 }
                                 catch (Exception ex)
                                 {
                                     AddInfo(@"Error " + ex);
+                                    rdStream1.Close();
+                                    return false;
                                 }
                             }
                         }
@@ -1607,7 +1610,7 @@ namespace ARM
                 {
                     string s1 = rdscr.ReadLine();
 
-                    if (rdscr.EndOfStream)
+                    if (s1 == null)
                         break;
                     if (s1 == null || s1.Trim().Length <= 0)
                         continue;
