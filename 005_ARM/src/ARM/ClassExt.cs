@@ -25,11 +25,16 @@ namespace ARM
             }
             else
             {
-                formatted = dt.ToString(formatParts[0] + ".00");
+                formatted = Math.Truncate(dt).ToString(formatParts[0] + ".00");
                 result = formatted.Substring(0, formatted.Length - 3);
 
                 String[] valueParts = dt.ToString("F15", CultureInfo.InvariantCulture).Split('.');
-                result = result + "." + valueParts[1].Substring(0, formatParts[1].Length);
+                String fraction = valueParts[1].Substring(0, formatParts[1].Length);
+                // Between -1 and 0 the truncated integer part is -0, which formats without its
+                // sign; the sign is put back where the digits shown are not all zero.
+                if (dt < 0 && !result.Contains("-") && fraction.Trim('0').Length > 0)
+                    result = "-" + result;
+                result = result + "." + fraction;
             }
 
             return result;
