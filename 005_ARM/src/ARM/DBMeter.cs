@@ -84,7 +84,7 @@ namespace ARM
                     // The ninth argument is 255 here. The bypass methods pass 1 for bypass values
                     // and 2 for meter values.
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 255, ", (int)rcode, ", 0"));
 
                     dm.ExecCommand(sql);
