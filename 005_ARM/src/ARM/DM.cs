@@ -24,6 +24,7 @@ namespace ARM
 
         private IDbCommand NonQryComm;
         private IDbCommand StoredProc;
+        private int? customTimeout;
 
         public const string DbConnectionLost = "DB_CONN_LOST";
 
@@ -33,6 +34,7 @@ namespace ARM
         }
         public DM(int timeout)
         {
+            customTimeout = timeout;
             Init(timeout);
         }
         private void Init(int defaultTimeout)
@@ -188,7 +190,14 @@ namespace ARM
             {
                 Tran.Commit();
             }
-            catch { }
+            catch
+            {
+                if (MainVar.cDB_TYPE != "PG")
+                {
+                    Tran.Dispose();
+                    throw;
+                }
+            }
             Tran.Dispose();
         }
 
@@ -453,7 +462,7 @@ namespace ARM
                 {
                     if (MainVar.cDB_TYPE == "PG" || MainVar.cDB_TYPE == "MS")
                         DBAdap.SelectCommand.CommandText = string.Format("select count(*) where exists ({0})", string.Format(SqlStr, args));
-                    else if (MainVar.cDB_TYPE.StartsWith("ORA"))
+                    else if (MainVar.cDB_TYPE.StartsWith("ORA") || MainVar.cDB_TYPE == "MYSQL")
                         DBAdap.SelectCommand.CommandText = string.Format("select count(*) from dual where exists ({0})", string.Format(SqlStr, args));
                     else
                         return false;
@@ -543,7 +552,7 @@ namespace ARM
         {
             int rez = GetNumberNE(SqlStr, args);
             if (inIsManual) return rez;
-            if (rez == -1)
+            if (rez == int.MinValue)
                 throw new Exception(Properties.CommonResource.dmNoDBConnecting);
             else
                 return rez;
@@ -570,7 +579,7 @@ namespace ARM
                 }
             }
 
-            if (rezult.ToString() == "") return 0;
+            if (rezult == null || rezult.ToString() == "") return 0;
 
             return float.Parse(rezult.ToString());
         }
@@ -924,7 +933,7 @@ namespace ARM
                 Cursor.Current = Cursors.WaitCursor;
                 lock (this)
                 {
-                    NonQryComm.CommandTimeout = MainVar.CommandTimeout;
+                    NonQryComm.CommandTimeout = customTimeout ?? MainVar.CommandTimeout;
                     NonQryComm.CommandText = tmpStr;
                     NonQryComm.ExecuteNonQuery();
                 }
@@ -1265,6 +1274,7 @@ namespace ARM
             string sql = "select now()::timestamp without time zone";
             if (Config.Instance.DB_TYPE == "MS") sql = "select GETDATE()";
             else if (Config.Instance.DB_TYPE == "ORA") sql = "select sysdate from dual";
+            else if (Config.Instance.DB_TYPE == "MYSQL") sql = "select now()";
 
             return GetDateTime(sql);
         }
@@ -1431,6 +1441,7 @@ namespace ARM
 
                 try
                 {
+                    if (bytes == null) return -1;
                     FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
                     fs.Write(bytes, 0, bytes.Length);
                     fs.Close();
