@@ -247,12 +247,12 @@ from t_calc{2} group by idfiders, calcmode order by dtbegin";
 
         public bool Execute(ecLogger logger)
         {
-            // Deletes only queue rows inside the handled period and stamped no later than the
+            // Deletes only queue rows inside the handled period and unstamped or stamped no later than the
             // grouped modify_date, so entries queued while this feeder was being processed stay
             // for the next pass.
             string delSql = @"
 delete from t_calc
-where idfiders = {0} and dtBegin >= {1} and (dtEnd is null or dtEnd <= {2}) and calcmode={3} and modify_date <= {4}";
+where idfiders = {0} and dtBegin >= {1} and (dtEnd is null or dtEnd <= {2}) and calcmode={3} and (modify_date is null or modify_date <= {4})";
             bool ok = true;
 
             if (IdFider == 0)
