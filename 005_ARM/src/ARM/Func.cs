@@ -28,6 +28,8 @@ namespace ARM
     private static double LastMeterTypeId = double.NaN;
     private static string LastMeterTypeName = string.Empty;
     private static DateTime LastDt = DateTime.MinValue;
+    private static int LastTypeFiderId = int.MinValue;
+    private static DateTime LastTypeDt = DateTime.MinValue;
 
     private static string SqlText(string value)
     {
@@ -390,16 +392,15 @@ namespace ARM
       if (dm == null) dm = MainVar.localDM;
       if (dm == null) throw new Exception(CommonResource.exDMisnull);
       // This returns the cached value only when both the feeder and the date match the last
-      // lookup. MeterType, MeterTypeName and MeterSerial share LastFiderId and LastDt. A lookup by
-      // one method therefore marks the key as cached for the other two, even though their own
-      // cached fields may still be empty or NaN.
-      if (LastFiderId == FiderId && LastDt == dt) return LastMeterTypeId;
+      // lookup. MeterType keeps its own key, so a lookup by MeterTypeName or MeterSerial does not
+      // mark the type id as cached.
+      if (LastTypeFiderId == FiderId && LastTypeDt == dt) return LastMeterTypeId;
       string st = dm.GetString(false, "select idtypeschet from t_schet where idschet={0}fgetidschet({1},'{2}')", MainVar.FuncPrefix, FiderId, dt.ToString(MainVar.cDTime));
-      LastFiderId = FiderId;
+      LastTypeFiderId = FiderId;
       // The cache key is updated before int.Parse. A null or non-numeric type id makes int.Parse
       // throw out of the method after the key has already moved.
       LastMeterTypeId = int.Parse(st);
-      LastDt = dt;
+      LastTypeDt = dt;
       return LastMeterTypeId;
     }
 
@@ -778,10 +779,10 @@ namespace ARM
         string sq = MeterParam("CHECK_QUARTER");
         string si = MeterParam("CHECK_INTERVAL");
         DateTime dt = new DateTime(int.Parse(sy), 1, 1);
-        // The quarter number is multiplied by 4 months, and the result is then moved on by the
-        // interval in years. Example: year 2020, quarter 1, interval 8 gives 2028-05-01 00:00:01.
+        // The quarter number is multiplied by 3 months, and the result is then moved on by the
+        // interval in years. Example: year 2020, quarter 1, interval 8 gives 2028-04-01 00:00:01.
         // A missing or non-numeric parameter gives DateTime.MinValue.
-        dt = dt.AddMonths(int.Parse(sq) * 4);
+        dt = dt.AddMonths(int.Parse(sq) * 3);
         dt = dt.AddYears(int.Parse(si));
         dt = dt.AddSeconds(1); // Следующая поверка идет со следующей секунды после поверки
         return dt;
