@@ -55,7 +55,7 @@ namespace ARM
 
             if (!string.IsNullOrEmpty(SchemaPath) && SchemaPath.StartsWith("."))
             {
-                SchemaPath = Path.GetFullPath(Path.GetDirectoryName(Application.ExecutablePath) + SchemaPath);
+                SchemaPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), SchemaPath));
             }
 
             if (string.IsNullOrEmpty(SchemaPath))
