@@ -450,7 +450,7 @@ namespace ARM
         public static string RecalcPakazGr(DM dm, int idMeter, int idFid, DateTime dtStart, int mode)
         {
             string qs;
-            qs = "select SchetMode from t_Schet s, sp_TypeSchet t where s.idTypeSchet=t.idTypeSchet and s.idSchet=" + idMeter.ToString();
+            qs = "select coalesce(SchetMode, 1) from t_Schet s left join sp_TypeSchet t on s.idTypeSchet=t.idTypeSchet where s.idSchet=" + idMeter.ToString();
             if (int.Parse(dm.GetStringNE(qs)) == 3)
             {
                 //Расчет по реактивке, не делаем автоматически расчет по реактивке.
@@ -2678,7 +2678,14 @@ SELECT val
                     // The last half-hour takes the remainder, so the day adds up to the total.
                     if (valEnd != -1 && i == 48)
                     {
-                        val30 = Math.Round(valEnd - valAmmount, precision, MidpointRounding.AwayFromZero);
+                        if (tFill == Recalc.TypeFill.EvenlyMonth)
+                        {
+                            val30 = Math.Round(valEnd / DateTime.DaysInMonth(dt1.Year, dt1.Month) - valAmmount, precision, MidpointRounding.AwayFromZero);
+                        }
+                        else
+                        {
+                            val30 = Math.Round(valEnd - valAmmount, precision, MidpointRounding.AwayFromZero);
+                        }
                     }
                     // Slots that already have a forecast keep it and are only counted.
                     if (beforeCsvCnt > 0 && dm.GetNumberNE("select count(*) from d_gr30 where pr_val is not null and idfiders={0} and dt={1} and dr={2} and ind={3} and h25=0",
@@ -2953,7 +2960,7 @@ SELECT val
                     val = Math.Round(d * daywiseSM[daynum], precision, MidpointRounding.AwayFromZero);
                 }
                 // The last day takes the rest of the consumption, so the period total matches.
-                if (dt1.AddDays(1) == dtEnd)
+                if (consumption != -1 && dt1.AddDays(1) == dtEnd)
                 {
                     val = Math.Round(consumption - valAmmount, precision, MidpointRounding.AwayFromZero);
                 }
