@@ -110,10 +110,10 @@ WHERE s_active = 1 AND s_id = {0} AND s_id in (SELECT s_ref FROM t_script_nodes 
 						case 4: tn = "d_jurnal"; break;
 					}
 
-                    // Distinct timestamps strictly after dt and before eDate, oldest first; no
-                    // eDate means no upper bound.
-                    sql = String.Format("select dt{0} from {1} where idfiders={2} and dt>{3} and dt<{4} group by dt{0} order by dt",
-                        sch, tn, fiderId, MainVar.DateToDateTimeFormat(dt), MainVar.DateToDateTimeFormat(eDate ?? DateTime.MaxValue));
+                    // Distinct timestamps after dt (from dt inclusive with an explicit bDate) and
+                    // before eDate, oldest first; no eDate means no upper bound.
+                    sql = String.Format("select dt{0} from {1} where idfiders={2} and dt>{5}{3} and dt<{4} group by dt{0} order by dt",
+                        sch, tn, fiderId, MainVar.DateToDateTimeFormat(dt), MainVar.DateToDateTimeFormat(eDate ?? DateTime.MaxValue), bDate == null ? "" : "=");
 				}
 
 				IDataReader dr = dm.Select(sql, false);
