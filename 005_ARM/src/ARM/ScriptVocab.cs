@@ -55,10 +55,19 @@ namespace ARM
 
                         var ActiveMas = Line[6].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                        for (var i = 0; i < Ids_mas.Length; i++)
+                        try
                         {
-                            VocDM.ExecCommand(false,
-                                "INSERT INTO t_script_nodes (s_ref, idnode, isactive) VALUES ({0}, {1}, {2})", id, Ids_mas[i], ActiveMas[i]);
+                            for (var i = 0; i < Ids_mas.Length; i++)
+                            {
+                                VocDM.ExecCommand(false,
+                                    "INSERT INTO t_script_nodes (s_ref, idnode, isactive) VALUES ({0}, {1}, {2})", id, Ids_mas[i], ActiveMas[i]);
+                            }
+                        }
+                        catch
+                        {
+                            VocDM.ExecCommand(false, "DELETE FROM t_script_nodes WHERE s_ref = {0}", new object[] { id });
+                            VocDM.ExecCommand(false, "delete from t_script where s_id={0}", new object[] { id });
+                            throw;
                         }
                         RefreshQry();
                     }
