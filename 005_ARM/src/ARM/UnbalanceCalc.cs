@@ -376,7 +376,7 @@ FROM
 		{0}consumptionforunbalance(f.idfiders, f.dr, {1}, {2}) * f.fidout as cons2,
 		SQRT(POWER(coalesce(ac, 0.5), 2) + POWER(coalesce(ti, 0.5), 2) + POWER(coalesce(tu, 1), 2)) as k,
 		coalesce(ac, 0.5) as ac, coalesce(ti, 0.5) as ti, coalesce(tu, 1) as tu,
-		(CASE WHEN e_st.zn1 is null THEN 0 ELSE 1 END * fidin) as fst, (CASE WHEN e_end.zn1 is null THEN 0 ELSE 1 END * fidin) as lst
+		(CASE WHEN e_st.zn1 is null THEN 0 ELSE 1 END * (fidin + fidout)) as fst, (CASE WHEN e_end.zn1 is null THEN 0 ELSE 1 END * (fidin + fidout)) as lst
 	FROM
 	(
 		{3}
@@ -587,7 +587,7 @@ WHERE typedenom = 'MANUNBAL' AND objref in ({0})",
 
                         // With the filter on, rows with a known imbalance below the limit are
                         // skipped.
-                        if (isChbUnbalance && !(!unbalance.HasValue || !(unbalance.Value < Convert.ToDouble(txtLimit))))
+                        if (isChbUnbalance && !(!unbalance.HasValue || !(Math.Abs(unbalance.Value) < Convert.ToDouble(txtLimit))))
                             continue;
 
                         if (unbalance.HasValue)
@@ -616,17 +616,18 @@ WHERE typedenom = 'MANUNBAL' AND objref in ({0})",
         }
 
         /// <summary>
-        /// Extracts a number from text such as a voltage label. "кв" becomes "000" to turn
-        /// kilovolts into volts (for example "10кВ" becomes 10000), and every character except
+        /// Extracts a number from text such as a voltage label. A value with "кв" is multiplied
+        /// by 1000 to turn kilovolts into volts (for example "10кВ" becomes 10000), and every character except
         /// digits, ',' and '.' is dropped. Text that cannot be parsed gives 0.
         /// </summary>
         internal static double nx(string strVal)
         {
-            String[] items = strVal.ToLower().Replace("кв", "000").ToCharArray()
+            String lower = strVal.ToLower();
+            String[] items = lower.Replace("кв", String.Empty).ToCharArray()
                  .Where(ch => Char.IsDigit(ch) || ch == ',' || ch == '.').Select(ch => ch.ToString()).ToArray();
 
             double count;
-            return Double.TryParse(String.Join(String.Empty, items), out count) ? count : 0;
+            return Double.TryParse(String.Join(String.Empty, items), out count) ? (lower.Contains("кв") ? count * 1000 : count) : 0;
         }
     }
 }
