@@ -114,13 +114,27 @@ namespace ARM
             foreach (string path in updateFiles.Keys)
             {
                 string copyTo = (string)updateFiles[path];
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(copyTo));
+                    File.Copy(path, copyTo + ".new", true);
+                }
+                catch (Exception)
+                {
+                    logger.ToLog(string.Format(CommonResource.logNoFileReplace, copyTo));
+                    return false;
+                }
+            }
+            foreach (string path in updateFiles.Keys)
+            {
+                string copyTo = (string)updateFiles[path];
                 
                 if (!TryDeleteFile(copyTo))
                 {
                     logger.ToLog(string.Format(CommonResource.logNoFileReplace, copyTo));
                     return false;
                 }
-                File.Copy(path, copyTo);
+                File.Move(copyTo + ".new", copyTo);
             }
 
             File.WriteAllText(versionPath, serverVerion.ToString());
@@ -213,7 +227,14 @@ namespace ARM
                                     continue;
                                 }
 
+                                if (File.Exists(tempPath + path))
+                                    File.Delete(tempPath + path);
                                 UnzipArchive(tPath, string.Empty);
+                                if (!File.Exists(tempPath + path))
+                                {
+                                    logger.ToLog(string.Format(CommonResource.logFileLoadError, path));
+                                    continue;
+                                }
                                 updateFiles.Add(tempPath + path, ecPath + path);
                                 dm.ExecCommandNE("update t_update_b set u_mode = 10  where u_id = {0} and u_path = '{1}' ", tmp_id, path);
                                 logger.ToLog(CommonResource.logLoadComlete + ": " + path);
