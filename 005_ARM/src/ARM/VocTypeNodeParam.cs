@@ -81,7 +81,7 @@ namespace ARM
         {
             if (string.Equals(columnName, "vocsql", StringComparison.OrdinalIgnoreCase) ||
                 string.Equals(columnName, "valsql", StringComparison.OrdinalIgnoreCase))
-                return value.Replace("''", "'").Replace("'", "''");
+                return value.Replace("'", "''");
             return value.Replace("'", "''");
         }
 
@@ -170,8 +170,6 @@ namespace ARM
         {
             VocGrd.EndEdit();
             DataRow Row = ((DataRowView)VocGrd.CurrentRow.DataBoundItem).Row;
-            Row["vocsql"] = Row["vocsql"].ToString().Replace("''", "'").Replace("'", "''");
-            Row["valsql"] = Row["valsql"].ToString().Replace("''", "'").Replace("'", "''");
             if(CheckFields()) base.PostEdit();
         }
         public override bool CheckFields()
