@@ -26,11 +26,11 @@ namespace ARM
 						}
 						idNode = dm.GetMaxInt("idNode", "t_ConfTree");
 						dm.ExecCommand("INSERT INTO t_ConfTree (idNode, TypeDenom, NodeName, objRef, ParentRef, SortNum, EType) " +
-							" VALUES({0},'FIDER','{1}',{2},{3},{4},{5})", idNode, edName.Text.Replace("'", "''"), idFider, parentRef, edSortNum.Text, eType);
+							" VALUES({0},'FIDER','{1}',{2},{3},{4},{5})", idNode, edName.Text.Replace("'", "''"), idFider, parentRef, int.Parse(edSortNum.Text), eType);
 						dm.ExecCommand(
 							"insert into t_FidersKoef (idFiders, dtStart, dtEnd, ki_h, ki_l, ku_h, ku_l, koef) " +
 							"values ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7})",
-							idFider, MainVar.DateToDateTimeFormat(DateTime.Parse("01.01.2000")), "null", edKtIH.Text, edKtIL.Text, edKtUH.Text, edKtUL.Text, edKT.Text.Replace(" ", ""));
+							idFider, MainVar.DateToDateTimeFormat(DateTime.Parse("01.01.2000")), "null", SqlNum(edKtIH.Text), SqlNum(edKtIL.Text), SqlNum(edKtUH.Text), SqlNum(edKtUL.Text), SqlNum(edKT.Text.Replace(" ", "")));
 						if (TC.Pages.Contains(tsDopParam))
 						{
 							AddParamInserting();
@@ -224,6 +224,11 @@ namespace ARM
 				return false;
 			}
 			return true;
+		}
+
+		private static string SqlNum(string text)
+		{
+			return double.Parse(text.Replace(" ", "").Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private void TC_SelectedIndexChanged(object sender, EventArgs e)
