@@ -36,13 +36,15 @@ namespace ARM
 						break;
 					case 10:
 						DataSet dsF = new DataSet();
-						dm.ExecQry(dsF, "fiders", @"select f.idfiders, coalesce(p1.val, '0') as dr_in, coalesce(p2.val, '0') as dr_out
+						if (dm.ExecQry(dsF, "fiders", @"select f.idfiders, coalesce(p1.val, '0') as dr_in, coalesce(p2.val, '0') as dr_out
                             from t_fiders f left join t_fidersparam p1 on p1.idfiders=f.idfiders and p1.paramname='CALC_DR_IN'
                                     left join t_fidersparam p2 on p2.idfiders=f.idfiders and p2.paramname='CALC_DR_OUT'
-                                where idTypeCalc in (10,40) and f.idfiders in ({0})", str);
-						foreach (DataRow dr in dsF.Tables["fiders"].Rows)
+                                where idTypeCalc in (10,40) and f.idfiders in ({0})", str))
 						{
-							result.Add(new int[] { Convert.ToInt32(dr["idfiders"]), Convert.ToInt32(dr["dr_in"]) });
+							foreach (DataRow dr in dsF.Tables["fiders"].Rows)
+							{
+								result.Add(new int[] { Convert.ToInt32(dr["idfiders"]), Convert.ToInt32(dr["dr_in"]) });
+							}
 						}
 						break;
 					case 20:
