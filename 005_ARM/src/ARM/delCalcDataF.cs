@@ -100,14 +100,13 @@ namespace ARM
             {
                 string sDtS = MainVar.DateToDateTimeFormat(dtS);
                 string sDtE = MainVar.DateToDateTimeFormat(dtE);
-                string sDateS = MainVar.DateToDateTimeFormat(dtS.Date);
 
                 if (cbAllData.Checked)
                 {
                     dm.ExecCommand("delete from d_gr where idFiders={0} and dt>={1} and dt<{2}", idFider, sDtS, sDtE);
                     dm.ExecCommand("delete from d_gr30 where idFiders={0} and dt>={1} and dt<{2}", idFider, sDtS, sDtE);
 
-                    dm.ExecCommand("delete from d_autoread where idFiders={0} and dt>={1} and dt<{2}", idFider, sDtS, sDateS);
+                    dm.ExecCommand("delete from d_autoread where idFiders={0} and dt>={1} and dt<{2}", idFider, sDtS, sDtE);
                 }
 
                 // Removes the calculated forecast rows in the range and clears pr_val on the rows
@@ -149,12 +148,13 @@ namespace ARM
         private void btDelPer_Click(object sender, EventArgs e)
         {
             DateTime dts = dtBeg.Value;
-            // Clamps the picked dates to the stored first and last times kept in the Tags.
+            // Clamps the picked dates to the stored first and last times kept in the Tags; the
+            // end goes one second past the last time, so the excluded upper bound keeps that row in.
             if (dts < DateTime.Parse(dtBeg.Tag.ToString()))
                 dts = DateTime.Parse(dtBeg.Tag.ToString());
             DateTime dte = dtEnd.Value;
             if (dte > DateTime.Parse(dtEnd.Tag.ToString()))
-                dte = DateTime.Parse(dtEnd.Tag.ToString());
+                dte = DateTime.Parse(dtEnd.Tag.ToString()).AddSeconds(1);
 
             delData(dts, dte, false);
         }
