@@ -138,7 +138,7 @@ namespace ARM
 			        }
 
 			        // обновляем таблицу составов для выбранного объекта
-			        dm.ExecCommand("update gr_sostav SET Dr='{0}', znak='{1}' where idGR = '{2}' and idFiders='{3}' and Dr='{4}' and znak = {5}", dr,n, idGr, oldObject, oldDr, oldZnak);
+			        dm.ExecCommand("update gr_sostav SET Dr='{0}', znak='{1}' where idGR = '{2}' and idFiders='{3}' and Dr='{4}' and znak = {5} and parentref = -1", dr,n, idGr, oldObject, oldDr, oldZnak);
 			        // обновляем подузлы, если выбранный объект был узлом
 			        dm.ExecCommand("update gr_sostav set dr = {0}, znak = (select {1}*t.znak from gr_tree t where t.parentref = idgr and t.sonref = {2}) where parentref = {2} and idfiders = {3} and dr = {4} ", dr,n,idGr, oldObject, oldDr);
 			    }
