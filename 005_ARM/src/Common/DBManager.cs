@@ -209,7 +209,7 @@ WHERE t.typedenom in ({1}) AND t.idnode = p.idnode AND s.paramdenom = p.paramden
 select comp.* from ms_compensation comp, ms_archive arch 
 where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {1} and arch.dtdata < {2} and comp.dst_idarc_ref is null
 ";
-				DataTable dtComp = dm.ExecQryNE(sqlTime);
+				DataTable dtComp = dm.ExecQryNE(sqlTime, tid, ARM.MainVar.DateToDateFormat(date), ARM.MainVar.DateToDateFormat(date.AddDays(1)));
 
 				var archiveId = 22;
 				var idfider = 379;
@@ -311,7 +311,9 @@ ORDER BY dr, ind";
 							fiderInfo.UseSufix = rowInfo.UseSufix;
 							fiderInfo.Koef = rowInfo.Koef;
 
-							int h25_count = count;
+							// Quarter-hour rows carry half-hour indices that are doubled later,
+							// so the spare slots start at half of count.
+							int h25_count = integration == MainVar.IntegrPeriodQuarterHour ? count / 2 : count;
 
 							int index;
 							double tmpVal;
@@ -336,7 +338,7 @@ ORDER BY dr, ind";
 								// Rows flagged as the repeated hour go into the spare slots after
 								// count, in arrival order. Once those slots are used up, the row
 								// keeps its normal index.
-								if (h25 && Convert.ToInt32(gr[i]["h25"]) == 1 && h25_count < fiderInfo.valLength)
+								if (h25 && Convert.ToInt32(gr[i]["h25"]) == 1 && h25_count < (integration == MainVar.IntegrPeriodQuarterHour ? fiderInfo.valLength / 2 : fiderInfo.valLength))
 									index = h25_count++;
 
 								if ((index >= 0) && (index < fiderInfo.valLength) && gr[i]["real_val"] != DBNull.Value)
