@@ -885,6 +885,7 @@ namespace Common
                 string prefix;
                 for (int c = 1; c < 3; c++)
                 {
+                    z = 0;
                     paramName = "IBS_OPERATOR";
                     x = MainVar.DateToDateTimeFormat(DateTime.Now);
                     s = String.Format("select paramval from t_nodeparam where idnode={0} and paramdenom ='{1}' AND \r\n" +
@@ -1468,12 +1469,13 @@ namespace Common
             {
                 for (int i = 0; i < data.Rows.Count; i++)
                 {
+                    int hour = (int)(Convert.ToDateTime(data.Rows[i]["dt"]) - tmpDt).TotalHours;
                     try
                     {
-                        vol[i] = Double.Parse(data.Rows[i]["val"].ToString());
+                        vol[hour] = Double.Parse(data.Rows[i]["val"].ToString());
                     } catch (Exception)
                     {
-                        vol[i] = 0;
+                        vol[hour] = 0;
                     }
                 }
                 vGES = vol.Sum();
@@ -1483,12 +1485,13 @@ namespace Common
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
+                    int hour = (int)(Convert.ToDateTime(dt.Rows[i]["dt"]) - tmpDt).TotalHours;
                     try
                     {
-                        pr[i] = Double.Parse(dt.Rows[i]["sv"].ToString());
+                        pr[hour] = Double.Parse(dt.Rows[i]["sv"].ToString());
                     } catch (Exception)
                     {
-                        pr[i] = 0;
+                        pr[hour] = 0;
                     }
                     sNds = pr.Sum();
                 }
@@ -2326,6 +2329,7 @@ namespace Common
                 {
                     dateParamFrom = MainVar.DateToDateFormat(Convert.ToDateTime("01." + (dt.Month < 10 ? "0" + dt.Month.ToString() : dt.Month.ToString()) + "." + dt.Year.ToString()));
 
+                    volV = 0;
                     //loop to sum volumes
                     for (int j = 1; j < 3; j++)
                     {
@@ -2369,6 +2373,7 @@ namespace Common
                 {
                     dateParamFrom = MainVar.DateToDateFormat(Convert.ToDateTime("01." + (dt.Month < 10 ? "0" + dt.Month.ToString() : dt.Month.ToString()) + "." + dt.Year.ToString()));
 
+                    volV = 0;
                     // loop to sum volumes
                     for (int j = 1; j < 3; j++)
                     {
@@ -2903,6 +2908,7 @@ namespace Common
                     // для 1РП без зачетных
                     for (int c = 1; c < 3; c++)
                     {
+                        z = 0;
                         paramName = "IBS_OPERATOR";
                         x = MainVar.DateToDateTimeFormat(DateTime.Now);
                         s = String.Format("select paramval from t_nodeparam where idnode={0} and paramdenom ='{1}' AND \r\n" +
@@ -3537,7 +3543,7 @@ namespace Common
                     {
                         dbSumDay = (sNum != sNum1) ? Convert.ToDouble(r["vval"].ToString()) : Convert.ToDouble(r["vval"].ToString()) - dbSumPay;
                     }
-                    dbSumPay = dbSumDay > 0 ? dbSumPay + Convert.ToDouble(r["suma"].ToString()) : dbSumPay;
+                    dbSumPay = dbSumPay + Convert.ToDouble(r["suma"].ToString());
                     dr["colSD"] = dbSumDay > 0 ? dbSumDay.ToString("F2") : "0.00";
                     string tmpStr1 = MainVar.DateToDateTimeFormat(tmp2);
                     string qry1 = String.Format("\r\n" +
