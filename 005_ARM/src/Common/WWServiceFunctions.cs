@@ -120,6 +120,7 @@ namespace Common
             SerialNumber = serial;
             SerialBilNumber = serialBil;
             Koef = koef;
+            SortNum = sortNum;
             UseSufix = useSufix;
             MeterType = meterType;
             FirmaName = firmaName;
@@ -344,7 +345,19 @@ namespace Common
             ToLogFile(inLogLevel, inTransport, true, message, args);
             // The database entry is always written, regardless of LoggerLevel, but only the file
             // entry is filtered. Single quotes are turned into double quotes before formatting.
-            MainVar.ToDbLog(dbManager.dm.DBCon, (isError ? MainVar.DbLogMessageType.eltErrorUser : MainVar.DbLogMessageType.eltDebug13), Program.form.GlobalRequestID, String.Format(message.Replace('\'', '"'), args), inSession, -1);
+            MainVar.ToDbLog(dbManager.dm.DBCon, (isError ? MainVar.DbLogMessageType.eltErrorUser : MainVar.DbLogMessageType.eltDebug13), Program.form.GlobalRequestID, FormatDbMessage(message.Replace('\'', '"'), args), inSession, -1);
+        }
+
+        private static String FormatDbMessage(String message, Object[] args)
+        {
+            try
+            {
+                return String.Format(message, args);
+            }
+            catch (FormatException)
+            {
+                return message + @" " + ARM.Properties.CommonResource.cErrLog;
+            }
         }
 
         #endregion
