@@ -128,6 +128,7 @@ foreach (var fider in fiders) {
 // 1-based, so Ind 1 goes to slot 0.
 foreach (var e in values.Where(tc => !tc.H25).OrderBy(tc => tc.Ind))
 {
+    if (!e.Val.HasValue) continue;
     double tmpRaw = e.Val.Value;
     int inVal = e.RCode;
     int inInd = e.Ind - 1;
@@ -142,6 +143,7 @@ foreach (var e in values.Where(tc => !tc.H25).OrderBy(tc => tc.Ind))
 int curInd = maxInd;
 
 foreach (var e in values.Where(tc => tc.H25).OrderBy(tc => tc.Ind)) {
+    if (!e.Val.HasValue) { curInd++; continue; }
     double tmpRaw = e.Val.Value;
     int inVal = e.RCode;
 
@@ -250,7 +252,7 @@ GROUP BY idfiders, tpsob";
                     int fInfo2 = int.MinValue;
                     // Only event 72 takes a second info value. TryParse leaves 0 when that part is
                     // not a number; all other events keep int.MinValue.
-                    if (new[] { 72 }.Contains(Convert.ToInt32(row["idsob"]))) {
+                    if (row.Table.Columns.Contains("info") && new[] { 72 }.Contains(Convert.ToInt32(row["idsob"]))) {
                         int.TryParse(Convert.ToString(row["info"]).Split(';')[1], out fInfo2);
                     }
 
@@ -282,9 +284,9 @@ GROUP BY idfiders, tpsob";
                         {"Dt", date.GetHashCode() },
                         {"EIC", fider.EICcode.GetHashCode() },
                         {"FiderType", (int)fider.FiderType },
-                        {"EventType", res.EventType?.GetHashCode() ?? 0 },
-                        {"InfoEventType", (fider.Grouping.ContainsKey("InfoEventType") ? Convert.ToInt32(fider.Grouping["InfoEventType"]) : int.MinValue) }
+                        {"EventType", res.EventType?.GetHashCode() ?? 0 }
                     };
+                    res.Grouping["InfoEventType"] = (fider.Grouping.ContainsKey("InfoEventType") ? Convert.ToInt32(fider.Grouping["InfoEventType"]) : int.MinValue);
 
                     res.AddParams = GetAddFiderParams(fider.Grouping.Keys, addParams, res.Grouping
                       .Where(g => NotGetGroupings.ContainsEx(g.Key) ? false : true)
@@ -332,9 +334,10 @@ WHERE r.fider_ref = f.idfiders AND r.s_ref = sc.s_id AND f.idfiders = s.idfiders
 
             return dm.ExecQryNE(query).Rows.Cast<DataRow>().Select(r => {
                 DateTime dt = Convert.ToDateTime(r["dt"]);
-                // This uses the feeder list of the result's own day and falls back to the first
-                // loaded day.
-                var fider = (ft.ContainsKey(dt.Date) ? ft[dt.Date] : ft.Values.FirstOrDefault()).FirstOrDefault(f => f.FiderId == Convert.ToInt32(r["fider_ref"]));
+                // This uses the feeder list of the result's own day and falls back to any loaded
+                // day that holds the feeder.
+                var fider = (ft.ContainsKey(dt.Date) ? ft[dt.Date] : ft.Values.FirstOrDefault())
+                    .Concat(ft.Values.SelectMany(v => v)).FirstOrDefault(f => f.FiderId == Convert.ToInt32(r["fider_ref"]));
                 // A script result becomes a single slot: the priority as the value, the script
                 // name and description as text, and the result code in dr. Integrity is always set
                 // to complete.
