@@ -95,8 +95,9 @@ namespace Common
                         {
                             int curChannel = int.Parse(lvRowWFF["Ind"].ToString());
 
-                            // A row whose ind differs from the expected one counts one error and
-                            // leaves nextChannel as it is. Only a matching row advances it.
+                            // A row whose ind is past the expected one counts the skipped records
+                            // as errors and moves nextChannel past it. Any other mismatch counts
+                            // one error and leaves nextChannel as it is.
                             if (nextChannel != curChannel)
                             {
                                 int direction = int.Parse(DrFiders);
@@ -106,7 +107,13 @@ namespace Common
                                     dm.GetStringNE("select namefider from t_fiders where idfiders = {0}", IdFiders),
                                     MainVar.DirectionToStr(direction),
                                     inDate.ToString("d"), curChannel);
-                                CumDataError++;
+                                if (curChannel > nextChannel)
+                                {
+                                    CumDataError += curChannel - nextChannel;
+                                    nextChannel = curChannel + 1;
+                                }
+                                else
+                                    CumDataError++;
                             }
                             else
                                 nextChannel++;
