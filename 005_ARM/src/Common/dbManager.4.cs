@@ -305,7 +305,7 @@ namespace Common
         {
             var tasks = GetTasksBy(string.Format("tsk.idtask = {0}", taskId), reportTime, UPPDManualStep, GetTransportByTaskId(taskId));
             // Returns the first task matching the id.
-            return tasks == null ? default(MailTaskRecord) : tasks[0];
+            return tasks == null || tasks.Count == 0 ? default(MailTaskRecord) : tasks[0];
         }
 
         public List<MailTaskRecord> GetTasksBy(string sqlWhere, DateTime reportTime, int transportId)
@@ -401,7 +401,7 @@ WHERE {1} AND {2}", IsDisablePokazIsSQLFields ? "mkt.is_sql" : "0", refadmin, sq
                         EmailAddressList = line["email_addres_list"].ToString(),
                         EmailSubject = line["email_subject"].ToString(),
                         EmailBodyText = line["email_inbodytext"].ToString(),
-                        RevertDr = false,
+                        RevertDr = GetCBValue(bitmap, 0x0010),
                         AutoCompensation = GetCBValue(bitmap, 0x0400),
                         IsManual = false
                     };
