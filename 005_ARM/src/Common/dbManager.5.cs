@@ -44,16 +44,16 @@ FROM
 	LEFT JOIN ibs_pay p ON p.noderef = bl.noderef AND p.month_index = bl.b_num AND p.dt BETWEEN bl.b_d1 - interval '1 month' AND bl.b_d1 + interval '2 month'
 	LEFT JOIN ibs_bill_sub bs ON bs.id = bl.id AND bs.par = 'ALLPAY'
 	LEFT JOIN (SELECT idnode, paramval as email FROM t_nodeparam np WHERE paramdenom = 'IBS_EMAIL' AND dateval = COALESCE(
-		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_EMAIL' AND nph.idnode = np.idnode AND np.dateval <= {0}),
+		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_EMAIL' AND nph.idnode = np.idnode AND nph.dateval <= {0}),
 		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_EMAIL' AND nph.idnode = np.idnode))) em ON em.idnode = bl.noderef
 	LEFT JOIN (SELECT idnode, {1} as dt FROM t_nodeparam np WHERE paramdenom = 'IBS_DBEG_DOG' AND dateval = COALESCE(
-		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DBEG_DOG' AND nph.idnode = np.idnode AND np.dateval <= {0}),
+		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DBEG_DOG' AND nph.idnode = np.idnode AND nph.dateval <= {0}),
 		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DBEG_DOG' AND nph.idnode = np.idnode))) dbeg ON dbeg.idnode = bl.noderef
 	LEFT JOIN (SELECT idnode, {1} as dt FROM t_nodeparam np WHERE paramdenom = 'IBS_DEND_DOG' AND dateval = COALESCE(
-		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DEND_DOG' AND nph.idnode = np.idnode AND np.dateval <= {0}),
+		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DEND_DOG' AND nph.idnode = np.idnode AND nph.dateval <= {0}),
 		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_DEND_DOG' AND nph.idnode = np.idnode))) dend ON dend.idnode = bl.noderef
 	LEFT JOIN (SELECT idnode, paramval as enabled FROM t_nodeparam np WHERE paramdenom = 'IBS_SENDMES' AND dateval = COALESCE(
-		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_SENDMES' AND nph.idnode = np.idnode AND np.dateval <= {0}),
+		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_SENDMES' AND nph.idnode = np.idnode AND nph.dateval <= {0}),
 		(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = 'IBS_SENDMES' AND nph.idnode = np.idnode))) en ON en.idnode = bl.noderef
 	WHERE cast(bs.val as double precision) > 0 AND em.email <> '' AND em.email is not null AND bl.d_pay is not null AND {2} <= {3} AND en.enabled = '1'
 	GROUP BY bl.noderef, dbeg.dt, dend.dt, bl.d_pay, bl.id, bl.b_d1, bl.b_type, em.email, bl.b_num, bs.val
@@ -64,14 +64,13 @@ ORDER BY d_pay", MainVar.SqlNow(), MainVar.FieldNameToDateFormat("paramval"), Ma
             var dataTable = dm.ExecQryNE(query);
             if (dataTable != null)
             {
-                // dbeg and dend come from LEFT JOINs and can be DBNull; Convert.ToDateTime throws
-                // InvalidCastException on DBNull, so a node without contract dates makes the whole
-                // conversion fail.
+                // dbeg and dend come from LEFT JOINs and can be DBNull; a node without contract
+                // dates is kept with no date (DateTime's default).
                 return dataTable.Rows.Cast<DataRow>().Select(r => new CompanyMailingInfo
                 {
                     Id = Convert.ToInt32(r["noderef"]),
-                    DBeg = Convert.ToDateTime(r["dbeg"]),
-                    DEnd = Convert.ToDateTime(r["dend"]),
+                    DBeg = r["dbeg"] is DBNull ? default(DateTime) : Convert.ToDateTime(r["dbeg"]),
+                    DEnd = r["dend"] is DBNull ? default(DateTime) : Convert.ToDateTime(r["dend"]),
                     PayTo = Convert.ToDateTime(r["d_pay"]),
                     BillId = Convert.ToInt32(r["id"]),
                     BillMonth = Convert.ToDateTime(r["b_d1"]),
@@ -179,14 +178,16 @@ SELECT em.idnode, em.email FROM
 	WHERE ct.idnode in (SELECT mf.subelement_id FROM ms_mailfiders mf WHERE mf.idtask = {2} AND mf.subelement_type = 'N')
 ) n
 LEFT JOIN (SELECT idnode, paramval as email FROM t_nodeparam np WHERE paramdenom = '{3}' AND dateval = COALESCE(
-	(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = '{3}' AND nph.idnode = np.idnode AND np.dateval <= {4}),
+	(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = '{3}' AND nph.idnode = np.idnode AND nph.dateval <= {4}),
 	(SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = '{3}' AND nph.idnode = np.idnode))) em ON em.idnode = n.id
 WHERE em.email is not null AND {5} <> ''",
                 MainVar.FuncPrefix, task.SendingNodeDenom?.Replace("'", "''"), task.TaskId, paramDenom.Replace("'", "''"), MainVar.SqlNow(), MainVar.cDB_TYPE == "MS" ? "RTRIM(LTRIM(em.email))" : "trim(em.email)");
 
-            // ToDictionary throws on a repeated idnode, and ExecQryNE returning null would make
-            // Rows throw as well.
-            return dm.ExecQryNE(query).Rows.Cast<DataRow>().ToDictionary(r => Convert.ToInt32(r["idnode"]), r => r["email"].ToString());
+            // A repeated idnode keeps its first email, and a failed query yields an empty map.
+            var dataTable = dm.ExecQryNE(query);
+            if (dataTable == null)
+                return new Dictionary<int, string>();
+            return dataTable.Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["idnode"])).ToDictionary(g => g.Key, g => g.First()["email"].ToString());
         }
 
         /* Коды возврата REST сервиса, при посылки которых повторная попытка отсылки письма НЕ отсылается
