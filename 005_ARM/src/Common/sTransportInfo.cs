@@ -185,6 +185,7 @@ namespace Common
             res.TransportName = this.TransportName;
             res.TransportType = this.TransportType;
             res.Direction = this.Direction;
+            res.EmailSender = this.EmailSender;
             res.EmailInBody = this.EmailInBody;
             res.EmailCodepage = this.EmailCodepage;
             res.EmailUUEncode = this.EmailUUEncode;
