@@ -148,6 +148,10 @@ namespace MailServ
 				{
 					break;
 				}
+				if(response.Length==0)
+				{
+					throw new MailServ.pop3.ExceptionPop3("Connection closed during RETR");
+				}
 				// Every line keeps its CRLF; a line the server dot-stuffed loses its added dot.
 				mailinfo.message += response.StartsWith("..") ? response.Substring(1) : response;
 			}
