@@ -52,9 +52,8 @@ namespace MailServ
                 if (Config.Instance.smtpDomainTrue)
                 {
                     ress = Config.Instance.smtpLogin + "@" + GetNameServerSender(Config.Instance.smtpDomain);
-                    // Compares the whole address with the domain setting, not with the login plus
-                    // "@".
-                    if (ress.Length + 1 == Config.Instance.smtpDomain.Length + 1)  
+                    // An address no longer than the login plus "@" means no domain resolved.
+                    if (ress.Length == Config.Instance.smtpLogin.Length + 1)  
                     {
                         return "";
                     }
@@ -62,9 +61,8 @@ namespace MailServ
                 else
                 {
                     ress = Config.Instance.smtpLogin + "@" + GetNameServerSender(Config.Instance.smtpServer);
-                    // When the login is empty and no domain resolved, "@" is one longer than the
-                    // login, so this branch does not catch that case.
-                    if (ress.Length + 1 == Config.Instance.smtpLogin.Length + 1)  
+                    // An address no longer than the login plus "@" means no domain resolved.
+                    if (ress.Length == Config.Instance.smtpLogin.Length + 1)  
                     {
                         return "";
                     }
