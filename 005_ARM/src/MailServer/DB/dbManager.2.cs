@@ -582,7 +582,7 @@ namespace MailServer.DB
         }
         public List<fiders_GR_info> getFiderDataGR(MailTaskRecord Task, DateTime date, bool UseHour25, bool ShowEmptyDailyData, int IntegratedMinutes, int DataPreroundKoef)
         {
-            return getFiderDataGR(Task, date, UseHour25, ShowEmptyDailyData, IntegratedMinutes, 1, new List<string>());
+            return getFiderDataGR(Task, date, UseHour25, ShowEmptyDailyData, IntegratedMinutes, DataPreroundKoef, new List<string>());
         }
     }
 }
