@@ -329,7 +329,7 @@ namespace MailServer.DB
             {
                 query = string.Format(
                 @"
-select sc.serial as codeinmaket, direction
+select sc.serial as codeinmaket, direction, draplus, draminus, drrplus, drrminus, qrone, qrtwo, qrthree, qrfour
 from
 (
 	select {0}fGetidSchet(subelement_id, {1}) as idschet, direction, draplus, draminus, drrplus, drrminus, qrone, qrtwo, qrthree, qrfour
