@@ -208,10 +208,9 @@ namespace MailServer.DB
         {
             if (inGraphData == null)
                 inGraphData = new ArrayList();
-            // Rows arrive ordered by idfiders and ind, but groups are split on codeinmaket;
-            // records for one channel are expected to be contiguous in that order, otherwise a
-            // channel is emitted more than once.
-            dmUPPDExecQry(dbSet, "RestoreUPPDManualData", "select * from ms_datamanual order by idfiders, ind");
+            // Rows arrive ordered by idfiders, codeinmaket and ind, so records for one channel are
+            // contiguous and groups are split on codeinmaket.
+            dmUPPDExecQry(dbSet, "RestoreUPPDManualData", "select * from ms_datamanual order by idfiders, codeinmaket, ind");
             DataTable dt = dbSet.Tables["RestoreUPPDManualData"];
             DataRowCollection rows = dt.Rows;
             if (rows.Count > 0)
@@ -562,8 +561,10 @@ namespace MailServer.DB
 
             dmExecQry(dbSet, "GetRecAdress", "select * from t_script_email where s_ref = {0} and res = {1}", sRef, res);
             DataRowCollection rows = dbSet.Tables["GetRecAdress"].Rows;
-            // At least one t_script_email row must match, otherwise indexing rows[0] throws; only
-            // the first match is used.
+            // Without a matching t_script_email row the result is false; only the first match is
+            // used.
+            if (rows.Count == 0)
+                return false;
             outTask.email_addres_list = rows[0]["emails"].ToString();
             outTask.email_subject = rows[0]["subject"].ToString();
             outBody = dm.GetString("select fgetfiderpath(idfiders, 1) from t_fiders where idfiders = {0}", fiderId) 
