@@ -278,6 +278,10 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                                 fimbal.Add(tmpfider);
                             }
                         }
+                        else
+                        {
+                            while (rind < rows.Count && dr == Convert.ToInt32(rows[rind]["Dr"].ToString())) rind++;
+                        }
                     }
                 }
                 int[] Groups = getFidersGroupsByTask(TaskID, false);
@@ -591,8 +595,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                         foreach (DataRow rr2 in rows2)
                         {
                             int row_ind = int.Parse(rr2["Ind"].ToString());
-                            // On a gap, expectedInd does not advance. Each later row then also
-                            // counts as a gap unless its Ind matches the expected index again.
+                            // On a gap, the skipped intervals are counted and expectedInd moves
+                            // past the current row.
                             if (excpectedInd != row_ind)
                             {
                                 //Непосредственный вывод в лог проблемного сечения
@@ -601,7 +605,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                                     inGroup, dm.GetString("select namegr from gr_descr where idgr = {0}", inGroup), FidersID,
                                     dm.GetString("select namefider from t_fiders where idfiders = {0}", FidersID),
                                     MainVar.DirectionToStr(iFiderDr), inDate.ToString("d"), row_ind);
-                                IncorrectCnt++;
+                                IncorrectCnt += Math.Max(1, row_ind - excpectedInd);
+                                excpectedInd = Math.Max(excpectedInd, row_ind + 1);
                             }
                             else
                                 excpectedInd++;
@@ -699,7 +704,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                     WWErrors.ToConsole(1, inSessionID, inTransport, true, CommonResource.logDataNotFoundFider,
                         inTestingFiderId, dm.GetString("select namefider from t_fiders where idfiders = {0}", inFiderId),
                         MainVar.DirectionToStr(iFiderDr), inDate.ToString("d"), row_ind);
-                    IncorrectCnt++;
+                    IncorrectCnt += Math.Max(1, row_ind - excpectedInd);
+                    excpectedInd = Math.Max(excpectedInd, row_ind + 1);
                 }
                 else if (!h25)
                 {
