@@ -275,12 +275,12 @@ namespace MailServer.Dispatcher
                                     ss.Close();
 
                                     // If EmailInBody is set but the file is missing, nothing is
-                                    // sent and sendingResult stays true, so the attempt is still
-                                    // archived as successful.
+                                    // sent and the attempt is archived as failed.
                                     sendingResult &= eml.Sending(Transport, TaskDescription, body, deParser.FileName);
                                 }
                                 else
                                 {
+                                    sendingResult = false;
                                     string errStr = ARM.Properties.CommonResource.txtNoSendingData;
                                     if (ARM.MainVar.isService)
                                         WWErrors.ToConsole(1, 0, errStr);
@@ -349,9 +349,9 @@ namespace MailServer.Dispatcher
                             }
                             catch (Exception e)
                             {
-                                // An FTP exception is logged but leaves sendingResult unchanged.
-                                // Unless an earlier step changed it, the attempt counts as sent.
+                                // An FTP exception is logged and the attempt counts as failed.
                                 WWErrors.ToConsole(1, TaskDescription.TransportId, "General exception on FTP-sending. Exception: " + e);
+                                sendingResult = false;
                             }
 
                             break;
@@ -482,7 +482,15 @@ namespace MailServer.Dispatcher
                                 {
                                     var xd = new XmlDocument();
                                     xd.XmlResolver = null;
-                                    xd.LoadXml(responseString);
+                                    try
+                                    {
+                                        xd.LoadXml(responseString);
+                                    }
+                                    catch (XmlException)
+                                    {
+                                        WWErrors.ToConsole(1, TaskDescription.TransportId, responseString);
+                                        break;
+                                    }
                                     
                                     var tagName = Transport.WebErrorTag.TrimStart('<').TrimEnd('>');
                                     var xndErrNodes = xd.GetElementsByTagName(tagName).Cast<XmlNode>().ToList();
@@ -633,9 +641,10 @@ namespace MailServer.Dispatcher
                 }
 
                 IAsyncResult responseAsyncResult = request.BeginGetResponse(null, null);
-                // Blocks the calling thread until the response arrives. No timeout is set here
-                // apart from the request's own.
-                responseAsyncResult.AsyncWaitHandle.WaitOne();
+                // Blocks the calling thread until the response arrives or the request's own
+                // timeout passes; the request is then aborted.
+                if (!responseAsyncResult.AsyncWaitHandle.WaitOne(request.Timeout))
+                    request.Abort();
                 using (WebResponse webResponse = request.EndGetResponse(responseAsyncResult))
                 {
                     using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream()))
