@@ -143,7 +143,8 @@ namespace MailServer.Parser
 
 
                             bool lastItemCorrect = false;
-                            double valSumma, valSumma1 = 0;
+                            double valSumma;
+                            decimal valSumma1 = 0;
                             int lastItem = 0, ArridLen;
                             string EDRPOUstr;
 
@@ -180,14 +181,14 @@ namespace MailServer.Parser
                                             // reading stops before it.
                                             if (DataLine[i + 1][0] == '=') { break; }
                                             mData.mParam[i].Val = IPMaket.ValParsing(DataLine[i + 1], DecSeparator, ref mData.mParam[i].IsDataPresent);
-                                            if (mData.mParam[i].IsDataPresent) { valSumma1 += mData.mParam[i].Val; }
+                                            if (mData.mParam[i].IsDataPresent) { valSumma1 += (decimal)mData.mParam[i].Val; }
                                         }
                                     }
                                     for (int i = DataLine.Length; i < IntPeriod; i++)
                                     { mData.mParam[i].IsDataPresent = false; }
                                     // The values must add up exactly to the control sum; on
                                     // mismatch the whole line is logged and left out of ParamList.
-                                    if (valSumma1 != valSumma)
+                                    if (valSumma1 != (decimal)valSumma)
                                     {
                                         Common.WWErrors.ToConsole(1, inTransport, ARM.Properties.CommonResource.errProcessControlSum, textStr); continue;
                                     }
@@ -219,12 +220,12 @@ namespace MailServer.Parser
                                                 // An empty field where the object code is expected
                                                 // means the line is filled in wrongly, and the whole
                                                 // parse is aborted.
-                                                if (i >= ArridLen)
+                                                if (i - shift >= ArridLen)
                                                 {
                                                     Common.WWErrors.ToConsole(1, inTransport, ARM.Properties.CommonResource.errProcessEDRPOU, textStr);
                                                     throw new Exception(ARM.Properties.CommonResource.errProcessEDRPOU1);//маркет заполнен неверно
                                                 }
-                                                mData.mParam[i].IsDataPresent = false;
+                                                mData.mParam[i - shift].IsDataPresent = false;
                                             }
                                             else
                                             {
@@ -236,13 +237,13 @@ namespace MailServer.Parser
                                                 else
                                                 {
                                                     mData.mParam[i - shift].Val = IPMaket.ValParsing(DataLine[i + 1], DecSeparator, ref mData.mParam[i - shift].IsDataPresent);
-                                                    if (mData.mParam[i - shift].IsDataPresent) { valSumma1 += mData.mParam[i - shift].Val; }
+                                                    if (mData.mParam[i - shift].IsDataPresent) { valSumma1 += (decimal)mData.mParam[i - shift].Val; }
                                                 }
                                             }
                                         }
                                         for (int i = DataLine.Length; i < IntPeriod; i++)
                                         { mData.mParam[i].IsDataPresent = false; }
-                                        if (valSumma1 != valSumma)
+                                        if (valSumma1 != (decimal)valSumma)
                                         {
                                             Common.WWErrors.ToConsole(1, inTransport, ARM.Properties.CommonResource.errProcessControlSum1, mData.mCodeFider, mData.mParam[IntPeriod - 1].Val); continue;
                                         }
