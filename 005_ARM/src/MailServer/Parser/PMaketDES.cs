@@ -268,7 +268,7 @@ namespace MailServer.Parser
 			}
 			catch (Exception)
 			{
-				throw new System.Exception();
+				throw;
 			}
 		}
 
