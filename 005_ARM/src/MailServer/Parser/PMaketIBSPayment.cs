@@ -278,7 +278,7 @@ WHERE typedenom = (select val FROM t_sysparam WHERE paramname = 'MIN_TREE_LEVEL'
                                 // found.
                                 string sMes = String.Format(mc.Count > 0 ? CommonResource.errCSVCantFindCompanyWithAcc : CommonResource.errCSVWrongMonthIndexFormat,
                                                                             line,
-                                                                            mc.Count > 0 ? accMonthIndex.SplitRemoveEmpty("/")[0] : purpose,
+                                                                            mc.Count > 0 && !String.IsNullOrEmpty(accMonthIndex) ? accMonthIndex.SplitRemoveEmpty("/")[0] : purpose,
                                                                             edrpou);
                                 WWErrors.ToConsole(1, inTransport, sMes);
                                 companyId = MainVar.localDM.GetNumberNE(@"
