@@ -19,8 +19,8 @@ namespace MailServer.Parser
         public PMaketIBSSupplierDataMMS()
         {
             maket = MaketTypes.Maket_IBS_SupplierData_MMS;
-            // 24 hours per day; arrays get one extra slot because hour index 25 is used for the
-            // repeated hour at the summer-to-winter change.
+            // 24 hours per day; arrays get one extra slot, index 24, for the repeated hour at the
+            // summer-to-winter change.
             IntPeriod = 24;
         }
 
@@ -97,7 +97,7 @@ namespace MailServer.Parser
                                     int hour = dtTime.Hour;
                                     if (MainVar.SummerToWinter(dtPrev) && splittedTime[1] != splittedTime[3])
                                     {
-                                        hour = 25;
+                                        hour = IntPeriod;
                                     }
                                     resultHash[dtPrev][i - 1].mParam[hour].IsDataPresent = true;
                                     resultHash[dtPrev][i - 1].mParam[hour].Val = value;
