@@ -93,7 +93,7 @@ namespace MailServer.Parser
                     throw new Exception();
                 }
                 // The stored list alternates: a date, then its 24 values, in that order.
-                return new PMaketIBSPayment().Clone(this);
+                return new PMaketIBSTariff().Clone(this);
             }
             return null;
         }
