@@ -39,6 +39,12 @@ namespace MailServer.Parser
                         words7 = line.Split(';');
                         var tv = new TariffValue();
 
+                        if (words7.Length < 10)
+                        {
+                            ParamList.Add(null);
+                            continue;
+                        }
+
                         if (!Zones.Contains(words7[2]))
                         {
                             ParamList.Add(null);
