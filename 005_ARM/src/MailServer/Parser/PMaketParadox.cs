@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using ARM;
 using ARM.Properties;
 using System.Data.OleDb;
@@ -48,7 +49,7 @@ namespace MailServer.Parser
             if (isZip)
             {
                 ExtractZipFile(fin, string.Empty, path, ref innerFileName, inTransport);
-                string renameTo = Path.GetFileNameWithoutExtension(innerFileName) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".db";
+                string renameTo = new string(Path.GetFileNameWithoutExtension(innerFileName).Where(c => char.IsLetterOrDigit(c) || c == '_').ToArray()) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".db";
                 File.Move(Path.Combine(Path.GetDirectoryName(fin.Name), innerFileName), Path.Combine(Path.GetDirectoryName(fin.Name), renameTo));
                 innerFileName = renameTo;
             }
@@ -226,7 +227,7 @@ namespace MailServer.Parser
             return Path.GetFullPath(filePath).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
         }
 
-        private string GetAutoread(double val, int roundplace) => (ARM.Config.Instance.SyriToRounding ? Math.Round(val, roundplace, MidpointRounding.AwayFromZero) : val).ToString();
+        private string GetAutoread(double val, int roundplace) => (ARM.Config.Instance.SyriToRounding ? Math.Round(val, roundplace, MidpointRounding.AwayFromZero) : val).ToString(CultureInfo.InvariantCulture);
 
         private static string EscapeSqlText(object value) => Convert.ToString(value).Replace("'", "''");
 
@@ -339,7 +340,7 @@ namespace MailServer.Parser
                             GetAutoread(fid.zn2, Task.RoundingPlace),
                             GetAutoread(fid.zn3, Task.RoundingPlace),
                             GetAutoread(fid.zn4, Task.RoundingPlace),
-                            string.Join(", ", Enumerable.Range(0, 48).Select(j => (fid.val[j].val*Koeff).ToString()).ToArray()));
+                            string.Join(", ", Enumerable.Range(0, 48).Select(j => (fid.val[j].val*Koeff).ToString(CultureInfo.InvariantCulture)).ToArray()));
 
                         objAdapter.SelectCommand = new OleDbCommand(zapros3, ConnectionPar);
                         objAdapter.SelectCommand.ExecuteNonQuery();
