@@ -537,15 +537,15 @@ namespace MailServer.Parser
                                 if (flag2 || tag2.Key == "Autoread_diff")
                                 {
                                     // Without a channel, the previous reading is the last row
-                                    // whose sortNum is one less than the head's. Last throws if
-                                    // there is none.
+                                    // whose sortNum is one less than the head's, or the last row
+                                    // of the group if there is none.
                                     fiders_GR_info fiders_GR_info2 = ((intVal3 != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == intVal3) ? item.Last((fiders_GR_info g) => g.zones == intVal3) : new fiders_GR_info(0, 50)
                                     {
                                         zn1 = -1.0,
                                         zn2 = -1.0,
                                         zn3 = -1.0,
                                         zn4 = -1.0
-                                    }) : item.Last((fiders_GR_info d) => d.sortNum == fider.sortNum - 1));
+                                    }) : (item.Any((fiders_GR_info d) => d.sortNum == fider.sortNum - 1) ? item.Last((fiders_GR_info d) => d.sortNum == fider.sortNum - 1) : item.Last()));
                                     val2 = fiders_GR_info2;
                                     if (flag2)
                                     {
