@@ -227,7 +227,7 @@ namespace MailServer.Parser
                         // For company mailing, the object id comes from the node of the ibs_bill
                         // row whose id is task.ObjectId. The other task kinds use the codes of the
                         // task's accepted objects.
-                        List<int> idFiders = isIbsCompanyMailingMaket ? new List<int> { ARM.MainVar.localDM.GetNumberNE("SELECT * FROM fgetnodefidersid((SELECT noderef FROM ibs_bill WHERE id = {0}))", task.ObjectId) }
+                        List<int> idFiders = isIbsCompanyMailingMaket ? new List<int> { ARM.MainVar.localDM.GetNumberNE("SELECT * FROM fgetnodefidersid((SELECT noderef FROM ibs_bill WHERE id = {0}))", int.TryParse(task.ObjectId, out int ibsBillId) ? ibsBillId : int.MinValue) }
                                                                       : ARM.Program.dbManager.GetAcceptedFiders(task.TaskId).Select(f => f.FiderCode).ToList();
 
                         // int.MinValue is the "not found" value from GetNumberNE. An empty list or
@@ -256,7 +256,7 @@ OR np.dateVal is null)";
                             // takes the latest value dated at or before now, falls back to the
                             // latest value overall, and falls back again to the parameter's
                             // default.
-                            objId = ARM.MainVar.localDM.GetNumberNE(SQL, task.ObjectId,
+                            objId = ARM.MainVar.localDM.GetNumberNE(SQL, int.TryParse(task.ObjectId, out int nodeBillId) ? nodeBillId : int.MinValue,
                                 ARM.Program.dbManager.IsIbsWarningMaket(task.MaketId) ? "IBS_R1" : "IBS_R2",
                                 ARM.MainVar.SqlNow());
 
@@ -562,11 +562,10 @@ OR np.dateVal is null)";
                                 case "CurrentDateTime":
                                     tmpDT = DateTime.Now;
                                     format = "yyMMddHHmmss";
-                                    // When the format attribute is missing, the outcome depends on
-                                    // what GetAttr puts into format. The "yyMMddHHmmss" default
-                                    // set on the line above applies only if GetAttr leaves format
-                                    // unchanged.
-                                    xttemplate.GetAttr("format", out format);
+                                    // When the format attribute is missing, the "yyMMddHHmmss"
+                                    // default is used.
+                                    if (!xttemplate.GetAttr("format", out format))
+                                        format = "yyMMddHHmmss";
                                     if (xttemplate.GetAttr("UTC", out boolTmp) && boolTmp)
                                         tmpDT = tmpDT.ToUniversalTime();
                                     maketText += tmpDT.ToString(format);
@@ -941,10 +940,10 @@ OR np.dateVal is null)";
                                 case "Autoread":
                                     string devider = " ";
                                     TypeProcessData = DBProcessTypeEnum.Autoread;
-                                    // When the devider attribute is missing, devider takes
-                                    // whatever GetAttr returns, which may replace the " " set
-                                    // above.
-                                    xttemplate.GetAttr("devider", out devider);
+                                    // When the devider attribute is missing, the " " default
+                                    // is used.
+                                    if (!xttemplate.GetAttr("devider", out devider))
+                                        devider = " ";
 
                                     if (xttemplate.GetAttr("suppressemptyrows", out boolTmp) && boolTmp)
                                         suppressEmptyRows = boolTmp;
@@ -1058,11 +1057,14 @@ OR np.dateVal is null)";
                                         // The second read of shift_hours runs only when the
                                         // numeric read failed, so that the text form can be
                                         // parsed.
-                                        if (!xttemplate.GetAttr("shift_hours", out hourShift) &&
-                                            xttemplate.GetAttr("shift_hours", out con) && con.Contains("current"))
+                                        if (!xttemplate.GetAttr("shift_hours", out hourShift))
                                         {
-                                            int.TryParse(con.Replace("current", String.Empty).Replace(" ", String.Empty).Trim(), out int hshift);
-                                            hourShift = DateTime.Now.Hour + hshift;
+                                            hourShift = -1;
+                                            if (xttemplate.GetAttr("shift_hours", out con) && con.Contains("current"))
+                                            {
+                                                int.TryParse(con.Replace("current", String.Empty).Replace(" ", String.Empty).Trim(), out int hshift);
+                                                hourShift = DateTime.Now.Hour + hshift;
+                                            }
                                         }
 
                                         if (hourShift > -1)
