@@ -57,8 +57,7 @@ namespace MailServer.Parser
                             {ReturnCode = eMaketReturnCode.DontSend}; //Не надо ничего отправлять
 
                     case UPPDManualStep.UPPD_DATA_SENDING:
-                        return new SMaketProcessingResult(0)
-                            {ReturnCode = eMaketReturnCode.DataOk, DataPercentage = 100}; //Источник был ручным, а теперь надо генерировать и отправлять
+                        break; //Источник был ручным, а теперь надо генерировать и отправлять
                 }
             }
             catch (Exception ex)
