@@ -145,6 +145,8 @@ WHERE (idmaket IN (SELECT idmaket FROM ms_template WHERE templatemaket like '%<A
             // kept, so receiving tasks in a selected folder are skipped without notice.
             var tasks = ids.Select(id => Program.dbManager.GetTaskById(id, DateTime.Now))
                 .Where(t => groupSend ? t.Direct == TransferDirections.SENDING : true).ToList();
+            if (tasks.Count == 0)
+                return;
             // The transport filter is built from the kept tasks' transport ids joined by ", ", for
             // example tasks on transports 5 and 9 give "idtransport in (5, 9)".
             var transports = Program.dbManager.GetTransportBy(string.Format("idtransport in ({0})", string.Join(", ", tasks.Select(t => t.TransportId.ToString()))));
@@ -153,7 +155,7 @@ WHERE (idmaket IN (SELECT idmaket FROM ms_template WHERE templatemaket like '%<A
             bool manualFirstSector = MainVar.GetParamStrV2("MANUAL_MAIL_1_SECTOR", "1") == "1";
 
             //1.	Проверка, что «Сервер макетов» запущен (для всех используемых секторов)
-            if (!useSectors | manualFirstSector || trList.All(t => t.MailerSector <= 1))
+            if (!useSectors | manualFirstSector || trList == null || trList.All(t => t.MailerSector <= 1))
             {
                 if (!(MainVar.MailerWorking(1)))
                 {
