@@ -314,13 +314,13 @@ namespace Mailer
                         string address = record.FTPConnectionString.Replace(@"\\", @"\");
                         if (address.StartsWith("ftp://")) address = address.Remove(0, 6);
                         int symbolIndex = -1, firstIndex = 0;
-                        symbolIndex = address.LastIndexOf('@');
+                        symbolIndex = address.IndexOf("/@") + 1;
                         if (symbolIndex > 0)
                         {
-                            // The password is split off first, at the last ':' after '@'. That
+                            // The password is split off first, at the first ':' after '@'. That
                             // leaves the login as the text between '@' and the end of the trimmed
                             // string.
-                            firstIndex = address.LastIndexOf(':');
+                            firstIndex = address.IndexOf(':', symbolIndex);
                             txtFtpPassword.Text = address.Substring(firstIndex + 1);
                             address = address.Remove(firstIndex);
 
