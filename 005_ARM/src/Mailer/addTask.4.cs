@@ -64,8 +64,8 @@ namespace Mailer
 			this.dm = dm;
 			this.taskId = taskId;
 
-            // Only edit mode builds lComplicatedMaket. Load and kbCMAdd read it, so a new-task
-            // dialog depends on those paths not being reached with it null.
+            // Only edit mode builds lComplicatedMaket. Load reads it only in edit mode, and
+            // kbCMAdd builds one for the current task id when it is null.
             this.lComplicatedMaket = new ARM.MailService.ComplicatedMaket(this.taskId, string.Empty);
 		}
 
@@ -371,8 +371,13 @@ namespace Mailer
 				nudDirAMinus.Value = 2;
 				nudDirRPlus.Value = 3;
 				nudDirRMinus.Value = 4;
-				cbbMaketClass.SelectedValue = 1;
-				cbbMaketClass_SelectionChangeCommitted(null, null);
+				if (maketId != 0)
+					setMaketClassNType(maketId);
+				else
+				{
+					cbbMaketClass.SelectedValue = 1;
+					cbbMaketClass_SelectionChangeCommitted(null, null);
+				}
 				txtFileMask.Text = FileNameGenerate((int)(cbbMaketTypes.SelectedValue));
 
 				// A new task goes after its siblings. With existing sortnums 1 to 3 under the same
@@ -1161,11 +1166,13 @@ namespace Mailer
 		    // them together with the IgnoreList of lComplicatedMaket.
 		    string checkList = kdgwSlaveList.Rows.Cast<DataGridViewRow>().Aggregate("", (current, rc) => current + (current.Length == 0 ? "" : ",") + rc.Cells["cId"].Value.ToString());
 
+            if (this.lComplicatedMaket == null)
+                this.lComplicatedMaket = new ARM.MailService.ComplicatedMaket(this.taskId, string.Empty);
             ARM.Mailer.AddSlaveMaket asm = new ARM.Mailer.AddSlaveMaket(this.dm, checkList, this.lComplicatedMaket.IgnoreList);
             if (asm.ShowDialog(this) == DialogResult.OK)
             {
-                // An empty checkList splits into one empty string, which Int32.Parse cannot read.
-                string[] taskids = asm.checkList.Split(',');
+                // Empty entries are dropped, so an empty checkList adds nothing.
+                string[] taskids = asm.checkList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < taskids.Length; i++)
                 {
                     string taskid = taskids[i];
