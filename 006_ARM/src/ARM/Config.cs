@@ -146,6 +146,8 @@ namespace ARM
         public void Save()
         {
             Instance.Password = EnCrypt(Instance.Password);
+            try
+            {
             // FileMode.Create truncates any earlier file, so the whole settings set is rewritten
             // each time.
             using (FileStream fs = new FileStream(Path.GetDirectoryName(typeof(Config).Assembly.Location) + "\\calriVex.cfg", FileMode.Create))
@@ -155,7 +157,11 @@ namespace ARM
                 // and decrypted right after, keeping the plain text in memory between saves.
                 xmlizer.Serialize(fs, instance);
             }
+            }
+            finally
+            {
             Instance.Password = DeCrypt(instance.Password);
+            }
         }
     }
 
