@@ -246,24 +246,34 @@ namespace ARM
         /// <param name="srcFile">Имя создаваемого файла</param>
         internal static void Zip(string srcFile)
         {
+            ZipFile zipFile = null;
             try
             {
                 // "_dt" holds the period and database version. It is stored in the archive next to
                 // the script and deleted afterwards, together with the unpacked script.
                 string sInfo = Path.Combine(Path.GetDirectoryName(srcFile), "_dt");
 
-                ZipFile zipFile = ZipFile.Create(string.Format("{0}.zip", srcFile));
+                zipFile = ZipFile.Create(string.Format("{0}.zip", srcFile));
 
                 zipFile.BeginUpdate();
                 zipFile.Add(srcFile, Path.GetFileName(srcFile));
                 zipFile.Add(sInfo, "_dt");
                 zipFile.CommitUpdate();
                 zipFile.Close();
+                zipFile = null;
 
                 File.Delete(srcFile);
                 File.Delete(sInfo);
             }
-            catch { }
+            catch
+            {
+                // An unfinished archive would pass for a backup, so it is removed.
+                if (zipFile != null)
+                {
+                    zipFile.Close();
+                    File.Delete(string.Format("{0}.zip", srcFile));
+                }
+            }
         }
 
         /// <summary>
@@ -374,6 +384,7 @@ namespace ARM
             {
                 // After a failed table, the partial script and "_dt" are removed so no incomplete
                 // backup is left in the folder.
+                sw.Close();
                 string dir = Path.GetDirectoryName(fileName);
 
                 string fn = Path.GetFileNameWithoutExtension(fileName);
@@ -435,6 +446,16 @@ namespace ARM
         /// </summary>
         private void workerArchive_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null || !File.Exists(fileName + ".zip"))
+            {
+                AddToLog(string.Format("{0}\r\n", CommonResource.cBackupCopyingError));
+                Err.ShowError(CommonResource.cError, CommonResource.cBackupCopyingError);
+
+                btnBackup.Enabled = btnRecover.Enabled = true;
+
+                return;
+            }
+
             AddToLog(string.Format("{0}.\r\n", CommonResource.cFinished));
 
             MessageBox.Show(CommonResource.cBackupCreated, CommonResource.cFinished, MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -654,11 +675,11 @@ namespace ARM
                 // записываем команды удаления записей для таблицы
                 for (int i = t.Rows.Count - 1; i > -1; i--)
                 {
-                    // Tables with backuptype 0 or 1 lose only the rows inside the chosen period.
+                    // Tables with backuptype 1 lose only the rows inside the chosen period.
                     // All other tables are cleared completely, matching what workerTables_DoWork
                     // selects for them.
                     sw.Write(string.Format("DELETE FROM {0}{1};\r\n", t.Rows[i]["tablename"],
-                        (Convert.ToInt32(t.Rows[i]["backuptype"]) <= 1 ?
+                        (Convert.ToInt32(t.Rows[i]["backuptype"]) == 1 ?
                         string.Format(" WHERE dt >= {0} AND dt < {1}", MainVar.DateToDateFormat(dtBegin.Value), MainVar.DateToDateFormat(dtEnd.Value)) :
                         string.Empty)
                         ));
