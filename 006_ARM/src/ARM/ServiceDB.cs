@@ -254,6 +254,11 @@ namespace ARM
                     Program.Logger.ToLog("    start " + quey_reindex);
                     if (dm.ExecCommandNE(quey_reindex))
                         Program.Logger.ToLog("   + " + quey_reindex);
+                    else
+                    {
+                        Program.Logger.ToLog("   !Error " + quey_reindex);
+                        f = false;
+                    }
                 }
                 catch (Exception ex)
                 {
