@@ -71,7 +71,7 @@ namespace calriVex
             var createdNew = false;
             // The Global prefix makes the name visible across sessions, so a running service also
             // blocks a desktop copy, and the reverse.
-            var mutex = new Mutex(true, "Global\\calriVex", out createdNew);
+            var mutex = new Mutex(true, "Global\\calriVex", out createdNew, noControlSec);
             // Mono's named mutexes stay inside the process; a locked file does the same across them.
             if (createdNew && Environment.OSVersion.Platform == PlatformID.Unix)
                 try
@@ -115,8 +115,13 @@ namespace calriVex
             Logger.ToLog(ARM.Properties.CommonResource.logRunProgramVersion.Trim() + @" " + Application.ProductVersion);
             // Service mode returns here; the window opens only when the dispatcher was not started
             // and the database connects.
-            if (StartService()) return;
+            if (StartService())
+            {
+                GC.KeepAlive(mutex);
+                return;
+            }
             if (MainForm.ConnectToDB()) Application.Run(new MainForm());
+            GC.KeepAlive(mutex);
         }
 
         /// <summary>
