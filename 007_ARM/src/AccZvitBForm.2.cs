@@ -246,6 +246,8 @@ namespace ARM
                 };
             waitForm.Busy();
             ConfTreeNode resObjNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "REM");
+            if (resObjNode == null)
+                resObjNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "RES");
             // curNode here is the nearest ancestor found with an empty type filter. resObjNode
             // supplies the region name shown in the first column.
             curNode = GetResOBJNode((ConfTreeNode)Tree.SelectedNode, "");
