@@ -61,16 +61,17 @@ namespace ARM
                     {
                         if ((grd0.Columns[j].Visible))
                         {
+                            int k = grd0.Columns.Cast<DataGridViewColumn>().Take(j).Count(c => c.Visible);
                             try
                             {
                                 string s = grd0.Rows[i].Cells[j].Value.ToString();
                                 if (j > 1)
                                     s = s.Replace('.', ',');
-                                aData[i, j] = s;
+                                aData[i, k] = s;
                             }
                             catch
                             {
-                                aData[i, j] = grd0.Rows[i].Cells[j].Value;
+                                aData[i, k] = grd0.Rows[i].Cells[j].Value;
                             }
                         }
                     }
@@ -112,7 +113,7 @@ namespace ARM
             if (cbPlomb.Checked == true)
                 AppendTexT += " Пломб,";
 
-            AppendTexT = AppendTexT.Remove(AppendTexT.LastIndexOf(","));
+            AppendTexT = AppendTexT.TrimEnd(',');
 
             string sPeriod = Properties.CommonResource.lblOf + " " + Properties.CommonResource.cbPeriod + " " + Properties.CommonResource.lblFrom + " " + dtBeg.Value.ToShortDateString() + " " + Properties.CommonResource.lblTo + " " + dtEnd.Value.ToShortDateString();
             try
@@ -159,6 +160,7 @@ namespace ARM
                     {
                         if ((grd3.Columns[j].Visible))
                         {
+                            int k = grd3.Columns.Cast<DataGridViewColumn>().Take(j).Count(c => c.Visible);
                             try
                             {
                                 string s = grd3.Rows[i].Cells[j].Value.ToString();
@@ -175,11 +177,11 @@ namespace ARM
                                         s = s.Replace('.', ',');
                                         break;
                                 }
-                                aData[i, j] = s;
+                                aData[i, k] = s;
                             }
                             catch
                             {
-                                aData[i, j] = grd3.Rows[i].Cells[j].Value;
+                                aData[i, k] = grd3.Rows[i].Cells[j].Value;
                             }
                         }
                     }
@@ -254,15 +256,16 @@ namespace ARM
                     {
                         if ((grd1.Columns[j].Visible))
                         {
+                            int k = grd1.Columns.Cast<DataGridViewColumn>().Take(j).Count(c => c.Visible);
                             try
                             {
                                 string s = grd1.Rows[i].Cells[j].Value.ToString();
 
-                                aData[i, j] = s;
+                                aData[i, k] = s;
                             }
                             catch
                             {
-                                aData[i, j] = grd1.Rows[i].Cells[j].Value;
+                                aData[i, k] = grd1.Rows[i].Cells[j].Value;
                             }
                         }
                     }
@@ -618,7 +621,7 @@ from sp_typenodeparam tp where tp.paramdenom = '{1}' ", idnode, paramdenom, sdt,
                     {
                         DataTable t = f.getDataTable();
                         FillHistoryNebalansParam(grdZ.CurrentRow, t, e.ColumnIndex);
-                        TreeDM.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval={2}; ", idnode, paramdenom, sdt);
+                        TreeDM.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval >= {2} and dateval <= {3}; ", idnode, paramdenom, sdt, edt);
 
                         StringBuilder buffer = new StringBuilder();
 
