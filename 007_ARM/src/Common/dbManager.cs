@@ -76,7 +76,7 @@ namespace Common
                     "\r\nselect comp.* from ms_compensation comp, ms_archive arch" +
                     " \r\nwhere comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {1} and arch.dtdata < {2} and comp.dst_idarc_ref is null\r\n";
 
-                DataTable dt = dm.ExecQryNE(SQLFinal);
+                DataTable dt = dm.ExecQryNE(SQLFinal, taskId, ARM.MainVar.DateToDateFormat(date), ARM.MainVar.DateToDateFormat(date.AddDays(1)));
 
                 int idarc = 22;
                 int fiderID = 379;
@@ -192,7 +192,7 @@ namespace Common
                             fiderInfo.UseSufix = fInfo.UseSufix;
                             fiderInfo.Koef = fInfo.Koef;
 
-                            var h25Ind = firstInd;
+                            var h25Ind = integration == 15 ? firstInd / 2 : firstInd;
                             var ktt = 0;
                             // Запомним номер текущей записи в результирующей выборке, чтобы можно было вернуться к началу
                             i = tmpIndRow;
@@ -260,7 +260,7 @@ namespace Common
 
                                 // Slots outside the array and NULL values are skipped. Those slots
                                 // keep DataPresent false and add nothing to SumVal.
-                                if (tmpIndGr >= 0 && tmpIndGr < fiderInfo.ValLength &&
+                                if (tmpIndGr >= 0 && tmpIndGr < (integration == 15 ? fiderInfo.ValLength / 2 : fiderInfo.ValLength) &&
                                     !(filtered["real_val"] is System.DBNull))
                                 {
                                     if (integration == 15)
