@@ -510,13 +510,14 @@ namespace ARM
         /// <summary>
         /// Writes only the singleton, whatever object Save is called on. Both passwords are
         /// encrypted in place, serialized, then decrypted back so callers keep plain text in
-        /// memory. If serialization throws, the decrypt steps never run and the in-memory values
-        /// stay encrypted.
+        /// memory. The decrypt steps run even if serialization throws.
         /// </summary>
         public void Save()
         {
             Instance.pwdSetup = EnCrypt(Instance.pwdSetup);
             Instance.Password = EnCrypt(Instance.Password);
+            try
+            {
             // FileMode.Create truncates any existing file before writing, so a failure partway
             // through leaves an incomplete settings file, which the next load treats as unreadable
             // and replaces with defaults.
@@ -525,10 +526,14 @@ namespace ARM
                 XmlSerializer serializer = new XmlSerializer(typeof(Config));
                 serializer.Serialize(fs, instance);
             }
+            }
+            finally
+            {
             // DeCrypt trims its result, so leading or trailing spaces in a password do not survive
             // a save.
             Instance.pwdSetup = DeCrypt(Instance.pwdSetup);
             Instance.Password = DeCrypt(Instance.Password);
+            }
         }
     }
 }
