@@ -92,10 +92,9 @@ namespace ARM
             try
             {
                 byte [] content = (byte[])dm.GetObjectEx(string.Format("select fbytes from d_files where fid={0}", file_id));
-                using (MemoryStream Stream = new MemoryStream(content))
-                {
-                    return System.Drawing.Image.FromStream(Stream);
-                }
+                // The stream stays open for the image's lifetime, as GDI+ reads from it lazily.
+                MemoryStream Stream = new MemoryStream(content);
+                return System.Drawing.Image.FromStream(Stream);
             }
             catch
             {
