@@ -132,7 +132,10 @@ namespace ARM
                 }
             }
             else
+            {
                 picFile = null;
+                pic.Image = id < 0 ? pic.InitialImage : DbFile.DB2Image(dm, id);
+            }
 
         }
         ///////////////////////////////////////////
