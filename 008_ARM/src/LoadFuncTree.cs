@@ -13,8 +13,8 @@ namespace ARM
     public static class LoadFuncTree
     {
         /// <summary>
-        /// Kept in a static field so NodeAcceptibility can run its queries; only the four-argument
-        /// LoadTree sets it.
+        /// Kept in a static field so NodeAcceptibility can run its queries; both LoadTree
+        /// overloads set it.
         /// </summary>
         private static DM lDm;
         public static void LoadTree(KryptonTreeView ConfTree, DM dm, ContextMenuStrip pMenu, string FindNode)
@@ -50,6 +50,7 @@ namespace ARM
         }
         public static void LoadTree(KryptonTreeView ConfTree, DM dm, ContextMenuStrip pMenu, string FindNode, TreeSortOrder sort)
         {
+            lDm = dm;
             ConfTree.Nodes.Clear();
             ConfTree.ImageList = pq.ilConfTree;
             var qry = "select * from t_functree";
