@@ -257,7 +257,7 @@ AND s.paramdenom = st.paramdenom AND p.paramdenom in ({4}) AND p.idnode in ({1})
 select comp.* from ms_compensation comp, ms_archive arch 
 where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {1} and arch.dtdata < {2} and comp.dst_idarc_ref is null
 ";
-                DataTable tableArch = dm.ExecQryNE(compensationreq);
+                DataTable tableArch = dm.ExecQryNE(compensationreq, task.TaskId, MainVar.DateToDateFormat(monthBegin), MainVar.DateToDateFormat(date.Date));
                 int id_arch_2022 = 22;
                 int fider_id = 379;
                 int direction = 1;
@@ -350,7 +350,7 @@ ORDER BY dr, ind";
 
                             // 25th-hour rows go after the regular day slots, starting at the day's
                             // interval count, in the order they arrive.
-                            var curInd = dataIntervalsCountInDay;
+                            var curInd = integration == 15 ? dataIntervalsCountInDay / 2 : dataIntervalsCountInDay;
                             var curVal = 0;
                             double negativeToZero = 0;
                             bool negativeToZeroFlag = false;
@@ -399,7 +399,7 @@ ORDER BY dr, ind";
 
                                 // Rows outside the array or without a value are skipped, and their
                                 // slots stay marked as absent.
-                                if (pos < 0 || pos >= fiderInfo.ValLength || arr[i]["real_val"] == DBNull.Value)
+                                if (pos < 0 || (integration == 15 ? pos * 2 + 1 : pos) >= fiderInfo.ValLength || arr[i]["real_val"] == DBNull.Value)
                                     continue;
 
                                 if (integration == 15)
