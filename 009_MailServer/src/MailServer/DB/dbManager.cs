@@ -152,6 +152,10 @@ SELECT namefider, serial, " + indFld + " as Ind, dr, sum(real_val) as real_val, 
                             // sent with unbalanced rounding.
                             if (!FiderTailsCalculation(Task, cfi.FiderId, iDr, date, out TmpTailsPart))
                             {
+                                while (curRow < rcls.Count && iDr == Convert.ToInt32(rcls[curRow]["Dr"].ToString()))
+                                {
+                                    curRow++;
+                                }
                                 continue; // если не получилось обсчитать фидера
                             }
                         }
@@ -625,8 +629,8 @@ SELECT namefider, serial, " + indFld + " as Ind, dr, sum(real_val) as real_val, 
                         {
                             //2) Собственно поиск
                             int subInst = int.Parse(subRow["Ind"].ToString());
-                            // The expected index only moves on a matching row, so after one gap
-                            // every later row also mismatches and counts as a failure.
+                            // On a gap the expected index moves past the row found, so each
+                            // missing slot counts once as a failure.
                             if (TpExpIndex != subInst) //Один из фидеров отсутствует. Мы ожидаем, что будут идти по порядку
                             {
                                 int drcode1 = int.Parse(qSub_Dr);
@@ -635,7 +639,8 @@ SELECT namefider, serial, " + indFld + " as Ind, dr, sum(real_val) as real_val, 
                                     qSub_Idfiders, dm.GetString("select namefider from t_fiders where idfiders = {0}", qSub_Idfiders),
                                      ARM.MainVar.DirectionToStr(drcode1), inDate.ToString("d"), subInst);
 
-                                IntegrityFailures++;
+                                IntegrityFailures += Math.Max(1, subInst - TpExpIndex);
+                                TpExpIndex = Math.Max(TpExpIndex, subInst + 1);
                             }
                             else
                             {
@@ -747,7 +752,8 @@ SELECT namefider, serial, " + indFld + " as Ind, dr, sum(real_val) as real_val, 
                         inTestingFiderId, 
                         dm.GetString("select namefider from t_fiders where idfiders = {0}", inFiderId),
                         ARM.MainVar.DirectionToStr(drcode1), inDate.ToString("d"), subInst);
-                    IntegrityFailures++;
+                    IntegrityFailures += Math.Max(1, subInst - TpExpIndex);
+                    TpExpIndex = Math.Max(TpExpIndex, subInst + 1);
                 }
                 else
                 {
