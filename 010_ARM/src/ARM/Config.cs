@@ -144,6 +144,7 @@ namespace ARM
         {
           XmlSerializer ser = new XmlSerializer(typeof(Config));
           ser.Serialize(Fstream, instance);
+          Fstream.Close();
           try
           {
             string fl = MainVar.GetConfPath(null);
