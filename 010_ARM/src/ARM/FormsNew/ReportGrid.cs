@@ -26,7 +26,7 @@ namespace ARM.FormsNew
             cbDateType.SelectedIndex = parentForm.cbDateType.SelectedIndex;
             dtpDateB.Value = parentForm.dtpDateB.Value;
             txtTimeB.Text = parentForm.txtTimeB.Text;
-            dtpDateE.Value = parentForm.dtpDateB.Value;
+            dtpDateE.Value = parentForm.dtpDateE.Value;
             txtTimeE.Text = parentForm.txtTimeE.Text;
             txtTime.Text = parentForm.txtTime.Text;
         }
