@@ -287,7 +287,7 @@ namespace ARM
                 }
 
                 DataModule.localDM.CommitTransaction();
-                logStr = "OK";
+                if (string.IsNullOrEmpty(logStr)) logStr = "OK";
                 return true;
             }
             catch
