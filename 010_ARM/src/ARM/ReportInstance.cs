@@ -30,7 +30,7 @@ namespace ARM
 
             try
             {
-                using (System.IO.FileStream reader = new System.IO.FileStream(FileName, System.IO.FileMode.Open))
+                using (System.IO.FileStream reader = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     // DTDs are rejected and no external resolver is used, so the file cannot pull
                     // in outside entities.
