@@ -71,7 +71,7 @@ namespace fensaVel
         {
             if (e.KeyCode == Keys.Escape)
                 Close();
-            if (e.KeyCode == Keys.Return)
+            if (e.KeyCode == Keys.Return && BtnApply.Enabled)
                 BtnApply_Click(this, null);
         }
 
