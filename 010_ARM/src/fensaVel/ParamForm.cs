@@ -16,6 +16,7 @@ namespace fensaVel
 		private int paramId = -1;
 		private int paramMode;
 		private List<ParamElement> ParamElementList;
+		private bool committed;
 
 		public ParamForm(int reportId_, int paramId_)
 		{
@@ -242,6 +243,7 @@ namespace fensaVel
 		{
 			if (!Check()) return;
 			Commit();
+			if (!committed) return;
 			// Close runs before DialogResult is set; the save is already complete at this point.
 			Close();
 			DialogResult = DialogResult.OK;
@@ -276,6 +278,7 @@ namespace fensaVel
 
 		private void Commit()
 		{
+			committed = false;
 			try
 			{
 				// добавим/изменим параметр
@@ -319,6 +322,7 @@ namespace fensaVel
 				// The checked-object list is trimmed of stray commas and spaces at both ends
 				// before it is stored.
 				ReportDataModule.InsertObjects(paramId, clist.Trim(',', ' '));
+				committed = true;
 			}
 			catch (Exception ex)
 			{
