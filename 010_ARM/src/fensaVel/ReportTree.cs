@@ -276,6 +276,8 @@ namespace fensaVel
             // tree selection, and looks the node up under the selected group.
             if (sender is ToolStripButton)
             {
+                if (gridReports.SelectedRows.Count == 0)
+                    return;
                 id = (int)gridReports.SelectedRows[0].Cells["r_id"].Value;
                 node = GetParentNode().Nodes.Find("REPORT_" + id, true)[0];
             }
@@ -466,12 +468,12 @@ namespace fensaVel
         }
 
         /// <summary>
-        /// Starts the drag of the selected node; lastNode is reset so that the first DragOver
+        /// Starts the drag of the grabbed node; lastNode is reset so that the first DragOver
         /// treats its target as new.
         /// </summary>
         private void treeReports_ItemDrag(object sender, ItemDragEventArgs e)
         {
-            var node = treeReports.SelectedNode;
+            var node = (TreeNode)e.Item;
 
             if ((int)node.Tag == -1)
                 return; //корень перетаскивать нельзя
@@ -480,7 +482,7 @@ namespace fensaVel
             sourceNode = node;
             sourceNode.Collapse(); //визуальный эффекта, типа нода уходит "в себя"
 
-            DoDragDrop(treeReports.SelectedNode.ToString(), DragDropEffects.Move);
+            DoDragDrop(node.ToString(), DragDropEffects.Move);
         }
 
         /// <summary>
