@@ -229,7 +229,7 @@ namespace ARM.Common
                 {
                     if (!string.IsNullOrEmpty(valstr)) SelFidersList.Add(Convert.ToInt32(valstr));
                 }
-                if (SelFidersList.Count < 5 && SelFidersList.Count > Maxpoints - 1)
+                if (SelFidersList.Count < 5)
                 {
                     MessageBox.Show("Вибраний не коректний вузол для обробки!\r\nМає бути не меньше 5 фідерів на вузлі!");
                     return;
@@ -423,9 +423,9 @@ namespace ARM.Common
                 {
                     razngr[i] = plangr[i]- factgr[i];
                     grdView[1 + i, rowraznost].Value = Math.Round(razngr[i], 3).ToString("F2");
-                    // The percent is written only when the day plan sum is positive. Otherwise
-                    // percentgr stays at -1 and the percent row stays empty.
-                    if (plangr[0] > 0)
+                    // The percent is written only when the day plan sum is positive and the hour's
+                    // plan is not zero. Otherwise percentgr stays at -1 and the percent row stays empty.
+                    if (plangr[0] > 0 && plangr[i] != 0)
                     {
                         percentgr[i] = razngr[i] / plangr[i] * 100;
                         grdView[1 + i, rowpercent].Value = Math.Round(percentgr[i], 3).ToString("F2");
