@@ -39,6 +39,8 @@ namespace ARM.Conf
 							sSMS sms)
 		{
 			InitializeComponent();
+			cbRepeatMail.CheckedChanged += (s, e) => CheckOk();
+			cbRepeatSms.CheckedChanged += (s, e) => CheckOk();
 
 			this.dm = dm;
 			isEdit = edit;
@@ -284,6 +286,7 @@ namespace ARM.Conf
 									(oldMail.subject != txtSubject.Text.Trim()) ||
 									(oldMail.body != txtBody.Text.Trim()) ||
 									(oldMail.silentTm != (int)edTmMail.Value) ||
+									((oldMail.repeatCnt > 0) != cbRepeatMail.Checked) ||
 									//sms
 									(oldSms.sms != chbSMS.Checked) ||
 									(oldSms.message != tbSmsMessage.Text.Trim()) ||
@@ -291,7 +294,8 @@ namespace ARM.Conf
 									((bool)chbSMS.Tag != chbSMS.Checked) ||
 									(!Equals(cbSmsPoint.Tag, cbSmsPoint.SelectedValue)) ||
 									(tbSmsMessage.Tag.ToString() != tbSmsMessage.Text) ||
-									(oldSms.silentTm != (int)edTmSms.Value));
+									(oldSms.silentTm != (int)edTmSms.Value) ||
+									((oldSms.repeatCnt > 0) != cbRepeatSms.Checked));
 				else
 					btOK.Enabled = ((Convert.ToInt32(edName.SelectedValue) > 0) && (Convert.ToInt32(edRes.Value) > 0) && (edError.Text.Trim().Length > 0));
 			}
@@ -422,11 +426,13 @@ namespace ARM.Conf
 			// Repeating only applies while a silence timeout is set, so the option is disabled at
 			// 0.
 			cbRepeatMail.Enabled = edTmMail.Value > 0;
+			CheckOk();
 		}
 
 		private void edTmSms_ValueChanged(object sender, EventArgs e)
 		{
 			cbRepeatSms.Enabled = edTmSms.Value > 0;
+			CheckOk();
 		}
 		#endregion
 
