@@ -211,13 +211,19 @@ namespace ARM
         public void Save()
         {
             Instance.Password = EnCrypt(Instance.Password);
-            // FileMode.Create truncates an existing file, so each save replaces the whole file
-            // with the current field values.
-            using (FileStream stream = new FileStream(Application.StartupPath + @"\ecScheme.cfg", FileMode.Create))
+            try
             {
-                new XmlSerializer(typeof(ARM.Config)).Serialize(stream, instance);
+                // FileMode.Create truncates an existing file, so each save replaces the whole file
+                // with the current field values.
+                using (FileStream stream = new FileStream(Application.StartupPath + @"\ecScheme.cfg", FileMode.Create))
+                {
+                    new XmlSerializer(typeof(ARM.Config)).Serialize(stream, instance);
+                }
             }
-            Instance.Password = DeCrypt(instance.Password);
+            finally
+            {
+                Instance.Password = DeCrypt(instance.Password);
+            }
         }
 
         [XmlIgnore]
