@@ -225,7 +225,7 @@ WHERE d.d_eid = {0}";
             localDM.ExecCommand("delete from sh_datas where d_eid in (select el_id from sh_elements where el_sid = {0})", id);
             localDM.ExecCommand("delete from sh_elements where el_sid = {0}", id);
             localDM.ExecCommand("delete from sh_schema where s_id = {0}", id);
-            return false;
+            return true;
          } catch {
             return false;
          }
@@ -337,12 +337,11 @@ WHERE d.d_eid = {0}";
                 }
                 else
                 {
-                    value = localDM.GetStringNE("select namefider from t_fiders where idfiders = (select idfiders from t_schet where idschet = {0})", realid);
                     return ARM.Properties.CommonResource.cMeter + " sn-" + value;
                 }
                
             case 6:
-               return ARM.Properties.CommonResource.cMeasurer + " sn-" + localDM.GetStringNE("select serial from t_schet where idfiders = {0}", realid);
+               return ARM.Properties.CommonResource.cMeasurer + " sn-" + localDM.GetStringNE("select serial from t_schet where idschet = {0}", realid);
             case 5:
                 return string.Format("{0} sn-'{1}'", ARM.Properties.CommonResource.cInvertor, localDM.GetStringNE("SELECT serial FROM t_schet WHERE idschet = {0}", realid));
             case 3:
@@ -580,6 +579,11 @@ WHERE d.d_eid = {0}";
                         GetActivePowerForFider(num4, objList);
                      else
                         GetReactivePowerForFider(num4, objList);
+
+                     if (objList.Count < 4) {
+                        dateTime = DateTime.MinValue;
+                        break;
+                     }
 
                      double num7 = Convert.ToDouble(objList[1]) + 
                         Convert.ToDouble(objList[2]) + 
@@ -992,8 +996,8 @@ WHERE d.d_eid = {0}";
             if(ft != null && ft.Rows.Count > 0) {
                System.Data.DataRow dr = ft.Rows[0];
                string funcname = MainVar.cDB_TYPE == "MS" ? "dbo.fGetFiderKoef" : "fGetFiderKoef";
-               float koef = localDM.GetFloat("select {0}(idFiders, {1}) from t_fiders where idfiders = (select idfiders from t_schet where idschet = {2})",
-                  funcname, MainVar.StrToDateTimeFormatNoZone(dr["dt"].ToString()), id);
+               float koef = localDM.GetFloat("select {0}(idFiders, {1}) from t_fiders where idfiders = {2}",
+                  funcname, MainVar.StrToDateTimeFormatNoZone(dr["dt"].ToString()), idFider);
 
                double num5 = koef * float.Parse(dr["wa"].ToString());
                double num6 = koef * float.Parse(dr["wb"].ToString());
