@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Media;
 using System.Windows.Forms;
@@ -19,6 +20,8 @@ namespace ARM
         public bool ToolTipWasSet;
         public Schemes Scheme;
         private SoundPlayer player;
+        private bool alarmSilenced;
+        private readonly List<Label> captions = new List<Label>();
 
         public DrawLabel()
         {
@@ -82,6 +85,7 @@ namespace ARM
 
         private void OnClick(object sender, EventArgs eventArgs)
         {
+            alarmSilenced = true;
             if (player != null)
             {
                 player.Stop();
@@ -101,7 +105,7 @@ namespace ARM
             }
             if (Config.Instance.useUpdateSignalLimit && (this.DrawElement.State == ElemState.Maximum || this.DrawElement.State == ElemState.Limit1))
             {
-                if (player == null)
+                if (player == null && !alarmSilenced)
                 {
                     if (Config.Instance.soundFile != null)
                     {
@@ -114,11 +118,24 @@ namespace ARM
                     player.PlayLooping();
                 }
             }
-            else if (player != null)
+            else
             {
-                player.Stop();
-                player = null;
+                alarmSilenced = false;
+                if (player != null)
+                {
+                    player.Stop();
+                    player = null;
+                }
             }
+        }
+
+        private void ClearCaptions()
+        {
+            foreach (var c in captions)
+            {
+                c.Dispose();
+            }
+            captions.Clear();
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -166,10 +183,11 @@ namespace ARM
                 this.Text = lbs[4];
             }
 
+            ClearCaptions();
             if (lbs[0] != null)
             {
-                // Each paint adds new caption labels to the parent without removing older ones;
-                // ReDraw clears them by rebuilding the container.
+                // Each paint replaces the caption labels it added to the parent last time;
+                // ReDraw also clears them by rebuilding the container.
                 var l0 = new Label();
                 l0.BackColor = Color.FromArgb(this.DataAlpha, this.BackColor);
                 l0.AutoSize = true;
@@ -178,6 +196,7 @@ namespace ARM
                 // Centred horizontally over the element and placed just above it.
                 l0.Location = new Point(this.Location.X + (this.Width / 2) - (l0.PreferredWidth / 2), this.Location.Y - l0.PreferredHeight);
                 this.Parent.Controls.Add(l0);
+                captions.Add(l0);
             }
             if (lbs[2] != null)
             {
@@ -188,6 +207,7 @@ namespace ARM
                 l2.Text = lbs[2];
                 l2.Location = new Point(this.Location.X + (this.Width / 2) - (l2.PreferredWidth / 2), this.Location.Y + this.Height);
                 this.Parent.Controls.Add(l2);
+                captions.Add(l2);
             }
             if (lbs[3] != null)
             {
@@ -199,6 +219,7 @@ namespace ARM
                 // Placed to the left of the element and centred vertically.
                 l3.Location = new Point(this.Location.X - l3.PreferredWidth, this.Location.Y + (this.Height / 2) - (l3.PreferredHeight / 2));
                 this.Parent.Controls.Add(l3);
+                captions.Add(l3);
             }
             if (lbs[1] != null)
             {
@@ -209,6 +230,7 @@ namespace ARM
                 l1.Text = lbs[1];
                 l1.Location = new Point(this.Location.X + this.Width, this.Location.Y + (this.Height / 2) - (l1.PreferredHeight / 2));
                 this.Parent.Controls.Add(l1);
+                captions.Add(l1);
             }
         }
     }
