@@ -152,6 +152,8 @@ namespace ARM
 			tbElem.Text = "";
 			tbElem.Tag = null;
 			lbDatas.Items.Clear();
+			hdirect.Clear();
+			captions.Clear();
 
 			// Kind 10 has no selectable parameter. The parameter panel is hidden, and list entries
 			// show "-" instead of a type.
@@ -170,6 +172,8 @@ namespace ARM
 			tbElem.Text = "";
 			tbElem.Tag = null;
 			lbDatas.Items.Clear();
+			hdirect.Clear();
+			captions.Clear();
 
 			Funcs.GetDatas((ElmType)cbType.Tag, cbTypeData);
 
