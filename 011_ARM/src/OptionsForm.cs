@@ -268,17 +268,26 @@ namespace ARM
             {
                 // A null Tag selects the embedded alarm resource; otherwise Tag is the path of the
                 // chosen WAV file.
-                if (tbSoundFile.Tag == null)
+                try
                 {
-                    player = new SoundPlayer(Properties.Resources.alarm);
-                }
-                else
-                {
-                    player = new SoundPlayer(tbSoundFile.Tag.ToString());
-                }
+                    if (tbSoundFile.Tag == null)
+                    {
+                        player = new SoundPlayer(Properties.Resources.alarm);
+                    }
+                    else
+                    {
+                        player = new SoundPlayer(tbSoundFile.Tag.ToString());
+                    }
 
-                // The sound loops until the button is unchecked or the form closes.
-                player.PlayLooping();
+                    // The sound loops until the button is unchecked or the form closes.
+                    player.Load();
+                    player.PlayLooping();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, ex.Message);
+                    btnPlay.Checked = false;
+                }
             }
         }
 
