@@ -306,7 +306,7 @@ WHERE d.d_eid = {0}";
                 localDM.ExecCommand("delete from sh_datas where d_eid in (select el_id from sh_elements where el_sid = {0})", id);
                 localDM.ExecCommand("delete from sh_elements where el_sid = {0}", id);
                 localDM.ExecCommand("delete from sh_schema where s_id = {0}", id);
-                return false;
+                return true;
             }
             catch
             {
@@ -454,9 +454,6 @@ WHERE d.d_eid = {0}";
                             }
                             else
                             {
-                                meterSearch = localDM.GetStringNE("select namefider from t_fiders where idfiders = (select idfiders from t_schet where idschet = {0})",
-                                           realid);
-
                                 str = CommonResource.cMeter + " sn-" + meterSearch;
                             }
                         }
@@ -761,6 +758,11 @@ WHERE d.d_eid = {0}";
                                 {
                                     GetReactivePowerForFider(idGroupFider, values);
                                 }
+                                if (values.Count < 4)
+                                {
+                                    dtGroup = DateTime.MinValue;
+                                    break;
+                                }
                                 double sumValues = (double) values[1] + (double) values[2] + (double) values[3];
                                 DateTime dtRow = (DateTime)values[0];
                                 powerGroup += znak == 1 ? sumValues : -sumValues;
@@ -1046,8 +1048,8 @@ WHERE d.d_eid = {0}";
                     if (MainVar.cDB_TYPE == "MS")
                         strfunc = "dbo.fGetFiderKoef";
                     float k = localDM.GetFloat("select {0}(idFiders, {1}) " +
-                                                    "from t_fiders where idfiders = (select idfiders from t_schet where idschet = {2})",
-                                                    strfunc, MainVar.StrToDateTimeFormatNoZone(dr1["dt"].ToString()), id);
+                                                    "from t_fiders where idfiders = {2}",
+                                                    strfunc, MainVar.StrToDateTimeFormatNoZone(dr1["dt"].ToString()), idFider);
                     double wa30 = k * float.Parse(dr1["wa"].ToString());
                     double wb30 = k * float.Parse(dr1["wb"].ToString());
                     double wc30 = k * float.Parse(dr1["wc"].ToString());
