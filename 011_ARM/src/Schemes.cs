@@ -215,6 +215,8 @@ namespace ARM
             // redrawn on every selection.
             if (selectedScheme != nCurrent)
             {
+                Bitmap oldImage = currentImage;
+                Image oldLayer = pbScheme.Image;
                 // A node with an empty Tag gets a 1x1 placeholder and the image tools are
                 // disabled.
                 if( nCurrent != null && nCurrent.Tag.ToString().Length > 0)
@@ -246,6 +248,8 @@ namespace ARM
                 // A blank bitmap at the unscaled image size serves as the drawing layer over the
                 // stretched background.
                 pbScheme.Image = new Bitmap(currentImage.Size.Width, currentImage.Size.Height);
+                oldImage?.Dispose();
+                oldLayer?.Dispose();
             }
             selectedScheme = nCurrent;
             RefreshScheme();
