@@ -350,7 +350,14 @@ namespace TelnoVik
 
           if (ns.DataAvailable)
           {
-            ns.Read(header, 0, ResponseHeaderSize);
+            int hdrRead = 0;
+            while (hdrRead < ResponseHeaderSize)
+            {
+              int n = ns.Read(header, hdrRead, ResponseHeaderSize - hdrRead);
+              if (n <= 0)
+                throw new Exception("Read timeout");
+              hdrRead += n;
+            }
             hadTimeout = false;
             int datalen = BitConverter.ToInt32(header, 1) + 1;
             rslt = new byte[ResponseHeaderSize + datalen];
@@ -749,7 +756,7 @@ namespace TelnoVik
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
         return null;
       }
-      return (DateTime)rslt;
+      return rslt as DateTime?;
     }
 
     public DateTime? SetMeterTime(cSetData meter)
@@ -799,6 +806,8 @@ namespace TelnoVik
     public DateTime? GetDcTime()
     {
       object rslt = ReqWithoutData(RequestType.GetDCTime);
+      if (rslt == null)
+        return null;
       if (rslt is byte)
       {
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
@@ -809,7 +818,15 @@ namespace TelnoVik
 
     public ResponseType SetDcTime(DateTime newTime)
     {
-      return (ResponseType)ReqWithData(RequestType.SetDCTime, newTime);
+      object rslt = ReqWithData(RequestType.SetDCTime, newTime);
+      if (rslt is byte)
+      {
+        ErrMessage = ((ResponseError)(byte)rslt).ToString();
+        return ResponseType.Error;
+      }
+      if (rslt == null)
+        return ResponseType.Unknown;
+      return (ResponseType)rslt;
     }
 
     public List<cParameter> GetDcParameters()
@@ -831,6 +848,8 @@ namespace TelnoVik
     public bool? GetMeterRelayState(cGetData meter)
     {
       object rslt = ReqWithData(RequestType.GetRelayState, meter, true);
+      if (rslt == null)
+        return null;
       if (rslt is byte)
       {
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
