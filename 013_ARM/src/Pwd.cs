@@ -72,7 +72,7 @@ namespace ARM
             }
             else if (SchemaPath.StartsWith("."))
             {
-                SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + SchemaPath);
+                SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + System.IO.Path.DirectorySeparatorChar + SchemaPath).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
             }
 
                 PasswF workForm = new PasswF(title, Un, useUn, isDB, SchemaPath, needAutoConnect, ecLog);
