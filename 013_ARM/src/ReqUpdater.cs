@@ -140,9 +140,16 @@ namespace ARM
                             else
                             {
                                 //Распаковываем его как есть
-                                UnzipArchive(sAchiveFile, String.Empty);
-                                logger.ToLog(CommonResource.logLoadComlete + ": " + sPath);
-                                sRet = tempPath + sPath;
+                                try
+                                {
+                                    UnzipArchive(sAchiveFile, String.Empty);
+                                    logger.ToLog(CommonResource.logLoadComlete + ": " + sPath);
+                                    sRet = tempPath + sPath;
+                                }
+                                catch (Exception e)
+                                {
+                                    logger.ToLog(CommonResource.logFileLoadErr, e);
+                                }
                             }
                         }
 
@@ -197,7 +204,7 @@ namespace ARM
 
         public static byte[] HexToBytes(string s)
         {
-            var n = (s.Length / 3) + 1;
+            var n = (s.Length + 1) / 3;
             byte[] b = new byte[n];
             for (int i = 0; i < n; i++)
             {
@@ -231,6 +238,7 @@ namespace ARM
                     {
                     }
                 }
+                throw;
             }
         }
 
