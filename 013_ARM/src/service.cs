@@ -64,8 +64,10 @@ namespace ARM
                 Application.Run(new MainForm());
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (Program.Logger != null)
+                    Program.Logger.ToLog("Ошибка: " + ex);
             }
         }
 
@@ -294,6 +296,7 @@ namespace ARM
                         Console.WriteLine("Остановка службы");
                         ServiceController s = new ServiceController(serviceName);
                         s.Stop();
+                        s.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                     }
 
                     catch (Exception e)
