@@ -121,7 +121,7 @@ namespace ARM {
             bytesDT[offset + 1] = (byte)((uint)dt.Year - (uint)num * 256U);
             bytesDT[offset + 2] = (byte)dt.Month;
             bytesDT[offset + 3] = (byte)dt.Day;
-            bytesDT[offset + 4] = (byte)dt.DayOfWeek;
+            bytesDT[offset + 4] = dt.DayOfWeek == DayOfWeek.Sunday ? (byte)7 : (byte)dt.DayOfWeek;
             bytesDT[offset + 5] = (byte)dt.Hour;
             bytesDT[offset + 6] = (byte)dt.Minute;
             bytesDT[offset + 7] = (byte)dt.Second;
