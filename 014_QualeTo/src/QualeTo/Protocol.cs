@@ -952,6 +952,8 @@ namespace QualeTo
         public DateTime? GetMeterTime(cGetData meter)
         {
             object res = ReqWithData(RequestType.GetMeterTime, meter, true);
+            if (res == null)
+                return null;
             if (res is byte)
             {
                 ErrMessage = ((ResponseError)((byte)res)).ToString();
@@ -994,6 +996,8 @@ namespace QualeTo
         public cMeterTariffs GetMeterTariffs(cGetData meter)
         {
             object res = ReqWithData(RequestType.LoadMeterTariffs, meter, true);
+            if (res == null)
+                return null;
             if (res is byte)
             {
                 ErrMessage = ((ResponseError)((byte)res)).ToString();
@@ -1011,6 +1015,8 @@ namespace QualeTo
                 return null;
             }
             object res = ReqWithData(RequestType.WriteMeterTariffs, data, true);
+            if (res == null)
+                return null;
             if (res is byte)
             {
                 ErrMessage = ((ResponseError)((byte)res)).ToString();
@@ -1133,7 +1139,10 @@ namespace QualeTo
         {
             if (CanEdit == false)
                 return ResponseType.NoAccess;
-            return (ResponseType)ReqWithData(RequestType.SetDCTime, newTime);
+            object res = ReqWithData(RequestType.SetDCTime, newTime);
+            if (res == null)
+                return ResponseType.Unknown;
+            return (ResponseType)res;
         }
 
         public List<cParameter> GetDcParameters(int paramType)
@@ -1151,7 +1160,10 @@ namespace QualeTo
         {
             if (CanEdit == false)
                 return ResponseType.NoAccess;
-            return (ResponseType)ReqWithData(RequestType.SetDCParameters, p);            
+            object res = ReqWithData(RequestType.SetDCParameters, p);
+            if (res == null)
+                return ResponseType.Unknown;
+            return (ResponseType)res;
         }
 
         public string GetMeterRelayState(cGetData meter)
