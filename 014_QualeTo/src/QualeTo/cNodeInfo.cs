@@ -16,7 +16,7 @@ namespace QualeTo
 		{
 			get {
 				ulong ser;
-				if (ulong.TryParse(this.METER_NAME.Substring(this.METER_NAME.Length-8), out ser))
+				if (this.METER_NAME != null && this.METER_NAME.Length >= 8 && ulong.TryParse(this.METER_NAME.Substring(this.METER_NAME.Length-8), out ser))
 					return ser;
 				return 0;
 			}
