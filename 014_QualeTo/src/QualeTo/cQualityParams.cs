@@ -26,7 +26,8 @@ namespace QualeTo {
 				var lst = new System.Collections.Generic.List<byte>();
 				lst.AddRange(BitConverter.GetBytes(serial));
 				lst.AddRange(BitConverter.GetBytes(dt.ToOADate()));
-				lst.AddRange(BitConverter.GetBytes(qList.Count));
+				lst.AddRange(BitConverter.GetBytes(qList == null ? 0 : qList.Count));
+				if (qList != null)
 				foreach (var kvp in qList) {
 					lst.AddRange(BitConverter.GetBytes(kvp.Key));
 					lst.AddRange(BitConverter.GetBytes(kvp.Value));
