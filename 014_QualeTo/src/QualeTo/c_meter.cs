@@ -370,11 +370,11 @@ namespace QualeTo
             foreach (spec_day sd in special_days)
             {
                 s += "0203";//{2 (STRUCT) 3 (LEN)
-                // Index and day id both use four hex digits under tag 0x12, while the date between
-                // them is an octet string.
+                // Index uses four hex digits under tag 0x12 and day id two hex digits under tag
+                // 0x11, while the date between them is an octet string.
                 s += String.Format("12{0:X4}", sd.num);   // (18)
                 s += cMeterTariffs.ByteArr2OctetStr(sd.day_date);   // (9)
-                s += String.Format("12{0:X4}", sd.day_id);   // (18)
+                s += String.Format("11{0:X2}", sd.day_id);   // (17)
             }
             return s;
         }
