@@ -230,6 +230,7 @@ namespace ARM
                         // Intervals are packed back to back from byte 0, each numParams * 2 bytes
                         // long.
                         Array.Copy(aBytes, i * bufBytes.Length, bufBytes, 0, bufBytes.Length);
+                        quality = 100;
 
                         for (int j = 0; j < values.Length; j++)
                         { 
@@ -240,7 +241,6 @@ namespace ARM
                             // quality 101 and are later skipped.
                             if ((bufBytes[j * 2] & 0x40) == 0x40)
                                 quality = 101;
-                            else quality = 100;
                             values[j] = (ushort)(buf + bufBytes[j * 2 + 1]);
                         }
 
@@ -1031,6 +1031,7 @@ namespace ARM
 				{
 					for(int j = 0; j < NumParams; j++)
 					{
+						queryResult[j] = null;
 						// Builds AIOFLG, BIOFLG, and so on for channels A, B, C and D.
 						int idParamBD = (int)GetValue(((char)(65 + j)).ToString() + "IOFLG", 14);
 						if(idParamBD != 0)
