@@ -306,7 +306,7 @@ namespace ARM
                 logger.ToLogDebug(String.Format("eatrday1 = {0}",eatrday1));
                 // In monthly-archive mode, the current period starts on day eatrday1. Before that
                 // day in the month, the period began in the previous month.
-                st1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, eatrday1);
+                st1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, Math.Min(eatrday1, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)));
                 if (DateTime.Now.Day < eatrday1)
                     st1 = st1.AddMonths(-1);
             }
@@ -543,15 +543,14 @@ namespace ARM
 		/// </summary>
 		public override void GetConfig()
         {
-			// Class 14 is last in this list, but the loop stops one entry early, so it is read
-			// only if an earlier InitStruct left it cached.
+			// Class 14 is last in this list, and the loop reads every entry, class 14 included.
 			byte[] nClass = { 10, 0, 2, 14 };
 			bool dataParam = false;
 
 			try
             {
 				string kodIO;
-				for (int j = 0; j < nClass.Length - 1; j++)
+				for (int j = 0; j < nClass.Length; j++)
 					InitStruct(nClass[j], dataParam);
 
 				GetLogEvent();
