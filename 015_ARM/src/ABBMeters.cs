@@ -1135,6 +1135,8 @@ namespace ARM
 				comPort.Read(ReadTimeout, protocol, 2, protocol.Length);
 				if (!CheckCRCABB(protocol))
 					throw new Exception(CommonResource.cWrongCrc);
+				if (protocol[2] != 0)
+					GetErrorFromMeters(protocol[2]);
 			}
 			catch (Exception e)
 			{
