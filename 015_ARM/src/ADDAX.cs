@@ -475,9 +475,9 @@ namespace ARM
 						// bit-string
 						case 0x04:
 							{
-								// Bit-string length is in bits, turned into bytes as bits/8+1.
-								// Example: 16 bits gives 3 bytes.
-								int bl = data[i + 1] / 8 + 1;
+								// Bit-string length is in bits, rounded up to whole bytes.
+								// Example: 16 bits gives 2 bytes.
+								int bl = (data[i + 1] + 7) / 8;
 								var by = new byte[bl];
 								Array.Copy(data, i + 2, by, 0, by.Length);
 								HT.Add(iCount++, GetValue(0x04, by));
@@ -672,9 +672,9 @@ namespace ARM
 							
 					});
 				comPort.Write(WriteTimeout, DelayHD, cmd);
-				byte[] buff = GetBuffer(ReadTimeout);
-				// Success is an empty payload; any returned data is treated as a refusal.
-				if(buff.Length != 0) // обработка ошибки возникшей при разработке метода GetBuffer
+				byte[] buff = ReadBuffer(ReadTimeout);
+				// Success is result code 0 at byte 11 of the reply; any other code is treated as a refusal.
+				if(buff[11] != 0) // обработка ошибки возникшей при разработке метода GetBuffer
 					throw new Exception("Error");
 			}
 			catch (Exception ex)
@@ -1020,7 +1020,7 @@ namespace ARM
 						dtLast = dtLast.AddDays(1);
 						continue;
 					}
-					CreateHT(result_, false);
+					CreateHT(result_, true);
 
 					int iCountQueryDB = 0;
 					queryResult = new string[HT.Count];
@@ -1223,7 +1223,7 @@ namespace ARM
 						byte[] cmd = CreateQueryData(0x03, 0x02, "1.0." + i + ".8." + quadrant + ".255");
                         comPort.Write(WriteTimeout, DelayHD, cmd);
                         byte[] buff = GetBuffer(ReadTimeout);
-						if (buff.Length == 0) continue;
+						if (buff.Length <= 1) continue;
 						CreateHT(buff, false);
 						if (HT.Count == 0) continue;
 						double meashure = (ulong)HT[0];
