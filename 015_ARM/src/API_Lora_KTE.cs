@@ -472,6 +472,7 @@ namespace ARM
 				}
 				catch { }
 				if (json == null) continue;
+				if (json is JObject) json = new JArray((JObject)json);
 				if (json is JArray)
 				{
 					foreach (var meter in (JArray)json)
