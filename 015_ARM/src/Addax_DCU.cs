@@ -186,6 +186,10 @@ namespace ARM
                                 // database are polled in this same session.
                                 loadChannels();
                             }
+                            else
+                            {
+                                UpdateMeterListFromChannels();
+                            }
                         }
                         else
                         {
@@ -332,10 +336,9 @@ namespace ARM
 
                         try
                         {
-                            // The concentrator meter is matched by a MeterID that ends with the
-                            // database serial, so the serial's digits must appear at the end of
-                            // the ID.
-                            var mt = MeterList.FirstOrDefault(t => t.MeterID.EndsWith(ch.serial.ToString()));
+                            // The concentrator meter is matched by the serial parsed from its
+                            // MeterID, which must equal the database serial.
+                            var mt = MeterList.FirstOrDefault(t => t.MeterID.Length >= 3 && t.Serial == ch.serial);
                             if (mt == null || String.IsNullOrEmpty(mt.MeterID))
                             {
                                 WWErrors.ToConsole(CommonResource.cMeterNotFoundIntera.Replace("БД", "DCU"), this.MeterSerial);
@@ -432,6 +435,8 @@ namespace ARM
                                                 {
                                                     foreach (XmlNode xn in res_xml["Data"]["A"].ChildNodes)
                                                     {
+                                                        try
+                                                        {
                                                         int n = 1;
                                                         DateTime dt = DateTime.MinValue;
                                                         double val = Double.NaN;
@@ -490,6 +495,8 @@ namespace ARM
                                                                 }
                                                             }
                                                         }
+                                                        }
+                                                        catch { }
                                                     }
                                                 }
                                             }
@@ -555,7 +562,7 @@ namespace ARM
                         };
                         try
                         {
-                            var mt = MeterList.FirstOrDefault(t => t.MeterID.EndsWith(ch.serial.ToString()));
+                            var mt = MeterList.FirstOrDefault(t => t.MeterID.Length >= 3 && t.Serial == ch.serial);
                             if (mt == null || String.IsNullOrEmpty(mt.MeterID))
                             {
                                 WWErrors.ToConsole(CommonResource.cMeterNotFoundIntera.Replace("БД", "DCU"), this.MeterSerial);
