@@ -227,7 +227,10 @@ namespace ARM
                 {
                     var stv = this.R5("0.1.2" + mark).ValuesInParentheses().First();
                     if (string.IsNullOrEmpty(stv) || stv == "ERROR")
+                    {
                         error = true;
+                        _auConfig.marks[mark] = DateTime.MinValue;
+                    }
                     else
                     {
                         _auConfig.marks[mark] = DateTime.ParseExact(stv, "ddMMyyHHmm", null);
@@ -322,7 +325,7 @@ namespace ARM
 
             var sqls = map.Select(x =>
             {
-                var mm = this.R5(x.Key + "()").ValuesInParentheses().First();
+                var mm = this.R5(x.Key + "()").ValuesInParentheses().FirstOrDefault();
                 if (!string.IsNullOrEmpty(mm) && mm != "ERROR")
                 {
                     x.Value.val = double.Parse(mm.Split('*')[0]);                    
