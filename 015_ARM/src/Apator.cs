@@ -557,7 +557,10 @@ public Apator(IDataReader myRead, Connect con)
                 string strAnswerMeter = "";
                 bool firstTime = true;
                 if (start300 && comPort is SerialPort2 && (comPort as SerialPort2).BaudRate != 300)
+                {
+                    (comPort as SerialPort2).SetBoudRate(300);
                     WWErrors.ToConsole(Properties.CommonResource.logChangeSpeed300, this);
+                }
 
                 // Once set, OnlyCurrent is never cleared here. It stays true for this object.
                 if (MeterParam.ContainsKey("APATOR_ONLY_CURRENT") && MeterParam["APATOR_ONLY_CURRENT"].ToString() == "1") OnlyCurrent = true;
