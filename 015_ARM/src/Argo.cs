@@ -3,6 +3,7 @@ namespace ARM
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
 
     public class Argo : MeterDevice
@@ -303,7 +304,7 @@ namespace ARM
             {
                 // The byte order is day, month, year counted from 2000, then hour, minute and
                 // second.
-                Value = new DateTime(2000 + READ_DATA[2], READ_DATA[1], READ_DATA[0], READ_DATA[3], READ_DATA[4], READ_DATA[5] + 1);
+                Value = new DateTime(2000 + READ_DATA[2], READ_DATA[1], READ_DATA[0], READ_DATA[3], READ_DATA[4], READ_DATA[5]);
                 return true;
             }
         }
@@ -342,29 +343,29 @@ namespace ARM
                 // Each value is written as a separate AddToData row. The numeric code in the
                 // argument list tells the quantity and phase apart, e.g. 32/52/72 for the voltage
                 // of phases 1/2/3.
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "'," + Freq.ToString() + ", 0,0," + 14 + ",7,0, 255,100,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "'," + Freq.ToString(CultureInfo.InvariantCulture) + ", 0,0," + 14 + ",7,0, 255,100,0"));
 
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].U.ToString() + ",0,0," + 32 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].U.ToString() + ",0,0," + 52 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].U.ToString() + ",0,0," + 72 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].U.ToString(CultureInfo.InvariantCulture) + ",0,0," + 32 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].U.ToString(CultureInfo.InvariantCulture) + ",0,0," + 52 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].U.ToString(CultureInfo.InvariantCulture) + ",0,0," + 72 + ",7,0, 255,0,0"));
 
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].I.ToString() + ",0,0," + 31 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].I.ToString() + ",0,0," + 51 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].I.ToString() + ",0,0," + 71 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].I.ToString(CultureInfo.InvariantCulture) + ",0,0," + 31 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].I.ToString(CultureInfo.InvariantCulture) + ",0,0," + 51 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].I.ToString(CultureInfo.InvariantCulture) + ",0,0," + 71 + ",7,0, 255,0,0"));
 
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].Apower.ToString() + ",0,0," + 21 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].Apower.ToString() + ",0,0," + 41 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].Apower.ToString() + ",0,0," + 61 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].Apower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 21 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].Apower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 41 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].Apower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 61 + ",7,0, 255,0,0"));
 
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].Fpower.ToString() + ",0,0," + 29 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].Fpower.ToString() + ",0,0," + 49 + ",7,0, 255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].Fpower.ToString() + ",0,0," + 69 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].Fpower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 29 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].Fpower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 49 + ",7,0, 255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].Fpower.ToString(CultureInfo.InvariantCulture) + ",0,0," + 69 + ",7,0, 255,0,0"));
 
                 // Phase angles use a different column set than the other values. The column after
                 // 7 (40/51/62) distinguishes the phases here.
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].IUangle.ToString() + ",1,1,81,7,40,255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].IUangle.ToString() + ",1,1,81,7,51,255,0,0"));
-                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].IUangle.ToString() + ",1,1,81,7,62,255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[0].IUangle.ToString(CultureInfo.InvariantCulture) + ",1,1,81,7,40,255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[1].IUangle.ToString(CultureInfo.InvariantCulture) + ",1,1,81,7,51,255,0,0"));
+                sqlList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt + "', " + Pstats[2].IUangle.ToString(CultureInfo.InvariantCulture) + ",1,1,81,7,62,255,0,0"));
 
                 return sqlList;
             }
@@ -477,12 +478,12 @@ namespace ARM
                     var e = new List<string>();
                     // Raw counters are divided by 1000, e.g. 123456 becomes 123.456. The value i+1
                     // numbers the four blocks 1–4, and the column after 8 is the tariff number.
-                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {((double)v.T1)/ENERGY_COEF}, 1, 1, {i+1},8, 1 ,255,0,0"));
-                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {((double)v.T2) / ENERGY_COEF}, 1, 1, {i + 1},8, 2 ,255,0,0"));
-                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {((double)v.T3) / ENERGY_COEF}, 1, 1, {i + 1},8, 3 ,255,0,0"));
+                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {(((double)v.T1)/ENERGY_COEF).ToString(CultureInfo.InvariantCulture)}, 1, 1, {i+1},8, 1 ,255,0,0"));
+                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {(((double)v.T2) / ENERGY_COEF).ToString(CultureInfo.InvariantCulture)}, 1, 1, {i + 1},8, 2 ,255,0,0"));
+                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {(((double)v.T3) / ENERGY_COEF).ToString(CultureInfo.InvariantCulture)}, 1, 1, {i + 1},8, 3 ,255,0,0"));
                     // Column 0 holds the sum of all four tariff counters. T4 is stored only as
                     // part of this sum.
-                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {((double)(v.T1 + v.T2 + v.T3 + v.T4)) / ENERGY_COEF}, 1, 1, {i + 1},8, 0 ,255,0,0"));
+                    e.Add(MainVar.MakeExecSQL("AddToData", $"{idFider} , '{dt}', {(((double)(v.T1 + v.T2 + v.T3 + v.T4)) / ENERGY_COEF).ToString(CultureInfo.InvariantCulture)}, 1, 1, {i + 1},8, 0 ,255,0,0"));
                     return e;
                 }
                 );
