@@ -295,10 +295,11 @@ namespace ARM
               // Timestamps later than tomorrow's midnight are treated as invalid.
               if (dtRq > DateTime.Today.AddDays(1))
                 continue;
-              // Slot number within the day, counted from 1: with period 30, a reading at 01:15
-              // gives (60+15)/30+1 = 3. A period of 0 throws here and aborts the whole profile
-              // load.
-              int nums = (dtRq.Hour * 60 + dtRq.Minute) / ch.period + 1;
+              // Slot number within the day of the stored time, counted from 1: with period 30, a
+              // reading at 01:15 is stored at 00:45 and gives 45/30+1 = 2. A period of 0 throws
+              // here and aborts the whole profile load.
+              DateTime dtSlot = dtRq.AddMinutes(-ch.period);
+              int nums = (dtSlot.Hour * 60 + dtSlot.Minute) / ch.period + 1;
               JToken totalEnergy = row["apparentEnergy"];
               // The energy value is parsed with invariant culture, so a decimal point is expected
               // no matter the system locale.
