@@ -433,7 +433,7 @@ namespace ARM
                             {
                                 // Continuation segments: data starts right after the control byte
                                 // and HCS.
-                                s_ret += enCode.GetString(rBuffer, 13 - indexHsh, rBuffer.Length - 13 - indexHsh - indexCrc);
+                                s_ret += enCode.GetString(rBuffer, 11 - indexHsh, rBuffer.Length - 11 - indexHsh - indexCrc);
                             }
                         }
                         // An HDLC format byte of exactly 0xA0 means the segmentation bit is clear,
@@ -627,9 +627,9 @@ namespace ARM
                             i += (length + 1);
                             break;
                         case 0x04: //строка битов
-                            // The bit count is turned into bytes as bits/8+1. Example: 16 bits
-                            // become 3 bytes.
-                            length = data[i + 1] / 8 + 1;
+                            // The bit count is turned into bytes as (bits+7)/8. Example: 16 bits
+                            // become 2 bytes.
+                            length = (data[i + 1] + 7) / 8;
                             val = new byte[length];
                             Array.Copy(data, i + 2, val, 0, val.Length);
                             HT.Add(key++, GetValue(0x04, val));
