@@ -16,6 +16,7 @@ namespace ARM
                 // loads again.
                 if (mtypes != null)
                     return mtypes;
+                var savedOffset = cOffset;
                 try
                 {
                     // OFFSET and LIMIT are placeholders, replaced for each page request.
@@ -67,6 +68,10 @@ namespace ARM
                     // Any exception, including a duplicate id in Add, drops the partly built
                     // catalogue.
                     mtypes = null;
+                }
+                finally
+                {
+                    cOffset = savedOffset;
                 }
                 return mtypes;
             }
