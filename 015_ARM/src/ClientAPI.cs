@@ -45,8 +45,7 @@ namespace ARM
             useDump = _useDump;
             ReadTimeout = readTm;
             this.logger = logger;
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 |
-                System.Net.SecurityProtocolType.Tls |
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls |
                 System.Net.SecurityProtocolType.Tls11 |
                 System.Net.SecurityProtocolType.Tls12;
             System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (
@@ -156,7 +155,8 @@ namespace ARM
                 }
                 string result = null;
                 dynamic response = null;
-                string sBody = "{'name': '" + recs[0] + "', 'password': '" + recs[1] + "'}";
+                string sBody = Newtonsoft.Json.JsonConvert.SerializeObject(new { name = recs[0], password = recs[1] },
+                    new Newtonsoft.Json.JsonSerializerSettings { StringEscapeHandling = Newtonsoft.Json.StringEscapeHandling.EscapeHtml });
                 sBody = sBody.Replace('\'','"');
                 if (SendRequest(apiUrl, "login", cPOST, sBody, out result, true))
                 {
