@@ -83,9 +83,9 @@ namespace ARM
             DateTime idx = GetLastDataBillingV2(idDevice, PortID);
             WWErrors.ToConsole(Properties.CommonResource.logLoadArchiveDataLastData + idx + "]", this);
             DateTime curDay = GetTimeSmart().Date;
-            // Keeps at most 7 back days, since the % 8 wraps larger gaps; e.g. a gap of 3 days
-            // reads 3 registers, while a gap of 9 gives 9 % 8 = 1 and only one back day is read.
-            int headDays = GetCountDays(idx, GetTimeSmart()) % 8;
+            // Keeps at most 7 back days, since larger gaps are capped; e.g. a gap of 3 days
+            // reads 3 registers, while a gap of 9 is capped at 7 back days.
+            int headDays = Math.Min(GetCountDays(idx, GetTimeSmart()), 7);
             for (int i = 0; i < headDays; i++)
             {
                 // Daily totals sit two registers apart, starting at 2052 for index 0 (current
