@@ -228,6 +228,8 @@ namespace ARM
         public void Save()
         {
             Instance.Password = EnCrypt(Instance.Password);
+            try
+            {
 
             // FileMode.Create truncates the main file first, so a crash mid-write leaves a broken
             // file that the backup later repairs.
@@ -245,9 +247,13 @@ namespace ARM
                 }
                 catch { }
             }
+            }
+            finally
+            {
             // Restores the in-memory plain password so the running program keeps working after
             // saving.
             Instance.Password = DeCrypt(instance.Password);
+            }
         }
 
         private static string getConfName()
