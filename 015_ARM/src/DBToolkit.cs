@@ -83,13 +83,14 @@ namespace ARM
         public static void CloseConnection(IDbConnection _IDbConnection)
         {
             if (!BrokenConnection(_IDbConnection))
-                if (_sqlConnList != null && _IDbConnection != _sqlConnList[0])
-                {
-                    _IDbConnection.Close();
-                    int idx = _sqlConnList.FindIndex(x => x == _IDbConnection);
-                    if (idx > 0)
-                        _sqlConnList[idx] = null;
-                }
+                lock (LockObj)
+                    if (_sqlConnList != null && _IDbConnection != _sqlConnList[0])
+                    {
+                        _IDbConnection.Close();
+                        int idx = _sqlConnList.FindIndex(x => x == _IDbConnection);
+                        if (idx > 0)
+                            _sqlConnList[idx] = null;
+                    }
         }
 
         /// <summary>
