@@ -417,6 +417,7 @@ namespace ARM
                             // 30 minutes files a row stamped 00:30 into slot 0 of the same day and
                             // a row stamped 00:00 into slot 47 of the previous day.
                             curDT = curDT.AddMinutes(-30);
+                            if (curDT < lastPnt.Date) continue;
 
                             TimeSpan tsLow = curDT.Subtract(lastPnt.Date);
                             int curDayIx = tsLow.Days;
