@@ -172,7 +172,7 @@ namespace ARM
 
                 // Instant timestamps are in UTC: the bounds are converted to universal time and
                 // the results back to local time.
-                var data = SQLQuery.Select(string.Format("select df1, {0} from data main where oid='{1}' and df1 > {2} and df1 < {3} order by df1", q, Id, Date2Unix(dt_from, true), Date2Unix(dt_to, true)), Parent.DBCon, Parent.dbType, true);
+                var data = SQLQuery.Select(string.Format("select df1, {0} from data main where oid='{1}' and df1 > {2} and df1 <= {3} order by df1", q, Id, Date2Unix(dt_from, true), Date2Unix(dt_to, true)), Parent.DBCon, Parent.dbType, true);
                 if (data != null)
                 {
                     while (data.Read())
@@ -338,8 +338,8 @@ namespace ARM
                 var step = new TimeSpan(6, 0, 0); // base optimal time
 
                 // Instant data is fetched in 6-hour windows until now, one insert batch per
-                // window. Because the bounds are exclusive, a row that falls exactly on a window
-                // boundary is read by neither window.
+                // window. The lower bound is exclusive and the upper inclusive, so a row that falls
+                // exactly on a window boundary is read by the window that ends there.
                 while (lastDate < DateTime.Now)
                 {
                     WWErrors.ToConsole(Capt + CommonResource.logReadInstantFromTo, serial, lastDate, (lastDate + step));
