@@ -1232,6 +1232,7 @@ namespace ARM
                                         }
                                         catch { }
                                     }
+                                    st = 100;
                                     // Only halfhour rows carry STATUS. Values 1 and 2 map to 201
                                     // and 202, and anything else, including a failed parse, maps
                                     // to 100.
@@ -1365,27 +1366,27 @@ namespace ARM
                                         // end slot.
                                         ihhmm = _dsource_ + 1;
                                         if (!double.IsNaN(valA))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + valA.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valA) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
                                         if (!double.IsNaN(valAA))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + valAA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valAA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                         ihhmm = _dsource_ + 2;
                                         if (!double.IsNaN(valB))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + valB.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valB) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
                                         if (!double.IsNaN(valBA))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + valBA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valBA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                         ihhmm = _dsource_ + 3;
                                         if (!double.IsNaN(valC))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + valC.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valC) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
                                         if (!double.IsNaN(valCA))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + valCA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valCA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                         ihhmm = _dsource_ + 4;
                                         if (!double.IsNaN(valD))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + valD.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valD) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
                                         if (!double.IsNaN(valDA))
-                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + valDA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                            ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valDA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
                                     }
                                     else
                                     {
@@ -1405,34 +1406,34 @@ namespace ARM
                                             ihhmm = _dsource_ + 1;
                                             dmend = valA / mdiv;
                                             if (!double.IsNaN(valA))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + dmend.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
-                                            // Meter readings are divided by mdiv in the same way
-                                            // as interval values.
-                                            dmendAA = valAA / mdiv;
-                                            if (!double.IsNaN(valAA))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + dmendAA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmend) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            // Meter readings are written once and undivided, on
+                                            // the first part, where dt is the source interval end.
+                                            dmendAA = valAA;
+                                            if (i == 0 && !double.IsNaN(valAA))
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmendAA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                             ihhmm = _dsource_ + 2;
                                             if (!double.IsNaN(valB))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + (valB / mdiv).ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
-                                            if (!double.IsNaN(valBA))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + (valBA / mdiv).ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valB / mdiv) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            if (i == 0 && !double.IsNaN(valBA))
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(valBA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                             ihhmm = _dsource_ + 3;
                                             dmend = valC / mdiv;
                                             if (!double.IsNaN(valC))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + dmend.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
-                                            dmendCA = valCA / mdiv;
-                                            if (!double.IsNaN(valCA))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + dmendCA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmend) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            dmendCA = valCA;
+                                            if (i == 0 && !double.IsNaN(valCA))
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmendCA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
 
                                             ihhmm = _dsource_ + 4;
                                             dmend = valD / mdiv;
                                             if (!double.IsNaN(valD))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + dmend.ToString() + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
-                                            dmendDA = valDA / mdiv;
-                                            if (!double.IsNaN(valDA))
-                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + dmendDA.ToString() + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt1.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmend) + ",1,1," + ihhmm.ToString() + ",29," + winter.ToString() + ",255," + st.ToString() + "," + hhmm.ToString()));
+                                            dmendDA = valDA;
+                                            if (i == 0 && !double.IsNaN(valDA))
+                                                ExecSql.Add(MainVar.MakeExecSQL("AddToData", idDev.ToString() + ",'" + dt.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(dmendDA) + ",1,1," + ihhmm.ToString() + ",30," + summer.ToString() + ",255," + st.ToString() + "," + hhmm1.ToString()));
                                             dt1 = dt1.AddMinutes(gmint);
                                             dt = dt.AddMinutes(gmint);
                                         }
@@ -1866,7 +1867,9 @@ namespace ARM
                                     _S = MainVar.cDB_TYPE == "PG"
                                         ? "update d_gr ugr set val = coalesce(round(((select val_pokaz from d_gr where idfiders = ugr.idfiders and dr = ugr.dr and dt > ugr.dt order by dt asc limit 1 )  - ugr.val_pokaz) :: numeric, 6), val) where val_pokaz is not null and idfiders = {1} and dt >= to_timestamp('{0}','dd.mm.yyyy HH24:mi:ss') and rcode<>108"
                                         : "update d_gr set val = coalesce(((select top 1 gr1.val_pokaz from d_gr gr1 where gr1.idfiders = d_gr.idfiders and gr1.dr = d_gr.dr and gr1.dt > d_gr.dt order by gr1.dt asc ) - d_gr.val_pokaz), val) where val_pokaz is not null and idfiders = {1} and dt >= convert(datetime,'{0}',104) and rcode<>108";
-                                    _S += " and dt < to_timestamp('{2}','dd.mm.yyyy HH24:mi:ss')";
+                                    _S += MainVar.cDB_TYPE == "PG"
+                                        ? " and dt < to_timestamp('{2}','dd.mm.yyyy HH24:mi:ss')"
+                                        : " and dt < convert(datetime,'{2}',104)";
                                     _S = string.Format(_S, startDate.ToString(MainVar.cDTime), idDev, endDate.ToString(MainVar.cDTime));
                                     if (showSqls) WWErrors.ToConsole("SQL: {0}", _S);
                                     ModuleDB.ExecNonQuery(_S);
@@ -1941,7 +1944,11 @@ namespace ARM
             List<string> ExecSql = new List<string>();
             while (schet.Read())
             {
-                if (FuncClass.IsRequestInterrupted()) return;
+                if (FuncClass.IsRequestInterrupted())
+                {
+                    schet.Close();
+                    return;
+                }
                 if (schet["needRead"].ToString() == "1")
                 {
                     string Serial = schet["serial"].ToString();
@@ -1971,7 +1978,12 @@ namespace ARM
                         IDataReader data = SQLQuery.Select(_S, DBCon, dbType, true);
                         if (data != null)
                         {
-                            if (FuncClass.IsRequestInterrupted()) return;
+                            if (FuncClass.IsRequestInterrupted())
+                            {
+                                data.Close();
+                                schet.Close();
+                                return;
+                            }
                             ExecSql.Clear();
                             // Converts degrees to radians: c = π/180.
                             double c = 2 * Math.PI / 360d;
@@ -2103,6 +2115,7 @@ namespace ARM
                     }
                 }
             }
+            schet.Close();
         }
 
         public override void LoadLogEventData()
