@@ -206,7 +206,7 @@ namespace ARM
                     // Source p and q are divided by 1000 before they are stored. For example, 2500
                     // becomes 2.5.
                     queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToQuality",
-                        idMes + ",'" + dT.ToString(MainVar.cDTime) + "'," + (int)ConstantKeys.PAp + "," + (cData / 1000).ToString());
+                        idMes + ",'" + dT.ToString(MainVar.cDTime) + "'," + (int)ConstantKeys.PAp + "," + MainVar.ToDot(cData / 1000));
 
                     // The limit is checked again between p and q, so the second insert can't write
                     // past the end of the buffer.
@@ -226,7 +226,7 @@ namespace ARM
                     }
 
                     queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToQuality",
-                        idMes + ",'" + dT.ToString(MainVar.cDTime) + "'," + (int)ConstantKeys.PReact + "," + (cData / 1000).ToString());
+                        idMes + ",'" + dT.ToString(MainVar.cDTime) + "'," + (int)ConstantKeys.PReact + "," + MainVar.ToDot(cData / 1000));
 
                     if (queryResultIndex >= maxQueryResult)
                     {
@@ -235,6 +235,7 @@ namespace ARM
 
                     selectCount++;
                 }
+                dbReader.Close();
                 WWErrors.ToConsole(Properties.CommonResource.logSelectedForAdd, selectCount);
 
                 // A failure writing one meter's batch is ignored so that the remaining meters are
@@ -247,6 +248,7 @@ namespace ARM
                 { 
                 }
             }
+            myRead.Close();
         }
 
         private void GetArhiveData()
@@ -580,7 +582,7 @@ namespace ARM
                     {
                         dT = DateTime.Parse(dbReader["datetime"].ToString());
                         // On a date where SummerToWinter is true, seeing half-hour 50 sets
-                        // firstSummer. After that, every later index of 9 or more for this meter
+                        // firstSummer. After that, every later index of 9 or more on that date
                         // moves down by two. Indexes that land on 7 or 8 after the move are
                         // flagged with dwhalf = 1, which keeps the repeated hour apart from the
                         // first pass.
@@ -595,7 +597,7 @@ namespace ARM
                                 firstSummer = true;
                             }
                         }
-                        if (firstSummer)
+                        if (firstSummer && is50)
                         {
                             if (NHalf >= 9)
                             {
@@ -674,16 +676,16 @@ namespace ARM
                     {
                         chennel = 1;
                         queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToData",
-                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + P1.ToString() + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
+                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + MainVar.ToDot(P1) + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
                         chennel = 2;
                         queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToData",
-                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + P2.ToString() + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
+                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + MainVar.ToDot(P2) + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
                         chennel = 3;
                         queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToData",
-                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + Q1.ToString() + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
+                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + MainVar.ToDot(Q1) + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
                         chennel = 4;
                         queryResult[queryResultIndex++] = MainVar.MakeExecSQL("AddToData",
-                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + Q2.ToString() + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
+                            idMes + ", '" + dT.ToString(MainVar.cDTime) + "', " + MainVar.ToDot(Q2) + ", 1, 1, " + chennel.ToString() + ", 29, " + dwhalf.ToString() + ", 255, " + eventCode.ToString() + " , " + NHalf.ToString());
                     }
                     selectCount++;
                 }
