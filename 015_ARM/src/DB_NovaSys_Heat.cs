@@ -135,7 +135,7 @@ namespace ARM
 				// Hour*60+Minute divided by 60 drops the minutes, so this equals Hour+1: hours
 				// 00:00..00:59 give interval 1 and 23:xx gives 24.
 				int edi = (dti.Hour * 60 + dti.Minute) / 60 + 1; // часовой интервал
-				querys.Add(MainVar.MakeExecSQL("AddToData", idSlaveFider + ",'" + dti.ToString(MainVar.cDTime) + "'," + val.ToString() + ",1,1," + paramId + ",29,0,255," + 100 + "," + edi));
+				querys.Add(MainVar.MakeExecSQL("AddToData", idSlaveFider + ",'" + dti.ToString(MainVar.cDTime) + "'," + MainVar.ToDot(val) + ",1,1," + paramId + ",29,0,255," + 100 + "," + edi));
 			}
 		}
 
