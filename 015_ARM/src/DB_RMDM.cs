@@ -367,6 +367,7 @@ namespace ARM
                                     break;
                                 }
                             }
+                            rmdmRead.Close();
                             if (useDump)
                                 WWErrors.ToConsole(ARM.Properties.CommonResource.logSelectData + ": " + trez.ToString());
                         }
@@ -450,6 +451,7 @@ namespace ARM
                                 add_first_line = false;
                                 dtFirst = sm.dtStart;
                             }
+                            add_first_line = false;
 
                             sql = string.Format("insert into t_bypassjournal (idFider, dt, state, idBPFider) values ({0}, {1}, '{2}', {3})",
                             sm.idSlaveFider, MainVar.DateToDateTimeFormat(dtEnd), act, idFiderByp);
@@ -463,6 +465,7 @@ namespace ARM
                                 dtFirst = dtEnd;
                         }
                     }
+                    rmdmRead.Close();
                     // The last matched bypass feeder is recorded as BYPASS_FIDER. BYPASS_MODE is
                     // set to 1 only when it is missing.
                     if (idFiderByp > 0)
@@ -561,6 +564,7 @@ namespace ARM
                                 break;
                             }
                         }
+                        rmdmRead.Close();
                         if (useDump)
                             WWErrors.ToConsole(ARM.Properties.CommonResource.logSelectData + ": " + trez.ToString());
                     }
