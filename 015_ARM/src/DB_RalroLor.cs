@@ -211,7 +211,7 @@ namespace ARM
                 sql += " and l.idslave in (select idfiders from t_schet where idschet in (" + SubDevicesString + "))";
             }
             IDbConnection connection = DBToolKit.OpenConnection(DBToolKit.sqlConn);
-            IDataReader queryResultSchet = SQLQuery.Select(sql, connection, true);
+            using (IDataReader queryResultSchet = SQLQuery.Select(sql, connection, true))
             while (queryResultSchet.Read())
             {
                 //необходимо ли запрашивать тот или иной параметр
@@ -357,7 +357,7 @@ namespace ARM
                 sqlstr += " and l.idslave in (select idfiders from t_schet where idschet in (" + SubDevicesString + "))";
             }
             IDbConnection connection = DBToolKit.OpenConnection(DBToolKit.sqlConn);
-            IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true);
+            using (IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true))
             while (queryResultSchet.Read())
             {
                 if (queryResultSchet["needRead"].ToString() != "1") continue;
@@ -527,7 +527,7 @@ namespace ARM
                 sqlstr += " and l.idslave in (select idfiders from t_schet where idschet in (" + SubDevicesString + "))";
             }
             IDbConnection connection = DBToolKit.OpenConnection(DBToolKit.sqlConn);
-            IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true);
+            using (IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true))
             while (queryResultSchet.Read())
             {
                 if (queryResultSchet["needRead"].ToString() != "1") continue;
@@ -640,7 +640,7 @@ namespace ARM
                 sqlstr += " and l.idslave in (select idfiders from t_schet where idschet in (" + SubDevicesString + "))";
             }
             IDbConnection connection = DBToolKit.OpenConnection(DBToolKit.sqlConn);
-            IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true);
+            using (IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true))
             while (queryResultSchet.Read())
             {
                 if (queryResultSchet["needRead"].ToString() != "1") continue;
@@ -736,7 +736,7 @@ namespace ARM
                 sqlstr += " and l.idslave in (select idfiders from t_schet where idschet in (" + SubDevicesString + "))";
             }
             IDbConnection connection = DBToolKit.OpenConnection(DBToolKit.sqlConn);
-            IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true);
+            using (IDataReader queryResultSchet = SQLQuery.Select(sqlstr, connection, true))
             while (queryResultSchet.Read())
             {
                 if (queryResultSchet["needRead"].ToString() != "1") continue;
