@@ -790,7 +790,7 @@ namespace ARM
 
         private void tbC1_Leave(object sender, EventArgs e)
         {
-            if (sOld != tbC1.Tag.ToString())
+            if (tbC1.Tag != null && sOld != tbC1.Tag.ToString())
             {
                 if (changeParam.ContainsKey("IBS_CONS_CAT"))
                 {
