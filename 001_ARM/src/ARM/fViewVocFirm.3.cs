@@ -257,7 +257,7 @@ namespace ARM
             this.tbC43.Text = this.Cut100(this.tbC43.Text);
             // Both signer entries are compared with the value captured on entering tbC43. The
             // second box has no Enter handler of its own here.
-            if (this.sOld != this.tbC43.Tag.ToString())
+            if (this.tbC43.Tag != null && this.sOld != this.tbC43.Tag.ToString())
             {
                 if (this.changeParam.ContainsKey("IBS_SIGNER"))
                 {
@@ -270,7 +270,7 @@ namespace ARM
             }
 
             this.tbC432.Text = this.Cut100(this.tbC432.Text);
-            if (this.sOld != this.tbC432.Tag.ToString())
+            if (this.tbC432.Tag != null && this.sOld != this.tbC432.Tag.ToString())
             {
                 if (this.changeParam.ContainsKey("IBS_SIGNER2"))
                 {
@@ -287,7 +287,7 @@ namespace ARM
         private void tbC44_Leave(object sender, EventArgs e)
         {
             this.tbC44.Text = this.Cut100(this.tbC44.Text);
-            if (this.sOld != this.tbC44.Tag.ToString())
+            if (this.tbC44.Tag != null && this.sOld != this.tbC44.Tag.ToString())
             {
                 if (this.changeParam.ContainsKey("IBS_BASE"))
                 {
@@ -302,7 +302,7 @@ namespace ARM
 
         private void tbC46_Leave(object sender, EventArgs e)
         {
-            if (this.sOld != this.tbC46.Tag.ToString())
+            if (this.tbC46.Tag != null && this.sOld != this.tbC46.Tag.ToString())
             {
                 if (this.changeParam.ContainsKey("IBS_OBJ"))
                 {
