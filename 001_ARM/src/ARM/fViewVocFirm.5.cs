@@ -106,6 +106,7 @@ namespace ARM
                 string idFider = "";
                 idFider = km.GetString("select objref from t_conftree where idnode={0}", vs.LastCheckedNode.Name);
 
+                sOld = Convert.ToString(tbC3_3.Tag);
                 tbC3_3.Tag = idFider;
                 if (sOld != tbC3_3.Tag.ToString())
                     if (changeParam.ContainsKey("IBS_GZA2"))
@@ -128,6 +129,7 @@ namespace ARM
                 string idFider = "";
                 idFider = km.GetString("select objref from t_conftree where idnode={0}", vs.LastCheckedNode.Name);
 
+                sOld = Convert.ToString(tbC3_4.Tag);
                 tbC3_4.Tag = idFider;
                 if (sOld != tbC3_4.Tag.ToString())
                     if (changeParam.ContainsKey("IBS_GZB1"))
@@ -150,6 +152,7 @@ namespace ARM
                 string idFider = "";
                 idFider = km.GetString("select objref from t_conftree where idnode={0}", vs.LastCheckedNode.Name);
 
+                sOld = Convert.ToString(tbC3_5.Tag);
                 tbC3_5.Tag = idFider;
                 if (sOld != tbC3_5.Tag.ToString())
                     if (changeParam.ContainsKey("IBS_GZB2"))
