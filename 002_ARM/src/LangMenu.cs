@@ -160,8 +160,6 @@ namespace ARM
                 while (!sr.EndOfStream)
                 {
                     string s = sr.ReadLine();
-                    // The last line of the file is never executed.
-                    if (sr.EndOfStream) break;//если последняя строка
 
                     if (s != null && s.Trim().Length > 0)
                     {
