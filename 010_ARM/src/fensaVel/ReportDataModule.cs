@@ -391,6 +391,9 @@ namespace fensaVel
                 localDM.ExecCommand("delete from rep_object where o_plid in " +
                                "(select paramlistid from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0}))",
                                new object[] { id });
+                localDM.ExecCommand("delete from rep_elementlist where paramlistref in " +
+                               "(select paramlistid from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0}))",
+                               new object[] { id });
                 localDM.ExecCommand("delete from rep_paramlist where reportref in (select r_id from rep_report where r_gid = {0})",
                                new object[] { id });
                 localDM.ExecCommand("delete from rep_report where r_gid = {0}", new object[] { id });
