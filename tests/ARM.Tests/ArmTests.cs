@@ -166,6 +166,43 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheLastReadingIsFoundInTheMonthlyAnalysisToo()
+        {
+            Config.Instance.DataAnalysis2Monthly = true;
+            try
+            {
+                using (DataAnalysis2 da = Analysis("1,2,3", Oct1, Oct31, 4))
+                    Assert.Equal(Oct31.ToString(), Row(Field<DataGridView>(da, "GrdLastAutoread"), "1").Cells["last"].Value);
+            }
+            finally
+            {
+                Config.Instance.DataAnalysis2Monthly = false;
+            }
+        }
+
+        [Fact]
+        public void OnlyActiveLeavesInTheAnalysisTreeThePointsOfActivePorts()
+        {
+            try
+            {
+                using (var da = new DataAnalysis2(dm, "", Oct1, Oct31, 1))
+                {
+                    da.Show();
+                    Pump();
+                    // Feeder 3 has no request point on the active port.
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(da, "chbOnlyActive").Checked = true;
+                    Pump();
+                    TreeNode root = Field<TreeControl>(da, "TreeFiders").Nodes.Cast<TreeNode>().Single();
+                    Assert.Equal(new[] { "Feeder 1", "Feeder 2" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                }
+            }
+            finally
+            {
+                Config.Instance.DataAnalysis2OnlyActive = false;
+            }
+        }
+
+        [Fact]
         public void TheDayOf23HoursIsCompleteWith46IntervalsOnTheMetersTab()
         {
             dm.ExecCommand("insert into d_gr (idfiders, dt, ind, val, rcode, dr, h25) select 2, d, i, 1, 100, 1, 0 from generate_series(1, 46) as i, (values (date '2026-03-28'), (date '2026-03-29')) as t(d)");
