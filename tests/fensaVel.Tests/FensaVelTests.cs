@@ -163,6 +163,50 @@ namespace fensaVel.Tests
         }
 
         [Fact]
+        public void GroupsSideBySideInsertTheRowsOfTheLongestGroupAndNoMore()
+        {
+            // Point 2 has a second day: its group is two rows long, point 1's one.
+            dm.ExecCommand("insert into d_gr30 (val, idfiders, dt, ind, dr) select 1, 2, '11.05.2024', i, 1 from generate_series(1, 48) i");
+            string template = Path.Combine(dir, "groups.xls");
+            var doc = new MsExcel();
+            doc.Create(null, 1);
+            doc.SetCellValue(4, 1, "A+");
+            doc.SetCellValue(6, 1, "Total");
+            Assert.True(doc.Save(template));
+            var report = new DbReport(dm) { Name = "Groups", TemplateFile = template };
+            Assert.True(report.CommitInsert());
+            int energy = 0;
+            // The days down (rows inserted), the points across, one group a point.
+            Assert.True(ReportDataModule.InsertParam(ref energy, report.Id, 1, "A5:A5", "", 0, 1, "namefider", 1));
+            Assert.True(ReportDataModule.InsertElement(energy, "ap", (int)ParamElement.ShowMode.InData, 5, 1, 0));
+            Assert.True(ReportDataModule.InsertElement(energy, "namefider", (int)ParamElement.ShowMode.NotShow, 5, 1, 1));
+            Assert.True(ReportDataModule.InsertElement(energy, "dt", (int)ParamElement.ShowMode.NotShow, 5, 1, 2));
+            Assert.True(ReportDataModule.InsertObjects(energy, "1, 2"));
+            report = new DbReport(dm) { Id = report.Id, Mode = DbReport.ExecMode.Hidden, DateFrom = day, DateTo = day.AddDays(2) };
+            Assert.True(report.InitFields());
+            Assert.True(report.Execute(null), report.LastException?.ToString());
+            string file = Path.Combine(dir, "groups-out.xls");
+            Assert.True(report.CurrentDoc.Save(file));
+            object[,] cells = Cells(file, 2, 8);
+            Assert.Equal(72.0, cells[5, 1]);
+            Assert.Equal(24.0, cells[5, 2]);
+            Assert.Equal(48.0, cells[6, 2]);
+            Assert.Equal("Total", cells[7, 1]);
+        }
+
+        [Fact]
+        public void RemovingAReportGroupRemovesTheElementListsOfItsParameters()
+        {
+            var report = MakeReport(Template());
+            int group = ReportDataModule.InsertIntoVocab("Group", 0, -1);
+            Assert.True(group >= 0);
+            dm.ExecCommand("update rep_report set r_gid = {0} where r_id = {1}", group, report.Id);
+            Assert.True(ReportDataModule.RemoveGroup(group));
+            Assert.Equal(0, dm.GetNumber("select count(*) from rep_paramlist"));
+            Assert.Equal(0, dm.GetNumber("select count(*) from rep_elementlist"));
+        }
+
+        [Fact]
         public void ParameterWhoseQueryFailsIsReportedByName()
         {
             var report = MakeReport(Template());
