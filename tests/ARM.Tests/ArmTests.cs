@@ -275,6 +275,36 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheShareOfAGroupDoesNotDependOnTheUnits()
+        {
+            dm.ExecCommand("insert into gr_descr (idgr, namegr) values (1, 'Group 1')");
+            dm.ExecCommand("insert into gr_sostav (idgr, idfiders, dr, znak, parentref) values (1, 1, 1, 1, -1)");
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                    Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                    Field<ComponentFactory.Krypton.Navigator.KryptonNavigator>(view, "TCTree").SelectedPage = Field<ComponentFactory.Krypton.Navigator.KryptonPage>(view, "tabGroups");
+                    var groups = Field<TreeView>(view, "TreeGroups");
+                    groups.SelectedNode = groups.Nodes[0];
+                    Field<RadioButton>(daily, "rbPercent").Checked = true;
+                    Field<RadioButton>(daily, "rbMW").Checked = true;
+                    Pump();
+                    // The energy without losses over the energy of the positive members (with their losses of 2 %).
+                    var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(daily, "gridSut");
+                    Assert.Equal((100 / 1.02).ToString("#0.00") + " %", grid.RowByInd(1).Cells["1_13.10.2026"].Value);
+                }
+            }
+            finally
+            {
+                MainVar.useMW = false;
+                dm.ExecCommand("delete from gr_sostav");
+                dm.ExecCommand("delete from gr_descr");
+            }
+        }
+
+        [Fact]
         public void ZonesColourTheTableAndLimitsHoldForTheZoneOfTheMoment()
         {
             using (fView view = OpenView("1"))
