@@ -90,6 +90,18 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void Task_OpenedForEditing_KeepsItsReversedDirections()
+        {
+            dm.ExecCommand("update ms_tasks set combine_bitmap = 17 where idtask = 1");
+            using (var frm = new AddTask(dm, 1))
+            {
+                frm.Show();
+                Application.DoEvents();
+                Assert.True(Reflect.Field<CheckBox>(frm, "chbRevertDr").Checked);
+            }
+        }
+
+        [Fact]
         public void Transport_SelectedInTheTree_FillsTheForm_AndKeepsDeleteAfterReadForPop3()
         {
             dm.ExecCommand("insert into ms_transport (idtransport, transportname, direction, transport_type, email_pop3_addres) values (2, 'Mail in', 'I', 0, 'P:127.0.0.1')");

@@ -300,6 +300,55 @@ namespace Conf.Tests
             Assert.Equal(-400, GetDataClass.getBalansCurrent(dm, 2, D, D.AddMonths(1).AddDays(-1), false));
         }
 
+        [Fact]
+        public void FineOfALateBillIsOnWhatTheOnTimePaymentsLeft()
+        {
+            dm.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1700, 17, 'KOEF_NBU', '2')");
+            dm.ExecCommand("insert into ibs_tarif (comp_ref, class_ref, dt, val) values (-1, 0, {0}, 10)", MainVar.DateToDateFormat(D.AddYears(-1)));
+            dm.ExecCommand("insert into ibs_bill (id, noderef, b_d1, b_d2, b_type, b_num, b_date, d_pay) values (1, 2, {0}, {1}, '1', '7/24', {0}, {2})",
+                MainVar.DateToDateFormat(D.AddDays(1)), MainVar.DateToDateFormat(D.AddDays(30)), MainVar.DateToDateFormat(D.AddDays(40)));
+            dm.ExecCommand("insert into ibs_bill_sub (id, par, priz, val) values (1, 'ALLPAY', 0, '3650')");
+            // Half paid on time, the other half 10 days late.
+            dm.ExecCommand("insert into ibs_pay (noderef, dt, suma, month_index) values (2, {0}, 1825, '7/24'), (2, {1}, 1825, '7/24')",
+                MainVar.DateToDateFormat(D.AddDays(35)), MainVar.DateToDateFormat(D.AddDays(50)));
+            var table = new DataTable();
+            foreach (string c in new[] { "colNR", "colSR", "colDP", "colSP", "colDF", "colDay", "colSD", "colRate", "colFine" })
+                table.Columns.Add(c);
+
+            DataTable fine = GetDataClass.GetFine(dm, "2", D, D.AddMonths(3), D.AddMonths(3), table);
+
+            // 1825 * 10% * 2 / 365 per day, 10 days.
+            Assert.Equal("1825.00", fine.Rows[0]["colSD"]);
+            Assert.Equal("10.00", fine.Rows[0]["colFine"]);
+            Assert.Equal("10.00", dm.GetString("select paramval from t_nodeparam where idnode = 2 and paramdenom = 'IBS_FINE_VAL'"));
+        }
+
+        [Fact]
+        public void BillOfTwoClassesTakesEachClassVolumeAlone()
+        {
+            dm.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1701, 17, 'NDS', '20')");
+            dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (2, 'IBS_OPERATOR', '5', {0}), (2, 'IBS_VOLUME_F1A', '100', {1}), (2, 'IBS_VOLUME_F2A', '10', {1})",
+                MainVar.DateToDateFormat(D.AddMonths(-1)), MainVar.DateToDateFormat(D));
+            dm.ExecCommand("insert into ibs_tarif (comp_ref, class_ref, dt, val) values (5, 1, {0}, 2000), (5, 2, {0}, 3000)", MainVar.DateToDateFormat(D));
+
+            Assert.Equal(1, GetDataClass.GetBill(dm, "2", D, D.AddMonths(1).AddDays(-1), "1РП", "0"));
+            Assert.Equal("100", dm.GetString("select val from ibs_bill_sub where par = 'VAL' and priz = 1"));
+            Assert.Equal("10", dm.GetString("select val from ibs_bill_sub where par = 'VAL' and priz = 2"));
+            // 100 * 2 + 10 * 3, with VAT.
+            Assert.Equal("276.00", dm.GetString("select val from ibs_bill_sub where par = 'SUMALL'"));
+        }
+
+        [Fact]
+        public void BalanceOfTwoMonthsTakesEachMonthVolumeAlone()
+        {
+            dm.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1701, 17, 'NDS', '20')");
+            dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (2, 'IBS_TARIF_BILL', '2', {0}), (2, 'IBS_VOLUME_F1A', '1000', {1}), (2, 'IBS_VOLUME_F1A', '1000', {2})",
+                MainVar.DateToDateFormat(D.AddMonths(-1)), MainVar.DateToDateFormat(D), MainVar.DateToDateFormat(D.AddMonths(1)));
+
+            // No payments; 1000 at 2 in each month, with VAT.
+            Assert.Equal(-4800, GetDataClass.getBalansCurrent(dm, 2, D, D.AddMonths(2).AddDays(-1), false));
+        }
+
         [Theory]
         [InlineData(1234.5, "Одна тисяча двісті тридцять чотири гривні 50 копійок")]
         [InlineData(21.01, "Двадцять одна гривня 01 копійка")]
