@@ -134,6 +134,21 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void Day25Hours_InQuarterHoursTheRepeatedHourTakesTheLastFourSlots()
+        {
+            // The last Sunday of October, its half-hours split into quarters: 96 slots and the repeated hour's four.
+            var day = new DateTime(2024, 10, 27);
+            fx.Profile(day, 1, i => i == 7 || i == 8 ? 2 : 1, 48, new[] { 7, 8 });
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_30817, tr, day, "draminus = 0, drrplus = 0, drrminus = 0");
+            var data = Program.dbManager.GetFiderDataGR(task, day, true, false, MainVar.IntegrPeriodQuarterHour).First(f => f.dr == 1);
+            Assert.Equal(100, data.val.Length);
+            Assert.Equal(0.5, data.val[0].val, 6);
+            Assert.Equal(new[] { 1.0, 1.0, 1.0, 1.0 }, data.val.Skip(96).Select(v => v.val));
+            Assert.Equal(54, data.val_summ, 6);
+        }
+
+        [Fact]
         public void Day23Hours_IsCompleteWithoutTheSkippedHour()
         {
             // The last Sunday of March: 03:00 - 04:00 does not exist (ind 7 and 8).
