@@ -171,5 +171,45 @@ namespace MailServer.Tests
                 Assert.Contains("(1011):48.000:" + string.Join(":", Enumerable.Range(1, 24).Select(h => h <= 12 ? "3.000" : "1.000")) + "\n", sent);
             }
         }
+
+        [Fact]
+        public void ByPop3_AConnectionClosedInsideAMessageEndsTheRead()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                // A server that answers the login, then sends the start of the message and hangs up.
+                var server = System.Threading.Tasks.Task.Run(() =>
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    {
+                        var reader = new StreamReader(client.GetStream(), System.Text.Encoding.ASCII);
+                        var writer = new StreamWriter(client.GetStream(), System.Text.Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                        writer.WriteLine("+OK ready");
+                        reader.ReadLine();
+                        writer.WriteLine("+OK");
+                        reader.ReadLine();
+                        writer.WriteLine("+OK");
+                        reader.ReadLine();
+                        writer.WriteLine("+OK 100 octets");
+                        writer.WriteLine("Subject: 30817");
+                    }
+                });
+                using (var pop = new MailServ.Pop3("127.0.0.1"))
+                {
+                    pop.Connect("127.0.0.1", port, "in", "x", false);
+                    var read = System.Threading.Tasks.Task.Run(() => pop.Retrieve(new MailServ.Pop3("127.0.0.1") { number = 1 }, false));
+                    Assert.True(((IAsyncResult)read).AsyncWaitHandle.WaitOne(10000));
+                    Assert.IsAssignableFrom<ApplicationException>(read.Exception.InnerException);
+                }
+                Assert.True(server.Wait(10000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
