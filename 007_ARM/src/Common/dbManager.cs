@@ -373,6 +373,9 @@ namespace Common
                                 MaskDirection(fDirectionMask, ref fiderInfo.Dr))
                                 result.Add(fiderInfo);
                         }
+                        else
+                            while (tmpIndRow < measurementRows.Count && dri == Convert.ToInt32(measurementRows[tmpIndRow]["dr"]))
+                                tmpIndRow++;
                     }
                 }
 
