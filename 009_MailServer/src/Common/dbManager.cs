@@ -510,6 +510,9 @@ ORDER BY dr, ind";
                             if (f.FiderType == MainVar.FiderAccTypes.Calculated || IsDrQdUsed(f.FiderId, date, dirMask, qMask, fiderInfo.Dr, f.drMeter) && MaskDirection(dirMask, ref fiderInfo.Dr))
                                 list.Add(fiderInfo);
                         }
+                        else
+                            while (arrCounter < arr.Count && d == Convert.ToInt32(arr[arrCounter]["dr"]))
+                                arrCounter++;
                     }
                 }
                 var groupsByTask = GetFidersGroupsByTask(period);
