@@ -297,6 +297,13 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                                 }
                             }
                         }
+                        else
+                        {
+                            while (rawDataOffset < rows.Count && dr == Convert.ToInt32(rows[rawDataOffset]["Dr"].ToString()))
+                            {
+                                rawDataOffset++;
+                            }
+                        }
                     }
                 }
 
@@ -585,9 +592,10 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                         string query1 = "select * from d_gr30 dgr where  dgr.dt >= " + needDt + " and dgr.dt < " + needDtet + " and dgr.idfiders = " + tfiderid + " and dgr.dr = " + tdr + " order by ind";
                         dmExecQry(DataSet, "WrongFiderFinder", query1);
                         DataRowCollection FirstStage = DataSet.Tables["WrongFiderFinder"].Rows;
-                        // delta is the next Ind expected in the sequence 1,2,3… Any row whose Ind
-                        // breaks the sequence is counted as one gap. Gaps in the middle are logged
-                        // at the row found, not at the missing index.
+                        // delta is the next Ind expected in the sequence 1,2,3… A row whose Ind
+                        // breaks the sequence counts the skipped intervals and moves delta past
+                        // it. Gaps in the middle are logged at the row found, not at the missing
+                        // index.
                         int delta = 1;
 
                         foreach (DataRow FirstStageRow in FirstStage)
@@ -605,7 +613,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                                                         inDate.ToString("d"),
                                                         ind
                                                     );
-                                cntWrongFider++;
+                                cntWrongFider += Math.Max(1, ind - delta);
+                                delta = Math.Max(delta, ind + 1);
                             }
                             else
                             {
@@ -718,7 +727,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                                             inDate.ToString("d"),
                                             ind
                                         );
-                    cntWrongFider++;
+                    cntWrongFider += Math.Max(1, ind - delta);
+                    delta = Math.Max(delta, ind + 1);
                 }
                 else if(!h25value)
                 {
