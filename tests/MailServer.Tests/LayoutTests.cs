@@ -91,6 +91,86 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void Template_TagsWithoutOptionsKeepTheirDefaults()
+        {
+            // CurrentDateTime without format is written as yyMMddHHmmss; Autoread without devider parts its zones by a space.
+            var day = new DateTime(2023, 5, 20);
+            fx.Reading(day, 1, 1000.5);
+            fx.Dm.ExecCommand("INSERT INTO ms_maket (idmaket, maketname, idclass) VALUES (51, 'Template readings', 4)");
+            fx.Dm.ExecCommand("INSERT INTO ms_template (idmaket, templatemaket) VALUES (51, '<header><CurrentDateTime/><CRLF/></header><body><Fider_Name/>;<Autoread/><CRLF/></body>')");
+            SMaketProcessingResult res;
+            string[] lines = Build((MaketTypes)51, day, out res, "draminus = 0, drrplus = 0, drrminus = 0").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Matches("^[0-9]{12}$", lines[0]);
+            Assert.Equal(4, lines.First(l => l.StartsWith("Feeder 1;")).Substring("Feeder 1;".Length).Split(' ').Length);
+        }
+
+        [Fact]
+        public void Uppd_TheManualSendingStepWritesTheDay()
+        {
+            // Conf's second step of a manual send (command 6) builds the layout to send, as a plain run does.
+            var day = new DateTime(2023, 5, 21);
+            fx.Profile(day, 1, i => 1.25);
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_UPPD, tr, day, "drrplus = 0, drrminus = 0");
+            task.UPPDManualStep = UPPDManualStep.UPPD_DATA_SENDING;
+            var parser = new DeParser(Path.Combine(fx.Dir, "uppd_sending.txt"), MaketTypes.Maket_UPPD, task, day) { SessionId = fx.Dm.GetMaxInt("idarc", "ms_archive") };
+            parser.Start();
+            Assert.Contains("(101):60.000:2.500_100:", File.ReadAllText(parser.FileName, System.Text.Encoding.GetEncoding(1251)));
+        }
+
+        private static FileStream Received(string dir, string name, string text)
+        {
+            string file = Path.Combine(dir, name);
+            File.WriteAllText(file, text);
+            return new FileStream(file, FileMode.Open, FileAccess.Read);
+        }
+
+        [Fact]
+        public void Received30900_FractionsThatAddUpToTheControlSumAreKept()
+        {
+            // 0.1 + 0.2 is the control sum 0.3, though not in binary fractions.
+            int tr = fx.Transport(TransportType.ByFile, 'I');
+            var task = fx.Task(MaketTypes.Maket_30900, tr, new DateTime(2023, 5, 22), "objectid = '0001'");
+            string text = "((//30900:230522:0001:1:++\r\n(3.1):0.3:0.1:0.2:" + string.Join(":", Enumerable.Repeat("0", 22)) + ":==\r\n))\r\n";
+            var res = new SMaketProcessingResult();
+            using (var fin = Received(fx.Dir, "30900_fractions.txt", text))
+            {
+                var maket = new MailServer.Parser.PMaket30900(task).DoParsing(fin, ref res, tr);
+                Assert.Single(maket.ParamList);
+            }
+        }
+
+        [Fact]
+        public void ReceivedTariffTable_IsKeptAsATariffTable()
+        {
+            // The parsed table goes on to the tariff table's own storing, not to that of payments.
+            string text = "Тарифи березень 2023р" + new string(';', 24) + "\r\n1;" + string.Join(";", Enumerable.Range(1, 24)) + "\r\n";
+            var res = new SMaketProcessingResult();
+            using (var fin = Received(fx.Dir, "tariffs.csv", text))
+            {
+                var maket = new MailServer.Parser.PMaketIBSTariff().DoParsing(fin, ref res, 0);
+                Assert.IsType<MailServer.Parser.PMaketIBSTariff>(maket);
+                Assert.Equal(25, maket.ParamList.Count);
+            }
+        }
+
+        [Fact]
+        public void ReceivedSupplierData_TheRepeatedHourIsKeptAfterTheDay()
+        {
+            // On the last Sunday of October 03:00 comes twice; the second (given by its other clock) goes to the slot after hour 24.
+            var task = fx.Task(MaketTypes.Maket_IBS_SupplierData_MMS, fx.Transport(TransportType.ByFile, 'I'), new DateTime(2023, 10, 29), "objectid = '5'");
+            string text = "Period;F1\r\n-\r\nVersion;5_1\r\n29.10.2023 02:00:00 - 02:00:00;1\r\n29.10.2023 03:00:00 - 03:00:00;2\r\n29.10.2023 03:00:00 - 02:00:00;3\r\n29.10.2023 04:00:00 - 04:00:00;4\r\n";
+            var res = new SMaketProcessingResult();
+            using (var fin = Received(fx.Dir, "supplier.csv", text))
+            {
+                var maket = new MailServer.Parser.PMaketIBSSupplierDataMMS(task).DoParsing(fin, ref res, 0);
+                var day = ((System.Collections.Generic.Dictionary<DateTime, System.Collections.Generic.List<MailServer.Parser.IPMaket.MaketData>>)maket.ParamList[0])[new DateTime(2023, 10, 29)].Single();
+                Assert.Equal(25, day.mParam.Length);
+                Assert.Equal(new double[] { 1, 2, 4, 3 }, new[] { 2, 3, 4, 24 }.Select(h => day.mParam[h].Val));
+            }
+        }
+
+        [Fact]
         public void Sending_TakesTheNewestFileOfTheMask()
         {
             var day = new DateTime(2023, 5, 13);
