@@ -130,6 +130,42 @@ namespace calriVex.Tests
         }
 
         [Fact]
+        public void BackupOfDataAndConfigurationRestoresATableOfTypeZeroWhole()
+        {
+            DM dm = TestDb.Create("ectest_calrivex");
+            dm.ExecCommand("update sp_backuptables set backuptype = 0 where tablename = 'd_report'");
+            dm.ExecCommand("insert into d_report (idfiders, dt, reptype, repdata) values (5, timestamp '2026-12-05 10:00:00', 2, 'in'), (5, timestamp '2026-11-20 10:00:00', 2, 'out')");
+            string before = Rows(dm, "select * from d_report");
+            string zip = Path.Combine(NewDir(), "whole.zip");
+
+            using (MakeBackup form = ShowMakeBackup(dm))
+            using (new Answers(form, DialogResult.OK))
+            {
+                Find<CheckBox>(form, "chbConf").Checked = true;
+                Find<CheckBox>(form, "chbData").Checked = true;
+                Find<DateTimePicker>(form, "dtBegin").Value = new DateTime(2026, 12, 1);
+                Find<DateTimePicker>(form, "dtEnd").Value = new DateTime(2026, 12, 14);
+                Find<TextBox>(form, "txtFile").Text = zip;
+                Find<Button>(form, "btnBackup").PerformClick();
+                PumpUntil(() => File.Exists(zip) && Find<Button>(form, "btnBackup").Enabled);
+
+                Restore(form, zip);
+                Assert.Contains(ARM.Properties.CommonResource.cBackupRestored, KryptonLog(form).Text);
+            }
+            Assert.Equal(before, Rows(dm, "select * from d_report"));
+        }
+
+        [Fact]
+        public void ArchiveThatCannotBeFinishedIsNotLeftAsABackup()
+        {
+            string file = Path.Combine(NewDir(), "nodt");
+            File.WriteAllText(file, "DELETE FROM t_fiders;\r\n");
+            // Its "_dt" is missing, so the archive cannot be written whole.
+            MakeBackup.Zip(file);
+            Assert.False(File.Exists(file + ".zip"));
+        }
+
+        [Fact]
         public void RestoreOfAnotherDatabaseVersionIsRefusedWhenNotConfirmed()
         {
             DM dm = TestDb.Create("ectest_calrivex");
