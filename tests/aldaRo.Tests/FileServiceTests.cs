@@ -109,6 +109,23 @@ namespace aldaRo.Tests
         }
 
         [Fact]
+        public void FileThatCannotBeUnpackedIsNotReportedAsLoaded()
+        {
+            var client = new ReqUpdater();
+            int id = client.ReqDataToDb("sub/bad.txt");
+            TestDb.Execute(AldaRoDb.Name, "update t_update_b set u_mode = 1, u_text = @p0 where u_id = @p1", MainForm.Bytes2Hex(System.Text.Encoding.ASCII.GetBytes("not a zip")), id);
+
+            Assert.Equal("", client.GetDataFromDb(id));
+        }
+
+        [Fact]
+        public void EmptyHexTextAndATrailingSeparatorAreRead()
+        {
+            Assert.Empty(ReqUpdater.HexToBytes(""));
+            Assert.Equal(new byte[] { 0x0A, 0x1B }, ReqUpdater.HexToBytes("0A-1B-"));
+        }
+
+        [Fact]
         public void FilePutByTheClientIsWrittenIntoTheEtalon()
         {
             TestDb.Execute(AldaRoDb.Name, "insert into t_update_b (u_id, u_path, u_mode, u_type, u_text) values (9, 'put/c.txt', 0, 3, @p0)", MainForm.Bytes2Hex(System.Text.Encoding.ASCII.GetBytes("from client")));
