@@ -140,6 +140,8 @@ namespace ARM
         // Expects Password to hold plain text, as Reload leaves it. The file gets the encrypted
         // form, which is decrypted again after writing so callers keep plain text.
         Instance.Password = EnCrypt(Instance.Password);
+        try
+        {
         using (FileStream Fstream = new FileStream(MainVar.GetConfPath(null), FileMode.Create))
         {
           XmlSerializer ser = new XmlSerializer(typeof(Config));
@@ -158,7 +160,11 @@ namespace ARM
           }
           catch { }
         }
+        }
+        finally
+        {
         Instance.Password = DeCrypt(instance.Password);
+        }
       } // Save
       public string repDir = ".\\Out";
       public bool treeAutoExpand = false;
