@@ -260,6 +260,24 @@ namespace calriVex.Tests
         }
 
         [Fact]
+        public void PasswordStaysPlainWhenTheSettingsCannotBeWritten()
+        {
+            // A folder in the settings file's place makes the save fail.
+            string cfg = Path.Combine(Path.GetDirectoryName(typeof(Config).Assembly.Location), "calriVex.cfg");
+            Directory.CreateDirectory(cfg);
+            try
+            {
+                Config.Instance.Password = "ec";
+                Assert.ThrowsAny<Exception>(() => Config.Instance.Save());
+                Assert.Equal("ec", Config.Instance.Password);
+            }
+            finally
+            {
+                Directory.Delete(cfg);
+            }
+        }
+
+        [Fact]
         public void ScheduleRunsInTheWindowAfterItsTimeOrAtOnceWhenMissedAndOutProcessing()
         {
             Config.Instance.AutoBackupMinutesWindow = 30;
