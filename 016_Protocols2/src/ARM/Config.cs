@@ -109,16 +109,22 @@ namespace ARM
 
         public void Save()
         {
-            // The password is encrypted only while writing and is decrypted again afterward. If
-            // writing throws, it stays encrypted in memory.
+            // The password is encrypted only while writing and is decrypted again afterward, even
+            // if writing throws.
             Instance.Password = EnCrypt(Instance.Password);
+            try
+            {
             // Create overwrites any existing file.
             using (FileStream fs = new FileStream(Application.StartupPath + MainVar.cConfFileName, FileMode.Create))
             {
                 var ser = new XmlSerializer(typeof(Config));
                 ser.Serialize(fs, instance);
             }
+            }
+            finally
+            {
             Instance.Password = Config.DeCrypt(instance.Password);
+            }
         }
     }
 }
