@@ -206,7 +206,7 @@ namespace ARM{
         /// <returns>Массив байт</returns>
         public static byte[] HexToBytes(string s)
         {
-            int nbBytes = string.IsNullOrEmpty(s) ? 0 : s.Length / 3 + 1;//Колличество байт
+            int nbBytes = string.IsNullOrEmpty(s) ? 0 : (s.Length + 1) / 3;//Колличество байт
             byte[] bytes = new byte[nbBytes];
             for (int i = 0; i < nbBytes; i++)
             {
