@@ -203,6 +203,29 @@ namespace Balance.Tests
         }
 
         [Fact]
+        public void SwitchingNoteHistoryEditedFromTheBalanceIsKeptOnce()
+        {
+            // KTP-102 on L-10 from the start, on L-11 from 16 March.
+            dm.ExecCommand("insert into t_switchktp (idktp, idfider, dt) values (7, 1, '2000-01-01'), (7, 4, '2024-03-16')");
+            dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (7, 'ACC_PRIM_WORK', 'first', '2024-03-01'), (7, 'ACC_PRIM_WORK', 'second', '2024-03-10')");
+            using (AccZvitBForm f = Report(dm, "tabZvitB", "2"))
+            {
+                var grid = Field<KryptonDataGridView>(f, "grdZ");
+                DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["col103"].Value) == "KTP-102" && Convert.ToString(r.Cells["col113"].Tag) == "1");
+                int shown = -1;
+                OnDialog<AddParamHistoryForm>(h =>
+                {
+                    shown = Field<DataTable>(h, "table").Rows.Count;
+                    h.DialogResult = DialogResult.OK;
+                });
+                grid.CurrentCell = row.Cells["col113"];
+                Call(f, "grdZ_CellMouseDoubleClick", grid, new DataGridViewCellMouseEventArgs(grid.Columns["col113"].Index, row.Index, 0, 0, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
+                Assert.Equal(2, shown);
+            }
+            Assert.Equal(2, dm.GetNumber("select count(*) from t_nodeparam where idnode = 7 and paramdenom = 'ACC_PRIM_WORK'"));
+        }
+
+        [Fact]
         public void DocumentFilesAreKeptOnceAndLeaveWithTheirLastDocument()
         {
             string a = Path.GetTempFileName(), b = Path.GetTempFileName();
