@@ -460,7 +460,7 @@ WHERE d.d_eid = {0}";
                         break;
                     case 6:
                         str = CommonResource.cMeasurer + " sn-" + localDM.GetStringNE(
-                                "select serial from t_schet where idfiders = {0}", realid);
+                                "select serial from t_schet where idschet = {0}", realid);
                         break;
                     case 5:
                         str = String.Format("{0} sn-'{1}'", CommonResource.cInvertor, localDM.GetStringNE(
