@@ -767,7 +767,7 @@ namespace TelnoVik
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
         return null;
       }
-      return (DateTime)rslt;
+      return rslt as DateTime?;
     }
 
     public string GetDcSwVersion()
@@ -813,7 +813,7 @@ namespace TelnoVik
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
         return null;        
       }
-      return (DateTime)rslt;
+      return rslt as DateTime?;
     }
 
     public ResponseType SetDcTime(DateTime newTime)
@@ -842,7 +842,15 @@ namespace TelnoVik
 
     public ResponseType SetDcParameters(List<cParameter> p)
     {
-      return (ResponseType)ReqWithData(RequestType.SetDCParameters, p);
+      object rslt = ReqWithData(RequestType.SetDCParameters, p);
+      if (rslt is byte)
+      {
+        ErrMessage = ((ResponseError)(byte)rslt).ToString();
+        return ResponseType.Error;
+      }
+      if (rslt == null)
+        return ResponseType.Unknown;
+      return (ResponseType)rslt;
     }
 
     public bool? GetMeterRelayState(cGetData meter)
@@ -861,6 +869,8 @@ namespace TelnoVik
     public bool? SetMeterRelayState(cSetData meter)
     {
       object rslt = ReqWithData(RequestType.SetRelayState, meter, true);
+      if (rslt == null)
+        return null;
       if (rslt is byte)
       {
         ErrMessage = ((ResponseError)(byte)rslt).ToString();
