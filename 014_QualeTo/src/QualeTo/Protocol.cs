@@ -959,7 +959,7 @@ namespace QualeTo
                 ErrMessage = ((ResponseError)((byte)res)).ToString();
                 return null;
             }
-            return (DateTime)res;
+            return res as DateTime?;
         }
         
         public string GetDirectOutput(cGetData meter)
@@ -990,7 +990,7 @@ namespace QualeTo
                 ErrMessage = ((ResponseError)((byte)res)).ToString();
                 return null;
             }
-            return (DateTime)res;
+            return res as DateTime?;
         }
 
         public cMeterTariffs GetMeterTariffs(cGetData meter)
@@ -1142,6 +1142,11 @@ namespace QualeTo
             object res = ReqWithData(RequestType.SetDCTime, newTime);
             if (res == null)
                 return ResponseType.Unknown;
+            if (res is byte)
+            {
+                ErrMessage = ((ResponseError)((byte)res)).ToString();
+                return ResponseType.Error;
+            }
             return (ResponseType)res;
         }
 
@@ -1163,6 +1168,11 @@ namespace QualeTo
             object res = ReqWithData(RequestType.SetDCParameters, p);
             if (res == null)
                 return ResponseType.Unknown;
+            if (res is byte)
+            {
+                ErrMessage = ((ResponseError)((byte)res)).ToString();
+                return ResponseType.Error;
+            }
             return (ResponseType)res;
         }
 
