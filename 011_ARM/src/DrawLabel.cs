@@ -115,7 +115,15 @@ namespace ARM
                     {
                         player = new SoundPlayer(Properties.Resources.alarm);
                     }
-                    player.PlayLooping();
+                    // A sound file that is gone or unreadable leaves the alarm silent.
+                    try
+                    {
+                        player.Load();
+                        player.PlayLooping();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             else
