@@ -129,6 +129,40 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void ElementNamesShowTheSerialOfTheirMeter()
+        {
+            Assert.Equal(ARM.Properties.CommonResource.cMeter + " sn-1001", SchemeDataModule.GetElemName((int)ElmType.etMeter, "11"));
+            Assert.Equal(ARM.Properties.CommonResource.cMeasurer + " sn-1002", SchemeDataModule.GetElemName((int)ElmType.etMeasurer, "12"));
+        }
+
+        /// <summary>A group element showing the summed instant active power (83) of group 7.</summary>
+        private ArrayList GroupPowerHint(params int[] feeders)
+        {
+            string id = MakeScheme();
+            dm.ExecCommand("insert into gr_descr (idgr, namegr) values (7, 'Group')");
+            foreach (int f in feeders)
+                dm.ExecCommand("insert into gr_sostav (idgr, idfiders, dr, znak) values (7, {0}, 1, 1)", f);
+            int el = SchemeDataModule.InsertElement(id, 7, (int)ElmType.etGroup, 10, 50, 10, 40);
+            SchemeDataModule.InsertDatas(el, new ArrayList { 4 }, new ArrayList { "P" }, new ArrayList { "83" });
+            return SchemeDataModule.GetElemData(el, 7);
+        }
+
+        [Fact]
+        public void GroupPowerSumsItsMembersEachWithItsOwnRatio()
+        {
+            dm.ExecCommand("insert into t_fiderskoef (idfiders, dtstart, koef) values (1, '2024-01-01', 10)");
+            dm.ExecCommand("insert into d_multim (idfiders, dt, wa, wb, wc) values (1, '2024-05-01 10:00', 1, 2, 3), (2, '2024-05-01 10:00', 1, 1, 1)");
+            Assert.Contains(" 63.0000\r\n", (string)GroupPowerHint(1, 2)[0]);
+        }
+
+        [Fact]
+        public void GroupPowerWithAMemberWithoutInstantValuesShowsNoValue()
+        {
+            dm.ExecCommand("insert into d_multim (idfiders, dt, wa, wb, wc) values (1, '2024-05-01 10:00', 1, 2, 3)");
+            Assert.Equal("P:\r\n", GroupPowerHint(1, 3)[0]);
+        }
+
+        [Fact]
         public void ZoomScalesAndPanStaysWithinTheScrollBounds()
         {
             Assert.Equal(new[] { 0.5f, 1f, 2f, 4f, 1f }, new[] { 0, 1, 2, 3, 7 }.Select(Funcs.GetScale).ToArray());
@@ -320,6 +354,23 @@ namespace ecScheme.Tests
                 Assert.Equal(10, percent[1], 6);
                 // An hour without a fact value has no difference.
                 Assert.Equal(-1, percent[2]);
+            }
+        }
+
+        [Fact]
+        public void PlanAndFactGridLeavesThePercentOfAnHourWithoutPlanEmpty()
+        {
+            dm.ExecCommand("insert into d_gr30 (val, real_val, rcode, idfiders, dt, ind, dr, h25) values (0, 0, 0, 1, current_date, 1, 1, 0), (0, 0, 0, 1, current_date, 2, 1, 0), (20, 20, 0, 1, current_date, 3, 1, 0), (20, 20, 0, 1, current_date, 4, 1, 0), (5, 5, 0, 2, current_date, 1, 1, 0), (5, 5, 0, 2, current_date, 2, 1, 0), (10, 10, 0, 2, current_date, 3, 1, 0), (10, 10, 0, 2, current_date, 4, 1, 0)");
+            using (var form = new MonControlForm())
+            {
+                Call(form, "LoadParamGr");
+                SetField(form, "isDemo", false);
+                SetField(form, "fPlan", 1);
+                SetField(form, "fFact", 2);
+                Call(form, "DrawGrGrd");
+                double[] percent = Field<double[]>(form, "percentgr");
+                Assert.Equal(-1, percent[1]);
+                Assert.Equal(50, percent[2], 6);
             }
         }
 
