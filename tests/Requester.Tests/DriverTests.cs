@@ -288,6 +288,54 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Concentrator_ClockRequestsWithoutAReplyGiveNoValue()
+        {
+            // not connected: each request comes back empty
+            var dc = new TelnoVik.Protocol();
+            Assert.Null(dc.GetMeterTime(new TelnoVik.cGetData()));
+            Assert.Null(dc.GetDcTime());
+            Assert.Equal(TelnoVik.ResponseType.Unknown, dc.SetDcTime(DateTime.Now));
+            Assert.Null(dc.GetMeterRelayState(new TelnoVik.cGetData()));
+            var qt = new QualeTo.Protocol();
+            Assert.Null(qt.GetMeterTime(new QualeTo.cGetData()));
+            Assert.Null(qt.GetMeterTariffs(new QualeTo.cGetData()));
+        }
+
+        [Fact]
+        public void Concentrator_ReplyWhoseHeaderComesInTwoPiecesIsRead()
+        {
+            var time = new DateTime(2024, 5, 1, 10, 0, 0);
+            byte[] reply = TelnoVik.Protocol.CreateResponse(TelnoVik.ResponseType.DCTime, TelnoVik.Protocol.ClassToByteArray(time));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var dcu = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (TcpClient c = listener.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    s.ReadTimeout = 5000;
+                    s.Read(new byte[1024], 0, 1024);
+                    s.Write(reply, 0, 2);
+                    System.Threading.Thread.Sleep(300);
+                    s.Write(reply, 2, reply.Length - 2);
+                    System.Threading.Thread.Sleep(300);
+                }
+            });
+            try
+            {
+                var dc = new TelnoVik.Protocol();
+                Assert.True(dc.Connect("127.0.0.1", Port(listener)));
+                Assert.Equal(time, dc.GetDcTime());
+                dc.Close();
+                Assert.True(dcu.Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void Modbus_RtuFrameCrcAndExceptionReplies()
         {
             var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
