@@ -938,13 +938,12 @@ namespace ARM
 		/// </summary>
 		public override void GetConfig()
 		{
-			// The loop stops before the last element, so class 14 is not initialized here and its
-			// values come from earlier reads.
+			// The loop reads every listed class, class 14 included.
 			byte[] p = { 10, 0, 2, 14 }; //адреса классов, из которых берем коэффициенты
 			bool b = false; //выбор выполнять запрос к прибору или нет
 			try
 			{
-				for (int c = 0; c < p.Length - 1; c++)
+				for (int c = 0; c < p.Length; c++)
 				{
 					InitStruct(p[c], b); //заносим данные в классы
 				}
