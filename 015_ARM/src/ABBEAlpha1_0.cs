@@ -730,7 +730,7 @@ namespace ARM
             bool isReadForced = false;
             try
             {
-                for (int i = 0; i < classReads.Length - 1; i++)
+                for (int i = 0; i < classReads.Length; i++)
                     InitStruct(classReads[i], isReadForced);
                 GetLogEvent();
                 HTConfig.Clear();
