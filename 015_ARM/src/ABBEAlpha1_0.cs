@@ -286,6 +286,7 @@ namespace ARM
                         // Copying from the byte array into the int array widens each byte, so t0
                         // holds one interval's bytes as values from 0 to 255.
                         Array.Copy(aDemand, Q * t0.Length, t0, 0, t0.Length);
+                        quality = 100;
                         for (int i = 0; i < value.Length; i++)
                         {
                             // Each channel value is 15 bits, high byte first, and the top bit is a
@@ -294,8 +295,6 @@ namespace ARM
                             int t1 = (t0[i * 2] & 0x7f) << 8;
                             if ((t0[i * 2] & 0x80) == 0x80)
                                 quality = 101;
-                            else
-                                quality = 100;
 
                             tx = t1 + t0[i * 2 + 1];
                             value[i] = (ushort)tx;
