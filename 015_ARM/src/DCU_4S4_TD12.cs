@@ -1063,10 +1063,9 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 							curIndex += 2;
 							break;
 						case 0x04: // bit-string
-							// The bit-string length is given in bits. For example, 16 bits gives
-							// 16/8+1 = 3 bytes copied, which is one byte more than whole multiples
-							// need.
-							size = data[curIndex + 1] / 8 + 1;
+							// The bit-string length is given in bits, rounded up to whole bytes.
+							// For example, 16 bits gives 2 bytes copied.
+							size = (data[curIndex + 1] + 7) / 8;
 							byte[] bsData = new byte[size];
 							Array.Copy(data, curIndex + 2, bsData, 0, bsData.Length);
 							HT.Add(i++, GetValue(0x04, bsData));
