@@ -1894,7 +1894,7 @@ namespace ARM
 							}
 						case 0x04: // BitString
 							{
-								int length = data[curIndex + 1] / 8 + 1;
+								int length = (data[curIndex + 1] + 7) / 8;
 								byte[] val = new byte[length];
 								Array.Copy(data, curIndex + 2, val, 0, val.Length);
 								HT.Add(inc++, GetValue(0x04, val));
