@@ -2587,8 +2587,8 @@ namespace ARM
                             break;
                         case 0x04:
                             // A bit string's length is given in bits. The byte count computed here
-                            // is bits/8 + 1, so 16 bits reads 3 bytes.
-                            len = data[index + 1] / 8 + 1;
+                            // is rounded up to whole bytes, so 16 bits reads 2 bytes.
+                            len = (data[index + 1] + 7) / 8;
                             buf = new byte[len];
                             Array.Copy(data, index + 2, buf, 0, buf.Length);
                             HT.Add(i++, GetValue(0x04, buf));
