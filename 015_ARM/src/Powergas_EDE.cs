@@ -542,10 +542,9 @@ namespace ARM
 							}
 						case 0x04:
 							{
-								// The bit-string length is given in bits. For example, 16 bits
-								// gives 16/8+1 = 3 bytes read, one more than the exact size when
-								// the bit count is a multiple of 8.
-								length = data[j + 1] / 8 + 1;
+								// The bit-string length is given in bits, rounded up to whole
+								// bytes. For example, 16 bits gives 2 bytes read.
+								length = (data[j + 1] + 7) / 8;
 								copyData = new byte[length];
 								Array.Copy(data, j + 2, copyData, 0, copyData.Length);
 								HT.Add(i++, GetValue(4, copyData));
