@@ -824,7 +824,7 @@ namespace ARM
 							break;
 						// bit-string
 						case 0x04:
-							LengthByte = data[i + 1] / 8 + 1;
+							LengthByte = (data[i + 1] + 7) / 8;
 							Bytes = new byte[LengthByte];
 							Array.Copy(data, i + 2, Bytes, 0, Bytes.Length);
 							HT.Add(pos++, GetValue(4, Bytes));
