@@ -384,5 +384,93 @@ namespace Requester.Tests
             mb.useExtFunc = true;
             Assert.Equal(new object[] { 230.5f }, mb.sendRequest(0, 2, typeof(float)));
         }
+
+        [Fact]
+        public void AbbAlpha_IntervalFlaggedOnAnyChannelKeepsItsBadQuality()
+        {
+            // one interval of two channels (the first flagged by bit 0x40), then the 8-byte tail
+            // with the last interval's time 15.10.26 12:30 in BCD
+            byte[] class17 = { 0x40, 5, 0x00, 7, 0, 0, 0x26, 0x10, 0x15, 0x12, 0x30, 0 };
+            Type t = typeof(ABBAlpha).GetNestedType("Class17", System.Reflection.BindingFlags.NonPublic);
+            object c = t.GetConstructor(new[] { typeof(byte[]), typeof(byte), typeof(int) }).Invoke(new object[] { class17, (byte)2, 30 });
+            var intervals = (ABBMeters.interval[])t.GetField("AInterval").GetValue(c);
+            Assert.Single(intervals);
+            Assert.Equal(new ushort[] { 5, 7 }, intervals[0].valueInterval);
+            Assert.Equal((byte)101, intervals[0].Quality);
+        }
+
+        [Fact]
+        public void DlmsReply_BitStringOfWholeBytesKeepsLaterValuesInStep()
+        {
+            // structure of two: a bit-string of 16 bits (2 bytes), then unsigned8 5
+            byte[] reply = { 0x02, 0x02, 0x04, 0x10, 0xAA, 0xBB, 0x11, 0x05 };
+
+            var ht = new System.Collections.Hashtable();
+            Chint_CHS320.CreateHT(reply, false, ht);
+            Assert.Equal(2, ht.Count);
+            Assert.Equal(new byte[] { 0xAA, 0xBB }, (byte[])ht[0]);
+            Assert.Equal(5, Convert.ToInt32(ht[1]));
+
+            var addax = FormatterServices.GetUninitializedObject(typeof(ADDAX));
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            ht = new System.Collections.Hashtable();
+            typeof(ADDAX).GetField("HT", flags).SetValue(addax, ht);
+            typeof(ADDAX).GetMethod("CreateHT", flags).Invoke(addax, new object[] { reply, false });
+            Assert.Equal(2, ht.Count);
+            Assert.Equal(new byte[] { 0xAA, 0xBB }, (byte[])ht[0]);
+            Assert.Equal(5, Convert.ToInt32(ht[1]));
+        }
+
+        [Fact]
+        public void BidDcu_MidnightReadingStoredInTheLastSlotOfThePreviousDay()
+        {
+            int port;
+            var t = new TcpListener(IPAddress.Loopback, 0);
+            t.Start();
+            port = Port(t);
+            t.Stop();
+            DateTime today = DateTime.Today;
+            string rows = "{\"rows\":[{\"meterNumber\":\"720001\",\"RTC\":\"" + today.ToString("yyyy-MM-dd") + " 00:00:00.000000\",\"apparentEnergy\":123.5}]}";
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = http.GetContext();
+                        bool profile = ctx.Request.Url.Query.Contains("InstantaneousNik");
+                        byte[] b = System.Text.Encoding.UTF8.GetBytes(profile ? rows : "{\"rows\":[]}");
+                        ctx.Response.ContentType = "application/json";
+                        ctx.Response.OutputStream.Write(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                AddMeter(130, port, 131, 188, "BidDCU", "0", "1");
+                AddSlave(131, 132, "720001", 1);
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 130);
+            }
+            finally
+            {
+                http.Close();
+            }
+            // the 00:00 reading closes the previous day's last half-hour: stored at 23:30, slot 48
+            using (var r = ModuleDB.Select("select dt, ind, val_pokaz from d_gr where idfiders = 132 and val_pokaz is not null"))
+            {
+                Assert.True(r.Read());
+                Assert.Equal(today.AddMinutes(-30), Convert.ToDateTime(r["dt"]));
+                Assert.Equal(48, Convert.ToInt32(r["ind"]));
+                Assert.Equal(123.5, Convert.ToDouble(r["val_pokaz"]), 3);
+                Assert.False(r.Read());
+            }
+        }
     }
 }
