@@ -472,5 +472,17 @@ namespace Requester.Tests
                 Assert.False(r.Read());
             }
         }
+
+        [Fact]
+        public void Argo_ClockReadAsSentAtSecond59()
+        {
+            // day, month, year from 2000, hour, minute, second
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            Type t = typeof(Argo).GetNestedType("CalendarPacket", System.Reflection.BindingFlags.NonPublic);
+            object p = Activator.CreateInstance(t, (ushort)1);
+            t.BaseType.GetField("READ_DATA", flags).SetValue(p, new byte[] { 15, 10, 26, 12, 30, 59 });
+            Assert.True((bool)t.GetMethod("AfterMakeOut", flags).Invoke(p, null));
+            Assert.Equal(new DateTime(2026, 10, 15, 12, 30, 59), (DateTime)t.GetProperty("Value").GetValue(p));
+        }
     }
 }
