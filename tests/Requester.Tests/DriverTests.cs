@@ -120,6 +120,65 @@ namespace Requester.Tests
             Assert.Equal(dcu.Meters[1].Reading(today), Reading(51, 2501, today), 3);
         }
 
+        /// <summary>
+        /// A concentrator's REST API v1 on loopback (plain HTTP) that answers meters/search and meter-types/search
+        /// with the page asked for (offset, limit) and count_before_limit, from the given counts.
+        /// </summary>
+        private static HttpListener ApiV1(int port, int meters, int types)
+        {
+            var api = new HttpListener();
+            api.Prefixes.Add("http://127.0.0.1:" + port + "/v1/");
+            api.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext ctx = api.GetContext();
+                        string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                        int offset = int.Parse(System.Text.RegularExpressions.Regex.Match(body, "\"offset\":(\\d+)").Groups[1].Value);
+                        int limit = int.Parse(System.Text.RegularExpressions.Regex.Match(body, "\"limit\":(\\d+)").Groups[1].Value);
+                        bool isTypes = ctx.Request.Url.AbsolutePath.EndsWith("/meter-types/search");
+                        int count = isTypes ? types : meters;
+                        var data = Enumerable.Range(offset, Math.Max(0, Math.Min(count, offset + limit) - offset)).Select(i => isTypes
+                            ? "{\"id\":" + i + ",\"name\":\"G3M\"}"
+                            : "{\"serial_no\":" + (800000 + i) + ",\"is_active\":true,\"logical_device_name\":\"LN" + i + "\",\"meter_type_id\":" + (i % types) + ",\"fw_version\":\"1.0\",\"created_on\":\"2026-01-01 00:00:00\"}");
+                        byte[] answer = System.Text.Encoding.UTF8.GetBytes("{\"data\":[" + string.Join(",", data) + "],\"count_before_limit\":" + count + "}");
+                        ctx.Response.ContentType = "application/json";
+                        ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+                catch (InvalidOperationException) { }
+            }) { IsBackground = true }.Start();
+            return api;
+        }
+
+        [Fact]
+        public void ConcentratorApi_MeterListReadsEveryPageWhenTheTypeCatalogueTakesTwo()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = Port(probe);
+            probe.Stop();
+            // 150 meters in two pages of 100; the type catalogue (120 types) is read in two pages on the first meter
+            HttpListener api = ApiV1(port, 150, 120);
+            try
+            {
+                var list = new ClientAPI("http://127.0.0.1:" + port, false, 5000).GetMetersList();
+                Assert.Equal(150, list.Count);
+                Assert.Equal(150, list.Select(m => m.Serial).Distinct().Count());
+                Assert.All(list, m => Assert.Equal(eMeterType2.GAMA300, m.Type));
+            }
+            finally
+            {
+                api.Close();
+            }
+        }
+
         [Fact]
         public void Importer_ReadsDailyReadingsFromAnotherSystemsDatabase()
         {
