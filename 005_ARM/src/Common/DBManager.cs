@@ -272,7 +272,8 @@ ORDER BY dr, ind";
 					{
 						// Tailed rounding carries a remainder from one interval to the next. The
 						// tail is reset per direction and seeded by FiderTailsCalculation. If that
-						// returns false, the direction is skipped entirely.
+						// returns false, the direction is skipped entirely and
+						// rowIndex moves past its rows.
 						invertedGrTailStartVal = 0;
 						if (
 							!(new[]
@@ -459,6 +460,9 @@ ORDER BY dr, ind";
 								(IsDrQdUsed(rowInfo.FiderId, date, displayMask, displayQuadMask, fiderInfo.dr) && MaskDirection(displayMask, ref fiderInfo.dr)))
 								rList.Add(fiderInfo);
 						}
+						else
+							while (rowIndex < gr.Count && dr == Convert.ToInt32(gr[rowIndex]["dr"]))
+								rowIndex++;
 					}
 				}
 
