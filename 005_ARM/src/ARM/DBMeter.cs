@@ -132,7 +132,7 @@ namespace ARM
                 if (double.TryParse(ar.val, out val))
                 {
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 255, ", (int)rcode, ", 0"));
 
                     dm.ExecCommand(sql);
@@ -159,7 +159,7 @@ namespace ARM
                 if (double.TryParse(ar.val, out val))
                 {
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 1, ", (int)MainVar.Rcode.BypassIn + 2, ", 0"));
 
                     dm.ExecCommand(sql);
@@ -172,7 +172,7 @@ namespace ARM
                 if (double.TryParse(ar.val, out val))
                 {
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 2, ", (int)MainVar.Rcode.BypassIn, ", 0"));
 
                     dm.ExecCommand(sql);
@@ -198,7 +198,7 @@ namespace ARM
                 if (double.TryParse(ar.val, out val))
                 {
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 1, ", (int)MainVar.Rcode.BypassOut + 2, ", 0"));
 
                     dm.ExecCommand(sql);
@@ -210,7 +210,7 @@ namespace ARM
                 if (double.TryParse(ar.val, out val))
                 {
                     string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                        idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                         ", 8, ", ar.zn, ", 2, ", (int)MainVar.Rcode.BypassOut, ", 0"));
 
                     dm.ExecCommand(sql);
@@ -268,7 +268,7 @@ namespace ARM
                     if (double.TryParse(ar.val, out val))
                     {
                         string sql = MainVar.MakeExecSQL("AddToData", string.Concat(
-                            idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val, ", 1, 1, ", ar.dr,
+                            idFider, ", '", newDT.ToString(MainVar.cDTime), "', ", val.ToString(System.Globalization.CultureInfo.InvariantCulture), ", 1, 1, ", ar.dr,
                             ", 8, ", ar.zn, ", 255, ", (int)rcode, ", 0"));
 
                         dm.ExecCommand(sql);
