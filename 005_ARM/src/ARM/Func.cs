@@ -30,6 +30,8 @@ namespace ARM
     private static DateTime LastDt = DateTime.MinValue;
     private static int LastTypeFiderId = int.MinValue;
     private static DateTime LastTypeDt = DateTime.MinValue;
+    private static int LastNameFiderId = int.MinValue;
+    private static DateTime LastNameDt = DateTime.MinValue;
 
     private static string SqlText(string value)
     {
@@ -423,10 +425,10 @@ namespace ARM
     {
       if (dm == null) dm = MainVar.localDM;
       if (dm == null) throw new Exception(CommonResource.exDMisnull);
-      if (LastFiderId == FiderId && LastDt == dt) return LastMeterTypeName;
+      if (LastNameFiderId == FiderId && LastNameDt == dt) return LastMeterTypeName;
       string st = dm.GetString(false, "select nametypeschet from sp_typeschet where idtypeschet=(select idtypeschet from t_schet where idschet={0}fgetidschet({1},'{2}'))", MainVar.FuncPrefix, FiderId, dt.ToString(MainVar.cDTime));
-      LastFiderId = FiderId;
-      LastDt = dt;
+      LastNameFiderId = FiderId;
+      LastNameDt = dt;
       LastMeterTypeName = st;
       return st;
     }
