@@ -57,7 +57,7 @@ namespace ARM
                 // GetFullPath.
                 if (SchemaPath.StartsWith("."))
                 {
-                    SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) + SchemaPath);
+                    SchemaPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), SchemaPath));
                 }
             }
             else
