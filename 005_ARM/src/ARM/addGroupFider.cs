@@ -62,7 +62,8 @@ namespace ARM
 						break;
 					case 60:
 						var table = dm.ExecQryNE("SELECT idfiders, calcdatadr FROM t_fiders WHERE idtypefider = -2 AND idfiders in ({0})", str);
-						result.AddRange(table.Rows.Cast<DataRow>().Select(r => new int[] { Convert.ToInt32(r["idfiders"]), Convert.ToInt32(r["calcdatadr"]) }));
+						if (table != null)
+							result.AddRange(table.Rows.Cast<DataRow>().Select(r => new int[] { Convert.ToInt32(r["idfiders"]), Convert.ToInt32(r["calcdatadr"]) }));
 						break;
 				}
 
