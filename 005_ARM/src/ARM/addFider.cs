@@ -82,7 +82,7 @@ namespace ARM
 							Err.ShowError(ARM.Properties.CommonResource.cError, ARM.Properties.CommonResource.mFidRefreshErr, "");
 							return false;
 						}
-						dm.ExecCommand("update t_ConfTree set SortNum={0}, NodeName='{1}' where idNode={2}", edSortNum.Text, edName.Text.Replace("'", "''"), idNode);
+						dm.ExecCommand("update t_ConfTree set SortNum={0}, NodeName='{1}' where idNode={2}", int.Parse(edSortNum.Text), edName.Text.Replace("'", "''"), idNode);
 						//t_FidersParam
 						if (TC.Pages.Contains(tsDopParam))
 						{
