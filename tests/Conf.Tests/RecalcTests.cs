@@ -200,8 +200,28 @@ namespace Conf.Tests
 
             Assert.Null(ScriptFunc.ExecuteScripts("1", D, D.AddDays(1), logger));
 
-            // The profile's moments after the start: 47 half-hours, each with the result 2.
-            Assert.Equal(47, dm.GetNumber("select count(*) from t_script_result where s_ref = 1 and fider_ref = 1 and res = 2"));
+            // The profile's moments from the given start on: 48 half-hours, each with the result 2.
+            Assert.Equal(48, dm.GetNumber("select count(*) from t_script_result where s_ref = 1 and fider_ref = 1 and res = 2"));
+        }
+
+        [Fact]
+        public void ReadingsRebuildOfAMeterWhoseTypeIsNotInTheDictionaryRuns()
+        {
+            dm.ExecCommand("update t_schet set idtypeschet = 99 where idschet = 1");
+            Assert.Null(Record.Exception(() => Recalc.RecalcPakazGr(dm, 1, 1, D, 0)));
+        }
+
+        [Fact]
+        public void MeterBuiltInsKeepTheirOwnCacheAndTheNextCheckCountsQuartersOfThreeMonths()
+        {
+            Func.FiderId = 1;
+            Func.Dt = D;
+            Assert.Equal(100, Func.MeterSerial(D));
+            Assert.Equal(1, Func.MeterType(D));
+            Assert.Equal("EM", Func.MeterTypeName(D));
+            dm.ExecCommand("insert into t_schetparam values (1, 'CHECK_YEAR', '2020'), (1, 'CHECK_QUARTER', '2'), (1, 'CHECK_INTERVAL', '8')");
+            // Checked in the second quarter of 2020: the next check is due from July 2028.
+            Assert.Equal(new DateTime(2028, 7, 1, 0, 0, 1), Func.MeterNextCheckDate());
         }
 
         [Fact]
