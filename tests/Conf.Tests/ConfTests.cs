@@ -201,6 +201,22 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void EditingAGroupMemberLeavesTheSameFeedersRowThroughASubgroup()
+        {
+            dm.ExecCommand("insert into gr_descr (idgr, namegr) values (1, 'Parent'), (2, 'Child')");
+            dm.ExecCommand("insert into gr_tree (parentref, sonref, znak) values (1, 2, 1)");
+            dm.ExecCommand("insert into gr_sostav (idgr, idfiders, dr, znak, parentref) values (1, 1, 1, 1, -1), (1, 1, 1, 1, 2), (2, 1, 1, 1, -1)");
+            using (var frm = new editGroupFider(dm, 1, 1, 1, 1, 1, 0))
+            {
+                frm.Show();
+                Field<RadioButton>(frm, "rbA_m").Checked = true;
+                Call(frm, "btOK_Click", frm, EventArgs.Empty);
+            }
+            Assert.Equal("2|1", dm.GetString("select dr || '|' || znak from gr_sostav where idgr = 1 and idfiders = 1 and parentref = -1"));
+            Assert.Equal("1|1", dm.GetString("select dr || '|' || znak from gr_sostav where idgr = 1 and idfiders = 1 and parentref = 2"));
+        }
+
+        [Fact]
         public void MeterStartValueIsWrittenAsReadingAndMeterParameter()
         {
             var meter = new DBMeter(dm, 1, 1);
@@ -208,6 +224,26 @@ namespace Conf.Tests
             meter.SetStartValue(dt, DateTime.MinValue, new List<Autoread> { new Autoread { dr = 1, zn = 0, val = "1234.5" } });
             Assert.Equal(1234.5, dm.GetDouble("select zn1 from d_autoread where idfiders = 1 and dr = 1 and rcode = {0}", (int)MainVar.Rcode.StartVal));
             Assert.Equal("1234.5", dm.GetString("select val from t_schetparam where idschet = 1 and paramname = 'VAL_POKAZ_START1'"));
+        }
+
+        [Fact]
+        public void MeterStartAndEndValuesTypedWithADecimalCommaAreStoredWhole()
+        {
+            var meter = new DBMeter(dm, 1, 1);
+            DateTime dt = DateTime.Today.AddDays(-10);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                meter.SetStartValue(dt, DateTime.MinValue, new List<Autoread> { new Autoread { dr = 1, zn = 0, val = "1234,5" } });
+                meter.SetEndValue(dt.AddDays(5), DateTime.MinValue, new List<Autoread> { new Autoread { dr = 1, zn = 0, val = "1300,25" } });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(1234.5, dm.GetDouble("select zn1 from d_autoread where idfiders = 1 and dr = 1 and rcode = {0}", (int)MainVar.Rcode.StartVal));
+            Assert.Equal(1300.25, dm.GetDouble("select zn1 from d_autoread where idfiders = 1 and dr = 1 and rcode = {0}", (int)MainVar.Rcode.EndVal));
         }
 
         [Fact]
@@ -252,6 +288,22 @@ namespace Conf.Tests
             Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1"));
             Assert.Equal(1, dm.GetNumber("select count(*) from d_gr where idfiders = 1 and dt < {0}", MainVar.DateToDateFormat(start)));
             Assert.Equal(211, dm.GetNumber("select rcode from d_autoread where idfiders = 1"));
+        }
+
+        [Fact]
+        public void DeletingAllCalculatedDataDeletesItsReadingsToo()
+        {
+            DateTime day = DateTime.Today.AddDays(-5);
+            dm.ExecCommand("insert into d_gr30 (idfiders, dt, ind, val, real_val, rcode, dr, h25) values (1, {0}, 1, 1, 1, 100, 1, 0)", MainVar.DateToDateFormat(day));
+            dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (1, {0}, 1, 10, 100)", MainVar.DateToDateFormat(day.AddDays(1)));
+            using (var frm = new delCalcDataF(dm, 1))
+            {
+                frm.Show();
+                Field<CheckBox>(frm, "cbAllData").Checked = true;
+                frm.DellAllMeterData();
+            }
+            Assert.Equal(0, dm.GetNumber("select count(*) from d_gr30 where idfiders = 1"));
+            Assert.Equal(0, dm.GetNumber("select count(*) from d_autoread where idfiders = 1"));
         }
 
         [Fact]

@@ -117,6 +117,37 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void QueuedRecalculationWithoutAStampLeavesTheQueueToo()
+        {
+            Profile(1, D, 0.5);
+            dm.ExecCommand("insert into t_calc (idfiders, dtbegin, dtend, calcmode, modify_date) values (1, {0}, {1}, 0, null)", MainVar.DateToDateTimeFormat(D), MainVar.DateToDateTimeFormat(D.AddDays(1)));
+            // The queue's row as the background thread reads it: an empty stamp taken as now.
+            var row = dm.ExecQry("select idfiders, dtbegin, dtend, 'In' as path, calcmode, coalesce(max(modify_date), localtimestamp) as modify_date from t_calc group by idfiders, dtbegin, dtend, calcmode").Rows[0];
+            Assert.True(new CalcItem(dm, row).Execute(logger));
+            Assert.Equal(0, dm.GetNumber("select count(*) from t_calc"));
+        }
+
+        /// <summary>A forecast of the meter's channel 1 by the fill method of this type with these parameters.</summary>
+        private void Forecast(int typeFill, string total)
+        {
+            dm.ExecCommand("insert into t_fill (idfill, namefill, typefill, isactive) values (5, 'Forecast', {0}, 1)", typeFill);
+            dm.ExecCommand("insert into t_fillparams values (5, 'FILL_VALUE1', '{0}'), (5, 'PROGNOSIS_DEEP', '1')", total);
+            object res = Recalc.FillMeterCommPrognosisDr(dm, 1, 1, 1, false, true, 5, DateTime.Today);
+            Assert.IsType<ArrayList>(res);
+            // The losses' recalculation that closes the list is not part of this database.
+            dm.ExecCommand(string.Join(";", ((ArrayList)res).Cast<string>().Where(c => !c.StartsWith("select calclossandparam")).ToArray()));
+        }
+
+        [Fact]
+        public void MonthlyEvenForecastGivesEachDayItsShareOfTheMonth()
+        {
+            Forecast(6, "3000");
+            double day = Math.Round(3000.0 / DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month), 6);
+            Assert.Equal(day, Sum("select sum(pr_val) from d_gr30 where idfiders = 1 and dt >= {0} and dt < {1}", MainVar.DateToDateFormat(DateTime.Today), MainVar.DateToDateFormat(DateTime.Today.AddDays(1))));
+            Assert.True(Sum("select max(pr_val) from d_gr30 where idfiders = 1") < day / 40);
+        }
+
+        [Fact]
         public void FillSpreadsTheReadingsDifferenceEvenlyAndTheLastSlotTakesTheRoundingRemainder()
         {
             dm.ExecCommand("insert into d_autoread (idfiders, dt, dr, zn1, rcode) values (2, {0}, 1, 500, 100), (2, {1}, 1, 510, 100)",
@@ -268,6 +299,14 @@ namespace Conf.Tests
                 Assert.True(frm.Calc(D, D.AddDays(1)));
                 Assert.Equal(10 * 10 + 20 * 20.0, frm.Grid.Rows[0].Cells["colIn"].Value);
             }
+        }
+
+        [Fact]
+        public void VoltageInKilovoltsIsTakenInVoltsAlsoWithAFraction()
+        {
+            Assert.Equal(10000, UnbalanceCalc.nx("10 кВ"));
+            Assert.Equal(400, UnbalanceCalc.nx("0.4 кВ"));
+            Assert.Equal(220, UnbalanceCalc.nx("220"));
         }
 
         [Fact]
