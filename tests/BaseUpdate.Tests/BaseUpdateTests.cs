@@ -140,6 +140,29 @@ namespace BaseUpdate.Tests
             Assert.Equal("2,3,4", Stage.Scalar(db, "select string_agg(id::text, ',' order by id) from v_a"));
         }
 
+        [Fact]
+        public void Create_StopsAtAFailedInstallStatementAndReportsTheFailure()
+        {
+            const string db = "ectest_bu_createfail";
+            TestDb.Drop(db);
+            string dir = Stage.Make("createfail");
+            string pg = Path.Combine(dir, "..", "PostgreSQL");
+            File.WriteAllText(Path.Combine(pg, "Install_Base_1.sql"), "CREATE DATABASE \"RalroLor\" WITH ENCODING 'UTF8' TEMPLATE template0;\n");
+            File.WriteAllText(Path.Combine(pg, "Install_Base_2.sql"), "CREATE TABLE t_a (id integer);\nINSERT INTO no_such_table VALUES (1);\nCREATE TABLE t_b (id integer);\n");
+            using (var w = new Window(dir))
+            {
+                MForm.isOnlyCreateMode = true;
+                w.FillTestServer(db);
+                w.Press("btCheck_Click");
+                w.Press("btUpdate_Click");
+                Assert.False(w.Closed);
+                Assert.Contains("\"no_such_table\" does not exist", w.Info);
+                Assert.Contains("Error creating database", w.Info);
+                Assert.DoesNotContain("Database created", w.Info);
+            }
+            Assert.Equal(0L, Stage.Scalar(db, "select count(*) from pg_tables where tablename = 't_b'"));
+        }
+
         static void WriteUpdate(string dir, string text)
         {
             File.WriteAllText(Path.Combine(dir, "update_PG.sql"), text.Replace("\n", "\r\n"));
