@@ -324,6 +324,14 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void NumberMask_CutsTheFractionWithoutCarryIntoTheWholePartAndKeepsTheSign()
+        {
+            Assert.Equal("2.99", 2.999.ToStringOur("0.00"));
+            Assert.Equal("-2.99", (-2.999).ToStringOur("0.00"));
+            Assert.Equal("-0.50", (-0.5).ToStringOur("0.00"));
+        }
+
+        [Fact]
         public void NoData_EndsWithItsCode()
         {
             var day = new DateTime(2023, 5, 16);
