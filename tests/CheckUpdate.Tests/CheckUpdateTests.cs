@@ -147,5 +147,34 @@ namespace CheckUpdate.Tests
             Assert.Equal(new[] { "a.dll", "sub/new.dll" }, asked.OrderBy(p => p));
             Assert.Equal("outside", File.ReadAllText(Path.Combine(root, "evil.dll")));
         }
+
+        [Fact]
+        public void ReplaceKeepsTheProgramFilesWhenADownloadedCopyIsMissing()
+        {
+            string cli = Path.Combine(root, "cli") + Path.DirectorySeparatorChar, tmp = Path.Combine(root, "tmp") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(cli);
+            Directory.CreateDirectory(tmp);
+            File.WriteAllText(cli + "a.dll", "old a");
+            File.WriteAllText(cli + "b.dll", "old b");
+            File.WriteAllText(tmp + "a.dll", "etalon a");
+            TestDb.Create(Db);
+            var files = (System.Collections.Hashtable)typeof(Updater).GetField("updateFiles", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            files.Clear();
+            files.Add(tmp + "a.dll", cli + "a.dll");
+            files.Add(tmp + "b.dll", cli + "b.dll");
+
+            try
+            {
+                Assert.False((bool)typeof(Updater).GetMethod("ReplaceOldFiles", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
+                Assert.Equal("old a", File.ReadAllText(cli + "a.dll"));
+                Assert.Equal("old b", File.ReadAllText(cli + "b.dll"));
+            }
+            finally
+            {
+                // The updater keeps the connection it started with; closed, it connects again to the
+                // database that the next test makes anew under the same name.
+                ((DM)typeof(Updater).GetField("dm", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Disconnect();
+            }
+        }
     }
 }
