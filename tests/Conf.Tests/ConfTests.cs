@@ -271,6 +271,28 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void NodeParameterTypeStoresItsSqlAsTypedWithAnEmptyStringLiteral()
+        {
+            const string sql = "select idnode, nodename from t_conftree where nodename <> ''";
+            using (var voc = new VocTypeNodeParam(false, false))
+            {
+                voc.Show();
+                voc.NewRow();
+                voc.VocGrd.EndEdit();
+                DataRow row = ((DataRowView)voc.VocGrd.CurrentRow.DataBoundItem).Row;
+                row["paramdenom"] = "KIND";
+                row["paramtype"] = "VOC";
+                row["nameparam"] = "Kind";
+                row["vocsql"] = sql;
+                row["valsql"] = "";
+                row["defval"] = "";
+                row["withhistory"] = false;
+                voc.PostEdit();
+            }
+            Assert.Equal(sql, dm.GetString("select vocsql from sp_typenodeparam where paramdenom = 'KIND'"));
+        }
+
+        [Fact]
         public void DeletingAllMeterDataKeepsWhatCameBeforeTheMeterAndItsStartAndEndReadings()
         {
             DateTime start = DateTime.Today.AddMonths(-2);
