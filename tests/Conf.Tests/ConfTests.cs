@@ -354,6 +354,26 @@ namespace Conf.Tests
             }
         }
 
+        [Fact]
+        public void DataModuleGivesZeroForNoFloatReportsAFailedCountAndKeepsItsOwnTimeout()
+        {
+            Assert.Equal(0, dm.GetFloat("select 1.5 where false"));
+            Assert.Throws<Exception>(() => dm.GetNumberBis("select no_such_column from t_fiders", false));
+            int timeout = MainVar.CommandTimeout;
+            MainVar.CommandTimeout = 1;
+            var slow = new DM(10);
+            try
+            {
+                Assert.True(slow.Connect());
+                Assert.True(slow.ExecCommandNE("select pg_sleep(2)"));
+            }
+            finally
+            {
+                MainVar.CommandTimeout = timeout;
+                slow.Disconnect();
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData("10YDE-VE-------2", true)]
