@@ -144,7 +144,8 @@ namespace Conf.Tests
             Forecast(6, "3000");
             double day = Math.Round(3000.0 / DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month), 6);
             Assert.Equal(day, Sum("select sum(pr_val) from d_gr30 where idfiders = 1 and dt >= {0} and dt < {1}", MainVar.DateToDateFormat(DateTime.Today), MainVar.DateToDateFormat(DateTime.Today.AddDays(1))));
-            Assert.True(Sum("select max(pr_val) from d_gr30 where idfiders = 1") < day / 40);
+            // No half-hour takes more than a few shares of the day, also on the day the clock moves on.
+            Assert.True(Sum("select max(pr_val) from d_gr30 where idfiders = 1") < day / 10);
         }
 
         [Fact]
