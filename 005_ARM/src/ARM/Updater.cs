@@ -310,7 +310,7 @@ namespace ARM
         /// <returns>Массив байтов</returns>
         public static byte[] HexToBytes(string s)
         {
-            int len = s.Length / 3 + 1;
+            int len = (s.Length + 1) / 3;
             byte[] b = new byte[len];
             for (int i = 0; i < len; i++)
             {
