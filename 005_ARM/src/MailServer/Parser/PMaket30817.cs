@@ -382,7 +382,7 @@ namespace MailServer.Parser
             }
             catch (Exception)
             {
-                throw new Exception();
+                throw;
             }
         }
 
