@@ -338,7 +338,7 @@ namespace MailServer.Parser
                     newFile.WriteLine(@"==))");
                 }
             }
-            catch (Exception) { throw new Exception(); }
+            catch (Exception) { throw; }
         }
 
         public override Common.SMaketProcessingResult AddToDataBase(int inTaskID, IPMaket.SMaketItem myIMaket)
