@@ -338,7 +338,7 @@ namespace MailServer.Parser
 			}
 			catch (Exception)
 			{
-				throw new Exception();
+				throw;
 			}
 		}
 		
