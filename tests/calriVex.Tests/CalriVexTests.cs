@@ -87,6 +87,18 @@ namespace calriVex.Tests
             return form;
         }
 
+        // A backup of the data of 1-14.12.2026, with or without the configuration.
+        static void BackupPeriod(MakeBackup form, bool conf, string zip)
+        {
+            Find<CheckBox>(form, "chbConf").Checked = conf;
+            Find<CheckBox>(form, "chbData").Checked = true;
+            Find<DateTimePicker>(form, "dtBegin").Value = new DateTime(2026, 12, 1);
+            Find<DateTimePicker>(form, "dtEnd").Value = new DateTime(2026, 12, 14);
+            Find<TextBox>(form, "txtFile").Text = zip;
+            Find<Button>(form, "btnBackup").PerformClick();
+            PumpUntil(() => File.Exists(zip) && Find<Button>(form, "btnBackup").Enabled);
+        }
+
         static void Restore(MakeBackup form, string zip)
         {
             KryptonLog(form).Text = "";
@@ -112,13 +124,7 @@ namespace calriVex.Tests
             using (MakeBackup form = ShowMakeBackup(dm))
             using (new Answers(form, DialogResult.OK))
             {
-                Find<CheckBox>(form, "chbConf").Checked = false;
-                Find<CheckBox>(form, "chbData").Checked = true;
-                Find<DateTimePicker>(form, "dtBegin").Value = new DateTime(2026, 12, 1);
-                Find<DateTimePicker>(form, "dtEnd").Value = new DateTime(2026, 12, 14);
-                Find<TextBox>(form, "txtFile").Text = zip;
-                Find<Button>(form, "btnBackup").PerformClick();
-                PumpUntil(() => File.Exists(zip) && Find<Button>(form, "btnBackup").Enabled);
+                BackupPeriod(form, false, zip);
 
                 dm.ExecCommand("delete from d_gr");
                 dm.ExecCommand("delete from d_report");
@@ -141,13 +147,7 @@ namespace calriVex.Tests
             using (MakeBackup form = ShowMakeBackup(dm))
             using (new Answers(form, DialogResult.OK))
             {
-                Find<CheckBox>(form, "chbConf").Checked = true;
-                Find<CheckBox>(form, "chbData").Checked = true;
-                Find<DateTimePicker>(form, "dtBegin").Value = new DateTime(2026, 12, 1);
-                Find<DateTimePicker>(form, "dtEnd").Value = new DateTime(2026, 12, 14);
-                Find<TextBox>(form, "txtFile").Text = zip;
-                Find<Button>(form, "btnBackup").PerformClick();
-                PumpUntil(() => File.Exists(zip) && Find<Button>(form, "btnBackup").Enabled);
+                BackupPeriod(form, true, zip);
 
                 Restore(form, zip);
                 Assert.Contains(ARM.Properties.CommonResource.cBackupRestored, KryptonLog(form).Text);
