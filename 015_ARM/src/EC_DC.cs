@@ -510,7 +510,7 @@ namespace ARM
                 {
                     nodeid = ModuleDB.SelectScalar(sqlSelMaxId, "idnode", "t_conftree");
                     ModuleDB.ExecNonQuery(String.Format(sqlInsertConfTree, nodeid, 0, "OBJECT", Properties.CommonResource.cUSPD + " " + nMeter,
-                                                    sqlInsertConfTree, 0));
+                                                    0, 0));
                 }
                 bool isEx = false;
                 foreach (cMeter meter in mList)
