@@ -46,7 +46,7 @@ namespace ARM
 			// StrToBCD fills indexes from 1 upward, so b7[0] stays unused; bytes 1..6 are the
 			// meter number with its lowest digit pair first, and every response is checked against
 			// this.
-			StrToBCD(Nmeter, Nmeter.Length, ref b7);
+			StrToBCD(Nmeter, b7.Length, ref b7);
 			Array.Copy(b7, 1, callBytes, 0, callBytes.Length);
 			int x;
 			if (MeterParam.ContainsKey("EMP") && int.TryParse(MeterParam["EMP"].ToString(), out x))
@@ -490,7 +490,7 @@ namespace ARM
 
 				// The correction is kept to 7 bits and then capped at 50. A delay in the past is
 				// sent as a two's-complement negative: 5 becomes ~(4) = 0xFB.
-				byte cd = (byte)(((int)(ts).TotalSeconds) & 0x7F);
+				byte cd = (byte)Math.Min(Math.Abs((int)(ts).TotalSeconds), 0x7F);
 
 				if (!makeMTime && cd == 0)
 				{
@@ -841,6 +841,8 @@ namespace ARM
 					foreach (byte direct in dirs)
 					{
 						TranslateSums(InBuf, val, direct, 4, k_1);
+						double[,] raw = new double[4, 5];
+						CopyMassive(val, raw, direct);
 						for (int z = 0; z < 4; z++)
 						{
 							// The meter stores cumulative totals, so each month is the next newer
@@ -850,7 +852,7 @@ namespace ARM
 							if (val[direct, z] < 0)
 								val[direct, z] = 0;
 						}
-						CopyMassive(val, dval, direct);
+						CopyMassive(raw, dval, direct);
 					}
 				}
 
