@@ -43,7 +43,7 @@ namespace ARM
             gen();
 
             var b = new byte[7];
-            StrToBCD(Nmeter, Nmeter.Length, ref b);
+            StrToBCD(Nmeter, b.Length, ref b);
             Array.Copy(b, 1, callBytes, 0, callBytes.Length);
             if (!string.IsNullOrEmpty(myRead["CallNum"].ToString()) && (nCall != nMeter))
                 WWErrors.ToConsole("Увага! Введений номер лічильника відрізняється від серійного номера. Логічний номер під час опитування не використовується, використовується лише серійний!", this);
@@ -666,7 +666,7 @@ namespace ARM
         {
             DateTime lastDate = MeterDevice.GetLastDataBilling(IdDevice, PortID);
             int countD = getCountFirstDay(lastDate, DateTime.Now);
-            if (countD > 56) countD = 56;
+            if (countD > 31) countD = 31;
             if (countD < 0) countD = 0;
             if (countD > 0)
                 WWErrors.ToConsole(Capt + ": " + ARM.Properties.CommonResource.logRequestArchiveForDate.Trim() + " " + countD + " месяцев");
