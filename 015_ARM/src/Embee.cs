@@ -85,7 +85,7 @@ namespace ARM
 			byte crc = 0;
 			// Skips the opening delimiter (index 0) and the last two bytes (checksum and closing
 			// delimiter), so len must be the full frame length including both.
-			for (byte i = 1; i < len - 2; i++)
+			for (int i = 1; i < len - 2; i++)
 			{
 				crc ^= data[i];
 				for (b = 0; b < 8; b++)
@@ -460,7 +460,7 @@ namespace ARM
 			//"последняя запись в базе" минимальная из последних записей по каждому из каналов
 			DateTime lastDataBase = DateTime.Now;
 			// 744 slots fit 8 current rows plus 92 days of 8 channels (8 + 736); a longer gap
-			// overflows the array.
+			// grows the array.
 			queryResult = new string[744];
 			int i = 0;
 			try
@@ -522,6 +522,12 @@ namespace ARM
 									}
 	
 									uint bPower = BufToInt(Buf, (ch.Ch - 1) * 4 + 9);
+									if (i >= queryResult.Length)
+									{
+										string[] grown = new string[queryResult.Length * 2];
+										queryResult.CopyTo(grown, 0);
+										queryResult = grown;
+									}
 									queryResult[i++] = MainVar.MakeExecSQL("AddToData", ch.idSlaveFider + ", '" + lastDataBase.ToString(MainVar.cDT) + "', " + ((bPower) * ch.Koef).ToString("F6") + ", 1, 1, " + ch.Dr + ", 8, 0, 255," + flags + ",0");
 								}
 							}
