@@ -315,7 +315,7 @@ namespace ARM
                         dt = dt.AddSeconds(1); //время надо увеличить на секунду
                         // Each row yields up to 16 values: energy codes 1..4 (A+, A-, R+, R-)
                         // times tariffs 0..3. The buffer is sized a.Count * 16 for plain cells
-                        // only; split cells add one entry per part.
+                        // only; split cells add one entry per part and grow the buffer.
                         for (int i = 1; i <= 4; i++)
                             for (int t = 0; t <= 3; t++)
                             {
@@ -333,6 +333,12 @@ namespace ARM
                                 else
                                 {
                                     var parts = val.Split(';');
+                                    if (sqlpos + parts.Length > queryResult.Length)
+                                    {
+                                        var buf = queryResult;
+                                        Array.Resize(ref buf, sqlpos + parts.Length + a.Count * 16);
+                                        queryResult = buf;
+                                    }
                                     int partIndex = 0;
                                     foreach (var p in parts)
                                     {
@@ -433,9 +439,9 @@ namespace ARM
                             {
                                 if (pos == 0) //выводим только 1 раз
                                     WWErrors.ToConsole(string.Format(Properties.CommonResource.cWrongInterval2, intervalraw, chan.period), this);
-                                // pos is not advanced here, unlike the serial-mismatch path. Every
-                                // later row in this page is then matched against di with a lagging
-                                // index. The warning fires only while pos is still 0.
+                                // pos has to advance for skipped rows too, as in the serial-mismatch
+                                // path. The warning fires only while pos is still 0.
+                                pos++;
                                 continue;
                             }
 
