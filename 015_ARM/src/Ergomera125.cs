@@ -685,8 +685,9 @@ namespace ARM
                             strL.Add(MainVar.MakeExecSQL("AddToData", $"{IdFider},'{pointDT.ToString(MainVar.cDT)}',{val},1,1,{(MainVar.UseNewChannels ? idpar : 1)},8,0,255,1,0"));
                         }
                         idpar = 4731;
-                        if (val > -100 && val < 200) val = BitConverter.ToSingle(data, ifmod + 30);//T1
-                        strL.Add(MainVar.GetQualityGrSQL(idFider, pointDT, idpar + off, val, 0, 0, 1));
+                        val = BitConverter.ToSingle(data, ifmod + 30);//T1
+                        if (val > -100 && val < 200)
+                            strL.Add(MainVar.GetQualityGrSQL(idFider, pointDT, idpar + off, val, 0, 0, 1));
                         idpar = 4732;
                         val = BitConverter.ToSingle(data, ifmod + 34);//T2
                         if (val > -100 && val < 200)
@@ -913,7 +914,7 @@ namespace ARM
         }
 
         /// <summary>
-        /// Rebuilds the previous mask from stored codes: any code of 100 or more ever logged for
+        /// Rebuilds the previous mask from stored codes: any code above 100 ever logged for
         /// this feeder marks its bit as set. Clear codes do not reset bits here.
         /// </summary>
         private BitArray getLastMask()
@@ -929,9 +930,9 @@ namespace ARM
                 while (readerLog.Read())
                 {
                     var i = (int)readerLog[1];
-                    if (i >= 100)
+                    if (i > 100)
                     {
-                        ret.Set(i - 100, true);
+                        ret.Set(i - 101, true);
                     }
                 }
                 readerLog.Close();
