@@ -166,9 +166,9 @@ namespace ARM
 					
 					try{
 					// The device stamps the end of the interval, so one hour is subtracted to
-					// store the start of the hour. An hour byte of 0 throws here and ends the
-					// loop.
-					dtLastTot = new DateTime(2000 + rd[9], rd[8], rd[7], rd[6] - 1, rd[5], rd[4]);
+					// store the start of the hour. An hour byte of 0 gives 23:00 of the previous
+					// day.
+					dtLastTot = new DateTime(2000 + rd[9], rd[8], rd[7], rd[6], rd[5], rd[4]).AddHours(-1);
 					} catch{
 						WWErrors.ToConsole("Date error y={0} m={1} d={2} h={3} mi={4} s={5}", 2000 + rd[9], rd[8], rd[7], rd[6] - 1, rd[5], rd[4]);
 						break;
@@ -229,11 +229,11 @@ namespace ARM
 								if (useRash2)
 									queryList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" +
 									                                  dtcurtotcountot.ToString(MainVar.cDT) + "', " + tot2 +
-									                                  ", 1, 1, " + (MainVar.UseNewChannels ? 7350 : 1) + ", 8, 0, 255, 100, 0"));
+									                                  ", 1, 1, " + (MainVar.UseNewChannels ? 7350 : 2) + ", 8, 0, 255, 100, 0"));
 								if (useKorr)
 									queryList.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" +
 									                                  dtcurtotcountot.ToString(MainVar.cDT) + "', " + totk +
-									                                  ", 1, 1, " + (MainVar.UseNewChannels ? 7450 : 1) + ", 8, 0, 255, 100, 0"));
+									                                  ", 1, 1, " + (MainVar.UseNewChannels ? 7450 : 3) + ", 8, 0, 255, 100, 0"));
 							}
 							data = false;
 						}
@@ -299,7 +299,7 @@ namespace ARM
 						                                  "," + BitConverter.ToSingle(rd, 130)));
 					if (useRash2)
 						queryList.Add(MainVar.MakeExecSQL("AddToQuality", idFider + ",'" + nextDay.ToString(MainVar.cDTime) + "'," + (7262) +
-						                                  "," + BitConverter.ToSingle(rd, 130)));
+						                                  "," + BitConverter.ToSingle(rd, 134)));
 				}
 				// The list runs from newest to oldest, so the execution starts at the last index.
 				if (queryList.Count > 0)
@@ -538,20 +538,22 @@ namespace ARM
 		    return res;
 		}
 		/// <summary>
-		/// Rebuilds the last known mask from stored "on" codes (100 and above), giving the baseline
-		/// for the first new record.
+		/// Rebuilds the last known mask from the newest stored code of each event, applied in time
+		/// order, giving the baseline for the first new record.
 		/// </summary>
 		private BitArray getLastMask(){
 		    BitArray mask = new BitArray(64);
 		    mask.SetAll(false);
 		    var reader = SQLQuery.Select(string.Format
-		                                 ("select max(dt) as dt,idsob from d_jurnal where idfiders={0} group by idsob ",
+		                                 ("select max(dt) as dt,idsob from d_jurnal where idfiders={0} group by idsob order by max(dt) ",
 		                                  IdFider), DBToolKit.sqlConn, true);
             if (reader!=null){
 		       while(reader.Read()){
 		          int id = (int)((IDataRecord)reader)[1];
-                  if (id>=100)
-                    mask.Set(id-100, true);
+                  if (id>=101)
+                    mask.Set(id-101, true);
+                  else if (id>=1 && id<=64)
+                    mask.Set(id-1, false);
 		       }
     		   reader.Close();
             }
