@@ -209,7 +209,7 @@ namespace ARM
                                 9);
 
                     // An empty reply leaves the limit at 0 for that channel rather than failing.
-                    if (buffer.Length != 0)
+                    if (buffer != null && buffer.Length != 0)
                         rng1[ch.Ch - 1] = (float)modbus.GetValueFloat32Ext(buffer, 3); // нижний предел
                 }
                 if (useDump) WWErrors.ToConsole("Чтение верхних пределов", this);
@@ -222,7 +222,7 @@ namespace ARM
                             2,
                             3,
                             9);
-                    if (buffer.Length != 0)
+                    if (buffer != null && buffer.Length != 0)
                         rng2[ch.Ch - 1] = (float)modbus.GetValueFloat32Ext(buffer, 3); // верхний предел
                 }
 
@@ -243,7 +243,7 @@ namespace ARM
                             , 2,
                             3,
                             9);
-                    if (buffer.Length != 0)
+                    if (buffer != null && buffer.Length != 0)
                     {
                         double i = modbus.GetValueFloat32Ext(buffer, 3);
                         // Linear scaling from current to value: with a 0 to 100 range, 12 mA gives
