@@ -61,8 +61,8 @@ namespace ARM
                             if (P.HasValue && S.HasValue && cos.HasValue)
                             {
                                 // Reactive power Q = √(S² − P²), e.g. S=5, P=3 gives 4. If P
-                                // exceeds S this gives NaN.
-                                double val = System.Math.Sqrt(S.Value * S.Value - P.Value * P.Value);
+                                // exceeds S the result is taken as 0.
+                                double val = System.Math.Sqrt(System.Math.Max(0.0, S.Value * S.Value - P.Value * P.Value));
 
                                 querys.Add(MainVar.MakeExecSQL("AddToQuality",
                                     $"{ch.idSlaveFider},'{dt.ToString(MainVar.cDTime)}',23 ,{val}"));
