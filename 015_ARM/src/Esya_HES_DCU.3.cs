@@ -27,6 +27,7 @@ namespace ARM
             DateTime vmsgTime = DateTime.MinValue;
 
             List<string> snapValues = new List<string>();
+            Dictionary<Channel, DateTime> chStart = new Dictionary<Channel, DateTime>();
             DateTime ts; double pv;
             // Channels whose flags do not ask for this data type are skipped, so they get no job
             // and no database writes.
@@ -81,6 +82,7 @@ namespace ARM
                     if (String.IsNullOrEmpty(oRequest))
                         continue;
 
+                    chStart[ch] = vmsgTime;
                     string jobName = makeJobName();
                     // Every request ends at tomorrow midnight, so the whole of today is covered
                     // whatever the start time is.
@@ -150,6 +152,9 @@ namespace ARM
                                     Channel channel = Channels.Find(x => x.serial == mSer); //по серийному номеру находим канал
                                     if (channel != null)
                                     {
+                                        DateTime chFrom;
+                                        if (!chStart.TryGetValue(channel, out chFrom))
+                                            chFrom = vmsgTime;
                                         dynamic jsonValue = meter["response"]["samples"];
                                         foreach (var dataUnit in jsonValue)
                                         {
@@ -160,11 +165,10 @@ namespace ARM
                                             for (int i = 0; i < count; i++)
                                             {
                                                 dynamic jo = json1 is JArray ? json1[i] : json1;
-                                                // vmsgTime still holds the value set for the last
-                                                // channel in the request loop, so this lower bound
-                                                // is the same for every meter in the batch. Samples
+                                                // The lower bound is the start date this meter's
+                                                // channel was requested from. Samples
                                                 // dated in the future are rejected.
-                                                if (JsonToDate(jo["ts"], dType, out ts) && ts >= vmsgTime && ts <= DateTime.Now)
+                                                if (JsonToDate(jo["ts"], dType, out ts) && ts >= chFrom && ts <= DateTime.Now)
                                                 {
                                                     switch (dType)
                                                     {
