@@ -65,7 +65,7 @@ namespace ARM
             {
                 try
                 {
-                    var value = Convert.ToDouble((row[denom] ?? null)?.ToString());
+                    var value = double.Parse((string)(row[denom] ?? null)?.ToString());
 
                     if (value != null)
                     {
