@@ -472,7 +472,7 @@ namespace ARM
                 }
                 catch (Exception e)
                 {
-                    WWErrors.ToConsole(CommonResource.cError + " " + CommonResource.cbAutoRefresh + " " + meter["number"] + " :" + e.Message);
+                    WWErrors.ToConsole(CommonResource.cError + " " + CommonResource.cbAutoRefresh + " " + (meter.TryGetValue("meterNumber", out var num) ? num : null) + " :" + e.Message);
                 }
             }
         }
