@@ -68,12 +68,12 @@ namespace ARM
 				// The previous hourDt is passed in, presumably so rows can carry over date parts
 				// from the row before.
 				hourDt = ParseDateTime(s, -1, false, hourDt);
-				if (begIndex == 11)
+				if (prevDt == DateTime.MinValue)
 					prevDt = hourDt;
 
-				if (hourDt < lastDt)
-					continue;
-                dtStroki = hourDt;
+				bool isOld = hourDt < lastDt;
+				if (!isOld)
+					dtStroki = hourDt;
 
 				int[] points = new int[]{3101, 3106, 0, 3124, 3114};
 				colCnt = GetColumnCount(2, s);
@@ -84,24 +84,27 @@ namespace ARM
 					points = HoursColumns.ToArray();
 				colCnt = points.Length;
 				double[] d = ParseDoubleValues(2, colCnt, s);
-				MakeSql_InsertInQuality(query, hourDt, d, points);
+				if (!isOld)
+					MakeSql_InsertInQuality(query, hourDt, d, points);
 				// Consumption defaults to the last column, index 4 or 5, unless a configured
 				// column overrides it.
 				double gr = grColumnIndex > -1 ? ParseDoubleValues(grColumnIndex, 1, s)[0] : d[colCnt == 6 ? 5 : 4];
 				if (grSecondDev > -1)
 				{
 					var d2 = ParseDoubleValues(7, 8, s);
-					MakeSql_InsertInQuality(query, dtStroki, d2, new int[]{3107, 3108, 3109, 3110, 3111, 3112});
+					if (!isOld)
+						MakeSql_InsertInQuality(query, dtStroki, d2, new int[]{3107, 3108, 3109, 3110, 3111, 3112});
 					gr += d2[5];
 				} else if (grColumnsSum != null) {
 					gr = 0;
 					foreach(var col in grColumnsSum) 
 						gr += ParseDoubleValues(col, 1, s)[0];
 				}
-				MakeSql_InsertInGr(query, dtStroki, gr);
+				if (!isOld)
+					MakeSql_InsertInGr(query, dtStroki, gr);
 				// Only consumption on the first row's date is summed, which gives the counter at
 				// the start of the next day.
-				if (prevDt.Date == dtStroki.Date)
+				if (prevDt.Date == hourDt.Date)
 					curGrCount += gr;
 			}
 			// The footer holds start and end counter readings. The end reading is stored only if
@@ -111,7 +114,7 @@ namespace ARM
 					var d = ParseDoubleValues(colCnt, 1, table[begIndex])[0];
 					MakeSql_InsertInAu(query, prevDt, d);
 					if (prevDt.Date < dtStroki.Date)
-						MakeSql_InsertInAu(query, hourDt.Date, d + curGrCount);
+						MakeSql_InsertInAu(query, prevDt.Date.AddDays(1), d + curGrCount);
 				}
 				else if (table[begIndex].IndexOf("конечное  показание счетчика") > 0){
 					// The end reading is taken from the last whitespace-separated token of the
