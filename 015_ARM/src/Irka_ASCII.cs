@@ -72,7 +72,8 @@ namespace ARM
 					return string.Empty;
 				}
 				// Bytes are read until 36 arrives or the buffer is one short of full. A timeout
-				// ends reading, and the partial reply is still validated below.
+				// ends reading; a partial reply shorter than eight bytes is still validated below,
+				// while a longer one passes the error on.
 				while (num < array.Length - 1 && array2[0] != 36)
 				{
 					comPort.Read(ReadTimeout / 2u, array2, 1, false);
@@ -82,6 +83,10 @@ namespace ARM
 			}
 			catch
 			{
+				if (num >= 8)
+				{
+					throw;
+				}
 			}
 			if (useDump)
 			{
