@@ -54,7 +54,7 @@ namespace ARM {
 
         public LZQM(IDataReader myRead, Connect con) : base(myRead, con) {
             gen();
-            byte[] tmp = new byte[7];
+            byte[] tmp = new byte[Math.Max(7, Nmeter.Length)];
             StrToBCD(Nmeter, Nmeter.Length, ref tmp);
             Array.Copy(tmp, 1, callBytes, 0, callBytes.Length);
 
@@ -341,7 +341,7 @@ namespace ARM {
         /// "0120" and then 120.
         /// </summary>
         private static ushort ShortFromBCD(byte[] buf, int start) {
-            return UInt16.Parse(BitConverter.ToString(buf,start,2).Remove(2,1),NumberStyles.HexNumber);
+            return UInt16.Parse(BitConverter.ToString(buf,start,2).Remove(2,1),NumberStyles.None,CultureInfo.InvariantCulture);
         }
 
         public override DateTime GetTime() {
@@ -372,11 +372,11 @@ namespace ARM {
                 {
                     ClearInputDataExt(true, true);
                     byte adp2;
+                    // Echo detection is reset on each non-IEC time read, so it is worked out
+                    // again from this answer.
+                    useEcho = false;
                     if (SendCommand(0x90, 0x00, 0x00, out adp2)) {
                         byte[] buffer = new byte[70];
-                        // Echo detection is reset on each non-IEC time read, so it is worked out
-                        // again from this answer.
-                        useEcho = false;
                         if (ReadData(ReadTimeout, ref buffer, true, adp2) <= 0)
                             throw new NoMessageException();
                         int dt = BitConverter.ToInt32(buffer, 8);
@@ -479,6 +479,8 @@ namespace ARM {
                     sendbuffer[33] = BitConverter.GetBytes(crc)[0];
                     sendbuffer[34] = BitConverter.GetBytes(crc)[1];
                     comPort.Write(WriteTimeout, DelayHD, sendbuffer);
+                    if (useEcho)
+                        ReadEcho(sendbuffer.Length);
 
                     byte[] buff = new byte[70];
                     if (ReadData(ReadTimeout, ref buff, false, 0) < 30)
@@ -522,6 +524,8 @@ namespace ARM {
                     data[25] = BitConverter.GetBytes(crc)[0];
                     data[26] = BitConverter.GetBytes(crc)[1];
                     comPort.Write(WriteTimeout, DelayHD, data);
+                    if (useEcho)
+                        ReadEcho(data.Length);
 
                     if (ReadData(ReadTimeout, ref buff, false, 0) < 10)
                         throw new Exception(Properties.CommonResource.cReadP4Error);
@@ -552,7 +556,7 @@ namespace ARM {
                     }
                     //Работа с отрицательными целыми значениями
                     if (tempKdorkor > 0)
-                        Kdorkor = (byte)tempKdorkor;
+                        Kdorkor = (byte)Math.Min(tempKdorkor, 0x7F);
                     else
                     {
                         // Negative values are limited to 7 bits and sent as two's complement: -5
@@ -886,15 +890,15 @@ namespace ARM {
                     throw new Exception(Properties.CommonResource.logReadDataError);
                 for (int i = 1; i <= 10; i++) //!Вкл/Выкл питания
                 {
-                    // Ten pairs of timestamps. Each entry starts at the stride of 4 and its
+                    // Ten pairs of timestamps. Each entry starts at the stride of 8 and its
                     // partner is the next 4-byte value.
-                    int dt = BitConverter.ToInt32(buffer, 8 + 4 * (i - 1));
+                    int dt = BitConverter.ToInt32(buffer, 8 + 8 * (i - 1));
                     DateTime curdt = DecodeIntToDateTime(dt);
                     if (CheckLogDt(curdt)) {
                         if (curdt > ldt)
                             queryResult[queryCount++] = MainVar.MakeExecSQL("AddToLog", idFider + ", '" + curdt.ToString(MainVar.cDTimeMiSec) + "', 301");
 
-                        dt = BitConverter.ToInt32(buffer, 8 + 4 * (i - 1) + 4);
+                        dt = BitConverter.ToInt32(buffer, 8 + 8 * (i - 1) + 4);
                         DateTime curdt2 = DecodeIntToDateTime(dt);
                         if (CheckLogDt(curdt2)) {
                             if (curdt2 > ldt)
