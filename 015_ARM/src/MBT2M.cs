@@ -82,12 +82,12 @@ namespace ARM
 					List<byte> resVal = new List<byte>();
 					this.comPort.Read(this.ReadTimeout, rBuf, rBuf.Length, false);
 					resVal.AddRange(rBuf);
-					// A set high bit in the function byte marks an error reply. That reply is 6
+					// A set high bit in the function byte marks an error reply. That reply is 5
 					// bytes in total: slave, function, error code and a 2-byte CRC.
 					if ((rBuf[1] & 0x80) > 0)
 					{
 						byte errCode = rBuf[2];
-						rBuf = new byte[3];
+						rBuf = new byte[2];
 						this.comPort.Read(this.ReadTimeout, rBuf, rBuf.Length, false);
 						resVal.AddRange(rBuf);
 						if (this.useDump)
