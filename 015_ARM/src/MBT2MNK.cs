@@ -359,7 +359,10 @@ namespace ARM
                     if (gDate != curDate)
                     {
                         if (gDate > curDate)
+                        {
                             curDate = gDate;
+                            dt = gDate;
+                        }
                         else
                         {
                             WWErrors.ToConsole("Get date " + gDate.ToString(MainVar.cDTime) + " break");
