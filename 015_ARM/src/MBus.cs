@@ -289,7 +289,7 @@ namespace ARM {
         public static byte[] DateToDtG(DateTime dt) {
              return new byte[] {
                 (byte)((dt.Day & 0x1F) | ((dt.Year - 2000 & 0x07) << 5)),
-                (byte)((dt.Month & 0xF) | ((dt.Year - 2000 & 0xF0) >> 3 << 4))
+                (byte)((dt.Month & 0xF) | ((dt.Year - 2000 >> 3 & 0x0F) << 4))
             };
         }
 
@@ -351,7 +351,7 @@ namespace ARM {
         public static DateTime DecodeDateG(byte b1, byte b2) {
             int day = b1 & 0x1F;
             int mes = b2 & 0x0F;
-            int year = 2000 + ((b2 >> 1) & 127);
+            int year = 2000 + ((b2 >> 4 << 3) | (b1 >> 5));
             return new DateTime(year, mes, day);
         }
 
