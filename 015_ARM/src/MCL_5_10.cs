@@ -430,10 +430,20 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
             catch { }
             finally
             {
-                if (!ct.IsCancellationRequested)
-                    lock (taskList)
-                        if (taskList.ContainsKey(ev.IdFid))
-                            taskList.Remove(ev.IdFid);
+                while (!ct.IsCancellationRequested)
+                    if (Monitor.TryEnter(taskList, 100))
+                    {
+                        try
+                        {
+                            if (!ct.IsCancellationRequested && taskList.ContainsKey(ev.IdFid))
+                                taskList.Remove(ev.IdFid);
+                        }
+                        finally
+                        {
+                            Monitor.Exit(taskList);
+                        }
+                        break;
+                    }
             }
         }
 
@@ -493,6 +503,7 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
         public static bool SendSoapMessage(int idFid, DateTime dtSob, bool isOn, bool toLog = false, string threadName = null)
         {
             bool needReserve = false;
+            string soapServer = null;
             while (true)
             {
                 try
@@ -500,9 +511,9 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
                     if (threadName != null && !needReserve) Thread.CurrentThread.Name = threadName;
                     if (toLog && !needReserve) WWErrors.ToConsole($"Спроба відправити SOAP повідомлення... (idFid={idFid})");
                     else if (toLog && needReserve) WWErrors.ToConsole($"Спроба відправити SOAP повідомлення на резервний сервер... (idFid={idFid})");
-                    if (!needReserve) SoapServer = MainVar.GetParamStr("ASDU_GE");
+                    if (!needReserve) soapServer = MainVar.GetParamStr("ASDU_GE");
 
-                    if (!string.IsNullOrEmpty(SoapServer))
+                    if (!string.IsNullOrEmpty(soapServer))
                     {
                         var ev = isOn ? "EndDevicePowerUpEvent" : (Config.Instance.LastBreathMode == 1) ? "EndDevicePowerDownEvent" : "EndDevicePowerDownEventCM";
                         var sCode = MainVar.GetParamStrV2("SOAP_CODE_DENOM");
@@ -516,15 +527,15 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
                         if (string.IsNullOrEmpty(mRID))
                             throw new Exception(string.Format("Не знайдено ідентифікатор точки idFid={0}", idFid));
 
-                        if (!SoapServer.StartsWith("http"))
-                            SoapServer = "http://" + SoapServer;
+                        if (!soapServer.StartsWith("http"))
+                            soapServer = "http://" + soapServer;
                         else
-                        if (SoapServer.StartsWith("https"))
+                        if (soapServer.StartsWith("https"))
                         {
-                            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                         }
 
-                        var _httpWebRequest = (HttpWebRequest)WebRequest.Create(SoapServer);
+                        var _httpWebRequest = (HttpWebRequest)WebRequest.Create(soapServer);
                         if (ev == "EndDevicePowerDownEventCM" && Config.Instance.LastBreathMode == 3)
                             _httpWebRequest.Headers.Add("SOAPAction", "VELDAVO/" + ev);
                         else
@@ -555,8 +566,8 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
                 }
                 catch (Exception e)
                 {
-                    if (!needReserve) WWErrors.ToConsole(MsgType.ERROR, "Exception send SOAP to " + SoapServer + " : " + e.Message);
-                    else WWErrors.ToConsole(MsgType.ERROR, "Exception send SOAP to reserve " + SoapServer + " : " + e.Message);
+                    if (!needReserve) WWErrors.ToConsole(MsgType.ERROR, "Exception send SOAP to " + soapServer + " : " + e.Message);
+                    else WWErrors.ToConsole(MsgType.ERROR, "Exception send SOAP to reserve " + soapServer + " : " + e.Message);
                 }
 
                 if (!needReserve)
@@ -564,7 +575,7 @@ select f2.idfiders,pr.paramval,p.idports,{2}fGetIdSchet(f2.idfiders,null),l.idma
                     var tmp = MainVar.GetParamStr("ASDU_GE_RESERV");
                     if (string.IsNullOrEmpty(tmp))
                         break;
-                    SoapServer = tmp;
+                    soapServer = tmp;
                     needReserve = true;
                 }
                 else
