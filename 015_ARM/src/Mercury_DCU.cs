@@ -501,7 +501,7 @@ namespace ARM
                                         //	Код события активных потоков энергии
                                         //  Код события реактивных потоков энергии
                                         byte eCode = answer[j];
-                                        if ((eCode == 0x4F) || (eCode == 0x40) || (eCode == 0x41) || (eCode == 0x41)
+                                        if ((eCode == 0x4F) || (eCode == 0x40) || (eCode == 0x41) || (eCode == 0x42)
                                             || (eCode == 0x0F) || (eCode == 0x00) || (eCode == 0x01) || (eCode == 0x02)
                                             )
                                         {
@@ -556,7 +556,7 @@ namespace ARM
                                                     tariff = 0;
                                                     break;
                                             }
-                                            if ((eCode == 0x4F) || (eCode == 0x40) || (eCode == 0x41) || (eCode == 0x41))
+                                            if ((eCode == 0x4F) || (eCode == 0x40) || (eCode == 0x41) || (eCode == 0x42))
                                             {
                                                 // The 24-bit reading is stored low byte first at
                                                 // j+1..j+3. For example, bytes 0x10 0x27 0x00 give
