@@ -2165,7 +2165,7 @@ namespace ARM
                         chCfg[i] = "3,8,2";
                     else if (_ch.Contains("(1-0:3.8.3)"))
                         chCfg[i] = "3,8,3";
-                    else if (_ch.Contains("(3.8.4)"))
+                    else if (_ch.Contains("(1-0:3.8.4)"))
                         chCfg[i] = "3,8,4";
                     else if (_ch.Contains("(1-0:4.8.0)"))
                         chCfg[i] = "4,8,0";
