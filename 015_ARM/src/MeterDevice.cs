@@ -999,7 +999,7 @@ namespace ARM
                 rootNode = ModuleDB.SelectScalarNE(
                     "select max(parentref) from t_conftree where typedenom='FIDER' and objref in (select idslave from t_fiderlink where idmaster={0})",
                     idFider);
-                if (rootNode == null)
+                if (rootNode == null || rootNode is DBNull)
                 {
                     // The new node id is max(idnode)+1, or 1 on an empty table; the node refers to
                     // itself as objref.
