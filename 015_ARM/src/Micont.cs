@@ -262,9 +262,12 @@ namespace ARM
             // Найти запись час
             RecordNum = ((int)(minDT - firstDate).TotalHours + 1) * recordLen;
             DateTime firstDate2 = getJurDate(RecordNum);
+            int steps = 0;
             if (firstDate2 > DateTime.MinValue)
               while (firstDate2 < minDT)
               {
+                if (++steps > size / recordLen)
+                  break;
                 RecordNum += recordLen;
                 if (RecordNum > MaxRecordNum)
                   RecordNum = 0;
