@@ -1601,6 +1601,12 @@ namespace ARM
                                 break;
                             }
                         }
+                        else
+                        {
+                            tempip = dt < dtmin ? tempMin : tempMax;
+                            isFinded = true;
+                            break;
+                        }
 
                         // зажимаем верхний и нижний диапазон
                         if (dtact < dt)
@@ -1878,7 +1884,7 @@ namespace ARM
                     if (t >=0.0)
                     { Query.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ",'" + DE.ToString(MainVar.cDTime) + "'," + t.ToString() + ",1,1,2,8,0,255,1,0")); }
 
-                    for (byte itr = 1; itr < tarifs; itr++)
+                    for (byte itr = 1; itr <= tarifs; itr++)
                     {
                         i=16+(5*(itr-1));
                         if (i + 4 > answer.Length)
@@ -2024,9 +2030,10 @@ namespace ARM
 
                             DE = Byte2DateTime(answer, pos);
 
-                                // Records no later than the last stored point, in the future or
-                                // not on the hour or half hour end the packet.
-                                if (finalDT >= DE)
+                                // Records no later than the last stored point (except the repeated
+                                // autumn hour), in the future or not on the hour or half hour end
+                                // the packet.
+                                if (finalDT >= DE && !(MainVar.SummerToWinter(DE) && DE.Hour == 3 && (DE.Minute == 0 || (isWinerTime && DE.Minute == 30))))
                                 {
                                     break;
                                 }
@@ -2083,10 +2090,8 @@ namespace ARM
 
                                 if (tarifMass.Contains(1))
                                 {
-                                    // Values from a year other than now are skipped without moving
-                                    // pos, so the later channels in that record are read from the
-                                    // wrong offset.
-                                    if (DE.Year == DateTime.Now.Year)
+                                    // Values up to the current year are stored.
+                                    if (DE.Year <= DateTime.Now.Year)
                                     {
                                         // Raw counts times the power coefficient, halved and
                                         // divided by 1000. Example: 400 with koefGN_P 10 gives 2
@@ -2099,7 +2104,7 @@ namespace ARM
                                 }
                                 if (tarifMass.Contains(2))
                                 {
-                                    if (DE.Year == DateTime.Now.Year)
+                                    if (DE.Year <= DateTime.Now.Year)
                                     {
                                         double ad= (((double)Buf2UShort(answer, pos)) * koefGN_P / 2.0) / 1000.0;
                                         Query.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ",'" + DE.ToString(MainVar.cDTime) + "'," + ad.ToString()
@@ -2109,7 +2114,7 @@ namespace ARM
                                 }
                                 if (tarifMass.Contains(3))
                                 {
-                                    if (DE.Year == DateTime.Now.Year)
+                                    if (DE.Year <= DateTime.Now.Year)
                                     {
                                         double ad= (((double)Buf2UShort(answer, pos)) * koefGN_P / 2.0) / 1000.0;
                                         Query.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ",'" + DE.ToString(MainVar.cDTime) + "'," + ad.ToString()
@@ -2119,7 +2124,7 @@ namespace ARM
                                 }
                                 if (tarifMass.Contains(4))
                                 {
-                                    if (DE.Year == DateTime.Now.Year)
+                                    if (DE.Year <= DateTime.Now.Year)
                                     {
                                         double ad= (((double)Buf2UShort(answer, pos)) * koefGN_P / 2.0) / 1000.0;
                                         Query.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ",'" + DE.ToString(MainVar.cDTime) + "'," + ad.ToString()
@@ -2295,7 +2300,7 @@ namespace ARM
                                 phases = 180 + Cos2Angle(coskm);
                             }
                             // The angle uses field 81 with tarif set per channel (40, 51, 62).
-                            // tarif stays set, so the voltage record written next also carries it.
+                            // tarif is reset afterwards, so the following records carry 0.
                             tField = 81;
                             if (jj == 1)
                             {
@@ -2311,6 +2316,7 @@ namespace ARM
                             }
                             if (!Double.IsNaN(phases))
                                 Query.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ",'" + DE.ToString(MainVar.cDTime) + "'," + phases.ToString("F5") + ",1,1," + tField.ToString() + ",7," + tarif.ToString() + ",255,0,0"));
+                            tarif = 0;
                         }
                         catch { }
                     }
@@ -2695,14 +2701,15 @@ namespace ARM
                     text = BufWatt10_toFloat(answer, i);
                     if (text > 0.0)
                         Query.Add(MainVar.MakeExecSQL("AddToData", idSlaveFider.ToString() + ",'" + eDT.ToString(MainVar.cDT) + "'," + text.ToString() + ",1,1,4,8,0,255,1,0"));
-                    // Query is built but never assigned to queryResult, so ExecSqls here does not
-                    // get these values.
+                    // The built queries are passed to ExecSqls through queryResult.
+                    queryResult = Query.ToArray();
                     try
                     {
                         ExecSqls();
                     }
-                    catch
+                    catch (Exception exSql)
                     {
+                        WWErrors.ToConsole("PLC read error : " + exSql.Message);
                     }
                 }
             } catch(Exception ex) {
