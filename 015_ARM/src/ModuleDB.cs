@@ -101,7 +101,7 @@ namespace ARM {
 
         public static string GetSql(int sqlId)
         {
-            return SelectScalar("select sql_str from sqlqry where sql_id = " + sqlId.ToString() + " and sql_type = " + baseType).ToString();
+            return SelectScalar("select sql_str from sqlqry where sql_id = " + sqlId.ToString() + " and sql_type = '" + baseType?.Replace("'", "''") + "'").ToString();
         }
 
         public static object GetPortPeriodById(int portId)
@@ -121,7 +121,7 @@ namespace ARM {
 
         public static void SetPlatformLastConn(string asdu, DateTime dt)
         {
-            int num = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd").ToString());
+            int num = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd and u.asdu = '" + asdu?.Replace("'", "''") + "'").ToString());
             ExecNonQuery("update t_platform set lastConn = " + MainVar.DateToDateTimeFormat(dt) + "where idplatform = " + num);
         }
 
