@@ -80,10 +80,9 @@ namespace ARM
                 }
                 break;
             }
-            // Once the loop has run, repeat is -1 after a successful final attempt too, so the
-            // exception is thrown only when every attempt failed except the case where success
-            // came on the last attempt leaving repeat at 0.
-            if (repeat == 0)
+            // A successful attempt breaks out with repeat at 0 or more; when every attempt
+            // failed the loop condition leaves repeat at -1, so only then is the exception thrown.
+            if (repeat < 0)
                 throw new Exception(Properties.CommonResource.cHandshakeNikError);
         }
         public override DateTime GetTime() { return DateTime.Now; }
