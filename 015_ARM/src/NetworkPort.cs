@@ -143,7 +143,13 @@ namespace ARM
         { 
             // Uses the port's default dump flag, write timeout and write delay for every call
             // through this overload.
-            Write(UseDump, writeTm, writeDelay, buffer, len);
+            byte[] data = buffer;
+            if (offset != 0)
+            {
+                data = new byte[len];
+                Array.Copy(buffer, offset, data, 0, len);
+            }
+            Write(UseDump, writeTm, writeDelay, data, len);
             return len;
         }
 
@@ -159,6 +165,7 @@ namespace ARM
       
         public void Write(bool useDump, uint timeOut, uint halfDuplex, byte[] buffer, int len)
         {
+            byte origSecond = buffer.Length > 1 ? buffer[1] : (byte)0;
             try
             {
                 // Half-duplex pause before sending lets the line turn around; half of it is waited
@@ -208,7 +215,9 @@ namespace ARM
                 if (!Reopen())
                     throw;
                 // Retries the same buffer after a reconnect; with HP code 42 the second byte is
-                // altered once more on each retry.
+                // first restored so it is altered only once.
+                if ((HPCode == 42) && (buffer.Length > 1))
+                    buffer[1] = origSecond;
                 Write(useDump, timeOut, halfDuplex, buffer, len);
                 // The retry budget is refilled only after a retried write gets through.
                 reopenCount = Config.Instance.networkReopenCount;
@@ -279,7 +288,7 @@ namespace ARM
                                     }
                                     // Never asks for more than the current block holds, so the
                                     // next header is not read as payload.
-                                    int cnt = reqTempLength < IskraNeedToRead ? needLen : IskraNeedToRead;
+                                    int cnt = reqTempLength < IskraNeedToRead ? reqTempLength : IskraNeedToRead;
                                     int rd = ns.Read(buffer, recvTempLength, cnt);
                                     IskraNeedToRead -= (byte)rd;
                                     if (IskraNeedToRead == 0)
@@ -549,7 +558,7 @@ namespace ARM
                                         IskraNeedReadHead = false;
                                         IskraNeedToRead = Head[2];
                                     }
-                                    int cnt = reqTempLength < IskraNeedToRead ? needLen : IskraNeedToRead;
+                                    int cnt = reqTempLength < IskraNeedToRead ? reqTempLength : IskraNeedToRead;
                                     int rd = ns.Read(buffer, recvTempLength, cnt);
                                     IskraNeedToRead -= (byte)rd;
                                     if (IskraNeedToRead == 0)
