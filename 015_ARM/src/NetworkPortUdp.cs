@@ -501,18 +501,18 @@ namespace ARM
         /// Waits for the next datagram to arrive in readData (through SetData or readCallback),
         /// polling every 50 ms until tm milliseconds pass, then throws. When startByte is non-zero,
         /// bytes before the first startByte are dropped, for example 00 00 7E 01 with startByte 7E
-        /// gives 7E 01. If no byte matches, it returns null, which callers pass on to
-        /// memBuff.AddRange or GetString.
+        /// gives 7E 01. If no byte matches, it returns null, which the buffered read
+        /// skips.
         /// </summary>
         private byte[] internalRead(uint tm, byte startByte = 0)
         {
             received = false;
             dataR = null;
             DateTime t1 = DateTime.Now;
-            // An asynchronous receive is started only for a modem whose meter serial is zero. For
-            // a child port created per meter, data is only delivered through SetData by the
-            // listening port.
-            if (UdpModem != null && UdpModem.MeterSerial == 0)
+            // An asynchronous receive is started when there is no modem or its meter serial is
+            // zero. For a child port created per meter, data is only delivered through SetData by
+            // the listening port.
+            if (UdpModem == null || UdpModem.MeterSerial == 0)
             {
                 UdpState s = new UdpState();
                 s.EndPoint = ipEndPointRead;
@@ -830,6 +830,9 @@ namespace ARM
                 int received= 0;
                 while (true)
                 {
+                    if (firstByte != 0)
+                        while (memBuff.Count > 0 && memBuff[0] != firstByte)
+                            memBuff.RemoveAt(0);
                     if (length <= memBuff.Count)
                     {
                         bool findFirstByte = false;
@@ -860,7 +863,8 @@ namespace ARM
                     // The start byte is also given to internalRead, so each datagram is cut at its
                     // own first firstByte before it is buffered.
                     byte[] readBuff = internalRead(timeOut, firstByte);
-                    memBuff.AddRange(readBuff);
+                    if (readBuff != null)
+                        memBuff.AddRange(readBuff);
                 }
 
                 if (received == 0)
@@ -963,6 +967,8 @@ namespace ARM
                                 ipEndPointRead = new IPEndPoint(System.Net.IPAddress.Parse(this.Address), this.port);
                                 ipEndPointWrite = new IPEndPoint(System.Net.IPAddress.Parse(this.Address), this.port);
                             }
+                            else
+                                ipEndPointRead = new IPEndPoint(System.Net.IPAddress.Any, this.port);
                             this.udpClient = new UdpClient(this.port);
 
                         };
@@ -1318,7 +1324,7 @@ namespace ARM
                     {
                     }
                 }
-                if (UdpModem != null)
+                if (UdpModem != null && psevdoServer)
                     return;
                 udpClient.Client.Shutdown(SocketShutdown.Both);
                 udpClient.Client.Close();
