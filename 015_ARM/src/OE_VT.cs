@@ -519,9 +519,9 @@ namespace ARM
                                                 // billing is already stored for a later date.
                                                 if (dtz.Hour == 0 && dtz.Minute == 0 && dtz >= MaxBillingDate)
                                                 {
-                                                    dtz = dtz.AddDays(-1);
-                                                    queryResult[idzap++] = MainVar.MakeExecSQL("AddToData",string.Format("{0},'{1}',{2},1,1,3214,8,0,255,1,0", idFider, dtz.ToString(MainVar.cDT), curpA));
-                                                    queryResult[idzap++] = MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,3213,8,0,255,1,0", idFider, dtz.ToString(MainVar.cDT), curpR));                                                    
+                                                    DateTime billDt = dtz.AddDays(-1);
+                                                    queryResult[idzap++] = MainVar.MakeExecSQL("AddToData",string.Format("{0},'{1}',{2},1,1,3214,8,0,255,1,0", idFider, billDt.ToString(MainVar.cDT), curpA));
+                                                    queryResult[idzap++] = MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,3213,8,0,255,1,0", idFider, billDt.ToString(MainVar.cDT), curpR));                                                    
                                                     GetAuOK = true;
                                                 }
                                                 // Differences here are stored without the zero or
