@@ -72,8 +72,8 @@ namespace ARM {
                 unit = buf[start++];
             }
             // With VIF 0xFB an extra VIF extension byte precedes the value.
-            if (tp == 0xC && unit == 0xFB) {
-                dx = 1;
+            if (unit == 0xFB) {
+                dx++;
                 start++;
             }
             value = GetValue(type, buf, start, koef, unit);
@@ -301,7 +301,7 @@ namespace ARM {
                     else if (val is float) {
                         val = (float)val * koef;
                     }
-                    else {
+                    else if (val != null) {
                         double dval = Double.Parse(val.ToString());
                         val = dval * koef;
                     }
