@@ -58,14 +58,19 @@ namespace ARM
 
             _inTick = true;
 
-            var newItems = PoolController.GetStat();
-            history.AddRange(newItems);
-            form.Invoke(new MethodInvoker(() =>
+            try
             {
-                form.UpdateStat(newItems);
-            }));
-
-            _inTick = false;
+                var newItems = PoolController.GetStat();
+                history.AddRange(newItems);
+                form.Invoke(new MethodInvoker(() =>
+                {
+                    form.UpdateStat(newItems);
+                }));
+            }
+            finally
+            {
+                _inTick = false;
+            }
         }
 
         public void UpdateStat(List<PoolHistory> items)
