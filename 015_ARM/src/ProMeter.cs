@@ -55,11 +55,9 @@ namespace ARM
                     comPort.Read(tim / 2, b, 1);
                     buffer[i] = (char)b[0];
                     i++;
-                    if (i >= buffer.Length - 1)
+                    if (i >= buffer.Length - 4)
                     {
-                        WWErrors.ToConsole(ARM.Properties.CommonResource.logReadDataOverflow, buffer.Length);
-                        i = 0;
-                        break;
+                        Array.Resize(ref buffer, buffer.Length * 2);
                     }
                 }
                 if (b[0] == ETX)
@@ -391,7 +389,7 @@ namespace ARM
             ss = int.Parse(Buf[start + 11].ToString() + Buf[start + 12].ToString());
             if (yy == 2000 && mm == 0 && dd == 0) return DateTime.MinValue;
             DateTime res = new DateTime(yy, mm, dd, hh, min, ss);
-            if (Buf[0] == '2') res = res.ToLocalTime();
+            if (Buf[start] == '2') res = res.ToLocalTime();
             return res;
         }
 
