@@ -1419,10 +1419,10 @@ namespace ARM
                     if (ext != ".upd" && ext != ".gz" && ext != ".rpm")
                         continue;
 
-                    // The version is taken from the second "_" part of the full path, as in
-                    // "fw_1.2.3.upd". Underscores in folder names shift the parts, and a part that
-                    // is not a version throws and stops the update loop.
-                    string[] arr = s.Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
+                    // The version is taken from the second "_" part of the file name without its
+                    // extension, as in "fw_1.2.3.upd". A part that is not a version throws and
+                    // stops the update loop.
+                    string[] arr = Path.GetFileNameWithoutExtension(s).Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
                     if (arr.Length >= 2 && new Version(arr[1]).CompareTo(new Version(DcSwVersion)) > 0)
                     {
                         bool? r = client.Login(cUser);
