@@ -575,7 +575,7 @@ namespace ARM
 						instantID = -1,
 						hourlyID = -1,
 						dayID = -1,
-						id = new byte[6] { 196, 150, 3, 251, 140, 59 },
+						id = new byte[6] { 196, 150, 3, 251, 141, 60 },
 						koef = 1.0,
 						koefE3 = 0.001,
 						type = DataType.int4,
@@ -1284,8 +1284,8 @@ namespace ARM
 			{
 			case DataType.dt:
 			{
-				int min = data[start];
-				int hour = data[start + 1];
+				int min = data[start] & 0x3F;
+				int hour = data[start + 1] & 0x1F;
 				int day = data[start + 2] & 0x1F;
 				int month = data[start + 3] & 0xF;
 				// Date packing: the year's low 3 bits sit in the top bits of byte 2, and its high
