@@ -1163,10 +1163,21 @@ namespace ARM
         #region IEC10x_BeginToListen
         /// <summary>
         /// Accepts IEC 104 connections on port 2404 and starts one polling thread per accepted
-        /// concentrator. On exit it calls itself again while polling is enabled, so each error
-        /// restart adds a stack frame.
+        /// concentrator. On exit it listens again, after a second, while polling is enabled.
         /// </summary>
         public static void IEC10x_BeginToListen()
+        {
+            //Если не была отключена функция, перезапускаем.
+            do
+            {
+                IEC10x_ListenOnce();
+                for (int i = 0; i < 10 && FuncClass.RequestRunning; i++)
+                    Thread.Sleep(100);
+            }
+            while (FuncClass.RequestRunning);
+        }
+
+        private static void IEC10x_ListenOnce()
         {
             int id_session = FuncClass.GetSessionId();
             if (Thread.CurrentThread.Name == null)
@@ -1248,11 +1259,6 @@ namespace ARM
             finally
             {
                 WWErrors.ToDbLog(CommonResource.logServer, id_session, -1, MainVar.DbLogMessageType.EndRequestPort, 104);
-                //Если не была отключена функция, перезапускаем.
-                if (FuncClass.RequestRunning)
-                {
-                    IEC10x_BeginToListen();
-                }
             }
         }
         #endregion
