@@ -213,8 +213,8 @@ namespace ARM
             // 3. Чтение ID соседей:
                     char[] Buf = new char[5000];
                     int bufLen = ReadData(ReadTimeout*10, ref Buf);
-                    // NearId is appended to, never cleared, so a repeated handshake adds the list
-                    // again.
+                    // NearId is cleared first, so a repeated handshake holds only the latest list.
+                    NearId = "";
                     for (int i = 0; i < bufLen; i++) { NearId += (Buf[i]).ToString(); }
                     if (NearId.Length > 0)
                     {
@@ -323,7 +323,7 @@ namespace ARM
             DateTime date = new DateTime(y, mon, d, h, m, s, 0);
             // A leading '2' in the field marks a time stamp to be converted from UTC to local
             // time. The date digits start one character after start, which skips the season flag.
-            if(Buf[0]=='2') {date = date.ToLocalTime();} 
+            if(Buf[start]=='2') {date = date.ToLocalTime();} 
             return date;
         }
 
