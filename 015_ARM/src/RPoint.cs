@@ -288,10 +288,8 @@ namespace ARM
                         return 1;
                 }
             }
-            // Weekday bit is DayOfWeek minus 1, so Monday is bit 0. Sunday (0) gives exponent -1,
-            // Math.Pow returns 0.5, and the byte cast makes the mask 0. Because of this, a
-            // restricted week schedule always blocks Sundays.
-            if(!_allWeek && ((_allWeekDays & (byte)Math.Pow(2,(((byte)now.DayOfWeek)-1))) == 0))
+            // Weekday bits count from Monday, so Monday is bit 0 and Sunday is bit 6.
+            if(!_allWeek && ((_allWeekDays & (byte)Math.Pow(2,(((int)now.DayOfWeek + 6) % 7))) == 0))
                 return 1;
             // Day-of-month bit is Day minus 1, so day 1 is bit 0 and day 31 is bit 30.
             if (!_allMonth && ((_allMonthDays & (int)Math.Pow(2, ((byte)now.Day - 1))) == 0))
@@ -844,7 +842,7 @@ namespace ARM
                                 foreach (string valname in values)
                                 {
                                     double val = r[valname] is DBNull ? double.NaN : (double)r[valname];
-                                    if (!CheckLimitValue(val, valname, idfiders))
+                                    if (!double.IsNaN(val) && !CheckLimitValue(val, valname, idfiders))
                                     {
                                         if (_lastMessage == null || _lastMessage.Length == 0)
                                             _lastMessage = new StringBuilder().AppendLine("Limit alarm!");
