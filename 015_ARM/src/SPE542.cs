@@ -547,12 +547,12 @@ namespace ARM
             try
             {
                 // The function code is the byte right after the first ISI (0x1F) in the frame.
-                byte func = buf[Array.IndexOf(buf, 0x1F, 0, len)+1]; // получаем код функции
+                byte func = buf[Array.IndexOf(buf, (byte)0x1F, 0, len)+1]; // получаем код функции
                 // разбираем данные
-                int idx = Array.IndexOf(buf, 0x09, 0, len) + 1;
+                int idx = Array.IndexOf(buf, (byte)0x09, 0, len) + 1;
                 // The data run from just after the first HT to the last FF. A doubled HT at the
                 // start is skipped so the first field is not empty.
-                int lastIdx = Array.LastIndexOf(buf, 0x0C, len, len - idx);
+                int lastIdx = Array.LastIndexOf(buf, (byte)0x0C, len, len - idx);
                 if (buf[idx] == 0x09) idx++;
                 string[] spl = Cp866.GetString(buf, idx, lastIdx - idx).Split('\x09');
                 data.ldata = new List<sDataEmb>();
@@ -804,7 +804,12 @@ namespace ARM
                     if (useDump) { WWErrors.ToConsole(Properties.CommonResource.cCounter+" " + ((IDataRecord)myRead)["serial"]?.ToString() + ", "+ Properties.CommonResource.lblDr.ToLower () + " " + chan.Dr.ToString() + ", "+ Properties.CommonResource.lblCanal.ToLower () + " " + chan.Ch.ToString(), this); }
                 }
             }
-            catch { }
+            catch
+            {
+                channels = null;
+                if (myRead != null) myRead.Close();
+                throw;
+            }
             if (myRead != null) myRead.Close();
             return channels;
         }
@@ -856,7 +861,7 @@ namespace ARM
                     if (b)
                     {
                         if (ParseAnswer(Buf, Len, ref Data) == false)
-                            break;
+                            continue;
                         for (int i = Data.ldata.Count - 1; i >= 0; i--)
                         {
                             sDataEmb ddd = Data.ldata[i];
