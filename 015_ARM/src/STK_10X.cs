@@ -203,7 +203,8 @@ namespace ARM
                         || (_answer.pack[0] == 0x09 && data[0] == 0x14 && data[1] == 0x0C)
                         || (_answer.pack[0] == 0x06 && data[0] == 0x1A)))                  //-- ok or no data
                         return true;
-                    MeterErrorToLog(_answer.pack[0]);
+                    if (_answer.len > 0)
+                        MeterErrorToLog(_answer.pack[0]);
                 }
                 catch (Exception e)
                 {
@@ -810,7 +811,7 @@ namespace ARM
 
                 if ((answer.pack[2] & 2) > 0)
                 {
-                    val[19] = BitConverter.ToInt32(answer.pack, 5 + offset) / 100.0;
+                    val[19] = BitConverter.ToInt32(answer.pack, 5 + offset) / 100.0 / 1000.0;
                     if (mType == 3)
                     {
                         val[20] = BitConverter.ToInt32(answer.pack, 5 + offset + len) / 100.0 / 1000.0;
@@ -1656,6 +1657,8 @@ namespace ARM
                                     timeDQ = timeDQ.AddMinutes(interval);
                                     continue;
                                 }
+                                if (qCol == queryResult.Length)
+                                    Array.Resize(ref queryResult, qCol * 2);
                                 queryResult[qCol++] = MainVar.MakeExecSQL("AddToQuality", idFider + ",'" + timeDQ.ToString(MainVar.cDTime) + "'," + code + "," + val);
                                 timeDQ = timeDQ.AddMinutes(interval);
                             }
