@@ -52,15 +52,15 @@ namespace ARM
             protected static float GetFloat(byte[] data, int offset)
             {
                 var rr = (data[offset] & 0x7F) == 0 ? 0 : data[offset] - 2;
-                // All bits are set except the top one, which is taken from the second byte. ANDing
-                // with this value passes only that bit through as the sign.
+                // All bits are set except the top one, which is taken from the second byte. Only
+                // that top bit is carried into the result as the sign.
                 var a = (byte)(data[offset + 1] | 0x7F);
                 var b = (byte)(rr << 7);
                 var bits = data.Skip(offset).Take(4).Reverse().ToArray();
                 bits[2] &= 0x7F;
                 bits[2] |= b;
                 bits[3] = (byte)(rr >> 1);
-                bits[3] &= a;
+                bits[3] = (byte)((bits[3] & 0x7F) | (a & 0x80));
                 return BitConverter.ToSingle(bits, 0);
             }
             /// <summary>
@@ -810,10 +810,10 @@ namespace ARM
                 {
                     throw new Exception("Помилка читання блоку!");
                 }
-                // An empty block ends the current segment. The block number is carried over
-                // unchanged.
+                // An empty block ends the current segment. The next segment is read from block 0.
                 if (command.Value == null)
                 {
+                    block = 0;
                     segment++;
                     continue;
                 }
