@@ -435,9 +435,9 @@ namespace ARM
                     WWErrors.ToConsole(Capt + ": " + Properties.CommonResource.cConnectionError2, ex);
                 }
             }
-            // After a successful break, repeat is still positive. It ends at 0 only when the loop
-            // ran out because the last attempt failed.
-            if (repeat == 0)
+            // After a successful break, repeat is zero or more. It ends below 0 only when the loop
+            // ran out because every attempt failed.
+            if (repeat < 0)
             {
                 throw new Exception(Properties.CommonResource.cHandshakeNikError);
             }
@@ -810,9 +810,10 @@ namespace ARM
                     UInt16[] val10 = new UInt16[] { 9, type, 0, 0xffff, 0, 0 };
                     byte[] res = mb.writeRequest10(mb.Slave, 0xFDB0, 6, val10, 8);
                     res = mb.sendRequest(0xFDB8, 40);
-                    // Unlike LoadProfile, these offsets add no TCP framing shift. In TCP mode the
-                    // fixed offsets 55, 21, 23 and 0 point at framing bytes, not at data.
-                    UInt32 dt32 = modbus.GetValueUInt32Ext(res, 55);
+                    // As in LoadProfile, these offsets are shifted by the TCP framing bytes when
+                    // Modbus TCP is used.
+                    int addrOffset = mb.useModbusTCP ? 6 : 0;
+                    UInt32 dt32 = modbus.GetValueUInt32Ext(res, 55 + addrOffset);
                     DateTime dtMeter = Unix2Date(dt32, false);
                     if (dtMeter > dtMonitor)
                     {
@@ -823,11 +824,11 @@ namespace ARM
                     val10 = new UInt16[] { 9, type, 0, 0xffff, 0, 2 };
                     res = mb.writeRequest10(mb.Slave, 0xFDB0, 6, val10, 8);
                     res = mb.sendRequest(0xFDB8, 26);
-                    int prmNum = (UInt16)modbus.GetValueUInt16(res, 21);
+                    int prmNum = (UInt16)modbus.GetValueUInt16(res, 21 + addrOffset);
                     UInt16[] prmCode = new ushort[prmNum];
                     for (int i = 0; i < prmNum; i++)
                     {
-                        prmCode[i] = (UInt16)modbus.GetValueUInt16(res, 23 + i * 2);
+                        prmCode[i] = (UInt16)modbus.GetValueUInt16(res, 23 + addrOffset + i * 2);
                         if (useDump)
                         {
                             WWErrors.ToConsole("Parameter " + i.ToString() + " code : 0x" + prmCode[i].ToString("X4"), this);
@@ -854,7 +855,7 @@ namespace ARM
                             res = mb.writeRequest10(mb.Slave, 0xF690, 4, val10, 8);
                         }
                         res = mb.sendRequest(0xF6B0, 88);
-                        int end = 0;
+                        int end = addrOffset;
                         state = 0;
                         while (true)
                         {
