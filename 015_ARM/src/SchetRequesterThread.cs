@@ -3172,9 +3172,9 @@ with t as (
            dr,
 		   dt,
 	       val_pokaz,
-           lag(dt) over (order by dr, dt) prev_dt,
-	       lag(val_pokaz) over (order by dr, dt) prev_val_pokaz,
-	       lag(rcode) over (order by dr, dt) prev_rcode
+           lag(dt) over (partition by dr order by dt) prev_dt,
+	       lag(val_pokaz) over (partition by dr order by dt) prev_val_pokaz,
+	       lag(rcode) over (partition by dr order by dt) prev_rcode
     from d_gr
     where val_pokaz is not null and idfiders = {0} and dt >= {1}
     order by dr, dt
