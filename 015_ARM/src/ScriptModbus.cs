@@ -65,11 +65,11 @@ namespace ARM
 
                         int baud = parts.Length > 1 ? Int32.Parse(parts[1]) : 9600;
                         int data_bits = parts.Length > 2 ? Int32.Parse(parts[2].Substring(0, 1)) : 8;
-                        // Only 'N' maps to Parity.None; any other letter becomes 2, which is
-                        // Parity.Even.
-                        Parity parity = (Parity)(parts.Length > 2 ? (parts[2][1] == 'N' ? 0 : 2) : 0);
+                        // 'N' maps to Parity.None, 'O' to Parity.Odd; any other letter becomes 2,
+                        // which is Parity.Even.
+                        Parity parity = (Parity)(parts.Length > 2 ? (parts[2][1] == 'N' ? 0 : (parts[2][1] == 'O' ? 1 : 2)) : 0);
                         StopBits stopbits =
-                            (StopBits)(parts.Length > 2 ? (parts[2][2] == '1' ? 1 : 0) : 1);
+                            (StopBits)(parts.Length > 2 ? (parts[2][2] == '1' ? 1 : 2) : 1);
                         result = Open(parts[0], baud, data_bits, parity, stopbits);
                     }
                 }
@@ -174,12 +174,18 @@ namespace ARM
                 catch (Exception ex)
                 {
                     ModbusStatus = "Error opening " + Addr + ":" + port + " " + ex.Message;
+                    tcp.Close();
+                    tcp = null;
                     return false;
                 }
                 if (tcpConnect)
                     ModbusStatus = Addr + ":" + port + " opened successfully";
                 else
+                {
                     ModbusStatus = Addr + ":" + port + " open error";
+                    tcp.Close();
+                    tcp = null;
+                }
                 return tcpConnect;
             }
             else
@@ -459,13 +465,14 @@ namespace ARM
                     }
                     if (CheckResponse(response, len))
                     {
-                        // Data starts at offset 3 after address, function and byte count; the
-                        // trailing 2 CRC bytes are excluded.
-                        for (int i = 0; i < (len - (3 + 2)) / 2; i++)
+                        // Data starts at offset 3 after address, function and byte count (9 over
+                        // TCP after the header); the trailing 2 CRC bytes are excluded for RTU.
+                        int off = OverTcp ? 9 : 3;
+                        for (int i = 0; i < (len - (off + (OverTcp ? 0 : 2))) / 2; i++)
                         {
-                            values[i] = response[2 * i + 3];
+                            values[i] = response[2 * i + off];
                             values[i] <<= 8;
-                            values[i] += response[2 * i + 4];
+                            values[i] += response[2 * i + off + 1];
                         }
                         ModbusStatus = "Read successful";
                         return true;
