@@ -71,6 +71,8 @@ namespace ARM
             {
                 while (Active)
                 {
+                    try
+                    {
                     if (!string.IsNullOrEmpty(SqlToCheck))
                     {
                         // Only the first entry of ParamsList is passed; StartTime is the first
@@ -85,6 +87,11 @@ namespace ARM
                             Handler.Invoke(this, ea);
                         }
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        WWErrors.ToConsole("BaseWatchdog exception: " + ex.Message);
+                    }
                     // Sleeping in 500 ms steps lets clearing Active stop the thread within about
                     // half a second instead of a whole interval.
                     var dt = DateTime.Now + CheckInterval;
@@ -94,8 +101,8 @@ namespace ARM
             }
             catch (Exception ex)
             {
-                // Any exception, including one from Handler, ends the loop for good; the thread is
-                // not restarted.
+                // Exceptions from a single check, including one from Handler, are logged inside
+                // the loop and polling continues; anything reaching here ends the thread.
                 WWErrors.ToConsole("BaseWatchdog exception: " + ex.Message);
             }
         }
