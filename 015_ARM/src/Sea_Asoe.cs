@@ -133,7 +133,7 @@ namespace ARM
                 }
                 // A short reply at this point means the profile holds no entries, so there is
                 // nothing to save.
-                if (buf != null && buf.Length < 11 + 36)
+                if (buf == null || buf.Length < 11 + 36)
                     return;
 
                 // With a full ring, the entry at offset 11 + 180 (the sixth entry) is taken as the
@@ -166,7 +166,7 @@ namespace ARM
                     }
                     else
                         //curPos - столько записей нужно прочитать
-                        curPos = ((495 - (int)startTime.Subtract(startReadProfile).TotalMinutes / meterInterval) - 1) / 6;
+                        curPos = ((2975 - (int)startTime.Subtract(startReadProfile).TotalMinutes / meterInterval) - 1) / 6;
                 }
                 else
                 {
@@ -247,6 +247,8 @@ namespace ARM
                             break;
                         }
                         pos += 36;
+                        if (resPos == queryResult.Length)
+                            break;
                     }
                     curPos++;
                     // Record numbers wrap from 495 back to 0; curFile limits the pass to 496
