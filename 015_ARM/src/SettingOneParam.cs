@@ -41,9 +41,9 @@ namespace ARM
             this.idmeter = Convert.ToInt32(xmlread.GetAttribute("IdMeter"));
             this.Capt = xmlread.GetAttribute("Capt");
             this.interval = Convert.ToInt32(xmlread.GetAttribute("IntervalRead"));
-            dTBegin = xmlread.GetAttribute("DTBegin").Split(':');
-            dTEnd = xmlread.GetAttribute("DTEnd").Split(':');
-            dTStart = xmlread.GetAttribute("DTStart").Split(':');
+            dTBegin = (xmlread.GetAttribute("DTBegin") ?? "").Split(':');
+            dTEnd = (xmlread.GetAttribute("DTEnd") ?? "").Split(':');
+            dTStart = (xmlread.GetAttribute("DTStart") ?? "-").Split(':');
             this.Enable = Convert.ToBoolean(Convert.ToByte(xmlread.GetAttribute("Enable")));
             this.dTNextRead = initDT;
             this.RunImmediately = Convert.ToBoolean(Convert.ToByte(xmlread.GetAttribute("RunImmed")));
@@ -135,7 +135,7 @@ namespace ARM
                             return;
                         }
                     case 3:
-                        dt = new DateTime(DateTime.Today.Year, DateTime.Today.Month, Convert.ToInt32(dTStart[0]), Convert.ToInt32(dTStart[1]), Convert.ToInt32(dTStart[2]), 0, 0);
+                        dt = new DateTime(DateTime.Today.Year, DateTime.Today.Month, Math.Min(Convert.ToInt32(dTStart[0]), DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)), Convert.ToInt32(dTStart[1]), Convert.ToInt32(dTStart[2]), 0, 0);
                         if (dt < DateTime.Now)
                         {
                             // A day already past this month is moved to the same day next month.
