@@ -1025,7 +1025,7 @@ namespace ARM
 		{
 			// A frame is accepted only as STX ... ETX followed by a checksum byte, where the
 			// checksum covers everything after STX up to and including ETX.
-			return a.Length > 3 && a[0] == 0x02 && (a[a.Length - 2] == 0x03 && a[a.Length - 1] == getCrc(a, 1, a.Length - 3));
+			return a.Length > 3 && a[0] == 0x02 && (a[a.Length - 2] == 0x03 && a[a.Length - 1] == getCrc(a, 1, a.Length - 2));
 		}
 
 		/// <summary>
