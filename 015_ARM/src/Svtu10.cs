@@ -1132,6 +1132,7 @@ namespace ARM
                     // The reply is a sequence of records, each varCount fields in header order.
                     // The per-field offset i must advance by each field length, or every later
                     // field is misaligned.
+                    DateTime prevRead = lastRead;
                     for (int i = 0; i < resp.Length; )
                     {
                         Hashtable col = new Hashtable();
@@ -1149,7 +1150,7 @@ namespace ARM
                             // A record whose timestamp equals the last one read is not added
                             // again. lastRead moves to the record time, so each request asks for
                             // the hour after the newest record. If no record has a DateTime in id
-                            // 1, lastRead stays the same and the same hour is requested again.
+                            // 1, lastRead stays the same and reading stops.
                             if (curPortion != lastRead)
                             {
                                 ht.Add(curPortion, col);
@@ -1160,6 +1161,10 @@ namespace ARM
                                 WWErrors.ToConsole("Прочитан интервал - " + lastRead.ToString(MainVar.cDTime), this);
                             }
                         }
+                    }
+                    if (lastRead <= prevRead)
+                    {
+                        break;
                     }
                 }
                 // The size assumes each record adds at most varCount statements: one for id 18
