@@ -490,6 +490,7 @@ namespace ARM
                 byte vars = 0;          // Кол-во переменных в архиве
                 int i = 0;              // Текущий счетчик переменных
                 ushort nextcode = 0;    // Код следующей переменной
+                ushort lastcode = 0;    // Код последней прочитанной переменной
                 GraphTyepRec[] vartype = null;  // Типы переменных
 
                 // Чтение заголовка архива
@@ -517,7 +518,7 @@ namespace ARM
                         ushort code = BitConverter.ToUInt16(data, j + 1); // Код cледующей переменной
                         // A code equal to the one before is a repeat and is skipped, so no
                         // variable is listed twice.
-                        if (code != nextcode)
+                        if (code != lastcode)
                         {
                             vartype[i].id = code;
                             vartype[i].len = data[j]; // Длина значения в байтах
@@ -525,6 +526,7 @@ namespace ARM
                             ++i;
                         }
                         nextcode = code;
+                        lastcode = code;
                     }
                     // The next request starts one past the last code seen, so pages follow on
                     // without overlap.
