@@ -285,7 +285,7 @@ namespace ARM
             ushort page = 0;
             for (; ; )
             {
-                byte[] b = ReadData(cmd, new byte[] { 0x02, (byte)page, 0 }, true, false);
+                byte[] b = ReadData(cmd, new byte[] { 0x02, (byte)(page & 0xFF), (byte)(page >> 8) }, true, false);
                 if (b != null)
                 {
                     int pos = 0;
@@ -315,7 +315,7 @@ namespace ARM
                                 val = Math.Round((double)val, 2);
                             HTCurent.Add(t_ofst, val);
                         }
-                        pos += dl + 2;
+                        pos += dl + 2 + (DictDataLength[t] == 0 ? 1 : 0);
                         // The next request starts after the last parameter number seen, so paging
                         // advances by content, not by a fixed step.
                         page = t_ofst;
