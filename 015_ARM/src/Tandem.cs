@@ -486,7 +486,7 @@ namespace ARM {
         // idxEnd and the loop reads nothing.
         int n = idxEnd - (int)(dt1 - startDt).TotalDays - 1;
         if (n < 0) {
-          n = idxEnd;
+          n = 0;
         }
         DateTime dt = startDt;
         List<string> queries = new List<string>();
