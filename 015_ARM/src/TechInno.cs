@@ -118,6 +118,7 @@ namespace ARM
                     // A single Read may return fewer bytes than the file holds; channels whose
                     // position lies past the returned length then read as -1.
                     outReadedLen = responseStream.Read(outBuffer, 0, 0x401);
+                    Array.Resize(ref outBuffer, outReadedLen);
                     responseStream.Close();
                     response.Close();
                     if (this.useDump)
@@ -185,7 +186,7 @@ namespace ARM
             int nDataVal = -1;
             int iPos = (inChan.positionInFile - 1) * 4;
             // The strict '<' also rejects a cell that ends exactly at the buffer end.
-            if ((iPos + 4) < inBuff.Length)
+            if ((iPos >= 0) && ((iPos + 4) < inBuff.Length))
             {
                 nDataVal = inBuff[iPos] + (inBuff[iPos + 1] << 8);
                 if (this.useDump)
@@ -455,10 +456,10 @@ namespace ARM
                             queryResult = new string[channels.Count];
                             foreach (Channel ichan in channels)
                             {
-                                // Files older than this channel's last stored point are skipped
+                                // Files not newer than this channel's last stored point are skipped
                                 // for it. Files are processed in time order, so lastData only
                                 // moves forward.
-                                if (ffile.rt >= ichan.lastData)
+                                if (ffile.rt > ichan.lastData)
                                 {
                                     int iChan = this.channels.IndexOf(ichan);
                                     if (dataValLastDay[iChan] < 0)
