@@ -892,8 +892,8 @@ namespace ARM
                     DateTime lastDateSignal = GetLastDataQualityParam(ch.idSlaveMeter, PortID);
 
                     // Quality data is fetched in day-long windows, from the resume point to the
-                    // next midnight. The cursor then advances a full day from the resume time, not
-                    // from midnight, so later windows start at the same time of day.
+                    // next midnight. The cursor then advances to that midnight, so later windows
+                    // cover whole days.
                     while (lastDateSignal <= DateTime.Now)
                     {
                         List<string> result = new List<string>();
@@ -906,7 +906,7 @@ namespace ARM
 
                         if (string.IsNullOrEmpty(response))
                         {
-                            lastDateSignal = lastDateSignal.AddDays(1);
+                            lastDateSignal = lastDateSignal.Date.AddDays(1);
                             continue;
                         }
                         
@@ -945,7 +945,7 @@ namespace ARM
                             ExecSqls();
                         }
 
-                        lastDateSignal = lastDateSignal.AddDays(1);
+                        lastDateSignal = lastDateSignal.Date.AddDays(1);
 
                     }
                 }
@@ -1070,11 +1070,10 @@ namespace ARM
                 }
                 catch (Exception e)
                 {
-                    // The log reads the "mac" key, but the dictionaries built in HandShake have no
-                    // such key. The indexer would then throw KeyNotFoundException out of this
-                    // catch.
+                    // The log reads the "serial" and "version" keys, which the dictionaries built
+                    // in HandShake always carry.
                     WWErrors.ToConsole(Properties.CommonResource.cError + " " + Properties.CommonResource.cbAutoRefresh + " "
-                                       + meter["mac"]?.ToString() + " " + meter["version"]?.ToString()+ " :" + e.Message);
+                                       + meter["serial"]?.ToString() + " " + meter["version"]?.ToString()+ " :" + e.Message);
                 }
             }
         }
