@@ -148,6 +148,7 @@ namespace ARM
                     }
                 }
             }
+            mBus.Slave = defSlave;
             isFirst = false;
             while (redial > 0)
             {
@@ -493,7 +494,7 @@ namespace ARM
                 // The clock frame goes to 253, which reaches the meter selected by the handshake.
                 mBus.Slave = 253;
 
-                DateTime dtTime = DateTime.Now;
+                DateTime dtTime = newTime;
                 List<byte> data = new List<byte>();
                 data.AddRange(new byte[] { 0x51, 0x04, 0xED, 0x00 });
                 // дата время недели в секундах от начала недели
@@ -565,7 +566,7 @@ namespace ARM
                                 // the end of the ring is folded back.
                                 if (ind > cnt - 1)
                                 {
-                                    firstNum = (cnt - ind).ToString().PadLeft(4, '0');
+                                    firstNum = (ind - cnt).ToString().PadLeft(4, '0');
                                 }
                                 else
                                 {
@@ -732,7 +733,7 @@ namespace ARM
                                 int ind = int.Parse(firstNum) + daysForRead;
                                 if (ind > cnt - 1)
                                 {
-                                    firstNum = (cnt - ind).ToString().PadLeft(4, '0');
+                                    firstNum = (ind - cnt).ToString().PadLeft(4, '0');
                                 }
                                 else
                                 {
@@ -1284,8 +1285,8 @@ namespace ARM
                     DateTime nowTime = DateTime.Now;
                     foreach (ParamDescr pr in CurentParams)
                     {
-                        // Records with id 0 (not stored) or -1 (serial) are skipped.
-                        if (pr.idParamInDB <= 0) continue;
+                        // Records with id 0 (not stored) or -1 (serial), or without a value, are skipped.
+                        if (pr.idParamInDB <= 0 || pr.value == null) continue;
                         sqls.Add(MainVar.MakeExecSQL("AddToData", idFider + ",'" + nowTime.ToString(MainVar.cDTime) + "'," + (pr.value?.ToString()) + ",1,1," + pr.idParamInDB + ",7,0,255,100,0"));
                     }
                 }
