@@ -396,7 +396,7 @@ namespace ARM
                 meterSubTypeInt = meterTypeInt;
             }
             // meter entry
-            ModuleDB.ExecNonQuery(string.Format(sqlInsertMeter, vid, fid, meterTypeInt, meter.Serial, MainVar.DateToDateTimeFormat(meter.DtStart), meter.Active, EscapeSql(meter.Name), String.IsNullOrEmpty(meter.CallNum)?"null":meter.CallNum, idgrcom, meterSubTypeInt));
+            ModuleDB.ExecNonQuery(string.Format(sqlInsertMeter, vid, fid, meterTypeInt, meter.Serial, MainVar.DateToDateTimeFormat(meter.DtStart), meter.Active, EscapeSql(meter.Name), String.IsNullOrEmpty(meter.CallNum)?"null":"'" + EscapeSql(meter.CallNum) + "'", idgrcom, meterSubTypeInt));
             // ln
             if (!string.IsNullOrEmpty(meter.Name))
                 ModuleDB.ExecNonQuery($@"insert into t_schetparam (idschet,paramname,val) values ({vid},'LN','{EscapeSql(meter.Name)}')");
@@ -1736,10 +1736,12 @@ namespace ARM
                 {
                     string ext = Path.GetExtension(file).ToLower();
                     if (ext != ".upd" && ext != ".gz" && ext != ".rpm") continue;
-                    string[] items = file.Split(new String[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] items = Path.GetFileName(file).Split(new String[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
                     if (items.Length < 2) continue;
-                    Version fileVer = new Version(items[1]);
-                    if (fileVer.CompareTo(new Version(DcSwVersion)) > 0) // version in file grater then current DCU sw version
+                    Version fileVer, dcVer;
+                    if (!Version.TryParse(Regex.Replace(items[1], @"[^\d.]+", "").Trim('.'), out fileVer)) continue;
+                    if (string.IsNullOrEmpty(DcSwVersion) || !Version.TryParse(Regex.Replace(DcSwVersion, @"[^\d.]+", "").Trim('.'), out dcVer)) return;
+                    if (fileVer.CompareTo(dcVer) > 0) // version in file grater then current DCU sw version
                     {
                         WWErrors.ToConsole(string.Format(Properties.CommonResource.cDCUFWUpdate, file));
                         byte[] bt = File.ReadAllBytes(file);
