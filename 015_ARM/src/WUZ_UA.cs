@@ -296,7 +296,7 @@ namespace ARM
                     val = (ushort)val * koef;
                 else if (val is float)
                     val = (float)val * koef;
-                else
+                else if (val != null)
                     val = double.Parse(val.ToString()) * koef;
             }
             return val;
@@ -442,7 +442,7 @@ namespace ARM
         }
         public override void SetConnectParameters()
         {
-            // Serial framing is 8 data bits, even parity, 1 stop bit, with RTS on and XOn/XOff
+            // Serial framing is 8 data bits, even parity, 1 stop bit, with RTS on and no
             // flow control.
             if (comPort is SerialPort2)
             {
@@ -450,7 +450,7 @@ namespace ARM
                 (comPort as SerialPort2).sp.Parity = Parity.Even;
                 (comPort as SerialPort2).sp.StopBits = StopBits.One;
                 (comPort as SerialPort2).sp.RtsEnable = true;
-                (comPort as SerialPort2).sp.Handshake = Handshake.XOnXOff;
+                (comPort as SerialPort2).sp.Handshake = Handshake.None;
             }
         }
         #endregion Work functions        
