@@ -237,13 +237,16 @@ namespace ARM
 				GetPortAndSession(ref port, ref session, ref portname, ref sortNum);
 			}
 
-			if (LoggersCache.ContainsKey(port))
-				return LoggersCache[port];
+			lock (LoggersCache)
+			{
+				if (LoggersCache.ContainsKey(port))
+					return LoggersCache[port];
 
-			ecLogger logger = new ecLogger(FuncClass.GetPortPath, ld, "", Config.Instance.LogLevel, MainForm.Tmpp, null) { AddPort = false, UsePortPathCache = true, Port = port, PortSort = sortNum, PortName = portname };
+				ecLogger logger = new ecLogger(FuncClass.GetPortPath, ld, "", Config.Instance.LogLevel, MainForm.Tmpp, null) { AddPort = false, UsePortPathCache = true, Port = port, PortSort = sortNum, PortName = portname };
 
-			LoggersCache[port] = logger;
-			return logger;
+				LoggersCache[port] = logger;
+				return logger;
+			}
 		}
 	}
 }
