@@ -105,9 +105,9 @@ namespace ARM
                 DateTime tmNow = DateTime.Now;
                 List<string> sqlList = new List<string>();
                 // The reply is a comma-separated list, and channel N takes the Nth field
-                // (1-based). Empty fields are dropped, so a missing value shifts every later field
-                // left by one.
-                string[] arrParams = response.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                // (1-based). Empty fields are kept, so a missing value leaves only its own channel
+                // unread.
+                string[] arrParams = response.Split(new string[] { "," }, StringSplitOptions.None);
                 foreach (Channel2 ch in Channels2)
                 {
                     // A channel number beyond the field count is skipped. Channel 0 would index -1
