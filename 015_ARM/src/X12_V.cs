@@ -443,6 +443,8 @@ namespace ARM
                         }
                         if (!isPhantom)
                             d = d.AddSeconds(grPeriod);
+                        else
+                            isPhantom = false;
                         ClearInputData();
                     }
                 }
