@@ -754,7 +754,7 @@ namespace ARM
             }
 
             DateTime rez = new DateTime(yy, mm, dd, hh, mi, ss);
-            if (Buf[0] == '2')
+            if (Buf[start] == '2')
             {
                 rez = rez.ToLocalTime();
             }
@@ -1786,10 +1786,13 @@ namespace ARM
                                 countRecord = 0;
 
                                 // tmpQed holds a buffered partial value per channel, with -1
-                                // meaning empty. It is created once per request, so a buffered
-                                // value can cross into the next block.
+                                // meaning empty. It is created once per request and grown when a
+                                // block has more channels, so a buffered value can cross into the
+                                // next block.
                                 if (tmpQed == null)
                                     tmpQed = Enumerable.Repeat(-1d, maxChannel).ToArray();
+                                else if (tmpQed.Length < maxChannel)
+                                    tmpQed = tmpQed.Concat(Enumerable.Repeat(-1d, maxChannel - tmpQed.Length)).ToArray();
 
                                 for (int i = 1; i <= maxChannel; i++)
                                 {
