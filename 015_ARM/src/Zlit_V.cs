@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 
 namespace ARM
@@ -232,13 +233,13 @@ namespace ARM
                 var data = mb.sendRequest(0x04, 0x80CC, 12, types);
                 // The integer part and the fraction are joined as text. For example, 12 and 345
                 // give 12.345.
-                double value = Math.Round(double.Parse(((int)data[0]).ToString() + "." + ((int)data[1]).ToString()), 3, MidpointRounding.AwayFromZero);
+                double value = Math.Round(double.Parse(((int)data[0]).ToString(CultureInfo.InvariantCulture) + "." + ((int)data[1]).ToString("D3", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), 3, MidpointRounding.AwayFromZero);
                 SQL_List.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ", '" + receiveDT.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + ((int)MainVar.EnergyDirection.V_).ToString() + ", 8, 0, 255, 100, 0"));
-                value = Math.Round(double.Parse(((int)data[2]).ToString() + "." + ((int)data[3]).ToString()), 3, MidpointRounding.AwayFromZero);
+                value = Math.Round(double.Parse(((int)data[2]).ToString(CultureInfo.InvariantCulture) + "." + ((int)data[3]).ToString("D3", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), 3, MidpointRounding.AwayFromZero);
                 SQL_List.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ", '" + receiveDT.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + ((int)MainVar.EnergyDirection.p_).ToString() + ", 8, 0, 255, 100, 0"));
                 // Both parts of the third value are taken as absolute values, so it is always
                 // stored as non-negative.
-                value = Math.Round(double.Parse(Math.Abs((int)data[4]).ToString() + "." + Math.Abs((int)data[5]).ToString()), 3, MidpointRounding.AwayFromZero);
+                value = Math.Round(double.Parse(Math.Abs((int)data[4]).ToString(CultureInfo.InvariantCulture) + "." + Math.Abs((int)data[5]).ToString("D3", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), 3, MidpointRounding.AwayFromZero);
                 SQL_List.Add(MainVar.MakeExecSQL("AddToData", idFider.ToString() + ", '" + receiveDT.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + ((int)MainVar.EnergyDirection.r_).ToString() + ", 8, 0, 255, 100, 0"));
                 //выполняем запросы
                 queryResult = SQL_List.ToArray();
