@@ -131,7 +131,7 @@ namespace Common
 
         public static string GetSql(int sqlId)
         {
-            return SelectScalar("select sql_str from sqlqry where sql_id = " + sqlId + " and sql_type = " + baseType).ToString();
+            return SelectScalar("select sql_str from sqlqry where sql_id = " + sqlId + " and sql_type = '" + EscapeSql(baseType) + "'").ToString();
         }
 
         public static object GetPortPeriodById(int portId)
@@ -151,7 +151,7 @@ namespace Common
 
         public static void SetPlatformLastConn(string asdu, DateTime dt)
         {
-            int platformId = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd").ToString());
+            int platformId = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd and u.asdu = '" + EscapeSql(asdu) + "'").ToString());
             ExecNonQuery("update t_platform set lastConn = " + MainVar.DateToDateTimeFormat(dt) + "where idplatform = " + platformId);
         }
 
@@ -522,7 +522,7 @@ order by np
 							dt.ToString("yyyy-MM-dd HH:mm:ss")));
 						if (idr != null)
 						{
-							if (idr.Read())
+							if (idr.Read() && !(idr["sumVal"] is DBNull))
 								ret -= (double) idr["sumVal"];
 							idr.Close();
 						}
@@ -998,9 +998,10 @@ order by np
 				// Если соединение разорвано, то создаётся новое соединение
 				// по строке подключения
 
-				if ((DBToolKit.BrokenConnection(_DbConnection)) && (_DbConnection == null))
+				if (DBToolKit.BrokenConnection(_DbConnection))
 				{
-					_DbConnection = DM.getNewDbConnection(strCon);
+					if (_DbConnection == null)
+						_DbConnection = DM.getNewDbConnection(strCon);
 
 					//Open the database
 					_DbConnection.Open();
@@ -1055,6 +1056,7 @@ order by np
 				if (DBToolKit.reconnects > 15)
 					throw e;
 				System.Threading.Thread.Sleep(1000);
+				int count = DBToolKit.reconnects;
 				try
 				{
 					DBToolKit.sqlConn.Close();
@@ -1062,6 +1064,7 @@ order by np
 					DBToolKit.sqlConn = DBToolKit.OpenConnection(null);
 				}
 				catch { };
+				DBToolKit.reconnects = count;
 			}
 
 
@@ -1076,6 +1079,7 @@ order by np
 					IDbCommand cm;
 					DataTable dt;
 					DBToolKit.OpenConnection(tcon);
+					bool shared = tcon == DBToolKit.sqlConn;
 					cm = DM.getNewDbCommand(query, tcon);
 					cm.CommandTimeout = 120;
 					try
@@ -1084,6 +1088,7 @@ order by np
 						{
 							dt = new DataTable();
 							dt.Load(reader);
+							DBToolKit.reconnects = 0;
 							return dt.CreateDataReader();
 						}
 					}
@@ -1091,12 +1096,12 @@ order by np
 					catch (AccessViolationException e)
 					{
 						Reconnect(e);
-						return Select(query, tcon);
+						return Select(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (System.Data.OleDb.OleDbException e)
 					{
 						Reconnect(e);
-						return Select(query, tcon);
+						return Select(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (InvalidOperationException e)
 					{
@@ -1105,14 +1110,14 @@ order by np
 							throw e;
 						}
 						Reconnect(e);
-						return Select(query, tcon);
+						return Select(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (Npgsql.NpgsqlException e)
 					{
 						if (e.Message.Contains("The Connection is broken"))
 						{
 							Reconnect(e);
-							return Select(query, tcon);
+							return Select(query, shared ? DBToolKit.sqlConn : tcon);
 						}
 						throw;
 					}
@@ -1126,34 +1131,36 @@ order by np
 					IDbCommand cm;
 					object res;
 					DBToolKit.OpenConnection(tcon);
+					bool shared = tcon == DBToolKit.sqlConn;
 					cm = DM.getNewDbCommand(query, tcon);
 					cm.CommandTimeout = 120;
 					try
 					{
 						res = cm.ExecuteScalar();
+						DBToolKit.reconnects = 0;
 						return res;
 					}
 					catch (AccessViolationException e)
 					{
 						Reconnect(e);
-						return SelectScalar(query, tcon);
+						return SelectScalar(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (System.Data.OleDb.OleDbException e)
 					{
 						Reconnect(e);
-						return SelectScalar(query, tcon);
+						return SelectScalar(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (InvalidOperationException e)
 					{
 						Reconnect(e);
-						return SelectScalar(query, tcon);
+						return SelectScalar(query, shared ? DBToolKit.sqlConn : tcon);
 					}
 					catch (Npgsql.NpgsqlException e)
 					{
 						if (e.Message.Contains("The Connection is broken"))
 						{
 							Reconnect(e);
-							return SelectScalar(query, tcon);
+							return SelectScalar(query, shared ? DBToolKit.sqlConn : tcon);
 						}
 						throw;
 					}
@@ -1170,6 +1177,7 @@ order by np
 				{
 					IDbCommand cm;
 					DBToolKit.OpenConnection(tcon);
+					bool shared = tcon == DBToolKit.sqlConn;
 					cm = DM.getNewDbCommand();
 
 					cm.CommandType = CommandType.Text;
@@ -1186,30 +1194,31 @@ order by np
 						try
 						{
 							int rec = cm.ExecuteNonQuery();
+							DBToolKit.reconnects = 0;
 							tret += rec;
 							if (rec != 1) Console.Write(1);
 						}
 						catch (AccessViolationException e)
 						{
 							Reconnect(e);
-							return ExecNonQuery(tcon, query);
+							return ExecNonQuery(shared ? DBToolKit.sqlConn : tcon, query);
 						}
 						catch (System.Data.OleDb.OleDbException e)
 						{
 							Reconnect(e);
-							return ExecNonQuery(tcon, query);
+							return ExecNonQuery(shared ? DBToolKit.sqlConn : tcon, query);
 						}
 						catch (InvalidOperationException e)
 						{
 							Reconnect(e);
-							return ExecNonQuery(tcon, query);
+							return ExecNonQuery(shared ? DBToolKit.sqlConn : tcon, query);
 						}
 						catch (Npgsql.NpgsqlException e)
 						{
 							if (e.Message.Contains("The Connection is broken"))
 							{
 								Reconnect(e);
-								return ExecNonQuery(tcon, query);
+								return ExecNonQuery(shared ? DBToolKit.sqlConn : tcon, query);
 							}
 
 							throw;
