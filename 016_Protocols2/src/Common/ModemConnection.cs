@@ -248,6 +248,16 @@ namespace Common
     
         }
 
+        string SendCommandOrThrow(string command)
+        {
+            port.Write(command);
+            Log(command, ARM.MsgType.TRACE);
+            Thread.Sleep(300);
+            string mess=port.ReadExisting();
+            Log(mess, ARM.MsgType.TRACE,1);
+            return mess;
+        }
+
         /// <summary>
         /// Escapes to command mode. The pauses before "+++" keep it separate from data, so the
         /// modem treats it as the escape sequence.
@@ -349,10 +359,10 @@ namespace Common
                 {
                     CloseSession();
                     Init();
-                    SendCommand("AT+CMGF=1\r");
-                    SendCommand("AT+CMGS=\"" + CallString + "\"\r");
-                    SendCommand(text);
-                    SendCommand("\u001A");
+                    SendCommandOrThrow("AT+CMGF=1\r");
+                    SendCommandOrThrow("AT+CMGS=\"" + CallString + "\"\r");
+                    SendCommandOrThrow(text);
+                    SendCommandOrThrow("\u001A");
                     Thread.Sleep(3000);
 
                 }
