@@ -952,7 +952,8 @@ namespace Protocols2.IEC10x
                     for (i = 0; i < _iObjects.Length; i++)
                     {
                         _iObjects[i].Ioa = GetIOA(data, offset + iInfoObjStart + i * iosize);
-                        _iObjects[i].Value[0] = data[offset + iInfoObjStart + i * iosize + 3] + data[offset + iInfoObjStart + i * iosize + 4];
+                        _iObjects[i].Value[0] = ((char)data[offset + iInfoObjStart + i * iosize + 3]).ToString() +
+                            ((char)data[offset + iInfoObjStart + i * iosize + 4]).ToString();
                         _iObjects[i].Value[1] = (byte)(data[offset + iInfoObjStart + i * iosize + 5]);
                         _iObjects[i].Value[2] = (byte)(data[offset + iInfoObjStart + i * iosize + 6]);
                         _iObjects[i].Date = DateTime.Now;
@@ -973,7 +974,8 @@ namespace Protocols2.IEC10x
                     for (i = 0; i < _iObjects.Length; i++)
                     {
                         _iObjects[i].Ioa = GetIOA(data, offset + iInfoObjStart + i * iosize);
-                        _iObjects[i].Value[0] = data[offset + iInfoObjStart + i * iosize + 3] + data[offset + iInfoObjStart + i * iosize + 4];
+                        _iObjects[i].Value[0] = ((char)data[offset + iInfoObjStart + i * iosize + 3]).ToString() +
+                            ((char)data[offset + iInfoObjStart + i * iosize + 4]).ToString();
                         _iObjects[i].Value[1] = (byte)data[offset + iInfoObjStart + i * iosize + 5];
                         _iObjects[i].Value[2] = (byte)data[offset + iInfoObjStart + i * iosize + 6];
                         _iObjects[i].Date = DateTime.Now;
@@ -1206,7 +1208,7 @@ namespace Protocols2.IEC10x
                     return ecErrors.NO_ERRORS;
 
                 case AsduType.M_ME_TA_1://34 – Ответ ТОЛЬКО для ГВ
-                    iosize = 10;
+                    iosize = 9;
                     if (!FrameFits(offset + iInfoObjStart, _vsq * iosize))
                         return ecErrors.UnknownType;
                     _iObjects = new IObject[_vsq];
@@ -1305,8 +1307,8 @@ namespace Protocols2.IEC10x
                     return ecErrors.NO_ERRORS;
 
                 case AsduType.M_DP_TB_1://TI:3 двухпозиционная информация с меткой времени
-                    iosize = 8;
-                    if (!FrameFits(offset + iInfoObjStart, _vsq * iosize + 3))
+                    iosize = 11;
+                    if (!FrameFits(offset + iInfoObjStart, _vsq * iosize))
                         return ecErrors.UnknownType;
                     _iObjects = new IObject[_vsq];
                     for (int indx = 0; indx < _vsq; indx++)
@@ -1588,17 +1590,19 @@ namespace Protocols2.IEC10x
             int min = data[offset + 2] & 0x3f;
             bool IV = (data[offset + 2] & 0x80) == 0x80;
 
+            DateTime now = DateTime.Now;
             TimeSpan diff = new TimeSpan(0);
             if (!IV)
             {
-                // CP24Time2a has only milliseconds and minutes, so the date is rebuilt as "now
-                // minus that span". ms=1500 and min=2 give now − 2 min 1.5 s (one minute is
-                // 600000000 ticks). If the invalid bit 0x80 is set, the offset is dropped and the
-                // result is the current time.
-                diff = new TimeSpan(ms * 10000L + min * 600000000L);
+                // CP24Time2a has only milliseconds and the minute of the hour, so the date is
+                // rebuilt as the latest moment not after now with that minute and millisecond
+                // count. If the invalid bit 0x80 is set, the result is the current time.
+                diff = now - new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, now.Kind).AddMinutes(min).AddMilliseconds(ms);
+                if (diff.Ticks < 0)
+                    diff += TimeSpan.FromHours(1);
             }
 
-            dt = DateTime.Now - diff;
+            dt = now - diff;
             return ecErrors.NO_ERRORS;
         }
 
@@ -1679,7 +1683,7 @@ namespace Protocols2.IEC10x
 
                 case AsduType.F_SC_NA_1:
                     cnt = 1;
-                    asduSize = COMMON_ADDR_LEN + REASON_LEN + IOBJ_ADDR_LEN * 2 + 2;
+                    asduSize = COMMON_ADDR_LEN + REASON_LEN + IOBJ_ADDR_LEN * 2 + 3;
                     if (objects != null)
                     {
                         objects[0].Ioa.CopyTo(data, offset + iInfoObjStart);
