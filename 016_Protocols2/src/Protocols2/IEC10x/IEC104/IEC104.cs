@@ -87,15 +87,21 @@ namespace Protocols2.IEC10x.IEC104
         protected ecErrors MakeShortPack(byte[] outBuffer, FrameType104 ft)
         {
             if (ft == FrameType104.ft104Confirm)
-                outBuffer[4] = (byte)(outBuffer[2] + 2);
+            {
+                int rn = (outBuffer[2] | (outBuffer[3] << 8)) + 2;
+                outBuffer[4] = (byte)rn;
+                outBuffer[5] = (byte)(rn >> 8);
+            }
             else
+            {
                 outBuffer[4] = 0;
+                outBuffer[5] = 0;
+            }
 
             outBuffer[0] = START_CHAR;
             outBuffer[1] = 4;
             outBuffer[2] = (byte)ft;
             outBuffer[3] = 0;
-            outBuffer[5] = 0;
             return ecErrors.NO_ERRORS;
         }
 
@@ -476,6 +482,7 @@ namespace Protocols2.IEC10x.IEC104
             GetIoaList = gmlm;
             NextData = ndm;
             slaveTTL = con.TTL;
+            Connection = con;
             return RunSlave();
         }
 
@@ -723,6 +730,10 @@ namespace Protocols2.IEC10x.IEC104
                             }
                         }
                     }
+                    if (ecErrors != ecErrors.NO_ERRORS)
+                    {
+                        break;
+                    }
                 }
             }
             if (ecErrors == ARM.ecErrors.NO_ERRORS && !manual)
@@ -784,41 +795,48 @@ namespace Protocols2.IEC10x.IEC104
             FrameType104 ft = FrameType104.ft104ASDU;
             string fileName = Path.GetFileName((string)_iObjects[0].Value[0]);
             FileStream fileStream = new FileStream(fileName, FileMode.Create);
-            IObject[] ios = new IObject[]
+            try
             {
-                new IObject
+                IObject[] ios = new IObject[]
                 {
-                    Value = new object[4]
-                }
-            };
-            ios[0].Value[0] = fileName;
-            ios[0].Value[1] = (byte)0;
-            MakePack(0, AsduType.F_SC_NA_1, AsduCause.acFile, ios);
-            Write(FrameType104.ft104ASDU);
-            ecErrors ecErrors;
-            while ((ecErrors = Read(ref ft)) == ARM.ecErrors.NO_ERRORS)
-            {
-                if ((ecErrors = Translate(0)) != ARM.ecErrors.NO_ERRORS)
+                    new IObject
+                    {
+                        Value = new object[4]
+                    }
+                };
+                ios[0].Value[0] = fileName;
+                ios[0].Value[1] = (byte)0;
+                MakePack(0, AsduType.F_SC_NA_1, AsduCause.acFile, ios);
+                Write(FrameType104.ft104ASDU);
+                ecErrors ecErrors;
+                while ((ecErrors = Read(ref ft)) == ARM.ecErrors.NO_ERRORS)
                 {
-                    return ecErrors;
+                    if ((ecErrors = Translate(0)) != ARM.ecErrors.NO_ERRORS)
+                    {
+                        return ecErrors;
+                    }
+                    if (_asduType == AsduType.F_LS_NA_1)
+                    {
+                        ios[0].Value[2] = (byte)0;
+                        MakePack(0, AsduType.F_AF_NA_1, AsduCause.acFile, ios);
+                        Write(FrameType104.ft104ASDU);
+                        fileStream.Close();
+                        return ARM.ecErrors.NO_ERRORS;
+                    }
+                    fileStream.Write((byte[])_iObjects[0].Value[3], 0, (int)((byte)_iObjects[0].Value[2]));
+                    fileStream.Flush();
+                    ecErrors = Write(FrameType104.ft104Confirm);
+                    if (ecErrors != ARM.ecErrors.NO_ERRORS)
+                    {
+                        return ecErrors;
+                    }
                 }
-                if (_asduType == AsduType.F_LS_NA_1)
-                {
-                    ios[0].Value[2] = (byte)0;
-                    MakePack(0, AsduType.F_AF_NA_1, AsduCause.acFile, ios);
-                    Write(FrameType104.ft104ASDU);
-                    fileStream.Close();
-                    return ARM.ecErrors.NO_ERRORS;
-                }
-                fileStream.Write((byte[])_iObjects[0].Value[3], 0, (int)((byte)_iObjects[0].Value[2]));
-                fileStream.Flush();
-                ecErrors = Write(FrameType104.ft104Confirm);
-                if (ecErrors != ARM.ecErrors.NO_ERRORS)
-                {
-                    return ecErrors;
-                }
+                return ecErrors;
             }
-            return ecErrors;
+            finally
+            {
+                fileStream.Close();
+            }
         }
 
         protected ecErrors SendFile(RequestObject ro)
