@@ -117,6 +117,7 @@ namespace ARM
         private void SetEnabled(bool en)
         {
             gbServ.Enabled = en;
+            lbServices.Enabled = !en;
         }
 
         /// <summary>
