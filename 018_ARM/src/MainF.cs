@@ -191,25 +191,30 @@ namespace ARM
             }
             bool installed = isInstalled;
             
-            // A path mismatch paints the label red, but the lines below re-enable the buttons and
-            // overwrite the label text when the service is installed.
-            if (installed && !SW.CheckPath(currentService, out err))
+            // A path mismatch paints the label red and keeps the check buttons disabled; the
+            // status text below is then not written over the warning.
+            bool pathOk = !installed || SW.CheckPath(currentService, out err);
+            if (!pathOk)
             {
                 btCheckService.Enabled = false;
                 gbCheckApp.Enabled = false;
                 lState.ForeColor = Color.Red;
                 lState.Text = SW.ToLang("Шлях до встановленого сервісу та шлях, що в опису не співпадають!", "Path in installed service and path in description are different!", "Путь к установленной службе и путь в описании не совпадают!");
             }
-            btCheckService.Enabled = true;
-            gbCheckApp.Enabled = true;
+            else
+            {
+                btCheckService.Enabled = true;
+                gbCheckApp.Enabled = true;
+            }
             cbStartType.Enabled = installed;
             btSetStartType.Enabled = installed;
 
             if (installed)
             {
-                lState.Text = SW.GetServiceStatus(currentService, out err).ToString() + " (" + Properties.CommonResource.cVers2 + "=" +  SW.GetServiceVersion(currentService, out err) + ")";
+                if (pathOk)
+                    lState.Text = SW.GetServiceStatus(currentService, out err).ToString() + " (" + Properties.CommonResource.cVers2 + "=" +  SW.GetServiceVersion(currentService, out err) + ")";
                 var type = SW.GetServiceStartType(currentService, out err);
-                if (type == SW.eServiceStartType.Disabled)
+                if (pathOk && type == SW.eServiceStartType.Disabled)
                     lState.Text += " DISABLED";
                 switch (type)
                 {
