@@ -143,7 +143,8 @@ namespace ARM
         
         /// <summary>
         /// Authenticates against the chosen entry, connects, reads the database version and loads
-        /// the managers. Any exception is swallowed, but the cursor is still restored.
+        /// the managers. An exception clears the version, flags and lists and is shown; the cursor is
+        /// still restored.
         /// </summary>
         private void cbSchema_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -188,7 +189,17 @@ namespace ARM
                     lDbVers.Text = "DB vers: " + dbVers;
                 }
             }
-            catch {  }
+            catch (Exception ex)
+            {
+                dbVers = "";
+                useServManager = false;
+                managID = 0;
+                currentServ = null;
+                lDbVers.Text = "DB vers: " + dbVers;
+                UpdateManagers();
+                UpdateButtons();
+                MessageBox.Show(this, ex.Message, "Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             finally
             {
                 if (!MainVar.isService)
