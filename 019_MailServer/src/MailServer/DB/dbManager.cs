@@ -681,15 +681,15 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
         public bool DataConsistencyCheckFider(ref SMaketProcessingResult TmpResult, bool inTaskSendFullDataOnly, DateTime inDate, int inFiderId, string inTestingFiderId, int inTestingFiderDr, int inSessionID, int inIntegrityCnt, int inTransport)
         {
             int integrityCnt;
-            // inIntegrityCnt is really the interval length in minutes; 30 gives 48 expected rows
-            // and 60 gives 24.
+            // inIntegrityCnt is really the interval length in minutes; the rows are read from the
+            // half-hour table, so both 30 and 60 give 48 expected rows.
             switch (inIntegrityCnt)
             {
                 case 30:
                     integrityCnt = 48;
                     break;
                 case 60:
-                    integrityCnt = 24;
+                    integrityCnt = 48;
                     break;
                 default:
                     ARM.WWErrors.ToConsole(1, inTransport, CommonResource.logProcFiderData, inIntegrityCnt.ToString(), "(DataConsistencyCheckFider)");
