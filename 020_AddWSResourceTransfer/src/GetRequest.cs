@@ -52,11 +52,10 @@ namespace Add.WSResourceTransfer
         {
             var element = XElement.ReadFrom(reader) as XElement;
 
-            // When Dialect is missing, the exception skips the Expressions assignment too, so
-            // Expressions keeps its earlier contents.
+            // When Dialect is missing, Dialect is left null and the Expressions are still read.
             try
             {
-                Dialect = element.Attribute("Dialect").Value;
+                Dialect = (string)element.Attribute("Dialect");
                 Expressions =
                     element.Elements(P32Constants.WSRT.wsrt + "Expression")
                         .Select(expression => expression.Value)
