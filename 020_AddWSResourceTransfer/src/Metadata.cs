@@ -31,7 +31,7 @@ namespace Add.WSResourceTransfer
             XmlSerializer serializer = null;
             // Chooses a serializer by the child element name. An unknown name leaves serializer
             // null, so Deserialize throws NullReferenceException.
-            switch (reader.Name)
+            switch (reader.LocalName)
             {
                 case LifetimeTerminateAt.NodeName:
                     serializer = new XmlSerializer(typeof (LifetimeTerminateAt));
