@@ -39,8 +39,8 @@ namespace Add.WSResourceTransfer
         }
         public void WriteXml(XmlWriter writer)
         {
-            // Writes bool.ToString(), so the value comes out as "True" or "False".
-            writer.WriteAttributeString("mustUnderstand", "http://www.w3.org/2005/08/addressing", MustUnderstand.ToString());
+            // Writes XmlConvert.ToString(), so the value comes out as "true" or "false".
+            writer.WriteAttributeString("mustUnderstand", "http://www.w3.org/2003/05/soap-envelope", XmlConvert.ToString(MustUnderstand));
         }
 
     }
