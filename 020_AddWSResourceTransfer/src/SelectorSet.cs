@@ -18,6 +18,8 @@ namespace Add.WSResourceTransfer
             // and only that first Selector is read.
             reader.Read();
             ResourceId = reader.ReadElementString("Selector", "http://www.energiened.nl/Content/Publications/dsmr/P32");
+            while (reader.MoveToContent() == XmlNodeType.Element) reader.Skip();
+            reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)
