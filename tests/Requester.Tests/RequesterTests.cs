@@ -327,5 +327,32 @@ namespace Requester.Tests
             Assert.Contains("ATH", modem.Commands);
             Assert.Contains(modem.Sms, m => m.Item1 == "5550175" && m.Item2 == "Feeder 71 is on");
         }
+
+        [Fact]
+        public void PortSchedule_SundayOnlyWeekRunsOnSundays()
+        {
+            Db();
+            // a port polled on Sundays alone: the week mask counts from Monday (bit 0), Sunday is bit 6
+            ModuleDB.ExecNonQuery("insert into t_portschedule (idports, alltime, allweek, dayofweek, allmonth) values (140, 1, 0, 64, 1)");
+            var point = new RPoint(false, "Port 140", (int)PortType.NetWork, 30, 140, "", "1", "1", "0", "0", "0", "140");
+            DateTime sunday = new DateTime(2024, 6, 16, 12, 0, 0);
+            point.LastConnection = sunday.AddMinutes(-30);
+            Assert.True(point.NeedToRun(sunday, RPoint.PointRunType.Automatic));
+            point.LastConnection = sunday.AddDays(1).AddMinutes(-30);
+            Assert.False(point.NeedToRun(sunday.AddDays(1), RPoint.PointRunType.Automatic));
+        }
+
+        [Fact]
+        public void ProfileReadingHoles_FilledFromTheSameChannelOnly()
+        {
+            Db();
+            // channel 1 misses 01:00; channel 2 starts at 03:00, after channel 1's last reading
+            ModuleDB.ExecNonQuery("insert into d_gr (idfiders, dt, ind, rcode, val_pokaz, dr, h25) values " +
+                "(141, '2024-06-10 00:30', 2, 0, 10, 1, 0), (141, '2024-06-10 01:30', 4, 0, 12, 1, 0), " +
+                "(141, '2024-06-10 03:00', 7, 5, 50, 2, 0), (141, '2024-06-10 03:30', 8, 5, 51, 2, 0)");
+            SchetRequesterThread.FixGrPokazHoles(141, 141, new DateTime(2024, 6, 10), 30);
+            Assert.Equal(10, Convert.ToDouble(ModuleDB.SelectScalar("select val_pokaz from d_gr where idfiders = 141 and dr = 1 and dt = '2024-06-10 01:00'")));
+            Assert.Equal(2, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_gr where idfiders = 141 and dr = 2")));
+        }
     }
 }
