@@ -543,5 +543,16 @@ namespace Requester.Tests
             Assert.True((bool)t.GetMethod("AfterMakeOut", flags).Invoke(p, null));
             Assert.Equal(new DateTime(2026, 10, 15, 12, 30, 59), (DateTime)t.GetProperty("Value").GetValue(p));
         }
+
+        [Fact]
+        public void MBusRecord_VifExtensionSkippedWithStorageBits()
+        {
+            // DIF 0x8C (BCD 8, a DIFE follows), DIFE 0x10 (storage 2), VIF 0xFB and its extension 0x00,
+            // the value 12345678, then the next record's DIF
+            byte[] rec = { 0x8C, 0x10, 0xFB, 0x00, 0x78, 0x56, 0x34, 0x12, 0x04 };
+            var p = new ParamDescr(rec, 0);
+            Assert.Equal(12345678L, Convert.ToInt64(p.value));
+            Assert.Equal(8, p.Length);
+        }
     }
 }
