@@ -231,6 +231,8 @@ namespace ARM
         }
         public override int Write(byte[] buffer, int offset, int len)
         {
+            if (offset != 0)
+                buffer = buffer.Skip(offset).Take(len).ToArray();
             Write(UseDump, writeTm, writeDelay, buffer, len);
             return len;
         }
