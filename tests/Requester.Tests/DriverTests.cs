@@ -554,5 +554,102 @@ namespace Requester.Tests
             Assert.Equal(12345678L, Convert.ToInt64(p.value));
             Assert.Equal(8, p.Length);
         }
+
+        /// <summary>A row of t_ports for a port built by hand: a network port at 127.0.0.1:ipPort with the given modem string.</summary>
+        private static System.Data.IDataReader PortRow(int ipPort, string modemStr)
+        {
+            RequesterTests.Db();
+            var t = new System.Data.DataTable();
+            foreach (string c in new[] { "idports", "nameports", "writetm", "readtm", "writedelay", "repeatcnt", "ipadres", "ipport", "ModemStr" })
+                t.Columns.Add(c);
+            t.Columns.Add("lastconn", typeof(DateTime));
+            t.Rows.Add("1", "Port 1", "1000", "1000", "0", "1", "127.0.0.1", ipPort.ToString(), modemStr, DateTime.Now);
+            var r = t.CreateDataReader();
+            r.Read();
+            return r;
+        }
+
+        [Fact]
+        public void NetworkPort_FramedReplyAcrossTwoBlocksAndWriteFromAnOffset()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var port = new NetworkPort(PortRow(Port(device), "iskrahead")) { Active = true };
+            try
+            {
+                port.Open();
+                using (TcpClient c = device.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    s.ReadTimeout = 5000;
+                    // the request is the 3 bytes from offset 1, behind the block header 03 00 len
+                    port.Write(new byte[] { 9, 1, 2, 3, 9 }, 1, 3);
+                    byte[] request = new byte[6];
+                    for (int n = 0; n < request.Length; )
+                        n += s.Read(request, n, request.Length - n);
+                    Assert.Equal(new byte[] { 3, 0, 3, 1, 2, 3 }, request);
+                    // a reply of 4 bytes in a block of 2 and a block of 5
+                    byte[] reply = { 3, 0, 2, 0xA1, 0xA2, 3, 0, 5, 0xA3, 0xA4, 0xA5, 0xA6, 0xA7 };
+                    s.Write(reply, 0, reply.Length);
+                    byte[] buf = new byte[4];
+                    port.Read(3000, buf, buf.Length);
+                    Assert.Equal(new byte[] { 0xA1, 0xA2, 0xA3, 0xA4 }, buf);
+                }
+            }
+            finally
+            {
+                port.Close();
+                device.Stop();
+            }
+        }
+
+        [Fact]
+        public void NetworkPortUdp_ClientReadsTheRepliesToItsRequestFromTheirStartByte()
+        {
+            using (var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 5000 } })
+            {
+                var port = new NetworkPortUdp(PortRow(((IPEndPoint)device.Client.LocalEndPoint).Port, "")) { Active = true };
+                try
+                {
+                    port.Open();
+                    port.Write(new byte[] { 9, 1, 2, 3, 9 }, 1, 3);
+                    IPEndPoint from = null;
+                    Assert.Equal(new byte[] { 1, 2, 3 }, device.Receive(ref from));
+                    // two frames of 4 bytes from 7E, the first datagram with 2 bytes after its frame
+                    device.Send(new byte[] { 0x7E, 1, 2, 3, 0xAA, 0xBB }, 6, from);
+                    device.Send(new byte[] { 0x7E, 5, 6, 7 }, 4, from);
+                    byte[] buf = new byte[4];
+                    port.Read(2000, buf, 0x7E, buf.Length);
+                    Assert.Equal(new byte[] { 0x7E, 1, 2, 3 }, buf);
+                    port.Read(2000, buf, 0x7E, buf.Length);
+                    Assert.Equal(new byte[] { 0x7E, 5, 6, 7 }, buf);
+                }
+                finally
+                {
+                    port.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void Concentrator_RootNodeMadeWhenNoMeterIsLinkedYet()
+        {
+            RequesterTests.Db();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var dcu = (MeterDevice)FormatterServices.GetUninitializedObject(typeof(Eastron_SDM120));
+            dcu.MeterParam = new System.Collections.Hashtable();
+            dcu.nMeter = "140";
+            typeof(Device).GetField("idFider", flags).SetValue(dcu, 140);
+            int root = (int)typeof(MeterDevice).GetMethod("GetRootNodeForDCUMeters", flags).Invoke(dcu, null);
+            Assert.Equal("OBJECT", ModuleDB.SelectScalar("select typedenom from t_conftree where idnode = " + root));
+        }
+
+        [Fact]
+        public void Sa9x_NegativeValueKeepsItsSign()
+        {
+            // -1.5: exponent byte 0x81, then the sign bit with the mantissa's top bits
+            var getFloat = typeof(MeterDevice).Assembly.GetType("ARM.Sa9x+Command").GetMethod("GetFloat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal(-1.5f, (float)getFloat.Invoke(null, new object[] { new byte[] { 0x81, 0xC0, 0, 0 }, 0 }));
+        }
     }
 }
