@@ -76,8 +76,8 @@ namespace ARM
 
 		private byte tranID = 0;
 		/// <summary>
-		/// When the counter passes 0x10, the send counter is reset to 1 and TranID keeps counting.
-		/// The byte 0x40+TranID therefore grows until the byte wraps.
+		/// When the counter reaches 0x10, it wraps to 0 and the send counter is reset to 1.
+		/// The byte 0x40+TranID therefore keeps the invoke id in its low four bits.
 		/// </summary>
 		private byte TranID
 		{
@@ -85,8 +85,9 @@ namespace ARM
 			set
 			{
 				tranID = value;
-				if (tranID == 0x10 + 1)
+				if (tranID == 0x10)
 				{
+					tranID = 0;
 					nSClient = 1;
 				}
 			}
@@ -198,6 +199,8 @@ namespace ARM
 						if (useDump)
 							WWErrors.ToConsole("Work meters count={0}", MeterList.Count);
 					}
+					else
+						MeterList.Clear();
 					if (MeterList.Count != 0)
 						break;
 					WWErrors.ToConsole(Properties.CommonResource.logNoMeterForReq);
@@ -448,8 +451,10 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 							// 4-6 = -2.
 							int rate = bObis[2] > 4 ? 4 - bObis[2] : bObis[2];
 							// The raw value is divided by 1000 no matter what Decimals the meter
-							// reports. For example, 123456 becomes 123.456. The cast fails when
-							// the slot holds NO_DATA, which is a ulong.
+							// reports. For example, 123456 becomes 123.456. A slot holding
+							// NO_DATA, which is a ulong, is skipped.
+							if (HT[hti] is ulong && (ulong)HT[hti] == NO_DATA)
+								continue;
 							double val = Convert.ToInt64((uint)HT[hti]) / (double)i;
 							list.Add(MainVar.MakeExecSQL("AddToData", ms.idSlave.ToString() + ", '" + dt.ToString(MainVar.cDTime) + "', " + val.ToString() + ", 1,1," + rate.ToString() + ",8," + bObis[4].ToString() + ",255, 100,0"));
 							if (bObis[2] == 5 || bObis[2] == 6)
@@ -1285,7 +1290,7 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 			return new DateTime(year, month, day, hour, minute, second, msecond);
 		}
 		/// <summary>
-		/// Writes the 12-byte date-time with the day of week set from .NET, where Sunday is 0.
+		/// Writes the 12-byte date-time with the day of week set from .NET, where Sunday is written as 7.
 		/// Hundredths and deviation-high are 0xFF. Bytes 10..11 carry fixed deviation or status
 		/// values picked by the local daylight-saving state.
 		/// </summary>
@@ -1296,7 +1301,7 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 			bt[off + 1] = (byte)(dt.Year - help * 256);
 			bt[off + 2] = (byte)dt.Month;
 			bt[off + 3] = (byte)dt.Day;
-			bt[off + 4] = (byte)dt.DayOfWeek;
+			bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
 			bt[off + 5] = (byte)dt.Hour;
 			bt[off + 6] = (byte)dt.Minute;
 			bt[off + 7] = (byte)dt.Second;
@@ -1453,12 +1458,12 @@ where l.idMaster={1} and m.idFiders=l.idSlave and m.dt_end is null and g.idgrcom
 										fullMessage.AddRange(readBytes.Skip(offset + startIdx));
 								}
 
-								// The next block is fetched by a recursive call with NRClient as
+								// The next block is read by the next loop pass with NRClient as
 								// blockNum, so a nonzero blockNum keeps NRClient from being reset
-								// at the top of the loop. The result of the call replaces
-								// readBytes, but the final assembled frame is the one built in the
-								// else branch below.
-								readBytes = GetBuffer(isHS, ReadTm, null, NRClient, meter);
+								// at the top of the loop. The final assembled frame is the one
+								// built in the else branch below.
+								blockNum = NRClient;
+								continue;
 							}
 							else
 							{
