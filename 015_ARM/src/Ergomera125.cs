@@ -914,8 +914,8 @@ namespace ARM
         }
 
         /// <summary>
-        /// Rebuilds the previous mask from stored codes: any code above 100 ever logged for
-        /// this feeder marks its bit as set. Clear codes do not reset bits here.
+        /// Rebuilds the previous mask from the newest stored code of each event, applied in time
+        /// order: a code above 100 sets its bit, a clear code resets it.
         /// </summary>
         private BitArray getLastMask()
         {
@@ -923,7 +923,7 @@ namespace ARM
             ret.SetAll(false);
             IDataReader readerLog =
                 SQLQuery.Select(
-                     $"select max(dt) as dt,idsob from d_jurnal where idfiders={IdFider} group by idsob ",
+                     $"select max(dt) as dt,idsob from d_jurnal where idfiders={IdFider} group by idsob order by max(dt) ",
                     DBToolKit.sqlConn, true);
             if (readerLog != null)
             {
@@ -933,6 +933,10 @@ namespace ARM
                     if (i > 100)
                     {
                         ret.Set(i - 101, true);
+                    }
+                    else if (i > 0)
+                    {
+                        ret.Set(i - 1, false);
                     }
                 }
                 readerLog.Close();
