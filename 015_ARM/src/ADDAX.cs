@@ -89,8 +89,8 @@ namespace ARM
 			#endregion
 			#region число/день
 			bt[off + 3] = (byte)dt.Day;
-			// DayOfWeek here is Sunday = 0; GetDT ignores this byte on the way back.
-			bt[off + 4] = (byte)dt.DayOfWeek;
+			// DayOfWeek here is Sunday = 0, written as 7; GetDT ignores this byte on the way back.
+			bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
 			bt[off + 5] = (byte)dt.Hour;
 			bt[off + 6] = (byte)dt.Minute;
 			bt[off + 7] = (byte)dt.Second;
