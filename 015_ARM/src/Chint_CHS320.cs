@@ -95,7 +95,7 @@ namespace ARM
         }
         /// <summary>
         /// This writes the 12-byte clock layout that BytesToDate reads. Example: year 2023 becomes
-        /// 0x07, 0xE7. The day of week comes from DayOfWeek, so Sunday is 0.
+        /// 0x07, 0xE7. The day of week comes from DayOfWeek, with Sunday written as 7.
         /// </summary>
         private static void DateToBytes(byte[] bt, int off, DateTime dt)
         {
@@ -104,7 +104,7 @@ namespace ARM
             bt[off + 1] = (byte)(dt.Year - (b * 256));
             bt[off + 2] = (byte)dt.Month;
             bt[off + 3] = (byte)dt.Day;
-            bt[off + 4] = (byte)dt.DayOfWeek;
+            bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
             bt[off + 5] = (byte)dt.Hour;
             bt[off + 6] = (byte)dt.Minute;
             bt[off + 7] = (byte)dt.Second;
