@@ -1627,8 +1627,8 @@ namespace ARM
             bt[off + 1] = (byte) (dt.Year - yearHiByte*0x100);
 			bt[off + 2] = (byte)dt.Month;
 			bt[off + 3] = (byte)dt.Day;
-			// DayOfWeek is 0 for Sunday here; the meter's own numbering is not converted.
-			bt[off + 4] = (byte)dt.DayOfWeek;
+			// DayOfWeek is 0 for Sunday here, written as 7.
+			bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
 			bt[off + 5] = (byte)dt.Hour;
 			bt[off + 6] = (byte)dt.Minute;
 			bt[off + 7] = (byte)dt.Second;
