@@ -2796,7 +2796,7 @@ namespace ARM
         /// Writes the 12-byte date-time layout: year high and low, month, day, day of week, hour,
         /// minute, second, two 0xFF bytes, then a two-byte deviation. The deviation pair depends
         /// only on whether dt falls in daylight saving time in the local zone. DayOfWeek makes
-        /// Sunday 0.
+        /// Sunday 0, written as 7.
         /// </summary>
         public static void DateToBytes(byte[] bt, int off, DateTime dt)
         {
@@ -2805,7 +2805,7 @@ namespace ARM
             bt[off + 1] = (byte)(dt.Year - yearH * 256);
             bt[off + 2] = (byte)dt.Month;
             bt[off + 3] = (byte)dt.Day;
-            bt[off + 4] = (byte)dt.DayOfWeek;
+            bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
             bt[off + 5] = (byte)dt.Hour;
             bt[off + 6] = (byte)dt.Minute;
             bt[off + 7] = (byte)dt.Second;
