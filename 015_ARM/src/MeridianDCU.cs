@@ -2126,7 +2126,7 @@ namespace ARM
 			bt[off + 1] = (byte)(dt.Year - b * 256);
 			bt[off + 2] = (byte)dt.Month;
 			bt[off + 3] = (byte)dt.Day;
-			bt[off + 4] = (byte)dt.DayOfWeek;
+			bt[off + 4] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek);
 			bt[off + 5] = (byte)dt.Hour;
 			bt[off + 6] = (byte)dt.Minute;
 			bt[off + 7] = (byte)dt.Second;
