@@ -651,5 +651,58 @@ namespace Requester.Tests
             var getFloat = typeof(MeterDevice).Assembly.GetType("ARM.Sa9x+Command").GetMethod("GetFloat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             Assert.Equal(-1.5f, (float)getFloat.Invoke(null, new object[] { new byte[] { 0x81, 0xC0, 0, 0 }, 0 }));
         }
+
+        [Fact]
+        public void DcuTd12_ReplyInTwoBlocksIsJoined()
+        {
+            // the 8-byte wrapper, then a get-response-with-datablock: C4 02, its last-block flag, the block number
+            byte[] first = { 0, 1, 0, 0x66, 0, 1, 0, 15, 0xC4, 0x02, 0xC1, 0x00, 0, 0, 0, 1, 0, 0x82, 0, 3, 0xAA, 0xBB, 0xCC };
+            byte[] last = { 0, 1, 0, 0x66, 0, 1, 0, 13, 0xC4, 0x02, 0xC1, 0x01, 0, 0, 0, 2, 0, 3, 0xDD, 0xEE, 0xFF };
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream(first.Concat(last).ToArray());
+            line.Sent = new MemoryStream();
+            var dcu = (DCU_4S4_TD12)FormatterServices.GetUninitializedObject(typeof(DCU_4S4_TD12));
+            dcu.comPort = line;
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(DCU_4S4_TD12).GetField("useNetwork", flags).SetValue(dcu, true);
+            var res = (byte[])typeof(DCU_4S4_TD12).GetMethod("GetBuffer", flags).Invoke(dcu, new object[] { false, 1000u, null, (byte)0, null });
+            // the first block whole, then the payload of the last one; the next block was asked for
+            Assert.Equal(first.Skip(8).Concat(new byte[] { 0xDD, 0xEE, 0xFF }).ToArray(), res);
+            Assert.Equal(new byte[] { 0xC0, 0x02, 0xC1, 0, 0, 0, 1 }, line.Sent.ToArray().Skip(8).ToArray());
+        }
+
+        [Fact]
+        public void Embee_ChecksumOfAReplyLongerThan255Bytes()
+        {
+            // a frame of 300 bytes: delimiter, data, checksum (CRC-8, polynomial 0xB5, over the data), delimiter
+            byte[] frame = new byte[300];
+            byte crc = 0;
+            for (int i = 1; i < frame.Length - 2; i++)
+            {
+                frame[i] = (byte)(i * 7);
+                crc ^= frame[i];
+                for (int b = 0; b < 8; b++)
+                    crc = (crc & 0x80) != 0 ? (byte)((crc << 1) ^ 0xB5) : (byte)(crc << 1);
+            }
+            var bcc = typeof(Embee).GetMethod("BCC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var run = System.Threading.Tasks.Task.Run(() => (byte)bcc.Invoke(null, new object[] { frame, frame.Length }));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(crc, run.Result);
+        }
+
+        [Fact]
+        public void EcDc_MeterListSyncOfAPortWithNoMetersYet()
+        {
+            RequesterTests.Db();
+            var dc = (EC_DC)FormatterServices.GetUninitializedObject(typeof(EC_DC));
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(DeviceConnection).GetField("idFider", flags).SetValue(dc, 140);
+            dc.nMeter = "555";
+            var meter = new TelnoVik.cMeter { Name = "Meter 7123456", Serial = 7123456, Type = TelnoVik.eMeterType.METER_EC_1F, DtStart = DateTime.Today, Active = 1, CallNum = "1" };
+            typeof(EC_DC).GetMethod("HandleMeterList", flags).Invoke(dc, new object[] { new System.Collections.Generic.List<TelnoVik.cMeter> { meter } });
+            // the new object node of the concentrator, the meter under it, linked to the port
+            Assert.Equal(1, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from t_conftree where typedenom = 'OBJECT' and nodename like '% 555'")));
+            Assert.Equal(1, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from t_schet s join t_fiderlink l on l.idslave = s.idfiders where l.idmaster = 140 and s.serial = 7123456")));
+        }
     }
 }
