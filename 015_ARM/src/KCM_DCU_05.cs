@@ -91,6 +91,7 @@ namespace ARM
             public bool needReadGP;
             public bool needEvent;
             public bool needGrParam;
+            public bool qpLoaded;
 
             public int idSlave;
             public int idSchet;
@@ -539,7 +540,7 @@ namespace ARM
             {
                 bool addGR = false, addGP = false;
 
-                qpLoaded = false;
+                meter.qpLoaded = false;
                 if (meter.needReadGN || meter.needReadGP)
                 {
                     string MeterSerial = meter.Serial.ToString();
@@ -905,10 +906,12 @@ namespace ARM
                                 string[] ObisParts = profileConfig[i].Split(',');
 
                                 // When the quality columns live in this same profile, they are
-                                // stored from here. qpLoaded then makes LoadQualityParams skip its
-                                // separate read for this cycle.
+                                // stored from here. The meter's qpLoaded then makes LoadQualityParams
+                                // skip its separate read for this meter in this cycle.
                                 if (meter.needGrParam && gpn == profileNum)
                                 {
+                                    if (HT[i + t] is ulong && (ulong)HT[i + t] == NO_DATA)
+                                        continue;
                                     double qualityVal = Int32.Parse(HT[i + t].ToString());
                                     int actualSqlQualityCode = KCM_MIPA.getParamCode(ObisParts, ref qualityVal, ref addVal, ref paramVals);
                                     if (actualSqlQualityCode > 0)
@@ -916,7 +919,7 @@ namespace ARM
                                         sqls_.Add(MainVar.MakeExecSQL("AddToQuality", string.Format("{0},'{1}',{2},{3}", 
                                             idFider, tmpdt.ToString(MainVar.cDTime), actualSqlQualityCode, qualityVal.ToString("F5").TrimEnd('0').TrimEnd('.'))));
                                     }
-                                    qpLoaded = true;
+                                    meter.qpLoaded = true;
                                     if (actualSqlQualityCode > 0)
                                         continue;
                                 }
@@ -1377,21 +1380,17 @@ namespace ARM
 		{
         }
 
-        private bool qpLoaded = false;
         private double? addVal = null;
         private List<byte> tmpBuf = null;
 
         public override void LoadQualityParams()
         {
-            if (qpLoaded)
-                return;
-
             WWErrors.ToConsole(Properties.CommonResource.logLoadQualityParams, this);
             foreach (var meter in MeterList)
             {
                 try
                 {
-                    if (!meter.needGrParam) continue;
+                    if (!meter.needGrParam || meter.qpLoaded) continue;
                     string MeterSerial = meter.Serial.ToString();
                     if (MeterSerial == "" || MeterSerial == "0") continue;
 
@@ -1755,7 +1754,7 @@ namespace ARM
                                 queryResult = sqls_.ToArray();
                                 ExecSqls();
                                 sqls_.Clear();
-                                qpLoaded = true;
+                                meter.qpLoaded = true;
                             }
 
                             // The loop moves to the next midnight even when nothing was stored, so
@@ -2207,7 +2206,7 @@ namespace ARM
                         if (buf[offset + 3] == 0x00)
                         {
                             //block last
-                            NRClient_++;
+                            NRClient++;
 
                             List<byte> cmdParams = new List<byte>();
 
@@ -2216,10 +2215,10 @@ namespace ARM
                                 cmdParams.AddRange(meter.GatewayReq);
                             }
 
-                            // This is the next-block request. NRClient_ has just been incremented,
-                            // so it carries the number of the block being acknowledged. The 3-bit
-                            // wrap in NRClient_ limits it to 0..7.
-                            cmdParams.AddRange(new byte[] { 0xc0, 0x02, 0xc1, 0x00, 0x00, 0x00, NRClient_ });
+                            // This is the next-block request. NRClient has just been incremented,
+                            // so it carries the number of the block being acknowledged. It is
+                            // counted without the 3-bit wrap, so numbers past 7 stay distinct.
+                            cmdParams.AddRange(new byte[] { 0xc0, 0x02, 0xc1, 0x00, 0x00, 0x00, NRClient });
                             Write(cmdParams.ToArray());
 
                             // The first block is kept whole, header included, so that
@@ -2255,7 +2254,7 @@ namespace ARM
                             // The next block is read recursively. The final, non-continuation
                             // branch returns the accumulated tmpBuf, and that result replaces buf
                             // here.
-                            buf = GetBuffer(isHS, ReadTm, null, NRClient_, meter);
+                            buf = GetBuffer(isHS, ReadTm, null, NRClient, meter);
                         }
                         else
                         {
