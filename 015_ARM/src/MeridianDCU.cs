@@ -130,12 +130,14 @@ namespace ARM
 				if (myRead["callnum"].ToString() == "")
 				{
 					nCall = myRead["serial"].ToString();
-					int ic = int.Parse(nCall.Substring(nCall.Length - 4));
+					int ic;
+					int.TryParse(nCall.Substring(nCall.Length - 4), out ic);
 				}
 				else
 				{
 					nCall = myRead["callnum"].ToString();
-					int ic = int.Parse(nCall);
+					int ic;
+					int.TryParse(nCall, out ic);
 				}
 				byte[] b = new byte[] { 0x17, 0x01, 0x00, 0x00 }; //23 /1
 				iCall = BitConverter.ToInt32(b, 0);
@@ -1297,7 +1299,7 @@ namespace ARM
                                                                              0xC0, 0x01, 0x81, 0x00, 0x07, 0x00, 0x00,
                                                                              0x63, 0x01, 0x04, 0xFF, 0x02, 0x01, 0x01, 0x02,
                                                                              0x04, 0x02, 0x04, 0x12, 0x00, 0x07, 0x09,
-                                                                             0x06, 0x00, 0x00, 0x63, 0x01, 0x0B, 0xFF,
+                                                                             0x06, 0x00, 0x00, 0x63, 0x01, 0x04, 0xFF,
                                                                              0x0F, 0x02, 0x12, 0x00, 0x00,
                                                                              0x09, 0x18
                                                                          };
@@ -1667,7 +1669,7 @@ namespace ARM
 								if ((NoHdlc && buffer[11] == 0x01) ||
 									(!NoHdlc)
 										&&
-										((buffer[1] & 0xA0) == 0xA0))
+										((buffer[1] & 0xA8) == 0xA0))
 								{
 									lastFrame = true;
 								}
