@@ -101,7 +101,7 @@ namespace ARM
             {
                 apiUrl = myRead["ipadres"].ToString();
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
 			else if (!string.IsNullOrEmpty(myRead["modemstr"]?.ToString()))
 			{
