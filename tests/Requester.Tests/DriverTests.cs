@@ -704,5 +704,73 @@ namespace Requester.Tests
             Assert.Equal(1, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from t_conftree where typedenom = 'OBJECT' and nodename like '% 555'")));
             Assert.Equal(1, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from t_schet s join t_fiderlink l on l.idslave = s.idfiders where l.idmaster = 140 and s.serial = 7123456")));
         }
+
+        [Fact]
+        public void Mbt2m_ErrorReplyOfFiveBytesGivesItsCode()
+        {
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream(WithCrc(0, 0x83, 2));
+            line.Sent = new MemoryStream();
+            var meter = (MBT2M)FormatterServices.GetUninitializedObject(typeof(MBT2M));
+            meter.comPort = line;
+            var read = typeof(MBT2M).GetMethod("ReadData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Equal(new byte[] { 2 }, (byte[])read.Invoke(meter, new object[] { (byte)3, new byte[] { 0x3f, 0xfe, 0, 0 }, 0 }));
+        }
+
+        [Fact]
+        public void Lzqm_RatiosReadAsDecimalBcd()
+        {
+            var bcd = typeof(LZQM).GetMethod("ShortFromBCD", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal((ushort)120, (ushort)bcd.Invoke(null, new object[] { new byte[] { 0x01, 0x20 }, 0 }));
+        }
+
+        [Fact]
+        public void IrkaAscii_ReplyCutShortByATimeoutIsNotTakenAsAValue()
+        {
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            var meter = (Irka_ASCII)FormatterServices.GetUninitializedObject(typeof(Irka_ASCII));
+            meter.comPort = line;
+            var send = typeof(Irka_ASCII).GetMethod("SendCommand", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // '!', slave 0, the command, the value, three trailer bytes and '$'
+            byte[] reply = { 33, 0, (byte)'C', (byte)'1', (byte)'2', (byte)'3', (byte)'.', (byte)'4', (byte)'5', 0x30, 0x0D, 0x0A, 36 };
+            line.Answer = new MemoryStream(reply);
+            line.Sent = new MemoryStream();
+            Assert.Equal("123.45", (string)send.Invoke(meter, new object[] { 'C' }));
+
+            // the line goes quiet after nine bytes
+            line.Answer = new MemoryStream(reply, 0, 9);
+            var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => send.Invoke(meter, new object[] { 'C' }));
+            Assert.IsType<TimeoutException>(e.InnerException);
+        }
+
+        [Fact]
+        public void KcmDcu_BlockTransferOfTenBlocksKeepsEveryBlock()
+        {
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            var answer = new MemoryStream();
+            for (byte k = 1; k <= 10; k++)
+            {
+                // network header, then get-response-with-datablock: last flag, block number, raw data of 3 bytes
+                byte[] block = { 0xc4, 0x02, 0xc1, (byte)(k == 10 ? 1 : 0), 0, 0, 0, k, 0x00, 0x03, k, k, k };
+                answer.Write(new byte[] { 0, 1, 0, 1, 0, 1, 0, (byte)block.Length }, 0, 8);
+                answer.Write(block, 0, block.Length);
+            }
+            line.Answer = new MemoryStream(answer.ToArray());
+            line.Sent = new MemoryStream();
+            var dcu = (KCM_DCU_05)FormatterServices.GetUninitializedObject(typeof(KCM_DCU_05));
+            dcu.comPort = line;
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(KCM_DCU_05).GetField("useNetwork", flags).SetValue(dcu, true);
+            var buf = (byte[])typeof(KCM_DCU_05).GetMethod("GetBuffer", flags).Invoke(dcu, new object[] { false, 1000u, null, (byte)0, null });
+
+            // the first block whole, then the data of the other nine
+            Assert.Equal(13 + 9 * 3, buf.Length);
+            for (byte k = 2; k <= 10; k++)
+                Assert.Equal(new byte[] { k, k, k }, buf.Skip(13 + (k - 2) * 3).Take(3).ToArray());
+            // each next-block request acknowledges the block just read: 1 to 9
+            byte[] sent = line.Sent.ToArray();
+            Assert.Equal(9 * 15, sent.Length);
+            Assert.Equal(Enumerable.Range(1, 9).Select(n => (byte)n), Enumerable.Range(0, 9).Select(n => sent[n * 15 + 14]));
+        }
     }
 }
