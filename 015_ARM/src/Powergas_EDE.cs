@@ -693,15 +693,15 @@ namespace ARM
 
 				ClearInputData();
 				if (comPort is SerialPort2) comPort.UseEcho = CheckEcho();
-				// The frame counters start at 0 for a new association. Sequence numbers left over
-				// from an older session would fail the order check.
-				NSClient = 0;
-				NRClient = 0;
 				byte[] ReadBuffer;
 
 				int i;
 				for (i = 0; i < repeat; i++)
 				{
+					// The frame counters start at 0 for each new link (SNRM). Sequence numbers left
+					// over from an older session or a failed attempt would fail the order check.
+					NSClient = 0;
+					NRClient = 0;
 					byte[] data_0 = GetMeterAdr();
 
 					byte[] packet_SNRM = AddStartStopFlag(DlmsUtils.DLMSCrcBuf(new byte[] { 0xa0, 0x0a, data_0[3], data_0[2], data_0[1], data_0[0], 0x41, SNRM }));
@@ -889,6 +889,7 @@ namespace ARM
 					// MinValue.
 					if (LoadTime == DateTime.MinValue) throw new Exception("01.01.0001 00:00:00");
 				}
+				else throw new Exception();
 			}
 			catch (Exception ex)
 			{
@@ -1388,7 +1389,7 @@ namespace ARM
 			}
 
 			//общая мощность фаз А, В, С и общая мощность для Р и К.
-			values[21] = values[0];
+			if (meterType == MeterType.EDE1000) values[21] = values[0];
 			// Slot 24 keeps the raw power factor from slot 13 before slots 13..15 are changed to
 			// angles in degrees.
 			values[24] = values[13];
