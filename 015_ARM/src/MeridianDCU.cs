@@ -257,11 +257,10 @@ namespace ARM
 			{
 				if (handshake) return;
 
-				NSClient = 0;
-				NRClient = 0;
-
 				while (num < repeat)
 				{
+					NSClient = 0;
+					NRClient = 0;
 					if (num > 0 && comPort is NetworkPort)
 					{
 						comPort.Close();
