@@ -326,8 +326,7 @@ namespace ARM
 
         /// <summary>
         /// Parses the 13-char stamp "fYYMMDDhhmmss": a flag char followed by 2000-based date and
-        /// time. The flag is read from Buf[0], not Buf[start], so with start &gt; 0 it comes from
-        /// the start of the line. Flag '2' converts the value with ToLocalTime. Example:
+        /// time. Flag '2' converts the value with ToLocalTime. Example:
         /// "1240315083000" is 15.03.2024 08:30:00.
         /// </summary>
         private DateTime BufToDateTime(string Buf, int start)
@@ -339,7 +338,7 @@ namespace ARM
             int mm = int.Parse(Buf[start + 9].ToString() + Buf[start + 10].ToString());
             int ss = int.Parse(Buf[start + 11].ToString() + Buf[start + 12].ToString());
             DateTime dt = new DateTime(y, m, d, h, mm, ss, 0);
-            if (Buf[0] == '2') dt = dt.ToLocalTime();
+            if (Buf[start] == '2') dt = dt.ToLocalTime();
             return dt;
         }
 
