@@ -772,5 +772,56 @@ namespace Requester.Tests
             Assert.Equal(9 * 15, sent.Length);
             Assert.Equal(Enumerable.Range(1, 9).Select(n => (byte)n), Enumerable.Range(0, 9).Select(n => sent[n * 15 + 14]));
         }
+
+        [Fact]
+        public void Nemo96_HandshakeReportsOnlyWhenEveryAttemptFailed()
+        {
+            RequesterTests.Db();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            var meter = (Nemo96HD)FormatterServices.GetUninitializedObject(typeof(Nemo96HD));
+            meter.comPort = line;
+            typeof(Nemo96HD).GetField("mb", flags).SetValue(meter, new modbus(meter));
+            // one attempt that succeeds: model 0x1101, current ratio 5, voltage ratio 1
+            line.Answer = new MemoryStream(WithCrc(1, 3, 2, 0x11, 0x01).Concat(WithCrc(1, 3, 2, 0, 5)).Concat(WithCrc(1, 3, 2, 0, 1)).ToArray());
+            line.Sent = new MemoryStream();
+            meter.HandShake(1);
+            Assert.True(meter.handshake);
+
+            // one attempt that gets no answer
+            meter.handshake = false;
+            line.Answer = new MemoryStream();
+            Assert.ThrowsAny<Exception>(() => meter.HandShake(1));
+            Assert.False(meter.handshake);
+        }
+
+        [Fact]
+        public void ProMeter_ReadoutLongerThan1024CharsIsReadWhole()
+        {
+            RequesterTests.Db();
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            var meter = (ProMeter)FormatterServices.GetUninitializedObject(typeof(ProMeter));
+            meter.comPort = line;
+            // STX, 3000 chars of a day's profile, ETX, then the BCC, CRC and EOT bytes
+            byte[] readout = new byte[] { 2 }.Concat(Enumerable.Repeat((byte)'5', 3000)).Concat(new byte[] { 3, 0x31, 0x32, 4 }).ToArray();
+            line.Answer = new MemoryStream(readout);
+            line.Sent = new MemoryStream();
+            object[] args = { 1000u, null };
+            int len = (int)typeof(ProMeter).GetMethod("ReadData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(meter, args);
+            Assert.Equal(readout.Length, len);
+            Assert.Equal(new string('5', 3000), new string((char[])args[1], 1, 3000));
+        }
+
+        [Fact]
+        public void Qalcosonic_DateTimeWithTheSummerTimeFlagIsRead()
+        {
+            RequesterTests.Db();
+            Type type = typeof(Qalcosonic).GetNestedType("DataType", System.Reflection.BindingFlags.NonPublic);
+            var getValue = typeof(Qalcosonic).GetMethod("GetValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            // type F: minute 30, hour 10 with the summer-time bit 0x80, day 15, month 3, year 24
+            object[] args = { Enum.Parse(type, "dt"), new byte[] { 30, 0x80 | 10, 0x0F, 0x33 }, 0, 1.0 };
+            Assert.Equal(new DateTime(2024, 3, 15, 10, 30, 0), (DateTime)getValue.Invoke(null, args));
+            Assert.Equal(4, (int)args[2]);
+        }
     }
 }
