@@ -823,5 +823,17 @@ namespace Requester.Tests
             Assert.Equal(new DateTime(2024, 3, 15, 10, 30, 0), (DateTime)getValue.Invoke(null, args));
             Assert.Equal(4, (int)args[2]);
         }
+
+        [Fact]
+        public void MetCom_P02HeaderMapsEveryTariffChannel()
+        {
+            RequesterTests.Db();
+            var meter = FormatterServices.GetUninitializedObject(typeof(MetCom));
+            // the billing header: time, status, period, channel count, then each channel id and unit
+            string header = "P.02(2610150000)(00)(60)(2)(1-0:1.8.0)(kWh)(1-0:3.8.4)(kvarh)";
+            var chCfg = new string[2];
+            Assert.True((bool)typeof(MetCom).GetMethod("readP02Config", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(meter, new object[] { header, 2, chCfg }));
+            Assert.Equal(new[] { "1,8,0", "3,8,4" }, chCfg);
+        }
     }
 }
