@@ -1088,10 +1088,10 @@ namespace ARM
                     for (int i = 4; i < resp.Length; i += 4)
                     {
                         ushort curId = BitConverter.ToUInt16(resp, i + 1);
-                        // An id is recorded only when it changes, so repeated ids across pages are
-                        // not added twice. More new ids than varCount would go past the end of
-                        // gVars.
-                        if (curId != curVarId)
+                        // An id is recorded only when it differs from the last one recorded, so
+                        // repeated ids across pages are not added twice. More new ids than
+                        // varCount would go past the end of gVars.
+                        if (curId != (curVarNum > 0 ? gVars[curVarNum - 1].id : 0))
                         {
                             //такого параметра еще не было
                             gVars[curVarNum].id = curId;
