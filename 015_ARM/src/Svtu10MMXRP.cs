@@ -202,12 +202,12 @@ namespace ARM
                     if (types == null)
                         types = new GraphTyepRec[cntVar];
                     // Each 4-byte descriptor holds the value length at i, a little-endian id at
-                    // i+1..i+2, and the value type at i+3. An id equal to vnum is the page's
-                    // starting variable repeated, so it is not added twice.
+                    // i+1..i+2, and the value type at i+3. An id equal to the last one added is
+                    // repeated, so it is not added twice.
                     for (int i = 4; i + 3 < buff.Length; i += 4)
                     {
                         ushort scansins = BitConverter.ToUInt16(buff, i + 1);
-                        if (scansins != vnum)
+                        if (scansins != (cnt > 0 ? types[cnt - 1].id : 0))
                         {
                             // The descriptor count comes from the first page only. More distinct
                             // ids than that count is treated as a corrupt header.
@@ -397,7 +397,7 @@ namespace ARM
                     for (int i = 4; i + 3 < buff.Length; i += 4)
                     {
                         ushort scansins = BitConverter.ToUInt16(buff, i + 1);
-                        if (scansins != vnum)
+                        if (scansins != (cnt > 0 ? types[cnt - 1].id : 0))
                         {
                             if (cnt >= types.Length)
                                 throw new Exception("Помилка читання заголовку архіва!");
