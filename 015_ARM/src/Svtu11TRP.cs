@@ -306,10 +306,8 @@ namespace ARM
                                 dl++;
                         }
                         object val = GetValue(t, b, pos + 2, dl);
-                        // An entry whose number equals the page just requested repeats the
-                        // previous page's last item and is skipped, as are duplicates already
-                        // stored.
-                        if (t_ofst != page && !HTCurent.Contains(t_ofst))
+                        // Duplicates already stored are skipped.
+                        if (!HTCurent.Contains(t_ofst))
                         {
                             if (t_ofst == 0x46 || t_ofst == 0x47)
                                 val = Math.Round((double)val, 2);
@@ -582,7 +580,7 @@ namespace ARM
                                     while (b[pos + 2 + dl] != 0)
                                         dl++;
                                 }
-                                if (t_ofst != page)
+                                if (t_ofst != (indOfst > 0 ? GTR[indOfst - 1].id : 0))
                                 {
                                     // Each page is assumed to describe at most countGapiv new
                                     // variables in total; more would overrun GTR.
@@ -832,7 +830,7 @@ namespace ARM
                                     while (b[pos + 2 + dl] != 0)
                                         dl++;
                                 }
-                                if (t_ofst != page)
+                                if (t_ofst != (indOfst > 0 ? GTR[indOfst - 1].id : 0))
                                 {
                                     GTR[indOfst].id = t_ofst;
                                     GTR[indOfst].len = dl;
