@@ -567,6 +567,7 @@ namespace ARM
 
                     // One reply may hold several records back to back; each is read as vars fields
                     // in header order from offset 2.
+                    DateTime prevDt = dt;
                     for (i = 2; i < data.Length;)
                     {
                         Hashtable ht = new Hashtable();
@@ -605,7 +606,9 @@ namespace ARM
                         if (useDump)
                             WWErrors.ToConsole("Прочитан интервал - " + dt.ToString(MainVar.cDTime), this);
                     }
-
+                    // A reply that moves the cursor no further (a repeated record) ends the read.
+                    if (dt <= prevDt)
+                        break;
                 }
 
 
