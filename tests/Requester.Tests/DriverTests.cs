@@ -835,5 +835,40 @@ namespace Requester.Tests
             Assert.True((bool)typeof(MetCom).GetMethod("readP02Config", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(meter, new object[] { header, 2, chCfg }));
             Assert.Equal(new[] { "1,8,0", "3,8,4" }, chCfg);
         }
+
+        [Fact]
+        public void Spe542_ArchiveReplyParsed()
+        {
+            // ISI and the function (0x14, an archive array), then HT-separated fields: channel 1,
+            // archive 213, two header fields, and one record of value, empty unit and time stamp
+            var reply = new System.Collections.Generic.List<byte> { 0x10, 0x01, 0x00, 0x80, 0x10, 0x1F, 0x14, 0x10, 0x02 };
+            reply.AddRange(System.Text.Encoding.ASCII.GetBytes("\t1\t213\t0\t0\t12.5\t\t15-10-26/00:00:00\f"));
+            reply.AddRange(new byte[] { 0x10, 0x03, 0, 0, 0, 0 });
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var spe = FormatterServices.GetUninitializedObject(typeof(SPE542));
+            typeof(SPE542).GetField("Cp866", flags).SetValue(spe, System.Text.Encoding.GetEncoding(866));
+            var args = new object[] { reply.ToArray(), reply.Count - 4, Activator.CreateInstance(typeof(SPE542).GetNestedType("sData", flags)) };
+            Assert.True((bool)typeof(SPE542).GetMethod("ParseAnswer", flags).Invoke(spe, args));
+            object rec = ((System.Collections.IList)args[2].GetType().GetField("ldata").GetValue(args[2]))[0];
+            Assert.Equal("12.5", rec.GetType().GetField("val").GetValue(rec));
+            Assert.Equal(new DateTime(2026, 10, 15), rec.GetType().GetField("dt").GetValue(rec));
+        }
+
+        [Fact]
+        public void Sharky_TextReplyWhoseChecksumCoversEtxIsRead()
+        {
+            // STX, the text, ETX, then the 8-bit sum of all bytes after STX up to and including ETX
+            var frame = new System.Collections.Generic.List<byte> { 0x02 };
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes("9.20(12345678)\r\n!"));
+            frame.Add(0x03);
+            frame.Add((byte)frame.Skip(1).Sum(b => b));
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream(frame.ToArray());
+            line.Sent = new MemoryStream();
+            var meter = (MeterDevice)FormatterServices.GetUninitializedObject(typeof(Sharky));
+            meter.comPort = line;
+            var read = typeof(Sharky).GetMethod("readStringWZU", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Equal("9.20(12345678)", read.Invoke(meter, new object[] { "L0" }));
+        }
     }
 }
