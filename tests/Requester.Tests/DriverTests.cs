@@ -870,5 +870,31 @@ namespace Requester.Tests
             var read = typeof(Sharky).GetMethod("readStringWZU", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             Assert.Equal("9.20(12345678)", read.Invoke(meter, new object[] { "L0" }));
         }
+
+        [Fact]
+        public void Svtu11_CurrentValuesPastAStringAndPastParameter255()
+        {
+            // one page: parameter 300 a string "AB" with its terminator, parameter 301 the word
+            // 0x1234 (each entry a header of type << 11 | number); then an empty page
+            byte[] page = { 0x2C, 0x39, (byte)'A', (byte)'B', 0, 0x2D, 0x09, 0x34, 0x12 };
+            var answer = new MemoryStream();
+            answer.Write(new byte[] { 0x44, (byte)page.Length, 0, 0, 0 }, 0, 5);
+            answer.Write(page, 0, page.Length);
+            answer.Write(new byte[] { 0, 0, 0x44, 0, 0, 0, 0, 0, 0 }, 0, 9);
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream(answer.ToArray());
+            line.Sent = new MemoryStream();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var meter = (MeterDevice)FormatterServices.GetUninitializedObject(typeof(Svtu11TRP));
+            meter.comPort = line;
+            var current = new System.Collections.Hashtable();
+            typeof(HeatSvtu).GetField("HTCurent", flags).SetValue(meter, current);
+            typeof(Svtu11TRP).GetField("DictDataLength", flags).SetValue(meter, new System.Collections.Generic.Dictionary<byte, byte> { { 1, 2 }, { 7, 0 } });
+            typeof(Svtu11TRP).GetMethod("ReadCurrentVal", flags).Invoke(meter, new object[] { (byte)0x14 });
+            Assert.Equal("AB", current[(ushort)300]);
+            Assert.Equal((ushort)0x1234, current[(ushort)301]);
+            // the second request asks for the page after 301, both bytes of its number
+            Assert.Equal(new byte[] { 2, 0x2E, 0x01 }, line.Sent.ToArray().Skip(17).Take(3).ToArray());
+        }
     }
 }
