@@ -129,6 +129,7 @@ namespace ARM
 					}
 
 				}
+				mBus.Slave = saveSlave;
 				isFirst = false;
 
 				while (saveRepeat > 0)
@@ -509,9 +510,9 @@ namespace ARM
 			{
 
 				// Address 253 assumes the meter was already selected by serial number during the
-				// handshake. The value sent is the local clock at call time, not newTime.
+				// handshake.
 				mBus.Slave = 253;
-				DateTime curTime = DateTime.Now;
+				DateTime curTime = newTime;
 
 				List<byte> sendBuf = new List<byte>();
 				sendBuf.AddRange(new byte[] { 0x51, 0x04, 0xED, 0x00 });
