@@ -1315,8 +1315,8 @@ namespace ARM
         }
 
         /// <summary>
-        /// The serial link is set to 8 data bits, even parity and 1 stop bit, with RTS on and
-        /// XOn/XOff flow control.
+        /// The serial link is set to 8 data bits, even parity and 1 stop bit, with RTS on and no
+        /// flow control.
         /// </summary>
         public override void SetConnectParameters()
         {
@@ -1327,7 +1327,7 @@ namespace ARM
                 ((SerialPort2)comPort).sp.Parity = Parity.Even;
                 ((SerialPort2)comPort).sp.StopBits = StopBits.One;
                 ((SerialPort2)comPort).sp.RtsEnable = true;
-                ((SerialPort2)comPort).sp.Handshake = Handshake.XOnXOff;
+                ((SerialPort2)comPort).sp.Handshake = Handshake.None;
             }
         }
         private byte getCrc(byte[] buf, int start, int len)
