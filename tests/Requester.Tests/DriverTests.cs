@@ -896,5 +896,101 @@ namespace Requester.Tests
             // the second request asks for the page after 301, both bytes of its number
             Assert.Equal(new byte[] { 2, 0x2E, 0x01 }, line.Sent.ToArray().Skip(17).Take(3).ToArray());
         }
+
+        [Fact]
+        public void UltraHeat_MasterIdOnFirstHandshakeThenTheMeterAtItsOwnAddress()
+        {
+            var heat = new Stubs.MBusHeatMeter { Address = 9, Id = 24681359 };
+            var line = heat.Listen(0);
+            try
+            {
+                AddMeter(550, Port(line), 551, 1550, "UltraHeat_UH50", "9", "24681359", "MASTER_ID", "2");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 550);
+            }
+            finally
+            {
+                line.Stop();
+            }
+            // the master (2) is woken first; the link check and the reads then go to the meter's own address
+            Assert.Matches("^long [57]3 02 51$", heat.Received.First());
+            Assert.Contains("short 40 09", heat.Received);
+            Assert.DoesNotContain(heat.Received, r => r.StartsWith("short") && r.EndsWith(" 02"));
+        }
+
+        /// <summary>An M-Bus long frame (0x68 L L 0x68, the bytes, sum, 0x16) of total length len.</summary>
+        private static byte[] LongFrame(int len, Action<byte[]> fill)
+        {
+            byte[] f = new byte[len];
+            f[0] = f[3] = 0x68;
+            f[1] = f[2] = (byte)(len - 6);
+            fill(f);
+            for (int i = 4; i < len - 2; i++)
+                f[len - 2] += f[i];
+            f[len - 1] = 0x16;
+            return f;
+        }
+
+        [Fact]
+        public void X12_ProfileWhoseRecordsAllLieBeforeTheLastStoredHourEnds()
+        {
+            // the meter's only profile record is ten days old, older than the last stored hour (yesterday 22:00) and any asked for
+            uint old = (uint)(DateTime.Today.AddDays(-10) - new DateTime(2000, 1, 1)).TotalSeconds;
+            byte[] current = LongFrame(62, f => { f[7] = 0x57; f[8] = 0x55; f[41] = 0x0F; BitConverter.GetBytes((uint)(DateTime.Now - new DateTime(2000, 1, 1)).TotalSeconds).CopyTo(f, 22); });
+            byte[] profile = LongFrame(62, f => { BitConverter.GetBytes(old).CopyTo(f, 20); BitConverter.GetBytes(1234500000UL).CopyTo(f, 32); });
+            int profileRequests = 0;
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var device = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient c = l.AcceptTcpClient())
+                    {
+                        c.ReceiveTimeout = 30000;
+                        Stream s = c.GetStream();
+                        byte[] b = new byte[300];
+                        Action<int, int> read = (at, n) => { for (int got = 0; got < n; ) { int r = s.Read(b, at + got, n - got); if (r <= 0) throw new IOException("closed"); got += r; } };
+                        // bounded: past 200 profile requests the line is closed
+                        while (profileRequests < 200)
+                        {
+                            read(0, 1);
+                            byte[] answer = null;
+                            if (b[0] == 0x10)
+                            {
+                                read(1, 4);
+                                if (b[1] == 0x4B) answer = current;
+                                else { profileRequests++; answer = profile; }
+                            }
+                            else if (b[0] == 0x68)
+                            {
+                                read(1, 3);
+                                read(4, b[1] + 2);
+                                answer = new byte[] { 0xE5 };
+                            }
+                            else if (b[0] == 7)
+                            {
+                                read(1, 8);
+                                answer = new byte[] { 0xFF };
+                            }
+                            if (answer != null) s.Write(answer, 0, answer.Length);
+                        }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }) { IsBackground = true };
+            device.Start();
+            try
+            {
+                AddMeter(552, Port(l), 553, 1552, "X12_V", "7", "5557");
+                ModuleDB.ExecNonQuery(string.Format("insert into d_quality (idfiders, dt, idparam, dr, val) values (553, '{0:yyyy-MM-dd} 22:00', 2401, 0, 1)", DateTime.Today.AddDays(-1)));
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 552);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            Assert.InRange(profileRequests, 1, 60);
+        }
     }
 }
