@@ -992,5 +992,174 @@ namespace Requester.Tests
             }
             Assert.InRange(profileRequests, 1, 60);
         }
+
+        [Fact]
+        public void TelecartDcu_QualityResumedInTheAfternoonAsksWholeDaysAfterIt()
+        {
+            DateTime resume = DateTime.Today.AddDays(-2).AddHours(15);
+            var asked = new System.Collections.Generic.List<DateTime>();
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var device = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient c = l.AcceptTcpClient())
+                    {
+                        c.ReceiveTimeout = 30000;
+                        var r = new StreamReader(c.GetStream(), System.Text.Encoding.ASCII);
+                        var w = new StreamWriter(c.GetStream(), System.Text.Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+                        string q;
+                        // bounded: the line is closed after 300 requests
+                        for (int n = 0; n < 300 && (q = r.ReadLine()) != null; n++)
+                        {
+                            if (q == "GETDATETIME")
+                                w.WriteLine(DateTime.Now.ToString(MainVar.cDTime) + ";");
+                            else if (q.StartsWith("STATSECONDPROFILE;"))
+                                lock (asked)
+                                    asked.Add(DateTime.ParseExact(q.Split(';')[3], MainVar.cDTime, null));
+                            w.WriteLine("DONE;");
+                        }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }) { IsBackground = true };
+            device.Start();
+            try
+            {
+                AddMeter(554, Port(l), 555, 1554, "Telecart_DCU", "0", "1");
+                AddSlave(555, 556, "730001", 1);
+                ModuleDB.ExecNonQuery("insert into t_schetextparam (idschet, idtable, active, deep) values (555, 7, 1, 5)");
+                ModuleDB.ExecNonQuery(string.Format("insert into d_quality (idfiders, dt, idparam, dr, val) values (556, '{0:yyyy-MM-dd HH:mm}', 1, 0, 230)", resume));
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 554);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            // from the resume time to its midnight, then each day from its midnight
+            lock (asked)
+                Assert.Equal(new[] { resume, resume.Date.AddDays(1), resume.Date.AddDays(2) }, asked);
+        }
+
+        [Fact]
+        public void We826_EmptyCounterFieldLeavesTheLaterChannelsTheirOwn()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var device = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient c = l.AcceptTcpClient())
+                    {
+                        c.ReceiveTimeout = 30000;
+                        var r = new StreamReader(c.GetStream(), System.Text.Encoding.ASCII);
+                        string q;
+                        // bounded: the line is closed after 10 requests
+                        for (int n = 0; n < 10 && (q = r.ReadLine()) != null; n++)
+                            if (q == "meter")
+                            {
+                                byte[] reply = System.Text.Encoding.ASCII.GetBytes("100,,300\n");
+                                c.GetStream().Write(reply, 0, reply.Length);
+                            }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }) { IsBackground = true };
+            device.Start();
+            try
+            {
+                AddMeter(557, Port(l), 558, 1557, "We826T216", "0", "1");
+                AddSlave(558, 559, "740001", 1);
+                AddSlave(558, 560, "740002", 2);
+                AddSlave(558, 561, "740003", 3);
+                ModuleDB.ExecNonQuery("update t_schet set meterkoef = 1 where idschet in (559, 560, 561)");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 557);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            Assert.Equal(100, Convert.ToDouble(ModuleDB.SelectScalar("select max(zn1) from d_autoread where idfiders = 559 and dr = 1")), 3);
+            Assert.Equal(DBNull.Value, ModuleDB.SelectScalar("select max(zn1) from d_autoread where idfiders = 560"));
+            Assert.Equal(300, Convert.ToDouble(ModuleDB.SelectScalar("select max(zn1) from d_autoread where idfiders = 561 and dr = 1")), 3);
+        }
+
+        /// <summary>A Modbus RTU reply: the bytes, then their CRC-16 (low byte first).</summary>
+        private static byte[] Rtu(params byte[] b)
+        {
+            ushort crc = 0xFFFF;
+            foreach (byte x in b)
+            {
+                crc ^= x;
+                for (int j = 0; j < 8; j++)
+                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xA001) : (ushort)(crc >> 1);
+            }
+            return b.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray();
+        }
+
+        [Fact]
+        public void ZlitV_CurrentTotalsKeepTheLeadingZerosOfTheirThousandths()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var device = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient c = l.AcceptTcpClient())
+                    {
+                        c.ReceiveTimeout = 30000;
+                        Stream s = c.GetStream();
+                        byte[] b = new byte[16];
+                        Action<int, int> read = (at, n) => { for (int got = 0; got < n; ) { int r = s.Read(b, at + got, n - got); if (r <= 0) throw new IOException("closed"); got += r; } };
+                        byte[] now = BitConverter.GetBytes((uint)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds);
+                        // bounded: the line is closed after 50 requests
+                        for (int n = 0; n < 50; n++)
+                        {
+                            read(0, 2);
+                            byte[] answer = null;
+                            if (b[1] == 0x11)
+                            {
+                                read(2, 2);
+                                answer = Rtu(1, 0x11, 5, (byte)'U', (byte)'R', (byte)'S', (byte)'V', 0);
+                            }
+                            else if (b[1] == 3)
+                            {
+                                read(2, 6);
+                                // the serial at 0x8000, the clock at 0x800A (Unix seconds), high word first
+                                answer = b[3] == 0x0A ? Rtu(1, 3, 4, now[3], now[2], now[1], now[0]) : Rtu(1, 3, 4, 0, 0, 0x1E, 0x61);
+                            }
+                            else if (b[1] == 4)
+                            {
+                                read(2, 6);
+                                // 12 and 5, 7 and 45, 3 and 5: the whole part and the thousandths of the three totals
+                                answer = Rtu(1, 4, 24, 0, 0, 0, 12, 0, 0, 0, 5, 0, 0, 0, 7, 0, 0, 0, 45, 0, 0, 0, 3, 0, 0, 0, 5);
+                            }
+                            if (answer != null) s.Write(answer, 0, answer.Length);
+                        }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }) { IsBackground = true };
+            device.Start();
+            try
+            {
+                AddMeter(562, Port(l), 563, 1562, "Zlit_V", "1", "7777");
+                ModuleDB.ExecNonQuery("update t_schetextparam set active = 0 where idschet = 563 and idtable = 2");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 562);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            // (V_ and p_ are one channel: the second total is the one kept there)
+            Assert.Equal(7.045, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select max(zn1) from d_autoread where idfiders = 563 and dr = {0}", (int)MainVar.EnergyDirection.p_))), 3);
+            Assert.Equal(3.005, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select max(zn1) from d_autoread where idfiders = 563 and dr = {0}", (int)MainVar.EnergyDirection.r_))), 3);
+        }
     }
 }
