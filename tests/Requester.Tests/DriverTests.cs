@@ -1161,5 +1161,15 @@ namespace Requester.Tests
             Assert.Equal(7.045, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select max(zn1) from d_autoread where idfiders = 563 and dr = {0}", (int)MainVar.EnergyDirection.p_))), 3);
             Assert.Equal(3.005, Convert.ToDouble(ModuleDB.SelectScalar(string.Format("select max(zn1) from d_autoread where idfiders = 563 and dr = {0}", (int)MainVar.EnergyDirection.r_))), 3);
         }
+
+        [Fact]
+        public void WuzUa_RecordOfUnknownTypeWithAScaledUnitParsesEmpty()
+        {
+            // type 0x02 (not decoded), unit 0x04 (factor 10), then four data bytes
+            Type t = typeof(WUZ_UA).GetNestedType("ParamDescr", System.Reflection.BindingFlags.NonPublic);
+            object p = Activator.CreateInstance(t, new byte[] { 0x02, 0x04, 1, 2, 3, 4 }, 0, 4702);
+            Assert.Null(t.GetField("value").GetValue(p));
+            Assert.Equal(6, (int)t.GetProperty("Length").GetValue(p));
+        }
     }
 }
