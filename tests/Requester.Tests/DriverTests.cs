@@ -897,26 +897,6 @@ namespace Requester.Tests
             Assert.Equal(new byte[] { 2, 0x2E, 0x01 }, line.Sent.ToArray().Skip(17).Take(3).ToArray());
         }
 
-        [Fact]
-        public void UltraHeat_MasterIdOnFirstHandshakeThenTheMeterAtItsOwnAddress()
-        {
-            var heat = new Stubs.MBusHeatMeter { Address = 9, Id = 24681359 };
-            var line = heat.Listen(0);
-            try
-            {
-                AddMeter(550, Port(line), 551, 1550, "UltraHeat_UH50", "9", "24681359", "MASTER_ID", "2");
-                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 550);
-            }
-            finally
-            {
-                line.Stop();
-            }
-            // the master (2) is woken first; the link check and the reads then go to the meter's own address
-            Assert.Matches("^long [57]3 02 51$", heat.Received.First());
-            Assert.Contains("short 40 09", heat.Received);
-            Assert.DoesNotContain(heat.Received, r => r.StartsWith("short") && r.EndsWith(" 02"));
-        }
-
         /// <summary>An M-Bus long frame (0x68 L L 0x68, the bytes, sum, 0x16) of total length len.</summary>
         private static byte[] LongFrame(int len, Action<byte[]> fill)
         {
@@ -1170,6 +1150,28 @@ namespace Requester.Tests
             object p = Activator.CreateInstance(t, new byte[] { 0x02, 0x04, 1, 2, 3, 4 }, 0, 4702);
             Assert.Null(t.GetField("value").GetValue(p));
             Assert.Equal(6, (int)t.GetProperty("Length").GetValue(p));
+        }
+
+        [Theory]
+        [InlineData("UltraHeat_UH50", 550, (byte)9, 24681359u)]
+        [InlineData("Sharky", 564, (byte)11, 24681361u)]
+        public void HeatMeter_MasterIdOnFirstHandshakeThenTheMeterAtItsOwnAddress(string type, int port, byte address, uint serial)
+        {
+            var heat = new Stubs.MBusHeatMeter { Address = address, Id = serial };
+            var line = heat.Listen(0);
+            try
+            {
+                AddMeter(port, Port(line), port + 1, port + 1000, type, address.ToString(), serial.ToString(), "MASTER_ID", "2");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == port);
+            }
+            finally
+            {
+                line.Stop();
+            }
+            // the master (2) is woken first; the link check and the reads then go to the meter's own address
+            Assert.Matches("^long [57]3 02 51$", heat.Received.First());
+            Assert.Contains("short 40 " + address.ToString("X2"), heat.Received);
+            Assert.DoesNotContain(heat.Received, r => r.StartsWith("short") && r.EndsWith(" 02"));
         }
     }
 }
