@@ -185,5 +185,24 @@ namespace HaspManager.Tests
             Assert.Equal(0, local.MagicReads);
             own.Stop();
         }
+
+        [Fact]
+        public void DataBaseConnection_ReadsAStatementOfItsBaseType()
+        {
+            Assert.True(DataBaseConnection.Connect(conStr));
+            Assert.Equal("delete from rs_vocab where voc_gid = {0} and voc_id = {1}", DataBaseConnection.GetSql(803));
+        }
+
+        [Fact]
+        public void DataBaseConnection_ReopensTheSharedConnectionFoundClosed()
+        {
+            Assert.True(DataBaseConnection.Connect(conStr));
+            DataBaseConnection.DBToolKit.sqlConn.Close();
+            object answer = null;
+            var query = new Thread(() => { try { answer = DataBaseConnection.SelectScalar("select 1"); } catch (Exception e) { answer = e; } }) { IsBackground = true };
+            query.Start();
+            Assert.True(query.Join(20000), "the query is still retrying");
+            Assert.Equal(1, Convert.ToInt32(answer));
+        }
     }
 }
