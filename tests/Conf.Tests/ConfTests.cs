@@ -384,5 +384,15 @@ namespace Conf.Tests
         {
             Assert.Equal(ok, MainVar.IsEICCodeOK(code));
         }
+
+        [Fact]
+        public void ModbusScriptPortTakesOddParityAndTwoStopBits()
+        {
+            var mb = new ScriptModbus();
+            // No such port here: the settings are made before the port is opened.
+            Assert.False(mb.ScriptModbusOpen("/tmp/no-such-modbus-port:9600:8O2"));
+            Assert.Equal(System.IO.Ports.Parity.Odd, mb.sp.Parity);
+            Assert.Equal(System.IO.Ports.StopBits.Two, mb.sp.StopBits);
+        }
     }
 }
