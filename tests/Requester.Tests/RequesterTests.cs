@@ -354,5 +354,47 @@ namespace Requester.Tests
             Assert.Equal(10, Convert.ToDouble(ModuleDB.SelectScalar("select val_pokaz from d_gr where idfiders = 141 and dr = 1 and dt = '2024-06-10 01:00'")));
             Assert.Equal(2, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_gr where idfiders = 141 and dr = 2")));
         }
+
+        /// <summary>The suite's IEC 60870-5-104 station, for its frames alone.</summary>
+        private class Iec104Frames : Protocols2.IEC10x.IEC104.IEC104
+        {
+            public Iec104Frames() : base(false, (ushort)1) { }
+
+            /// <summary>The receive number of the confirmation sent after the peer's frame numbered sendNum.</summary>
+            public int Confirm(int sendNum)
+            {
+                localBuff[2] = (byte)(sendNum << 1);
+                localBuff[3] = (byte)(sendNum >> 7);
+                MakeShortPack(localBuff, Protocols2.IEC10x.IEC104.FrameType104.ft104Confirm);
+                return (localBuff[4] | localBuff[5] << 8) >> 1;
+            }
+
+            public Protocols2.IEC10x.IObject[] Decode(params byte[] asdu)
+            {
+                asdu.CopyTo(localBuff, 6);
+                Assert.Equal(ecErrors.NO_ERRORS, Translate(0));
+                return _iObjects;
+            }
+        }
+
+        [Fact]
+        public void Iec104_ConfirmsThePeersFramesPast127()
+        {
+            Assert.Equal(201, new Iec104Frames().Confirm(200));
+        }
+
+        [Fact]
+        public void Iec104_DecodesEachNormalizedValueWithItsMinute()
+        {
+            // type 10 (normalized value, CP24Time2a), two objects, spontaneous, common address 1:
+            // 0.5 and 0.25, each at minute 30 of the hour
+            var objects = new Iec104Frames().Decode(10, 2, 3, 0, 1, 0,
+                1, 0, 0, 0x00, 0x40, 0, 0, 0, 30,
+                2, 0, 0, 0x00, 0x20, 0, 0, 0, 30);
+            Assert.Equal(0.5f, objects[0].Value[0]);
+            Assert.Equal(0.25f, objects[1].Value[0]);
+            Assert.Equal(30, objects[0].Date.Minute);
+            Assert.Equal(30, objects[1].Date.Minute);
+        }
     }
 }
