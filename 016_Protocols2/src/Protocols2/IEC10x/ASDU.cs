@@ -1734,7 +1734,7 @@ namespace Protocols2.IEC10x
 
                 case AsduType.F_FR_NA_1://ASDU=120
                     cnt = 1;
-                    asduSize = COMMON_ADDR_LEN + REASON_LEN + IOBJ_ADDR_LEN * 2 + 4;
+                    asduSize = COMMON_ADDR_LEN + REASON_LEN + IOBJ_ADDR_LEN * 2 + 5;
                     if (objects != null)
                     {
                         objects[0].Ioa.CopyTo(data, offset + iInfoObjStart);
