@@ -204,5 +204,16 @@ namespace HaspManager.Tests
             Assert.True(query.Join(20000), "the query is still retrying");
             Assert.Equal(1, Convert.ToInt32(answer));
         }
+
+        [Fact]
+        public void DataBaseConnection_SetsTheLastConnectionOfThePlatformOfItsAsdu()
+        {
+            Assert.True(DataBaseConnection.Connect(conStr));
+            DataBaseConnection.ExecNonQuery("insert into t_systemuspd (iduspd, asdu) values (81, '0081'), (82, '0082')",
+                "insert into t_platform (idplatform, iduspd) values (81, 81), (82, 82)");
+            DataBaseConnection.SetPlatformLastConn("0082", new DateTime(2026, 10, 5, 12, 30, 0));
+            Assert.Equal(new DateTime(2026, 10, 5, 12, 30, 0), DataBaseConnection.SelectScalar("select lastconn from t_platform where idplatform = 82"));
+            Assert.Equal(DBNull.Value, DataBaseConnection.SelectScalar("select lastconn from t_platform where idplatform = 81"));
+        }
     }
 }
