@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using QualeTo;
 
 namespace ARM
@@ -1420,10 +1421,12 @@ namespace ARM
                         continue;
 
                     // The version is taken from the second "_" part of the file name without its
-                    // extension, as in "fw_1.2.3.upd". A part that is not a version throws and
-                    // stops the update loop.
+                    // extension, as in "fw_1.2.3.upd". A part that is not a version is skipped.
                     string[] arr = Path.GetFileNameWithoutExtension(s).Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (arr.Length >= 2 && new Version(arr[1]).CompareTo(new Version(DcSwVersion)) > 0)
+                    Version fileVer, dcVer;
+                    if (arr.Length < 2 || !Version.TryParse(Regex.Replace(arr[1], @"[^\d.]+", "").Trim('.'), out fileVer)) continue;
+                    if (string.IsNullOrEmpty(DcSwVersion) || !Version.TryParse(Regex.Replace(DcSwVersion, @"[^\d.]+", "").Trim('.'), out dcVer)) return;
+                    if (fileVer.CompareTo(dcVer) > 0)
                     {
                         bool? r = client.Login(cUser);
                         if (!r.HasValue || !r.Value)
