@@ -1345,8 +1345,8 @@ namespace ARM
         private bool checkCRC(byte[] a)
         {
             // The frame is STX, then text, then ETX, then a one-byte sum. The sum covers bytes 1
-            // through Length-3, so it excludes the STX, the ETX and the sum byte itself.
-            return (a.Length > 3 && a[0] == 0x02 && a[a.Length - 2] == 0x03 && a[a.Length - 1] == getCrc(a, 1, a.Length - 3));
+            // through Length-2, so it excludes the STX and the sum byte itself.
+            return (a.Length > 3 && a[0] == 0x02 && a[a.Length - 2] == 0x03 && a[a.Length - 1] == getCrc(a, 1, a.Length - 2));
         }
 
         string getByObis(string data, string obis)
