@@ -1068,19 +1068,6 @@ namespace Requester.Tests
             Assert.Equal(300, Convert.ToDouble(ModuleDB.SelectScalar("select max(zn1) from d_autoread where idfiders = 561 and dr = 1")), 3);
         }
 
-        /// <summary>A Modbus RTU reply: the bytes, then their CRC-16 (low byte first).</summary>
-        private static byte[] Rtu(params byte[] b)
-        {
-            ushort crc = 0xFFFF;
-            foreach (byte x in b)
-            {
-                crc ^= x;
-                for (int j = 0; j < 8; j++)
-                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xA001) : (ushort)(crc >> 1);
-            }
-            return b.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray();
-        }
-
         [Fact]
         public void ZlitV_CurrentTotalsKeepTheLeadingZerosOfTheirThousandths()
         {
@@ -1105,19 +1092,19 @@ namespace Requester.Tests
                             if (b[1] == 0x11)
                             {
                                 read(2, 2);
-                                answer = Rtu(1, 0x11, 5, (byte)'U', (byte)'R', (byte)'S', (byte)'V', 0);
+                                answer = WithCrc(1, 0x11, 5, (byte)'U', (byte)'R', (byte)'S', (byte)'V', 0);
                             }
                             else if (b[1] == 3)
                             {
                                 read(2, 6);
                                 // the serial at 0x8000, the clock at 0x800A (Unix seconds), high word first
-                                answer = b[3] == 0x0A ? Rtu(1, 3, 4, now[3], now[2], now[1], now[0]) : Rtu(1, 3, 4, 0, 0, 0x1E, 0x61);
+                                answer = b[3] == 0x0A ? WithCrc(1, 3, 4, now[3], now[2], now[1], now[0]) : WithCrc(1, 3, 4, 0, 0, 0x1E, 0x61);
                             }
                             else if (b[1] == 4)
                             {
                                 read(2, 6);
                                 // 12 and 5, 7 and 45, 3 and 5: the whole part and the thousandths of the three totals
-                                answer = Rtu(1, 4, 24, 0, 0, 0, 12, 0, 0, 0, 5, 0, 0, 0, 7, 0, 0, 0, 45, 0, 0, 0, 3, 0, 0, 0, 5);
+                                answer = WithCrc(1, 4, 24, 0, 0, 0, 12, 0, 0, 0, 5, 0, 0, 0, 7, 0, 0, 0, 45, 0, 0, 0, 3, 0, 0, 0, 5);
                             }
                             if (answer != null) s.Write(answer, 0, answer.Length);
                         }
