@@ -157,7 +157,7 @@ namespace ARM
         // "ACK" with 200 is sent even when the body failed to parse or had no jobName, so the
         // head-end gets no signal to resend.
         response = Encoding.UTF8.GetBytes("ACK");
-        // And write the response to the output stream. (Part A)
+        // And write the response to the output stream.
         context.Response.StatusCode = 200;
         context.Response.KeepAlive = false;
         context.Response.ContentLength64 = response.Length;
