@@ -36,23 +36,23 @@ namespace ARM
 
                     cOffset = 0;
                     mtypes = new Dictionary<int, string>();
-                    dynamic json2 = null;
+                    dynamic reply = null;
                     do
                     {
                         if (!SendRequest(apiUrl, "meter-types/search", cPOST, json.Replace("OFFSET", cOffset.ToString()).Replace("LIMIT", cLimit.ToString()), out string r, false))
                             break;
-                        json2 = null;
+                        reply = null;
                         try
                         {
-                            json2 = JsonConvert.DeserializeObject(r);
+                            reply = JsonConvert.DeserializeObject(r);
                         }
                         catch
                         {
-                            json2 = null;
+                            reply = null;
                         }
                         // A reply that can't be parsed or has no "data" ends paging but keeps the
                         // pages already read.
-                        dynamic data = json2 == null ? null : json2["data"];
+                        dynamic data = reply == null ? null : reply["data"];
                         if (data == null)
                             break;
                         foreach (var element in data)
@@ -61,7 +61,7 @@ namespace ARM
                                 Convert.ToInt32(element["id"]),
                                 Convert.ToString(element["name"]));
                         }
-                    } while (needDataRead(json2));
+                    } while (needDataRead(reply));
                 }
                 catch
                 {
