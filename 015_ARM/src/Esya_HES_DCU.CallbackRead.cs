@@ -158,13 +158,13 @@ namespace ARM
                                         dynamic jsonValue = meter["response"]["samples"];
                                         foreach (var dataUnit in jsonValue)
                                         {
-                                            dynamic json1 = dataUnit["meterjson"];
+                                            dynamic meterJson = dataUnit["meterjson"];
                                             // meterjson can be either one object or an array of
                                             // them, and both are handled by the same loop.
-                                            int count = json1 is JArray ? ((JArray)json1).Count : 1;
+                                            int count = meterJson is JArray ? ((JArray)meterJson).Count : 1;
                                             for (int i = 0; i < count; i++)
                                             {
-                                                dynamic jo = json1 is JArray ? json1[i] : json1;
+                                                dynamic jo = meterJson is JArray ? meterJson[i] : meterJson;
                                                 // The lower bound is the start date this meter's
                                                 // channel was requested from. Samples
                                                 // dated in the future are rejected.
