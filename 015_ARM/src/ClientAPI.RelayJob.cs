@@ -76,8 +76,8 @@ namespace ARM
                 if (!(idOnDCU != null || (data?.id != null && data?.state?.ToString()?.ToLower() == "created")))
                     throw new Exception(html);
 
-                // ts1 starts the timeout clock for both the progress and result phases.
-                var ts1 = DateTime.Now;
+                // waitStart starts the timeout clock for both the progress and result phases.
+                var waitStart = DateTime.Now;
                 dynamic id = idOnDCU != null ? idOnDCU : data?.id;
                 // Reports the new job id through UpdateIdFunc so a later call can resume with
                 // idOnDCU instead of creating a duplicate job.
@@ -132,7 +132,7 @@ namespace ARM
                     }
                     // Checked after the progress test, so a job reaching 100% exactly at the limit
                     // still succeeds.
-                    if ((DateTime.Now - ts1).TotalSeconds > totalWaitSec)
+                    if ((DateTime.Now - waitStart).TotalSeconds > totalWaitSec)
                     {
                         throw new Exception("Timeout while " + (isSet ? "set relay" : "get relay") + " state");
                     }
@@ -192,7 +192,7 @@ namespace ARM
                                         while ((DateTime.Now - t).TotalMilliseconds < sleepNext) { Thread.Sleep(500); if (cts?.IsCancellationRequested == true) throw new OperationCanceledException(cts.Token); }
                                         if (cts?.IsCancellationRequested == true) throw new OperationCanceledException(cts.Token);
 
-                                        if ((DateTime.Now - ts1).TotalSeconds > totalWaitSec)
+                                        if ((DateTime.Now - waitStart).TotalSeconds > totalWaitSec)
                                         {
                                             throw new Exception("Timeout while " + (isSet ? "set relay" : "get relay") + " state");
                                         }
@@ -249,7 +249,7 @@ namespace ARM
                         return ret;
                     }
                 }
-                while ((DateTime.Now - ts1).TotalSeconds <= totalWaitSec);
+                while ((DateTime.Now - waitStart).TotalSeconds <= totalWaitSec);
 
                 // Reached only if progress holds no instances, since the foreach body always
                 // returns or throws.
