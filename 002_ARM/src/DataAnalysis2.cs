@@ -57,7 +57,7 @@ namespace ARM
                                     {MainVar.Rcode2Color(MainVar.Rcode.CalculatedData), false},
                                     {MainVar.Rcode2Color(MainVar.Rcode.CalculatedDataNotFull), false},
                                     {MainVar.Rcode2Color(MainVar.Rcode.FillData), false},
-                                    {MainVar.Rcode2Color(MainVar.Rcode.СompensationData), false},
+                                    {MainVar.Rcode2Color(MainVar.Rcode.CompensationData), false},
                                     {MainVar.Rcode2Color(MainVar.Rcode.NotFull), false},
                                     {MainVar.Rcode2Color(MainVar.Rcode.NoData), false},
                                 };

@@ -109,7 +109,7 @@ namespace ARM
                 case Rcode.CalculatedData: return System.Drawing.Color.LightGreen;
                 case Rcode.CalculatedDataNotFull: return System.Drawing.Color.YellowGreen;
                 case Rcode.FillData: return System.Drawing.Color.Wheat;
-                case Rcode.СompensationData: return System.Drawing.Color.Orange;
+                case Rcode.CompensationData: return System.Drawing.Color.Orange;
                 case Rcode.NotFull: return System.Drawing.Color.LightPink;
                 default: return System.Drawing.Color.Silver;
             }

@@ -15,7 +15,7 @@ namespace ARM
         {
             NoData = 0, AutoData = 100, NotFull = 101, FillData = 102, FromMaketData = 105, BypassFiderData = 106,
             Manual = 107, ManualFixed = 108, CalculatedData = 109, CalculatedDataNotFull = 110, Prognosis = 111,
-            СompensationData = 112, PrognosisCalc = 113, BypassIn = 201, BypassOut = 202, StartVal = 211, EndVal = 212
+            CompensationData = 112, PrognosisCalc = 113, BypassIn = 201, BypassOut = 202, StartVal = 211, EndVal = 212
         }
 
         /// <summary>A date-time as the suite's stored procedures take it: text in dd.MM.yyyy HH:mm:ss.</summary>

@@ -1975,8 +1975,8 @@ SELECT val
                     dm.ExecQry(ds, "d_gr_" + i.ToString(), "select * from d_gr where idFiders={0} and dr={1} and dt>={2} and dt<{3}",
                         idFider, i, MainVar.DateToDateFormat(dtFix), MainVar.DateToDateFormat(dtFix.AddDays(1)));
                     // The fixed day is refilled as CurrentDay with the corrected total and rcode
-                    // СompensationData, with editing of meter data allowed.
-                    object res = FillMeterData(dm,idFider, idMeter, i, -100, "", dtFix, dtFix.AddDays(1), Math.Round(valEndFix, 6, MidpointRounding.AwayFromZero), MainVar.Rcode.СompensationData, showError, true);
+                    // CompensationData, with editing of meter data allowed.
+                    object res = FillMeterData(dm,idFider, idMeter, i, -100, "", dtFix, dtFix.AddDays(1), Math.Round(valEndFix, 6, MidpointRounding.AwayFromZero), MainVar.Rcode.CompensationData, showError, true);
                     if (res is string)
                     {
                         logger.ToLog((string)res, MsgType.ERROR);

@@ -32,7 +32,7 @@ namespace ARM.ViewForms
             i = grd.Rows.Add(Properties.CommonResource.RCodeFillData);
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.FillData);
             i = grd.Rows.Add(Properties.CommonResource.RCodeСompensationData);
-            grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.СompensationData);
+            grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.CompensationData);
             i = grd.Rows.Add(Properties.CommonResource.RCodeNotFull);
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.NotFull);
             i = grd.Rows.Add(Properties.CommonResource.RCodeNoData);
