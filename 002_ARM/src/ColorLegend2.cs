@@ -53,7 +53,7 @@ namespace ARM.ViewForms
             Add(MainVar.Rcode.CalculatedData, CommonResource.RCodeCalculatedData);
             Add(MainVar.Rcode.CalculatedDataNotFull, CommonResource.RCodeCalculatedDataNotFull);
             Add(MainVar.Rcode.FillData, CommonResource.RCodeFillData);
-            Add(MainVar.Rcode.CompensationData, CommonResource.RCodeСompensationData);
+            Add(MainVar.Rcode.CompensationData, CommonResource.RCodeCompensationData);
             Add(MainVar.Rcode.NotFull, CommonResource.RCodeNotFull);
             Add(MainVar.Rcode.NoData, CommonResource.RCodeNoData);
 

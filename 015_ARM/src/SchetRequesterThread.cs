@@ -1969,12 +1969,12 @@ namespace ARM
                                         {
                                             break;
                                         }
-                                        WWErrors.Logger.ToLog(String.Format(Properties.CommonResource.cAnalysisСompensationMeterData,"", meter.nMeter), MsgType.MSG);
+                                        WWErrors.Logger.ToLog(String.Format(Properties.CommonResource.cAnalysisCompensationMeterData,"", meter.nMeter), MsgType.MSG);
                                         Recalc.CompensationMeterData(MainVar.localDM, meter.IdFider, WWErrors.Logger, false);
                                     }
                                     catch (Exception e)
                                     {
-                                        WWErrors.ToConsole(Properties.CommonResource.cErrorAnalysisСompensationMeterData + ": " + e.Message);
+                                        WWErrors.ToConsole(Properties.CommonResource.cErrorAnalysisCompensationMeterData + ": " + e.Message);
                                     }
                                 }
                                 try

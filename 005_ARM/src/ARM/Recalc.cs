@@ -1813,7 +1813,7 @@ INSERT INTO d_gr (idfiders, dt, ind, val, rcode, val_pokaz, dr, h25, rounded)
                                                 join t_fidersParam p on f.idFiders=p.idFiders and p.paramName='IS_FIXED' and val='1' {1}", false, true, MainVar.FuncPrefix, fidersWhere);
                 foreach (DataRow drF in ds.Tables["fiders"].Rows)
                 {
-                    logger.ToLog(String.Format(CommonResource.cAnalysisСompensationMeterData, drF["nameFider"], drF["serial"]), MsgType.MSG);
+                    logger.ToLog(String.Format(CommonResource.cAnalysisCompensationMeterData, drF["nameFider"], drF["serial"]), MsgType.MSG);
                     int idFider = int.Parse(drF["idFiders"].ToString());
                     CompensationMeterData(dm, idFider, logger, true);
                 }
@@ -1904,7 +1904,7 @@ SELECT val
                             }
                         }
                     }
-                    logger.ToLog(String.Format(CommonResource.cAnalysisСompensationMeterDataDr, drF["nameFider"], drF["serial"], i, dtStart), MsgType.MSG);
+                    logger.ToLog(String.Format(CommonResource.cAnalysisCompensationMeterDataDr, drF["nameFider"], drF["serial"], i, dtStart), MsgType.MSG);
                     double db = 0;
                     while (dtStart < dtFix)
                     {
@@ -1941,11 +1941,11 @@ SELECT val
                         100, 112, idFider, i, MainVar.DateToDateFormat(dtFix), MainVar.DateToDateFormat(dtFix.AddDays(1)));
                     if (incpl48 < 48)
                     {
-                        logger.ToLog(string.Format(CommonResource.cСompensationDataNotFull, dtFix, i));
+                        logger.ToLog(string.Format(CommonResource.cCompensationDataNotFull, dtFix, i));
                         continue;
                     }
                     cmpcalc = true;
-                    logger.ToLog(String.Format(CommonResource.cСompensationMeterData, drF["nameFider"], drF["serial"], i, -db), MsgType.MSG);
+                    logger.ToLog(String.Format(CommonResource.cCompensationMeterData, drF["nameFider"], drF["serial"], i, -db), MsgType.MSG);
                     double valEndFix = dm.GetDoubleNE("select coalesce(sum(val), 0) from d_gr30 where idFiders={0} and dr={1} and dt>={2} and dt<{3}",
                         idFider, i, MainVar.DateToDateFormat(dtFix), MainVar.DateToDateFormat(dtFix.AddDays(1)));
                     // The correction is capped at compPerc percent of the fixed day's consumption.
@@ -1957,7 +1957,7 @@ SELECT val
                     {
                         db = db > 0 ? valHalf : -valHalf;
                     }
-                    logger.ToLog(String.Format(CommonResource.cRealСompensationMeterData, valHalf, -db), MsgType.MSG);
+                    logger.ToLog(String.Format(CommonResource.cRealCompensationMeterData, valHalf, -db), MsgType.MSG);
                     // The fixed day's value is reduced by the correction and never goes below
                     // zero. gp records channels compensated in full, and only those get
                     // COMP_DAY_DR_n moved.

@@ -465,15 +465,15 @@ namespace ARM.Properties {
             }
         }
         
-        public static string cAnalysisСompensationMeterData {
+        public static string cAnalysisCompensationMeterData {
             get {
-                return ResourceManager.GetString("cAnalysisСompensationMeterData", resourceCulture);
+                return ResourceManager.GetString("cAnalysisCompensationMeterData", resourceCulture);
             }
         }
         
-        public static string cAnalysisСompensationMeterDataDr {
+        public static string cAnalysisCompensationMeterDataDr {
             get {
-                return ResourceManager.GetString("cAnalysisСompensationMeterDataDr", resourceCulture);
+                return ResourceManager.GetString("cAnalysisCompensationMeterDataDr", resourceCulture);
             }
         }
         
@@ -2271,9 +2271,9 @@ namespace ARM.Properties {
             }
         }
         
-        public static string cErrorAnalysisСompensationMeterData {
+        public static string cErrorAnalysisCompensationMeterData {
             get {
-                return ResourceManager.GetString("cErrorAnalysisСompensationMeterData", resourceCulture);
+                return ResourceManager.GetString("cErrorAnalysisCompensationMeterData", resourceCulture);
             }
         }
         
@@ -4029,9 +4029,9 @@ namespace ARM.Properties {
             }
         }
         
-        public static string cRealСompensationMeterData {
+        public static string cRealCompensationMeterData {
             get {
-                return ResourceManager.GetString("cRealСompensationMeterData", resourceCulture);
+                return ResourceManager.GetString("cRealCompensationMeterData", resourceCulture);
             }
         }
         
@@ -5091,15 +5091,15 @@ namespace ARM.Properties {
             }
         }
         
-        public static string cСompensationDataNotFull {
+        public static string cCompensationDataNotFull {
             get {
-                return ResourceManager.GetString("cСompensationDataNotFull", resourceCulture);
+                return ResourceManager.GetString("cCompensationDataNotFull", resourceCulture);
             }
         }
         
-        public static string cСompensationMeterData {
+        public static string cCompensationMeterData {
             get {
-                return ResourceManager.GetString("cСompensationMeterData", resourceCulture);
+                return ResourceManager.GetString("cCompensationMeterData", resourceCulture);
             }
         }
         
@@ -10527,9 +10527,9 @@ namespace ARM.Properties {
             }
         }
         
-        public static string RCodeСompensationData {
+        public static string RCodeCompensationData {
             get {
-                return ResourceManager.GetString("RCodeСompensationData", resourceCulture);
+                return ResourceManager.GetString("RCodeCompensationData", resourceCulture);
             }
         }
         

@@ -31,7 +31,7 @@ namespace ARM.ViewForms
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.CalculatedDataNotFull);
             i = grd.Rows.Add(Properties.CommonResource.RCodeFillData);
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.FillData);
-            i = grd.Rows.Add(Properties.CommonResource.RCodeСompensationData);
+            i = grd.Rows.Add(Properties.CommonResource.RCodeCompensationData);
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.CompensationData);
             i = grd.Rows.Add(Properties.CommonResource.RCodeNotFull);
             grd.Rows[i].Cells[0].Style.BackColor = MainVar.Rcode2Color(MainVar.Rcode.NotFull);
