@@ -235,7 +235,7 @@ namespace ARM
             this.chbConf.TabIndex = 1;
             this.chbConf.Values.ExtraText = " ";
             this.chbConf.Values.Text = "Конфигурация";
-            this.chbConf.CheckedChanged += new System.EventHandler(this.chbСonf_CheckedChanged);
+            this.chbConf.CheckedChanged += new System.EventHandler(this.chbConf_CheckedChanged);
             // 
             // chbData
             // 

@@ -308,7 +308,7 @@ namespace ARM
             dtBegin.Enabled = dtEnd.Enabled = chbData.Checked || !chbConf.Checked;
         }
 
-        private void chbСonf_CheckedChanged(object sender, EventArgs e)
+        private void chbConf_CheckedChanged(object sender, EventArgs e)
         {
             dtBegin.Enabled = dtEnd.Enabled = chbData.Checked || !chbConf.Checked;
         }
