@@ -54,7 +54,7 @@ namespace ARM
 
         private readonly int pauseRing;
 
-        private readonly int waitСonnect;
+        private readonly int waitConnect;
 
         /// <summary>
         /// Counts reboot attempts for this instance and is never reset. The first failure reboots
@@ -103,7 +103,7 @@ namespace ARM
                 repeatRing = byte.Parse(myRead["repeatCnt"].ToString());
                 // Config holds seconds; the value is kept in milliseconds for Thread.Sleep.
                 pauseRing = Config.Instance.PauseRing * 1000;
-                waitСonnect = 90000;
+                waitConnect = 90000;
                 object obj = SQLQuery.SelectScalar("select val from t_sysparam where paramname='MODEM_TIMEOUT'", DBToolKit.sqlConn);
                 if (obj != null)
                 {
@@ -113,7 +113,7 @@ namespace ARM
                     // 90 s default. For example 30 gives 30000 ms.
                     if (result >= 15)
                     {
-                        waitСonnect = result * 1000;
+                        waitConnect = result * 1000;
                     }
                 }
 
@@ -382,8 +382,8 @@ namespace ARM
                     DateTime now2;
                     try
                     {
-                        // The long waitСonnect timeout covers the whole dial and handshake.
-                        buf = comPort.Read((uint)waitСonnect);
+                        // The long waitConnect timeout covers the whole dial and handshake.
+                        buf = comPort.Read((uint)waitConnect);
                         now2 = DateTime.Now;
                     }
                     catch (Exception ex4)
@@ -442,7 +442,7 @@ namespace ARM
                                 comPort.Write(timeOutW, delayHD, Encoding.GetEncoding(Device.CodePage).GetBytes("AT+CREG?\r"));
                                 try
                                 {
-                                    text = comPort.Read((uint)waitСonnect);
+                                    text = comPort.Read((uint)waitConnect);
                                     WWErrors.ToConsole(Capt + ": " + text);
                                     // A trailing 0 in the status means not registered and not
                                     // searching, so the port is banned and the dial loop ends with
@@ -470,7 +470,7 @@ namespace ARM
                                 Thread.Sleep(15000);
                                 try
                                 {
-                                    text = comPort.Read((uint)waitСonnect);
+                                    text = comPort.Read((uint)waitConnect);
                                     WWErrors.ToConsole(Capt + ": " + text);
                                     Thread.Sleep(Config.Instance.WaitModemReboot * 1000);
                                     // The recursive Open redoes init and dialling; the return
@@ -579,7 +579,7 @@ namespace ARM
             try
             {
                 comPort.Write(timeOutW, delayHD, Encoding.GetEncoding(Device.CodePage).GetBytes("AT+CSQ\r"));
-                string s = comPort.Read((uint)waitСonnect).Replace('\r', ' ').Replace('\n', ' ');
+                string s = comPort.Read((uint)waitConnect).Replace('\r', ' ').Replace('\n', ' ');
                 // Reply is "+CSQ: rssi,ber"; the text between index 6 and the comma is rssi. If
                 // the reply is not in that form, the raw text is logged instead.
                 if (s.Contains("+CSQ:") && s.Contains("OK") && int.TryParse(s.Substring(6, s.IndexOf(',') - 6).Trim(), out var result))
