@@ -1212,7 +1212,7 @@ namespace ARM
         /// day per pass, up to 23:59 of that day. Whatever was collected is written even when an
         /// error stops reading, and errors are not passed on.
         /// </summary>
-        private void GetP0хProfile(System.DateTime dtArc, byte profileNum)
+        private void GetP0xProfile(System.DateTime dtArc, byte profileNum)
         {
             if (profileNum != 2 && profileNum != 3)
                 return;
@@ -2717,7 +2717,7 @@ namespace ARM
 
         void GetQualityParams()
         {
-            GetP0хProfile(dtArcP03, 3);
+            GetP0xProfile(dtArcP03, 3);
         }
 
         //загрузка суточных, получасовых и срезов
@@ -2756,14 +2756,14 @@ namespace ARM
                     dtArcP02 = MeterDevice.GetLastDataBilling(IdDevice, PortID);
                 }
 
-                GetP0хProfile(dtArcP02, 2);
+                GetP0xProfile(dtArcP02, 2);
             }
             else
             {
                 GetArhiveData();
                 if (_needReadP02)
                 {
-                    GetP0хProfile(dtArcP02, 2);
+                    GetP0xProfile(dtArcP02, 2);
                 }
             }
         }
