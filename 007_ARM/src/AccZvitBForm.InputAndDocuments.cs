@@ -31,63 +31,63 @@ namespace ARM
                     FormStyle = DoWait.Style.Marquee
                 };
             waitForm.Busy();
-            string str1 = GetNodeListDown(curNode, "OBJECT");
+            string objectListDown = GetNodeListDown(curNode, "OBJECT");
             string nodeListDown = GetNodeListDown(curNode, "");
-            string str2 = GetNodeListDown(curNode, "PL");
+            string plListDown = GetNodeListDown(curNode, "PL");
             // "0" keeps the split from producing an empty id list.
-            if (str1 == "")
-                str1 = "0";
-            string str3 = "";
-            string str4 = "";
-            List<string> list1 = ((IEnumerable<string>)str1.Split(',')).ToList<string>();
-            List<string> list2 = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
-            List<string> list3 = ((IEnumerable<string>)str2.Split(',')).ToList<string>();
+            if (objectListDown == "")
+                objectListDown = "0";
+            string sqlFiders = "";
+            string fiderList = "";
+            List<string> objectIds = ((IEnumerable<string>)objectListDown.Split(',')).ToList<string>();
+            List<string> nodeIds = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
+            List<string> plIds = ((IEnumerable<string>)plListDown.Split(',')).ToList<string>();
             // This keeps the nodes under the region that are neither OBJECT nor PL nodes. It is
             // then limited to nodes that lie under one of the nodes selected in the tree.
-            List<string> list4 = list2.Except<string>((IEnumerable<string>)list1).ToList<string>().Except<string>((IEnumerable<string>)list3).ToList<string>();
-            List<string> list5 = new List<string>();
+            List<string> otherIds = nodeIds.Except<string>((IEnumerable<string>)objectIds).ToList<string>().Except<string>((IEnumerable<string>)plIds).ToList<string>();
+            List<string> selectedIds = new List<string>();
             foreach (MWControls.MWTreeNodeWrapper selNodeW in Tree.SelNodes.Values)
             {
-                List<string> list7 = ((IEnumerable<string>)GetNodeListDown((ConfTreeNode)selNodeW.Node, "").Split(',')).ToList<string>();
-                list5 = ((IEnumerable<string>)list5.Union<string>((IEnumerable<string>)list7)).ToList<string>();
+                List<string> selNodeIds = ((IEnumerable<string>)GetNodeListDown((ConfTreeNode)selNodeW.Node, "").Split(',')).ToList<string>();
+                selectedIds = ((IEnumerable<string>)selectedIds.Union<string>((IEnumerable<string>)selNodeIds)).ToList<string>();
             }
-            List<string> list6 = ((IEnumerable<string>)list4.Intersect<string>((IEnumerable<string>)list5)).ToList<string>();
-            List<string> stringList = new List<string>();
-            List<string> list8 = new List<string>();
-            foreach (string str5 in list6)
+            List<string> chosenIds = ((IEnumerable<string>)otherIds.Intersect<string>((IEnumerable<string>)selectedIds)).ToList<string>();
+            List<string> fiderIds = new List<string>();
+            List<string> nodeFiderIds = new List<string>();
+            foreach (string nodeId in chosenIds)
             {
                 // Feeder ids are collected per node and merged with Union, so a feeder reached
                 // from several nodes is listed once. A node whose query throws is skipped
                 // silently.
-                str3 = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
+                sqlFiders = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
                 {
-          (object) str5
+          (object) nodeId
                 });
                 try
                 {
-                    list8.Clear();
-                    List<DataRow> list7 = MainVar.localDM.ExecQryNE(str3).Rows.Cast<DataRow>().ToList<DataRow>();
+                    nodeFiderIds.Clear();
+                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList<DataRow>();
                     Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
-                    List<string> list9 = ((IEnumerable<DataRow>)list7).Select<DataRow, string>(func).ToList<string>();
-                    list8 = ((IEnumerable<string>)list8.Union<string>((IEnumerable<string>)list9)).ToList<string>();
-                    stringList = ((IEnumerable<string>)stringList.Union<string>((IEnumerable<string>)list8)).ToList<string>();
+                    List<string> rowFiderIds = ((IEnumerable<DataRow>)fiderRows).Select<DataRow, string>(func).ToList<string>();
+                    nodeFiderIds = ((IEnumerable<string>)nodeFiderIds.Union<string>((IEnumerable<string>)rowFiderIds)).ToList<string>();
+                    fiderIds = ((IEnumerable<string>)fiderIds.Union<string>((IEnumerable<string>)nodeFiderIds)).ToList<string>();
                 }
                 catch
                 {
                 }
             }
-            if (stringList.Count > 0)
-                str4 = string.Join(",", (IEnumerable<string>)stringList);
+            if (fiderIds.Count > 0)
+                fiderList = string.Join(",", (IEnumerable<string>)fiderIds);
             // If no feeders are found, the grid stays empty and the wait form is closed.
-            if (str4 == "")
+            if (fiderList == "")
             {
                 waitForm.NotBusy();
                 return;
             }
             string str6 = "1";
-            string cs = string.Join(",", (IEnumerable<string>)list6);
-            List<string> list10 = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
-            cs = string.Join(",", list10.ToArray());
+            string cs = string.Join(",", (IEnumerable<string>)chosenIds);
+            List<string> distinctIds = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+            cs = string.Join(",", distinctIds.ToArray());
             if (cs == "")
             {
                 waitForm.NotBusy();
@@ -103,7 +103,7 @@ namespace ARM
             // takes its ELSE branch and every name gets the meter serial in brackets. {4} is 1, so
             // real_potr is (eval - bval) * koef. {8} is "1", so only rows with dr = 1 are
             // returned. The t_schet join keeps only meters whose validity overlaps the period.
-            string pgTransaction = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)num1, (object)dateToDateFormat1, (object)dateToDateFormat2, (object)str4, (object)str6, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)str7, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateToDateFormat1, (object)dateToDateFormat2), (object)nodeKTP);
+            string pgTransaction = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)num1, (object)dateToDateFormat1, (object)dateToDateFormat2, (object)fiderList, (object)str6, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)str7, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateToDateFormat1, (object)dateToDateFormat2), (object)nodeKTP);
             if (string.IsNullOrEmpty(pgTransaction) || !TreeDM.ExecQry(ds, tableName, pgTransaction))
             {
                 waitForm.NotBusy();
@@ -256,41 +256,41 @@ namespace ARM
             string nodeListDown = GetNodeListDown(curNode, "");
             if (nodeListDown == "")
                 nodeListDown = "0";
-            string str1 = "";
-            string str2 = "";
-            List<string> list1 = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
-            List<string> stringList1 = new List<string>();
-            List<string> stringList2 = new List<string>();
-            foreach (string str3 in list1)
+            string sqlFiders = "";
+            string fiderList = "";
+            List<string> nodeIds = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
+            List<string> fiderIds = new List<string>();
+            List<string> nodeFiderIds = new List<string>();
+            foreach (string nodeId in nodeIds)
             {
-                str1 = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
+                sqlFiders = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
                 {
-          (object) str3
+          (object) nodeId
                 });
                 try
                 {
-                    stringList2.Clear();
-                    List<DataRow> list2 = MainVar.localDM.ExecQryNE(str1).Rows.Cast<DataRow>().ToList<DataRow>();
+                    nodeFiderIds.Clear();
+                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList<DataRow>();
                     Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
-                    List<string> list3 = ((IEnumerable<DataRow>)list2).Select<DataRow, string>(func).ToList<string>();
-                    stringList2 = ((IEnumerable<string>)stringList2.Union<string>((IEnumerable<string>)list3)).ToList<string>();
-                    stringList1 = ((IEnumerable<string>)stringList1.Union<string>((IEnumerable<string>)stringList2)).ToList<string>();
+                    List<string> rowFiderIds = ((IEnumerable<DataRow>)fiderRows).Select<DataRow, string>(func).ToList<string>();
+                    nodeFiderIds = ((IEnumerable<string>)nodeFiderIds.Union<string>((IEnumerable<string>)rowFiderIds)).ToList<string>();
+                    fiderIds = ((IEnumerable<string>)fiderIds.Union<string>((IEnumerable<string>)nodeFiderIds)).ToList<string>();
                 }
                 catch
                 {
                 }
             }
-            if (stringList1.Count > 0)
-                str2 = string.Join(",", (IEnumerable<string>)stringList1);
-            if (str2 == "")
+            if (fiderIds.Count > 0)
+                fiderList = string.Join(",", (IEnumerable<string>)fiderIds);
+            if (fiderList == "")
             {
                 waitForm.NotBusy();
             }
             else
             {
                 string cs = nodeListDown;
-                List<string> list4 = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
-                cs = string.Join(",", list4.ToArray());
+                List<string> distinctIds = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+                cs = string.Join(",", distinctIds.ToArray());
                 if (cs == "")
                 {
                     waitForm.NotBusy();
