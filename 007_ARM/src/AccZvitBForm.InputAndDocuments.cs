@@ -84,7 +84,7 @@ namespace ARM
                 waitForm.NotBusy();
                 return;
             }
-            string str6 = "1";
+            string drList = "1";
             string cs = string.Join(",", (IEnumerable<string>)chosenIds);
             List<string> distinctIds = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
             cs = string.Join(",", distinctIds.ToArray());
@@ -93,18 +93,18 @@ namespace ARM
                 waitForm.NotBusy();
                 return;
             }
-            string dateToDateFormat1 = MainVar.DateToDateFormat(dtBeg.Value.Date);
+            string dateBeg = MainVar.DateToDateFormat(dtBeg.Value.Date);
             // One day is added to the end date so that the whole end day falls inside the range.
-            string dateToDateFormat2 = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
+            string dateEnd = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
             string tableName = "tblInput";
-            int num1 = 1;
-            string str7 = MainVar.cDB_TYPE == "MS" ? " Cross apply dbo.channels_get(f.idfiders) tdr " : " join channels_get_all() tdr on f.idfiders=tdr.idfiders ";
+            int divider = 1;
+            string channelsJoin = MainVar.cDB_TYPE == "MS" ? " Cross apply dbo.channels_get(f.idfiders) tdr " : " join channels_get_all() tdr on f.idfiders=tdr.idfiders ";
             // The format arguments fix the query's shape: {1} is "1 <> 1", so the CASE always
             // takes its ELSE branch and every name gets the meter serial in brackets. {4} is 1, so
             // real_potr is (eval - bval) * koef. {8} is "1", so only rows with dr = 1 are
             // returned. The t_schet join keeps only meters whose validity overlaps the period.
-            string pgTransaction = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)num1, (object)dateToDateFormat1, (object)dateToDateFormat2, (object)fiderList, (object)str6, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)str7, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateToDateFormat1, (object)dateToDateFormat2), (object)nodeKTP);
-            if (string.IsNullOrEmpty(pgTransaction) || !TreeDM.ExecQry(ds, tableName, pgTransaction))
+            string sql = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)divider, (object)dateBeg, (object)dateEnd, (object)fiderList, (object)drList, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)channelsJoin, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateBeg, (object)dateEnd), (object)nodeKTP);
+            if (string.IsNullOrEmpty(sql) || !TreeDM.ExecQry(ds, tableName, sql))
             {
                 waitForm.NotBusy();
             }
@@ -218,7 +218,7 @@ namespace ARM
                         {
               (object) row["parKTP"].ToString(),
               (object) "ACC_PRIM_INPUT",
-              (object) dateToDateFormat1
+              (object) dateBeg
                         });
                     // This remembers the substation so the next row can tell whether a new group
                     // starts.
@@ -297,16 +297,10 @@ namespace ARM
                 }
                 else
                 {
-                    DateTime date1 = dtBeg.Value.Date;
-                    string dateToDateFormat1 = MainVar.DateToDateFormat(date1.Date);
-                    date1 = dtEnd.Value.Date;
-                    date1 = date1.Date;
+                    string dateBeg = MainVar.DateToDateFormat(dtBeg.Value.Date);
                     // As in the consumption grid, the end date is pushed one day forward so that
                     // docdate < end includes the whole end day.
-                    string dateToDateFormat2 = MainVar.DateToDateFormat(date1.AddDays(1.0));
-                    date1 = dtEnd.Value.Date;
-                    date1 = date1.Date;
-                    string dateToDateFormat3 = MainVar.DateToDateFormat(date1.AddDays(-1.0));
+                    string dateEnd = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
                     DataGridViewCellStyle columnHeadersDefaultCellStyle1 = grdPH.ColumnHeadersDefaultCellStyle;
                     DataGridViewCellStyle columnHeadersDefaultCellStyle2 = grdPH2.ColumnHeadersDefaultCellStyle;
                     DataGridViewContentAlignment gridViewContentAlignment1 = DataGridViewContentAlignment.MiddleCenter;
@@ -314,48 +308,48 @@ namespace ARM
                     DataGridViewContentAlignment gridViewContentAlignment2 = gridViewContentAlignment1;
                     columnHeadersDefaultCellStyle1.Alignment = gridViewContentAlignment2;
                     grdP.DefaultCellStyle.BackColor = grdP.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
-                    string pgTransaction1 = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
-                    if (string.IsNullOrEmpty(pgTransaction1) || !TreeDM.ExecQry(ds, "dsPS", pgTransaction1))
+                    string sqlObjects = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
+                    if (string.IsNullOrEmpty(sqlObjects) || !TreeDM.ExecQry(ds, "dsPS", sqlObjects))
                         return;
                     foreach (DataRow row1 in ds.Tables["dsPS"].Rows)
                     {
-                        string pgTransaction2 = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)row1["idnode"].ToString());
-                        if (!string.IsNullOrEmpty(pgTransaction2) && TreeDM.ExecQry(ds, "dsPL", pgTransaction2))
+                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)row1["idnode"].ToString());
+                        if (!string.IsNullOrEmpty(sqlLines) && TreeDM.ExecQry(ds, "dsPL", sqlLines))
                         {
                             foreach (DataRow row2 in ds.Tables["dsPL"].Rows)
                             {
                                 // These are the child nodes of the line, excluding LINK nodes;
                                 // each one is listed as a substation row.
-                                string pgTransaction3 = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)row2["idnode"].ToString());
-                                if (!string.IsNullOrEmpty(pgTransaction3) && TreeDM.ExecQry(ds, "dsKTP", pgTransaction3))
+                                string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)row2["idnode"].ToString());
+                                if (!string.IsNullOrEmpty(sqlKtp) && TreeDM.ExecQry(ds, "dsKTP", sqlKtp))
                                 {
                                     foreach (DataRow row3 in ds.Tables["dsKTP"].Rows)
                                     {
-                                        string str4 = "";
-                                        string str5 = "";
-                                        string str6 = " ) b ";
+                                        string docTypeFilter = "";
+                                        string sealsUnion = "";
+                                        string derivedEnd = " ) b ";
                                         // With only acts checked, doctype is filtered to '1'; with
                                         // only photos, to '2'. With neither, '111' matches no
                                         // document, so only seals come back. With both checked, no
                                         // filter is applied.
                                         if (cbAct.Checked && !cbFoto.Checked)
-                                            str4 = " and doctype = '1' ";
+                                            docTypeFilter = " and doctype = '1' ";
                                         if (!cbAct.Checked && cbFoto.Checked)
-                                            str4 = " and doctype = '2' ";
+                                            docTypeFilter = " and doctype = '2' ";
                                         if (!cbAct.Checked && !cbFoto.Checked)
-                                            str4 = " and doctype = '111' ";
+                                            docTypeFilter = " and doctype = '111' ";
                                         // Seals are added as doctype 3 through a union placed
                                         // inside the derived table. They are limited to this
                                         // substation node and to seals that start within the
                                         // period.
                                         if (cbPlomb.Checked)
-                                            str5 = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)row3["idnode"].ToString(), (object)dateToDateFormat1, (object)dateToDateFormat2);
-                                        // str6 closes the derived table opened after FROM. Rows
+                                            sealsUnion = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)row3["idnode"].ToString(), (object)dateBeg, (object)dateEnd);
+                                        // derivedEnd closes the derived table opened after FROM. Rows
                                         // are sorted by doctype, and within each type by newest
                                         // date first; the layout below depends on the doctype
                                         // order.
-                                        string pgTransaction4 = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)row3["idnode"].ToString(), (object)dateToDateFormat1, (object)dateToDateFormat2, (object)str4, (object)str5, (object)str6);
-                                        if (!string.IsNullOrEmpty(pgTransaction4) && TreeDM.ExecQry(ds, "dsFider", pgTransaction4))
+                                        string sqlDocs = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)row3["idnode"].ToString(), (object)dateBeg, (object)dateEnd, (object)docTypeFilter, (object)sealsUnion, (object)derivedEnd);
+                                        if (!string.IsNullOrEmpty(sqlDocs) && TreeDM.ExecQry(ds, "dsFider", sqlDocs))
                                         {
                                             // A substation with no documents still gets a single
                                             // highlighted row with its names.
