@@ -110,15 +110,7 @@ namespace ARM
             }
             else
             {
-                DataGridViewCellStyle columnHeadersDefaultCellStyle1 = grdInputH.ColumnHeadersDefaultCellStyle;
-                DataGridViewCellStyle columnHeadersDefaultCellStyle2 = grdInputH2.ColumnHeadersDefaultCellStyle;
-                DataGridViewCellStyle columnHeadersDefaultCellStyle3 = grdInputH3.ColumnHeadersDefaultCellStyle;
-                DataGridViewContentAlignment gridViewContentAlignment1 = DataGridViewContentAlignment.MiddleCenter;
-                columnHeadersDefaultCellStyle3.Alignment = gridViewContentAlignment1;
-                DataGridViewContentAlignment gridViewContentAlignment2 = gridViewContentAlignment1;
-                columnHeadersDefaultCellStyle2.Alignment = gridViewContentAlignment2;
-                DataGridViewContentAlignment gridViewContentAlignment3 = gridViewContentAlignment2;
-                columnHeadersDefaultCellStyle1.Alignment = gridViewContentAlignment3;
+                grdInputH.ColumnHeadersDefaultCellStyle.Alignment = grdInputH2.ColumnHeadersDefaultCellStyle.Alignment = grdInputH3.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                 grdInput.DefaultCellStyle.BackColor = grdInput.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
                 grdInputH2.Columns["col206"].HeaderText = MainVar.GetMonthName(dtBeg.Value.Month);
                 int num3 = -1;
@@ -301,12 +293,7 @@ namespace ARM
                     // As in the consumption grid, the end date is pushed one day forward so that
                     // docdate < end includes the whole end day.
                     string dateEnd = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
-                    DataGridViewCellStyle columnHeadersDefaultCellStyle1 = grdPH.ColumnHeadersDefaultCellStyle;
-                    DataGridViewCellStyle columnHeadersDefaultCellStyle2 = grdPH2.ColumnHeadersDefaultCellStyle;
-                    DataGridViewContentAlignment gridViewContentAlignment1 = DataGridViewContentAlignment.MiddleCenter;
-                    columnHeadersDefaultCellStyle2.Alignment = gridViewContentAlignment1;
-                    DataGridViewContentAlignment gridViewContentAlignment2 = gridViewContentAlignment1;
-                    columnHeadersDefaultCellStyle1.Alignment = gridViewContentAlignment2;
+                    grdPH.ColumnHeadersDefaultCellStyle.Alignment = grdPH2.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                     grdP.DefaultCellStyle.BackColor = grdP.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
                     string sqlObjects = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
                     if (string.IsNullOrEmpty(sqlObjects) || !TreeDM.ExecQry(ds, "dsPS", sqlObjects))
