@@ -113,100 +113,100 @@ namespace ARM
                 grdInputH.ColumnHeadersDefaultCellStyle.Alignment = grdInputH2.ColumnHeadersDefaultCellStyle.Alignment = grdInputH3.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                 grdInput.DefaultCellStyle.BackColor = grdInput.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
                 grdInputH2.Columns["col206"].HeaderText = MainVar.GetMonthName(dtBeg.Value.Month);
-                int num3 = -1;
-                double n1 = 0.0;
-                double n2 = 0.0;
-                double n3 = 0.0;
-                double n4 = 0.0;
-                double num4 = 0.0;
-                double num5 = 0.0;
-                double num6 = 0.0;
-                string str8 = "0";
+                int headRow = -1;
+                double consF = 0.0;
+                double consU = 0.0;
+                double fiderCons = 0.0;
+                double lossPercent = 0.0;
+                double enteredCons = 0.0;
+                double loss = 0.0;
+                double groupCons = 0.0;
+                string prevKtp = "0";
                 // The query orders rows by parOBJ, parKTP, idfiders, so all feeders of one
-                // substation arrive together. Totals rely on that grouping. num3 is the grid row
-                // where the current substation's group starts, and num6 is the running sum of its
+                // substation arrive together. Totals rely on that grouping. headRow is the grid row
+                // where the current substation's group starts, and groupCons is the running sum of its
                 // metered consumption.
                 foreach (DataRow row in ds.Tables[tableName].Rows)
                 {
-                    int num7 = grdInput.Rows.Add();
+                    int rowInd = grdInput.Rows.Add();
                     // The grid's Tag remembers the region of the first row.
-                    if (num7 == 0)
+                    if (rowInd == 0)
                         grdInput.Tag = (object)row["parRES"].ToString();
-                    string stringNe1 = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    string ktpName = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
             (object) row["parKTP"].ToString()
                     });
-                    string stringNe2 = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    string objName = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
             (object) row["parOBJ"].ToString()
                     });
-                    string str9 = row["namefider"].ToString();
-                    grdInput.Rows[num7].Cells["col601"].Value = (object)(stringNe1 == "" ? str9 : stringNe1 + " (" + TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    string fiderName = row["namefider"].ToString();
+                    grdInput.Rows[rowInd].Cells["col601"].Value = (object)(ktpName == "" ? fiderName : ktpName + " (" + TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
             (object) row["parOBJ"].ToString()
                     }) + ")");
                     // This Tag is the substation id used below for the parameter lookups. The Tag
                     // on col602 holds the feeder id.
-                    grdInput.Rows[num7].Cells["col601"].Tag = (object)row["parKTP"].ToString();
-                    grdInput.Rows[num7].Cells["col602"].Value = (object)row["serial"].ToString();
-                    grdInput.Rows[num7].Cells["col602"].Tag = (object)row["idfiders"].ToString();
-                    n3 = Convert.ToDouble(row["real_potr"].ToString() == "" ? "0" : row["real_potr"].ToString());
+                    grdInput.Rows[rowInd].Cells["col601"].Tag = (object)row["parKTP"].ToString();
+                    grdInput.Rows[rowInd].Cells["col602"].Value = (object)row["serial"].ToString();
+                    grdInput.Rows[rowInd].Cells["col602"].Tag = (object)row["idfiders"].ToString();
+                    fiderCons = Convert.ToDouble(row["real_potr"].ToString() == "" ? "0" : row["real_potr"].ToString());
                     // Each feeder value is rounded away from zero to a whole number before it is
                     // added, so the group sum equals the sum of the displayed figures.
-                    n3 = (double)Math.Round((decimal)n3, 0, MidpointRounding.AwayFromZero);
+                    fiderCons = (double)Math.Round((decimal)fiderCons, 0, MidpointRounding.AwayFromZero);
                     // A change of parKTP starts a new group: the sum restarts at this feeder's
                     // value and this row becomes the group's head row. Otherwise the feeder is
                     // added to the running sum.
-                    if (str8 != row["parKTP"].ToString())
+                    if (prevKtp != row["parKTP"].ToString())
                     {
-                        num6 = n3;
-                        num3 = num7;
+                        groupCons = fiderCons;
+                        headRow = rowInd;
                     }
                     else
-                        num6 += n3;
-                    grdInput.Rows[num7].Cells["col603"].Value = (object)n3.ToString("F0");
+                        groupCons += fiderCons;
+                    grdInput.Rows[rowInd].Cells["col603"].Value = (object)fiderCons.ToString("F0");
                     // col601's Tag holds the parKTP node id, so the user-entered F and U values
                     // are read per substation, keyed on the period's start date. A missing value
                     // counts as 0.
-                    string stringNe3 = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                    string consFParam = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                     {
-            (object) grdInput.Rows[num7].Cells["col601"].Tag.ToString(),
+            (object) grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
             (object) "ACC_CONSUMP_F",
             (object) MainVar.DateToDateFormat(dtBeg.Value)
                     });
-                    string stringNe4 = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                    string consUParam = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                     {
-            (object) grdInput.Rows[num7].Cells["col601"].Tag.ToString(),
+            (object) grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
             (object) "ACC_CONSUMP_U",
             (object) MainVar.DateToDateFormat(dtBeg.Value)
                     });
-                    string str10 = stringNe3 == "" ? "0" : stringNe3;
-                    string str11 = stringNe4 == "" ? "0" : stringNe4;
-                    n1 = Convert.ToDouble(str10);
-                    n1 = (double)Math.Round((decimal)n1, 0, MidpointRounding.AwayFromZero);
-                    n2 = Convert.ToDouble(str11);
-                    n2 = (double)Math.Round((decimal)n2, 0, MidpointRounding.AwayFromZero);
-                    num4 = n1 + n2;
+                    string consFText = consFParam == "" ? "0" : consFParam;
+                    string consUText = consUParam == "" ? "0" : consUParam;
+                    consF = Convert.ToDouble(consFText);
+                    consF = (double)Math.Round((decimal)consF, 0, MidpointRounding.AwayFromZero);
+                    consU = Convert.ToDouble(consUText);
+                    consU = (double)Math.Round((decimal)consU, 0, MidpointRounding.AwayFromZero);
+                    enteredCons = consF + consU;
                     // The group totals are written to the head row on every feeder, so after the
                     // last feeder of a group they hold that group's final figures.
-                    grdInput.Rows[num3].Cells["col605"].Value = (object)n1.ToString("F0");
-                    grdInput.Rows[num3].Cells["col606"].Value = (object)n2.ToString("F0");
-                    grdInput.Rows[num3].Cells["col604"].Value = (object)num4.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col605"].Value = (object)consF.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col606"].Value = (object)consU.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col604"].Value = (object)enteredCons.ToString("F0");
                     // Loss is metered consumption minus user-entered consumption. For example,
                     // metered 1000 with F 600 and U 300 gives entered 900, a loss of 100 and a
                     // loss percentage of 10. With zero metered consumption the percentage is shown
                     // as 100.
-                    num5 = num6 - num4;
-                    n4 = num6 != 0.0 ? num5 / num6 * 100.0 : 100.0;
-                    n4 = (double)Math.Round((decimal)n4, 0, MidpointRounding.AwayFromZero);
-                    grdInput.Rows[num3].Cells["col607"].Value = (object)num5.ToString("F0");
-                    grdInput.Rows[num3].Cells["col608"].Value = (object)n4.ToString("F0");
-                    grdInput.Rows[num3].Cells["col611"].Value = (object)"";
+                    loss = groupCons - enteredCons;
+                    lossPercent = groupCons != 0.0 ? loss / groupCons * 100.0 : 100.0;
+                    lossPercent = (double)Math.Round((decimal)lossPercent, 0, MidpointRounding.AwayFromZero);
+                    grdInput.Rows[headRow].Cells["col607"].Value = (object)loss.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col608"].Value = (object)lossPercent.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col611"].Value = (object)"";
                     // Rows with parKTP "-1" have no substation, so their note stays blank.
                     if (row["parKTP"].ToString() == "-1")
-                        grdInput.Rows[num3].Cells["col611"].Value = (object)"";
+                        grdInput.Rows[headRow].Cells["col611"].Value = (object)"";
                     else
-                        grdInput.Rows[num7].Cells["col611"].Value = (object)TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                        grdInput.Rows[rowInd].Cells["col611"].Value = (object)TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                         {
               (object) row["parKTP"].ToString(),
               (object) "ACC_PRIM_INPUT",
@@ -214,7 +214,7 @@ namespace ARM
                         });
                     // This remembers the substation so the next row can tell whether a new group
                     // starts.
-                    str8 = row["parKTP"].ToString();
+                    prevKtp = row["parKTP"].ToString();
                 }
                 waitForm.NotBusy();
             }
