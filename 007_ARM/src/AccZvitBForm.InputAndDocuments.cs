@@ -298,19 +298,19 @@ namespace ARM
                     string sqlObjects = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
                     if (string.IsNullOrEmpty(sqlObjects) || !TreeDM.ExecQry(ds, "dsPS", sqlObjects))
                         return;
-                    foreach (DataRow row1 in ds.Tables["dsPS"].Rows)
+                    foreach (DataRow objRow in ds.Tables["dsPS"].Rows)
                     {
-                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)row1["idnode"].ToString());
+                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)objRow["idnode"].ToString());
                         if (!string.IsNullOrEmpty(sqlLines) && TreeDM.ExecQry(ds, "dsPL", sqlLines))
                         {
-                            foreach (DataRow row2 in ds.Tables["dsPL"].Rows)
+                            foreach (DataRow plRow in ds.Tables["dsPL"].Rows)
                             {
                                 // These are the child nodes of the line, excluding LINK nodes;
                                 // each one is listed as a substation row.
-                                string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)row2["idnode"].ToString());
+                                string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)plRow["idnode"].ToString());
                                 if (!string.IsNullOrEmpty(sqlKtp) && TreeDM.ExecQry(ds, "dsKTP", sqlKtp))
                                 {
-                                    foreach (DataRow row3 in ds.Tables["dsKTP"].Rows)
+                                    foreach (DataRow ktpRow in ds.Tables["dsKTP"].Rows)
                                     {
                                         string docTypeFilter = "";
                                         string sealsUnion = "";
@@ -330,153 +330,153 @@ namespace ARM
                                         // substation node and to seals that start within the
                                         // period.
                                         if (cbPlomb.Checked)
-                                            sealsUnion = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)row3["idnode"].ToString(), (object)dateBeg, (object)dateEnd);
+                                            sealsUnion = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)ktpRow["idnode"].ToString(), (object)dateBeg, (object)dateEnd);
                                         // derivedEnd closes the derived table opened after FROM. Rows
                                         // are sorted by doctype, and within each type by newest
                                         // date first; the layout below depends on the doctype
                                         // order.
-                                        string sqlDocs = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)row3["idnode"].ToString(), (object)dateBeg, (object)dateEnd, (object)docTypeFilter, (object)sealsUnion, (object)derivedEnd);
+                                        string sqlDocs = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)ktpRow["idnode"].ToString(), (object)dateBeg, (object)dateEnd, (object)docTypeFilter, (object)sealsUnion, (object)derivedEnd);
                                         if (!string.IsNullOrEmpty(sqlDocs) && TreeDM.ExecQry(ds, "dsFider", sqlDocs))
                                         {
                                             // A substation with no documents still gets a single
                                             // highlighted row with its names.
                                             if (ds.Tables["dsFider"].Rows.Count == 0)
                                             {
-                                                int num2 = grdP.Rows.Add();
-                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[num2].Cells["col901"].Value = (object)resObjNode.Text;
-                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[num2].Cells["col902"].Value = (object)row1["nodename"].ToString();
-                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[num2].Cells["col903"].Value = (object)row2["nodename"].ToString();
-                                                grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[num2].Cells["col904"].Value = (object)row3["nodename"].ToString();
+                                                int rowInd = grdP.Rows.Add();
+                                                grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[rowInd].Cells["col901"].Value = (object)resObjNode.Text;
+                                                grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[rowInd].Cells["col902"].Value = (object)objRow["nodename"].ToString();
+                                                grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[rowInd].Cells["col903"].Value = (object)plRow["nodename"].ToString();
+                                                grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                grdP.Rows[rowInd].Cells["col904"].Value = (object)ktpRow["nodename"].ToString();
                                             }
                                             else
                                             {
                                                 // The three document kinds share rows side by side.
-                                                // num3 is the substation's head row, and num4, num5
-                                                // and num6 are the last rows used by acts, photos
+                                                // headRow is the substation's head row, and actRow, photoRow
+                                                // and sealRow are the last rows used by acts, photos
                                                 // and seals. The first document of each kind goes on
                                                 // the head row. A later one moves down into an
                                                 // existing row when one is free, and otherwise a new
                                                 // row is added. For example, with 2 acts and 3
                                                 // photos, the acts take rows h and h+1, and the
                                                 // photos take h, h+1 and a new row h+2.
-                                                string str7 = "";
-                                                string str8 = "";
-                                                int num2 = 0;
-                                                int num3 = num2;
-                                                int num4 = num2;
-                                                int num5 = num2;
-                                                int num6 = num2;
-                                                int num7 = num2;
-                                                foreach (DataRow row4 in ds.Tables["dsFider"].Rows)
+                                                string headName = "";
+                                                string prevDocType = "";
+                                                int rowInd = 0;
+                                                int headRow = rowInd;
+                                                int actRow = rowInd;
+                                                int photoRow = rowInd;
+                                                int sealRow = rowInd;
+                                                int lastRow = rowInd;
+                                                foreach (DataRow docRow in ds.Tables["dsFider"].Rows)
                                                 {
-                                                    if (str7 != row3["nodename"].ToString())
+                                                    if (headName != ktpRow["nodename"].ToString())
                                                     {
-                                                        num2 = grdP.Rows.Add();
-                                                        num3 = num2;
-                                                        str7 = row3["nodename"].ToString();
-                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[num2].Cells["col901"].Value = (object)resObjNode.Text;
-                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[num2].Cells["col902"].Value = (object)row1["nodename"].ToString();
-                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[num2].Cells["col903"].Value = (object)row2["nodename"].ToString();
-                                                        grdP.Rows[num2].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[num2].Cells["col904"].Value = (object)row3["nodename"].ToString();
-                                                        num4 = num2;
-                                                        num5 = num2;
-                                                        num6 = num2;
+                                                        rowInd = grdP.Rows.Add();
+                                                        headRow = rowInd;
+                                                        headName = ktpRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[rowInd].Cells["col901"].Value = (object)resObjNode.Text;
+                                                        grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[rowInd].Cells["col902"].Value = (object)objRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[rowInd].Cells["col903"].Value = (object)plRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
+                                                        grdP.Rows[rowInd].Cells["col904"].Value = (object)ktpRow["nodename"].ToString();
+                                                        actRow = rowInd;
+                                                        photoRow = rowInd;
+                                                        sealRow = rowInd;
                                                     }
                                                     // This is the index of the last grid row, which is
                                                     // used to tell whether a row below the current one
                                                     // already exists.
-                                                    num7 = grdP.Rows.Count - 1;
-                                                    if (row4["doctype"].ToString() == "1")
+                                                    lastRow = grdP.Rows.Count - 1;
+                                                    if (docRow["doctype"].ToString() == "1")
                                                     {
-                                                        if (str8 != row4["doctype"].ToString())
+                                                        if (prevDocType != docRow["doctype"].ToString())
                                                         {
-                                                            num4 = num3;
-                                                            str8 = row4["doctype"].ToString();
+                                                            actRow = headRow;
+                                                            prevDocType = docRow["doctype"].ToString();
                                                         }
-                                                        else if (num4 >= num5 && num4 >= num6)
+                                                        else if (actRow >= photoRow && actRow >= sealRow)
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num4 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            actRow = rowInd;
                                                         }
-                                                        else if (num7 > num4)
+                                                        else if (lastRow > actRow)
                                                         {
-                                                            ++num4;
+                                                            ++actRow;
                                                         }
                                                         else
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num4 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            actRow = rowInd;
                                                         }
-                                                        grdP.Rows[num4].Cells["col905"].Value = (object)row4["docname"].ToString();
-                                                        grdP.Rows[num4].Cells["col906"].Value = (object)row4["docnum"].ToString();
+                                                        grdP.Rows[actRow].Cells["col905"].Value = (object)docRow["docname"].ToString();
+                                                        grdP.Rows[actRow].Cells["col906"].Value = (object)docRow["docnum"].ToString();
                                                         // The text is cut at the first space to drop the
                                                         // time part; this requires the date string to
                                                         // contain a space.
-                                                        grdP.Rows[num4].Cells["col907"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[actRow].Cells["col907"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                     }
-                                                    if (row4["doctype"].ToString() == "2")
+                                                    if (docRow["doctype"].ToString() == "2")
                                                     {
-                                                        if (str8 != row4["doctype"].ToString())
+                                                        if (prevDocType != docRow["doctype"].ToString())
                                                         {
-                                                            num5 = num3;
-                                                            str8 = row4["doctype"].ToString();
+                                                            photoRow = headRow;
+                                                            prevDocType = docRow["doctype"].ToString();
                                                         }
-                                                        else if (num5 >= num4 && num5 >= num6)
+                                                        else if (photoRow >= actRow && photoRow >= sealRow)
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num5 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            photoRow = rowInd;
                                                         }
-                                                        else if (num7 > num5)
+                                                        else if (lastRow > photoRow)
                                                         {
-                                                            ++num5;
+                                                            ++photoRow;
                                                         }
                                                         else
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num5 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            photoRow = rowInd;
                                                         }
-                                                        grdP.Rows[num5].Cells["col908"].Value = (object)row4["docname"].ToString();
-                                                        grdP.Rows[num5].Cells["col909"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[photoRow].Cells["col908"].Value = (object)docRow["docname"].ToString();
+                                                        grdP.Rows[photoRow].Cells["col909"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                     }
-                                                    if (row4["doctype"].ToString() == "3")
+                                                    if (docRow["doctype"].ToString() == "3")
                                                     {
-                                                        if (str8 != row4["doctype"].ToString())
+                                                        if (prevDocType != docRow["doctype"].ToString())
                                                         {
-                                                            num6 = num3;
-                                                            str8 = row4["doctype"].ToString();
+                                                            sealRow = headRow;
+                                                            prevDocType = docRow["doctype"].ToString();
                                                         }
-                                                        else if (num6 >= num4 && num6 >= num5)
+                                                        else if (sealRow >= actRow && sealRow >= photoRow)
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num6 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            sealRow = rowInd;
                                                         }
-                                                        else if (num7 > num6)
+                                                        else if (lastRow > sealRow)
                                                         {
-                                                            ++num6;
+                                                            ++sealRow;
                                                         }
                                                         else
                                                         {
-                                                            num2 = grdP.Rows.Add();
-                                                            num6 = num2;
+                                                            rowInd = grdP.Rows.Add();
+                                                            sealRow = rowInd;
                                                         }
-                                                        grdP.Rows[num6].Cells["col910"].Value = (object)row4["docname"].ToString();
-                                                        grdP.Rows[num6].Cells["col911"].Value = (object)row4["docnum"].ToString();
-                                                        grdP.Rows[num6].Cells["col912"].Value = (object)row4["docdate"].ToString().Substring(0, row4["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[sealRow].Cells["col910"].Value = (object)docRow["docname"].ToString();
+                                                        grdP.Rows[sealRow].Cells["col911"].Value = (object)docRow["docnum"].ToString();
+                                                        grdP.Rows[sealRow].Cells["col912"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                         // A seal with no end date shows an empty cell.
-                                                        grdP.Rows[num6].Cells["col913"].Value = (object)(row4["docdate2"].ToString().Length > 0 ? row4["docdate2"].ToString().Substring(0, row4["docdate2"].ToString().IndexOf(' ')) : "");
+                                                        grdP.Rows[sealRow].Cells["col913"].Value = (object)(docRow["docdate2"].ToString().Length > 0 ? docRow["docdate2"].ToString().Substring(0, docRow["docdate2"].ToString().IndexOf(' ')) : "");
                                                     }
                                                     // This records the kind just placed, so the next
                                                     // document of the same kind moves down instead of
                                                     // going back to the head row.
-                                                    str8 = row4["doctype"].ToString();
+                                                    prevDocType = docRow["doctype"].ToString();
                                                 }
                                             }
                                         }
