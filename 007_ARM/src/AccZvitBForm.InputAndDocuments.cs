@@ -26,7 +26,7 @@ namespace ARM
             if (curNode == null)
                 return;
             if (waitForm == null)
-                waitForm = new DoWait((DoWait.DoSomeWork)null, (object)null, CommonResource.lbMessage + "...", (Exception)null)
+                waitForm = new DoWait(null, null, CommonResource.lbMessage + "...", null)
                 {
                     FormStyle = DoWait.Style.Marquee
                 };
@@ -39,19 +39,19 @@ namespace ARM
                 objectListDown = "0";
             string sqlFiders = "";
             string fiderList = "";
-            List<string> objectIds = ((IEnumerable<string>)objectListDown.Split(',')).ToList<string>();
-            List<string> nodeIds = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
-            List<string> plIds = ((IEnumerable<string>)plListDown.Split(',')).ToList<string>();
+            List<string> objectIds = objectListDown.Split(',').ToList();
+            List<string> nodeIds = nodeListDown.Split(',').ToList();
+            List<string> plIds = plListDown.Split(',').ToList();
             // This keeps the nodes under the region that are neither OBJECT nor PL nodes. It is
             // then limited to nodes that lie under one of the nodes selected in the tree.
-            List<string> otherIds = nodeIds.Except<string>((IEnumerable<string>)objectIds).ToList<string>().Except<string>((IEnumerable<string>)plIds).ToList<string>();
+            List<string> otherIds = nodeIds.Except(objectIds).ToList().Except(plIds).ToList();
             List<string> selectedIds = new List<string>();
             foreach (MWControls.MWTreeNodeWrapper selNodeW in Tree.SelNodes.Values)
             {
-                List<string> selNodeIds = ((IEnumerable<string>)GetNodeListDown((ConfTreeNode)selNodeW.Node, "").Split(',')).ToList<string>();
-                selectedIds = ((IEnumerable<string>)selectedIds.Union<string>((IEnumerable<string>)selNodeIds)).ToList<string>();
+                List<string> selNodeIds = GetNodeListDown((ConfTreeNode)selNodeW.Node, "").Split(',').ToList();
+                selectedIds = selectedIds.Union(selNodeIds).ToList();
             }
-            List<string> chosenIds = ((IEnumerable<string>)otherIds.Intersect<string>((IEnumerable<string>)selectedIds)).ToList<string>();
+            List<string> chosenIds = otherIds.Intersect(selectedIds).ToList();
             List<string> fiderIds = new List<string>();
             List<string> nodeFiderIds = new List<string>();
             foreach (string nodeId in chosenIds)
@@ -61,23 +61,22 @@ namespace ARM
                 // silently.
                 sqlFiders = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
                 {
-          (object) nodeId
+          nodeId
                 });
                 try
                 {
                     nodeFiderIds.Clear();
-                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList<DataRow>();
-                    Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
-                    List<string> rowFiderIds = ((IEnumerable<DataRow>)fiderRows).Select<DataRow, string>(func).ToList<string>();
-                    nodeFiderIds = ((IEnumerable<string>)nodeFiderIds.Union<string>((IEnumerable<string>)rowFiderIds)).ToList<string>();
-                    fiderIds = ((IEnumerable<string>)fiderIds.Union<string>((IEnumerable<string>)nodeFiderIds)).ToList<string>();
+                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList();
+                    List<string> rowFiderIds = fiderRows.Select(r => r["idfiders"].ToString()).ToList();
+                    nodeFiderIds = nodeFiderIds.Union(rowFiderIds).ToList();
+                    fiderIds = fiderIds.Union(nodeFiderIds).ToList();
                 }
                 catch
                 {
                 }
             }
             if (fiderIds.Count > 0)
-                fiderList = string.Join(",", (IEnumerable<string>)fiderIds);
+                fiderList = string.Join(",", fiderIds);
             // If no feeders are found, the grid stays empty and the wait form is closed.
             if (fiderList == "")
             {
@@ -85,8 +84,8 @@ namespace ARM
                 return;
             }
             string drList = "1";
-            string cs = string.Join(",", (IEnumerable<string>)chosenIds);
-            List<string> distinctIds = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+            string cs = string.Join(",", chosenIds);
+            List<string> distinctIds = cs.Split(',').Select(x => x).Distinct().ToList();
             cs = string.Join(",", distinctIds.ToArray());
             if (cs == "")
             {
@@ -103,7 +102,7 @@ namespace ARM
             // takes its ELSE branch and every name gets the meter serial in brackets. {4} is 1, so
             // real_potr is (eval - bval) * koef. {8} is "1", so only rows with dr = 1 are
             // returned. The t_schet join keeps only meters whose validity overlaps the period.
-            string sql = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", (object)MainVar.FuncPrefix, (object)"1 <> 1", (object)MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? (object)"cast(str(eval - bval, 15, 5) as float)" : (object)"cast(round(cast(eval - bval as numeric), 5) as double precision)", (object)divider, (object)dateBeg, (object)dateEnd, (object)fiderList, (object)drList, (object)strTarif, (object)(MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), (object)MainVar.OraDual, (object)string.Empty, (object)channelsJoin, (object)", dr", (object)cs, (object)", t_schet s, ", (object)", serial", (object)", s.serial", (object)string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", (object)dateBeg, (object)dateEnd), (object)nodeKTP);
+            string sql = string.Format("\r\nSELECT {0}fgetfiderpath(idfiders, 0) as fiderpath,\r\n\tCASE WHEN {1} THEN namefider ELSE namefider {2} ' (' {2} (SELECT cast(serial as {10}) FROM t_schet WHERE idschet = {0}fgetidschet(v.idfiders,null)) {2} ')' END as namefider{17},\r\n\tdr as drs, bval, eval, {3} as potr, koef, {3} * koef / {4} as real_potr, idfiders, 1 as zn, dr, '' as vt, '' as nb1, '' as nb2, '' as prim1, '' as prim2,\r\n   idnode, fgetparentnodeid(idnode, 'OBJECT') as parOBJ, fgetparentnodeid(idnode, '{20}') as parKTP, fgetparentnodeid(idnode, 'REM') as parRES\r\nFROM\r\n(\tSELECT f.idfiders, case when (ct.typedenom = 'LINK') then ct.nodename else f.namefider end as namefider{18}, tdr.dr as dr, \r\n       {0}fgetpokaz{12}(f.idfiders, {5}, tdr.dr,1) as bval, {0}fgetpokaz{12}(f.idfiders, {6}, tdr.dr, 1) as eval, koef, ct.idnode\r\n\tFROM\r\n\t( SELECT tf.idfiders, namefider, {0}fgetfiderkoefau(tf.idfiders, {5}) as koef FROM t_fiders tf) f {13} {16}\r\n    (SELECT sortnum, objref, idnode, typedenom, nodename \tFROM t_conftree\r\n      WHERE idnode in (select idnode from t_conftree where parentref in ({15}) and (typedenom = 'FIDER' OR typedenom = 'LINK')) ) as ct\r\n\tWHERE f.idfiders in ({7})  and f.idfiders = ct.objref  {19}\r\n) v\r\nWHERE dr in ({8}) \r\nORDER BY parOBJ, parKTP, idfiders ", MainVar.FuncPrefix, "1 <> 1", MainVar.DbPlus, MainVar.cDB_TYPE == "MS" ? "cast(str(eval - bval, 15, 5) as float)" : "cast(round(cast(eval - bval as numeric), 5) as double precision)", divider, dateBeg, dateEnd, fiderList, drList, strTarif, (MainVar.cDB_TYPE == "ORA" ? "varchar2(20)" : "varchar"), MainVar.OraDual, string.Empty, channelsJoin, ", dr", cs, ", t_schet s, ", ", serial", ", s.serial", string.Format(" and f.idfiders=s.idfiders  and ((s.dt_end is null  or s.dt_end >= {0}) and  s.dt_start <={1} )", dateBeg, dateEnd), nodeKTP);
             if (string.IsNullOrEmpty(sql) || !TreeDM.ExecQry(ds, tableName, sql))
             {
                 waitForm.NotBusy();
@@ -131,25 +130,25 @@ namespace ARM
                     int rowInd = grdInput.Rows.Add();
                     // The grid's Tag remembers the region of the first row.
                     if (rowInd == 0)
-                        grdInput.Tag = (object)row["parRES"].ToString();
+                        grdInput.Tag = row["parRES"].ToString();
                     string ktpName = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
-            (object) row["parKTP"].ToString()
+            row["parKTP"].ToString()
                     });
                     string objName = TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
-            (object) row["parOBJ"].ToString()
+            row["parOBJ"].ToString()
                     });
                     string fiderName = row["namefider"].ToString();
-                    grdInput.Rows[rowInd].Cells["col601"].Value = (object)(ktpName == "" ? fiderName : ktpName + " (" + TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
+                    grdInput.Rows[rowInd].Cells["col601"].Value = (ktpName == "" ? fiderName : ktpName + " (" + TreeDM.GetStringNE("select nodename from t_conftree where idnode = {0}", new object[1]
                     {
-            (object) row["parOBJ"].ToString()
+            row["parOBJ"].ToString()
                     }) + ")");
                     // This Tag is the substation id used below for the parameter lookups. The Tag
                     // on col602 holds the feeder id.
-                    grdInput.Rows[rowInd].Cells["col601"].Tag = (object)row["parKTP"].ToString();
-                    grdInput.Rows[rowInd].Cells["col602"].Value = (object)row["serial"].ToString();
-                    grdInput.Rows[rowInd].Cells["col602"].Tag = (object)row["idfiders"].ToString();
+                    grdInput.Rows[rowInd].Cells["col601"].Tag = row["parKTP"].ToString();
+                    grdInput.Rows[rowInd].Cells["col602"].Value = row["serial"].ToString();
+                    grdInput.Rows[rowInd].Cells["col602"].Tag = row["idfiders"].ToString();
                     fiderCons = Convert.ToDouble(row["real_potr"].ToString() == "" ? "0" : row["real_potr"].ToString());
                     // Each feeder value is rounded away from zero to a whole number before it is
                     // added, so the group sum equals the sum of the displayed figures.
@@ -164,21 +163,21 @@ namespace ARM
                     }
                     else
                         groupCons += fiderCons;
-                    grdInput.Rows[rowInd].Cells["col603"].Value = (object)fiderCons.ToString("F0");
+                    grdInput.Rows[rowInd].Cells["col603"].Value = fiderCons.ToString("F0");
                     // col601's Tag holds the parKTP node id, so the user-entered F and U values
                     // are read per substation, keyed on the period's start date. A missing value
                     // counts as 0.
                     string consFParam = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                     {
-            (object) grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
-            (object) "ACC_CONSUMP_F",
-            (object) MainVar.DateToDateFormat(dtBeg.Value)
+            grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
+            "ACC_CONSUMP_F",
+            MainVar.DateToDateFormat(dtBeg.Value)
                     });
                     string consUParam = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                     {
-            (object) grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
-            (object) "ACC_CONSUMP_U",
-            (object) MainVar.DateToDateFormat(dtBeg.Value)
+            grdInput.Rows[rowInd].Cells["col601"].Tag.ToString(),
+            "ACC_CONSUMP_U",
+            MainVar.DateToDateFormat(dtBeg.Value)
                     });
                     string consFText = consFParam == "" ? "0" : consFParam;
                     string consUText = consUParam == "" ? "0" : consUParam;
@@ -189,9 +188,9 @@ namespace ARM
                     enteredCons = consF + consU;
                     // The group totals are written to the head row on every feeder, so after the
                     // last feeder of a group they hold that group's final figures.
-                    grdInput.Rows[headRow].Cells["col605"].Value = (object)consF.ToString("F0");
-                    grdInput.Rows[headRow].Cells["col606"].Value = (object)consU.ToString("F0");
-                    grdInput.Rows[headRow].Cells["col604"].Value = (object)enteredCons.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col605"].Value = consF.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col606"].Value = consU.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col604"].Value = enteredCons.ToString("F0");
                     // Loss is metered consumption minus user-entered consumption. For example,
                     // metered 1000 with F 600 and U 300 gives entered 900, a loss of 100 and a
                     // loss percentage of 10. With zero metered consumption the percentage is shown
@@ -199,18 +198,18 @@ namespace ARM
                     loss = groupCons - enteredCons;
                     lossPercent = groupCons != 0.0 ? loss / groupCons * 100.0 : 100.0;
                     lossPercent = (double)Math.Round((decimal)lossPercent, 0, MidpointRounding.AwayFromZero);
-                    grdInput.Rows[headRow].Cells["col607"].Value = (object)loss.ToString("F0");
-                    grdInput.Rows[headRow].Cells["col608"].Value = (object)lossPercent.ToString("F0");
-                    grdInput.Rows[headRow].Cells["col611"].Value = (object)"";
+                    grdInput.Rows[headRow].Cells["col607"].Value = loss.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col608"].Value = lossPercent.ToString("F0");
+                    grdInput.Rows[headRow].Cells["col611"].Value = "";
                     // Rows with parKTP "-1" have no substation, so their note stays blank.
                     if (row["parKTP"].ToString() == "-1")
-                        grdInput.Rows[headRow].Cells["col611"].Value = (object)"";
+                        grdInput.Rows[headRow].Cells["col611"].Value = "";
                     else
-                        grdInput.Rows[rowInd].Cells["col611"].Value = (object)TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
+                        grdInput.Rows[rowInd].Cells["col611"].Value = TreeDM.GetStringNE("select paramval FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval = {2} ", new object[3]
                         {
-              (object) row["parKTP"].ToString(),
-              (object) "ACC_PRIM_INPUT",
-              (object) dateBeg
+              row["parKTP"].ToString(),
+              "ACC_PRIM_INPUT",
+              dateBeg
                         });
                     // This remembers the substation so the next row can tell whether a new group
                     // starts.
@@ -232,7 +231,7 @@ namespace ARM
             if (Tree.SelectedNode == null)
                 return;
             if (waitForm == null)
-                waitForm = new DoWait((DoWait.DoSomeWork)null, (object)null, CommonResource.lbMessage + "...", (Exception)null)
+                waitForm = new DoWait(null, null, CommonResource.lbMessage + "...", null)
                 {
                     FormStyle = DoWait.Style.Marquee
                 };
@@ -250,30 +249,29 @@ namespace ARM
                 nodeListDown = "0";
             string sqlFiders = "";
             string fiderList = "";
-            List<string> nodeIds = ((IEnumerable<string>)nodeListDown.Split(',')).ToList<string>();
+            List<string> nodeIds = nodeListDown.Split(',').ToList();
             List<string> fiderIds = new List<string>();
             List<string> nodeFiderIds = new List<string>();
             foreach (string nodeId in nodeIds)
             {
                 sqlFiders = string.Format("select id as idfiders from fgetnodefidersid({0})", new object[1]
                 {
-          (object) nodeId
+          nodeId
                 });
                 try
                 {
                     nodeFiderIds.Clear();
-                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList<DataRow>();
-                    Func<DataRow, string> func = (Func<DataRow, string>)(r => r["idfiders"].ToString());
-                    List<string> rowFiderIds = ((IEnumerable<DataRow>)fiderRows).Select<DataRow, string>(func).ToList<string>();
-                    nodeFiderIds = ((IEnumerable<string>)nodeFiderIds.Union<string>((IEnumerable<string>)rowFiderIds)).ToList<string>();
-                    fiderIds = ((IEnumerable<string>)fiderIds.Union<string>((IEnumerable<string>)nodeFiderIds)).ToList<string>();
+                    List<DataRow> fiderRows = MainVar.localDM.ExecQryNE(sqlFiders).Rows.Cast<DataRow>().ToList();
+                    List<string> rowFiderIds = fiderRows.Select(r => r["idfiders"].ToString()).ToList();
+                    nodeFiderIds = nodeFiderIds.Union(rowFiderIds).ToList();
+                    fiderIds = fiderIds.Union(nodeFiderIds).ToList();
                 }
                 catch
                 {
                 }
             }
             if (fiderIds.Count > 0)
-                fiderList = string.Join(",", (IEnumerable<string>)fiderIds);
+                fiderList = string.Join(",", fiderIds);
             if (fiderList == "")
             {
                 waitForm.NotBusy();
@@ -281,7 +279,7 @@ namespace ARM
             else
             {
                 string cs = nodeListDown;
-                List<string> distinctIds = ((IEnumerable<string>)cs.Split(',')).Select<string, string>((Func<string, string>)(x => x)).Distinct<string>().ToList<string>();
+                List<string> distinctIds = cs.Split(',').Select(x => x).Distinct().ToList();
                 cs = string.Join(",", distinctIds.ToArray());
                 if (cs == "")
                 {
@@ -295,19 +293,19 @@ namespace ARM
                     string dateEnd = MainVar.DateToDateFormat(dtEnd.Value.Date.AddDays(1.0));
                     grdPH.ColumnHeadersDefaultCellStyle.Alignment = grdPH2.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
                     grdP.DefaultCellStyle.BackColor = grdP.DefaultCellStyle.SelectionBackColor = Color.AliceBlue;
-                    string sqlObjects = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", (object)cs);
+                    string sqlObjects = string.Format("select idnode, nodename from t_conftree where typedenom = 'OBJECT' and idnode in ({0}) order by sortnum ", cs);
                     if (string.IsNullOrEmpty(sqlObjects) || !TreeDM.ExecQry(ds, "dsPS", sqlObjects))
                         return;
                     foreach (DataRow objRow in ds.Tables["dsPS"].Rows)
                     {
-                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", (object)cs, (object)objRow["idnode"].ToString());
+                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", cs, objRow["idnode"].ToString());
                         if (!string.IsNullOrEmpty(sqlLines) && TreeDM.ExecQry(ds, "dsPL", sqlLines))
                         {
                             foreach (DataRow plRow in ds.Tables["dsPL"].Rows)
                             {
                                 // These are the child nodes of the line, excluding LINK nodes;
                                 // each one is listed as a substation row.
-                                string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", (object)plRow["idnode"].ToString());
+                                string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", plRow["idnode"].ToString());
                                 if (!string.IsNullOrEmpty(sqlKtp) && TreeDM.ExecQry(ds, "dsKTP", sqlKtp))
                                 {
                                     foreach (DataRow ktpRow in ds.Tables["dsKTP"].Rows)
@@ -330,12 +328,12 @@ namespace ARM
                                         // substation node and to seals that start within the
                                         // period.
                                         if (cbPlomb.Checked)
-                                            sealsUnion = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", (object)ktpRow["idnode"].ToString(), (object)dateBeg, (object)dateEnd);
+                                            sealsUnion = string.Format(" union\r\nselect 3 as doctype, b.name_param as docname, a.plombanumber as docnum,a.dt_start as docdate, a.dt_end as docdate2, idplomba\r\nfrom t_plomba a, sp_list b\r\nwhere a.idType = b.val and b.denom = 'TYPE_PLOMBA' and a.idNode = {0}  and a.dt_start >= {1} and a.dt_start < {2} \r\norder by idplomba ", ktpRow["idnode"].ToString(), dateBeg, dateEnd);
                                         // derivedEnd closes the derived table opened after FROM. Rows
                                         // are sorted by doctype, and within each type by newest
                                         // date first; the layout below depends on the doctype
                                         // order.
-                                        string sqlDocs = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", (object)ktpRow["idnode"].ToString(), (object)dateBeg, (object)dateEnd, (object)docTypeFilter, (object)sealsUnion, (object)derivedEnd);
+                                        string sqlDocs = string.Format("select doctype, docname, docnum, docdate, docdate2, idplomba \r\nfrom (select doctype, docname, docnum, docdate, docdate as docdate2, idfile as idplomba \r\nfrom t_schetdoc\r\nwhere idschet in (select idschet from t_schet s inner join t_fiders f on s.idfiders = f.idfiders \r\nwhere f.idfiders in (select objref from t_conftree where typedenom in ('FIDER','LINK') and parentref={0}) ) \r\nand active = 1 and docdate >= {1} and docdate < {2} {3}\r\n{4} {5}\r\norder by doctype, docdate desc", ktpRow["idnode"].ToString(), dateBeg, dateEnd, docTypeFilter, sealsUnion, derivedEnd);
                                         if (!string.IsNullOrEmpty(sqlDocs) && TreeDM.ExecQry(ds, "dsFider", sqlDocs))
                                         {
                                             // A substation with no documents still gets a single
@@ -344,13 +342,13 @@ namespace ARM
                                             {
                                                 int rowInd = grdP.Rows.Add();
                                                 grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[rowInd].Cells["col901"].Value = (object)resObjNode.Text;
+                                                grdP.Rows[rowInd].Cells["col901"].Value = resObjNode.Text;
                                                 grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[rowInd].Cells["col902"].Value = (object)objRow["nodename"].ToString();
+                                                grdP.Rows[rowInd].Cells["col902"].Value = objRow["nodename"].ToString();
                                                 grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[rowInd].Cells["col903"].Value = (object)plRow["nodename"].ToString();
+                                                grdP.Rows[rowInd].Cells["col903"].Value = plRow["nodename"].ToString();
                                                 grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                grdP.Rows[rowInd].Cells["col904"].Value = (object)ktpRow["nodename"].ToString();
+                                                grdP.Rows[rowInd].Cells["col904"].Value = ktpRow["nodename"].ToString();
                                             }
                                             else
                                             {
@@ -379,13 +377,13 @@ namespace ARM
                                                         headRow = rowInd;
                                                         headName = ktpRow["nodename"].ToString();
                                                         grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[rowInd].Cells["col901"].Value = (object)resObjNode.Text;
+                                                        grdP.Rows[rowInd].Cells["col901"].Value = resObjNode.Text;
                                                         grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[rowInd].Cells["col902"].Value = (object)objRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].Cells["col902"].Value = objRow["nodename"].ToString();
                                                         grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[rowInd].Cells["col903"].Value = (object)plRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].Cells["col903"].Value = plRow["nodename"].ToString();
                                                         grdP.Rows[rowInd].DefaultCellStyle.BackColor = Color.LightBlue;
-                                                        grdP.Rows[rowInd].Cells["col904"].Value = (object)ktpRow["nodename"].ToString();
+                                                        grdP.Rows[rowInd].Cells["col904"].Value = ktpRow["nodename"].ToString();
                                                         actRow = rowInd;
                                                         photoRow = rowInd;
                                                         sealRow = rowInd;
@@ -415,12 +413,12 @@ namespace ARM
                                                             rowInd = grdP.Rows.Add();
                                                             actRow = rowInd;
                                                         }
-                                                        grdP.Rows[actRow].Cells["col905"].Value = (object)docRow["docname"].ToString();
-                                                        grdP.Rows[actRow].Cells["col906"].Value = (object)docRow["docnum"].ToString();
+                                                        grdP.Rows[actRow].Cells["col905"].Value = docRow["docname"].ToString();
+                                                        grdP.Rows[actRow].Cells["col906"].Value = docRow["docnum"].ToString();
                                                         // The text is cut at the first space to drop the
                                                         // time part; this requires the date string to
                                                         // contain a space.
-                                                        grdP.Rows[actRow].Cells["col907"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[actRow].Cells["col907"].Value = docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                     }
                                                     if (docRow["doctype"].ToString() == "2")
                                                     {
@@ -443,8 +441,8 @@ namespace ARM
                                                             rowInd = grdP.Rows.Add();
                                                             photoRow = rowInd;
                                                         }
-                                                        grdP.Rows[photoRow].Cells["col908"].Value = (object)docRow["docname"].ToString();
-                                                        grdP.Rows[photoRow].Cells["col909"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[photoRow].Cells["col908"].Value = docRow["docname"].ToString();
+                                                        grdP.Rows[photoRow].Cells["col909"].Value = docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                     }
                                                     if (docRow["doctype"].ToString() == "3")
                                                     {
@@ -467,11 +465,11 @@ namespace ARM
                                                             rowInd = grdP.Rows.Add();
                                                             sealRow = rowInd;
                                                         }
-                                                        grdP.Rows[sealRow].Cells["col910"].Value = (object)docRow["docname"].ToString();
-                                                        grdP.Rows[sealRow].Cells["col911"].Value = (object)docRow["docnum"].ToString();
-                                                        grdP.Rows[sealRow].Cells["col912"].Value = (object)docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
+                                                        grdP.Rows[sealRow].Cells["col910"].Value = docRow["docname"].ToString();
+                                                        grdP.Rows[sealRow].Cells["col911"].Value = docRow["docnum"].ToString();
+                                                        grdP.Rows[sealRow].Cells["col912"].Value = docRow["docdate"].ToString().Substring(0, docRow["docdate"].ToString().IndexOf(' '));
                                                         // A seal with no end date shows an empty cell.
-                                                        grdP.Rows[sealRow].Cells["col913"].Value = (object)(docRow["docdate2"].ToString().Length > 0 ? docRow["docdate2"].ToString().Substring(0, docRow["docdate2"].ToString().IndexOf(' ')) : "");
+                                                        grdP.Rows[sealRow].Cells["col913"].Value = (docRow["docdate2"].ToString().Length > 0 ? docRow["docdate2"].ToString().Substring(0, docRow["docdate2"].ToString().IndexOf(' ')) : "");
                                                     }
                                                     // This records the kind just placed, so the next
                                                     // document of the same kind moves down instead of
@@ -486,7 +484,7 @@ namespace ARM
                         }
                     }
                     // The column-width handler is run with null arguments once the grid is filled.
-                    grdP_ColumnWidthChanged((object)null, (DataGridViewColumnEventArgs)null);
+                    grdP_ColumnWidthChanged(null, null);
                     waitForm.NotBusy();
                 }
             }
