@@ -629,28 +629,28 @@ from sp_typenodeparam tp where tp.paramdenom = '{1}' ", idnode, paramdenom, sdt,
                         {
                             try
                             {
-                                DateTime dt1 = DateTime.Parse(row["dateval"].ToString());
-                                DateTime dt2 = DateTime.Parse(row["dateval2"].ToString());
+                                DateTime dateVal = DateTime.Parse(row["dateval"].ToString());
+                                DateTime dateVal2 = DateTime.Parse(row["dateval2"].ToString());
 
-                                dt1 = dt1.AddSeconds(-dt1.Second);
-                                dt2 = dt2.AddSeconds(-dt2.Second);
+                                dateVal = dateVal.AddSeconds(-dateVal.Second);
+                                dateVal2 = dateVal2.AddSeconds(-dateVal2.Second);
 
                                 if (boolUser == true)
                                     buffer.AppendFormat("INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval, idUser, dateval2) VALUES ({0}, '{5}', '{1}', {2}, {3}, {4}); ",
                                     idnode,
                                     row["paramval"] == null || row["paramval"] == System.DBNull.Value ? string.Empty : MainVar.ToDot(row["paramval"].ToString().Replace("'", "''")),
-                                    MainVar.DateToDateTimeFormat(dt1),
+                                    MainVar.DateToDateTimeFormat(dateVal),
                                     row["idUser"] == null || row["iduser"] == System.DBNull.Value ? MainVar.UserInfo.userId.ToString() : Convert.ToInt64(row["idUser"]).ToString(),
-                                    MainVar.DateToDateTimeFormat(dt2),
+                                    MainVar.DateToDateTimeFormat(dateVal2),
                                     paramdenom);
                                 else
                                     buffer.AppendFormat("INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval) VALUES ({0}, '{3}', '{1}', {2}); ",
                                     idnode,
                                     row["paramval"] == null || row["paramval"] == System.DBNull.Value ? string.Empty : row["paramval"].ToString().Replace("'", "''"),
-                                    MainVar.DateToDateTimeFormat(dt1),
+                                    MainVar.DateToDateTimeFormat(dateVal),
                                     paramdenom);
 
-                                if (dt1.Month == dtBeg.Value.Month
+                                if (dateVal.Month == dtBeg.Value.Month
                                     && grdZ.Columns[e.ColumnIndex] == col113)
                                 {
                                     grdZ.Rows[e.RowIndex].Cells["col113"].Value = row["paramval"].ToString();

@@ -193,42 +193,42 @@ ORDER BY dateval"
                     AddParamHistoryForm dinput = new AddParamHistoryForm(ds.Tables["NB"], paramdenom);
                     if (dinput.ShowDialog(this) == DialogResult.OK)
                     {
-                        DataTable dt2 = dinput.getDataTable();
-                        FillHistoryNebalansParam(grdInput.CurrentRow, dt2, e.ColumnIndex);
+                        DataTable history = dinput.getDataTable();
+                        FillHistoryNebalansParam(grdInput.CurrentRow, history, e.ColumnIndex);
 
                         StringBuilder sql = new StringBuilder();
-                        foreach (DataRow dr in dt2.Rows)
+                        foreach (DataRow dr in history.Rows)
                         {
 
                             try
                             {
-                                DateTime dt3 = DateTime.Parse(dr["dateval"].ToString());
-                                DateTime dt4 = new DateTime(dt3.Year, dt3.Month, 1);
+                                DateTime dateVal = DateTime.Parse(dr["dateval"].ToString());
+                                DateTime monthStart = new DateTime(dateVal.Year, dateVal.Month, 1);
 
-                                DateTime dt32 = new DateTime(2099, 1, 1);
+                                DateTime dateVal2 = new DateTime(2099, 1, 1);
                                 try
                                 {
-                                    dt32 = DateTime.Parse(dr["dateval2"].ToString());
+                                    dateVal2 = DateTime.Parse(dr["dateval2"].ToString());
                                     DateTime min = new DateTime(1, 1, 1);
                                     DateTime max = new DateTime(2099, 1, 1);
-                                    if (dt32 == min)
+                                    if (dateVal2 == min)
                                     {
-                                        dt32 = max;
+                                        dateVal2 = max;
                                     }
-                                    dt32 = dt32.AddSeconds(-dt32.Second);
+                                    dateVal2 = dateVal2.AddSeconds(-dateVal2.Second);
                                 }
                                 catch (Exception) { }
 
-                                TreeDM.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval={2} ; ", nodeid, paramdenom, MainVar.DateToDateFormat(dt4));
+                                TreeDM.ExecCommand("DELETE FROM t_nodeparam WHERE idnode = {0} and paramdenom = '{1}' and dateval={2} ; ", nodeid, paramdenom, MainVar.DateToDateFormat(monthStart));
 
                                 if (boolUser)
                                 {
                                     sql.AppendFormat("INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval, idUser, dateval2) VALUES ({0}, '{5}', '{1}', {2}, {3}, {4}); "
                                         , nodeid
                                         , dr["paramval"] == null || dr["paramval"] == DBNull.Value ? string.Empty : MainVar.ToDot(dr["paramval"].ToString().Replace("'", "''"))
-                                        , MainVar.DateToDateFormat(dt4)
+                                        , MainVar.DateToDateFormat(monthStart)
                                         , dr["idUser"] == null || dr["iduser"] == DBNull.Value ? MainVar.UserInfo.userId.ToString() : dr["idUser"].ToString()
-                                        , MainVar.DateToDateTimeFormat(dt32)
+                                        , MainVar.DateToDateTimeFormat(dateVal2)
                                         , paramdenom);
                                 }
                                 else
@@ -236,11 +236,11 @@ ORDER BY dateval"
                                     sql.AppendFormat("INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval) VALUES ({0}, '{3}', '{1}', {2}); "
                                     , nodeid
                                     , dr["paramval"] == null || dr["paramval"] == DBNull.Value ? string.Empty : MainVar.ToDot(dr["paramval"].ToString().Replace("'", "''"))
-                                    , MainVar.DateToDateTimeFormat(dt4)
+                                    , MainVar.DateToDateTimeFormat(monthStart)
                                     , paramdenom);
                                 }
 
-                                if ((dt4.Year == dtBeg.Value.Year) && (dt4.Month == dtBeg.Value.Month) && (grdInput.Columns[e.ColumnIndex] == col611))
+                                if ((monthStart.Year == dtBeg.Value.Year) && (monthStart.Month == dtBeg.Value.Month) && (grdInput.Columns[e.ColumnIndex] == col611))
                                 {
                                     grdInput.Rows[e.RowIndex].Cells["col611"].Value = dr["paramval"].ToString();
                                 }
