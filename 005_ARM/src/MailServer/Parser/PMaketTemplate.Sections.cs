@@ -184,31 +184,31 @@ namespace MailServer.Parser
                                 // and the row-count branch below uses rcode values instead of
                                 // distinct fiders.
                                 var currFiderType = ((item.Max((fiders_GR_info f) => f.FiderType) != item.Min((fiders_GR_info f) => f.FiderType)) ? MainVar.FiderAccTypes.NotDefined : fider.FiderType);
-                                string text4 = tag2.Options.Get("type", string.Empty);
+                                string outputType = tag2.Options.Get("type", string.Empty);
                                 List<int> filterFiderTypes = (tag2.Options.ContainsKey("filter_fidertype") ? (from t in tag2.Options["filter_fidertype"].SplitRemoveEmpty(new char[1] { 
                                 ',' })
                                     where t.Trim() != string.Empty
                                     select Convert.ToInt32(t.Trim())).ToList() : new List<int>());
-                                // num holds the seconds for rcode 10 and num2 for rcode 20. Both
+                                // highSeconds holds the seconds for rcode 10 and lowSeconds for rcode 20. Both
                                 // count commercial rows, plus subabonent rows with the same dr as
                                 // the group head.
-                                double num = item.Where((fiders_GR_info f) => f.RcodeType == 10 && (f.FiderType == MainVar.FiderAccTypes.Commercial || (f.FiderType == MainVar.FiderAccTypes.Subabonent && f.dr == fider.dr))).Sum((fiders_GR_info f) => f.val[0].val);
-                                double num2 = item.Where((fiders_GR_info f) => f.RcodeType == 20 && (f.FiderType == MainVar.FiderAccTypes.Commercial || (f.FiderType == MainVar.FiderAccTypes.Subabonent && f.dr == fider.dr))).Sum((fiders_GR_info f) => f.val[0].val);
+                                double highSeconds = item.Where((fiders_GR_info f) => f.RcodeType == 10 && (f.FiderType == MainVar.FiderAccTypes.Commercial || (f.FiderType == MainVar.FiderAccTypes.Subabonent && f.dr == fider.dr))).Sum((fiders_GR_info f) => f.val[0].val);
+                                double lowSeconds = item.Where((fiders_GR_info f) => f.RcodeType == 20 && (f.FiderType == MainVar.FiderAccTypes.Commercial || (f.FiderType == MainVar.FiderAccTypes.Subabonent && f.dr == fider.dr))).Sum((fiders_GR_info f) => f.val[0].val);
                                 // With one fider type, this counts distinct fiders that match the
                                 // filter, and each contributes a full day. Otherwise rcode
                                 // counters are used: val[1] when no filter is set, or val[2] and
                                 // val[3] for types 10 and 20.
-                                int num3 = ((currFiderType != 0) ? item.Where((fiders_GR_info f) => (f.FiderType == MainVar.FiderAccTypes.Commercial || f.FiderType == MainVar.FiderAccTypes.Subabonent) && filterFiderTypes.Contains((int)f.FiderType) && (f.FiderType != 0 || f.dr == fider.dr) && (filterFiderTypes.Contains(10) || f.RcodeType != 10) && (filterFiderTypes.Contains(20) || f.RcodeType != 20)).Select((fiders_GR_info f) => f.IdFiders).Distinct()
+                                int fiderCount = ((currFiderType != 0) ? item.Where((fiders_GR_info f) => (f.FiderType == MainVar.FiderAccTypes.Commercial || f.FiderType == MainVar.FiderAccTypes.Subabonent) && filterFiderTypes.Contains((int)f.FiderType) && (f.FiderType != 0 || f.dr == fider.dr) && (filterFiderTypes.Contains(10) || f.RcodeType != 10) && (filterFiderTypes.Contains(20) || f.RcodeType != 20)).Select((fiders_GR_info f) => f.IdFiders).Distinct()
                                     .Count() : ((filterFiderTypes.Count == 0) ? fider.val[1].rcode : (((filterFiderTypes.Contains(10) ? fider.val[2].rcode : 0) + (filterFiderTypes.Contains(20) ? fider.val[3].rcode : 0)))));
                                 // This is the total possible seconds, for example 3 fiders * 86400
                                 // = 259200. On a day-length change the difference from date to the
                                 // next day keeps 86400 unless date is in local kind with offsets
                                 // applied.
-                                double num4 = (double)num3 * (date.AddDays(1.0) - date).TotalSeconds;
+                                double fullSeconds = fiderCount * (date.AddDays(1.0) - date).TotalSeconds;
                                 // Technical groups exclude the rcode 10 seconds from the combined
                                 // time.
-                                double num5 = num2 + ((currFiderType == MainVar.FiderAccTypes.Technical) ? 0.0 : num);
-                                switch (text4)
+                                double diffSeconds = lowSeconds + ((currFiderType == MainVar.FiderAccTypes.Technical) ? 0.0 : highSeconds);
+                                switch (outputType)
                                 {
                                     case "full_time":
                                         {
@@ -216,38 +216,38 @@ namespace MailServer.Parser
                                             // 24, for example 259200 s gives "72:00:00". The cast
                                             // to int truncates fractions and overflows beyond int
                                             // range.
-                                            TimeSpan timeSpan4 = new TimeSpan(0, 0, (int)num4);
-                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan4.TotalHours, timeSpan4.Minutes, timeSpan4.Seconds));
+                                            TimeSpan fullTime = new TimeSpan(0, 0, (int)fullSeconds);
+                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)fullTime.TotalHours, fullTime.Minutes, fullTime.Seconds));
                                             break;
                                         }
                                     case "diff_time":
                                         {
-                                            TimeSpan timeSpan3 = new TimeSpan(0, 0, (int)num5);
-                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan3.TotalHours, timeSpan3.Minutes, timeSpan3.Seconds));
+                                            TimeSpan diffTime = new TimeSpan(0, 0, (int)diffSeconds);
+                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)diffTime.TotalHours, diffTime.Minutes, diffTime.Seconds));
                                             break;
                                         }
                                     case "diff_percent":
-                                        // Percentages divide by num4. A num4 of 0 yields NaN or
+                                        // Percentages divide by fullSeconds. A fullSeconds of 0 yields NaN or
                                         // infinity, not an exception.
-                                        list.Add(Math.Round(num5 / num4 * 100.0, 2, MidpointRounding.AwayFromZero));
+                                        list.Add(Math.Round(diffSeconds / fullSeconds * 100.0, 2, MidpointRounding.AwayFromZero));
                                         break;
                                     case "high_time":
                                         {
-                                            TimeSpan timeSpan2 = new TimeSpan(0, 0, (int)num);
-                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan2.TotalHours, timeSpan2.Minutes, timeSpan2.Seconds));
+                                            TimeSpan highTime = new TimeSpan(0, 0, (int)highSeconds);
+                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)highTime.TotalHours, highTime.Minutes, highTime.Seconds));
                                             break;
                                         }
                                     case "high_percent":
-                                        list.Add(Math.Round(num / num4 * 100.0, 2, MidpointRounding.AwayFromZero));
+                                        list.Add(Math.Round(highSeconds / fullSeconds * 100.0, 2, MidpointRounding.AwayFromZero));
                                         break;
                                     case "low_time":
                                         {
-                                            TimeSpan timeSpan = new TimeSpan(0, 0, (int)num2);
-                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds));
+                                            TimeSpan lowTime = new TimeSpan(0, 0, (int)lowSeconds);
+                                            list.Add(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)lowTime.TotalHours, lowTime.Minutes, lowTime.Seconds));
                                             break;
                                         }
                                     case "low_percent":
-                                        list.Add(Math.Round(num2 / num4 * 100.0, 2, MidpointRounding.AwayFromZero));
+                                        list.Add(Math.Round(lowSeconds / fullSeconds * 100.0, 2, MidpointRounding.AwayFromZero));
                                         break;
                                     default:
                                         list.Add(string.Empty);
