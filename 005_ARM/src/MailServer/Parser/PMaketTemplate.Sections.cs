@@ -407,48 +407,48 @@ namespace MailServer.Parser
                             }
                         case "DataDateTime":
                             {
-                                string text2 = tag2.Options.Get("format", "HH:mm");
-                                int num8 = tag2.Options.Get("shift_days", 0);
-                                int num7 = tag2.Options.Get("shift_minutes", 0);
-                                bool flag = new string[2] { "0", "00" }.Contains(tag2.Options.Get("last_hour", string.Empty));
-                                bool value4 = tag2.Options.Get("UTC", defValue: false);
-                                DateTime dateTime = DateTime.MinValue;
+                                string format = tag2.Options.Get("format", "HH:mm");
+                                int shiftDays = tag2.Options.Get("shift_days", 0);
+                                int shiftMinutes = tag2.Options.Get("shift_minutes", 0);
+                                bool lastHourAsZero = new string[2] { "0", "00" }.Contains(tag2.Options.Get("last_hour", string.Empty));
+                                bool utc = tag2.Options.Get("UTC", defValue: false);
+                                DateTime dataTime = DateTime.MinValue;
                                 // The date comes from quality parameters when any exist; otherwise
                                 // it comes from the "Dt" parameter, with date as the fallback.
-                                dateTime = ((item.SelectMany((fiders_GR_info p) => p.QualityParamsList).Count() <= 0) ? item.SelectMany((fiders_GR_info p) => p.AddParams).ToList().Get((string)null, "Dt", date) : item.SelectMany((fiders_GR_info p) => p.QualityParamsList).FirstOrDefault().Dt);
-                                DateTime dateTime2 = dateTime.AddDays(num8);
+                                dataTime = ((item.SelectMany((fiders_GR_info p) => p.QualityParamsList).Count() <= 0) ? item.SelectMany((fiders_GR_info p) => p.AddParams).ToList().Get((string)null, "Dt", date) : item.SelectMany((fiders_GR_info p) => p.QualityParamsList).FirstOrDefault().Dt);
+                                DateTime shiftedTime = dataTime.AddDays(shiftDays);
                                 // When any tag reads autoread data from the database, a midnight
                                 // timestamp is moved one day on. Only the time-of-day sum is
                                 // checked, so all of hour, minute and second must be zero.
-                                dateTime2 = dateTime2.AddDays((workingArray.SelectMany((TemplateWorkingArray w) => w.ArgList).Any((TagInfo t) => TemplateParser.Autoread_Tags.Contains(t.Key) && t.Options.Get("dt_from_db", defValue: false)) && dateTime2.Hour + dateTime2.Minute + dateTime2.Second == 0) ? 1 : 0);
-                                if (value4)
+                                shiftedTime = shiftedTime.AddDays((workingArray.SelectMany((TemplateWorkingArray w) => w.ArgList).Any((TagInfo t) => TemplateParser.Autoread_Tags.Contains(t.Key) && t.Options.Get("dt_from_db", defValue: false)) && shiftedTime.Hour + shiftedTime.Minute + shiftedTime.Second == 0) ? 1 : 0);
+                                if (utc)
                                 {
-                                    dateTime2 = dateTime2.ToUniversalTime();
+                                    shiftedTime = shiftedTime.ToUniversalTime();
                                 }
-                                DateTime dateTime3 = dateTime2.AddMinutes(num7);
+                                DateTime printedTime = shiftedTime.AddMinutes(shiftMinutes);
                                 // These are the minutes from the start of the unshifted day.
                                 // Values of 1440 or more mean the shift crossed midnight, for
                                 // example +60 minutes at 23:30 gives 1470.
-                                int num9 = (int)(dateTime3 - dateTime2.Date).TotalMinutes;
-                                if (num9 < 1440)
+                                int minutesFromDay = (int)(printedTime - shiftedTime.Date).TotalMinutes;
+                                if (minutesFromDay < 1440)
                                 {
-                                    list.Add(dateTime3.ToString(text2));
+                                    list.Add(printedTime.ToString(format));
                                 }
-                                else if (flag)
+                                else if (lastHourAsZero)
                                 {
                                     // With last_hour set to "0" or "00", the hour wraps modulo 24,
                                     // so 1440 prints as "00". Hour letters are replaced with
                                     // literal digits before formatting.
-                                    list.Add(dateTime3.ToString(text2.Replace("H", "h").Replace("hh", (num9 / 60 % 24).ToString("D2"))
-                                        .Replace("h", (num9 / 60 % 24).ToString())));
+                                    list.Add(printedTime.ToString(format.Replace("H", "h").Replace("hh", (minutesFromDay / 60 % 24).ToString("D2"))
+                                        .Replace("h", (minutesFromDay / 60 % 24).ToString())));
                                 }
                                 else
                                 {
                                     // Otherwise hours continue past 24, so 1440 minutes prints as
                                     // "24" on the previous day.
-                                    list.Add(dateTime3.ToString(text2.Replace("HH", "hh").Replace("H", "h")
-                                        .Replace("hh", (num9 / 60).ToString())
-                                        .Replace("h", (num9 / 60).ToString())));
+                                    list.Add(printedTime.ToString(format.Replace("HH", "hh").Replace("H", "h")
+                                        .Replace("hh", (minutesFromDay / 60).ToString())
+                                        .Replace("h", (minutesFromDay / 60).ToString())));
                                 }
                                 break;
                             }
