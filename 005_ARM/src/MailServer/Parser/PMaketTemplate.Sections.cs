@@ -318,37 +318,37 @@ namespace MailServer.Parser
                             break;
                         case "Dr":
                             {
-                                string text3 = fider.dr.ToString();
-                                bool value = true;
+                                string drText = fider.dr.ToString();
+                                bool showDr = true;
                                 if (tag2.Options != null)
                                 {
-                                    string ln;
-                                    string lsOut;
+                                    string inValues;
+                                    string outValues;
                                     // In and Out are parallel comma lists: the dr at position i in
                                     // In maps to position i in Out. For example, In "1,2" and Out
                                     // "A,R" turn dr 2 into "R". An Out list shorter than In
                                     // throws.
-                                    if (tag2.Options.Get("In", out ln) && tag2.Options.Get("Out", out lsOut) && ln.Split(',').Contains(text3))
+                                    if (tag2.Options.Get("In", out inValues) && tag2.Options.Get("Out", out outValues) && inValues.Split(',').Contains(drText))
                                     {
-                                        text3 = lsOut.Split(',')[Array.IndexOf(ln.Split(','), text3)];
+                                        drText = outValues.Split(',')[Array.IndexOf(inValues.Split(','), drText)];
                                     }
                                     // With FromFiderGroupIdDr set, dr is printed only for fiders
                                     // that use the suffix.
-                                    if (tag2.Options.Get("FromFiderGroupIdDr", out bool value2) && value2 && !fider.UseSufix)
+                                    if (tag2.Options.Get("FromFiderGroupIdDr", out bool fromFiderGroupIdDr) && fromFiderGroupIdDr && !fider.UseSufix)
                                     {
-                                        value = false;
+                                        showDr = false;
                                     }
                                 }
-                                list.Add(value ? text3 : string.Empty);
+                                list.Add(showDr ? drText : string.Empty);
                                 break;
                             }
                         case "NEK_InOut":
                             {
                                 // Per-fider grouping may override which dr is incoming and which
                                 // is outgoing. The defaults are 2 for incoming and 1 for outgoing.
-                                int intVal = (fider.Grouping.TryGetValue("NEK_IN", out intVal) ? intVal : 2);
-                                int intVal2 = (fider.Grouping.TryGetValue("NEK_OUT", out intVal2) ? intVal2 : 1);
-                                list.Add(tag2.Options.Get(fider.dr == intVal ? "In" : ((fider.dr != intVal2) ? string.Empty : "Out"), string.Empty));
+                                int nekInDr = (fider.Grouping.TryGetValue("NEK_IN", out nekInDr) ? nekInDr : 2);
+                                int nekOutDr = (fider.Grouping.TryGetValue("NEK_OUT", out nekOutDr) ? nekOutDr : 1);
+                                list.Add(tag2.Options.Get(fider.dr == nekInDr ? "In" : ((fider.dr != nekOutDr) ? string.Empty : "Out"), string.Empty));
                                 break;
                             }
                         case "FiderType":
@@ -364,8 +364,8 @@ namespace MailServer.Parser
                                             // This recomputes the same mixed-type check as the
                                             // switch, so NotDefined is printed for mixed groups.
                                             MainVar.FiderAccTypes fiderAccTypes = (item.Max((fiders_GR_info f) => f.FiderType) != item.Min((fiders_GR_info f) => f.FiderType)) ? MainVar.FiderAccTypes.NotDefined : fider.FiderType;
-                                            string item4 = fiderAccTypes.ToString();
-                                            list.Add(item4);
+                                            string typeName = fiderAccTypes.ToString();
+                                            list.Add(typeName);
                                             break;
                                         }
                                     case MainVar.FiderAccTypes.Commercial:
@@ -386,23 +386,23 @@ namespace MailServer.Parser
                                 // on the struct default when none is present, and that gives the
                                 // default rcode.
                                 string text = fider.val.FirstOrDefault((Sval v) => v.DataPresent).rcode.ToString();
-                                if (tag2.Options.Get("In", out string ln2) && tag2.Options.Get("Out", out string lsOut2))
+                                if (tag2.Options.Get("In", out string inValues) && tag2.Options.Get("Out", out string outValues))
                                 {
                                     // A code that is not in the In list maps to the "default"
                                     // option, which is "01" when unset, rather than passing
                                     // through.
-                                    text = (ln2.Split(',').Contains(text) ? lsOut2.Split(',')[Array.IndexOf(ln2.Split(','), text)] : tag2.Options.Get("default", "01"));
+                                    text = (inValues.Split(',').Contains(text) ? outValues.Split(',')[Array.IndexOf(inValues.Split(','), text)] : tag2.Options.Get("default", "01"));
                                 }
                                 list.Add(text);
                                 break;
                             }
                         case "EnergyType":
                             {
-                                int num6 = (int)TemplateParser.GetEnergyType(fider.dr);
+                                int energyType = (int)TemplateParser.GetEnergyType(fider.dr);
                                 // An empty entry is put first, so Out position 0 maps to energy
                                 // type 1. Types past the list print as their number.
-                                string[] array2 = (((tag2.Options != null && tag2.Options.Get("Out", out string value3)) ? (new string[1] { string.Empty }).Concat(value3.Split(',')).ToArray() : new string[0]));
-                                list.Add((num6 < array2.Length) ? array2[num6] : num6.ToString());
+                                string[] outNames = (((tag2.Options != null && tag2.Options.Get("Out", out string outList)) ? (new string[1] { string.Empty }).Concat(outList.Split(',')).ToArray() : new string[0]));
+                                list.Add((energyType < outNames.Length) ? outNames[energyType] : energyType.ToString());
                                 break;
                             }
                         case "DataDateTime":
