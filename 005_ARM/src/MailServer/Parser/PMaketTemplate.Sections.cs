@@ -68,9 +68,9 @@ namespace MailServer.Parser
                         // For interval groupings, each row is expanded through Gr_callback into
                         // one copy per interval, with val and zones taken from the interval. Other
                         // groupings pass the group through unchanged.
-                        IEnumerable<fiders_GR_info> fidersList3 = (!(tag2.Grouping.GroupingType == "Gr30") && !(tag2.Grouping.GroupingType == "Gr60") && !(tag2.Grouping.GroupingType == "Gr15")) ? ((IEnumerable<fiders_GR_info>)item) : item.SelectMany((fiders_GR_info g) => Gr_callback(g, tag2.Grouping.GroupingType).Select(delegate (koef_Gr_15min k)
+                        IEnumerable<fiders_GR_info> groupingFiders = (!(tag2.Grouping.GroupingType == "Gr30") && !(tag2.Grouping.GroupingType == "Gr60") && !(tag2.Grouping.GroupingType == "Gr15")) ? ((IEnumerable<fiders_GR_info>)item) : item.SelectMany((fiders_GR_info g) => Gr_callback(g, tag2.Grouping.GroupingType).Select(delegate (koef_Gr_15min k)
                         {
-                            fiders_GR_info val3 = new fiders_GR_info
+                            fiders_GR_info intervalFider = new fiders_GR_info
                             {
                                 IdFiders = g.IdFiders,
                                 FiderName = g.FiderName,
@@ -106,18 +106,18 @@ namespace MailServer.Parser
                             // option must be present on a grouping tag.
                             if (tag2.Options["transliterate"] == "true")
                             {
-                                val3.FiderName = TemplateParser.Transliterate(g.FiderName);
+                                intervalFider.FiderName = TemplateParser.Transliterate(g.FiderName);
                             }
-                            return val3;
+                            return intervalFider;
                         }));
 
                         // For a "Dt" grouping, the nested call gets the date from the first row's
                         // "Dt" parameter. First throws if the expanded list is empty or no "Dt"
                         // parameter exists.
-                        object item3 = DoDeParsingTemplate(fidersList3, workingArray, tag2.Grouping.GroupingType,
-                           grouping == "Dt" ? (DateTime)fidersList3.First().AddParams.First(p => p.ValueDenom == "Dt").Value : date, wo4950HalfHour, roundType,
+                        object groupingText = DoDeParsingTemplate(groupingFiders, workingArray, tag2.Grouping.GroupingType,
+                           grouping == "Dt" ? (DateTime)groupingFiders.First().AddParams.First(p => p.ValueDenom == "Dt").Value : date, wo4950HalfHour, roundType,
                             roundPlace, suppressEmptySummerHour, suppressEmptyRows);
-                        list.Add(item3);
+                        list.Add(groupingText);
                         continue;
                     }
                     fiders_GR_info fider = item.First();
@@ -157,13 +157,13 @@ namespace MailServer.Parser
                                     list.Add(param.Name);
                                     break;
                                 }
-                                string str2 = tag2.Options.Get("textbefore", string.Empty);
+                                string textBefore = tag2.Options.Get("textbefore", string.Empty);
                                 // A zero value uses ZeroMask, so zeros can print differently from
                                 // other numbers. The decimal point is replaced with the configured
                                 // separator.
                                 string str = param.Val.ToStringOur((param.Val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator);
-                                string str3 = tag2.Options.Get("textafter", string.Empty);
-                                list.Add(str2 + str + str3);
+                                string textAfter = tag2.Options.Get("textafter", string.Empty);
+                                list.Add(textBefore + str + textAfter);
                                 break;
                             }
                         case "Journal":
@@ -266,8 +266,8 @@ namespace MailServer.Parser
                             }
                             if (tag2.Options.Get("error_descr", defValue: false))
                             {
-                                string[] array3 = fider.val[0].str_val.SplitRemoveEmpty(new string[] { Environment.NewLine });
-                                list.Add((array3.Length > 1) ? array3[1] : string.Empty);
+                                string[] lines = fider.val[0].str_val.SplitRemoveEmpty(new string[] { Environment.NewLine });
+                                list.Add((lines.Length > 1) ? lines[1] : string.Empty);
                                 break;
                             }
                             if (tag2.Options.Get("priority_name", defValue: false))
@@ -307,10 +307,10 @@ namespace MailServer.Parser
                                 // matches, FirstOrDefault yields a default, and its Value is
                                 // added. It is not an error.
                                 string attrType = tag2.Options.Get("type", "xeic");
-                                object item2 = (from p in fider.AddParams
+                                object attrValue = (from p in fider.AddParams
                                                   where p.ValueDenom == attrType
                                                   select p).FirstOrDefault().Value;
-                                list.Add(item2);
+                                list.Add(attrValue);
                                 break;
                             }
                         case "FiderGroupID":
@@ -454,31 +454,31 @@ namespace MailServer.Parser
                             }
                         case "Node_Param":
                             {
-                                string denom3 = tag2.Options.Get("nodedenom", string.Empty);
+                                string nodeDenom = tag2.Options.Get("nodedenom", string.Empty);
                                 // The node parameter denominator defaults to the current grouping
                                 // name. When there is no NODE match, the TRGI parameter named by
                                 // paramname is used.
-                                string denom2 = (string.IsNullOrEmpty(denom3) ? grouping : denom3);
-                                string text5 = tag2.Options.Get("paramname", string.Empty);
+                                string denom = (string.IsNullOrEmpty(nodeDenom) ? grouping : nodeDenom);
+                                string paramName = tag2.Options.Get("paramname", string.Empty);
                                 // Casting to nullable lets FirstOrDefault signal no match as null
                                 // instead of a default struct.
-                                fiders_GR_info? fiders_GR_info4 = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom2));
-                                if (fiders_GR_info4.HasValue)
+                                fiders_GR_info? nodeFider = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom));
+                                if (nodeFider.HasValue)
                                 {
-                                    list.Add(tag2.Value(fiders_GR_info4.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom2).Value?.ToString()));
+                                    list.Add(tag2.Value(nodeFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom).Value?.ToString()));
                                 }
                                 else
                                 {
-                                    fiders_GR_info? fiders_GR_info5 = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == text5));
-                                    list.Add(tag2.Value((!fiders_GR_info5.HasValue) ? null : fiders_GR_info5.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == text5).Value?.ToString()));
+                                    fiders_GR_info? trgiFider = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == paramName));
+                                    list.Add(tag2.Value((!trgiFider.HasValue) ? null : trgiFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == paramName).Value?.ToString()));
                                 }
                                 break;
                             }
                         case "EC_CustomerIDL":
                         case "EC_CustomerIDP":
                             {
-                                fiders_GR_info? fiders_GR_info3 = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "FIDER" && p.ValueDenom == "CustomerID"));
-                                string text = fiders_GR_info3?.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "FIDER" && p.ValueDenom == "CustomerID").Value?.ToString();
+                                fiders_GR_info? customerFider = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "FIDER" && p.ValueDenom == "CustomerID"));
+                                string text = customerFider?.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "FIDER" && p.ValueDenom == "CustomerID").Value?.ToString();
                                 // The customer id is split by length: ids of up to 8 characters go
                                 // to the L tag and longer ones to the P tag. A null id prints
                                 // nothing in either tag.
