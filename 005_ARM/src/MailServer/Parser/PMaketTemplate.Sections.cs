@@ -495,12 +495,12 @@ namespace MailServer.Parser
                         case "SumGR125":
                         case "SumGR1100":
                             {
-                                double num11 = item.Sum((fiders_GR_info f) => f.val.Sum((Sval v) => v.val));
-                                double value5 = 0.0;
-                                // Rounding is applied to the sum; value5 is a placeholder for the
+                                double sum = item.Sum((fiders_GR_info f) => f.val.Sum((Sval v) => v.val));
+                                double roundRest = 0.0;
+                                // Rounding is applied to the sum; roundRest is a placeholder for the
                                 // second reference argument.
-                                ARM.Program.dbManager.RoundProcessing(roundType, roundPlace, ref value5, ref num11);
-                                list.Add((num11 == 0.0 ? 0.0.ToStringOur(ZeroMask) : num11.ToStringOur(NumberMask)).Replace('.', DecSeparator));
+                                ARM.Program.dbManager.RoundProcessing(roundType, roundPlace, ref roundRest, ref sum);
+                                list.Add((sum == 0.0 ? 0.0.ToStringOur(ZeroMask) : sum.ToStringOur(NumberMask)).Replace('.', DecSeparator));
                                 break;
                             }
                         case "GRVal":
@@ -520,10 +520,10 @@ namespace MailServer.Parser
                         case "Autoread_zn3":
                         case "Autoread_diff":
                             {
-                                int intVal3 = tag2.Options.Get("channel", int.MinValue);
+                                int channel = tag2.Options.Get("channel", int.MinValue);
                                 // With a channel option, the row whose zones equals the channel is
                                 // used. A missing channel gives a row with all readings at -1.
-                                fiders_GR_info val = ((intVal3 != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == intVal3) ? item.First((fiders_GR_info g) => g.zones == intVal3) : new fiders_GR_info(0, 50)
+                                fiders_GR_info val = ((channel != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == channel) ? item.First((fiders_GR_info g) => g.zones == channel) : new fiders_GR_info(0, 50)
                                 {
                                     zn1 = -1.0,
                                     zn2 = -1.0,
@@ -532,24 +532,23 @@ namespace MailServer.Parser
                                 }) : fider);
                                 // For a month-end monthly read, the last matching row is used
                                 // instead of the first.
-                                bool flag2 = tag2.Options.Get("func", string.Empty) == "month" && tag2.Options.Get("month_end", defValue: false);
-                                fiders_GR_info val2 = new fiders_GR_info(0, 50);
-                                if (flag2 || tag2.Key == "Autoread_diff")
+                                bool monthEnd = tag2.Options.Get("func", string.Empty) == "month" && tag2.Options.Get("month_end", defValue: false);
+                                fiders_GR_info lastRow = new fiders_GR_info(0, 50);
+                                if (monthEnd || tag2.Key == "Autoread_diff")
                                 {
                                     // Without a channel, the previous reading is the last row
                                     // whose sortNum is one less than the head's, or the last row
                                     // of the group if there is none.
-                                    fiders_GR_info fiders_GR_info2 = ((intVal3 != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == intVal3) ? item.Last((fiders_GR_info g) => g.zones == intVal3) : new fiders_GR_info(0, 50)
+                                    lastRow = ((channel != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == channel) ? item.Last((fiders_GR_info g) => g.zones == channel) : new fiders_GR_info(0, 50)
                                     {
                                         zn1 = -1.0,
                                         zn2 = -1.0,
                                         zn3 = -1.0,
                                         zn4 = -1.0
                                     }) : (item.Any((fiders_GR_info d) => d.sortNum == fider.sortNum - 1) ? item.Last((fiders_GR_info d) => d.sortNum == fider.sortNum - 1) : item.Last()));
-                                    val2 = fiders_GR_info2;
-                                    if (flag2)
+                                    if (monthEnd)
                                     {
-                                        val = val2;
+                                        val = lastRow;
                                     }
                                 }
                                 if (tag2.Key == "Autoread")
@@ -588,27 +587,27 @@ namespace MailServer.Parser
                                 {
                                     break;
                                 }
-                                bool value6 = tag2.Options.Get("usekoef", defValue: false);
+                                bool useKoef = tag2.Options.Get("usekoef", defValue: false);
                                 // The difference is the last reading minus the first. It is
                                 // multiplied by Koef only when usekoef is set.
-                                double num10 = (val2.zn1 - val.zn1) * (value6 ? val.Koef : 1.0);
-                                list.Add(num10.ToStringOur((num10 == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                                double diff = (lastRow.zn1 - val.zn1) * (useKoef ? val.Koef : 1.0);
+                                list.Add(diff.ToStringOur((diff == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                                 break;
                             }
                         case "GR1_50":
                         case "Capacity1_50":
                             {
-                                for (int num13 = 0; num13 < 50; num13++)
+                                for (int halfHour = 0; halfHour < 50; halfHour++)
                                 {
-                                    Sval val5 = item.FirstOrDefault().val[num13];
+                                    Sval halfHourVal = item.FirstOrDefault().val[halfHour];
                                     // Slots 48 and 49 are printed even without data unless
                                     // wo4950HalfHour is set.
-                                    if (val5.DataPresent || (!wo4950HalfHour && (num13 == 48 || num13 == 49)))
+                                    if (halfHourVal.DataPresent || (!wo4950HalfHour && (halfHour == 48 || halfHour == 49)))
                                     {
                                         // Capacity doubles each half-hour value, so 1.5 over a
                                         // half hour gives 3.0 per hour. The zero mask is chosen
                                         // before the doubling.
-                                        list.Add((val5.val * (double)((tag2.Key == "Capacity1_50") ? 2 : 1)).ToStringOur((val5.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                                        list.Add((halfHourVal.val * (double)((tag2.Key == "Capacity1_50") ? 2 : 1)).ToStringOur((halfHourVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                                     }
                                     else
                                     {
@@ -619,12 +618,12 @@ namespace MailServer.Parser
                             }
                         case "GR1_25":
                             {
-                                for (int num15 = 0; num15 < 25; num15++)
+                                for (int hour = 0; hour < 25; hour++)
                                 {
-                                    Sval val6 = item.FirstOrDefault().val[num15];
-                                    if (val6.DataPresent || (!wo4950HalfHour && num15 == 24))
+                                    Sval hourVal = item.FirstOrDefault().val[hour];
+                                    if (hourVal.DataPresent || (!wo4950HalfHour && hour == 24))
                                     {
-                                        list.Add(val6.val.ToStringOur((val6.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                                        list.Add(hourVal.val.ToStringOur((hourVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                                     }
                                     else
                                     {
@@ -635,12 +634,12 @@ namespace MailServer.Parser
                             }
                         case "GR1_100":
                             {
-                                for (int num16 = 0; num16 < 100; num16++)
+                                for (int quarter = 0; quarter < 100; quarter++)
                                 {
-                                    Sval val4 = item.First().val[num16];
-                                    if (val4.DataPresent || (!wo4950HalfHour && num16 >= 96))
+                                    Sval quarterVal = item.First().val[quarter];
+                                    if (quarterVal.DataPresent || (!wo4950HalfHour && quarter >= 96))
                                     {
-                                        list.Add(val4.val.ToStringOur((val4.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                                        list.Add(quarterVal.val.ToStringOur((quarterVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                                     }
                                     else
                                     {
@@ -660,20 +659,20 @@ namespace MailServer.Parser
                     // this one gives index 6.
                     if (tag2.Key.StartsWith("GRVal" + "_"))
                     {
-                        string[] array = tag2.Key.SplitRemoveEmpty(new char[] { '_' });
-                        int num14 = Convert.ToInt32(array[2]) - 1;
+                        string[] keyParts = tag2.Key.SplitRemoveEmpty(new char[] { '_' });
+                        int valIndex = Convert.ToInt32(keyParts[2]) - 1;
                         // Skipping the summer-hour slots moves indexes past the changeover hour
                         // forward by the extra slots. For example, at 30 minutes index 6 or more
                         // gains 2, so GRVal_30_7 reads index 8.
                         if (suppressEmptySummerHour)
                         {
-                            int num17 = Convert.ToInt32(array[1]);
-                            num14 = ((num14 <= ((num17 == 60) ? 2 : ((num17 == 30) ? 5 : 11))) ? num14 : (num14 + ((num17 == 60) ? 1 : ((num17 == 30) ? 2 : 4))));
+                            int interval = Convert.ToInt32(keyParts[1]);
+                            valIndex = ((valIndex <= ((interval == 60) ? 2 : ((interval == 30) ? 5 : 11))) ? valIndex : (valIndex + ((interval == 60) ? 1 : ((interval == 30) ? 2 : 4))));
                         }
-                        Sval val7 = item.First().val[num14];
-                        if (val7.DataPresent)
+                        Sval slotVal = item.First().val[valIndex];
+                        if (slotVal.DataPresent)
                         {
-                            list.Add(val7.val.ToStringOur((val7.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                            list.Add(slotVal.val.ToStringOur((slotVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                         }
                         else
                         {
