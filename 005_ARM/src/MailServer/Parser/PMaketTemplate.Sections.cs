@@ -61,14 +61,14 @@ namespace MailServer.Parser
                 // tag that adds several values, such as Autoread or GR1_50, shifts every later
                 // placeholder index.
                 List<object> list = new List<object>();
-                foreach (TagInfo tag2 in template.ArgList)
+                foreach (TagInfo tag in template.ArgList)
                 {
-                    if (tag2.Grouping != null)
+                    if (tag.Grouping != null)
                     {
                         // For interval groupings, each row is expanded through Gr_callback into
                         // one copy per interval, with val and zones taken from the interval. Other
                         // groupings pass the group through unchanged.
-                        IEnumerable<fiders_GR_info> groupingFiders = (!(tag2.Grouping.GroupingType == "Gr30") && !(tag2.Grouping.GroupingType == "Gr60") && !(tag2.Grouping.GroupingType == "Gr15")) ? ((IEnumerable<fiders_GR_info>)item) : item.SelectMany((fiders_GR_info g) => Gr_callback(g, tag2.Grouping.GroupingType).Select(delegate (koef_Gr_15min k)
+                        IEnumerable<fiders_GR_info> groupingFiders = (!(tag.Grouping.GroupingType == "Gr30") && !(tag.Grouping.GroupingType == "Gr60") && !(tag.Grouping.GroupingType == "Gr15")) ? ((IEnumerable<fiders_GR_info>)item) : item.SelectMany((fiders_GR_info g) => Gr_callback(g, tag.Grouping.GroupingType).Select(delegate (koef_Gr_15min k)
                         {
                             fiders_GR_info intervalFider = new fiders_GR_info
                             {
@@ -104,7 +104,7 @@ namespace MailServer.Parser
                             };
                             // The indexer is used here, unlike Options.Get elsewhere, so the
                             // option must be present on a grouping tag.
-                            if (tag2.Options["transliterate"] == "true")
+                            if (tag.Options["transliterate"] == "true")
                             {
                                 intervalFider.FiderName = TemplateParser.Transliterate(g.FiderName);
                             }
@@ -114,21 +114,21 @@ namespace MailServer.Parser
                         // For a "Dt" grouping, the nested call gets the date from the first row's
                         // "Dt" parameter. First throws if the expanded list is empty or no "Dt"
                         // parameter exists.
-                        object groupingText = DoDeParsingTemplate(groupingFiders, workingArray, tag2.Grouping.GroupingType,
+                        object groupingText = DoDeParsingTemplate(groupingFiders, workingArray, tag.Grouping.GroupingType,
                            grouping == "Dt" ? (DateTime)groupingFiders.First().AddParams.First(p => p.ValueDenom == "Dt").Value : date, wo4950HalfHour, roundType,
                             roundPlace, suppressEmptySummerHour, suppressEmptyRows);
                         list.Add(groupingText);
                         continue;
                     }
                     fiders_GR_info fider = item.First();
-                    switch (tag2.Key)
+                    switch (tag.Key)
                     {
                         case "SortNum":
                             // sortNum is zero-based, so this shows one-based numbering.
                             list.Add(fider.sortNum + 1);
                             break;
                         case "Fider_Name":
-                            list.Add((tag2.Options.Get("transliterate", defValue: false) == false) ? fider.FiderName : TemplateParser.Transliterate(fider.FiderName));
+                            list.Add((tag.Options.Get("transliterate", defValue: false) == false) ? fider.FiderName : TemplateParser.Transliterate(fider.FiderName));
                             break;
                         case "EIC":
                             list.Add(fider.EICcode);
@@ -141,7 +141,7 @@ namespace MailServer.Parser
                             break;
                         case "Qual_Param":
                             {
-                                short idParam = Convert.ToInt16(tag2.Options["idparam"]);
+                                short idParam = Convert.ToInt16(tag.Options["idparam"]);
                                 // FiderQualityParam is compared field by field after
                                 // FirstOrDefault, so it is treated as a value type. A default
                                 // instance, with IdParam 0 and Dt MinValue, means no match for
@@ -152,28 +152,28 @@ namespace MailServer.Parser
                                     list.Add(NullMask);
                                     break;
                                 }
-                                if (tag2.Options.Get("paramname", defValue: false))
+                                if (tag.Options.Get("paramname", defValue: false))
                                 {
                                     list.Add(param.Name);
                                     break;
                                 }
-                                string textBefore = tag2.Options.Get("textbefore", string.Empty);
+                                string textBefore = tag.Options.Get("textbefore", string.Empty);
                                 // A zero value uses ZeroMask, so zeros can print differently from
                                 // other numbers. The decimal point is replaced with the configured
                                 // separator.
                                 string str = param.Val.ToStringOur((param.Val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator);
-                                string textAfter = tag2.Options.Get("textafter", string.Empty);
+                                string textAfter = tag.Options.Get("textafter", string.Empty);
                                 list.Add(textBefore + str + textAfter);
                                 break;
                             }
                         case "Journal":
                             {
-                                if (tag2.Options.Get("eventname", defValue: false))
+                                if (tag.Options.Get("eventname", defValue: false))
                                 {
                                     list.Add(fider.val[0].str_val);
                                     break;
                                 }
-                                if (!tag2.Options.Get("onoff", defValue: false))
+                                if (!tag.Options.Get("onoff", defValue: false))
                                 {
                                     // Without onoff, the result is the sum of first values across
                                     // the group, such as a count or duration.
@@ -184,8 +184,8 @@ namespace MailServer.Parser
                                 // and the row-count branch below uses rcode values instead of
                                 // distinct fiders.
                                 var currFiderType = ((item.Max((fiders_GR_info f) => f.FiderType) != item.Min((fiders_GR_info f) => f.FiderType)) ? MainVar.FiderAccTypes.NotDefined : fider.FiderType);
-                                string outputType = tag2.Options.Get("type", string.Empty);
-                                List<int> filterFiderTypes = (tag2.Options.ContainsKey("filter_fidertype") ? (from t in tag2.Options["filter_fidertype"].SplitRemoveEmpty(new char[1] { 
+                                string outputType = tag.Options.Get("type", string.Empty);
+                                List<int> filterFiderTypes = (tag.Options.ContainsKey("filter_fidertype") ? (from t in tag.Options["filter_fidertype"].SplitRemoveEmpty(new char[1] { 
                                 ',' })
                                     where t.Trim() != string.Empty
                                     select Convert.ToInt32(t.Trim())).ToList() : new List<int>());
@@ -256,7 +256,7 @@ namespace MailServer.Parser
                                 break;
                             }
                         case "ScriptResult":
-                            if (tag2.Options.Get("script_name", defValue: false))
+                            if (tag.Options.Get("script_name", defValue: false))
                             {
                                 // str_val holds the script name on its first line and an optional
                                 // error description on the second. An empty str_val makes index 0
@@ -264,13 +264,13 @@ namespace MailServer.Parser
                                 list.Add(fider.val[0].str_val.SplitRemoveEmpty(new string[] { Environment.NewLine })[0]);
                                 break;
                             }
-                            if (tag2.Options.Get("error_descr", defValue: false))
+                            if (tag.Options.Get("error_descr", defValue: false))
                             {
                                 string[] lines = fider.val[0].str_val.SplitRemoveEmpty(new string[] { Environment.NewLine });
                                 list.Add((lines.Length > 1) ? lines[1] : string.Empty);
                                 break;
                             }
-                            if (tag2.Options.Get("priority_name", defValue: false))
+                            if (tag.Options.Get("priority_name", defValue: false))
                             {
                                 // Priority is stored as 0, 1 or 2 in val; any other value prints
                                 // empty.
@@ -290,7 +290,7 @@ namespace MailServer.Parser
                                         break;
                                 }
                             }
-                            else if (tag2.Options.Get("count", defValue: false))
+                            else if (tag.Options.Get("count", defValue: false))
                             {
                                 list.Add(item.Count());
                             }
@@ -306,7 +306,7 @@ namespace MailServer.Parser
                                 // This attribute type defaults to "xeic". When no parameter
                                 // matches, FirstOrDefault yields a default, and its Value is
                                 // added. It is not an error.
-                                string attrType = tag2.Options.Get("type", "xeic");
+                                string attrType = tag.Options.Get("type", "xeic");
                                 object attrValue = (from p in fider.AddParams
                                                   where p.ValueDenom == attrType
                                                   select p).FirstOrDefault().Value;
@@ -320,7 +320,7 @@ namespace MailServer.Parser
                             {
                                 string drText = fider.dr.ToString();
                                 bool showDr = true;
-                                if (tag2.Options != null)
+                                if (tag.Options != null)
                                 {
                                     string inValues;
                                     string outValues;
@@ -328,13 +328,13 @@ namespace MailServer.Parser
                                     // In maps to position i in Out. For example, In "1,2" and Out
                                     // "A,R" turn dr 2 into "R". An Out list shorter than In
                                     // throws.
-                                    if (tag2.Options.Get("In", out inValues) && tag2.Options.Get("Out", out outValues) && inValues.Split(',').Contains(drText))
+                                    if (tag.Options.Get("In", out inValues) && tag.Options.Get("Out", out outValues) && inValues.Split(',').Contains(drText))
                                     {
                                         drText = outValues.Split(',')[Array.IndexOf(inValues.Split(','), drText)];
                                     }
                                     // With FromFiderGroupIdDr set, dr is printed only for fiders
                                     // that use the suffix.
-                                    if (tag2.Options.Get("FromFiderGroupIdDr", out bool fromFiderGroupIdDr) && fromFiderGroupIdDr && !fider.UseSufix)
+                                    if (tag.Options.Get("FromFiderGroupIdDr", out bool fromFiderGroupIdDr) && fromFiderGroupIdDr && !fider.UseSufix)
                                     {
                                         showDr = false;
                                     }
@@ -348,7 +348,7 @@ namespace MailServer.Parser
                                 // is outgoing. The defaults are 2 for incoming and 1 for outgoing.
                                 int nekInDr = (fider.Grouping.TryGetValue("NEK_IN", out nekInDr) ? nekInDr : 2);
                                 int nekOutDr = (fider.Grouping.TryGetValue("NEK_OUT", out nekOutDr) ? nekOutDr : 1);
-                                list.Add(tag2.Options.Get(fider.dr == nekInDr ? "In" : ((fider.dr != nekOutDr) ? string.Empty : "Out"), string.Empty));
+                                list.Add(tag.Options.Get(fider.dr == nekInDr ? "In" : ((fider.dr != nekOutDr) ? string.Empty : "Out"), string.Empty));
                                 break;
                             }
                         case "FiderType":
@@ -386,12 +386,12 @@ namespace MailServer.Parser
                                 // on the struct default when none is present, and that gives the
                                 // default rcode.
                                 string text = fider.val.FirstOrDefault((Sval v) => v.DataPresent).rcode.ToString();
-                                if (tag2.Options.Get("In", out string inValues) && tag2.Options.Get("Out", out string outValues))
+                                if (tag.Options.Get("In", out string inValues) && tag.Options.Get("Out", out string outValues))
                                 {
                                     // A code that is not in the In list maps to the "default"
                                     // option, which is "01" when unset, rather than passing
                                     // through.
-                                    text = (inValues.Split(',').Contains(text) ? outValues.Split(',')[Array.IndexOf(inValues.Split(','), text)] : tag2.Options.Get("default", "01"));
+                                    text = (inValues.Split(',').Contains(text) ? outValues.Split(',')[Array.IndexOf(inValues.Split(','), text)] : tag.Options.Get("default", "01"));
                                 }
                                 list.Add(text);
                                 break;
@@ -401,17 +401,17 @@ namespace MailServer.Parser
                                 int energyType = (int)TemplateParser.GetEnergyType(fider.dr);
                                 // An empty entry is put first, so Out position 0 maps to energy
                                 // type 1. Types past the list print as their number.
-                                string[] outNames = (((tag2.Options != null && tag2.Options.Get("Out", out string outList)) ? (new string[1] { string.Empty }).Concat(outList.Split(',')).ToArray() : new string[0]));
+                                string[] outNames = (((tag.Options != null && tag.Options.Get("Out", out string outList)) ? (new string[1] { string.Empty }).Concat(outList.Split(',')).ToArray() : new string[0]));
                                 list.Add((energyType < outNames.Length) ? outNames[energyType] : energyType.ToString());
                                 break;
                             }
                         case "DataDateTime":
                             {
-                                string format = tag2.Options.Get("format", "HH:mm");
-                                int shiftDays = tag2.Options.Get("shift_days", 0);
-                                int shiftMinutes = tag2.Options.Get("shift_minutes", 0);
-                                bool lastHourAsZero = new string[2] { "0", "00" }.Contains(tag2.Options.Get("last_hour", string.Empty));
-                                bool utc = tag2.Options.Get("UTC", defValue: false);
+                                string format = tag.Options.Get("format", "HH:mm");
+                                int shiftDays = tag.Options.Get("shift_days", 0);
+                                int shiftMinutes = tag.Options.Get("shift_minutes", 0);
+                                bool lastHourAsZero = new string[2] { "0", "00" }.Contains(tag.Options.Get("last_hour", string.Empty));
+                                bool utc = tag.Options.Get("UTC", defValue: false);
                                 DateTime dataTime = DateTime.MinValue;
                                 // The date comes from quality parameters when any exist; otherwise
                                 // it comes from the "Dt" parameter, with date as the fallback.
@@ -454,23 +454,23 @@ namespace MailServer.Parser
                             }
                         case "Node_Param":
                             {
-                                string nodeDenom = tag2.Options.Get("nodedenom", string.Empty);
+                                string nodeDenom = tag.Options.Get("nodedenom", string.Empty);
                                 // The node parameter denominator defaults to the current grouping
                                 // name. When there is no NODE match, the TRGI parameter named by
                                 // paramname is used.
                                 string denom = (string.IsNullOrEmpty(nodeDenom) ? grouping : nodeDenom);
-                                string paramName = tag2.Options.Get("paramname", string.Empty);
+                                string paramName = tag.Options.Get("paramname", string.Empty);
                                 // Casting to nullable lets FirstOrDefault signal no match as null
                                 // instead of a default struct.
                                 fiders_GR_info? nodeFider = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom));
                                 if (nodeFider.HasValue)
                                 {
-                                    list.Add(tag2.Value(nodeFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom).Value?.ToString()));
+                                    list.Add(tag.Value(nodeFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "NODE" && p.ValueDenom == denom).Value?.ToString()));
                                 }
                                 else
                                 {
                                     fiders_GR_info? trgiFider = item.Cast<fiders_GR_info?>().FirstOrDefault((fiders_GR_info? g) => g.Value.AddParams.Any((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == paramName));
-                                    list.Add(tag2.Value((!trgiFider.HasValue) ? null : trgiFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == paramName).Value?.ToString()));
+                                    list.Add(tag.Value((!trgiFider.HasValue) ? null : trgiFider.Value.AddParams.FirstOrDefault((AddParam p) => p.Grouping == "TRGI" && p.ValueDenom == paramName).Value?.ToString()));
                                 }
                                 break;
                             }
@@ -482,7 +482,7 @@ namespace MailServer.Parser
                                 // The customer id is split by length: ids of up to 8 characters go
                                 // to the L tag and longer ones to the P tag. A null id prints
                                 // nothing in either tag.
-                                list.Add((tag2.Key == "EC_CustomerIDL") ? ((text?.Length > 8) ? string.Empty : text) : ((text?.Length > 8) ? text : string.Empty));
+                                list.Add((tag.Key == "EC_CustomerIDL") ? ((text?.Length > 8) ? string.Empty : text) : ((text?.Length > 8) ? text : string.Empty));
                                 break;
                             }
                         case "SerialNum":
@@ -520,7 +520,7 @@ namespace MailServer.Parser
                         case "Autoread_zn3":
                         case "Autoread_diff":
                             {
-                                int channel = tag2.Options.Get("channel", int.MinValue);
+                                int channel = tag.Options.Get("channel", int.MinValue);
                                 // With a channel option, the row whose zones equals the channel is
                                 // used. A missing channel gives a row with all readings at -1.
                                 fiders_GR_info val = ((channel != int.MinValue) ? (item.Any((fiders_GR_info g) => g.zones == channel) ? item.First((fiders_GR_info g) => g.zones == channel) : new fiders_GR_info(0, 50)
@@ -532,9 +532,9 @@ namespace MailServer.Parser
                                 }) : fider);
                                 // For a month-end monthly read, the last matching row is used
                                 // instead of the first.
-                                bool monthEnd = tag2.Options.Get("func", string.Empty) == "month" && tag2.Options.Get("month_end", defValue: false);
+                                bool monthEnd = tag.Options.Get("func", string.Empty) == "month" && tag.Options.Get("month_end", defValue: false);
                                 fiders_GR_info lastRow = new fiders_GR_info(0, 50);
-                                if (monthEnd || tag2.Key == "Autoread_diff")
+                                if (monthEnd || tag.Key == "Autoread_diff")
                                 {
                                     // Without a channel, the previous reading is the last row
                                     // whose sortNum is one less than the head's, or the last row
@@ -551,7 +551,7 @@ namespace MailServer.Parser
                                         val = lastRow;
                                     }
                                 }
-                                if (tag2.Key == "Autoread")
+                                if (tag.Key == "Autoread")
                                 {
                                     // Autoread emits four arguments, zn1 to zn4, so later
                                     // placeholder indexes move by four.
@@ -561,33 +561,33 @@ namespace MailServer.Parser
                                     list.Add(ZnProcessing(val.zn4));
                                     break;
                                 }
-                                if (tag2.Key == "Autoread_all")
+                                if (tag.Key == "Autoread_all")
                                 {
                                     // The zone tags are offset by one: _all reads zn1, zn1 reads
                                     // zn2, and so on.
                                     list.Add(ZnProcessing(val.zn1));
                                     break;
                                 }
-                                if (tag2.Key == "Autoread_zn1")
+                                if (tag.Key == "Autoread_zn1")
                                 {
                                     list.Add(ZnProcessing(val.zn2));
                                     break;
                                 }
-                                if (tag2.Key == "Autoread_zn2")
+                                if (tag.Key == "Autoread_zn2")
                                 {
                                     list.Add(ZnProcessing(val.zn3));
                                     break;
                                 }
-                                if (tag2.Key == "Autoread_zn3")
+                                if (tag.Key == "Autoread_zn3")
                                 {
                                     list.Add(ZnProcessing(val.zn4));
                                     break;
                                 }
-                                if (!(tag2.Key == "Autoread_diff"))
+                                if (!(tag.Key == "Autoread_diff"))
                                 {
                                     break;
                                 }
-                                bool useKoef = tag2.Options.Get("usekoef", defValue: false);
+                                bool useKoef = tag.Options.Get("usekoef", defValue: false);
                                 // The difference is the last reading minus the first. It is
                                 // multiplied by Koef only when usekoef is set.
                                 double diff = (lastRow.zn1 - val.zn1) * (useKoef ? val.Koef : 1.0);
@@ -607,7 +607,7 @@ namespace MailServer.Parser
                                         // Capacity doubles each half-hour value, so 1.5 over a
                                         // half hour gives 3.0 per hour. The zero mask is chosen
                                         // before the doubling.
-                                        list.Add((halfHourVal.val * (double)((tag2.Key == "Capacity1_50") ? 2 : 1)).ToStringOur((halfHourVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
+                                        list.Add((halfHourVal.val * (double)((tag.Key == "Capacity1_50") ? 2 : 1)).ToStringOur((halfHourVal.val == 0.0) ? ZeroMask : NumberMask).Replace('.', DecSeparator));
                                     }
                                     else
                                     {
@@ -657,9 +657,9 @@ namespace MailServer.Parser
                     }
                     // A key such as GRVal_30_7 names the interval length and a one-based slot, so
                     // this one gives index 6.
-                    if (tag2.Key.StartsWith("GRVal" + "_"))
+                    if (tag.Key.StartsWith("GRVal" + "_"))
                     {
-                        string[] keyParts = tag2.Key.SplitRemoveEmpty(new char[] { '_' });
+                        string[] keyParts = tag.Key.SplitRemoveEmpty(new char[] { '_' });
                         int valIndex = Convert.ToInt32(keyParts[2]) - 1;
                         // Skipping the summer-hour slots moves indexes past the changeover hour
                         // forward by the extra slots. For example, at 30 minutes index 6 or more
