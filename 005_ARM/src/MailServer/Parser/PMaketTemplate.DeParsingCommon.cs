@@ -367,12 +367,12 @@ namespace MailServer.Parser
             {
                 return inCodeInMaket;
             }
-            IEnumerable<string> array = inCodeInMaket.SplitRemoveEmpty("__");
-            if (array.Count() <= inZoneIdx)
+            IEnumerable<string> codeParts = inCodeInMaket.SplitRemoveEmpty("__");
+            if (codeParts.Count() <= inZoneIdx)
             {
                 return string.Empty;
             }
-            return array.ElementAt(inZoneIdx);
+            return codeParts.ElementAt(inZoneIdx);
         }
 
         public override SMaketProcessingResult AddToDataBase(int inTaskID, SMaketItem myIMaket)
