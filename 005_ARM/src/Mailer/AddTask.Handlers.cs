@@ -133,8 +133,8 @@ namespace Mailer
                 }
                 else
                 {
-                    string sql2 = $"SELECT COUNT(*) FROM ms_tasksparam WHERE idtask = {taskId} and paramname = 'COMPLICATED_MAKET'";
-                    if (dm.GetNumber(sql2) > 0)
+                    string sql = $"SELECT COUNT(*) FROM ms_tasksparam WHERE idtask = {taskId} and paramname = 'COMPLICATED_MAKET'";
+                    if (dm.GetNumber(sql) > 0)
                     {
                         dm.ExecCommand($"DELETE FROM ms_tasksparam WHERE idtask = {taskId} and paramname = 'COMPLICATED_MAKET'");
                     }
@@ -264,9 +264,7 @@ namespace Mailer
                 Err.ShowError(CommonResource.cError, CommonResource.errEmail);
                 return;
             }
-            ListBox.ObjectCollection items = lstEmailReceivers.Items;
-            object[] items2 = mails;
-            items.AddRange(items2);
+            lstEmailReceivers.Items.AddRange(mails);
             txtEmailReceiver.Clear();
             txtEmailReceiver.Focus();
         }
@@ -381,7 +379,7 @@ namespace Mailer
         /// </summary>
         private bool DirectionsQuadrantsCheck()
         {
-            var array = new int[8]
+            var usedValues = new int[8]
             {
                 chbDirAPlus.Checked ? Convert.ToInt32(nudDirAPlus.Value) : 0,
                 chbDirAMinus.Checked ? Convert.ToInt32(nudDirAMinus.Value) : 0,
@@ -392,7 +390,7 @@ namespace Mailer
                 chbRThree.Checked ? Convert.ToInt32(nudRThree.Value) : 0,
                 chbRFour.Checked ? Convert.ToInt32(nudRFour.Value) : 0
             }.Where((int v) => v != 0).ToLookup((int v) => v, (int v) => v);
-            return array.All((IGrouping<int, int> gr) => gr.Count() < 2);
+            return usedValues.All((IGrouping<int, int> gr) => gr.Count() < 2);
         }
 
         private void cbbMaketTypes_SelectionChangeCommitted(object sender, EventArgs e)
@@ -454,17 +452,17 @@ namespace Mailer
 
         private void kbCMDel_Click(object sender, EventArgs e)
         {
-            List<DataGridViewRow> list = new List<DataGridViewRow>();
-            foreach (DataGridViewRow item in grdSlaveList.Rows)
+            List<DataGridViewRow> markedRows = new List<DataGridViewRow>();
+            foreach (DataGridViewRow row in grdSlaveList.Rows)
             {
-                if (item.Cells["cMark"].Value != null && Convert.ToBoolean(item.Cells["cMark"].Value))
+                if (row.Cells["cMark"].Value != null && Convert.ToBoolean(row.Cells["cMark"].Value))
                 {
-                    list.Add(item);
+                    markedRows.Add(row);
                 }
             }
-            foreach (DataGridViewRow item2 in list)
+            foreach (DataGridViewRow row in markedRows)
             {
-                grdSlaveList.Rows.Remove(item2);
+                grdSlaveList.Rows.Remove(row);
             }
         }
 
@@ -474,13 +472,13 @@ namespace Mailer
         /// </summary>
         private void kbCMAdd_Click(object sender, EventArgs e)
         {
-            List<int> list = new List<int>();
-            int num = 0;
-            foreach (DataGridViewRow item in grdSlaveList.Rows)
+            List<int> newIds = new List<int>();
+            int lastNumInList = 0;
+            foreach (DataGridViewRow row in grdSlaveList.Rows)
             {
-                if (num < Convert.ToInt32(item.Cells["cNumInList"].Value))
+                if (lastNumInList < Convert.ToInt32(row.Cells["cNumInList"].Value))
                 {
-                    num = Convert.ToInt32(item.Cells["cNumInList"].Value);
+                    lastNumInList = Convert.ToInt32(row.Cells["cNumInList"].Value);
                 }
             }
             // Comma-separated ids already in the grid, for example "12,15", passed to the picker.
@@ -488,23 +486,23 @@ namespace Mailer
             AddSlaveMaket addSlaveMaket = new AddSlaveMaket(dm, idstr, lComplicatedMaket.IgnoreList);
             if (addSlaveMaket.ShowDialog(this) == DialogResult.OK)
             {
-                string[] array = addSlaveMaket.checkList.Split(new char[1]
+                string[] ids = addSlaveMaket.checkList.Split(new char[1]
                 {
                     ','
                 });
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < ids.Length; i++)
                 {
-                    string taskid = array[i];
+                    string taskid = ids[i];
                     if (!grdSlaveList.Rows.Cast<DataGridViewRow>().Any((DataGridViewRow record) => taskid == record.Cells["cId"].Value.ToString()))
                     {
-                        list.Add(int.Parse(taskid));
+                        newIds.Add(int.Parse(taskid));
                     }
                 }
             }
-            foreach (int item2 in list)
+            foreach (int id in newIds)
             {
-                MailTaskRecord taskById = Program.dbManager.GetTaskById(item2, DateTime.Now);
-                grdSlaveList.Rows.Add(false, item2, ++num, taskById.TaskName);
+                MailTaskRecord taskById = Program.dbManager.GetTaskById(id, DateTime.Now);
+                grdSlaveList.Rows.Add(false, id, ++lastNumInList, taskById.TaskName);
             }
         }
 
@@ -552,11 +550,11 @@ namespace Mailer
 
         private void ShowEmailParamDenom()
         {
-            bool flag;
+            bool visible;
             // The denominator parameter field is shown only when the selected node has a non-empty
             // value. The visibility flag is also kept in the Tag.
-            lblEmailParamDenom.Visible = (flag = (txtEmailParamDenom.Visible = (cbbSendingNodeDenom.IsTag() && !string.IsNullOrEmpty(cbbSendingNodeDenom.SelectedValue?.ToString()))));
-            txtEmailParamDenom.Tag = flag;
+            lblEmailParamDenom.Visible = (visible = (txtEmailParamDenom.Visible = (cbbSendingNodeDenom.IsTag() && !string.IsNullOrEmpty(cbbSendingNodeDenom.SelectedValue?.ToString()))));
+            txtEmailParamDenom.Tag = visible;
         }
 
         private void cbbSendingNodeDenom_SelectedIndexChanged(object sender, EventArgs e)
