@@ -421,11 +421,11 @@ SELECT typedenom, typename FROM sp_typenode WHERE {(MainVar.cDB_TYPE == "MS" ? "
       cbbSelectNodeDenom.Tag = cbbSelectNodeDenom.Visible = lblSelectNodeDenom.Visible = isSending && chbUseTemplateParser.Checked;
       cbbSendingNodeDenom.Tag = cbbSendingNodeDenom.Visible = lblSendingNodeDenom.Visible = (isSending && isEmail && chbUseTemplateParser.Checked);
       ShowEmailParamDenom();
-      var b = chbUseTemplateParser.IsTag() || chbConvertToPDF.IsTag();
-      var c = cbbSelectNodeDenom.IsTag() || cbbSendingNodeDenom.IsTag() || txtEmailParamDenom.IsTag();
-      grbMaketMaking.Visible = b;
-      grbNodes.Visible = c;
-      if (b || c || IsShowDisablePokazRecalc)
+      var showMaketMaking = chbUseTemplateParser.IsTag() || chbConvertToPDF.IsTag();
+      var showNodes = cbbSelectNodeDenom.IsTag() || cbbSendingNodeDenom.IsTag() || txtEmailParamDenom.IsTag();
+      grbMaketMaking.Visible = showMaketMaking;
+      grbNodes.Visible = showNodes;
+      if (showMaketMaking || showNodes || IsShowDisablePokazRecalc)
       {
         if (!TC.Pages.Contains(tsAdditional))
           TC.Pages.Add(tsAdditional);
