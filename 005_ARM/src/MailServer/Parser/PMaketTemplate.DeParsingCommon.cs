@@ -32,9 +32,9 @@ namespace MailServer.Parser
                     return;
                 }
                 this.Attribut = new Dictionary<string, string>();
-                foreach (KeyValuePair<string, string> keyValuePair in inAttribut)
+                foreach (KeyValuePair<string, string> attribute in inAttribut)
                 {
-                    this.Attribut.Add(keyValuePair.Key, keyValuePair.Value);
+                    this.Attribut.Add(attribute.Key, attribute.Value);
                 }
             }
         }
