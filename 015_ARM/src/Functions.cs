@@ -13,17 +13,17 @@ namespace ARM
             Random random = new Random(seed);
             byte[] buffer2 = new byte[bytes.Length - 1];
             random.NextBytes(buffer2);
-            int num = 0;
+            int encrypted = 0;
             string str = null;
             string templet = null;
             for (int i = 0; i < bytes.Length; i += 2)
             {
-                num = bytes[i] + buffer2[i >> 1];
-                if (num > 0xff)
+                encrypted = bytes[i] + buffer2[i >> 1];
+                if (encrypted > 0xff)
                 {
-                    num -= 0x100;
+                    encrypted -= 0x100;
                 }
-                bytes[i] = (byte) num;
+                bytes[i] = (byte) encrypted;
                 templet = bytes[i].ToString();
                 if (bytes[i] < 10)
                 {
@@ -66,76 +66,76 @@ namespace ARM
         public static string DecryptPasword(string encryptpasw)
         {
             string templet = encryptpasw;
-            int num2 = 0;
+            int index = 0;
             Random random = new Random(seed);
             byte[] buffer = new byte[1];
-            while (num2 < Math.Round((double) (((double) templet.Length) / 3.0)))
+            while (index < Math.Round(((double) templet.Length) / 3.0))
             {
                 random.NextBytes(buffer);
-                string str2 = null;
-                str2 = templet.Substring(3, 3);
-                if (str2[0] == '0')
+                string triplet = null;
+                triplet = templet.Substring(3, 3);
+                if (triplet[0] == '0')
                 {
-                    str2 = str2.Remove(0, 1);
+                    triplet = triplet.Remove(0, 1);
                 }
-                if (str2[0] == '0')
+                if (triplet[0] == '0')
                 {
-                    str2 = str2.Remove(0, 1);
+                    triplet = triplet.Remove(0, 1);
                 }
-                if (buffer[0].ToString() == str2)
+                if (buffer[0].ToString() == triplet)
                 {
                     templet = templet.Remove(3, 3);
                     break;
                 }
-                num2++;
+                index++;
             }
-            if (num2 < Math.Round((double) (((double) templet.Length) / 3.0)))
+            if (index < Math.Round(((double) templet.Length) / 3.0))
             {
-                for (int i = 1; i < (num2 - 1); i++)
+                for (int i = 1; i < (index - 1); i++)
                 {
                     random.NextBytes(buffer);
-                    string str3 = null;
+                    string digits = null;
                     if (buffer[0] < 10)
                     {
-                        str3 = templet.Substring(3 + (3 * i), 1);
+                        digits = templet.Substring(3 + (3 * i), 1);
                     }
                     else if (buffer[0] < 100)
                     {
-                        str3 = templet.Substring(3 + (3 * i), 2);
+                        digits = templet.Substring(3 + (3 * i), 2);
                     }
                     else
                     {
-                        str3 = templet.Substring(3 + (3 * i), 3);
+                        digits = templet.Substring(3 + (3 * i), 3);
                     }
-                    if (buffer[0].ToString() == str3)
+                    if (buffer[0].ToString() == digits)
                     {
-                        templet = templet.Remove(3 + (3 * i), str3.Length);
+                        templet = templet.Remove(3 + (3 * i), digits.Length);
                     }
                 }
                 byte[] buffer2 = new byte[(templet.Length * 2) / 3];
                 random = new Random(seed);
                 byte[] buffer3 = new byte[buffer2.Length / 2];
                 random.NextBytes(buffer3);
-                int num4 = 0;
-                for (num2 = 0; num2 < buffer2.Length; num2 += 2)
+                int decrypted = 0;
+                for (index = 0; index < buffer2.Length; index += 2)
                 {
-                    num4 = 0;
-                    buffer2[num2] = Convert.ToByte(templet.Substring((num2 >> 1) * 3, 3));
-                    if (buffer2[num2] >= buffer3[num2 >> 1])
+                    decrypted = 0;
+                    buffer2[index] = Convert.ToByte(templet.Substring((index >> 1) * 3, 3));
+                    if (buffer2[index] >= buffer3[index >> 1])
                     {
-                        num4 = buffer2[num2] - buffer3[num2 >> 1];
+                        decrypted = buffer2[index] - buffer3[index >> 1];
                     }
                     else
                     {
-                        num4 = (buffer2[num2] + 0x100) - buffer3[num2 >> 1];
+                        decrypted = (buffer2[index] + 0x100) - buffer3[index >> 1];
                     }
-                    buffer2[num2] = (byte) num4;
+                    buffer2[index] = (byte) decrypted;
                 }
-                num2 = 1;
-                while (num2 < buffer2.Length)
+                index = 1;
+                while (index < buffer2.Length)
                 {
-                    buffer2[num2] = 0;
-                    num2 += 2;
+                    buffer2[index] = 0;
+                    index += 2;
                 }
                 templet = new System.Text.UnicodeEncoding().GetString(buffer2, 0, buffer2.Length);
                 return templet;
@@ -145,33 +145,33 @@ namespace ARM
 
         public static double arByteToNumber(byte[] hexByte)
         {
-            double num = 0.0;
-            int num2 = 3;
+            double number = 0.0;
+            int position = 3;
             for (int i = 0; i < (hexByte.Length - 2); i++)
             {
-                num += hexByte[i] << (8 * num2);
-                num2--;
+                number += hexByte[i] << (8 * position);
+                position--;
             }
-            return (num + (((double) (hexByte[hexByte.Length - 1] + (hexByte[hexByte.Length - 2] * 0x100))) / 65535.0));
+            return (number + (((double) (hexByte[hexByte.Length - 1] + (hexByte[hexByte.Length - 2] * 0x100))) / 65535.0));
         }
 
         public static string BytesToString(byte[] bytes, string format, byte blank)
         {
             string str = "";
-            string str2 = "";
+            string spaces = "";
             for (int i = 1; i <= blank; i++)
             {
-                str2 = str2 + " ";
+                spaces = spaces + " ";
             }
-            foreach (byte num2 in bytes)
+            foreach (byte b in bytes)
             {
                 if (format == "char")
                 {
-                    str = str + ((char) num2) + str2;
+                    str = str + ((char) b) + spaces;
                 }
                 else
                 {
-                    str = str + num2.ToString(format) + str2;
+                    str = str + b.ToString(format) + spaces;
                 }
             }
             return str;
@@ -180,9 +180,9 @@ namespace ARM
         public static int BCDtoInt(params byte[] bytesBCD)
         {
             string str = "";
-            foreach (byte num2 in bytesBCD)
+            foreach (byte b in bytesBCD)
             {
-                str = str + num2.ToString("X2");
+                str = str + b.ToString("X2");
             }
             return Convert.ToInt32(str);
         }
@@ -192,9 +192,9 @@ namespace ARM
             byte[] sourceArray = new byte[length];
             Array.Copy(inBytes, index, sourceArray, 0, length);
             string str = "";
-            foreach (byte num in sourceArray)
+            foreach (byte b in sourceArray)
             {
-                str = str + num.ToString("X2");
+                str = str + b.ToString("X2");
             }
             return Convert.ToInt32(str);
         }
@@ -205,41 +205,41 @@ namespace ARM
             Array.Copy(inBytes, index, sourceArray, 0, length);
             Array.Reverse(sourceArray);
             string str = "";
-            foreach (byte num in sourceArray)
+            foreach (byte b in sourceArray)
             {
-                str = str + num.ToString("X2");
+                str = str + b.ToString("X2");
             }
             return Convert.ToInt32(str);
         }
 
         public static double BCDtoFloat(int point, params byte[] bytesBCD)
         {
-            double num = 0.0;
-            foreach (byte num2 in bytesBCD)
+            double result = 0.0;
+            foreach (byte b in bytesBCD)
             {
-                num = ((num * 100.0) + ((num2 >> 4) * 10)) + (num2 & 15);
+                result = ((result * 100.0) + ((b >> 4) * 10)) + (b & 15);
             }
             for (int i = 0; i < point; i++)
             {
-                num /= 10.0;
+                result /= 10.0;
             }
-            return num;
+            return result;
         }
 
         public static decimal BCDtoFloat(int point, int index, int length, params byte[] inBytes)
         {
-            decimal num = 0M;
+            decimal result = 0M;
             byte[] sourceArray = new byte[length];
             Array.Copy(inBytes, index, sourceArray, 0, length);
-            foreach (byte num2 in sourceArray)
+            foreach (byte b in sourceArray)
             {
-                num = (((num * 100M) + ((num2 >> 4) * 10)) + (num2 & 15));
+                result = (((result * 100M) + ((b >> 4) * 10)) + (b & 15));
             }
             for (int i = 0; i < point; i++)
             {
-                num /= 10M;
+                result /= 10M;
             }
-            return num;
+            return result;
         }
 
         public static byte ByteToBCD(int b)
@@ -268,47 +268,47 @@ namespace ARM
 
         public static int aBToInt(byte[] bytes)
         {
-            int num = 0;
-            int num2 = 0;
+            int result = 0;
+            int position = 0;
             for (int i = bytes.Length - 1; i >= 0; i--)
             {
-                num += bytes[i] << (8 * num2);
-                num2++;
+                result += bytes[i] << (8 * position);
+                position++;
             }
-            return num;
+            return result;
         }
 
         public static int GetLogInt(int ofset, int size, int lengthField)
         {
-            int num = 0;
-            BitArray array = new BitArray(lengthField * 8, false);
+            int result = 0;
+            BitArray bits = new BitArray(lengthField * 8, false);
             int exponent = 0;
-            for (int i = array.Length - 1; i >= 0; i--)
+            for (int i = bits.Length - 1; i >= 0; i--)
             {
                 if ((exponent >= ofset) && (exponent < (ofset + size)))
                 {
-                    array[i] = true;
+                    bits[i] = true;
                 }
-                if (array[i])
+                if (bits[i])
                 {
-                    num += ((int) Math.Pow(2.0, (double) exponent));
+                    result += ((int) Math.Pow(2.0, exponent));
                 }
                 exponent++;
             }
-            return num;
+            return result;
         }
 
         public static ushort CRC16(byte[] DataBuffer, int StartIndex, int BufferLen)
         {
             ushort num2;
-            ushort num3 = 0;
+            ushort crc = 0;
             for (int i = StartIndex; i < BufferLen; i++)
             {
-                num3 = (ushort) (num3 ^ DataBuffer[i]);
-                num2 = (ushort) (((ushort) (num3 ^ (num3 << 4))) & 0xff);
-                num3 = (ushort) (((ushort) (((ushort) ((num3 >> 8) ^ (num2 << 8))) ^ (num2 << 3))) ^ ((ushort) (num2 >> 4)));
+                crc = (ushort) (crc ^ DataBuffer[i]);
+                num2 = (ushort) (((ushort) (crc ^ (crc << 4))) & 0xff);
+                crc = (ushort) (((ushort) (((ushort) ((crc >> 8) ^ (num2 << 8))) ^ (num2 << 3))) ^ ((ushort) (num2 >> 4)));
             }
-            return num3;
+            return crc;
         }
 
         public static byte[] Password(string pass)
@@ -328,21 +328,21 @@ namespace ARM
 
         private static ushort Crc(ushort aCrc, byte newByte)
         {
-            ushort num = aCrc;
-            num = (ushort) (num ^ ((ushort) (newByte << 8)));
+            ushort crc = aCrc;
+            crc = (ushort) (crc ^ ((ushort) (newByte << 8)));
             for (int i = 1; i <= 8; i++)
             {
-                if ((num & 0x8000) == 0)
+                if ((crc & 0x8000) == 0)
                 {
-                    num = (ushort) (num << 1);
+                    crc = (ushort) (crc << 1);
                 }
                 else
                 {
-                    num = (ushort) ((num & 0x7fff) << 1);
-                    num = (ushort) (num ^ 0x1021);
+                    crc = (ushort) ((crc & 0x7fff) << 1);
+                    crc = (ushort) (crc ^ 0x1021);
                 }
             }
-            return num;
+            return crc;
         }
 
         public static byte[] AbbCrcBuf(params byte[] aBuffer)
@@ -350,9 +350,9 @@ namespace ARM
             ushort aCrc = 0;
             byte[] destinationArray = new byte[aBuffer.Length + 2];
             Array.Copy(aBuffer, destinationArray, aBuffer.Length);
-            foreach (byte num2 in aBuffer)
+            foreach (byte b in aBuffer)
             {
-                aCrc = Crc(aCrc, num2);
+                aCrc = Crc(aCrc, b);
             }
             destinationArray[destinationArray.Length - 2] = (byte) (aCrc >> 8);
             destinationArray[destinationArray.Length - 1] = (byte) aCrc;
@@ -361,32 +361,32 @@ namespace ARM
 
         public static byte[] EncryptedPassword(params byte[] pswkey)
         {
-            byte num3;
-            byte num = 0;
-            byte num4;
-            int num5 = (pswkey[0] << 0x18) + (pswkey[1] << 0x10) + (pswkey[2] << 8) + pswkey[3];
-            int num6 = (pswkey[4] << 0x18) + (pswkey[5] << 0x10) + (pswkey[6] << 8) + pswkey[7];
-            num6 += 0xab41;
-            num4 = (byte) ((((num6 >> 0x18) + (num6 >> 0x10)) + (num6 >> 8)) + num6);
-            num4 = (byte) (num4 & 15);
-            num4 = (byte) (num4 + 1);
-            while (num4 > 0)
+            byte carryOut;
+            byte carryIn = 0;
+            byte count;
+            int password = (pswkey[0] << 0x18) + (pswkey[1] << 0x10) + (pswkey[2] << 8) + pswkey[3];
+            int key = (pswkey[4] << 0x18) + (pswkey[5] << 0x10) + (pswkey[6] << 8) + pswkey[7];
+            key += 0xab41;
+            count = (byte) ((((key >> 0x18) + (key >> 0x10)) + (key >> 8)) + key);
+            count = (byte) (count & 15);
+            count = (byte) (count + 1);
+            while (count > 0)
             {
-                if ((num6 & -2147483648) != 0)
+                if ((key & -2147483648) != 0)
                 {
-                    num3 = 1;
+                    carryOut = 1;
                 }
                 else
                 {
-                    num3 = 0;
+                    carryOut = 0;
                 }
-                num6 = num6 << 1;
-                num6 = num6 + num;
-                num = num3;
-                num5 = num5 ^ num6;
-                num4 = (byte) (num4 - 1);
+                key = key << 1;
+                key = key + carryIn;
+                carryIn = carryOut;
+                password = password ^ key;
+                count = (byte) (count - 1);
             }
-            return new byte[] { (byte) (num5 >> 0x18), (byte) (num5 >> 0x10), (byte) (num5 >> 8), (byte) num5 };
+            return new byte[] { (byte) (password >> 0x18), (byte) (password >> 0x10), (byte) (password >> 8), (byte) password };
         }
 
         public static bool SummerToWinter(DateTime dt)
