@@ -1236,15 +1236,15 @@ namespace ARM
 				{
 					continue;
 				}
-				bool flag = true;
+				bool match = true;
 				for (int j = 0; j < buf.Length; j++)
 				{
 					if (result.id[j] != buf[j])
 					{
-						flag = false;
+						match = false;
 					}
 				}
-				if (flag)
+				if (match)
 				{
 					return result;
 				}
@@ -1375,13 +1375,13 @@ namespace ARM
 			HTCurent.Clear();
 			// The meter must acknowledge with the single byte 229 before the data request that
 			// follows.
-			byte[] array = mBus.ReadData(104, 115, new byte[1] { 80 }, useFCBbit: false, 1);
-			if (array == null || array[0] != 229)
+			byte[] answer = mBus.ReadData(104, 115, new byte[1] { 80 }, useFCBbit: false, 1);
+			if (answer == null || answer[0] != 229)
 			{
 				throw new System.Exception("Помилка читання параметрів лічильника!");
 			}
-			array = mBus.ReadData(16, 123, null, useFCBbit: false, 1);
-			if (array == null)
+			answer = mBus.ReadData(16, 123, null, useFCBbit: false, 1);
+			if (answer == null)
 			{
 				throw new System.Exception("Помилка читання параметрів лічильника!");
 			}
@@ -1389,31 +1389,31 @@ namespace ARM
 			// lookup tries the longest id first (6 bytes down to 2), so a longer id wins over a
 			// shorter one that shares its first bytes. If no id from 6 down to 2 bytes matches,
 			// the loop throws, so one unknown record stops the whole read.
-			for (int i = 19; i < array.Length - 2;)
+			for (int i = 19; i < answer.Length - 2;)
 			{
 				ParamDescr param = new ParamDescr
 				{
 					instantID = 0
 				};
-				for (int num = 6; num > 1; num--)
+				for (int idLength = 6; idLength > 1; idLength--)
 				{
-					if (i + num > array.Length)
+					if (i + idLength > answer.Length)
 					{
 						continue;
 					}
-					byte[] array2 = new byte[num];
-					System.Array.Copy(array, i, array2, 0, array2.Length);
+					byte[] idBytes = new byte[idLength];
+					System.Array.Copy(answer, i, idBytes, 0, idBytes.Length);
 					// GetParamByID signals "not found" with instantID 0. Table entries use -1 to
 					// mean "decode but do not store", so 0 must never appear as a real id in the
 					// table.
-					param = GetParamByID(array2);
+					param = GetParamByID(idBytes);
 					if (param.instantID != 0)
 					{
 						// The cursor moves past the id bytes first, and then GetValue moves it
 						// past the data bytes. A wrong length for a type in GetValue shifts every
 						// record that follows it.
 						i += param.id.Length;
-						object val = GetValue(param.type, array, ref i, (meterType == MeterType.E3) ? param.koefE3 : param.koef);
+						object val = GetValue(param.type, answer, ref i, (meterType == MeterType.E3) ? param.koefE3 : param.koef);
 						if (param.instantID != -1)
 						{
 							// Hashtable.Add throws on a duplicate key. If two records in one
@@ -1477,8 +1477,8 @@ namespace ARM
 			}
 			// A single 229 byte is the required acknowledgement. Any other first byte, or no
 			// response, counts as no answer.
-			byte[] array = mBus.ReadData(16, 64, null, useFCBbit: false, 1);
-			if (array == null || array[0] != 229)
+			byte[] answer = mBus.ReadData(16, 64, null, useFCBbit: false, 1);
+			if (answer == null || answer[0] != 229)
 			{
 				WWErrors.ToConsole(ARM.Properties.CommonResource.logMeterNotAnswer, this);
 				throw new System.Exception(ARM.Properties.CommonResource.logErrorMeterConnect);
@@ -1525,15 +1525,15 @@ namespace ARM
 				{
 					hourlyID = 0
 				};
-				for (int num = 6; num > 1; num--)
+				for (int idLength = 6; idLength > 1; idLength--)
 				{
-					if (i + num > buf.Length)
+					if (i + idLength > buf.Length)
 					{
 						continue;
 					}
-					byte[] array = new byte[num];
-					System.Array.Copy(buf, i, array, 0, array.Length);
-					item = GetParamByID(array);
+					byte[] idBytes = new byte[idLength];
+					System.Array.Copy(buf, i, idBytes, 0, idBytes.Length);
+					item = GetParamByID(idBytes);
 					// A hourlyID of -1 is not 0, so descriptors that are not stored are still
 					// listed. This keeps the byte offsets aligned.
 					if (item.hourlyID != 0)
@@ -1567,8 +1567,8 @@ namespace ARM
 				System.DateTime t2 = System.DateTime.MaxValue;
 				// Selects the hourly archive before reading starts; the acknowledgement byte must
 				// be 229.
-				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 96 }, useFCBbit: false, 1);
-				if (array == null || array[0] != 229)
+				byte[] answer = mBus.ReadData(104, 115, new byte[2] { 80, 96 }, useFCBbit: false, 1);
+				if (answer == null || answer[0] != 229)
 				{
 					throw new System.Exception("Помилка читання погодинного профіля!");
 				}
@@ -1583,21 +1583,21 @@ namespace ARM
 						System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
 						// The first read in each pair uses control 123 and the second uses 91.
 						// This alternation repeats on every pass of the outer loop.
-						array = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
-						if (array == null)
+						answer = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
+						if (answer == null)
 						{
 							throw new System.Exception("Помилка читання погодинного профіля!");
 						}
 						if (list == null)
 						{
-							list = LoadParamList(array);
+							list = LoadParamList(answer);
 						}
 						// Decoding by position starts at offset 19, the same as in LoadParamList.
-						int num = 19;
+						int offset = 19;
 						foreach (ParamDescr current in list)
 						{
-							num += current.id.Length;
-							object obj = ConvertUnit(current.channel, current.hourlyID, GetValue(current.type, array, ref num, (meterType == MeterType.E3) ? current.koefE3 : current.koef));
+							offset += current.id.Length;
+							object obj = ConvertUnit(current.channel, current.hourlyID, GetValue(current.type, answer, ref offset, (meterType == MeterType.E3) ? current.koefE3 : current.koef));
 							if (obj is System.DateTime)
 							{
 								System.DateTime dateTime = (System.DateTime)obj;
@@ -1655,7 +1655,7 @@ namespace ARM
 							continue;
 						}
 						ParamDescr paramByHourlyID = GetParamByHourlyID(key2);
-						double num2 = double.Parse(hashtable3[key2].ToString());
+						double value = double.Parse(hashtable3[key2].ToString());
 						if (paramByHourlyID.isPokaz)
 						{
 							if (hashtable2.ContainsKey(key2))
@@ -1664,39 +1664,39 @@ namespace ARM
 								// previous kept reading. Example: 105.2 − 103.7 = 1.5, written at
 								// the previous hour. The oldest frame only sets the base and
 								// produces no row.
-								double num3 = num2 - double.Parse(hashtable2[key2].ToString());
-								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddHours(-1.0).ToString(MainVar.cDTime) + "', " + num3.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+								double consumption = value - double.Parse(hashtable2[key2].ToString());
+								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddHours(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
 								hashtable2.Remove(key2);
 							}
 							if (!MainVar.UseNewChannels)
 							{
-								int num4 = CodeToOldCode(key2);
+								int oldCode = CodeToOldCode(key2);
 								// Example: with meterInterval 30 at 13:00, the interval is
 								// (13×60+0)/30+1 = 27.
 								int interval = (d.Hour * 60 + d.Minute) / meterInterval + 1;
-								if (num4 != 0)
+								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + num2.ToString("F5") + ", 1, 1, " + num4 + ", 30, 0, 255, 100, " + interval));
+									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 30, 0, 255, 100, " + interval));
 								}
 							}
 							// At midnight, the counter reading is also written as a daily value,
 							// but only when it has a legacy code.
 							if (d == d.Date && readAu)
 							{
-								int num5 = CodeToOldCode(key2);
-								if (num5 != 0)
+								int oldCode = CodeToOldCode(key2);
+								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + num2.ToString("F5") + ", 1, 1, " + num5 + ", 8, 0, 255, 100, 0"));
+									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
 									GetAuOK = true;
 								}
 							}
-							hashtable2.Add(key2, num2);
+							hashtable2.Add(key2, value);
 							continue;
 						}
 						// Values that are not counters are written as they are, labelled at the
 						// start of the hour.
 						System.DateTime dateTime2 = d.AddHours(-1.0);
-						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime2.ToString(MainVar.cDTime) + "', " + num2.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime2.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
 					}
 				}
 				queryResult = list2.ToArray();
@@ -1735,8 +1735,8 @@ namespace ARM
 				System.DateTime t = System.DateTime.Now;
 				System.DateTime t2 = System.DateTime.Now;
 				// Selects the daily archive; the same walk as the hourly one follows.
-				byte[] array = mBus.ReadData(104, 115, new byte[2] { 80, 48 }, useFCBbit: false, 1);
-				if (array == null || array[0] != 229)
+				byte[] answer = mBus.ReadData(104, 115, new byte[2] { 80, 48 }, useFCBbit: false, 1);
+				if (answer == null || answer[0] != 229)
 				{
 					throw new System.Exception("Помилка читання подобових даних!");
 				}
@@ -1746,20 +1746,20 @@ namespace ARM
 					for (int i = 0; i < 2; i++)
 					{
 						System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
-						array = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
-						if (array == null)
+						answer = ((i != 0) ? mBus.ReadData(16, 91, null, useFCBbit: false, 1) : mBus.ReadData(16, 123, null, useFCBbit: false, 1));
+						if (answer == null)
 						{
 							throw new System.Exception("Помилка читання подобових даних!");
 						}
 						if (list == null)
 						{
-							list = LoadParamList(array);
+							list = LoadParamList(answer);
 						}
-						int num = 19;
+						int offset = 19;
 						foreach (ParamDescr current in list)
 						{
-							num += current.id.Length;
-							object obj = ConvertUnit(current.channel, current.dayID, GetValue(current.type, array, ref num, (meterType == MeterType.E3) ? current.koefE3 : current.koef));
+							offset += current.id.Length;
+							object obj = ConvertUnit(current.channel, current.dayID, GetValue(current.type, answer, ref offset, (meterType == MeterType.E3) ? current.koefE3 : current.koef));
 							if (obj is System.DateTime)
 							{
 								obj = ((System.DateTime)obj).AddMinutes(1.0);
@@ -1808,33 +1808,33 @@ namespace ARM
 							continue;
 						}
 						ParamDescr paramByDayID = GetParamByDayID(key2);
-						double num2 = double.Parse(hashtable3[key2].ToString());
+						double value = double.Parse(hashtable3[key2].ToString());
 						if (paramByDayID.isPokaz)
 						{
 							if (hashtable2.ContainsKey(key2))
 							{
-								double num3 = num2 - double.Parse(hashtable2[key2].ToString());
+								double consumption = value - double.Parse(hashtable2[key2].ToString());
 								// Daily consumption is the difference from the previous day's
 								// reading, labelled one day earlier.
-								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddDays(-1.0).ToString(MainVar.cDTime) + "', " + num3.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddDays(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
 								hashtable2.Remove(key2);
 							}
 							if (readAu)
 							{
 								// The legacy code is looked up from the descriptor's hourlyID,
 								// because CodeToOldCode only knows hourly codes.
-								int num4 = CodeToOldCode(paramByDayID.hourlyID);
-								if (num4 != 0)
+								int oldCode = CodeToOldCode(paramByDayID.hourlyID);
+								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + num2.ToString("F5") + ", 1, 1, " + num4 + ", 8, 0, 255, 100, 0"));
+									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
 									GetAuOK = true;
 								}
 							}
-							hashtable2.Add(key2, num2);
+							hashtable2.Add(key2, value);
 							continue;
 						}
 						System.DateTime dateTime = d.AddDays(-1.0);
-						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime.ToString(MainVar.cDTime) + "', " + num2.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
 					}
 				}
 				queryResult = list2.ToArray();
@@ -1857,13 +1857,13 @@ namespace ARM
 				// Sized for every key except the clock. If key 1 were missing, the size would be
 				// one slot too small.
 				queryResult = new string[HTCurent.Count - 1];
-				int num = 0;
+				int index = 0;
 				foreach (int key in HTCurent.Keys)
 				{
 					if (key != 1)
 					{
-						double num2 = double.Parse(HTCurent[key].ToString());
-						queryResult[num++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "', " + num2.ToString("F5") + ", 1, 1, " + key + ", 7, 0, 255, 100, 0");
+						double value = double.Parse(HTCurent[key].ToString());
+						queryResult[index++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + key + ", 7, 0, 255, 100, 0");
 					}
 				}
 				ExecSqls();
