@@ -111,42 +111,42 @@ namespace Protocols2.IEC10x.IEC104
             {
                 return ecErrors.BadNetworkStream;
             }
-            int num;
+            int bytesRead;
             try
             {
-                int num2 = 0;
-                num = 0;
+                int headerBytes = 0;
+                bytesRead = 0;
                 if (CylceRequest && Connection.CheckAvailable() < 2)
                 {
                     DateTime embargo = DateTime.Now.AddMilliseconds((double)Connection.Rtm);
-                    while (DateTime.Now < embargo && num2 < 2)
+                    while (DateTime.Now < embargo && headerBytes < 2)
                     {
                         if (Connection.CheckAvailable() > 0)
                         {
-                            num += Connection.Read(localBuff, num2++, 1);
+                            bytesRead += Connection.Read(localBuff, headerBytes++, 1);
                         }
                         else
                         {
                             Thread.Sleep(200);
                         }
                     }
-                    if (num2 < 2)
+                    if (headerBytes < 2)
                     {
                         return ecErrors.ReadError;
                     }
                 }
                 else
                 {
-                    num = Connection.Read(localBuff, 0, 2);
+                    bytesRead = Connection.Read(localBuff, 0, 2);
                 }
-                InTraffic += (ulong)((long)num);
-                if (num == 0)
+                InTraffic += (ulong)bytesRead;
+                if (bytesRead == 0)
                 {
                     return ecErrors.ReadError;
                 }
-                num = Connection.Read(localBuff, 2, (int)localBuff[1]);
-                InTraffic += (ulong)((long)num);
-                if (num != localBuff[1])
+                bytesRead = Connection.Read(localBuff, 2, localBuff[1]);
+                InTraffic += (ulong)bytesRead;
+                if (bytesRead != localBuff[1])
                 {
                     size = 2;
                     return ecErrors.ReadError;
@@ -158,7 +158,7 @@ namespace Protocols2.IEC10x.IEC104
                 LastException = ex;
                 return ecErrors.ReadError;
             }
-            size = num + 2;
+            size = bytesRead + 2;
             LastReadDate = DateTime.Now;
             return ecErrors.NO_ERRORS;
         }
@@ -312,8 +312,8 @@ namespace Protocols2.IEC10x.IEC104
 
         protected ecErrors Read(ref FrameType104 ft)
         {
-            int num = 0;
-            if (ReadNum(ref num) != ecErrors.NO_ERRORS)
+            int size = 0;
+            if (ReadNum(ref size) != ecErrors.NO_ERRORS)
             {
                 return ecErrors.ReadError;
             }
@@ -321,25 +321,25 @@ namespace Protocols2.IEC10x.IEC104
             {
                 readNum += 1;
             }
-            Logging(true, localBuff, num);
-            return GetFrameType(localBuff, num, ref ft);
+            Logging(true, localBuff, size);
+            return GetFrameType(localBuff, size, ref ft);
         }
 
         protected ecErrors Write(FrameType104 ft)
         {
-            int num = 6;
+            int size = 6;
             if (ft != FrameType104.ft104ASDU)
             {
                 MakeShortPack(localBuff, ft);
             }
             else
             {
-                num = (int)(6 + asduSize);
+                size = 6 + asduSize;
             }
             try
             {
-                Connection.Write(localBuff, 0, num);
-                OutTrafic += (ulong)((long)num);
+                Connection.Write(localBuff, 0, size);
+                OutTrafic += (ulong)size;
             }
             catch (Exception ex)
             {
@@ -351,7 +351,7 @@ namespace Protocols2.IEC10x.IEC104
             {
                 sendNum += 1;
             }
-            Logging(false, localBuff, num);
+            Logging(false, localBuff, size);
             return ecErrors.NO_ERRORS;
         }
 
@@ -665,31 +665,31 @@ namespace Protocols2.IEC10x.IEC104
             }
             ecErrors ecErrors = ARM.ecErrors.NO_ERRORS;
             FrameType104 ftConfirm = FrameType104.ft104ASDU;
-            DateTime[] array = new DateTime[1];
+            DateTime[] dates = new DateTime[1];
             UserClass idType = GetUserClass(_asduType, null);
             foreach (GetIoaListMethodObject ioaObject in IoaListForResponse(idType))
             {
                 GetIoaListMethodObject getIoaListMethodObject = ioaObject;
-                object[][] array2 = null;
+                object[][] values = null;
                 try
                 {
-                    array[0] = GetRequestDate(_asduType);
-                    array2 = GetNextData((AsduList.Any<ushort>() ? GetAsdu2() : null), getIoaListMethodObject, idType, ref array);
-                    getIoaListMethodObject.val = ((array2 != null) ? array2.FirstOrDefault<object[]>() : null);
+                    dates[0] = GetRequestDate(_asduType);
+                    values = GetNextData((AsduList.Any<ushort>() ? GetAsdu2() : null), getIoaListMethodObject, idType, ref dates);
+                    getIoaListMethodObject.val = ((values != null) ? values.FirstOrDefault<object[]>() : null);
                     GetIoaListMethodObject getIoaListMethodObject2 = getIoaListMethodObject;
                     DateTime? val_date;
-                    if (array == null)
+                    if (dates == null)
                     {
                         val_date = null;
                     }
                     else
                     {
-                        val_date = new DateTime?(array.FirstOrDefault<DateTime>());
+                        val_date = new DateTime?(dates.FirstOrDefault<DateTime>());
                     }
                     getIoaListMethodObject2.val_date = val_date;
                     if (detailLog)
                     {
-                        if (array2 == null)
+                        if (values == null)
                         {
                             Message(true, string.Format("No data found for address [{0}]", getIoaListMethodObject.ioa));
                         }
@@ -703,21 +703,21 @@ namespace Protocols2.IEC10x.IEC104
                 {
                     Logger.ToLogError("SendData", ex);
                     LastException = ex;
-                    array2 = null;
+                    values = null;
                 }
-                if (array2 != null && array2[0] != null)
+                if (values != null && values[0] != null)
                 {
-                    IObject[] array3 = new IObject[1];
-                    array3[0] = new IObject();
-                    array3[0].Ioa = GetIOA_V2(getIoaListMethodObject.ioa);
-                    for (int i = 0; i < array2.Length; i++)
+                    IObject[] ios = new IObject[1];
+                    ios[0] = new IObject();
+                    ios[0].Ioa = GetIOA_V2(getIoaListMethodObject.ioa);
+                    for (int i = 0; i < values.Length; i++)
                     {
-                        if (array2[i] != null && array2[i].Length != 0 && array2[i][0] != null)
+                        if (values[i] != null && values[i].Length != 0 && values[i][0] != null)
                         {
-                            array3[0].Value = array2[i];
-                            array3[0].Date = array[i];
-                            AsduType asduType = GetAsduType(idType, array2[i], manual);
-                            MakePack(0, asduType, manual ? AsduCause.acSpont : AsduCause.Retern20, array3);
+                            ios[0].Value = values[i];
+                            ios[0].Date = dates[i];
+                            AsduType asduType = GetAsduType(idType, values[i], manual);
+                            MakePack(0, asduType, manual ? AsduCause.acSpont : AsduCause.Retern20, ios);
                             ecErrors = Write(FrameType104.ft104ASDU);
                             if (ecErrors != ecErrors.NO_ERRORS)
                             {
@@ -769,8 +769,8 @@ namespace Protocols2.IEC10x.IEC104
                                      Value = x.val,
                                      Date = x.val_date.Value
                                  }).ToArray<IObject>();
-                int? num = list.First<GetIoaListMethodObject>().asdu_type;
-                MakePack(0, (AsduType)(byte)num.Value, manual ? AsduCause.acSpont : AsduCause.Retern20, ios);
+                int? asduType = list.First<GetIoaListMethodObject>().asdu_type;
+                MakePack(0, (AsduType)(byte)asduType.Value, manual ? AsduCause.acSpont : AsduCause.Retern20, ios);
                 ecErrors = Write(FrameType104.ft104ASDU);
                 if (ecErrors != ecErrors.NO_ERRORS)
                 {
@@ -842,8 +842,8 @@ namespace Protocols2.IEC10x.IEC104
         protected ecErrors SendFile(RequestObject ro)
         {
             FrameType104 ft = FrameType104.ft104ASDU;
-            int num = 0;
-            byte[] array = new byte[235];
+            int sent = 0;
+            byte[] chunk = new byte[235];
             string text = (string)ro.Value[0];
             FileInfo fileInfo;
             FileStream fileStream = null;
@@ -876,12 +876,12 @@ namespace Protocols2.IEC10x.IEC104
                 ecErrors = Read(ref ft);
                 if (ecErrors == ARM.ecErrors.NO_ERRORS)
                 {
-                    while ((long)num < fileInfo.Length)
+                    while (sent < fileInfo.Length)
                     {
                         ios[0].Value[1] = (byte)0;
-                        ios[0].Value[2] = (byte)fileStream.Read(array, 0, 234);
-                        ios[0].Value[3] = array;
-                        num += (int)((byte)ios[0].Value[2]);
+                        ios[0].Value[2] = (byte)fileStream.Read(chunk, 0, 234);
+                        ios[0].Value[3] = chunk;
+                        sent += (byte)ios[0].Value[2];
                         MakePack(0, AsduType.F_SG_NA_1, AsduCause.acFile, ios);
                         if ((ecErrors = Write(FrameType104.ft104ASDU)) != ARM.ecErrors.NO_ERRORS)
                         {
