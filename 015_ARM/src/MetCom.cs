@@ -125,12 +125,12 @@ namespace ARM
             {
                 buffer = new char[128000];
             }
-            int num = 0;
+            int count = 0;
             if (comPort is FilePort)
             {
                 byte[] buf = comPort.Read(tim, false);
                 buffer = System.Text.Encoding.ASCII.GetString(buf).ToCharArray();
-                num = buffer.Length;
+                count = buffer.Length;
             }
             else
             {
@@ -141,7 +141,7 @@ namespace ARM
                 {
                     comPort.Read(tim, buf, 1, false);
                     buffer[0] = (char)(buf[0]);
-                    num = 1;
+                    count = 1;
                     if ((buffer[0] == ACK) || (buffer[0] == NAK))
                     {
                         return 1;
@@ -151,15 +151,15 @@ namespace ARM
                         // Bytes after the first use half the timeout, because once the reply has
                         // started the gaps between bytes are short.
                         comPort.Read(tim / 2, buf, 1, false);
-                        buffer[num] = (char)(buf[0]);
-                        num++;
+                        buffer[count] = (char)(buf[0]);
+                        count++;
                         // On overflow the partial frame is discarded: the count is reset to 0 and
                         // the port is flushed, so the caller sees "no data", not a truncated
                         // frame.
-                        if ((num >= buffer.Length - 1))
+                        if ((count >= buffer.Length - 1))
                         {
                             WWErrors.ToConsole(CommonResource.logReadDataOverflow, buffer.Length);
-                            num = 0;
+                            count = 0;
                             ClearInputDataExt(true, true);
                             break;
                         }
@@ -169,21 +169,21 @@ namespace ARM
                     if (buf[0] == ETX)
                     {
                         comPort.Read(tim / 2, buf, 1, false);
-                        buffer[num] = (char)(buf[0]);
-                        num++;
+                        buffer[count] = (char)(buf[0]);
+                        count++;
                     }
                 }
                 catch
                 { }
             }
-            if (num > 0)
+            if (count > 0)
             {
-                // Bit 7 is stripped over the whole buffer, not only the first num chars. Stale
-                // chars left past num are therefore also 7-bit.
+                // Bit 7 is stripped over the whole buffer, not only the first count chars. Stale
+                // chars left past count are therefore also 7-bit.
                 ConvertChar8to7(ref buffer);
             }
 
-            return num;
+            return count;
         }
 
         public override void HandShake(int repeat)
@@ -499,11 +499,11 @@ namespace ARM
         {
             string rez = "";
 
-            for (int num2 = 0; num2 < len; num2++)
+            for (int i = 0; i < len; i++)
             {
-                if (buf[num2] == '\0')
+                if (buf[i] == '\0')
                     break;
-                switch (buf[num2])
+                switch (buf[i])
                 {
                     case SOH: rez += ("<SOH>"); break;
                     case STX: rez += ("<STX>"); break;
@@ -512,10 +512,10 @@ namespace ARM
                     case ACK: rez += ("<ACK>"); break;
                     case '{':
                     case '}':
-                        rez += (buf[num2] + buf[num2]).ToString();
+                        rez += (buf[i] + buf[i]).ToString();
                         break;
                     default:
-                        rez += (buf[num2]).ToString(); break;
+                        rez += (buf[i]).ToString(); break;
                 }
             }
 
@@ -1024,7 +1024,7 @@ namespace ARM
         }
 
         /// <summary>
-        /// Reads the daily archive from the readout. num0 is the number of days since the last
+        /// Reads the daily archive from the readout. days is the number of days since the last
         /// stored billing, limited by the counter in 0.1.0 and by 99. Day records are addressed by
         /// the suffix "*NN", read from oldest to newest, and stamped one day after the date in
         /// 2.6.0*NN. In mode 0 a missing total for register 1 or 2 sets _needReadP02, which blocks
@@ -1041,9 +1041,9 @@ namespace ARM
                 DateTime dtArc = MeterDevice.GetLastDataBilling(IdDevice, PortID);
                 dtArcP02 = dtArc;
 
-                int num0 = (int)(DateTime.Now - dtArc).TotalDays;
+                int days = (int)(DateTime.Now - dtArc).TotalDays;
                 // Billing already stored for today or later: nothing to read.
-                if (num0 <= 0) return;
+                if (days <= 0) return;
 
                 DateTime dtAuGrp = DateTime.Now;
                 DateTime dt;
@@ -1061,20 +1061,20 @@ namespace ARM
                 if (SendCommand(ACK + "0" + needSpeedChar.ToString() + "0", "", ref BufT1, ref bufLenT1))
                 {
                     string str = new string(BufT1, 0, bufLenT1);
-                    int num1;
+                    int billingCount;
 
-                    if (!int.TryParse(GetValByName(str, "0.1.0", 1), out num1))
-                        num1 = 0;
+                    if (!int.TryParse(GetValByName(str, "0.1.0", 1), out billingCount))
+                        billingCount = 0;
 
-                    int num2 = 99;
+                    int maxDays = 99;
 
-                    if (num0 > num1)
-                        num0 = num1;
-                    if (num0 > num2)
-                        num0 = num2;
+                    if (days > billingCount)
+                        days = billingCount;
+                    if (days > maxDays)
+                        days = maxDays;
 
                     string Numdata = "";
-                    for (int numzp = num0; numzp >= 0; numzp--)
+                    for (int numzp = days; numzp >= 0; numzp--)
                     {
                         p[0] = pwr1[0] = pwr2[0] = pwr3[0] = 0;
                         p[1] = pwr1[1] = pwr2[1] = pwr3[1] = 0;
@@ -1083,7 +1083,7 @@ namespace ARM
 
                         if (numzp < 0)
                         {
-                            if (num0 > 0 && arcQuery.Count == 0)
+                            if (days > 0 && arcQuery.Count == 0)
                             {
                                 _needReadP02 = (gm_p02mode == 0);
                             }
@@ -2451,7 +2451,7 @@ namespace ARM
                             int _pnt = ((_dt_intval20.Hour * 60) + _dt_intval20.Minute) / interval + 1;
 
 
-                            int num = 0;
+                            int regNum = 0;
                             int ds200 = 29;
 
                             for (int i = 1; i <= amountParams; i++)
@@ -2459,26 +2459,26 @@ namespace ARM
                                 if (!pwrRev || chCfgNums[i - 1] != 0)
                                 {
                                     ds200 = 29;
-                                    num = chCfgNums[i - 1];
-                                    if (pwrRev && num < 0)
+                                    regNum = chCfgNums[i - 1];
+                                    if (pwrRev && regNum < 0)
                                     {
                                         if (!readGrP)
                                             continue;
 
-                                        num = -num;
+                                        regNum = -regNum;
                                         ds200 = 30;
                                     }
 
-                                    if (num != 0)
+                                    if (regNum != 0)
                                     {
                                         if (ds200 == 29)
-                                            rez = GetVal(strM, i) / idxD + regVals[num - 1];
+                                            rez = GetVal(strM, i) / idxD + regVals[regNum - 1];
                                         else
                                             rez = GetVal(strM, i);
 
                                         if (accumulate)
                                         {
-                                            regVals[num - 1] = rez;
+                                            regVals[regNum - 1] = rez;
                                         }
                                         else
                                         {
@@ -2494,17 +2494,17 @@ namespace ARM
 
                                                 if (ds200 == 30)
                                                 {
-                                                    arcQueryProfile.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},{4},{5},255,{6},{7}", this.idFider, _dt_intval20.ToString(MainVar.cDTime), rez, num, ds200, daySM, flagDS200, _pnt)));
+                                                    arcQueryProfile.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},{4},{5},255,{6},{7}", this.idFider, _dt_intval20.ToString(MainVar.cDTime), rez, regNum, ds200, daySM, flagDS200, _pnt)));
                                                     fGrP = true;
                                                 }
                                                 else
                                                 {
-                                                    arcQueryProfile.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},{4},{5},255,{6},{7}", this.idFider, timeMinus1.ToString(MainVar.cDTime), rez, num, ds200, daySM, flagDS200, _point)));
+                                                    arcQueryProfile.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},{4},{5},255,{6},{7}", this.idFider, timeMinus1.ToString(MainVar.cDTime), rez, regNum, ds200, daySM, flagDS200, _point)));
                                                     fAu = true;
                                                 }
                                             }
                                             // The carried-over sum is used once and then cleared.
-                                            regVals[num - 1] = 0;
+                                            regVals[regNum - 1] = 0;
                                         }
                                     }
                                 }
