@@ -40,81 +40,81 @@ namespace ARM
 
 		private static byte getCrc(byte[] buf, int len)
 		{
-			int num = 0;
+			int sum = 0;
 			for (int i = 0; i < len; i++)
 			{
-				num += buf[i];
+				sum += buf[i];
 			}
 			// The checksum is the byte sum modulo 255, so it ranges from 0 to 254. Bytes summing
 			// to 300 give 45.
-			return (byte)(num % 255);
+			return (byte)(sum % 255);
 		}
 
 		private string SendCommand(char command)
 		{
-			byte[] array = new byte[4];
-			array[0] = 42;
-			array[1] = slaveId;
-			array[2] = (byte)command;
-			array[3] = getCrc(array, 3);
-			comPort.Write(array, 0, array.Length);
-			int num = 0;
+			byte[] buf = new byte[4];
+			buf[0] = 42;
+			buf[1] = slaveId;
+			buf[2] = (byte)command;
+			buf[3] = getCrc(buf, 3);
+			comPort.Write(buf, 0, buf.Length);
+			int count = 0;
 			try
 			{
-				array = new byte[100];
-				byte[] array2 = new byte[1];
-				comPort.Read(ReadTimeout, array2, 1, false);
-				array[0] = array2[0];
-				num = 1;
+				buf = new byte[100];
+				byte[] oneByte = new byte[1];
+				comPort.Read(ReadTimeout, oneByte, 1, false);
+				buf[0] = oneByte[0];
+				count = 1;
 				// A first reply byte of 63 is returned as an empty answer with no further checks.
-				if (array2[0] == 63)
+				if (oneByte[0] == 63)
 				{
 					return string.Empty;
 				}
 				// Bytes are read until 36 arrives or the buffer is one short of full. A timeout
 				// ends reading; a partial reply shorter than eight bytes is still validated below,
 				// while a longer one passes the error on.
-				while (num < array.Length - 1 && array2[0] != 36)
+				while (count < buf.Length - 1 && oneByte[0] != 36)
 				{
-					comPort.Read(ReadTimeout / 2u, array2, 1, false);
-					array[num] = array2[0];
-					num++;
+					comPort.Read(ReadTimeout / 2u, oneByte, 1, false);
+					buf[count] = oneByte[0];
+					count++;
 				}
 			}
 			catch
 			{
-				if (num >= 8)
+				if (count >= 8)
 				{
 					throw;
 				}
 			}
 			if (useDump)
 			{
-				WWErrors.ToConsole("R<- " + BitConverter.ToString(array, 0, num));
+				WWErrors.ToConsole("R<- " + BitConverter.ToString(buf, 0, count));
 			}
-			if (num == 0)
+			if (count == 0)
 			{
 				throw new Exception("Нема відповіді від лічильника!");
 			}
-			if (array[0] != 33)
+			if (buf[0] != 33)
 			{
 				throw new Exception("Команда не розпізнана!");
 			}
-			if (array[1] != slaveId)
+			if (buf[1] != slaveId)
 			{
 				throw new Exception("Відповідь іншого лічильника!");
 			}
-			if (array[2] != (byte)command)
+			if (buf[2] != (byte)command)
 			{
 				throw new Exception("Відповідь на іншу команду!");
 			}
-			if (num < 8)
+			if (count < 8)
 			{
 				throw new Exception("Помилкова довжина відповіді!");
 			}
 			// The payload starts after the three header bytes and leaves out the last four. The
 			// length check above guarantees at least one payload byte.
-			return Encoding.ASCII.GetString(array, 3, num - 7).Trim();
+			return Encoding.ASCII.GetString(buf, 3, count - 7).Trim();
 		}
 
 		public override void HandShake(int repeat)
@@ -140,7 +140,7 @@ namespace ARM
 
 		public override void LoadCurrent()
 		{
-			bool flag = false;
+			bool intervalWritten = false;
 			try
 			{
 				WWErrors.ToConsole(Properties.CommonResource.logLoadCurrent);
@@ -151,15 +151,15 @@ namespace ARM
 				DateTime now = DateTime.Now;
 				list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},8,0,255,100,0", idFider, now.ToString(MainVar.cDTime), text, Dr)));
 				DateTime dateTime = now.RoundToNearest(new TimeSpan(0, meterInterval, 0));
-				int num = (dateTime.Hour * 60 + dateTime.Minute) / meterInterval + 1;
+				int interval = (dateTime.Hour * 60 + dateTime.Minute) / meterInterval + 1;
 				// An interval record is written only when the rounded time is within 5 minutes of
 				// now. With interval 30 and a rounded time of 10:00, the index is 600 / 30 + 1 =
 				// 21. Index 1 (midnight) also gets a daily record.
 				if (Math.Abs((dateTime - now).TotalMinutes) < 5.0)
 				{
-					list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},30,0,255,100,{4}", idFider, dateTime.ToString(MainVar.cDTime), text, Dr, num)));
-					flag = true;
-					if (num == 1)
+					list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},30,0,255,100,{4}", idFider, dateTime.ToString(MainVar.cDTime), text, Dr, interval)));
+					intervalWritten = true;
+					if (interval == 1)
 					{
 						list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},8,0,255,100,0", idFider, dateTime.ToString(MainVar.cDTime), text, Dr)));
 					}
@@ -170,8 +170,8 @@ namespace ARM
 				queryResult = list.ToArray();
 				ExecSqls();
 				GetAuOK = true;
-				GetGrPOK = flag;
-				OnlyCurrent = flag;
+				GetGrPOK = intervalWritten;
+				OnlyCurrent = intervalWritten;
 			}
 			catch (Exception ex)
 			{

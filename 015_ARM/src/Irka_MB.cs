@@ -49,13 +49,13 @@ namespace ARM
 			// one ends the loop.
 			for (int i = 0; i < 3; i++)
 			{
-				byte[] array = mb.sendRequest(slaveId, 1000, 10, 4);
-				if (array != null)
+				byte[] answer = mb.sendRequest(slaveId, 1000, 10, 4);
+				if (answer != null)
 				{
 					// The reply is read as 16 bytes of NUL-padded text followed by a 32-bit
 					// serial.
-					string text = Encoding.UTF8.GetString(array, mb.DataOffset, 16).Replace("\0", "").Trim('\0');
-					MeterSerial = modbus.GetValueUInt32(array, mb.DataOffset + 16);
+					string text = Encoding.UTF8.GetString(answer, mb.DataOffset, 16).Replace("\0", "").Trim('\0');
+					MeterSerial = modbus.GetValueUInt32(answer, mb.DataOffset + 16);
 					if (!string.IsNullOrWhiteSpace(text))
 					{
 						WWErrors.ToConsole($"Опис лічильника - {text}, серійний номер={MeterSerial}");
@@ -68,33 +68,33 @@ namespace ARM
 
 		public override void LoadCurrent()
 		{
-			bool flag = false;
+			bool intervalWritten = false;
 			try
 			{
 				WWErrors.ToConsole(Properties.CommonResource.logLoadCurrent);
-				byte[] array = mb.sendRequest(slaveId, 1010, 7, 4);
+				byte[] answer = mb.sendRequest(slaveId, 1010, 7, 4);
 				// With no reply, nothing is stored and GetAuOK, GetGrPOK and OnlyCurrent keep
 				// their previous values.
-				if (array != null)
+				if (answer != null)
 				{
 					// Values sit at offsets 0, 4, 8 and 12: two 32-bit counters, a 32-bit float
 					// and a 16-bit value, 14 bytes in all.
-					uint valueUInt = modbus.GetValueUInt32(array, mb.DataOffset);
-					uint valueUInt2 = modbus.GetValueUInt32(array, mb.DataOffset + 4);
-					float valueFloat = modbus.GetValueFloat32(array, mb.DataOffset + 8);
-					ushort valueUInt3 = modbus.GetValueUInt16(array, mb.DataOffset + 12);
+					uint valueUInt = modbus.GetValueUInt32(answer, mb.DataOffset);
+					uint valueUInt2 = modbus.GetValueUInt32(answer, mb.DataOffset + 4);
+					float valueFloat = modbus.GetValueFloat32(answer, mb.DataOffset + 8);
+					ushort valueUInt3 = modbus.GetValueUInt16(answer, mb.DataOffset + 12);
 					List<string> list = new List<string>();
 					DateTime now = DateTime.Now;
 					list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},8,0,255,100,0", idFider, now.ToString(MainVar.cDTime), valueUInt, Dr)));
 					DateTime dateTime = now.RoundToNearest(new TimeSpan(0, meterInterval, 0));
-					int num = (dateTime.Hour * 60 + dateTime.Minute) / meterInterval + 1;
+					int interval = (dateTime.Hour * 60 + dateTime.Minute) / meterInterval + 1;
 					// Same rule as the serial driver: an interval record only within 5 minutes of
 					// the rounded boundary, plus a daily record for interval 1.
 					if (Math.Abs((dateTime - now).TotalMinutes) < 5.0)
 					{
-						list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},30,0,255,100,{4}", idFider, dateTime.ToString(MainVar.cDTime), valueUInt, Dr, num)));
-						flag = true;
-						if (num == 1)
+						list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},30,0,255,100,{4}", idFider, dateTime.ToString(MainVar.cDTime), valueUInt, Dr, interval)));
+						intervalWritten = true;
+						if (interval == 1)
 						{
 							list.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2:F5},1,1,{3},8,0,255,100,0", idFider, dateTime.ToString(MainVar.cDTime), valueUInt, Dr)));
 						}
@@ -106,8 +106,8 @@ namespace ARM
 					queryResult = list.ToArray();
 					ExecSqls();
 					GetAuOK = true;
-					GetGrPOK = flag;
-					OnlyCurrent = flag;
+					GetGrPOK = intervalWritten;
+					OnlyCurrent = intervalWritten;
 				}
 			}
 			catch (Exception ex)
