@@ -26,42 +26,42 @@ namespace ARM
         /// </summary>
         public byte[] QueryClassLink(int nClass, int lenClass, int ofsetClass, ABBMeters meter)
         {
-            byte[] array = new byte[16];
+            byte[] request = new byte[16];
             byte[] password = meter.Password;
-            array[0] = 2;
+            request[0] = 2;
             // Repeat count goes in the top three bits and Number - 1 in the low five; Number 1
             // with repeat 0 gives 0.
-            array[1] = (byte)((repeat << 5) + (Number - 1));
+            request[1] = (byte)((repeat << 5) + (Number - 1));
             // Channel 2 gives ((2 - 1) << 4) + 1 = 17.
-            array[2] = (byte)(((meter.NChannel - 1) << 4) + 1);
-            array[3] = (byte)(nClass + (meter.NChannel - 1));
-            array[4] = 128;
-            array[5] = 1;
-            array[6] = 9;                               // DLEN
+            request[2] = (byte)(((meter.NChannel - 1) << 4) + 1);
+            request[3] = (byte)(nClass + (meter.NChannel - 1));
+            request[4] = 128;
+            request[5] = 1;
+            request[6] = 9;                               // DLEN
             // The four password bytes go in the order 2, 3, 0, 1, not as stored.
-            array[7] = password[2];
-            array[8] = password[3];
-            array[9] = password[0];
-            array[10] = password[1];
-            array[11] = (byte)nClass;
+            request[7] = password[2];
+            request[8] = password[3];
+            request[9] = password[0];
+            request[10] = password[1];
+            request[11] = (byte)nClass;
             // Length and offset are written high byte first and cut to 16 bits.
-            array[12] = (byte)(lenClass >> 8);
-            array[13] = (byte)lenClass;
-            array[14] = (byte)(ofsetClass >> 8);
-            array[15] = (byte)ofsetClass;
+            request[12] = (byte)(lenClass >> 8);
+            request[13] = (byte)lenClass;
+            request[14] = (byte)(ofsetClass >> 8);
+            request[15] = (byte)ofsetClass;
             // Saved so the reply can be matched to this request, class plus channel offset as in
             // byte 3.
             Identif = (byte)(nClass + (meter.NChannel - 1));
-            return array;
+            return request;
         }
 
         public void InShortFrame_Link()
         {
-            int num = 5;
-            byte[] buffer = new byte[num];
+            int length = 5;
+            byte[] buffer = new byte[length];
             // Reads five bytes starting at index 2 into a five-byte buffer, so the read's own
             // rules decide what fits.
-            comPort.Read(timeOutR, buffer, 2, num);
+            comPort.Read(timeOutR, buffer, 2, length);
             if (!ABBMeters.CheckCRCABB(buffer))
             {
                 throw new Exception(CommonResource.cWrongCrc);
@@ -82,31 +82,30 @@ namespace ARM
 
         public void ErrorFromLink(byte[] bytes)
         {
-            byte b = 0;
-            byte b2 = 0;
+            byte errorCode = 0;
+            byte nakCode = 0;
             string text = " - ";
-            string text2 = "";
+            string nakText = "";
             // Byte 6 picks where the error and NAK codes sit; any other value leaves both at 0.
-            int num = bytes[6];
-            switch (num)
+            switch (bytes[6])
             {
                 case 1:
-                    b = bytes[7];
+                    errorCode = bytes[7];
                     break;
                 case 2:
-                    b = bytes[8];
+                    errorCode = bytes[8];
                     break;
                 case 3:
-                    b2 = bytes[7];
-                    b = bytes[9];
+                    nakCode = bytes[7];
+                    errorCode = bytes[9];
                     break;
                 case 4:
-                    b2 = bytes[8];
-                    b = bytes[10];
+                    nakCode = bytes[8];
+                    errorCode = bytes[10];
                     break;
             }
 
-            switch (b)
+            switch (errorCode)
             {
                 case byte.MaxValue:
                     text += CommonResource.cLinkNoMeter;
@@ -126,8 +125,8 @@ namespace ARM
             }
 
             // Always throws, so callers never get past this method.
-            text2 = ABBMeters.GetNAK(b2);
-            throw new Exception(CommonResource.cError + ": " + text + text2);
+            nakText = ABBMeters.GetNAK(nakCode);
+            throw new Exception(CommonResource.cError + ": " + text + nakText);
         }
     }
 }
