@@ -44,20 +44,20 @@ namespace ARM {
 
         public static string SelectString(string sql)
         {
-            object obj2 = SQLQuery.SelectScalar(sql, DBToolKit.sqlConn);
-            if (obj2 != null)
+            object value = SQLQuery.SelectScalar(sql, DBToolKit.sqlConn);
+            if (value != null)
             {
-                return obj2.ToString();
+                return value.ToString();
             }
             return "";
         }
 
         public static string SelectStringNE(string sql)
         {
-            object obj2 = SelectScalarNE(sql, (object)DBToolKit.sqlConn);
-            if (obj2 != null)
+            object value = SelectScalarNE(sql, (object)DBToolKit.sqlConn);
+            if (value != null)
             {
-                return obj2.ToString();
+                return value.ToString();
             }
             return "";
         }
@@ -121,8 +121,8 @@ namespace ARM {
 
         public static void SetPlatformLastConn(string asdu, DateTime dt)
         {
-            int num = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd and u.asdu = '" + asdu?.Replace("'", "''") + "'").ToString());
-            ExecNonQuery("update t_platform set lastConn = " + MainVar.DateToDateTimeFormat(dt) + "where idplatform = " + num);
+            int idPlatform = int.Parse(SelectScalar("select idplatform from t_platform p, t_systemuspd u where p.iduspd = u.iduspd and u.asdu = '" + asdu?.Replace("'", "''") + "'").ToString());
+            ExecNonQuery("update t_platform set lastConn = " + MainVar.DateToDateTimeFormat(dt) + "where idplatform = " + idPlatform);
         }
 
         public static string GetPortName(int port_id)
@@ -197,19 +197,19 @@ namespace ARM {
             try
             {
                 string sql = string.Format("select idtask, devlist, isdone, nametask, result from remotetasks where isdone <> 1 and idport = {0} and dtstart > {1}", idPort, MainVar.DateToDateTimeFormat(DateTime.Now.AddDays(-1.0)));
-                string str2 = "";
+                string devList = "";
                 IDataReader reader = Select(sql, true);
                 while (reader.Read())
                 {
                     isdone = int.Parse(reader["isdone"].ToString());
                     idTast = int.Parse(reader["idtask"].ToString());
                     name = reader["nametask"].ToString();
-                    str2 = reader["devlist"].ToString();
+                    devList = reader["devlist"].ToString();
                     result = reader["result"]?.ToString();
                 }
                 reader.Close();
                 reader.Dispose();
-                return str2;
+                return devList;
             }
             catch
             {
@@ -363,15 +363,15 @@ namespace ARM {
 
         public static int GetMeterType(int idMeter)
         {
-            int num = -1;
+            int meterType = -1;
             try
             {
-                num = int.Parse(SelectScalar($"select idtypeschet from t_schet where idschet = {idMeter}").ToString());
+                meterType = int.Parse(SelectScalar($"select idtypeschet from t_schet where idschet = {idMeter}").ToString());
             }
             catch
             {
             }
-            return num;
+            return meterType;
         }
 
         public static void UpdateAppState(string dbParamName, string appVersion, StateWritter.EnumAppType type, bool autoStart, StateWritter.EnumAppState state, bool isMasterKey, string keyData)
