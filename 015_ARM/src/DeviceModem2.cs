@@ -152,13 +152,13 @@ namespace ARM
                 return;
             }
 
-            int num;
-            int num2 = 0;
-            // The loop condition num2 < 0 is false after the first pass, so hang-up is tried
+            int result;
+            int attempt = 0;
+            // The loop condition attempt < 0 is false after the first pass, so hang-up is tried
             // exactly once.
             do
             {
-                if (num2 > 0)
+                if (attempt > 0)
                 {
                     Thread.Sleep(pauseRing);
                 }
@@ -177,19 +177,19 @@ namespace ARM
                 {
                 }
 
-                num2++;
+                attempt++;
                 string text = comPort.Read(timeOutR);
                 // "0" is the numeric (V0) form of OK, and "cmd:" is also accepted as a
                 // command-mode prompt.
                 if (text.ToUpper().IndexOf("OK") != -1 || text.IndexOf("0") != -1 || text.IndexOf("cmd:") != -1)
                 {
-                    num = 0;
+                    result = 0;
                 }
                 else
                 {
-                    num = -1;
+                    result = -1;
                 }
-            } while (num2 < 0 && num != 0);
+            } while (attempt < 0 && result != 0);
 
             if (dtCsdStart != DateTime.MinValue)
             {
@@ -198,7 +198,7 @@ namespace ARM
 
             // Call duration is recorded before the throw, so a failed hang-up still reports how
             // long the call ran.
-            if (num != 0)
+            if (result != 0)
             {
                 throw new Exception(ARM.Properties.CommonResource.cModemCloseError + Capt);
             }
@@ -228,7 +228,7 @@ namespace ARM
 
             string buf = "";
             string s;
-            bool flag = false;
+            bool registered = false;
             string text;
             if (AddCommand != "" && AddCommand.Contains("TC65CALL"))
             {
@@ -247,7 +247,7 @@ namespace ARM
                     comPort.Write(timeOutW, delayHD, Encoding.GetEncoding(Device.CodePage).GetBytes(s));
                     Thread.Sleep(15000);
                     comPort.SetBoudRate(baudRate);
-                    int num = 0;
+                    int attempt = 0;
                     s = "AT+COPS?\r";
                     // Polls operator registration up to 10 times, 5 s apart (about 50 s), until
                     // "+COPS: 0," shows automatic selection.
@@ -265,13 +265,13 @@ namespace ARM
 
                         if (buf.ToUpper().IndexOf("+COPS: 0,") != -1)
                         {
-                            flag = true;
+                            registered = true;
                             break;
                         }
 
-                        num++;
-                    } while (num < 10);
-                    if (!flag)
+                        attempt++;
+                    } while (attempt < 10);
+                    if (!registered)
                     {
                         throw new Exception("Init error");
                     }
@@ -288,7 +288,7 @@ namespace ARM
                 s = initString + "\r";
                 try
                 {
-                    int num2 = 0;
+                    int attempt = 0;
                     comPort.Write(timeOutW, delayHD, Encoding.GetEncoding(Device.CodePage).GetBytes(s));
                     do
                     {
@@ -300,8 +300,8 @@ namespace ARM
                             break;
                         }
 
-                        num2++;
-                    } while (num2 < 5);
+                        attempt++;
+                    } while (attempt < 5);
                     if (buf.ToUpper().IndexOf("OK") == -1 && buf.IndexOf("0") == -1 && buf.IndexOf("cmd:") == -1)
                     {
                         throw new Exception(ARM.Properties.CommonResource.cModemCommutationError);
@@ -431,12 +431,11 @@ namespace ARM
                         // remote end, so only that case, on listed ports, may lead to a reboot.
                         if ((now2 - now).TotalSeconds < 3.0 && RebootModem.Any((string x) => x == comPort.Name || x == comPort.Number.ToString()) && (current_try == 1 || !Config.Instance.UseRebootOnlyOnFirstTry))
                         {
-                            DeviceModem2 deviceModem = this;
-                            // Post-increment: num3 holds the count before this failure, so 0 means
+                            // Post-increment: reboots holds the count before this failure, so 0 means
                             // no reboot has been tried yet.
-                            int num3 = oneReboot;
-                            deviceModem.oneReboot = num3 + 1;
-                            if (num3 != 0)
+                            int reboots = oneReboot;
+                            oneReboot = reboots + 1;
+                            if (reboots != 0)
                             {
                                 WWErrors.ToConsole(Capt + ": Registration check(AT+CREG?)");
                                 comPort.Write(timeOutW, delayHD, Encoding.GetEncoding(Device.CodePage).GetBytes("AT+CREG?\r"));
