@@ -412,34 +412,34 @@ namespace ARM
         }
         private static double pow(int value, int step)
         {
-            double num = 1;
+            double result = 1;
             if (step > 0)
             {
                 for (int i = 1; i <= step; i++)
-                    num *= value;
+                    result *= value;
             }
             else
             {
                 for (int i = 1; i <= -1 * step; i++)
-                    num /= value;
+                    result /= value;
             }
-            return num;
+            return result;
         }
         private static double MakeValueFromBCD_6(ref byte[] MNCC, int start)
         {
-            long num1, num2;
-            num1 = MNCC[start];
-            num2 = ((long)MNCC[1 + start]) << 8;
-            num1 += num2;
-            num2 = ((long)MNCC[2 + start]) << 16;
-            num1 += num2;
-            num2 = ((long)MNCC[3 + start]) << 24;
-            num1 += num2;
-            num2 = ((long)MNCC[4 + start]) << 32;
-            num1 += num2;
-            num2 = ((long)MNCC[5 + start]) << 40;
-            num1 += num2;
-            return (double)(((Int64)num1) >> 32);
+            long value, part;
+            value = MNCC[start];
+            part = ((long)MNCC[1 + start]) << 8;
+            value += part;
+            part = ((long)MNCC[2 + start]) << 16;
+            value += part;
+            part = ((long)MNCC[3 + start]) << 24;
+            value += part;
+            part = ((long)MNCC[4 + start]) << 32;
+            value += part;
+            part = ((long)MNCC[5 + start]) << 40;
+            value += part;
+            return (double)(value >> 32);
         }
         private static double MakeVal(double val, double koef, byte afpoint, byte ed)
         {
