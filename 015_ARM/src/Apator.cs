@@ -655,8 +655,8 @@ public Apator(IDataReader myRead, Connect con)
             }
             catch (Exception e)
             {
-                string str2 = Capt + ": " + Properties.CommonResource.cConnectionError2 + ": " + e;
-                throw WWErrors.CatchException(e, true, true, str2);
+                string msgErr = Capt + ": " + Properties.CommonResource.cConnectionError2 + ": " + e;
+                throw WWErrors.CatchException(e, true, true, msgErr);
             }
         }
 

@@ -581,9 +581,9 @@ namespace ARM
         {
             // log_name must have six dot-separated parts of 0-255 each, or Convert.ToByte and the
             // indexing throw.
-            string[] num = log_name.Split('.');
+            string[] nameParts = log_name.Split('.');
             return AddStartStopFlag(FunctionWithData(iCall, IFrameToServer(true), new byte[] { 0xe6, 0xe6, 0x00, 0xC0, 0x01, 0x00, 0x00, Class_id,
-            Convert.ToByte(num[0]),Convert.ToByte(num[1]),Convert.ToByte(num[2]),Convert.ToByte(num[3]),Convert.ToByte(num[4]),Convert.ToByte(num[5]), 
+            Convert.ToByte(nameParts[0]),Convert.ToByte(nameParts[1]),Convert.ToByte(nameParts[2]),Convert.ToByte(nameParts[3]),Convert.ToByte(nameParts[4]),Convert.ToByte(nameParts[5]), 
             Attr_index, 0x00}));
         }
         /// <summary>
@@ -913,12 +913,12 @@ namespace ARM
         {
             try
             {
-                byte[] array = new byte[12];
-                DateToBytes(array, 0, newTime);
+                byte[] dateBytes = new byte[12];
+                DateToBytes(dateBytes, 0, newTime);
                 // This sets attribute 2 of the clock object to the 12-byte value built by
                 // DateToBytes.
                 byte[] data = AddStartStopFlag(FunctionWithData(iCall, IFrameToServer(true), 0xe6, 0xe6, 0x00, 0xc1, 0x01, 0x81, 0x00, 0x08, 0x00, 0x00, 0x01, 0x00, 0x00, 0xff, 0x02, 0x00, 0x09, 0x0c,
-                    array[0], array[1], array[2], array[3], array[4], array[5], array[6], array[7], array[8], array[9], array[10], array[11]));
+                    dateBytes[0], dateBytes[1], dateBytes[2], dateBytes[3], dateBytes[4], dateBytes[5], dateBytes[6], dateBytes[7], dateBytes[8], dateBytes[9], dateBytes[10], dateBytes[11]));
                 comPort.Write(WriteTimeout, DelayHD, data);
                 byte[] buffers = GetBuffer(false, 0, null);
                 // Two accepted replies: a single 0x00 byte, or a set-response (0xC5) whose result

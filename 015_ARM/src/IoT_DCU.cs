@@ -313,8 +313,8 @@ namespace ARM
 								{
 									throw new Exception("Incorrect answer");
 								}
-								int num = (int)dictionary["datalen"];
-								if (num <= 0)
+								int dataLen = (int)dictionary["datalen"];
+								if (dataLen <= 0)
 								{
 									WWErrors.ToConsole(Properties.CommonResource.cNoData);
 									// A day with no rows is skipped, not treated as an error.
@@ -327,11 +327,11 @@ namespace ARM
 									throw new Exception("Incorrect fields count");
 								}
 								ArrayList obj = (ArrayList)dictionary["data"];
-								if (obj.Count != num)
+								if (obj.Count != dataLen)
 								{
 									throw new Exception("Incorrect data lenhgth");
 								}
-								for (int i = 0; i < num; i++)
+								for (int i = 0; i < dataLen; i++)
 								{
 									ArrayList arrayList = (ArrayList)obj[i];
 									if (arrayList.Count != count)
@@ -376,22 +376,22 @@ namespace ARM
 										// Interval number within the day, counted from 1. With
 										// period 30, 13:45 gives 825 / 30 + 1 = 28, and midnight
 										// gives 1.
-										int num2 = (result2.Hour * 60 + result2.Minute) / channel.period + 1;
+										int interval = (result2.Hour * 60 + result2.Minute) / channel.period + 1;
 										if (arrayList[3].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,30,0,255,100," + num2));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,30,0,255,100," + interval));
 										}
 										if (arrayList[4].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,30,0,255,100," + num2));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,30,0,255,100," + interval));
 										}
 										if (arrayList[5].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,30,0,255,100," + num2));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,30,0,255,100," + interval));
 										}
 										if (arrayList[6].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,30,0,255,100," + num2));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,30,0,255,100," + interval));
 										}
 									}
 								}
