@@ -90,7 +90,7 @@ namespace ARM
             LoadZone(cbZoneSut.ComboBox,false);
             bool usePred = cbUsePred.Checked && cbShowPrognosisAnalysis.Checked;
             double preds = cbPrognosisAnalysisOnlyDiff.Checked ? (double)edPrognosisAnalysisPercent.Value : -1;
-            string str2 = (viewF.tsOrder == ARM.TreeSortOrder.Alphabet) ? "nodename " : "sortnum ";
+            string orderBy = (viewF.tsOrder == ARM.TreeSortOrder.Alphabet) ? "nodename " : "sortnum ";
             gridSutHeaders.Rows.Clear();gridSutHeaders.Columns.Clear();
             gridSutHeaders2.Rows.Clear(); gridSutHeaders2.Columns.Clear();
             gridSutHeaders3.Rows.Clear(); gridSutHeaders3.Columns.Clear();
@@ -425,7 +425,7 @@ ORDER BY {11}
                 MainVar.FuncPrefix,
                 cbUsePred.Checked ? (MainVar.cDB_TYPE == "MS" ? string.Format(", cast(str(g.pr_val, 15, {0}) as float) as pr_val",(precValue==1000?5:2)) : string.Format(", cast(round(g.pr_val, {0}) as float) as pr_val",(precValue==1000?5:2))) : "",
                 selNodes,
-                str2});
+                orderBy});
 
             if (!mz.ExecQry(ds, "tblResult", sqlText))
             {
@@ -1220,7 +1220,7 @@ ORDER BY {9}
                     precValue,
                     cbUsePred.Checked ? (MainVar.cDB_TYPE == "MS" ? string.Format(", cast(str(g.pr_val, 15, {0}) as float) as pr_val",(precValue==1000?5:2)) : string.Format(", cast(round(g.pr_val, {0}) as float) as pr_val",(precValue==1000?5:2))) : "",
                     selNodes,
-                    str2});
+                    orderBy});
 
 
                 if (!mz.ExecQry(this.ds, "tblH25", sqlText))

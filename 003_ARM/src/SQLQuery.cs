@@ -84,11 +84,11 @@ namespace ARM
                         {
                             Thread.Sleep(100);
                         }
-                        int num2 = command.ExecuteNonQuery();
+                        int rows = command.ExecuteNonQuery();
                         // The result is the sum of affected rows. Statements affecting 1, 0 and 2
                         // rows return 3.
-                        numrows = numrows + num2;
-                        if (num2 != 1) Console.Write("1");
+                        numrows = numrows + rows;
+                        if (rows != 1) Console.Write("1");
                     }
                     return numrows;
                 }
