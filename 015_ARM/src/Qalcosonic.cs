@@ -1251,11 +1251,11 @@ namespace ARM
 			}
 			// Not-found result: every id is 0 and id is null. Callers check for 0 before they use
 			// id.Length.
-			ParamDescr result2 = default(ParamDescr);
-			result2.instantID = 0;
-			result2.hourlyID = 0;
-			result2.dayID = 0;
-			return result2;
+			ParamDescr notFound = default(ParamDescr);
+			notFound.instantID = 0;
+			notFound.hourlyID = 0;
+			notFound.dayID = 0;
+			return notFound;
 		}
 
 		/// <summary>
@@ -1564,7 +1564,7 @@ namespace ARM
 				lastDataQualityParam = lastDataQualityParam.AddHours(-1.0);
 				System.Collections.Generic.SortedDictionary<System.DateTime, System.Collections.Hashtable> sortedDictionary = new System.Collections.Generic.SortedDictionary<System.DateTime, System.Collections.Hashtable>();
 				System.DateTime t = System.DateTime.Now;
-				System.DateTime t2 = System.DateTime.MaxValue;
+				System.DateTime tPrev = System.DateTime.MaxValue;
 				// Selects the hourly archive before reading starts; the acknowledgement byte must
 				// be 229.
 				byte[] answer = mBus.ReadData(104, 115, new byte[2] { 80, 96 }, useFCBbit: false, 1);
@@ -1621,7 +1621,7 @@ namespace ARM
 						t = (System.DateTime)hashtable[1];
 						// Only strictly decreasing times newer than the cutoff are kept. This also
 						// stops SortedDictionary.Add from throwing on a duplicate key.
-						if (t > lastDataQualityParam && t < t2)
+						if (t > lastDataQualityParam && t < tPrev)
 						{
 							sortedDictionary.Add(t, hashtable);
 						}
@@ -1629,80 +1629,80 @@ namespace ARM
 						{
 							WWErrors.ToConsole("Прочитаний інтервал - " + t.ToString(MainVar.cDTime), this);
 						}
-						if (t >= t2 || t <= lastDataQualityParam)
+						if (t >= tPrev || t <= lastDataQualityParam)
 						{
 							t = System.DateTime.Now;
 							break;
 						}
-						t2 = t;
+						tPrev = t;
 					}
-					if (t > t2)
+					if (t > tPrev)
 					{
 						break;
 					}
 				}
-				System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-				System.Collections.Hashtable hashtable2 = new System.Collections.Hashtable();
+				System.Collections.Generic.List<string> queries = new System.Collections.Generic.List<string>();
+				System.Collections.Hashtable prevReadings = new System.Collections.Hashtable();
 				foreach (System.DateTime key in sortedDictionary.Keys)
 				{
-					System.Collections.Hashtable hashtable3 = sortedDictionary[key];
+					System.Collections.Hashtable readings = sortedDictionary[key];
 					// Minutes are truncated so each record lands on its hour.
 					System.DateTime d = new System.DateTime(key.Year, key.Month, key.Day, key.Hour, 0, 0);
-					foreach (int key2 in hashtable3.Keys)
+					foreach (int code in readings.Keys)
 					{
-						if (key2 == 1)
+						if (code == 1)
 						{
 							continue;
 						}
-						ParamDescr paramByHourlyID = GetParamByHourlyID(key2);
-						double value = double.Parse(hashtable3[key2].ToString());
+						ParamDescr paramByHourlyID = GetParamByHourlyID(code);
+						double value = double.Parse(readings[code].ToString());
 						if (paramByHourlyID.isPokaz)
 						{
-							if (hashtable2.ContainsKey(key2))
+							if (prevReadings.ContainsKey(code))
 							{
 								// A counter's hourly consumption is the current reading minus the
 								// previous kept reading. Example: 105.2 − 103.7 = 1.5, written at
 								// the previous hour. The oldest frame only sets the base and
 								// produces no row.
-								double consumption = value - double.Parse(hashtable2[key2].ToString());
-								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddHours(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
-								hashtable2.Remove(key2);
+								double consumption = value - double.Parse(prevReadings[code].ToString());
+								queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddHours(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + code + ", 7, 0, 255, 100, 0"));
+								prevReadings.Remove(code);
 							}
 							if (!MainVar.UseNewChannels)
 							{
-								int oldCode = CodeToOldCode(key2);
+								int oldCode = CodeToOldCode(code);
 								// Example: with meterInterval 30 at 13:00, the interval is
 								// (13×60+0)/30+1 = 27.
 								int interval = (d.Hour * 60 + d.Minute) / meterInterval + 1;
 								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 30, 0, 255, 100, " + interval));
+									queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 30, 0, 255, 100, " + interval));
 								}
 							}
 							// At midnight, the counter reading is also written as a daily value,
 							// but only when it has a legacy code.
 							if (d == d.Date && readAu)
 							{
-								int oldCode = CodeToOldCode(key2);
+								int oldCode = CodeToOldCode(code);
 								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
+									queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
 									GetAuOK = true;
 								}
 							}
-							hashtable2.Add(key2, value);
+							prevReadings.Add(code, value);
 							continue;
 						}
 						// Values that are not counters are written as they are, labelled at the
 						// start of the hour.
-						System.DateTime dateTime2 = d.AddHours(-1.0);
-						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime2.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+						System.DateTime hourStart = d.AddHours(-1.0);
+						queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + hourStart.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + code + ", 7, 0, 255, 100, 0"));
 					}
 				}
-				queryResult = list2.ToArray();
+				queryResult = queries.ToArray();
 				ExecSqls();
 				// All group flags are set only if at least one row was produced.
-				NeedCalcGRP = (NeedCalcGR = (GetGrOK = (GetGrPOK = list2.Count > 0)));
+				NeedCalcGRP = (NeedCalcGR = (GetGrOK = (GetGrPOK = queries.Count > 0)));
 				// The daily archive is read only after the hourly rows have been executed. An
 				// exception in it is wrapped here as an hourly-profile error.
 				ReadDayData();
@@ -1733,7 +1733,7 @@ namespace ARM
 				lastDataQualityParam = lastDataQualityParam.AddDays(-1.0);
 				System.Collections.Generic.SortedDictionary<System.DateTime, System.Collections.Hashtable> sortedDictionary = new System.Collections.Generic.SortedDictionary<System.DateTime, System.Collections.Hashtable>();
 				System.DateTime t = System.DateTime.Now;
-				System.DateTime t2 = System.DateTime.Now;
+				System.DateTime tPrev = System.DateTime.Now;
 				// Selects the daily archive; the same walk as the hourly one follows.
 				byte[] answer = mBus.ReadData(104, 115, new byte[2] { 80, 48 }, useFCBbit: false, 1);
 				if (answer == null || answer[0] != 229)
@@ -1774,7 +1774,7 @@ namespace ARM
 							}
 						}
 						t = (System.DateTime)hashtable[1];
-						if (t > lastDataQualityParam && t < t2)
+						if (t > lastDataQualityParam && t < tPrev)
 						{
 							sortedDictionary.Add(t, hashtable);
 						}
@@ -1782,42 +1782,42 @@ namespace ARM
 						{
 							WWErrors.ToConsole("Прочитаний інтервал - " + t.ToString(MainVar.cDTime), this);
 						}
-						if (t >= t2 || t <= lastDataQualityParam)
+						if (t >= tPrev || t <= lastDataQualityParam)
 						{
 							t = System.DateTime.Now;
 							break;
 						}
-						t2 = t;
+						tPrev = t;
 					}
-					if (t > t2)
+					if (t > tPrev)
 					{
 						break;
 					}
 				}
-				System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-				System.Collections.Hashtable hashtable2 = new System.Collections.Hashtable();
+				System.Collections.Generic.List<string> queries = new System.Collections.Generic.List<string>();
+				System.Collections.Hashtable prevReadings = new System.Collections.Hashtable();
 				foreach (System.DateTime key in sortedDictionary.Keys)
 				{
-					System.Collections.Hashtable hashtable3 = sortedDictionary[key];
+					System.Collections.Hashtable readings = sortedDictionary[key];
 					// Full time is kept. Rows are keyed at the archive time itself, not rounded.
 					System.DateTime d = new System.DateTime(key.Year, key.Month, key.Day, key.Hour, key.Minute, key.Second);
-					foreach (int key2 in hashtable3.Keys)
+					foreach (int code in readings.Keys)
 					{
-						if (key2 == 1)
+						if (code == 1)
 						{
 							continue;
 						}
-						ParamDescr paramByDayID = GetParamByDayID(key2);
-						double value = double.Parse(hashtable3[key2].ToString());
+						ParamDescr paramByDayID = GetParamByDayID(code);
+						double value = double.Parse(readings[code].ToString());
 						if (paramByDayID.isPokaz)
 						{
-							if (hashtable2.ContainsKey(key2))
+							if (prevReadings.ContainsKey(code))
 							{
-								double consumption = value - double.Parse(hashtable2[key2].ToString());
+								double consumption = value - double.Parse(prevReadings[code].ToString());
 								// Daily consumption is the difference from the previous day's
 								// reading, labelled one day earlier.
-								list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddDays(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
-								hashtable2.Remove(key2);
+								queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.AddDays(-1.0).ToString(MainVar.cDTime) + "', " + consumption.ToString("F5") + ", 1, 1, " + code + ", 7, 0, 255, 100, 0"));
+								prevReadings.Remove(code);
 							}
 							if (readAu)
 							{
@@ -1826,18 +1826,18 @@ namespace ARM
 								int oldCode = CodeToOldCode(paramByDayID.hourlyID);
 								if (oldCode != 0)
 								{
-									list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
+									queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + d.ToString(MainVar.cDTime) + "'," + value.ToString("F5") + ", 1, 1, " + oldCode + ", 8, 0, 255, 100, 0"));
 									GetAuOK = true;
 								}
 							}
-							hashtable2.Add(key2, value);
+							prevReadings.Add(code, value);
 							continue;
 						}
 						System.DateTime dateTime = d.AddDays(-1.0);
-						list2.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + key2 + ", 7, 0, 255, 100, 0"));
+						queries.Add(MainVar.MakeExecSQL("AddToData", idFider + ", '" + dateTime.ToString(MainVar.cDTime) + "', " + value.ToString("F5") + ", 1, 1, " + code + ", 7, 0, 255, 100, 0"));
 					}
 				}
-				queryResult = list2.ToArray();
+				queryResult = queries.ToArray();
 				ExecSqls();
 			}
 			catch (System.Exception ex)
