@@ -11,14 +11,14 @@ namespace ARM
         {
             byte[] bytes = (new System.Text.UnicodeEncoding()).GetBytes(pasw);
             Random random = new Random(seed);
-            byte[] buffer2 = new byte[bytes.Length - 1];
-            random.NextBytes(buffer2);
+            byte[] mask = new byte[bytes.Length - 1];
+            random.NextBytes(mask);
             int encrypted = 0;
             string str = null;
             string templet = null;
             for (int i = 0; i < bytes.Length; i += 2)
             {
-                encrypted = bytes[i] + buffer2[i >> 1];
+                encrypted = bytes[i] + mask[i >> 1];
                 if (encrypted > 0xff)
                 {
                     encrypted -= 0x100;
@@ -38,12 +38,12 @@ namespace ARM
                     if (i == 0)
                     {
                         string templet2 = null;
-                        templet2 = buffer2[((buffer2.Length + 1) / 2) + (i >> 1)].ToString();
-                        if (buffer2[((buffer2.Length + 1) / 2) + (i >> 1)] < 10)
+                        templet2 = mask[((mask.Length + 1) / 2) + (i >> 1)].ToString();
+                        if (mask[((mask.Length + 1) / 2) + (i >> 1)] < 10)
                         {
                             templet2 = "00" + templet2;
                         }
-                        else if (buffer2[((buffer2.Length + 1) / 2) + (i >> 1)] < 100)
+                        else if (mask[((mask.Length + 1) / 2) + (i >> 1)] < 100)
                         {
                             templet2 = "0" + templet2;
                         }
@@ -51,7 +51,7 @@ namespace ARM
                     }
                     else
                     {
-                        str = str + templet + buffer2[((buffer2.Length + 1) / 2) + (i >> 1)].ToString();
+                        str = str + templet + mask[((mask.Length + 1) / 2) + (i >> 1)].ToString();
                     }
                 }
                 else
@@ -112,32 +112,32 @@ namespace ARM
                         templet = templet.Remove(3 + (3 * i), digits.Length);
                     }
                 }
-                byte[] buffer2 = new byte[(templet.Length * 2) / 3];
+                byte[] decoded = new byte[(templet.Length * 2) / 3];
                 random = new Random(seed);
-                byte[] buffer3 = new byte[buffer2.Length / 2];
-                random.NextBytes(buffer3);
+                byte[] mask = new byte[decoded.Length / 2];
+                random.NextBytes(mask);
                 int decrypted = 0;
-                for (index = 0; index < buffer2.Length; index += 2)
+                for (index = 0; index < decoded.Length; index += 2)
                 {
                     decrypted = 0;
-                    buffer2[index] = Convert.ToByte(templet.Substring((index >> 1) * 3, 3));
-                    if (buffer2[index] >= buffer3[index >> 1])
+                    decoded[index] = Convert.ToByte(templet.Substring((index >> 1) * 3, 3));
+                    if (decoded[index] >= mask[index >> 1])
                     {
-                        decrypted = buffer2[index] - buffer3[index >> 1];
+                        decrypted = decoded[index] - mask[index >> 1];
                     }
                     else
                     {
-                        decrypted = (buffer2[index] + 0x100) - buffer3[index >> 1];
+                        decrypted = (decoded[index] + 0x100) - mask[index >> 1];
                     }
-                    buffer2[index] = (byte) decrypted;
+                    decoded[index] = (byte) decrypted;
                 }
                 index = 1;
-                while (index < buffer2.Length)
+                while (index < decoded.Length)
                 {
-                    buffer2[index] = 0;
+                    decoded[index] = 0;
                     index += 2;
                 }
-                templet = new System.Text.UnicodeEncoding().GetString(buffer2, 0, buffer2.Length);
+                templet = new System.Text.UnicodeEncoding().GetString(decoded, 0, decoded.Length);
                 return templet;
             }
             return null;
