@@ -207,7 +207,7 @@ namespace Protocols2.IEC10x.IEC104
         {
             string text = string.Empty;
             DateTime now = DateTime.Now;
-            string text2 = (!direction) ? "S-> " : "R<- ";
+            string arrow = (!direction) ? "S-> " : "R<- ";
             string text3 = (!master) ? masterName : slaveName;
             if (size >= 6)
             {
@@ -226,7 +226,7 @@ namespace Protocols2.IEC10x.IEC104
                     now.ToString(),
                     "] ",
                     text3,
-                    text2,
+                    arrow,
                     "104 FRAME INFO: ",
                     FrameType104ToString(data),
                     "\r\n"
@@ -237,7 +237,7 @@ namespace Protocols2.IEC10x.IEC104
                     now.ToString(),
                     "] ",
                     text3,
-                    text2,
+                    arrow,
                     "DATA(",
                     size.ToString(),
                     "): ",
@@ -247,8 +247,8 @@ namespace Protocols2.IEC10x.IEC104
             }
             else
             {
-                text = text2 + "104 FRAME INFO: " + FrameType104ToString(data) + "\r\n";
-                text = text + text2 + "DATA(" + size.ToString() + "): " + BitConverter.ToString(data, 0, size) + "\r\n\r\n";
+                text = arrow + "104 FRAME INFO: " + FrameType104ToString(data) + "\r\n";
+                text = text + arrow + "DATA(" + size.ToString() + "): " + BitConverter.ToString(data, 0, size) + "\r\n\r\n";
             }
             if (saveToLog)
             {
@@ -271,39 +271,39 @@ namespace Protocols2.IEC10x.IEC104
 
         private short GetSendFrameNum(byte[] data)
         {
-            return (short)((int)(data[2] >> 1) + (int)(data[3] * 256 >> 1));
+            return (short)((data[2] >> 1) + (data[3] * 256 >> 1));
         }
 
         private short GetRecFrameNum(byte[] data)
         {
-            return (short)((int)(data[4] >> 1) + (int)(data[5] * 256 >> 1));
+            return (short)((data[4] >> 1) + (data[5] * 256 >> 1));
         }
 
         protected string FrameType104ToString(byte[] data)
         {
-            FrameType104 b = (FrameType104)data[2];
-            if (b == FrameType104.ft104StartDtActivation)
+            FrameType104 frameType = (FrameType104)data[2];
+            if (frameType == FrameType104.ft104StartDtActivation)
             {
                 return "Frame format = U. STARTDT, Activation";
             }
-            if (b == FrameType104.ft104StartDtConfirm)
+            if (frameType == FrameType104.ft104StartDtConfirm)
             {
                 return "Frame format = U. STARTDT, Confirm";
             }
-            if (b == FrameType104.ft104TestFrActivation)
+            if (frameType == FrameType104.ft104TestFrActivation)
             {
                 return "Frame format = U. TESTFR, Activation";
             }
-            if (b == FrameType104.ft104TestFrConfirm)
+            if (frameType == FrameType104.ft104TestFrConfirm)
             {
                 return "Frame format = U. TESTFR, Confirm";
             }
-            byte b2 = (byte)(data[2] & 1);
-            if (b2 == 0)
+            byte formatBit = (byte)(data[2] & 1);
+            if (formatBit == 0)
             {
                 return "Frame format = I. S/N = " + GetSendFrameNum(data).ToString() + ", R/N = " + GetRecFrameNum(data).ToString();
             }
-            if (b2 == 1)
+            if (formatBit == 1)
             {
                 return "Frame format = S. R/N = " + GetRecFrameNum(data).ToString();
             }
@@ -844,12 +844,12 @@ namespace Protocols2.IEC10x.IEC104
             FrameType104 ft = FrameType104.ft104ASDU;
             int sent = 0;
             byte[] chunk = new byte[235];
-            string text = (string)ro.Value[0];
+            string fileName = (string)ro.Value[0];
             FileInfo fileInfo;
             FileStream fileStream = null;
             try
             {
-                fileInfo = new FileInfo(text);
+                fileInfo = new FileInfo(fileName);
                 fileStream = fileInfo.OpenRead();
             }
             catch
