@@ -550,9 +550,9 @@ namespace ARM
             string text = Translit.ToTranslit(message);
             // Strips leading a/t/d characters to get the number, e.g. "ATD+380..." gives
             // "+380...".
-            string text2 = connectString.ToLower().TrimStart('a', 't', 'd');
+            string number = connectString.ToLower().TrimStart('a', 't', 'd');
             SendCommand("AT+CMGF=1\r");
-            SendCommand("AT+CMGS=\"" + text2 + "\"\r");
+            SendCommand("AT+CMGS=\"" + number + "\"\r");
             SendCommand(text);
             // Ctrl+Z (0x1A) ends the SMS text and makes the modem send it.
             SendCommand(string.Format("{0}", '\u001a'));

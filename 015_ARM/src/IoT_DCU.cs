@@ -344,54 +344,54 @@ namespace ARM
 									{
 										throw new Exception("Answer from another meter");
 									}
-									if (!DateTime.TryParseExact(arrayList[1].ToString() + " " + arrayList[2].ToString(), "yyyy-MM-dd HH:mm:ss", null, DateTimeStyles.None, out DateTime result2))
+									if (!DateTime.TryParseExact(arrayList[1].ToString() + " " + arrayList[2].ToString(), "yyyy-MM-dd HH:mm:ss", null, DateTimeStyles.None, out DateTime rowTime))
 									{
 										throw new Exception("Incorrect date-time " + arrayList[1].ToString() + " " + arrayList[2].ToString());
 									}
 									// Rows earlier than the start date-time, or dated after today,
 									// are dropped.
-									if (!(result2 < lastDataBillingV) && !(result2.Date > DateTime.Today))
+									if (!(rowTime < lastDataBillingV) && !(rowTime.Date > DateTime.Today))
 									{
 										// A midnight row is also stored as a daily value, one
 										// record per non-empty column, with interval index 0.
-										if (result2.Hour == 0 && result2.Minute == 0)
+										if (rowTime.Hour == 0 && rowTime.Minute == 0)
 										{
 											if (arrayList[3].ToString() != "")
 											{
-												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,8,0,255,100,0"));
+												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,8,0,255,100,0"));
 											}
 											if (arrayList[4].ToString() != "")
 											{
-												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,8,0,255,100,0"));
+												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,8,0,255,100,0"));
 											}
 											if (arrayList[5].ToString() != "")
 											{
-												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,8,0,255,100,0"));
+												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,8,0,255,100,0"));
 											}
 											if (arrayList[6].ToString() != "")
 											{
-												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,8,0,255,100,0"));
+												list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDT) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,8,0,255,100,0"));
 											}
 										}
 										// Interval number within the day, counted from 1. With
 										// period 30, 13:45 gives 825 / 30 + 1 = 28, and midnight
 										// gives 1.
-										int interval = (result2.Hour * 60 + result2.Minute) / channel.period + 1;
+										int interval = (rowTime.Hour * 60 + rowTime.Minute) / channel.period + 1;
 										if (arrayList[3].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,30,0,255,100," + interval));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[3]) + ",1,1,1,30,0,255,100," + interval));
 										}
 										if (arrayList[4].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,30,0,255,100," + interval));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[4]) + ",1,1,2,30,0,255,100," + interval));
 										}
 										if (arrayList[5].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,30,0,255,100," + interval));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[5]) + ",1,1,3,30,0,255,100," + interval));
 										}
 										if (arrayList[6].ToString() != "")
 										{
-											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + result2.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,30,0,255,100," + interval));
+											list.Add(MainVar.MakeExecSQL("AddToData", channel.idSlaveFider.ToString() + ",'" + rowTime.ToString(MainVar.cDTime) + "'," + SqlNumber(arrayList[6]) + ",1,1,4,30,0,255,100," + interval));
 										}
 									}
 								}
