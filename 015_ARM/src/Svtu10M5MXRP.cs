@@ -630,14 +630,14 @@ namespace ARM
 
                     // Values are parsed back from their string form, so they depend on the
                     // formatting of whatever GetValue returned and on the current culture.
-                    double val2 = double.Parse(((Hashtable)htInt[key])[(ushort)50].ToString());
+                    double value = double.Parse(((Hashtable)htInt[key])[(ushort)50].ToString());
                     // The code-50 archive value is converted with the factor of program code 4745,
                     // the code ConvertArcCode gives for 50; for example 100 becomes 23.88459.
-                    val2 = ConvertUnit(4745, val2);
+                    value = ConvertUnit(4745, value);
 
                     queryResult[i++] = MainVar.MakeExecSQL("AddToData", idFider.ToString()
                                                    + ", '" + key.ToString(MainVar.cDTime) + "'"
-                                                   + ", " + val2.ToString("F5")
+                                                   + ", " + value.ToString("F5")
                                                    + ", 1"
                                                    + ", 1"
                                                    + ", 1"
