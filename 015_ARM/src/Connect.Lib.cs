@@ -311,9 +311,9 @@ namespace ARM
                         // across sessions and are never reset here.
                         if (d is SerialPort2 || d is NetworkPort)
                         {
-                            inTrafic += (ulong)((Port)(object)d).InTrafic;
-                            outTrafic += (ulong)((Port)(object)d).OutTrafic;
-                            duration += ((Port)(object)d).Duration;
+                            inTrafic += (ulong)((Port)d).InTrafic;
+                            outTrafic += (ulong)((Port)d).OutTrafic;
+                            duration += ((Port)d).Duration;
                         }
                     }
                     catch

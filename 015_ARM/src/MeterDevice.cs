@@ -1559,7 +1559,7 @@ namespace ARM
 
         public static void RemoteSetResult(int idSession, object result)
         {
-            ModuleDB.ExecNonQuery(string.Format("Update remotetasks set result='{1}' where idsession={0}", (object)idSession, Convert.ToString(result).Replace("'", "''")));
+            ModuleDB.ExecNonQuery(string.Format("Update remotetasks set result='{1}' where idsession={0}", idSession, Convert.ToString(result).Replace("'", "''")));
         }
 
         private static System.DateTime GetLastDate(int sqlNum, int iDMeter, int idPort)
@@ -1581,7 +1581,7 @@ namespace ARM
                 string sql = (string)SQLQuery.SelectScalar("select sql_str from sqlqry where sql_id=" + sqlNum.ToString() + " and sql_type='" + MainVar.cDB_TYPE + "'", DBToolKit.sqlConn);
                 if (replace != null)
                     sql = sql.Replace(replace[0], replace[1]);
-                sql = string.Format(sql, (object)iDMeter.ToString());
+                sql = string.Format(sql, iDMeter.ToString());
                 object vRes = SQLQuery.SelectScalar(sql, DBToolKit.sqlConn);
 
                 res = vRes is DBNull ? new DateTime(0) : (DateTime)vRes;
@@ -1749,7 +1749,7 @@ namespace ARM
             for (int index = 0; index < arrayList.Count / 2; ++index)
             {
                 int num = int.Parse(arrayList[2 * index].ToString());
-                if (subDevs == null || subDevs.IndexOf((object)num.ToString()) != -1)
+                if (subDevs == null || subDevs.IndexOf(num.ToString()) != -1)
                 {
                     DateTime lastDate = MeterDevice.GetLastDate(20, num, 0);
                     if (lastDate < now)
@@ -1769,7 +1769,7 @@ namespace ARM
             for (int index = 0; index < arrayList.Count / 2; ++index)
             {
                 int num = int.Parse(arrayList[2 * index].ToString());
-                if (subDevs == null || subDevs.IndexOf((object)num.ToString()) != -1)
+                if (subDevs == null || subDevs.IndexOf(num.ToString()) != -1)
                 {
                     System.DateTime lastDate = MeterDevice.GetLastDate(26, num, 0);
                     if (lastDate < now)
@@ -1789,7 +1789,7 @@ namespace ARM
             for (int index = 0; index < arrayList.Count / 2; ++index)
             {
                 int num = int.Parse(arrayList[2 * index].ToString());
-                if (subDevs == null || subDevs.IndexOf((object)num.ToString()) != -1)
+                if (subDevs == null || subDevs.IndexOf(num.ToString()) != -1)
                 {
                     System.DateTime lastDate = MeterDevice.GetLastDate(64, num, 0);
                     if (lastDate < now)
@@ -1980,7 +1980,7 @@ namespace ARM
                 WWErrors.ToConsole("GetDeep error", ex);
                 try
                 {
-                    string sql = string.Format((string)SQLQuery.SelectScalar("select sql_str from sqlqry where sql_id=50 and sql_type='" + MainVar.cDB_TYPE + "'", DBToolKit.sqlConn), (object)tableNum, (object)idMeter, (object)0);
+                    string sql = string.Format((string)SQLQuery.SelectScalar("select sql_str from sqlqry where sql_id=50 and sql_type='" + MainVar.cDB_TYPE + "'", DBToolKit.sqlConn), tableNum, idMeter, 0);
                     return int.Parse(SQLQuery.SelectScalar(sql, DBToolKit.sqlConn).ToString());
                 }
                 catch (Exception ex2)

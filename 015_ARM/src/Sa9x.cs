@@ -250,7 +250,7 @@ namespace ARM
                     return null;
                 // WorkTime comes in seconds and is stored in hours, so 7200 is stored as 2. Value
                 // must be a float here, which rules out Time and Date.
-                object val = _type != ValueType.WorkTime ? Value : (object)((float)Value / 3600);
+                object val = _type != ValueType.WorkTime ? Value : (float)Value / 3600;
                 return
                     new[]
                     {

@@ -22,7 +22,7 @@ namespace Common
             this.TZ_Cnt = InTZS.Length;
             this.TZS = new byte[this.TZ_Cnt];
             this.Data = new ArrayList();
-            Array.Copy((Array)InTZS, (Array)this.TZS, this.TZ_Cnt);
+            Array.Copy(InTZS, this.TZS, this.TZ_Cnt);
         }
 
         /// <summary>
@@ -35,9 +35,9 @@ namespace Common
                 return;
             FiderDataEnergy_UPPDRecord fiderDataEnergyUppdRecord = new FiderDataEnergy_UPPDRecord(this.TZ_Cnt);
             fiderDataEnergyUppdRecord.Channel = InData.Channel;
-            Array.Copy((Array)InData.rcs, (Array)fiderDataEnergyUppdRecord.rcs, this.TZ_Cnt);
-            Array.Copy((Array)InData.val, (Array)fiderDataEnergyUppdRecord.val, this.TZ_Cnt);
-            this.Data.Add((object)fiderDataEnergyUppdRecord);
+            Array.Copy(InData.rcs, fiderDataEnergyUppdRecord.rcs, this.TZ_Cnt);
+            Array.Copy(InData.val, fiderDataEnergyUppdRecord.val, this.TZ_Cnt);
+            this.Data.Add(fiderDataEnergyUppdRecord);
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace ARM {
         }
 
         public static string ByteArr2OctetStr(byte[] d) {
-            return d == null ? "0900" : string.Format("09{0:X2}{1}", (object)d.Length, (object)BitConverter.ToString(d).Replace("-", "").ToUpper());
+            return d == null ? "0900" : string.Format("09{0:X2}{1}", d.Length, BitConverter.ToString(d).Replace("-", "").ToUpper());
         }
 
         public static DateTime DLMS2DT(DateTime DTCur, byte[] bytesDT, int offset) {
