@@ -233,8 +233,8 @@ namespace ARM
         private bool ReadParam(byte channel, byte[] pars, byte startIdx, byte deep, ref byte[] buf, ref int len, bool useExcept)
         {
             List<byte> st = new List<byte>();
-            st.Add(0x10);
-            st.Add(0x01);
+            st.Add(DLE);
+            st.Add(SOH);
             // The address pair goes between DLE SOH and DLE ISI only when a device address is set.
             // The same rule is used in every request builder below.
             if (DevAddr != 255)
@@ -242,8 +242,8 @@ namespace ARM
                 st.Add(DevAddr);
                 st.Add(PCAddr);
             }
-            st.Add(0x10);
-            st.Add(0x1F);
+            st.Add(DLE);
+            st.Add(ISI);
             // An indexed read uses function 0x0C and carries no request number. A plain read uses
             // 0x1D followed by the running Req_Id in ASCII.
             if ((startIdx > 0) || (deep > 0))
@@ -252,14 +252,14 @@ namespace ARM
             }
             else
             {
-                st.Add(0x1D);
+                st.Add(FNC_RD_PAR);
                 st.AddRange(System.Text.Encoding.ASCII.GetBytes(Req_Id.ToString()));
                 // Req_Id grows on every numbered request and is never reset while this object
                 // lives.
                 Req_Id++;
             }
-            st.Add(0x10);
-            st.Add(0x02);
+            st.Add(DLE);
+            st.Add(STX);
 
             // In a plain read each parameter becomes its own HT channel HT param FF group, so
             // several parameters can be asked for in one frame. Numbers are padded to three
@@ -268,32 +268,32 @@ namespace ARM
             {
                 foreach (byte p in pars)
                 {
-                    st.Add(0x09);
+                    st.Add(HT);
                     st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString().PadLeft(3, '0')));
-                    st.Add(0x09);
+                    st.Add(HT);
                     st.AddRange(System.Text.Encoding.ASCII.GetBytes(p.ToString().PadLeft(3, '0')));
-                    st.Add(0x0C);
+                    st.Add(FF);
                 }
             }
             else
             {
-                st.Add(0x09);
+                st.Add(HT);
                 st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString().PadLeft(3, '0')));
-                st.Add(0x09);
+                st.Add(HT);
                 st.AddRange(System.Text.Encoding.ASCII.GetBytes(pars[0].ToString().PadLeft(3, '0')));
                 // The start index and depth are sent without padding, so an index of 0 with depth
                 // 8 goes out as "0" and "8".
                 if ((startIdx > 0) || (deep > 0))
                 {
-                    st.Add(0x09);
+                    st.Add(HT);
                     st.AddRange(System.Text.Encoding.ASCII.GetBytes(startIdx.ToString()));
-                    st.Add(0x09);
+                    st.Add(HT);
                     st.AddRange(System.Text.Encoding.ASCII.GetBytes(deep.ToString()));
                 }
-                st.Add(0x0C);
+                st.Add(FF);
             }
-            st.Add(0x10);
-            st.Add(0x03);
+            st.Add(DLE);
+            st.Add(ETX);
 
             comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(st));
             len = ReadData(ReadTimeout, ref buf);
@@ -318,35 +318,35 @@ namespace ARM
         private bool ReadArchiveCnt(byte channel, int n_mass, int m_begin, int cnt, ref byte[] buf, ref int len, bool useExcept)
         {
             List<byte> st = new List<byte>();
-            st.Add(0x10);
-            st.Add(0x01);
+            st.Add(DLE);
+            st.Add(SOH);
             if (DevAddr != 255)
             {
                 st.Add(DevAddr);
                 st.Add(PCAddr);
             }
-            st.Add(0x10);
-            st.Add(0x1F);
+            st.Add(DLE);
+            st.Add(ISI);
             // This is an archive read by record position. The array number, first record and count
             // are each padded to three digits, and the request carries a Req_Id.
             st.Add(0x0C);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(Req_Id.ToString()));
             Req_Id++;
-            st.Add(0x10);
-            st.Add(0x02);
+            st.Add(DLE);
+            st.Add(STX);
 
-            st.Add(0x09);
+            st.Add(HT);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString().PadLeft(3, '0')));
-            st.Add(0x09);
+            st.Add(HT);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(n_mass.ToString().PadLeft(3, '0')));
-            st.Add(0x09);
+            st.Add(HT);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(m_begin.ToString().PadLeft(3, '0')));
-            st.Add(0x09);
+            st.Add(HT);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(cnt.ToString().PadLeft(3, '0')));
-            st.Add(0x0C);
+            st.Add(FF);
 
-            st.Add(0x10);
-            st.Add(0x03);
+            st.Add(DLE);
+            st.Add(ETX);
 
             comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(st));
             len = ReadData(ReadTimeout, ref buf);
@@ -369,63 +369,63 @@ namespace ARM
         private bool ReadArchiveDate(byte channel, int arc_num, DateTime dtStart, DateTime dtEnd, ref byte[] buf, ref int len, bool useExcept)
         {
             List<byte> st = new List<byte>();
-            st.Add(0x10);
-            st.Add(0x01);
+            st.Add(DLE);
+            st.Add(SOH);
             if (DevAddr != 255)
             {
                 st.Add(DevAddr);
                 st.Add(PCAddr);
             }
-            st.Add(0x10);
-            st.Add(0x1F);
+            st.Add(DLE);
+            st.Add(ISI);
             st.Add(0x0E);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(Req_Id.ToString()));
             Req_Id++;
-            st.Add(0x10);
-            st.Add(0x02);
+            st.Add(DLE);
+            st.Add(STX);
 
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString().PadLeft(3, '0')));
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(arc_num.ToString().PadLeft(3, '0')));
 
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             // The end time goes first and the start time second, each as its own FF-separated
             // group. Callers pass the start and end times in the opposite parameter order from how
             // they appear on the wire.
-            st.Add(0x0C); // ФФ
-            st.Add(0x09); // ТАБ
+            st.Add(FF); // ФФ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Day.ToString().PadLeft(2, '0')));  // dd
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Month.ToString().PadLeft(2, '0'))); // mm
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             // The year is sent in full, not padded to two digits.
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Year.ToString()));                  // yy
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Hour.ToString().PadLeft(2, '0'))); // hh
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Minute.ToString().PadLeft(2, '0'))); // mm
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtEnd.Second.ToString().PadLeft(2, '0'))); // ss
 
-            st.Add(0x0C); // ФФ
-            st.Add(0x09); // ТАБ
+            st.Add(FF); // ФФ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Day.ToString().PadLeft(2, '0')));  // dd
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Month.ToString().PadLeft(2, '0'))); // mm
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Year.ToString()));                  // yy
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Hour.ToString().PadLeft(2, '0'))); // hh
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Minute.ToString().PadLeft(2, '0'))); // mm
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Second.ToString().PadLeft(2, '0'))); // ss
 
-            st.Add(0x0C); // ФФ
+            st.Add(FF); // ФФ
 
-            st.Add(0x10);
-            st.Add(0x03);
+            st.Add(DLE);
+            st.Add(ETX);
 
             comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(st));
             len = ReadData(ReadTimeout, ref buf);
@@ -448,40 +448,40 @@ namespace ARM
         private bool ReadArchiveDate2(byte channel, int arc_num, DateTime dtStart, ref byte[] buf, ref int len, bool useExcept)
         {
             List<byte> st = new List<byte>();
-            st.Add(0x10);
-            st.Add(0x01);
+            st.Add(DLE);
+            st.Add(SOH);
             if (DevAddr != 255)
             {
                 st.Add(DevAddr);
                 st.Add(PCAddr);
             }
-            st.Add(0x10);
-            st.Add(0x1F);
+            st.Add(DLE);
+            st.Add(ISI);
             // This asks for an archive by a single date with no time part. Channel and archive
             // number are not padded here.
             st.Add(0x18);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(Req_Id.ToString()));
             Req_Id++;
-            st.Add(0x10);
-            st.Add(0x02);
+            st.Add(DLE);
+            st.Add(STX);
 
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString()));
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(arc_num.ToString()));
 
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Day.ToString().PadLeft(2, '0')));  // dd
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Month.ToString().PadLeft(2, '0'))); // mm
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(dtStart.Year.ToString()));                  // yy
 
-            st.Add(0x09); // ТАБ
-            st.Add(0x0C); // ФФ
+            st.Add(HT); // ТАБ
+            st.Add(FF); // ФФ
 
-            st.Add(0x10);
-            st.Add(0x03);
+            st.Add(DLE);
+            st.Add(ETX);
 
             comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(st));
             len = ReadData(ReadTimeout, ref buf);
@@ -503,30 +503,30 @@ namespace ARM
         private bool ReadArcStructure(byte channel, int n_param, ref byte[] buf, ref int len, bool useExcept)
         {
             List<byte> st = new List<byte>();
-            st.Add(0x10);
-            st.Add(0x01);
+            st.Add(DLE);
+            st.Add(SOH);
             if (DevAddr != 255)
             {
                 st.Add(DevAddr);
                 st.Add(PCAddr);
             }
-            st.Add(0x10);
-            st.Add(0x1F);
+            st.Add(DLE);
+            st.Add(ISI);
             // Channel and parameter are not padded here, unlike in ReadParam.
             st.Add(0x19);
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(Req_Id.ToString()));
             Req_Id++;
-            st.Add(0x10);
-            st.Add(0x02);
+            st.Add(DLE);
+            st.Add(STX);
 
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(channel.ToString()));
-            st.Add(0x09); // ТАБ
+            st.Add(HT); // ТАБ
             st.AddRange(System.Text.Encoding.ASCII.GetBytes(n_param.ToString()));
-            st.Add(0x0C); // ФФ
+            st.Add(FF); // ФФ
 
-            st.Add(0x10);
-            st.Add(0x03);
+            st.Add(DLE);
+            st.Add(ETX);
 
             comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(st));
             len = ReadData(ReadTimeout, ref buf);
@@ -547,13 +547,13 @@ namespace ARM
             try
             {
                 // The function code is the byte right after the first ISI (0x1F) in the frame.
-                byte func = buf[Array.IndexOf(buf, (byte)0x1F, 0, len)+1]; // получаем код функции
+                byte func = buf[Array.IndexOf(buf, ISI, 0, len)+1]; // получаем код функции
                 // разбираем данные
-                int idx = Array.IndexOf(buf, (byte)0x09, 0, len) + 1;
+                int idx = Array.IndexOf(buf, HT, 0, len) + 1;
                 // The data run from just after the first HT to the last FF. A doubled HT at the
                 // start is skipped so the first field is not empty.
-                int lastIdx = Array.LastIndexOf(buf, (byte)0x0C, len, len - idx);
-                if (buf[idx] == 0x09) idx++;
+                int lastIdx = Array.LastIndexOf(buf, FF, len, len - idx);
+                if (buf[idx] == HT) idx++;
                 string[] spl = Cp866.GetString(buf, idx, lastIdx - idx).Split('\x09');
                 data.ldata = new List<sDataEmb>();
                 bool parsed = false;
