@@ -224,7 +224,7 @@ namespace ARM
 			string buft = "\xC0";
 			for (int i = 1; i < buf.Length - 1; i++)
 			{
-				if (buf[i] == 0xC0)
+				if (buf[i] == CMD_END)
 				{
 					buft += "\xDB\xDC";
 				}
@@ -274,7 +274,7 @@ namespace ARM
 			// The checksum is computed after the data is in place, and the last two slots are
 			// excluded by BCC itself.
 			mm[mm.Length - 2] = BCC(mm, mm.Length);
-			mm[mm.Length - 1] = 0xC0;
+			mm[mm.Length - 1] = CMD_END;
 
 			comPort.Write(WriteTimeout, DelayHD, CreateBufToSend(mm));
 			len = ReadData(ReadTimeout, ref buf);
