@@ -293,12 +293,11 @@ namespace ARM
                 case 1:
                     if ((type == NodeType.ntUnknown))  { form = new GroupEditor("-1", ""); }
                     if ((type == NodeType.ntGroup) & thisLevel) { form = new GroupEditor(selectedNode.Name, selectedNode.Text); }
-                    // Type 0 is compared as an int where the other lines use enum names.
-                    if (((int)type == 0) & (!thisLevel)) { form = new SchemeEditor(selectedNode.Name, selectedNode.Text); }
+                    if ((type == NodeType.ntGroup) & (!thisLevel)) { form = new SchemeEditor(selectedNode.Name, selectedNode.Text); }
                     if ((type == NodeType.ntScheme)) { form = new SchemeEditor(selectedNode.Parent.Name, selectedNode.Parent.Text); }
                     break;
                 case 2:
-                    if ((int)type == 0) { form = new GroupEditor(int.Parse(selectedNode.Name), selectedNode.Parent != null ? selectedNode.Parent.Name : "-1", selectedNode.Text); }
+                    if (type == NodeType.ntGroup) { form = new GroupEditor(int.Parse(selectedNode.Name), selectedNode.Parent != null ? selectedNode.Parent.Name : "-1", selectedNode.Text); }
                     if ((type == NodeType.ntScheme)) { form = new SchemeEditor(selectedNode.Name); }
                     if ((type == NodeType.ntElem)) { form = new ElemEditor(selectedNode.Name); }
                     break;
@@ -308,7 +307,7 @@ namespace ARM
                     {
                         // A group is removed from the tree only if the database delete succeeds;
                         // schemes and elements are removed without checking the result.
-                        if (((int)type == 0) && (!SchemeDataModule.DeleteGroup(selectedNode.Name))) { MessageBox.Show(@"Не удалось удалить группу (если группа имеет подгруппы - удалите сперва их).", @"Удаление элемента дерева"); }
+                        if ((type == NodeType.ntGroup) && (!SchemeDataModule.DeleteGroup(selectedNode.Name))) { MessageBox.Show(@"Не удалось удалить группу (если группа имеет подгруппы - удалите сперва их).", @"Удаление элемента дерева"); }
                         else
                         {
                             if ((type == NodeType.ntScheme)) { SchemeDataModule.DeleteScheme(selectedNode.Name); }
