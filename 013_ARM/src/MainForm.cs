@@ -605,7 +605,7 @@ namespace ARM{
 
                             Program.Logger.ToLog("Отримано файл для завантаження: " + fileName);
                             //Путь к файлу в файловой системе
-                            string path3 = (String)pathEtalon + Path.DirectorySeparatorChar + fileName;
+                            string path3 = pathEtalon + Path.DirectorySeparatorChar + fileName;
                             if (!IsInsideDir(pathEtalon, path3))
                             {
                                 string cSQL = string.Format("update t_update_b set u_mode = -1 where u_id = {0} and u_path = '{1}'", Id, SqlText(fileName));

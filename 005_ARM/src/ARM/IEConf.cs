@@ -229,7 +229,7 @@ namespace ARM
             DataSet ds1 = new DataSet();
             DataSet dsParam = new DataSet();
             dsParam.Tables.Add("param");
-            List<string> srcList = new List<string>((IEnumerable<string>)aCols);
+            List<string> srcList = new List<string>(aCols);
             srcList.Add("FIDER=");
             srcList.Add("METER=");
             foreach (string st in srcList)

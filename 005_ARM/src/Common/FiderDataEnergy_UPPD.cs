@@ -49,7 +49,7 @@ namespace Common
             if (this.Data != null)
                 this.Data.Clear();
             this.TZ_Cnt = 0;
-            this.TZS = (byte[])null;
+            this.TZS = null;
             GC.Collect();
         }
     }

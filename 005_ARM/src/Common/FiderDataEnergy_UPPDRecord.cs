@@ -20,7 +20,7 @@ namespace Common
             for (int index = 0; index < TZ_Cnt; ++index)
             {
                 this.val[index] = 0.0;
-                this.rcs[index] = (byte)0;
+                this.rcs[index] = 0;
             }
         }
     }

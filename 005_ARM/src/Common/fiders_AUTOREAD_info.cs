@@ -44,10 +44,10 @@ namespace Common
             this.dr = 0;
             // DateTime.MinValue marks a reading with no time set yet.
             this.DT = DateTime.MinValue;
-            this.Zn1 = (double)ii;
-            this.Zn2 = (double)ii;
-            this.Zn3 = (double)ii;
-            this.Zn4 = (double)ii;
+            this.Zn1 = ii;
+            this.Zn2 = ii;
+            this.Zn3 = ii;
+            this.Zn4 = ii;
             this.SerialNumber = string.Empty;
             this.SerialBilNumber = string.Empty;
             this.sortNum = 1;

@@ -54,12 +54,12 @@ namespace Common
             // Dr starts at -1 in both constructors.
             this.Dr = -1;
             this.summ_val = 0.0;
-            this.summ_rcs = (byte)0;
+            this.summ_rcs = 0;
             this.DataIntegrity = new SMaketProcessingResult(0);
             for (int a = 0; a < ArrSize; a++)
             {
                 this.val[a] = 0.0;
-                this.rcs[a] = (byte)0;
+                this.rcs[a] = 0;
             }
         }
 

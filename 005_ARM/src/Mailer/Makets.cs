@@ -186,7 +186,7 @@ namespace Mailer
                 {
                     tvTransports.SelectedNode = foundNode[0];
                     if (node.IsExpanded)
-                        ((TreeNode)tvTransports.SelectedNode).Expand();
+                        tvTransports.SelectedNode.Expand();
                 }
             }
 

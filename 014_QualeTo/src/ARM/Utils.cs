@@ -78,7 +78,7 @@ namespace ARM {
             byte[] hash = MD5.Create().ComputeHash(input);
             StringBuilder stringBuilder = new StringBuilder();
             for (int index = 0; index < hash.Length; ++index)
-                stringBuilder.Append(hash[index].ToString("x2", (IFormatProvider)CultureInfo.InvariantCulture));
+                stringBuilder.Append(hash[index].ToString("x2", CultureInfo.InvariantCulture));
             return stringBuilder.ToString();
         }
 
@@ -99,15 +99,15 @@ namespace ARM {
         }
 
         public static DateTime DLMS2DT(DateTime DTCur, byte[] bytesDT, int offset) {
-            int year = (int)bytesDT[offset] * 256 + (int)bytesDT[offset + 1];
+            int year = bytesDT[offset] * 256 + bytesDT[offset + 1];
             if (year == 65535)
                 year = DTCur.Year;
-            int month = (int)bytesDT[offset + 2] != (int)byte.MaxValue ? (int)bytesDT[offset + 2] : DTCur.Month;
-            int day = (int)bytesDT[offset + 3] != (int)byte.MaxValue ? (int)bytesDT[offset + 3] : DTCur.Day;
-            int num1 = (int)bytesDT[offset + 5] != (int)byte.MaxValue ? (int)bytesDT[offset + 5] : 0;
-            int num2 = (int)bytesDT[offset + 6] != (int)byte.MaxValue ? (int)bytesDT[offset + 6] : 0;
-            int num3 = (int)bytesDT[offset + 7] != (int)byte.MaxValue ? (int)bytesDT[offset + 7] : 0;
-            int num4 = (int)bytesDT[offset + 8] != (int)byte.MaxValue ? (int)bytesDT[offset + 8] : 0;
+            int month = bytesDT[offset + 2] != byte.MaxValue ? bytesDT[offset + 2] : DTCur.Month;
+            int day = bytesDT[offset + 3] != byte.MaxValue ? bytesDT[offset + 3] : DTCur.Day;
+            int num1 = bytesDT[offset + 5] != byte.MaxValue ? bytesDT[offset + 5] : 0;
+            int num2 = bytesDT[offset + 6] != byte.MaxValue ? bytesDT[offset + 6] : 0;
+            int num3 = bytesDT[offset + 7] != byte.MaxValue ? bytesDT[offset + 7] : 0;
+            int num4 = bytesDT[offset + 8] != byte.MaxValue ? bytesDT[offset + 8] : 0;
             int hour = num1;
             int minute = num2;
             int second = num3;
@@ -125,9 +125,9 @@ namespace ARM {
             bytesDT[offset + 5] = (byte)dt.Hour;
             bytesDT[offset + 6] = (byte)dt.Minute;
             bytesDT[offset + 7] = (byte)dt.Second;
-            bytesDT[offset + 8] = (byte)0;
-            bytesDT[offset + 9] = (byte)128;
-            bytesDT[offset + 10] = (byte)0;
+            bytesDT[offset + 8] = 0;
+            bytesDT[offset + 9] = 128;
+            bytesDT[offset + 10] = 0;
             bytesDT[offset + 11] = DateTime.Now.IsDaylightSavingTime() ? (byte)128 : (byte)0;
         }
         private static void UpdateVersion(ref string vers) {

@@ -56,7 +56,7 @@ namespace QualeTo {
 				this.serial = BitConverter.ToInt32(arr, offset); offset += sizeof(int);
 				this.dt = DateTime.FromOADate(BitConverter.ToDouble(arr, offset)); offset += sizeof(double);
 				this.ev = BitConverter.ToInt32(arr, offset); offset += sizeof(int);
-				byte evLen = (byte)arr[offset]; offset += sizeof(byte);
+				byte evLen = arr[offset]; offset += sizeof(byte);
 				this.evInfo = (evLen > 0) ? System.Text.Encoding.ASCII.GetString(arr, offset, evLen) : null;
 				return true;
 			} catch { }

@@ -58,8 +58,8 @@ namespace QualeTo {
 				this.ind = BitConverter.ToInt16(arr, offset); offset += sizeof(short);
 				this.dr = (sbyte)arr[offset]; offset += sizeof(sbyte);
 				this.val = BitConverter.ToDouble(arr, offset); offset += sizeof(double);
-				this.h25 = (byte)arr[offset]; offset += sizeof(byte);
-				this.rcode = (byte)arr[offset];
+				this.h25 = arr[offset]; offset += sizeof(byte);
+				this.rcode = arr[offset];
 				return true;
 			} catch { }
 			return false;
