@@ -172,7 +172,7 @@ namespace ARM
 				//unsigned16
 				case 0x12:
 					Array.Reverse(data);
-					obj = (ushort)(BitConverter.ToUInt16(data, 0));
+					obj = BitConverter.ToUInt16(data, 0);
 					break;				
 				//unsigned64
 				case 0x15:

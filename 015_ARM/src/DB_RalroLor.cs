@@ -463,7 +463,7 @@ namespace ARM
                                     q1 = b[srt];
                                 }
                                 srt++;
-                                int itr = (int)(d1.Hour * 60 + d1.Minute) / timeInterval + 1;
+                                int itr = (d1.Hour * 60 + d1.Minute) / timeInterval + 1;
                                 sqlList.Add(MainVar.MakeExecSQL("AddToData", string.Format("{0},'{1}',{2},1,1,{3},29,{4},255,{5},{6}", idFiders, d1.ToString(MainVar.cDTime), v1, t, q1, q2, itr)));
                                 if (!double.IsNaN(v2))
                                 {

@@ -389,7 +389,7 @@ namespace ARM
           }
           else
           {
-            buf = this.mb.sendRequest2((UInt16)this.mb.Slave, 2, 4, 3, 14);
+            buf = this.mb.sendRequest2(this.mb.Slave, 2, 4, 3, 14);
             res = new System.DateTime(2000 + buf[10], buf[9], buf[8], buf[6], buf[5], buf[4]);
           }
         }
@@ -497,8 +497,8 @@ namespace ARM
           {
             WWErrors.ToConsole(String.Format("{0} {1}",
               ARM.Properties.CommonResource.logReadnigMonth,
-              dtScaner.ToString(MainVar.cDTime)), (Device)this);
-            WWErrors.ToConsole(ARM.Properties.CommonResource.cReadNotNeeded, (Device)this);
+              dtScaner.ToString(MainVar.cDTime)), this);
+            WWErrors.ToConsole(ARM.Properties.CommonResource.cReadNotNeeded, this);
             return;
           }
           // If the stored date is newer than the last stored value, reading starts on the next
@@ -510,7 +510,7 @@ namespace ARM
 
           WWErrors.ToConsole(String.Format("{0} {1}",
             ARM.Properties.CommonResource.logReadnigMonth,
-            dtScaner.ToString(MainVar.cDTime)), (Device)this);
+            dtScaner.ToString(MainVar.cDTime)), this);
         }
         else
         {
@@ -524,7 +524,7 @@ namespace ARM
               ARM.Properties.CommonResource.logReadHourGr,
               ARM.Properties.CommonResource.logLastDateofData.TrimEnd(new char[] { }),
               dtScaner.ToString(MainVar.cDTime)), this);
-            WWErrors.ToConsole(ARM.Properties.CommonResource.cReadNotNeeded, (Device)this);
+            WWErrors.ToConsole(ARM.Properties.CommonResource.cReadNotNeeded, this);
             return;
           }
           else

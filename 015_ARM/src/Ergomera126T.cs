@@ -210,7 +210,7 @@ namespace ARM
 
                     // An empty reply leaves the limit at 0 for that channel rather than failing.
                     if (buffer != null && buffer.Length != 0)
-                        rng1[ch.Ch - 1] = (float)modbus.GetValueFloat32Ext(buffer, 3); // нижний предел
+                        rng1[ch.Ch - 1] = modbus.GetValueFloat32Ext(buffer, 3); // нижний предел
                 }
                 if (useDump) WWErrors.ToConsole("Чтение верхних пределов", this);
                 var rng2 = new float[8];
@@ -223,7 +223,7 @@ namespace ARM
                             3,
                             9);
                     if (buffer != null && buffer.Length != 0)
-                        rng2[ch.Ch - 1] = (float)modbus.GetValueFloat32Ext(buffer, 3); // верхний предел
+                        rng2[ch.Ch - 1] = modbus.GetValueFloat32Ext(buffer, 3); // верхний предел
                 }
 
                 // The reading is stamped at the current time rounded to meterInterval; iTm is the

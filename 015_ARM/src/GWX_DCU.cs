@@ -263,7 +263,7 @@ namespace ARM
                             if (Channels.Count > 10)
                                 chIds = $"select idslave from t_fiderlink where idmaster={idFider}";
                             else
-                                chIds = string.Join(",", ((ArrayList)Channels).Cast<Channel>().Select(ch => ch.idSlaveFider).ToArray());
+                                chIds = string.Join(",", Channels.Cast<Channel>().Select(ch => ch.idSlaveFider).ToArray());
                             var dt = SQLQuery.SelectScalar($"Select max(dt) from d_autoread where idFiders in ({chIds}) and dr={2501} and zn1 is not null", DBToolKit.sqlConn);
                             if (dt is DateTime day)
                             {

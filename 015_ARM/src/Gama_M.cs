@@ -191,10 +191,10 @@ namespace ARM
             byte[] outBuf = new byte[buf.Length];
             for (int i = 0; i < buf.Length; i++)
             {
-                if ((m[(byte)buf[i] & 0x0F] ^ m[((byte)buf[i] >> 4) & 0x0F]) == 1)
-                    outBuf[i] = (byte)((byte)buf[i] | 0x80);
+                if ((m[buf[i] & 0x0F] ^ m[(buf[i] >> 4) & 0x0F]) == 1)
+                    outBuf[i] = (byte)(buf[i] | 0x80);
                 else
-                    outBuf[i] = (byte)buf[i];
+                    outBuf[i] = buf[i];
             }
             return outBuf;
         }
@@ -205,7 +205,7 @@ namespace ARM
             if (this.useNetwork)
                 return;
             for (int i = 0; i < buf.Length; i++)
-                buf[i] = (char)((char)buf[i] & 0x7F);
+                buf[i] = (char)(buf[i] & 0x7F);
         }
         private string ConvertStr8to7(string buf)
         {
@@ -1257,7 +1257,7 @@ namespace ARM
                         if (s != "")
                             wrManiTermo = true;
                         idxAllVal = 0;
-                        parIdx = (byte)codesHistory[i];
+                        parIdx = codesHistory[i];
                     }
 
                     else
@@ -1936,7 +1936,7 @@ namespace ARM
                                 #region Парсинг сырой строки
                                 // Interval number within the day, 1-based. Example: 10:30 with a
                                 // 30-minute interval gives 22.
-                                int parIdx = (int)((MinDateEnd.Hour * 60 + MinDateEnd.Minute) / cnt + 1);
+                                int parIdx = (MinDateEnd.Hour * 60 + MinDateEnd.Minute) / cnt + 1;
                                 int sp = 0;
                                 int pkm = 29;//П+ или П-
                                 for (int i = 1; i <= chCount; i++)
@@ -1982,7 +1982,7 @@ namespace ARM
                                                 // interval, so time and index move on by one
                                                 // interval.
                                                 k1 = k1.AddMinutes(cnt);
-                                                parIdx = (int)((k1.Hour * 60 + k1.Minute) / cnt + 1);
+                                                parIdx = (k1.Hour * 60 + k1.Minute) / cnt + 1;
                                             }
                                             else if (!this.readGr)
                                                 continue;

@@ -288,7 +288,7 @@ namespace ARM
                     DateToBytes(bTo, 0, lastD.Date.AddDays(1));
 
                     WWErrors.ToConsole(string.Format(Properties.CommonResource.logReadProfileFromTo, lastD, lastD.Date.AddDays(1)), this);
-                    bytesToSend = AddStartStopFlag(FunctionWithData((byte)(Convert.ToByte(nCall)),
+                    bytesToSend = AddStartStopFlag(FunctionWithData(Convert.ToByte(nCall),
                         IFrameToServer(true),
                         new byte[] { 0xE6, 0xE6, 0, 0xC0, 0x01, 0xC1, 0, 0x07, 1, 0, 0x63, profileNum, 0, 255, 2, 1, 1, 2, 4, 2, 4, 0x12, 0, 8, 0x09, 6, 0, 0, 1, 0, 0, 0xff, 0x0f, 0x02, 0x12, 0, 0, 9, 12, bfrom[0], bfrom[1], bfrom[2], bfrom[3], bfrom[4], bfrom[5], bfrom[6], 0, 0, 0, 0, 0, 9, 12, bTo[0], bTo[1], bTo[2], bTo[3], bTo[4], bTo[5], bTo[6], 0, 0, 0, 0, 0, 0x01, 0 }));
                     comPort.Write(WriteTimeout, DelayHD, bytesToSend);
@@ -702,7 +702,7 @@ namespace ARM
                 {
                     string[] obis = obiss[i].Split(new char[]{'.'});
                     WWErrors.ToConsole(Properties.CommonResource.logLoadLogEventData + string.Format(" ({0}.{1}.{2})", obis[2], obis[3], obis[4]), this);
-                    byte[] bytesToSend = AddStartStopFlag(FunctionWithData((byte)(Convert.ToByte(nCall)),
+                    byte[] bytesToSend = AddStartStopFlag(FunctionWithData(Convert.ToByte(nCall),
                             IFrameToServer(true),
                             new byte[] { 0xE6, 0xE6, 0x00, 0xC0, 0x01, 0xC1, 0x00, 0x07,
                                     Byte.Parse(obis[0]), Byte.Parse(obis[1]), Byte.Parse(obis[2]),
@@ -1623,7 +1623,7 @@ namespace ARM
 		static void DateToBytes(byte[] bt, int off, DateTime dt)
 		{
 			byte yearHiByte = (byte)(dt.Year / 0x100);
-			bt[off + 0] = (byte)yearHiByte;
+			bt[off + 0] = yearHiByte;
             bt[off + 1] = (byte) (dt.Year - yearHiByte*0x100);
 			bt[off + 2] = (byte)dt.Month;
 			bt[off + 3] = (byte)dt.Day;

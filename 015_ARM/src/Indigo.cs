@@ -210,7 +210,7 @@ namespace ARM
                     byte Sumdata = 0;
                     for (int i = 0; i < indpnt; i++)
                         Sumdata ^= data[i + 1];
-                    data[indpnt] = (byte)Sumdata;
+                    data[indpnt] = Sumdata;
                     Cnddata = indpnt + 1;
                     break;
                 case 10:
@@ -223,7 +223,7 @@ namespace ARM
                     else
                         for (int j = 0; j <= idstr2.Length - 2; j += 2, indpnt++)
                         {
-                            data[indpnt] = (byte)(Convert.ToByte(idstr2[j].ToString() + idstr2[j + 1].ToString(), 16));
+                            data[indpnt] = Convert.ToByte(idstr2[j].ToString() + idstr2[j + 1].ToString(), 16);
                         }
                     Cnddata = indpnt;
                     break;
@@ -250,7 +250,7 @@ namespace ARM
                     Sumdata = 0;
                     for (int i = 0; i < indpnt; i++)
                         Sumdata ^= data[i + 1];
-                    data[indpnt] = (byte)Sumdata;
+                    data[indpnt] = Sumdata;
                     Cnddata = indpnt + 1;
                     break;
             }

@@ -2024,7 +2024,7 @@ namespace ARM
                     Write(cmdParams.ToArray());
                     // Relay operations get at least 30 s to answer through the gateway, even when
                     // the configured timeout is shorter.
-                    byte[] buf = GetBuffer(false, (ReadTimeout < 30000 ? 30000 : (uint)ReadTimeout), null, 0, meter);
+                    byte[] buf = GetBuffer(false, (ReadTimeout < 30000 ? 30000 : ReadTimeout), null, 0, meter);
 
                     if (buf.Length >= 10 && buf[0] == 0xe7)
                     {
@@ -2073,7 +2073,7 @@ namespace ARM
                     // method 1, and any other value selects method 2.
                     cmdParams.AddRange(HexToBytes("C3 01 C1 00 46 00 00 60 03 0A FF " + (state == 0 ? "01" : "02") + " 01 0F 04"));
                     Write(cmdParams.ToArray());
-                    byte[] buf = GetBuffer(false, (ReadTimeout < 30000 ? 30000 : (uint)ReadTimeout), null, 0, meter);
+                    byte[] buf = GetBuffer(false, (ReadTimeout < 30000 ? 30000 : ReadTimeout), null, 0, meter);
 
                     if (buf.Length < 10 || buf[0] != 0xe7) break;
 

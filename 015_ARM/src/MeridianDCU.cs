@@ -1684,7 +1684,7 @@ namespace ARM
 									}
 									else
 									{
-										c_ = AddStartStopFlag(CreateHeader(0, (int)iCall,
+										c_ = AddStartStopFlag(CreateHeader(0, iCall,
 																		   SFrame(0)));
 										comPort.Write(WriteTimeout, DelayHD, c_);
 									}
@@ -1706,7 +1706,7 @@ namespace ARM
 				};
 											ba[9] = ++s;
 
-											c_ = AddStartStopFlag(FunctionWithData((int)iCall, IFrameToServer(true),
+											c_ = AddStartStopFlag(FunctionWithData(iCall, IFrameToServer(true),
 																		   ba));
 											comPort.Write(WriteTimeout, DelayHD, c_);
 										}
@@ -1733,7 +1733,7 @@ namespace ARM
 
 								if (!NoHdlc)
 								{
-									c_ = AddStartStopFlag(FunctionWithData((int)iCall, IFrameToServer(true),
+									c_ = AddStartStopFlag(FunctionWithData(iCall, IFrameToServer(true),
 																		   new byte[]
 						                                   			{
 						                                   				0xe6, 0xe6, 0x00,0xC0, 0x02, (byte)(NoHdlc ? 0x00 : 0x81), 0x00, 0x00, 0x00, 

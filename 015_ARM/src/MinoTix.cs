@@ -1690,7 +1690,7 @@ namespace ARM
 
                 if (isCutVersion && !isSuccess)
                 {
-                    isSuccess = GetCutVersionData(CMD_CUT_ARC, sdate, ref answer, ref len, (uint)(ReadTimeout), ref cutVersionIp);
+                    isSuccess = GetCutVersionData(CMD_CUT_ARC, sdate, ref answer, ref len, ReadTimeout, ref cutVersionIp);
                 }
 
                 #endregion

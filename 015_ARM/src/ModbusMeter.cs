@@ -513,7 +513,7 @@ namespace ARM
                 if (compatible)
                 {
                     // добавлем reserved registers
-                    for (ushort i = (ushort)(currentUsing); i < reg.regNum; i++)
+                    for (ushort i = currentUsing; i < reg.regNum; i++)
                     {
                         current.Registers.Add(new Register()
                         {

@@ -180,7 +180,7 @@ namespace ARM
 						// a stale line is not taken as the reply; after five minutes of continuous
 						// incoming data the call gives up with "Garbage". File ports skip the
 						// drain because their content is replayed in order.
-						while (ReadData((uint)(ReadTimeout / 2), true) != "")
+						while (ReadData(ReadTimeout / 2, true) != "")
 						{
 							if ((DateTime.Now - t).TotalMinutes > 5)
 								throw new Exception("Garbage");

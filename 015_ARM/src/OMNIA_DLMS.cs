@@ -1201,7 +1201,7 @@ namespace ARM
 			var crc = (ushort)((~packet[1 + start] << 8) | (~packet[0 + start] & 0xFF));
 
 			for (i = 2; i < length; i++)
-				crc = Crc16((byte)(packet[i + start]), crc);
+				crc = Crc16(packet[i + start], crc);
 
 			crc = Crc16(0, crc);
 			crc = Crc16(0, crc);

@@ -83,7 +83,7 @@ namespace ARM
                 // at least 1 because this tick's rows are already in history.
                 int all = history.Count(p => p.PortName == x.PortName && p.Owner != 0);
                 int full = history.Count(p => p.PortName == x.PortName);
-                var filled = ((int)(100 * all / full)).ToString() + " %";
+                var filled = (100 * all / full).ToString() + " %";
                 var queryAddress = string.Join(",", x.Query.Select(y => y.ToString()).ToArray());
                 if (x.Owner == PoolController.CONST_BANNED)
                 {

@@ -166,16 +166,16 @@ namespace ARM
 
 				case 3: result = BitConverter.ToBoolean(data, 0); break;
 				case 4: result = data; break;
-				case 5: Array.Reverse(data); result = (Int32)BitConverter.ToInt32(data, 0); break; //Int32
-				case 6: Array.Reverse(data); result = (UInt32)BitConverter.ToUInt32(data, 0); break; //uInt32
+				case 5: Array.Reverse(data); result = BitConverter.ToInt32(data, 0); break; //Int32
+				case 6: Array.Reverse(data); result = BitConverter.ToUInt32(data, 0); break; //uInt32
 				case 9: result = data; break;
 				case 10: result = System.Text.Encoding.GetEncoding(1251).GetString(data); break;
 				// This case turns the byte into a signed value in the range -128..127. For
 				// example, 0xFE becomes -2.
 				case 15: if (data[0] > 127) result = (sbyte)(data[0] - 256); else result = (sbyte)data[0]; break;
-				case 0x10: Array.Reverse(data); result = (short)BitConverter.ToInt16(data, 0); break; //sInt16
+				case 0x10: Array.Reverse(data); result = BitConverter.ToInt16(data, 0); break; //sInt16
 				case 0x11: result = data[0]; break;//byte
-				case 0x12: Array.Reverse(data); result = (UInt16)BitConverter.ToUInt16(data, 0); break; //uInt16
+				case 0x12: Array.Reverse(data); result = BitConverter.ToUInt16(data, 0); break; //uInt16
 				case 0x16: result = data[0]; break;//enum
 			}
 			return result;
@@ -335,7 +335,7 @@ namespace ARM
 											if (res[17] == 1) haveBefore = true;
 											else haveBefore = false;
 											int off = 0;
-											if (res[23] > 128) off = (int)(res[23] & 0x03);
+											if (res[23] > 128) off = res[23] & 0x03;
 											strData = strData + enCode.GetString(res, 24 + off, res.Length - 3 - 24 - off);
 											break;
 									}
@@ -502,7 +502,7 @@ namespace ARM
 								// Null or empty entries in a profile get the placeholder
 								// -123456789, which keeps the columns lined up. Outside a profile
 								// they are skipped.
-								if (profile) HT.Add(i++, (int)(-123456789));
+								if (profile) HT.Add(i++, -123456789);
 								j++;
 								break;
 							}

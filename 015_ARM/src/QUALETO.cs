@@ -1522,7 +1522,7 @@ namespace ARM
             // {2} is used for both type and subtype, so check the template before reordering.
             ModuleDB.ExecNonQuery(string.Format(sqlInsertMeter, idMeter, idFider, (int)meter.Type, meter.Serial, MainVar.DateToDateTimeFormat(meter.DtStart), meter.Active, SqlText(meter.Name), string.IsNullOrEmpty(meter.CallNum) ? "null" : "'" + SqlText(meter.CallNum) + "'",o));
             // Every meter added here gets clock sync turned on with fixed limits of 50 and 1800.
-            ModuleDB.ExecNonQuery(string.Format("update t_schet set needsync=1, minsync=50, maxsync=1800 where idschet={0}", (int)idMeter));
+            ModuleDB.ExecNonQuery(string.Format("update t_schet set needsync=1, minsync=50, maxsync=1800 where idschet={0}", idMeter));
 
             // One sequence value serves as both the node id and its sort number. The meter node
             // below is then hung under the feeder node by that id.

@@ -495,11 +495,11 @@ namespace ARM
                 res = mb.writeRequest10(mb.Slave, 0xFDB0, 6, val10, 8);
                 res = mb.sendRequest(0xFDB8, 26);
                 // Number of parameters per record, followed by that many 16-bit parameter codes.
-                int prmNum = (UInt16)modbus.GetValueUInt16(res, 21 + addrOffset);
+                int prmNum = modbus.GetValueUInt16(res, 21 + addrOffset);
                 UInt16[] prmCode = new ushort[prmNum];
                 for (int i = 0; i < prmNum; i++)
                 {
-                    prmCode[i] = (UInt16)modbus.GetValueUInt16(res, 21 + 2 + addrOffset + i * 2);
+                    prmCode[i] = modbus.GetValueUInt16(res, 21 + 2 + addrOffset + i * 2);
                 }
                 dt32 = Date2Unix(dt, false);
                 // Puts the start time into the last two 16-bit words, low word first.
@@ -535,7 +535,7 @@ namespace ARM
                         {
                             break;
                         }
-                        state = (UInt16)modbus.GetValueUInt16(res, 19 + end);
+                        state = modbus.GetValueUInt16(res, 19 + end);
                         dt32 = modbus.GetValueUInt32Ext(res, 19 + end + 4);
                         recDt = Unix2Date(dt32, false);
                         // A state above 1 ends the read both here and in the outer do-while loop.
@@ -824,11 +824,11 @@ namespace ARM
                     val10 = new UInt16[] { 9, type, 0, 0xffff, 0, 2 };
                     res = mb.writeRequest10(mb.Slave, 0xFDB0, 6, val10, 8);
                     res = mb.sendRequest(0xFDB8, 26);
-                    int prmNum = (UInt16)modbus.GetValueUInt16(res, 21 + addrOffset);
+                    int prmNum = modbus.GetValueUInt16(res, 21 + addrOffset);
                     UInt16[] prmCode = new ushort[prmNum];
                     for (int i = 0; i < prmNum; i++)
                     {
-                        prmCode[i] = (UInt16)modbus.GetValueUInt16(res, 23 + addrOffset + i * 2);
+                        prmCode[i] = modbus.GetValueUInt16(res, 23 + addrOffset + i * 2);
                         if (useDump)
                         {
                             WWErrors.ToConsole("Parameter " + i.ToString() + " code : 0x" + prmCode[i].ToString("X4"), this);
@@ -863,7 +863,7 @@ namespace ARM
                             {
                                 break;
                             }
-                            state = (UInt16)modbus.GetValueUInt16(res, 19 + end);
+                            state = modbus.GetValueUInt16(res, 19 + end);
                             dt32 = modbus.GetValueUInt32Ext(res, 19 + end + 4);
                             recDt = Unix2Date(dt32, false);
                             if (state > 1)

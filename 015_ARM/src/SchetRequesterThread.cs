@@ -31,7 +31,7 @@ namespace ARM
         }
         public static void ThreadFunc()
         {
-           ThreadFunc((Object)Thread.CurrentThread.Name);
+           ThreadFunc(Thread.CurrentThread.Name);
         }
 
         public static void ThreadFunc(Object param)

@@ -898,7 +898,7 @@ namespace ARM
 							idFider.ToString() + ",'" +
 							curTime.ToString(MainVar.cDTime) + "'," +
 							Math.Round((dVal * koef2GCal),6).ToString() + ",1,1," +
-							((int)4713).ToString() + ",7,0,255,100,0")); // MODE
+							4713.ToString() + ",7,0,255,100,0")); // MODE
 					}
 
 					if (getDoubleByObis(CurrData, "6.26", out dVal) != null) // Volume
@@ -1101,15 +1101,15 @@ namespace ARM
 				// Reading continues to ETX (0x03) plus one checksum byte. A timeout ends the read
 				// with whatever bytes have arrived, and the checksum check then rejects a partial
 				// frame.
-				this.comPort.Read((uint)this.ReadTimeout, buffer, 1, false);
+				this.comPort.Read(this.ReadTimeout, buffer, 1, false);
 				bufInfo.Add(buffer[0]);
 				do
 				{
-					this.comPort.Read((uint)this.ReadTimeout / 5, buffer, 1, false);
+					this.comPort.Read(this.ReadTimeout / 5, buffer, 1, false);
 					bufInfo.Add(buffer[0]);
 				}
 				while (buffer[0] != 0x03);
-				this.comPort.Read((uint)this.ReadTimeout / 5, buffer, 1, false);
+				this.comPort.Read(this.ReadTimeout / 5, buffer, 1, false);
 				bufInfo.Add(buffer[0]);
 			}
 			catch { }

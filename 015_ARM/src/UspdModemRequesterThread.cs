@@ -36,7 +36,7 @@ namespace ARM
 
         public static void ThreadFunc()
         {
-            ThreadFunc((Object)System.Threading.Thread.CurrentThread.Name);
+            ThreadFunc(System.Threading.Thread.CurrentThread.Name);
         }
 
         public static void ThreadFunc(Object param)
@@ -342,7 +342,7 @@ namespace ARM
 
             if(modemStartString != "" && modemStartString.Contains("TC65CALL"))
             {
-                Common.ModemConnection.Tc65Call(new Common.Rs232Connection((SerialPort)RS));
+                Common.ModemConnection.Tc65Call(new Common.Rs232Connection(RS));
             }
             else if (modemStartString != "")
             {
@@ -400,7 +400,7 @@ namespace ARM
 
             if (useBalance)
             {
-                WWErrors.ToConsole(ARM.Properties.CommonResource.logBalanceResult + GetBalanceResult((SerialPort)RS));
+                WWErrors.ToConsole(ARM.Properties.CommonResource.logBalanceResult + GetBalanceResult(RS));
             }
             if (!use101)
             {

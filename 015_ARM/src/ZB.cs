@@ -419,7 +419,7 @@ namespace ARM
                         ret += (buf[i] + buf[i]).ToString();
                         break;
                     default:
-                        ret += ((char)buf[i]).ToString();
+                        ret += buf[i].ToString();
                         break;
                 }
             }
@@ -529,7 +529,7 @@ namespace ARM
             }
             string msgLog = "";
             byte[] sb = Convert7to8(Encoding.GetEncoding(CodePage).GetBytes(qry));
-            comPort.Write(false, WriteTimeout, 0, (byte[])sb);
+            comPort.Write(false, WriteTimeout, 0, sb);
             if (useDump)
                 WWErrors.ToConsole("S-> " + (command == "P2" ? "<SOH>P2<STX>(********)<ETX>" : PrepareBufToLog(qry.ToCharArray(), qry.Length)));
             // ACK 0 4 0 or 0 4 1 is the mode-select message. When the session started at 300 baud,
@@ -537,7 +537,7 @@ namespace ARM
             // speed.
             if (start300)
             {
-                if (command == ("" + (char)ACK + '0' + '4' + '0') || command == ("" + (char)ACK + '0' + '4' + '1'))
+                if (command == ("" + ACK + '0' + '4' + '0') || command == ("" + ACK + '0' + '4' + '1'))
                 {
                     if (comPort is SerialPort2 && ((SerialPort2)comPort).BaudRate == 300)
                     {
@@ -609,7 +609,7 @@ namespace ARM
                 if (ZBVers == 1)
                     b = SendCommand("R2", "C003()", ref Buf, ref len);
                 else
-                    b = SendCommand(("" + (char)ACK + '0' + '4' + '0'), "", ref Buf, ref len);
+                    b = SendCommand(("" + ACK + '0' + '4' + '0'), "", ref Buf, ref len);
                 if (b)
                 {
                     if (ZBVers == 1)
@@ -1176,7 +1176,7 @@ namespace ARM
                 
                 // ACK 0 4 1 switches the meter to profile mode. The extended version reads through
                 // R2 commands only, so this step is skipped for it.
-                if (ZBVers != 1 && !SendCommand("" + (char)ACK + '0' + '4' + '1', "", ref Buf, ref len))
+                if (ZBVers != 1 && !SendCommand("" + ACK + '0' + '4' + '1', "", ref Buf, ref len))
                     return;
                 do
                 {
@@ -1185,7 +1185,7 @@ namespace ARM
                         HandShakeRemoute(Repeat);
                         if (!handshake)
                             return;
-                        if (ZBVers != 1 && !SendCommand("" + (char)ACK + '0' + '4' + '1', "", ref Buf, ref len))
+                        if (ZBVers != 1 && !SendCommand("" + ACK + '0' + '4' + '1', "", ref Buf, ref len))
                             return;
                     }
                     queryResult = new string[500];

@@ -255,7 +255,7 @@ namespace ARM
 
                         // ACK 0 Z 1 picks programming mode at speed Z; HandShakeRemoute050 sends 0
                         // instead of 1 for the data readout.
-                        strAns = ((char)ACK) + "0"+ speedChar + "1\r\n";
+                        strAns = ACK + "0"+ speedChar + "1\r\n";
                         comPort.Write(false, WriteTimeout, 0, Convert7to8(Encoding.GetEncoding(Device.CodePage).GetBytes(strAns)));
 
                         if (useDump)
@@ -441,7 +441,7 @@ namespace ARM
 
                 Thread.Sleep((int)WriteTimeout / 3);
                 
-                strAns = ((char)ACK) + "0"+speedChar+"1\r\n";
+                strAns = ACK + "0"+speedChar+"1\r\n";
                 comPort.Write(false, WriteTimeout, 0, Convert7to8(Encoding.GetEncoding(Device.CodePage).GetBytes(strAns)));
                 
                 if (useDump)
@@ -503,7 +503,7 @@ namespace ARM
 
                 Thread.Sleep((int)WriteTimeout / 3);
                 
-                strAns = ((char)ACK) + "0"+speedChar+"0\r\n";
+                strAns = ACK + "0"+speedChar+"0\r\n";
                 comPort.Write(false, WriteTimeout, 0, Convert7to8(Encoding.GetEncoding(Device.CodePage).GetBytes(strAns)));
                 
                 if (useDump)

@@ -72,7 +72,7 @@ namespace ARM
           {
             // Truncates toward zero, so 3.9 gives 3 and -3.9 gives -3.
             int ires = (int)(double)o;
-            if (ires != (int)0)
+            if (ires != 0)
               result = ires;
           }
         }
