@@ -116,7 +116,7 @@ namespace ARM
 			bt[off + 3] = (byte)dt.Day;
 			// DayOfWeek counts Sunday as 0, and the written field needs 1..7, so Sunday is written
 			// as 7.
-			bt[off + 4] = (byte)dt.DayOfWeek == 0 ? (byte)7 : (byte)dt.DayOfWeek;
+			bt[off + 4] = dt.DayOfWeek == DayOfWeek.Sunday ? (byte)7 : (byte)dt.DayOfWeek;
 			bt[off + 5] = (byte)dt.Hour;
 			bt[off + 6] = (byte)dt.Minute;
 			bt[off + 7] = (byte)dt.Second;

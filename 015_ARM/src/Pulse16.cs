@@ -54,7 +54,7 @@ namespace ARM
             bytes[1] = (byte)(dt.Month);
             bytes[2] = (byte)(dt.Day);
             // The meter counts Sunday as 7, while DayOfWeek gives 0 for Sunday.
-            bytes[3] = (byte)(dt.DayOfWeek == 0 ? 7 : (int)dt.DayOfWeek); //заместо 0 на 7
+            bytes[3] = (byte)(dt.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dt.DayOfWeek); //заместо 0 на 7
             bytes[4] = (byte)dt.Hour;
             bytes[5] = (byte)dt.Minute;
             bytes[6] = (byte)dt.Second;

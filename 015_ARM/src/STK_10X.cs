@@ -558,7 +558,7 @@ namespace ARM
                 buffer[1] = (byte)newTime.Hour;
                 buffer[2] = (byte)newTime.Minute;
                 buffer[3] = (byte)newTime.Second;
-                buffer[4] = (byte)((newTime.DayOfWeek == 0) ? 6 : ((byte)newTime.DayOfWeek - 1));
+                buffer[4] = (byte)((newTime.DayOfWeek == DayOfWeek.Sunday) ? 6 : ((byte)newTime.DayOfWeek - 1));
                 buffer[5] = (byte)newTime.Day;
                 buffer[6] = (byte)newTime.Month;
                 buffer[7] = (byte)(newTime.Year % 100);

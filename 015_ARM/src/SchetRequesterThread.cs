@@ -3067,7 +3067,7 @@ where idfiders = {0} and dt >= {1}", idFider, MainVar.DateToDateTimeFormat(copyG
             DateTime res = new DateTime(dt.Year, 10, 25);
             for (int i = 0; i < 7; i++)
             {
-                if ((int)res.AddDays(i).DayOfWeek == 0)
+                if (res.AddDays(i).DayOfWeek == DayOfWeek.Sunday)
                 {
                     return res.AddDays(i);
                 }
