@@ -89,7 +89,7 @@ namespace ARM
             if (MeterParam.ContainsKey("GM_15"))
                 needReadOnly15 = MeterParam["GM_15"].ToString() == "1";
             if (useNetwork)
-                ENDLINE = (char)0x0D;
+                ENDLINE = CR;
             this.type = myRead["nametypeschet"].ToString();
             if (MeterParam.ContainsKey("GAMA_ONLY_CURRENT") && MeterParam["GAMA_ONLY_CURRENT"].ToString().Trim() == "1")
                 this.OnlyCurrent = true;

@@ -361,7 +361,7 @@ namespace ARM
                                     }
                                 }
                                 if ((ConvertByte8to7(inbuffer[0]) == 0x4) & (OkSumm == 0)) OkSumm = -2;
-                                if ((ConvertByte8to7(inbuffer[0]) == 0x3) & (OkSumm == 0)) OkSumm = 2;
+                                if ((ConvertByte8to7(inbuffer[0]) == ETX) & (OkSumm == 0)) OkSumm = 2;
                                 if (OkSumm == 20)
                                 {
                                     SendKscom("" + ACK);
@@ -391,7 +391,7 @@ namespace ARM
                                     else OkSumm = 9;
                                 }
 
-                                if ((ConvertByte8to7(inbuffer[0]) == 0x3) & (OkSumm == 0)) OkSumm = 2;
+                                if ((ConvertByte8to7(inbuffer[0]) == ETX) & (OkSumm == 0)) OkSumm = 2;
                                 if ((ConvertByte8to7(inbuffer[0]) == 0x0A) & (OkSumm == 9)) OkSumm = 10;
                             } // while timeout 
                             if (OkSumm != 10) throw new Exception("ErGET_3");
@@ -477,9 +477,9 @@ namespace ARM
                     int indpnt = indbasa;
                     for (int i = indbasa; ((i < InDatastr.Length) & (stat_1 < 2)); i++)
                     {
-                        if ((byte)InDatastr[i] != 0x28 & (byte)InDatastr[i] != 0x3) codecstr += InDatastr[i];
+                        if ((byte)InDatastr[i] != 0x28 & (byte)InDatastr[i] != ETX) codecstr += InDatastr[i];
                         else stat_1 = 2;
-                        if ((byte)InDatastr[i] == 0x3) stat_1 = 4;
+                        if ((byte)InDatastr[i] == ETX) stat_1 = 4;
                         indpnt++;
                     }
                     indbasa = indpnt;
@@ -488,7 +488,7 @@ namespace ARM
                         if (((byte)InDatastr[i] != 0x29 & (byte)InDatastr[i] != 0x0d) & stat_1 < 3) Rdatastr += InDatastr[i];
                         else stat_1 = 3;
                         if (((byte)InDatastr[i] == 0x28) & (stat_1 == 3)) stat_1 = 2;
-                        if ((byte)InDatastr[i] == 0x3) stat_1 = 4;
+                        if ((byte)InDatastr[i] == ETX) stat_1 = 4;
                     }
                     if (stat_1 == 10) throw new Exception("Err:unknowData");
                     break;

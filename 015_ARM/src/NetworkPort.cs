@@ -744,7 +744,7 @@ namespace ARM
                 {
                     // CDMA dial command ends with LF; the modem answers with three bytes, "NAK"
                     // plus a four-byte code on failure.
-                    string command = "ACK" + cdmaConnectionNumber + (char)10;
+                    string command = "ACK" + cdmaConnectionNumber + LF;
 
                     Write(2000, 180, Encoding.GetEncoding(Device.CodePage).GetBytes(command));
                     byte[] actCon = new byte[3];

@@ -764,7 +764,7 @@ namespace ARM
             {
 
                 if (i + 1 >= buflen) { return rez; }
-                if ((buf[i] == 13) && (buf[i + 1] == 10))
+                if ((buf[i] == CR) && (buf[i + 1] == LF))
                 {
                     count++;
                     if (count < n)
@@ -774,7 +774,7 @@ namespace ARM
                 }
                 if (count == n)
                 {
-                    if (buf[index] == 13)
+                    if (buf[index] == CR)
                     {
                         index += 2;
                     }

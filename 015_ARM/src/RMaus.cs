@@ -194,7 +194,7 @@ namespace ARM
             {
                 if (handshake) { return; }
             // 1. Запрос получения ид:
-                string sSend="/!getshortid"+(char)0x0D+(char)0x0A;
+                string sSend="/!getshortid"+CR+LF;
                 comPort.Write(WriteTimeout, DelayHD, Encoding.GetEncoding(Device.CodePage).GetBytes(sSend));
                 string sRcv = ReadStr(ReadTimeout);
                 if (sRcv == "") { throw new Exception();}
@@ -207,7 +207,7 @@ namespace ARM
                 {
                     WWErrors.ToConsole("Соединение с Raconet Maus установлено, идет поиск сети ...", new object[0]);
             // 2. Запрос получения соседей
-                    sSend = "/!getnearid " + sRcv + (char)0x0D + (char)0x0A;
+                    sSend = "/!getnearid " + sRcv + CR + LF;
                     comPort.Write(WriteTimeout, DelayHD, Encoding.GetEncoding(Device.CodePage).GetBytes(sSend));
 
             // 3. Чтение ID соседей:
@@ -761,9 +761,9 @@ namespace ARM
                     break;
             }
             WWErrors.ToConsole("Попытка чтения таблицы " + tStr + " со счетчика " + mSerial + " ...", new object[0]);
-            string sSend = "/!fwdpacket 25 1 " + mID + (char)0x0D + (char)0x0A +
-                            "02 05,1,/?!" + (char)13 + (char)10 +
-                            " 06,1,"+ACK + tStr + (char)0x0D + (char)0x0A;
+            string sSend = "/!fwdpacket 25 1 " + mID + CR + LF +
+                            "02 05,1,/?!" + CR + LF +
+                            " 06,1,"+ACK + tStr + CR + LF;
             comPort.Write(WriteTimeout, DelayHD, Encoding.GetEncoding(Device.CodePage).GetBytes(sSend));
             string sRcv = ReadStr(ReadTimeout);
             if (sRcv != "ok")
@@ -795,7 +795,7 @@ namespace ARM
                         str = this.GetLineByNum(Buf, bufLen, n);
                         // Copying stops at an empty line, once past line 3, or at a "!" line.
                         if (str == "" && n > 3 || (str == "!")) { return retBuf; }
-                        str = str + (char)0x0D + (char)0x0A;
+                        str = str + CR + LF;
                         for (int i = 0; i < str.Length; i++)
                         {                           
                             retBuf[outlen] = str[i];outlen++;
