@@ -155,22 +155,11 @@ namespace ARM
         TsupOneDay = 4778, TreturnOneDay = 4779, WorkHoursOneDay = 4780
     }
 
-    /// <summary>MeterDevice.deviceType of the heat, water and weather devices.</summary>
+    /// <summary>MeterDevice.deviceType of the modem link (DB_NovaSys) and the weather data (DB_Weather).</summary>
     public static class DeviceType
     {
         public const int Modem = 3;
         public const int NON_RESIDENT = 20;
-        public const int ASWEGA_CA_97_1 = 101, ASWEGA_CA_97_2 = 102, ASWEGA_CA_97_2M = 103, ASWEGA_SA_94_1 = 104,
-            ASWEGA_SA_94_2 = 105, ASWEGA_SA_94_2M = 106, Allotherm = 107, Aqua_MVTM = 108, Aqua_MVTM_2 = 109,
-            Axis_SKS_3 = 110, Calmex_U = 111, E__orgmira_125_AA = 112, E__orgmira_125_AB = 113, E__orgmira_125_BA = 114,
-            E__orgmira_125_BB = 115, FORT_04 = 116, Kamstrup_Multical_601 = 117, Kamstrup_Multical_602 = 118,
-            Kamstrup_Multical_66_B = 119, Kamstrup_Multical_66_CDE = 120, Kamstrup_Multical_III = 121,
-            L__G_T550_UH50 = 122, L__G_TB_07_K7 = 123, Metronic_2 = 124, Metronic_3 = 125, NMV_93_02 = 126,
-            Semtec_SVTU_10 = 127, Semtec_SVTU_10M = 128, Semtec_SVTU_10M_5M1 = 129, Semtec_SVTU_10M_5M2 = 130,
-            Semtec_SVTU_11B = 131, Semtec_SVTU_11T = 132, Sharky_773 = 133, Sharky_775 = 134,
-            Sharky_VMT_Energy_Int_6 = 135, Sharky_VMT_Energy_Int_E = 136, Sonocal_Sitrans_FUE_INFOCAL_5 = 137,
-            Sonometer_1000 = 138, Sonometer_2000_Infocal_5 = 139, Sonometer_2000_Infocal_6 = 140,
-            Superkom_01_1 = 141, TERM_02 = 142;
     }
 
     /// <summary>MeterDevice.deviceType of the concentrators.</summary>
