@@ -263,11 +263,13 @@ namespace fensaVel.Tests
             return null;
         }
 
-        [Fact]
-        public void ReportDefinitionIsExportedAndImportedIntoAnotherDatabase()
+        [Theory]
+        [InlineData("energy.xls")]
+        [InlineData("Day's energy.xls")]
+        public void ReportDefinitionIsExportedAndImportedIntoAnotherDatabase(string templateName)
         {
             dm.ExecCommand("insert into rs_param (p_id, p_gid, p_name) values (7, 1, 'A+ by days')");
-            var rp = new ReportParams { reportName = "Exported", reportXls = DataModule.File2Blob(Template(), "energy.xls"), copyRow = 1, coordRow = "A5:B5" };
+            var rp = new ReportParams { reportName = "Exported", reportXls = DataModule.File2Blob(Template(), templateName), copyRow = 1, coordRow = "A5:B5" };
             Assert.True(DataModule.InsertReport(rp));
             int pl = 0;
             Assert.True(DataModule.InsertParam(ref pl, rp.reportId, 2, 5, 1, 30, 0, 0, 1, 0, 7, 1, -1, "1, 2"));
@@ -293,6 +295,7 @@ namespace fensaVel.Tests
             Assert.Equal(1, report.copyRow);
             Assert.Equal("A5:B5", report.coordRow);
             Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "template.xls")), DataModule.HexToBytes(other.GetString("select x_bytes from rt_xls where x_id = {0}", report.reportXls)));
+            Assert.Equal(templateName, other.GetString("select x_name from rt_xls where x_id = {0}", report.reportXls));
             Assert.Equal("2,5,1,30,1", other.GetString("select pl_x || ',' || pl_y || ',' || pl_insert || ',' || pl_step || ',' || pl_edirect from rt_paramlist where pl_rid = {0}", report.reportId));
             Assert.Equal("2", other.GetString("select string_agg(cast(o_fid as varchar), ',') from rt_object"));
             other.Disconnect();

@@ -304,7 +304,7 @@ order by pl.pl_gid", MainVar.FuncPrefix, (int)CommonLink.VocType.voc_section, ri
 
         #region Stored templates (rt_xls, the bytes as hex text "0A-1B-...")
 
-        private static bool ExecWithText(string sql, string name, string ext, string hex)
+        internal static bool ExecWithText(string sql, string name, string ext, string hex)
         {
             IDbCommand cmd = DM.getNewDbCommand(sql, localDM.DBCon);
             cmd.Transaction = localDM.Tran != null && localDM.Tran.Connection != null ? localDM.Tran : null;

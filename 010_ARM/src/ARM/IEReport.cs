@@ -174,8 +174,8 @@ namespace ARM
                         // шаблон находится в таблице БД
 
                         inst.report.r_xls = DataModule.localDM.GetMaxInt("x_id", "rt_xls");
-                        if (!DataModule.localDM.ExecCommand("insert into rt_xls (x_id, x_name, x_ext, x_bytes) values ({0}, '{1}', '{2}', '{3}')",
-                            inst.report.r_xls, inst.template.x_name, inst.template.x_ext, DataModule.Bytes2Hex(inst.template.x_bytes)))
+                        if (!DataModule.ExecWithText("insert into rt_xls (x_id, x_name, x_ext, x_bytes) values (" + inst.report.r_xls + ", @name, @ext, @bytes)",
+                            inst.template.x_name, inst.template.x_ext, DataModule.Bytes2Hex(inst.template.x_bytes)))
                         {
                             logStr = CommonResource.cErrLoadRepDB;
                             throw new Exception();
