@@ -235,6 +235,24 @@ namespace fensaVel.Tests
             Assert.Equal(2, dm.GetNumber("select count(*) from rep_elementlist where paramlistref = {0} and isshow = 2", energy));
         }
 
+        [Fact]
+        public void ReportEditThatFailsToSaveKeepsTheFormOpen()
+        {
+            var report = MakeReport(Template());
+            int group = ReportDataModule.InsertIntoVocab("Group", 0, -1);
+            dm.ExecCommand("update rep_report set r_gid = {0} where r_id = {1}", group, report.Id);
+            using (var form = new ReportForm(report.Id, group, "Group"))
+            {
+                form.Show();
+                Reflect.Field<Control>(form, "tbName").Text = new string('E', 300);
+                InNextDialog(f => f.Close());
+                Reflect.Call(form, "BtnApply_Click", null, null);
+                Assert.NotEqual(DialogResult.OK, form.DialogResult);
+                Assert.True(form.Visible);
+                form.Close();
+            }
+        }
+
         /// <summary>Does what a user does in the next dialog the program shows (its modal loop runs the timer).</summary>
         private static void InNextDialog(Action<Form> act)
         {

@@ -143,15 +143,14 @@ namespace fensaVel
                 return;
             }
 
-            // The form closes with OK even when Commit fails, after the error message has been
-            // shown.
+            // The form closes with OK only when Commit succeeds; after a failure it stays open with
+            // the error message shown.
             if (Commit())
             {
                 fMode = Common.FormMode.fmEdit;
+                this.DialogResult = DialogResult.OK;
+                this.Close();
             }
-
-            this.DialogResult = DialogResult.OK;
-            this.Close();
         }
         
         
