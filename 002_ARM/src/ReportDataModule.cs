@@ -133,9 +133,7 @@ namespace ARM
                     report.DocMode = int.Parse(localDS.Tables["GetReportParams"].Rows[0]["r_docmode"].ToString());
                     report.ReportXls = int.Parse(localDS.Tables["GetReportParams"].Rows[0]["r_xls"].ToString());
                     report.UseSelect = int.Parse(localDS.Tables["GetReportParams"].Rows[0]["r_choosefid"].ToString());
-                    // UseSelect is assigned twice; the r_isvedom value always wins over
-                    // r_choosefid.
-                    report.UseSelect = int.Parse(localDS.Tables["GetReportParams"].Rows[0]["r_isvedom"].ToString());
+                    report.ArmTab = localDS.Tables["GetReportParams"].Rows[0]["r_isvedom"].ToString() == "1";
 
                     report.CopyRow = int.Parse(localDS.Tables["GetReportParams"].Rows[0]["r_copyRow"].ToString());
                     report.CoordRow = localDS.Tables["GetReportParams"].Rows[0]["r_coordRow"].ToString();
