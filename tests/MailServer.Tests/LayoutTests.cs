@@ -229,6 +229,23 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void AutoCompensation_TheTaskOwnCompensationsOfTheDayGoToItsArchive()
+        {
+            // A compensation of feeder 1 from the task's earlier archive of the day, and one from another task's archive.
+            var day = new DateTime(2023, 6, 5);
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_30817, tr, day, "combine_bitmap = 1025, draminus = 0, drrplus = 0, drrminus = 0");
+            var other = fx.Task(MaketTypes.Maket_30817, tr, day, "combine_bitmap = 1025");
+            int arc = fx.Dm.GetMaxInt("idarc", "ms_archive");
+            fx.Dm.ExecCommand("INSERT INTO ms_archive (idarc, idtask, dtdata) VALUES ({0}, {1}, '2023-06-05'), ({2}, {3}, '2023-06-05')", arc, task.TaskId, arc + 1, other.TaskId);
+            fx.Dm.ExecCommand("INSERT INTO ms_compensation (src_idarc_ref, fidersid, directionid, val) VALUES ({0}, 1, 1, 0.5), ({1}, 1, 1, 0.5)", arc, arc + 1);
+            task.IdSession = arc + 2;
+            Program.dbManager.GetFiderDataGR(task, day, true, false, MainVar.IntegrPeriodHalfHour);
+            Assert.Equal(arc + 2, fx.Dm.GetNumber("select coalesce(dst_idarc_ref, 0) from ms_compensation where src_idarc_ref = {0}", arc));
+            Assert.Equal(0, fx.Dm.GetNumber("select count(*) from ms_compensation where src_idarc_ref = {0} and dst_idarc_ref is not null", arc + 1));
+        }
+
+        [Fact]
         public void Day23Hours_IsCompleteWithoutTheSkippedHour()
         {
             // The last Sunday of March: 03:00 - 04:00 does not exist (ind 7 and 8).

@@ -211,18 +211,17 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
 ";
 				DataTable dtComp = dm.ExecQryNE(sqlTime, tid, ARM.MainVar.DateToDateFormat(date), ARM.MainVar.DateToDateFormat(date.AddDays(1)));
 
-				var archiveId = 22;
-				var idfider = 379;
-				var drval = 1;
-				DataRow[] drsComp = dtComp.Select(string.Format("fidersid = {0} and directionid = {1}", idfider, drval));
+				var archiveId = task.IdSession;
+				DataRow[] drsComp = dtComp.Select();
 				string strUpdate = "";
 				for (int i = 0; i < drsComp.Length; i++)
 				{
 					Console.WriteLine(drsComp[i][0]);
 					double.Parse(drsComp[i][4].ToString());
-					strUpdate += string.Format("update ms_compensation set dst_idarc_ref = {0} where src_idarc_ref = {1} and fidersid = {2} and directionid = {3}; ", archiveId, drsComp[i][0], idfider, drval);
+					strUpdate += string.Format("update ms_compensation set dst_idarc_ref = {0} where src_idarc_ref = {1} and fidersid = {2} and directionid = {3}; ", archiveId, drsComp[i][0], drsComp[i]["fidersid"], drsComp[i]["directionid"]);
 				}
-				dm.ExecCommand(strUpdate);
+				if (strUpdate != "")
+					dm.ExecCommand(strUpdate);
 			}
 
 			string sqlText =

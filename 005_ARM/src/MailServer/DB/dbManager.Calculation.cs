@@ -70,8 +70,8 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                 dmExecQry(ds, "tblActualCompensation", qry, Task.IDTask, MainVar.DateToDateFormat(monthStart), MainVar.DateToDateFormat(date.Date));
 
                 var compensations = ds.Tables["tblActualCompensation"];
-                var archId = 22;
-                var fcompensations = compensations.Select(string.Format("fidersid = {0} and directionid = {1}", 379, 1));
+                var archId = Task.IDSession;
+                var fcompensations = compensations.Select();
                 var updates = string.Empty;
                 for (var i = 0; i < fcompensations.Length; i++)
                 {
@@ -81,9 +81,10 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                     var koef = double.Parse(row[4].ToString());
                     // All updates are collected into one command string and executed in a single
                     // call after the loop.
-                    updates += string.Format("update ms_compensation set dst_idarc_ref = {3} where src_idarc_ref = {0} and fidersid = {1} and directionid = {2}; ", row[0], 379, 1, archId);
+                    updates += string.Format("update ms_compensation set dst_idarc_ref = {3} where src_idarc_ref = {0} and fidersid = {1} and directionid = {2}; ", row[0], row["fidersid"], row["directionid"], archId);
                 }
-                dm.ExecCommand(updates);
+                if (updates != string.Empty)
+                    dm.ExecCommand(updates);
             }
 
             string sqlSelect =

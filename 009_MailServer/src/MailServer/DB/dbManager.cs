@@ -58,7 +58,7 @@ namespace MailServer.DB
                     throw new Exception(ARM.Properties.CommonResource.logProcFiderDataAbort);
             }
 
-            // автокомпенсация фидеров 22-379
+            // автокомпенсация фидеров задания
             if (Task.autoCompensation)
             {
                 var hReal = date.Date;
@@ -76,22 +76,21 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                 dmExecQry(dummyDS, "tblActualCompensation", qrysel1, Task.IDTask, ARM.MainVar.DateToDateFormat(firstydayofmonth), ARM.MainVar.DateToDateFormat(date.Date));
                 DataTable aDT = dummyDS.Tables["tblActualCompensation"];
 
-                var idarc_ref = 22;
-                var idfider_ref_21 = 379;
-                var iddrs_ref_1 = 1;
+                var idarc_ref = Task.IDSession;
 
-                DataRow[] compRows = aDT.Select(string.Format("fidersid = {0} and directionid = {1}", idfider_ref_21, iddrs_ref_1));
+                DataRow[] compRows = aDT.Select();
                 string qryparam = "";
-                // Each pending compensation row for the fixed feeder and direction is linked to
-                // archive 22 with one batched update; an empty selection sends an empty command.
+                // Each pending compensation row of the task is linked to this run's archive with
+                // one batched update; an empty selection sends nothing.
                 for (int rr = 0; rr < compRows.Length; rr++)
                 {
                     Console.WriteLine(compRows[rr][0]);
                     var v = double.Parse(compRows[rr][4].ToString());
                     qryparam += string.Format("update ms_compensation set dst_idarc_ref = {0} where src_idarc_ref = {1} and fidersid = {2} and directionid = {3}; ", 
-                        idarc_ref, compRows[rr][0], idfider_ref_21, iddrs_ref_1); 
+                        idarc_ref, compRows[rr][0], compRows[rr]["fidersid"], compRows[rr]["directionid"]); 
                 }
-                dm.ExecCommand(qryparam);
+                if (qryparam != "")
+                    dm.ExecCommand(qryparam);
             }
 
 

@@ -74,23 +74,22 @@ where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {
                     MainVar.DateToDateFormat(date.Date)
                 );
                 DataTable tblActualCompensation = ds.Tables["tblActualCompensation"];
-                var idNotArchiveDataRecord = 22;
-                var idFiders = 379;
-                var directionId = 1;
+                var idNotArchiveDataRecord = Task.IDSession;
 
-                // The compensation rows are filtered by feeder and direction through a
-                // DataTable.Select expression. The update statements are concatenated and then
-                // sent as one command.
-                var tmpCompensations = tblActualCompensation.Select($"fidersid = {idFiders} and directionid = {directionId}");
+                // Each pending compensation row of the task is linked, by its own feeder and
+                // direction, to this run's archive. The update statements are concatenated and
+                // then sent as one command.
+                var tmpCompensations = tblActualCompensation.Select();
                 string updateCompQuery = "";
                 for (int i = 0; i < tmpCompensations.Length; i++)
                 {
                     Console.WriteLine(tmpCompensations[i][0]);
                     var val = Double.Parse(tmpCompensations[i][4].ToString());
 
-                    updateCompQuery += $"update ms_compensation set dst_idarc_ref = {idNotArchiveDataRecord} where src_idarc_ref = {tmpCompensations[i][0]} and fidersid = {idFiders} and directionid = {directionId}; ";
+                    updateCompQuery += $"update ms_compensation set dst_idarc_ref = {idNotArchiveDataRecord} where src_idarc_ref = {tmpCompensations[i][0]} and fidersid = {tmpCompensations[i]["fidersid"]} and directionid = {tmpCompensations[i]["directionid"]}; ";
                 }
-                dm.ExecCommand(updateCompQuery);
+                if (updateCompQuery != "")
+                    dm.ExecCommand(updateCompQuery);
             }
 
 
