@@ -78,11 +78,8 @@ namespace Common
 
                 DataTable dt = dm.ExecQryNE(SQLFinal, taskId, ARM.MainVar.DateToDateFormat(date), ARM.MainVar.DateToDateFormat(date.AddDays(1)));
 
-                int idarc = 22;
-                int fiderID = 379;
-                int dr = 1;
-                DataRow[] foundRows = dt.Select(
-                    string.Format("fidersid = {0} and directionid = {1}", fiderID, dr));
+                int idarc = task.IdSession;
+                DataRow[] foundRows = dt.Select();
                 string update = "";
 
                 for (var r = 0; r < foundRows.Length; r++)
@@ -92,10 +89,11 @@ namespace Common
                     update +=
                         string.Format(
                             "update ms_compensation set dst_idarc_ref = {0} where src_idarc_ref = {1} and"
-                            + " fidersid = {2} and directionid = {3}; ", idarc, foundRows[r][0], fiderID, dr);
+                            + " fidersid = {2} and directionid = {3}; ", idarc, foundRows[r][0], foundRows[r]["fidersid"], foundRows[r]["directionid"]);
                 }
 
-                dm.ExecCommand(update);
+                if (update != "")
+                    dm.ExecCommand(update);
             }
 
             // The doubled braces survive string.Format as {0}, {1} and {2}, which ExecQryNE later
