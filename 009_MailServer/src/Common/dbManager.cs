@@ -258,19 +258,18 @@ select comp.* from ms_compensation comp, ms_archive arch
 where comp.src_idarc_ref = arch.idarc and arch.idtask = {0} and arch.dtdata >= {1} and arch.dtdata < {2} and comp.dst_idarc_ref is null
 ";
                 DataTable tableArch = dm.ExecQryNE(compensationreq, task.TaskId, MainVar.DateToDateFormat(monthBegin), MainVar.DateToDateFormat(date.Date));
-                int id_arch_2022 = 22;
-                int fider_id = 379;
-                int direction = 1;
-                DataRow[] res = tableArch.Select(String.Format("fidersid = {0} and directionid = {1}", fider_id, direction));
+                int id_arch = task.IdSession;
+                DataRow[] res = tableArch.Select();
                 
                 String req = "";
                 for (int i =  0; i < res.Length; i++) {
                     Console.WriteLine(res[i][0]);
                     double current_data = double.Parse(res[i][4].ToString());
                     req +=  String.Format("update ms_compensation set dst_idarc_ref = {0} where src_idarc_ref = {1} and fidersid = {2} and directionid = {3}; ",
-                                                id_arch_2022, res[i][0], fider_id, direction);
+                                                id_arch, res[i][0], res[i]["fidersid"], res[i]["directionid"]);
                 }
-                dm.ExecCommand(req);
+                if (req != "")
+                    dm.ExecCommand(req);
             }
 
             //получаем данные для списка точек
