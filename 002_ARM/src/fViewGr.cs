@@ -1549,6 +1549,8 @@ ORDER BY {9}
                         double? valSumm = 0;
                         double? predSumm = 0;
                         double? valTemp = 0;
+                        // The totals go into the columns of the first point that has the channel.
+                        int nId = dtDrFiders.FirstOrDefault(pair => pair.Value.Contains(drId)).Key;
 
                         DataGridViewColumn sumColumn = this.gridSut.Columns[string.Format("_{0}_{1}_{2}", drId, pdate.ToString(MainVar.cDT), "v")];
                         List<object> tag = sumColumn != null ? sumColumn.Tag as List<object> : null;
@@ -1579,30 +1581,30 @@ ORDER BY {9}
                             predSumm += valTemp;
                         }
 
-                        gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "v")].Value = 
+                        gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "v")].Value = 
                                     valSumm;
-                        gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "p")].Value = 
+                        gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "p")].Value = 
                                     predSumm;
 
                         if (usePred && valSumm != null && predSumm != null)
                         {
-                            var dcTemp5 = this.gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "dif")];
+                            var dcTemp5 = this.gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "dif")];
                             dcTemp5.Value = valSumm - predSumm;
 
                             if (predSumm == 0)
                             {
                                 if (valSumm != 0)
                                 {
-                                    gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = 100;
+                                    gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = 100;
                                 }
                                 else
                                 {
-                                    gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = 0;
+                                    gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = 0;
                                 }
                             }
                             else
                             {
-                                gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = Math.Round((double)valSumm / (double)predSumm * 100 - 100, 2);
+                                gridSut.Rows[showAllOnTop ? 1 : gridSut.Rows.Count - 1].Cells[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "dif_p")].Value = Math.Round((double)valSumm / (double)predSumm * 100 - 100, 2);
                             }
                         }
                     }
@@ -1649,23 +1651,23 @@ ORDER BY {9}
 
                                 if (usePred && valSumm != null && predSumm != null)
                                 {
-                                    var dcTemp5 = this.gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, dr, dt.ToString(MainVar.cDT), "dif")];
+                                    var dcTemp5 = this.gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", r.idnode, dr, dt.ToString(MainVar.cDT), "dif")];
                                     dcTemp5.Value = valSumm - predSumm;
 
                                     if (predSumm == 0)
                                     {
                                         if (valSumm != 0)
                                         {
-                                            gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = 100;
+                                            gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", r.idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = 100;
                                         }
                                         else
                                         {
-                                            gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = 0;
+                                            gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", r.idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = 0;
                                         }
                                     }
                                     else
                                     {
-                                        gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", rows[0].idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = Math.Round((double)valSumm / (double)predSumm * 100 - 100, 2);
+                                        gridSut.Rows[showAllOnTop ? 0 : gridSut.Rows.Count - 2].Cells[string.Format("{0}_{1}_{2}_{3}", r.idnode, dr, dt.ToString(MainVar.cDT), "dif_p")].Value = Math.Round((double)valSumm / (double)predSumm * 100 - 100, 2);
                                     }
                                 }
                             }
@@ -1754,7 +1756,7 @@ ORDER BY {9}
                 }
                 foreach (var drId in dtFiders)
                 {
-                    foreach (var r in rows)
+                    foreach (var r in rows.Where(x => dtDrFiders[x.idnode].Contains(drId)))
                     {
                         foreach (DateTime dt in dsd)
                         {

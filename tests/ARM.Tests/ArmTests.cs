@@ -342,6 +342,45 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheForecastAnalysisMarksTheDeviationsOfPointsWithOtherChannels()
+        {
+            // Feeder 1's meter has channel 1 only, Feeder 2's both; the forecast of the 13th is a tenth below the values.
+            dm.ExecCommand("update t_schet set drmeter = 1 where idschet = 1");
+            dm.ExecCommand("insert into d_gr30 (val, real_val, real_val2, rcode, idfiders, dt, ind, dr, h25) select 10, 10, 10, 100, 2, '2026-10-13', i, 2, 0 from generate_series(1, 48) as i");
+            dm.ExecCommand("update d_gr30 set pr_val = real_val2 / 1.1 where dt = '2026-10-13'");
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                    Pump();
+                    fViewGr gr = view.Views.OfType<fViewGr>().Single();
+                    Field<ChannelListControl>(gr, "clcDr").SetChannelsStr = "1,2";
+                    Field<DateTimePicker>(gr, "dtSutBeg").Value = Oct13;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbUsePred").Checked = true;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbShowPrognosisAnalysis").Checked = true;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonNumericUpDown>(gr, "edPrognosisAnalysisPercent").Value = 5;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbPrognosisAnalysisOnlyDiff").Checked = true;
+                    Pump();
+                    var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(gr, "gridSut");
+                    Assert.False(grid.Columns.Contains("2_2_13.10.2026_v"));
+                    foreach (string col in new[] { "2_1", "3_1", "3_2" })
+                        Assert.Equal(Color.Red, grid.RowByInd(1).Cells[col + "_13.10.2026_dif_p"].Style.BackColor);
+                    // The total row holds each point's own difference; the overall row of channel 2 is Feeder 2's.
+                    DataGridViewRow total = grid.Rows[grid.Rows.Count - 2];
+                    Assert.Equal(Convert.ToDouble(total.Cells["3_1_13.10.2026_v"].Value) - Convert.ToDouble(total.Cells["3_1_13.10.2026_p"].Value), Convert.ToDouble(total.Cells["3_1_13.10.2026_dif"].Value), 3);
+                    Assert.Equal(480.0, Convert.ToDouble(grid.Rows[grid.Rows.Count - 1].Cells["3_2_13.10.2026_v"].Value), 3);
+                }
+            }
+            finally
+            {
+                dm.ExecCommand("update t_schet set drmeter = 3 where idschet = 1");
+                dm.ExecCommand("delete from d_gr30 where idfiders = 2 and dr = 2");
+                dm.ExecCommand("update d_gr30 set pr_val = null where dt = '2026-10-13'");
+            }
+        }
+
+        [Fact]
         public void AFeederSelectedAloneOrWithAnotherIsShown()
         {
             using (fView view = OpenView("2"))
