@@ -18,7 +18,7 @@ namespace ARM
         public static IDataReader Select(string query, IDbConnection tcon)
         {
 
-            DBToolKit.OpenConnection(tcon);
+            tcon = DBToolKit.OpenConnection(tcon);
             IDbCommand command = DM.getNewDbCommand(query, tcon);
             // A CommandTimeout of 0 means no time limit.
             command.CommandTimeout = 0;
@@ -39,7 +39,7 @@ namespace ARM
         public static object SelectScalar(string query, IDbConnection tcon)
         {
 
-            DBToolKit.OpenConnection(tcon);
+            tcon = DBToolKit.OpenConnection(tcon);
             IDbCommand command = DM.getNewDbCommand(query, tcon);
             command.CommandTimeout = 0;
 
@@ -63,7 +63,7 @@ namespace ARM
             lock (typeof(SQLQuery))
             {
 
-                DBToolKit.OpenConnection(tcon);
+                tcon = DBToolKit.OpenConnection(tcon);
                 IDbCommand command = DM.getNewDbCommand();
                 command.CommandType = CommandType.Text;
                 command.Connection = tcon;
@@ -118,7 +118,7 @@ namespace ARM
             lock (typeof(SQLQuery))
             {
 
-                DBToolKit.OpenConnection(tcon);
+                tcon = DBToolKit.OpenConnection(tcon);
                 IDbCommand command = DM.getNewDbCommand();
                 command.CommandType = CommandType.Text;
                 command.Connection = tcon;

@@ -250,6 +250,27 @@ namespace BaseUpdate.Tests
             }
         }
 
+        /// <summary>Statements given no connection run on DBToolKit's shared one, as the class says.</summary>
+        [Fact]
+        public void SQLQuery_RunsOnTheSharedConnectionWhenGivenNone()
+        {
+            const string db = "ectest_bu_shared";
+            TestDb.Create(db);
+            using (var con = new Npgsql.NpgsqlConnection(TestDb.ConnectionString(db)))
+            {
+                DBToolKit.sqlConn = con;
+                try
+                {
+                    Assert.Equal(1, SQLQuery.ExecNonQuery(null, "INSERT INTO t_sysparam (paramname, val) VALUES ('BU_SHARED', '1')"));
+                }
+                finally
+                {
+                    DBToolKit.sqlConn = null;
+                }
+            }
+            Assert.Equal("1", Param(db, "BU_SHARED"));
+        }
+
         /// <summary>
         /// The unattended run of an installer: the program itself with the stored settings updates
         /// the database, imports a report template, sets the database language and exits with 0.
