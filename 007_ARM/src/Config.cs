@@ -93,7 +93,7 @@ namespace ARM
         public string smtpServer;
         public string smtpLogin;
         /// <summary>
-        /// Unlike Password and pwdSetup, this value is not passed through EnCrypt on Save.
+        /// Plain text in memory, encrypted on disk, the same as Password.
         /// </summary>
         public string smtpPass;
 
@@ -498,6 +498,15 @@ namespace ARM
                 Instance.Password = DeCrypt(Instance.Password);
             }
 
+            if (string.IsNullOrEmpty(Instance.smtpPass))
+            {
+                Instance.smtpPass = "";
+            }
+            else
+            {
+                Instance.smtpPass = DeCrypt(Instance.smtpPass);
+            }
+
             // A file written without DB_TYPE gets "PG", and the value is then copied into
             // MainVar.cDB_TYPE so the rest of the program sees the same database type.
             if (Instance.DB_TYPE == null)
@@ -508,7 +517,7 @@ namespace ARM
         }
 
         /// <summary>
-        /// Writes only the singleton, whatever object Save is called on. Both passwords are
+        /// Writes only the singleton, whatever object Save is called on. The passwords are
         /// encrypted in place, serialized, then decrypted back so callers keep plain text in
         /// memory. The decrypt steps run even if serialization throws.
         /// </summary>
@@ -516,6 +525,7 @@ namespace ARM
         {
             Instance.pwdSetup = EnCrypt(Instance.pwdSetup);
             Instance.Password = EnCrypt(Instance.Password);
+            Instance.smtpPass = EnCrypt(Instance.smtpPass);
             try
             {
             // FileMode.Create truncates any existing file before writing, so a failure partway
@@ -533,6 +543,7 @@ namespace ARM
             // a save.
             Instance.pwdSetup = DeCrypt(Instance.pwdSetup);
             Instance.Password = DeCrypt(Instance.Password);
+            Instance.smtpPass = DeCrypt(Instance.smtpPass);
             }
         }
     }

@@ -95,6 +95,16 @@ namespace Balance.Tests
         }
 
         [Fact]
+        public void MailPasswordIsKeptEncryptedInTheSettingsFile()
+        {
+            Config.Instance.smtpPass = "mail-secret";
+            Config.Instance.Save();
+            Assert.DoesNotContain("mail-secret", File.ReadAllText(MainVar.GetConfPath(null)));
+            Config.Reload();
+            Assert.Equal("mail-secret", Config.Instance.smtpPass);
+        }
+
+        [Fact]
         public void BalanceOfTheLinesTakesASwitchedSubstationForItsTimeOnEachFeeder()
         {
             using (var acc = new AccForm(dm))
