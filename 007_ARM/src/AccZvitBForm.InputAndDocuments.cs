@@ -298,12 +298,12 @@ namespace ARM
                         return;
                     foreach (DataRow objRow in ds.Tables["dsPS"].Rows)
                     {
-                        string sqlLines = string.Format("select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", cs, objRow["idnode"].ToString());
+                        string sqlLines = string.Format("select cn.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join \r\n(select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode\r\nwhere (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) \r\norder by cn.sortnum  ", cs, objRow["idnode"].ToString());
                         if (!string.IsNullOrEmpty(sqlLines) && TreeDM.ExecQry(ds, "dsPL", sqlLines))
                         {
                             foreach (DataRow plRow in ds.Tables["dsPL"].Rows)
                             {
-                                // These are the child nodes of the line, excluding LINK nodes;
+                                // These are the child nodes of the feeder, excluding LINK nodes;
                                 // each one is listed as a substation row.
                                 string sqlKtp = string.Format(" select idnode, nodename, *  from t_conftree where parentref = {0} and typedenom <>'LINK' ", plRow["idnode"].ToString());
                                 if (!string.IsNullOrEmpty(sqlKtp) && TreeDM.ExecQry(ds, "dsKTP", sqlKtp))

@@ -183,7 +183,7 @@ where ct.parentref={0} and (typedenom='FIDER' or typedenom='LINK')";
                 // This selects the feeders and links under this substation's PL nodes, limited to
                 // the selected node set.
                 string QueryPL =
-                string.Format(@"select pl.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join 
+                string.Format(@"select cn.idnode, cn.nodename, cn.typedenom, cn.objref from t_conftree cn inner join 
 (select idnode, nodename from t_conftree where typedenom = 'PL' and parentref = {1} ) pl  on cn.parentref = pl.idnode
 where (cn.typedenom = 'FIDER' or cn.typedenom = 'LINK') and cn.idnode in ({0}) 
 order by cn.sortnum  ", resultSet, dataRow["idnode"].ToString());

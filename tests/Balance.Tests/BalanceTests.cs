@@ -140,6 +140,31 @@ namespace Balance.Tests
         }
 
         [Fact]
+        public void BalanceOfALineWithTwoFeedersTakesEachFeedersOwnMetersAndSubstations()
+        {
+            // Line L-10 holds a second feeder (meter 1005, A+ in) that feeds KTP-102.
+            dm.ExecCommand(@"insert into t_fiders (idfiders, namefider, data_set, idtypefider, idtypecalc, etype) values (5, 'L-10 second', '2024-01-01', 10, 40, 1);
+insert into t_conftree (idnode, typedenom, nodename, objref, parentref, sortnum, etype) values (13, 'FIDER', 'L-10 second', 5, 3, 2, 1), (14, 'FIDER', 'L-10 second meter', 5, 13, 1, 1);
+insert into t_schet (idschet, idfiders, serial, dt_start, drmeter) values (5, 5, 1005, '2024-01-01', 3);
+insert into t_fidersparam (idfiders, paramname, val) values (5, 'CALC_DR_IN', '1');
+insert into d_autoread (idfiders, dt, dr, zn1) values (5, '2024-03-01', 1, 300), (5, '2024-04-01', 1, 4000);
+insert into t_switchktp (idktp, idfider, dt) values (7, 5, '2000-01-01')");
+            using (AccZvitBForm f = Report(dm, "tabZvitB", "2"))
+            {
+                var grid = Field<KryptonDataGridView>(f, "grdZ");
+                // L-10 head: 6000 in, 100 out, KTP-101 2000; L-10 second: 3700 in, KTP-102 3100.
+                DataGridViewRow head = Row(grid, "col102", "L-10 head");
+                Assert.Equal(new object[] { "3900", "65" }, new[] { "col112", "col111" }.Select(c => head.Cells[c].Value).ToArray());
+                DataGridViewRow second = Row(grid, "col102", "L-10 second");
+                Assert.Equal(new object[] { "600", "16" }, new[] { "col112", "col111" }.Select(c => second.Cells[c].Value).ToArray());
+                // Its meter is listed once, in both directions.
+                Assert.Equal(2, grid.Rows.Cast<DataGridViewRow>().Count(r => Convert.ToString(r.Cells["col105"].Value) == "1005"));
+                // KTP-101 is on the feeder it stands under: no switching is shown.
+                Assert.Null(Row(grid, "col103", "KTP-101").Cells["col102"].Value);
+            }
+        }
+
+        [Fact]
         public void InputReportComparesTheSubstationsWithTheConsumptionLoadedFromTheBilling()
         {
             int port;

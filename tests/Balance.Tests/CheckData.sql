@@ -1,21 +1,23 @@
 -- A balance configuration and March 2024 readings for the checks of the balance meters (Balance),
 -- on a database made by the install scripts. District 1 (billing number 12) / substation
--- PS Pivnichna / line L-10 with its head feeder (meter 1001, ratio 2000, A+ in, A- out) and two
--- transformer substations: KTP-101 (meter 1002, power transformer TM-250, fed by L-10 since
--- 2000-01-01) and KTP-102 (meter 1003, not yet switched to a feeder); line L-11 with its head
--- feeder (meter 1004, A+ in). Daily readings on 1 March, 16 March (KTP-102) and 1 April; a seal on
--- KTP-101.
+-- PS Pivnichna / line L-10 with its feeder L-10 head, which holds its head meter (meter 1001, ratio
+-- 2000, A+ in, A- out) and two transformer substations: KTP-101 (meter 1002, power transformer
+-- TM-250, fed by L-10 since 2000-01-01) and KTP-102 (meter 1003, not yet switched to a feeder);
+-- line L-11 with its feeder L-11 head and its head meter (meter 1004, A+ in). Daily readings on
+-- 1 March, 16 March (KTP-102) and 1 April; a seal on KTP-101.
 INSERT INTO t_conftree (idnode, typedenom, nodename, objref, parentref, sortnum, etype) VALUES
  (1, 'REM', 'District 1', NULL, 0, 1, 1),
  (2, 'OBJECT', 'PS Pivnichna', NULL, 1, 1, 1),
  (3, 'PL', 'Line L-10', NULL, 2, 1, 1),
  (4, 'FIDER', 'L-10 head', 1, 3, 1, 1),
- (5, 'KTP', 'KTP-101', NULL, 3, 2, 1),
+ (5, 'KTP', 'KTP-101', NULL, 4, 2, 1),
  (6, 'FIDER', 'KTP-101 meter', 2, 5, 1, 1),
- (7, 'KTP', 'KTP-102', NULL, 3, 3, 1),
+ (7, 'KTP', 'KTP-102', NULL, 4, 3, 1),
  (8, 'FIDER', 'KTP-102 meter', 3, 7, 1, 1),
  (9, 'PL', 'Line L-11', NULL, 2, 2, 1),
- (10, 'FIDER', 'L-11 head', 4, 9, 1, 1);
+ (10, 'FIDER', 'L-11 head', 4, 9, 1, 1),
+ (11, 'FIDER', 'L-10 head meter', 1, 4, 1, 1),
+ (12, 'FIDER', 'L-11 head meter', 4, 10, 1, 1);
 INSERT INTO t_fiders (idfiders, namefider, data_set, idtypefider, idtypecalc, etype) VALUES
  (1, 'L-10 head', '2024-01-01', 10, 40, 1), (2, 'KTP-101 meter', '2024-01-01', 10, 10, 1),
  (3, 'KTP-102 meter', '2024-01-01', 10, 10, 1), (4, 'L-11 head', '2024-01-01', 10, 40, 1);
