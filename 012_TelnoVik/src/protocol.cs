@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace TelnoVik
@@ -168,6 +169,28 @@ namespace TelnoVik
     StartAutoNewMetersAdding
   }
   #endregion
+
+  /// <summary>
+  /// Reads only the types the messages carry: this library's own, the plain values and the lists
+  /// and nullables of them; any other type is refused.
+  /// </summary>
+  class MessageBinder : SerializationBinder
+  {
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+      Type t = Type.GetType(typeName + ", " + assemblyName);
+      if (t == null || !Admits(t))
+        throw new SerializationException("Type not allowed: " + typeName);
+      return t;
+    }
+
+    static bool Admits(Type t)
+    {
+      if (t.IsGenericType)
+        return (t.GetGenericTypeDefinition() == typeof(List<>) || t.GetGenericTypeDefinition() == typeof(Nullable<>)) && t.GetGenericArguments().All(Admits);
+      return t.Assembly == typeof(MessageBinder).Assembly || t.IsPrimitive || t == typeof(DateTime) || t == typeof(string);
+    }
+  }
 
   public class Protocol
   {
@@ -491,7 +514,7 @@ namespace TelnoVik
     public static object ByteArrayToClass(byte[] arr)
     {
       MemoryStream ms = new MemoryStream(arr);
-      BinaryFormatter bf = new BinaryFormatter();
+      BinaryFormatter bf = new BinaryFormatter { Binder = new MessageBinder() };
 
       return bf.Deserialize(ms);
     }
