@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ICSharpCode.SharpZipLib.Core;
 using ARM;
@@ -12,6 +13,28 @@ using System.Web.Script.Serialization;
 
 namespace QualeTo
 {
+    /// <summary>
+    /// Reads only the types the messages carry: this library's own, the plain values and the lists
+    /// and nullables of them; any other type is refused.
+    /// </summary>
+    class MessageBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type t = Type.GetType(typeName + ", " + assemblyName);
+            if (t == null || !Admits(t))
+                throw new SerializationException("Type not allowed: " + typeName);
+            return t;
+        }
+
+        static bool Admits(Type t)
+        {
+            if (t.IsGenericType)
+                return (t.GetGenericTypeDefinition() == typeof(List<>) || t.GetGenericTypeDefinition() == typeof(Nullable<>)) && Array.TrueForAll(t.GetGenericArguments(), Admits);
+            return t.Assembly == typeof(MessageBinder).Assembly || t.IsPrimitive || t == typeof(DateTime) || t == typeof(string);
+        }
+    }
+
     public class Protocol
     {
         private static DateTime EmptyDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
@@ -460,7 +483,7 @@ namespace QualeTo
             if (Version == 1)
             {
                 MemoryStream myStream = new MemoryStream(arr);
-                BinaryFormatter deserializer = new BinaryFormatter();
+                BinaryFormatter deserializer = new BinaryFormatter { Binder = new MessageBinder() };
                 return deserializer.Deserialize(myStream);
             }
             else if (Version == 2)
@@ -474,7 +497,7 @@ namespace QualeTo
                     StreamUtils.Copy(sourceMemStream, serializedInput, buf);
                     serializedInput.Position = 0;
 
-                    BinaryFormatter deserializer = new BinaryFormatter();
+                    BinaryFormatter deserializer = new BinaryFormatter { Binder = new MessageBinder() };
                     object ret = deserializer.Deserialize(serializedInput);
                     serializedInput.Close();
                     sourceMemStream.CloseEntry();
@@ -485,7 +508,7 @@ namespace QualeTo
                     try
                     {
                         var sourceMemStream = new MemoryStream(arr);
-                        BinaryFormatter deserializer = new BinaryFormatter();
+                        BinaryFormatter deserializer = new BinaryFormatter { Binder = new MessageBinder() };
                         var ret = deserializer.Deserialize(sourceMemStream);
                         Version = 1;
                         return ret;
