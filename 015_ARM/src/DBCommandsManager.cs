@@ -7,6 +7,7 @@ using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
@@ -613,7 +614,7 @@ namespace ARM
             {
                 using (MemoryStream memStream = new MemoryStream(arr))
                 {
-                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new CommandBinder() };
                     return formatter.Deserialize(memStream);
                 }
             }
@@ -629,7 +630,7 @@ namespace ARM
                         {
                             StreamUtils.Copy(zipInStream, expsMs, buf);
                             expsMs.Position = 0;
-                            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new CommandBinder() };
                             object res = formatter.Deserialize(expsMs);
                             expsMs.Close();
                             zipInStream.CloseEntry();
@@ -643,7 +644,7 @@ namespace ARM
                     {
                         using (MemoryStream memStream = new MemoryStream(arr))
                         {
-                            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new CommandBinder() };
                             return formatter.Deserialize(memStream);
                         }
                     }
@@ -981,6 +982,30 @@ namespace ARM
         }
         #endregion
 
+    }
+
+    /// <summary>
+    /// Reads only the types the command rows carry: the service classes and their state, the plain
+    /// values, and the lists and dictionaries of them; any other type is refused.
+    /// </summary>
+    class CommandBinder : SerializationBinder
+    {
+        static readonly Type[] generics = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), EqualityComparer<string>.Default.GetType().GetGenericTypeDefinition() };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type t = Type.GetType(typeName + ", " + assemblyName);
+            if (t == null || !Admits(t))
+                throw new SerializationException("Type not allowed: " + typeName);
+            return t;
+        }
+
+        static bool Admits(Type t)
+        {
+            if (t.IsGenericType)
+                return generics.Contains(t.GetGenericTypeDefinition()) && t.GetGenericArguments().All(Admits);
+            return t.Assembly == typeof(ecServicesManager.ecServiceDescr).Assembly || t == typeof(ServiceControllerStatus) || t.IsPrimitive || t == typeof(string);
+        }
     }
 
     public class ecDBCommanModule

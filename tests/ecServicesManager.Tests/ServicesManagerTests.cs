@@ -151,6 +151,9 @@ namespace ecServicesManager.Tests
             Assert.StartsWith("ERROR:", err);
             Assert.Contains("1060", err);
             Assert.Equal((int)eCmdState.Fail, StateOf(eCmdManager.StartService));
+            // a parameter of a type the rows never carry is refused unread
+            Assert.Null(f.Execute(eCmdManager.StartService, new Version(1, 2), out err));
+            Assert.Contains("System.Version", err);
 
             Assert.Null(f.Execute(eCmdManager.SetServiceStartType, "ecNoSuchService;" + (int)SW.eServiceStartType.Manual, out err));
             Assert.Contains("1060", err);
