@@ -395,6 +395,23 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Concentrator_ReplyOfATypeTheMessagesNeverCarryIsRefused()
+        {
+            // a meter list or daily readings read as before; a System.Version in their place is refused unread
+            var meters = new System.Collections.Generic.List<TelnoVik.cMeter> { new TelnoVik.cMeter { Serial = 7123456 } };
+            object read = TelnoVik.Protocol.GetResponseObject(TelnoVik.Protocol.CreateResponse(TelnoVik.ResponseType.Meters, TelnoVik.Protocol.ClassToByteArray(meters)));
+            Assert.Equal(7123456ul, ((System.Collections.Generic.List<TelnoVik.cMeter>)read).Single().Serial);
+            Assert.Throws<SerializationException>(() => TelnoVik.Protocol.GetResponseObject(TelnoVik.Protocol.CreateResponse(TelnoVik.ResponseType.Meters, TelnoVik.Protocol.ClassToByteArray(new Version(1, 2)))));
+
+            var qt = new QualeTo.Protocol();
+            var readings = new QualeTo.cAutoreadList();
+            readings.auList.Add(new QualeTo.cAutoread { tall = 15.7 });
+            read = qt.GetResponseObject(QualeTo.Protocol.CreateResponse(QualeTo.ResponseType.Autoread, qt.ClassToByteArray(readings)));
+            Assert.Equal(15.7, ((QualeTo.cAutoreadList)read).auList.Single().tall);
+            Assert.Throws<SerializationException>(() => qt.GetResponseObject(QualeTo.Protocol.CreateResponse(QualeTo.ResponseType.Autoread, qt.ClassToByteArray(new Version(1, 2)))));
+        }
+
+        [Fact]
         public void Modbus_RtuFrameCrcAndExceptionReplies()
         {
             var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
