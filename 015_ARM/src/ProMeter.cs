@@ -278,7 +278,8 @@ namespace ARM
             if (len < 3) return false;
             ushort crcInFrame = System.BitConverter.ToUInt16(new byte[] { (byte)Buf[len - 3], (byte)Buf[len - 2] }, 0);
             ushort crcIsFrame = CRC16(Buf, 0, len - 3);
-            return true;
+            // ReadData strips bit 7 of every byte, the CRC bytes too
+            return crcInFrame == (crcIsFrame & 0x7F7F);
         }
 
         private bool SendCommand(string command, string index, ref char[] Buf, ref int len)

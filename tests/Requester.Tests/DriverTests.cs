@@ -830,6 +830,29 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void ProMeter_ReplyWhoseCrcDoesNotMatchIsRejected()
+        {
+            RequesterTests.Db();
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            var meter = (ProMeter)FormatterServices.GetUninitializedObject(typeof(ProMeter));
+            meter.comPort = line;
+            var send = typeof(ProMeter).GetMethod("SendCommand", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+                new[] { typeof(string), typeof(string), typeof(char[]).MakeByRefType(), typeof(int).MakeByRefType() }, null);
+            // SOH P0 STX (12345678) ETX, its CRC as the 7-bit line carries it, EOT
+            byte[] frame = System.Text.Encoding.ASCII.GetBytes("\x01P0\x02(12345678)\x03");
+            ushort crc = Functions.CRC16(frame, 0, frame.Length);
+            byte[] reply = frame.Concat(new byte[] { (byte)(crc & 0x7F), (byte)(crc >> 8 & 0x7F), 4 }).ToArray();
+            line.Answer = new MemoryStream(reply);
+            line.Sent = new MemoryStream();
+            Assert.True((bool)send.Invoke(meter, new object[] { "P1", "(00000000)", null, 0 }));
+            // the same reply with one digit changed on the line
+            reply[6] = (byte)'9';
+            line.Answer = new MemoryStream(reply);
+            var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => send.Invoke(meter, new object[] { "P1", "(00000000)", null, 0 }));
+            Assert.Contains("CRC", e.InnerException.Message);
+        }
+
+        [Fact]
         public void Qalcosonic_DateTimeWithTheSummerTimeFlagIsRead()
         {
             RequesterTests.Db();
