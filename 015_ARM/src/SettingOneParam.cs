@@ -241,7 +241,7 @@ namespace ARM
 
         public bool Run(DbConnection sqlCon)
         {
-            if (!Enable && !InUse(sqlCon))
+            if (!Enable || !InUse(sqlCon))
                 return false;
 
             // Due only when DTNextRead has passed and now falls inside the DTBegin..DTEnd window

@@ -138,6 +138,17 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void ParameterSchedule_DisabledParameterIsNeverDue()
+        {
+            foreach (string enable in new[] { "1", "0" })
+            {
+                var xml = System.Xml.XmlReader.Create(new System.IO.StringReader("<Param IdParameter=\"1\" IdNode=\"1\" IdMeter=\"1\" Capt=\"U\" IntervalRead=\"60\" Enable=\"" + enable + "\" RunImmed=\"1\" />"));
+                xml.Read();
+                Assert.Equal(enable == "1", new SettingOneParam(xml).Run(null));
+            }
+        }
+
+        [Fact]
         public void MeterClock_ComparedWithSyncWindow()
         {
             DateTime now = DateTime.Now;
