@@ -13,11 +13,7 @@ namespace ARM
         private const bool useZBCom = false;
         private System.IO.Ports.SerialPort comPortZB;
 
-        /// <summary>
-        /// Static, so setting the extended version on one instance changes the parity mode for
-        /// every ZB instance.
-        /// </summary>
-        private static bool use8N1 = true; // передавать ли в нечетном режиме
+        private bool use8N1 = true; // передавать ли в нечетном режиме
 
         const char SOH = (char)0x01;
         const char STX = (char)0x02;
@@ -219,7 +215,7 @@ namespace ARM
         {
         }
 
-        private static string ConvertStr8to7(string buf)
+        private string ConvertStr8to7(string buf)
         {
             if (use8N1)
             {
@@ -231,7 +227,7 @@ namespace ARM
             else
                 return buf;
         }
-        private static byte[] Convert7to8(params byte[] buf)
+        private byte[] Convert7to8(params byte[] buf)
         {
             if (use8N1)
             {

@@ -853,6 +853,47 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Zb_PlainMeterPolledAfterAnExtendedOneSendsWithItsParityBit()
+        {
+            // a converter that answers nothing and keeps what each connection sends
+            var sent = new System.Collections.Generic.List<byte>();
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient c = l.AcceptTcpClient())
+                        {
+                            c.ReceiveTimeout = 30000;
+                            byte[] b = new byte[256];
+                            for (int n; (n = c.GetStream().Read(b, 0, b.Length)) > 0; )
+                                lock (sent)
+                                    sent.AddRange(b.Take(n));
+                        }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                AddMeter(610, Port(l), 611, 109, "ZB", "1", "1", "ZB_INTEP", "1");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 610);
+                AddMeter(612, Port(l), 613, 109, "ZB", "2", "2");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 612);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            // the plain meter's sign-on "/?2!" CR LF, each byte with its even-parity bit 7
+            byte[] signOn = { 0xAF, 0x3F, 0xB2, 0x21, 0x8D, 0x0A };
+            lock (sent)
+                Assert.Contains(BitConverter.ToString(signOn), BitConverter.ToString(sent.ToArray()));
+        }
+
+        [Fact]
         public void Qalcosonic_DateTimeWithTheSummerTimeFlagIsRead()
         {
             RequesterTests.Db();
