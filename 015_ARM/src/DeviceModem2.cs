@@ -446,7 +446,7 @@ namespace ARM
                                     // A trailing 0 in the status means not registered and not
                                     // searching, so the port is banned and the dial loop ends with
                                     // result 1.
-                                    if (Regex.Match(text, "\\+REG: \\d+,\\s*0", RegexOptions.Multiline).Success)
+                                    if (Regex.Match(text, "\\+CREG: \\d+,\\s*0", RegexOptions.Multiline).Success)
                                     {
                                         WWErrors.ToConsole(Capt + ": Registration fail (+REG: x,0)");
                                         PoolController.BanPort(comPort);

@@ -23,6 +23,8 @@ namespace Stubs
         public string Operator = "KYIVSTAR";
         public double Balance = 25.4;
         public int Signal = 21;
+        /// <summary>Registered in the network (AT+CREG? status 1), else not registered and not searching (0).</summary>
+        public bool Registered = true;
         /// <summary>Milliseconds the network takes to answer a USSD request.</summary>
         public int UssdDelay = 1500;
         /// <summary>Numbers the modem reaches by a data call: the far end's TCP address (host:port).</summary>
@@ -182,7 +184,7 @@ namespace Stubs
                 else if (u == "AT+CSQ")
                     result(0, "+CSQ: " + Signal + ",0");
                 else if (u == "AT+CREG?")
-                    result(0, "+CREG: 0,1");
+                    result(0, "+CREG: 0," + (Registered ? 1 : 0));
                 else if (u == "AT+COPS?")
                     result(0, "+COPS: 0,0,\"" + Operator + "\",2");
                 else if (u == "AT+CIMI")

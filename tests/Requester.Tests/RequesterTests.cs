@@ -340,6 +340,35 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Modem_QuickDialFailureAfterARebootFindsTheModemUnregistered()
+        {
+            Db();
+            // a modem out of the network: the call fails at once, and AT+CREG? answers "+CREG: 0,0"
+            var modem = new Stubs.GsmModem { Registered = false };
+            var modemLine = modem.Listen(0);
+            int modemPort = ((System.Net.IPEndPoint)modemLine.LocalEndpoint).Port;
+            try
+            {
+                ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, ipadres, ipport, period, lastconn, active, readtm, writetm, writedelay, repeatcnt, modemstr) values (76, 'Modem 76', {0}, '127.0.0.1', {1}, 30, now(), 0, 1500, 1000, 0, 1, 'ATD5550176')", (int)PortType.NetWork, modemPort));
+                // the port may be rebooted; its one reboot is behind it
+                ModuleDB.ExecNonQuery("insert into t_sysparam (idparam, paramtype, paramname, val) values (0, 0, 'REBOOT_MODEM', '127.0.0.1:" + modemPort + "')");
+                var con = new Connect(76);
+                ModuleDB.ExecNonQuery("delete from t_sysparam where paramname = 'REBOOT_MODEM'");
+                var device = (DeviceModem2)con.ALUnits[1];
+                typeof(DeviceModem2).GetField("oneReboot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(device, 1);
+                ((Port)con.ALUnits[0]).Open();
+                Assert.ThrowsAny<Exception>(() => device.Open());
+                ((Port)con.ALUnits[0]).Close();
+                Assert.Contains("AT+CREG?", modem.Commands);
+                Assert.Equal(1, device.connect_result);
+            }
+            finally
+            {
+                modemLine.Stop();
+            }
+        }
+
+        [Fact]
         public void PortSchedule_SundayOnlyWeekRunsOnSundays()
         {
             Db();
