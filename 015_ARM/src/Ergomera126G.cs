@@ -1647,8 +1647,8 @@ namespace ARM
     }
 
     /// <summary>
-    /// Rebuilds the last known status mask from the journal: every event id of 100 or more that was
-    /// ever stored for this feeder sets bit (id - 100). Ids below 100 leave the mask unchanged, so
+    /// Rebuilds the last known status mask from the journal: every event id above 100 that was
+    /// ever stored for this feeder sets bit (id - 101). Ids up to 100 leave the mask unchanged, so
     /// a bit stays set once any "on" code for it exists.
     /// </summary>
     private BitArray getLastMask()
@@ -1663,8 +1663,8 @@ namespace ARM
         while (myRead.Read())
         {
           int sob = (int)myRead[1];
-          // The on-codes written by getEventList are i + 101, so sob - 100 gives bit i + 1, not i.
-          if (sob >= 100) lastState.Set(sob - 100, true);
+          // The on-codes written by getEventList are i + 101, so sob - 101 gives bit i.
+          if (sob > 100) lastState.Set(sob - 101, true);
         }
 
         myRead.Close();

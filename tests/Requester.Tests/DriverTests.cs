@@ -813,6 +813,20 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Ergomera126G_StatusRebuiltFromTheJournalGivesNoEventForTheSameState()
+        {
+            RequesterTests.Db();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var meter = (Ergomera126G)FormatterServices.GetUninitializedObject(typeof(Ergomera126G));
+            meter.IdFider = 571;
+            // status bits 0 and 63 went on: their journal codes are 101 and 164
+            ModuleDB.ExecNonQuery("insert into d_jurnal (idfiders, dt, idsob) values (571, now() - interval '2 hour', 101), (571, now() - interval '1 hour', 164)");
+            var mask = (System.Collections.BitArray)typeof(Ergomera126G).GetMethod("getLastMask", flags).Invoke(meter, null);
+            var events = (System.Collections.Generic.IEnumerable<int>)typeof(Ergomera126G).GetMethod("getEventList", flags).Invoke(meter, new object[] { 1UL | 1UL << 63, mask });
+            Assert.Empty(events);
+        }
+
+        [Fact]
         public void ProMeter_ReadoutLongerThan1024CharsIsReadWhole()
         {
             RequesterTests.Db();
