@@ -1647,16 +1647,16 @@ namespace ARM
     }
 
     /// <summary>
-    /// Rebuilds the last known status mask from the journal: every event id above 100 that was
-    /// ever stored for this feeder sets bit (id - 101). Ids up to 100 leave the mask unchanged, so
-    /// a bit stays set once any "on" code for it exists.
+    /// Rebuilds the last known status mask from the journal: the latest time of each event id is
+    /// replayed oldest first, an id above 100 sets bit (id - 101) and an id of 1..64 clears bit
+    /// (id - 1), so each bit ends as its newest on or off code left it.
     /// </summary>
     private BitArray getLastMask()
     {
       BitArray lastState = new BitArray(64);
       lastState.SetAll(false);
 
-      IDataReader myRead = SQLQuery.Select(String.Format("select max(dt) as dt,idsob from d_jurnal where idfiders={0} group by idsob ",
+      IDataReader myRead = SQLQuery.Select(String.Format("select max(dt) as dt,idsob from d_jurnal where idfiders={0} group by idsob order by max(dt) ",
         this.IdFider), DBToolKit.sqlConn, true);
       if (myRead != null)
       {
@@ -1665,6 +1665,7 @@ namespace ARM
           int sob = (int)myRead[1];
           // The on-codes written by getEventList are i + 101, so sob - 101 gives bit i.
           if (sob > 100) lastState.Set(sob - 101, true);
+          else if (sob > 0 && sob <= 64) lastState.Set(sob - 1, false);
         }
 
         myRead.Close();

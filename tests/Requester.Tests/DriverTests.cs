@@ -827,6 +827,20 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Ergomera126G_StatusBitWhoseOffEventIsTheNewestIsRebuiltOff()
+        {
+            RequesterTests.Db();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var meter = (Ergomera126G)FormatterServices.GetUninitializedObject(typeof(Ergomera126G));
+            meter.IdFider = 572;
+            // status bit 1 went on (102), then off (2)
+            ModuleDB.ExecNonQuery("insert into d_jurnal (idfiders, dt, idsob) values (572, now() - interval '2 hour', 102), (572, now() - interval '1 hour', 2)");
+            var mask = (System.Collections.BitArray)typeof(Ergomera126G).GetMethod("getLastMask", flags).Invoke(meter, null);
+            var events = (System.Collections.Generic.IEnumerable<int>)typeof(Ergomera126G).GetMethod("getEventList", flags).Invoke(meter, new object[] { 0UL, mask });
+            Assert.Empty(events);
+        }
+
+        [Fact]
         public void ProMeter_ReadoutLongerThan1024CharsIsReadWhole()
         {
             RequesterTests.Db();
