@@ -355,6 +355,24 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void PeriodWindowScaledMovesAndWidensItsTimePickersAndKeepsTheirHeight()
+        {
+            using (var frm = new SelectPeriod(DateTime.Today.AddDays(-7), DateTime.Today))
+            {
+                frm.Show();
+                var time = Field<SelectTime>(frm, "selectTimeEnd");
+                var date = Field<Control>(frm, "dtEnd");
+                int gap = time.Left - date.Left, width = time.Width;
+
+                frm.Scale(new System.Drawing.SizeF(2f, 2f));
+
+                Assert.Equal(2 * gap, time.Left - date.Left);
+                Assert.Equal(2 * width, time.Width);
+                Assert.Equal(21, time.Height);
+            }
+        }
+
+        [Fact]
         public void DataModuleGivesZeroForNoFloatReportsAFailedCountAndKeepsItsOwnTimeout()
         {
             Assert.Equal(0, dm.GetFloat("select 1.5 where false"));

@@ -65,13 +65,8 @@ namespace ARM
 
         protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
         {
-            // Only calls that leave height unspecified or ask for the default height go through,
-            // with height forced to the default. Any other call is dropped, position and width
-            // included.
-            if ((specified & BoundsSpecified.Height) == 0 || height == DEFAULT_CONTROL_HEIGHT)
-            {
-                base.SetBoundsCore(x, y, width, DEFAULT_CONTROL_HEIGHT, specified);
-            }
+            // Position and width go through as asked; height is forced to the default.
+            base.SetBoundsCore(x, y, width, DEFAULT_CONTROL_HEIGHT, specified);
         }
 
         private void dtpTime_ValueChanged(object sender, EventArgs e)
