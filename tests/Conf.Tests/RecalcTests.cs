@@ -399,6 +399,18 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void BalanceOfTheDistributionPeriodTakesTheOperatorTariffOfEachClass()
+        {
+            dm.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1701, 17, 'NDS', '20')");
+            dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (2, 'IBS_OPERATOR', '5', {0}), (2, 'IBS_VOLUME_F1A', '100', {1}), (2, 'IBS_VOLUME_F2A', '10', {1})",
+                MainVar.DateToDateFormat(D.AddMonths(-1)), MainVar.DateToDateFormat(D));
+            dm.ExecCommand("insert into ibs_tarif (comp_ref, class_ref, dt, val) values (5, 1, {0}, 2000), (5, 2, {0}, 3000)", MainVar.DateToDateFormat(D));
+
+            // No payments; 100 * 2 + 10 * 3, with VAT.
+            Assert.Equal(-276, GetDataClass.getBalansCurrent(dm, 2, D, D.AddMonths(1).AddDays(-1), true));
+        }
+
+        [Fact]
         public void BalanceOfTwoMonthsTakesEachMonthVolumeAlone()
         {
             dm.ExecCommand("insert into t_sysparam (idparam, paramtype, paramname, val) values (1701, 17, 'NDS', '20')");

@@ -2373,10 +2373,10 @@ namespace Common
                 {
                     dateParamFrom = MainVar.DateToDateFormat(Convert.ToDateTime("01." + (dt.Month < 10 ? "0" + dt.Month.ToString() : dt.Month.ToString()) + "." + dt.Year.ToString()));
 
-                    volV = 0;
-                    // loop to sum volumes
+                    // loop to sum the volumes of each class and price them at the operator's tariff of the class
                     for (int j = 1; j < 3; j++)
                     {
+                        volV = 0;
                         for (int j2 = 1; j2 < 3; j2++)
                         {
                             string prefix = j2 == 1 ? "A" : "B";
@@ -2385,19 +2385,20 @@ namespace Common
                             qry = String.Format("select paramval from t_nodeparam where idnode={0} and paramdenom ='{1}' AND dateval = {2}", nodeid, paramName, dateParamFrom);
                             volV += dm.GetDoubleNE(qry);
                         }
-                    }
-                    if (volV<0)
-                    {
-                        volV=0;
-                    }
-                    paramName = "IBS_OPERATOR";
-                    DTSTART = MainVar.DateToDateTimeFormat(DateTime.Now);
-                    qry = String.Format("select paramval from t_nodeparam where idnode={0} and paramdenom ='{1}' AND \r\n" +
+                        if (volV<0)
+                        {
+                            volV=0;
+                        }
+                        paramName = "IBS_OPERATOR";
+                        DTSTART = MainVar.DateToDateTimeFormat(DateTime.Now);
+                        qry = String.Format("select paramval from t_nodeparam where idnode={0} and paramdenom ='{1}' AND \r\n" +
             "dateVal = COALESCE((SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = '{1}' AND nph.idnode = {0} AND dateval <= {2} AND cast(paramval as int) > 0), \r\n                    (SELECT MAX(dateval) FROM t_nodeparam nph WHERE nph.paramdenom = '{1}' AND nph.idnode = {0}))\r\n" +
             "                    OR dateVal is null ", nodeid, paramName, DTSTART);
-                    cost = dm.GetDoubleNE(qry) / 1000.0 * volV;
-                    cost = (double)Math.Round((decimal)cost, 2, MidpointRounding.AwayFromZero);
-                    tmp += cost;
+                        qry = String.Format("select val from ibs_tarif where comp_ref={0} and class_ref={1} and dt = {2}", NumberLiteral(dm.GetStringNE(qry)), j, dateParamFrom);
+                        cost = dm.GetDoubleNE(qry) / 1000.0 * volV;
+                        cost = (double)Math.Round((decimal)cost, 2, MidpointRounding.AwayFromZero);
+                        tmp += cost;
+                    }
                     tmp1 = nds * tmp;
                     tmp1 = (double)Math.Round((decimal)tmp1, 2, MidpointRounding.AwayFromZero);
                     ret = tmp + tmp1;
