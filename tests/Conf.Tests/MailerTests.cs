@@ -78,6 +78,41 @@ namespace Conf.Tests
         }
 
         [Fact]
+        public void CodeInLayout_TakenByAnotherObject_IsRejectedAndTheCellKeepsTheOldCode()
+        {
+            dm.ExecCommand("insert into t_fiders (idfiders, namefider, idtypefider) values (2, 'Feeder 2', 10)");
+            dm.ExecCommand("insert into ms_mailfiders (idtask, subelement_id, subelement_type, codeinmaket, sortnum) values (1, 2, 'F', '102', 2)");
+            // A receiving task refuses the code without a question.
+            dm.ExecCommand("update ms_transport set direction = 'I' where idtransport = 1");
+            var tree = Field<TreeView>("tvMakets");
+            tree.SelectedNode = tree.Nodes.Find("1", true).Cast<MaketTreeNode>().Single(n => n.IsDir);
+            var makets = Field<DataGridView>("GrdMakets");
+            makets.CurrentCell = makets.Rows[0].Cells["taskname"];
+            Assert.Equal("I", makets.Rows[0].Cells["direction"].Value);
+            Call("LoadObjectsGrid");
+            var grid = Field<DataGridView>("GrdObjects");
+            DataGridViewCell cell = grid.Rows[0].Cells["colCodeInMaket"];
+            grid.CurrentCell = cell;
+            // The mail data layer keeps the connection of the test that made it first.
+            DM mailDm = Common.dbManager.dm;
+            Common.dbManager.dm = dm;
+            try
+            {
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = "102";
+
+                grid.EndEdit();
+            }
+            finally
+            {
+                Common.dbManager.dm = mailDm;
+            }
+
+            Assert.Equal("101", cell.Value.ToString());
+            Assert.Equal("101", dm.GetString("select codeinmaket from ms_mailfiders where idtask = 1 and subelement_id = 1"));
+        }
+
+        [Fact]
         public void Task_OpenedForEditing_ShowsItsClassAndType()
         {
             using (var frm = new AddTask(dm, 1))

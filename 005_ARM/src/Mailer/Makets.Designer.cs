@@ -203,6 +203,7 @@ namespace Mailer
             foreach (var c in new DataGridViewColumn[] { colCode, colName, colSerialNum, colEIC, colCallNum })
                 c.ReadOnly = true;
             GrdObjects.Columns.AddRange(new DataGridViewColumn[] { colChoose, colCode, colCodeInMaket, colName, colSerialNum, colEIC, colCallNum, colDirection, colOrderNum });
+            GrdObjects.CellBeginEdit += (s, e) => cellValueBeforeEdit = GrdObjects[e.ColumnIndex, e.RowIndex].Value;
             GrdObjects.CellEndEdit += GrdObjects_CellEndEdit;
             GrdObjects.ColumnHeaderMouseClick += GrdObjects_ColumnHeaderMouseClick;
             spRightMakets.Panel2.Controls.Add(GrdObjects);

@@ -53,14 +53,13 @@ namespace Mailer
                         if (Program.dbManager.GetMaketTemplate(idMaket) == null || !isOutMaket) // грузим новые - не создаём
                         {
                             Err.ShowError(CommonResource.cWarning + "!", CommonResource.txtMaketKodExist);
-                            // Rejection restores the previous code, read from the row before the
-                            // edit was applied.
-                            GrdObjects[e.ColumnIndex, e.RowIndex].Value = codeInMaket;
+                            // Rejection restores the code the cell had before the edit.
+                            GrdObjects[e.ColumnIndex, e.RowIndex].Value = cellValueBeforeEdit;
                             return;
                         }
                         else if (MessageBox.Show(this, CommonResource.txtMaketKodExist + Environment.NewLine + CommonResource.isSaveAnyway, CommonResource.cQuestion, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.No)
                         {
-                            GrdObjects[e.ColumnIndex, e.RowIndex].Value = codeInMaket;
+                            GrdObjects[e.ColumnIndex, e.RowIndex].Value = cellValueBeforeEdit;
                             return;
                         }
                     }

@@ -30,6 +30,8 @@ namespace Mailer
         private int newTransportId;
         private bool afterselect;
         private bool allObjectsSelected;
+        /// <summary>The value of the objects grid's cell when its edit began.</summary>
+        private object cellValueBeforeEdit;
 
         public Makets(DM dm)
         {
