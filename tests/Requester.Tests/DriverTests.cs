@@ -812,31 +812,20 @@ namespace Requester.Tests
             Assert.False(meter.handshake);
         }
 
-        [Fact]
-        public void Ergomera126G_StatusRebuiltFromTheJournalGivesNoEventForTheSameState()
+        [Theory]
+        // status bits 0 and 63 went on: their journal codes are 101 and 164
+        [InlineData(571, 101, 164, 1UL | 1UL << 63)]
+        // status bit 1 went on (102), then off (2)
+        [InlineData(572, 102, 2, 0UL)]
+        public void Ergomera126G_StatusRebuiltFromTheJournalGivesNoEventForTheSameState(int idFider, int olderCode, int newerCode, ulong state)
         {
             RequesterTests.Db();
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
             var meter = (Ergomera126G)FormatterServices.GetUninitializedObject(typeof(Ergomera126G));
-            meter.IdFider = 571;
-            // status bits 0 and 63 went on: their journal codes are 101 and 164
-            ModuleDB.ExecNonQuery("insert into d_jurnal (idfiders, dt, idsob) values (571, now() - interval '2 hour', 101), (571, now() - interval '1 hour', 164)");
+            meter.IdFider = idFider;
+            ModuleDB.ExecNonQuery(string.Format("insert into d_jurnal (idfiders, dt, idsob) values ({0}, now() - interval '2 hour', {1}), ({0}, now() - interval '1 hour', {2})", idFider, olderCode, newerCode));
             var mask = (System.Collections.BitArray)typeof(Ergomera126G).GetMethod("getLastMask", flags).Invoke(meter, null);
-            var events = (System.Collections.Generic.IEnumerable<int>)typeof(Ergomera126G).GetMethod("getEventList", flags).Invoke(meter, new object[] { 1UL | 1UL << 63, mask });
-            Assert.Empty(events);
-        }
-
-        [Fact]
-        public void Ergomera126G_StatusBitWhoseOffEventIsTheNewestIsRebuiltOff()
-        {
-            RequesterTests.Db();
-            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            var meter = (Ergomera126G)FormatterServices.GetUninitializedObject(typeof(Ergomera126G));
-            meter.IdFider = 572;
-            // status bit 1 went on (102), then off (2)
-            ModuleDB.ExecNonQuery("insert into d_jurnal (idfiders, dt, idsob) values (572, now() - interval '2 hour', 102), (572, now() - interval '1 hour', 2)");
-            var mask = (System.Collections.BitArray)typeof(Ergomera126G).GetMethod("getLastMask", flags).Invoke(meter, null);
-            var events = (System.Collections.Generic.IEnumerable<int>)typeof(Ergomera126G).GetMethod("getEventList", flags).Invoke(meter, new object[] { 0UL, mask });
+            var events = (System.Collections.Generic.IEnumerable<int>)typeof(Ergomera126G).GetMethod("getEventList", flags).Invoke(meter, new object[] { state, mask });
             Assert.Empty(events);
         }
 
