@@ -14,8 +14,15 @@ export MONO_IOMAP=all runner results
 # connections) each time a test process closes the last one.
 xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" bash -c '
 for i in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.2; done
+# Mono can deadlock the runner while it unloads a test domain after the last test (a timer thread
+# aborted mid-sort raises an unhandled exception during the unload): a time limit ends such a run,
+# and an assembly that left no result is run once more.
 for dll in tests/*/bin/Debug/*.Tests.dll; do
-  mono "$runner" "$dll" -noshadow -parallel none -xml "$results/$(basename "$dll" .dll).xml"
+  xml="$results/$(basename "$dll" .dll).xml"
+  for try in 1 2; do
+    timeout -k 10 900 mono "$runner" "$dll" -noshadow -parallel none -xml "$xml"
+    [ -f "$xml" ] && break
+  done
 done'
 passed=0 failed=0
 for xml in "$results"/*.xml; do
