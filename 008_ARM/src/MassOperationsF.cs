@@ -868,10 +868,9 @@ order by 1", MainVar.cDB_TYPE == "MS" ? "sa" : "postgres", MainVar.DateToDateFor
                     {
                         if (int.TryParse(row.Cells[0].Value?.ToString(), out taskId))
                         {
-                            if (int.TryParse(row.Cells[1].Value?.ToString(), out DCUId))
+                            if (int.TryParse(row.Cells[2].Value?.ToString(), out int idF))
                             {
-                                // Column 1 holds idDCU, but it is used here as idF in the delete.
-                                lstSql.Add($"delete from t_MassFiders where idTask={taskId} and idF={DCUId}");
+                                lstSql.Add($"delete from t_MassFiders where idTask={taskId} and idF={idF}");
                             }
                         }
                     }

@@ -267,6 +267,17 @@ INSERT INTO t_nodeparam (idnode, paramdenom, paramval, dateval) VALUES
             // A point picked in the tree joins the task under its concentrator, once.
             TaskF.AddMeters(dm, task.id, new[] { "201", "201" });
             Assert.Equal("201 203,202 203", dm.GetStrObjectList("select idf || ' ' || iddcu from t_MassFiders where idTask = {0} order by idf", task.id));
+            // The meter picked in the bulk operations window is deleted from the task.
+            using (var form = new MassOperationsF(dm))
+            {
+                form.Show();
+                var tasks = Field<DataGridView>(form, "grTasks");
+                tasks.CurrentCell = tasks.Rows.Cast<DataGridViewRow>().First(r => Convert.ToInt32(r.Cells[0].Value) == task.id).Cells["fNameTask"];
+                var meters = Field<DataGridView>(form, "grMeters");
+                meters.CurrentCell = meters.Rows.Cast<DataGridViewRow>().First(r => Convert.ToInt32(r.Cells["fidF"].Value) == 201).Cells["fSerial"];
+                Answer(() => Handle(form, "btDelMeter_Click"), f => Click(f, DialogResult.Yes));
+            }
+            Assert.Equal("202 203", dm.GetStrObjectList("select idf || ' ' || iddcu from t_MassFiders where idTask = {0} order by idf", task.id));
         }
 
         /// <summary>The concentrator stand-in on the port of the check data, with its meters.</summary>
