@@ -3,9 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using ARM;
@@ -335,6 +337,37 @@ namespace ecScheme.Tests
             // Ub lags Ua by 120 degrees; Ia lags Ua by its angle U^I.
             Assert.Equal(Math.Cos(-2.0944), arrows[2].Location.X2, 3);
             Assert.Equal(0.7 * Math.Sin(-0.5), arrows[1].Location.Y2, 3);
+        }
+
+        [Fact]
+        public void ForecastGridReadsBackItsOwnNumbersOnADecimalCommaSystem()
+        {
+            DateTime now = DateTime.Now, half = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute >= 30 ? 30 : 0, 0);
+            dm.ExecCommand("update t_schet set idgrcom = 5 where idfiders = 1");
+            dm.ExecCommand("insert into d_gr30 (idfiders, dt, ind, dr, pr_val) values (1, {0}, 1, 1, 20.5)", MainVar.DateToDateTimeFormat(half));
+            dm.ExecCommand("insert into d_gr (idfiders, dt, ind, val, dr) values (1, {0}, 1, 1.5, 1)", MainVar.DateToDateTimeFormat(now.AddMinutes(-1)));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("uk-UA");
+            try
+            {
+                using (var form = new DispControlForm())
+                {
+                    SetField(form, "selFiders", "1");
+                    Field<List<int>>(form, "SelFidersList").Add(1);
+                    Field<List<string>>(form, "SelFidersPathList").Add("Substation");
+                    Field<List<string>>(form, "SelFidersNameList").Add("Feeder 1");
+                    Call(form, "PrepareFidersListPrognoz");
+                    Call(form, "RefreshPrognozGrid");
+                    var grid = Field<DataGridView>(form, "grdPrognoz");
+                    Func<int, int, double> cell = (c, r) => double.Parse((string)grid[c, r].Value, CultureInfo.InvariantCulture);
+                    // The deviation is the forecast less the plan read back from its cell; the total row sums the cells.
+                    Assert.Equal(cell(6, 0) - 20.5, cell(7, 0), 6);
+                    Assert.Equal(new[] { 1.5, 20.5 }, new[] { cell(3, 1), cell(5, 1) });
+                    Call(form, "grdPrognoz_RowPrePaint", grid, new DataGridViewRowPrePaintEventArgs(grid, null, Rectangle.Empty, Rectangle.Empty, 0, DataGridViewElementStates.None, "", null, true, true));
+                    Assert.Equal(Color.Green, grid[8, 0].Style.BackColor);
+                }
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

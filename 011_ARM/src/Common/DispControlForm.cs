@@ -1560,7 +1560,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                         if (grdPrognoz[5, n].Value != null)
                         {
 
-                            valprbd = Convert.ToDouble(grdPrognoz[5, n].Value);
+                            valprbd = Convert.ToDouble(grdPrognoz[5, n].Value, System.Globalization.CultureInfo.InvariantCulture);
                             grdPrognoz[7, n].Value = (valpr - valprbd).ToString(formdoub, System.Globalization.CultureInfo.InvariantCulture);
                             if (valprbd > 0)
                             {
@@ -1623,7 +1623,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                 if (grdPrognoz[5, n].Value != null)
                 {
 
-                    valprbd = Convert.ToDouble(grdPrognoz[5, n].Value);
+                    valprbd = Convert.ToDouble(grdPrognoz[5, n].Value, System.Globalization.CultureInfo.InvariantCulture);
                     grdPrognoz[7, n].Value = (valpr - valprbd).ToString(formdoub, System.Globalization.CultureInfo.InvariantCulture);
                     if (valprbd > 0)
                     {
@@ -1645,7 +1645,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                 sum = 0;
                 for (int i = 0; i < grdPrognoz.RowCount - 1; i++)
                 {
-                    if (grdPrognoz[c, i].Value != null) sum = sum + Convert.ToDouble(grdPrognoz[c, i].Value);
+                    if (grdPrognoz[c, i].Value != null) sum = sum + Convert.ToDouble(grdPrognoz[c, i].Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 grdPrognoz[c, grdPrognoz.RowCount - 1].Value = sum.ToString(formdoub, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -1683,7 +1683,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                 // Above that, under 3 is green, 3 up to 6 is yellow, and 6 or more is red.
                 if (st.Length>2)
                 {
-                     double val = Convert.ToDouble(st);
+                     double val = Convert.ToDouble(st, System.Globalization.CultureInfo.InvariantCulture);
                     if(val<3) { grdPrognoz.Rows[e.RowIndex].Cells["coldP30"].Style.BackColor = Color.Green; }
                     if (val >= 3 & val< 6) { grdPrognoz.Rows[e.RowIndex].Cells["coldP30"].Style.BackColor = Color.Yellow; }
                     if (val >= 6) { grdPrognoz.Rows[e.RowIndex].Cells["coldP30"].Style.BackColor = Color.Red; }
