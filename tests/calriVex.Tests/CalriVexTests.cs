@@ -230,6 +230,25 @@ namespace calriVex.Tests
         }
 
         [Fact]
+        public void ManualReindexOfTheOtherTablesReachesAMixedCaseTable()
+        {
+            DM dm = TestDb.Create("ectest_calrivex");
+            dm.ExecCommand("create table \"MyTab\" (id int primary key)");
+            string before = dm.GetString("select relfilenode from pg_class where relname = 'MyTab_pkey'");
+
+            using (ServiceDBManual form = new ServiceDBManual(dm))
+            using (new Answers(form, DialogResult.OK))
+            {
+                form.Show();
+                DataGridView grd = Find<DataGridView>(form, "grd");
+                grd.Rows[grd.Rows.Count - 1].Cells[2].Value = true;
+                Find<Button>(form, "btnExec").PerformClick();
+            }
+
+            Assert.NotEqual(before, dm.GetString("select relfilenode from pg_class where relname = 'MyTab_pkey'"));
+        }
+
+        [Fact]
         public void ScheduledBackupKeepsTheLastCopiesInEachFolder()
         {
             DM dm = TestDb.Create("ectest_calrivex");

@@ -185,10 +185,11 @@ namespace ARM
             bool result=true;
             Program.Logger.ToLog($"Start REINDEX INDEX for {tblName}");
             // Single quotes in the table name are doubled so the name stays one SQL string
-            // literal; for example O'Neil becomes 'O''Neil'.
+            // literal; for example O'Neil becomes 'O''Neil'. The names of the other tables come
+            // from quote_ident, so the table's name is compared in that form.
             var indexes = dm.ExecQryNE($"SELECT i.relname " + 
                                         $" FROM pg_index idx JOIN pg_class t ON t.oid = idx.indrelid" +
-                                        $"\r\nJOIN pg_class i ON i.oid = idx.indexrelid WHERE t.relname = '{tblName?.Replace("'", "''")}'")
+                                        $"\r\nJOIN pg_class i ON i.oid = idx.indexrelid WHERE quote_ident(t.relname) = '{tblName?.Replace("'", "''")}'")
                             .Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
             foreach (var indName in indexes)
             {
