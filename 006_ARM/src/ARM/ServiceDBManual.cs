@@ -209,6 +209,12 @@ namespace ARM
                         sw.Stop();
                         Program.Logger.ToLog($"    + {sIndex} duration: {sw.Elapsed.ToString(@"hh\:mm\:ss\.fff")}");
                     }
+                    else
+                    {
+                        sw.Stop();
+                        Program.Logger.ToLog($"   !Error {sIndex}");
+                        result = false;
+                    }
                 }
                 catch (Exception e)
                 {
