@@ -558,13 +558,13 @@ namespace ARM{
                                 Program.Logger.ToLog(string.Format(ARM.Properties.CommonResource.txtErrDirContent, fileName));
                                 continue;
                             }
-                            //Получаем информацию о каталоге в объект
-                            outDict = WalkDirectoryTree(new DirectoryInfo(path3));
-                            //Сериализируем объект
-                            JavaScriptSerializer jSer = new JavaScriptSerializer();
-                            string jsonTree = jSer.Serialize(outDict);
                             try
                             {
+                                //Получаем информацию о каталоге в объект
+                                outDict = WalkDirectoryTree(new DirectoryInfo(path3));
+                                //Сериализируем объект
+                                JavaScriptSerializer jSer = new JavaScriptSerializer();
+                                string jsonTree = jSer.Serialize(outDict);
                                 //Записываем информацию о каталоге в базу данных
                                 string str = string.Format("update t_update_b set u_text = '{0}' where u_id = {1} and u_path = '{2}' and u_type = {3} ",
                                                                         jsonTree, Id, SqlText(fileName), (int)reqType);

@@ -85,13 +85,15 @@ namespace aldaRo.Tests
         }
 
         [Fact]
-        public void FolderIsListedAsJson()
+        public void FolderIsListedAsJson_AndAMissingOneIsRefused()
         {
             var client = new ReqUpdater();
+            int missing = client.ReqDataToDb("missing");
             int id = client.ReqDataToDb("sub");
 
             Assert.Equal(1, Serve(MainVar.TypeReq.GetDirInfo));
 
+            Assert.Equal(-1, Request(missing, "missing")["u_mode"]);
             var tree = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(client.GetDataFromDb(id));
             Assert.True(tree.ContainsKey(Path.Combine(etalon, "sub", "x.txt")));
             Assert.IsType<Dictionary<string, object>>(tree[Path.Combine(etalon, "sub", "deeper")]);
