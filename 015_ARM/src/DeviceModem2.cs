@@ -416,11 +416,11 @@ namespace ARM
                         break;
                     }
 
+                    // OK (numeric 0) ends a dial without a data call, e.g. a voice call: no
+                    // connection. A failure reply holding a 0 still goes on to the list below.
                     if (buf.ToUpper().IndexOf("OK") != -1 || buf.IndexOf("0") != -1)
                     {
-                        connect_result = 0;
-                        dtCsdStart = DateTime.Now;
-                        break;
+                        connect_result = -6;
                     }
 
                     if (c.Any((string x) => buf.ToUpper().Contains(x)))

@@ -369,6 +369,29 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Modem_DialAnsweredOkIsNoDataCall()
+        {
+            Db();
+            // a voice call (";"): the modem answers OK, and no CONNECT comes
+            var modem = new Stubs.GsmModem();
+            var modemLine = modem.Listen(0);
+            try
+            {
+                ModuleDB.ExecNonQuery(string.Format("insert into t_ports (idports, nameports, idtypeport, ipadres, ipport, period, lastconn, active, readtm, writetm, writedelay, repeatcnt, modemstr) values (77, 'Modem 77', {0}, '127.0.0.1', {1}, 30, now(), 0, 1500, 1000, 0, 1, 'ATD5550177;')", (int)PortType.NetWork, ((System.Net.IPEndPoint)modemLine.LocalEndpoint).Port));
+                var con = new Connect(77);
+                var device = (DeviceModem2)con.ALUnits[1];
+                ((Port)con.ALUnits[0]).Open();
+                Assert.ThrowsAny<Exception>(() => device.Open());
+                ((Port)con.ALUnits[0]).Close();
+                Assert.NotEqual(0, device.connect_result);
+            }
+            finally
+            {
+                modemLine.Stop();
+            }
+        }
+
+        [Fact]
         public void PortSchedule_SundayOnlyWeekRunsOnSundays()
         {
             Db();
