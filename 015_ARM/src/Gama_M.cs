@@ -1855,16 +1855,6 @@ namespace ARM
                                 if (line.StartsWith("P.01("))
                                 {//заголовок
                                     chCount = BufToInt(line, 4);
-                                    for(int ii = 1; ii <= chCount; ii ++)
-                                    {
-                                        if(BufToStr(line,ii*2 + 3) == "")
-                                        {
-                                            // The channel count is cut to the number of channel
-                                            // codes actually present.
-                                            chCount = ii - 1;
-                                            break;
-                                        }
-                                    }
                                     // A header longer than one line is joined with the following
                                     // lines until all expected groups are in.
                                     while (BufToStr(line, chCount * 2 + 4) == "" && line.Split(')').Length - 1 < chCount * 2 + 4)
@@ -1874,6 +1864,16 @@ namespace ARM
                                             break;
                                         line += nextLine;
                                         iOffset++;
+                                    }
+                                    for(int ii = 1; ii <= chCount; ii ++)
+                                    {
+                                        if(BufToStr(line,ii*2 + 3) == "")
+                                        {
+                                            // The channel count is cut to the number of channel
+                                            // codes actually present.
+                                            chCount = ii - 1;
+                                            break;
+                                        }
                                     }
                                     
                                     if (chCount > 16)

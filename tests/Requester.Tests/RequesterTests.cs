@@ -109,6 +109,60 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Poll_ProfileHeaderOverTwoLinesKeepsEveryChannel()
+        {
+            // the meter's profile header goes on to a second line after its second channel
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var meter = Gama(33);
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var c = listener.AcceptTcpClient())
+                            Stubs.GamaMeter.Serve(c.GetStream(), new SplitHeader(c.GetStream()), meter);
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                AddGamaPort(32, (int)PortType.NetWork, "127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, true, 33);
+                Assert.Contains(RunDuePorts(), p => p.ID == 32);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+            Assert.Equal(4, Convert.ToInt32(ModuleDB.SelectScalar("select count(distinct dr) from d_gr where idfiders = 33 and val is not null")));
+        }
+
+        /// <summary>A meter's line whose profile replies have "\r\n" after the header's second channel (its check byte kept right).</summary>
+        private class SplitHeader : System.IO.Stream
+        {
+            private readonly System.IO.Stream line;
+            public SplitHeader(System.IO.Stream line) { this.line = line; }
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                string s = new string(buffer.Skip(offset).Take(count).Select(b => (char)(b & 0x7F)).ToArray());
+                if (s.Contains("(kW)(2.5)"))
+                    s = s.Replace("(kW)(2.5)", "(kW)\r\n(2.5)").Remove(s.Length + 1) + (char)(s[s.Length - 1] ^ ('\r' ^ '\n'));
+                line.Write(System.Text.Encoding.ASCII.GetBytes(s), 0, s.Length);
+            }
+            public override void Flush() { line.Flush(); }
+            public override bool CanRead => false;
+            public override bool CanSeek => false;
+            public override bool CanWrite => true;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+            public override long Seek(long offset, System.IO.SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
         public void MakeExecSQL_ByDatabaseType()
         {
             string current = MainVar.cDB_TYPE;
