@@ -502,8 +502,8 @@ namespace ARM
             return;
           }
           // If the stored date is newer than the last stored value, reading starts on the next
-          // day, so a day already stored is not read again.
-          if (dtScaner > lastDateDB)
+          // day, so a day already stored is not read again (the 126_09 has moved on above).
+          if (!this.is126_09 && dtScaner > lastDateDB)
           {
             dtScaner = dtScaner.Date.AddDays(1);
           }

@@ -830,6 +830,28 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Ergomera126G_DailyArchiveOf126_09StartsTheDayAfterTheLastStored()
+        {
+            RequesterTests.Db();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream();
+            line.Sent = new MemoryStream();
+            var meter = (Ergomera126G)FormatterServices.GetUninitializedObject(typeof(Ergomera126G));
+            meter.comPort = line;
+            meter.IdFider = meter.IdDevice = 573;
+            typeof(Ergomera126G).GetField("is126_09", flags).SetValue(meter, true);
+            typeof(Ergomera126G).GetField("useManufacturerProtocol", flags).SetValue(meter, true);
+            // the last daily value stored is of two days back
+            ModuleDB.ExecNonQuery("insert into t_fiders (idfiders, namefider) values (573, 'Feeder 573')");
+            ModuleDB.ExecNonQuery("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start) values (573, 573, (select idtypeschet from sp_typeschet where nametypeschet = 'GAMA_G3M'), 1, '573', current_date - 400)");
+            ModuleDB.ExecNonQuery("insert into d_quality (idfiders, dt, idparam, val) values (573, current_date - 2, 2501, 1)");
+            // no answer: the read ends after its first request, which asks for the next day from the day before it
+            Assert.ThrowsAny<Exception>(() => typeof(Ergomera126G).GetMethod("loadProfile", flags).Invoke(meter, new object[] { (byte)1 }));
+            Assert.Contains("%5 " + DateTime.Today.AddDays(-2).ToString("dd.MM.yy"), System.Text.Encoding.ASCII.GetString(line.Sent.ToArray()));
+        }
+
+        [Fact]
         public void ProMeter_ReadoutLongerThan1024CharsIsReadWhole()
         {
             RequesterTests.Db();
