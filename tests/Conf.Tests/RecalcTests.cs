@@ -473,11 +473,14 @@ namespace Conf.Tests
             }
         }
 
-        [Fact]
-        public void ImportRefusesARowWithAMalformedNumberAndTakesTheOthers()
+        [Theory]
+        [InlineData("Out", "In")]
+        [InlineData("In", "Out")]
+        public void ImportRefusesARowWithAMalformedNumberAndTakesTheOthers(string refused, string taken)
         {
             PutTemplate();
             Configuration();
+            dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (2, 'ACC_TRANS_POWER', '5', '2000-01-01'), (3, 'ACC_TRANS_POWER', '5', '2000-01-01')");
             string file = Path.Combine(Path.GetTempPath(), "ExportConf.xls");
             IEConf.ExportConfToExcel(dm, "1,2");
             IWorkbook book;
@@ -485,7 +488,7 @@ namespace Conf.Tests
                 book = new HSSFWorkbook(fs);
             ISheet sheet = book.GetSheetAt(0);
             int numCol = Enumerable.Range(0, sheet.GetRow(0).LastCellNum).First(c => sheet.GetRow(0).GetCell(c).StringCellValue.Contains("\u2116"));
-            int row = Enumerable.Range(1, sheet.LastRowNum).First(r => sheet.GetRow(r).Cells.Any(c => c.CellType == CellType.String && c.StringCellValue == "Out"));
+            int row = Enumerable.Range(1, sheet.LastRowNum).First(r => sheet.GetRow(r).Cells.Any(c => c.CellType == CellType.String && c.StringCellValue == refused));
             sheet.GetRow(row).GetCell(numCol).SetCellValue("two");
             using (var fs = File.Create(file))
                 book.Write(fs);
@@ -496,7 +499,9 @@ namespace Conf.Tests
                 empty.ExecCommand("insert into sp_typeschet (idtypeschet, nametypeschet, nametype, schetmode, etype) values (1, 'EM', 'E-meter', 1, 1)");
                 var log = new ecLogger(Path.Combine(Path.GetTempPath(), "conf-tests"), "Import.log", MsgType.TRACE, IntPtr.Zero, null);
                 IEConf.ImportConfFromExcel(empty, file, D, 1, log, Office.ATableDocument.GetInstance(), false);
-                Assert.Equal("In", empty.GetString("select string_agg(namefider, ',') from t_fiders"));
+                Assert.Equal(taken, empty.GetString("select string_agg(namefider, ',') from t_fiders"));
+                // The refused row's parameters on the second sheet are skipped, the others' taken.
+                Assert.Equal(taken, empty.GetString("select nodename from t_conftree t join t_nodeparam p on p.idnode = t.idnode where p.paramdenom = 'ACC_TRANS_POWER'"));
             }
             finally
             {

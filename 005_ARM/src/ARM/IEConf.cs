@@ -1164,7 +1164,7 @@ select f.idfiders
                                     if (!idSchetFider.ContainsKey(Serial + "_" + Fider))
                                     {
                                         Logger.ToLog(string.Format(ARM.Properties.CommonResource.ImportParamNoMeter, Serial), MsgType.ERROR);
-                                        break;
+                                        continue;
                                     }
                                     int idMeter = idSchetFider[Serial + "_" + Fider][0];
                                     int idFider = idSchetFider[Serial + "_" + Fider][1];
