@@ -328,6 +328,35 @@ namespace Conf.Tests
             Assert.Equal(0, dm.GetNumber("select count(*) from d_autoread where idfiders = 1"));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFailedDeletionOfDataIsShownAsAnError(bool meter)
+        {
+            dm.ExecCommand("alter table d_log rename to d_log_gone");
+            var shown = new List<string>();
+            Form frm = meter ? (Form)new delMeterDataF(dm, 1, 1) : new delCalcDataF(dm, 1);
+            // Closes the box the deletion shows and keeps its title.
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != frm);
+                if (box != null)
+                {
+                    shown.Add(box.Text);
+                    box.Close();
+                }
+            };
+            timer.Start();
+            using (timer)
+            using (frm)
+            {
+                frm.Show();
+                Call(frm, "DellAllMeterData");
+            }
+            Assert.Equal(new[] { ARM.Properties.CommonResource.cError }, shown);
+        }
+
         [Fact]
         public void DataDeletionNamesTheMeterByTheSubtypeOfItsTypeInTheInstallData()
         {

@@ -127,7 +127,10 @@ namespace ARM
                 if (!silent)
                     MessageBox.Show(this, CommonResource.txtDelDataCalc, CommonResource.cInformation);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, CommonResource.cError, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>

@@ -195,8 +195,8 @@ namespace ARM
 			{
 				return;
 			}
-			// Any exception is swallowed: deletions already executed stay, and no log entry or
-			// success message follows.
+			// An exception stops here: deletions already executed stay, and the error is shown
+			// instead of the log entry and success message.
 			try
 			{
 				string dt_min = MainVar.DateToDateTimeFormat(dtS);
@@ -298,8 +298,9 @@ namespace ARM
 					MessageBox.Show(this, CommonResource.txtDelDataMet, CommonResource.cInformation, MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(this, ex.Message, CommonResource.cError, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
