@@ -474,12 +474,14 @@ namespace Conf.Tests
         }
 
         [Theory]
-        [InlineData("Out", "In")]
-        [InlineData("In", "Out")]
-        public void ImportRefusesARowWithAMalformedNumberAndTakesTheOthers(string refused, string taken)
+        [InlineData("Out", "In", "Out")]
+        [InlineData("In", "Out", "Out")]
+        [InlineData("In", "O`Neil", "O'Neil")]
+        public void ImportRefusesARowWithAMalformedNumberAndTakesTheOthers(string refused, string taken, string second)
         {
             PutTemplate();
             Configuration();
+            dm.ExecCommand("update t_fiders set namefider = '{0}' where idfiders = 2; update t_conftree set nodename = '{0}' where idnode = 3", second.Replace("'", "''"));
             dm.ExecCommand("insert into t_nodeparam (idnode, paramdenom, paramval, dateval) values (2, 'ACC_TRANS_POWER', '5', '2000-01-01'), (3, 'ACC_TRANS_POWER', '5', '2000-01-01')");
             string file = Path.Combine(Path.GetTempPath(), "ExportConf.xls");
             IEConf.ExportConfToExcel(dm, "1,2");

@@ -1159,7 +1159,7 @@ select f.idfiders
 
                                     string Serial = values2[i, ColSerial].ToString().Trim();
                                     // считываем предыдущий столбец название фидера
-                                    string Fider = values2[i, ColSerial - (EICExist ? 2 : 1)].ToString().Trim();
+                                    string Fider = Cut100(values2[i, ColSerial - (EICExist ? 2 : 1)].ToString());
                                     // докуим. EM-18536.
                                     if (!idSchetFider.ContainsKey(Serial + "_" + Fider))
                                     {
