@@ -419,8 +419,8 @@ namespace ARM
                         break;
                 }
             }
-            // Assumes at least two characters, since a shorter result throws when indexing.
-            if ((ret[ret.Length - 1] == LF) && (ret[ret.Length - 2] == CR))
+            // A trailing CR LF needs at least two characters; an empty read logs as nothing.
+            if ((ret.Length >= 2) && (ret[ret.Length - 1] == LF) && (ret[ret.Length - 2] == CR))
                 ret = ret.Substring(0, ret.Length - 2) + "<CR><LF>";
             return ret;
         }

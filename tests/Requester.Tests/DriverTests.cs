@@ -932,6 +932,15 @@ namespace Requester.Tests
                 Assert.Contains(BitConverter.ToString(signOn), BitConverter.ToString(sent.ToArray()));
         }
 
+        [Theory]
+        [InlineData(typeof(ZB))]
+        public void IecMeter_NoAnswerWithDumpOnIsLoggedAsNothing(Type driver)
+        {
+            // the dump of a read that got no byte: ZB's ReadData then returns 0
+            var log = driver.GetMethod("PrepareBufToLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal("", log.Invoke(null, new object[] { new char[64], 0 }));
+        }
+
         [Fact]
         public void Qalcosonic_DateTimeWithTheSummerTimeFlagIsRead()
         {
