@@ -501,8 +501,8 @@ namespace ARM
                         break;
                 }
             }
-            // Reads s[s.Length - 2], so a result shorter than two characters makes this throw.
-            if(s[s.Length-1]=='\n' && s[s.Length-2]=='\r')
+            // A trailing CR LF needs at least two characters; an empty answer logs as nothing.
+            if(s.Length>=2 && s[s.Length-1]=='\n' && s[s.Length-2]=='\r')
                 s=s.Substring(0,s.Length-2)+"<CR><LF>";
             return s;
         }

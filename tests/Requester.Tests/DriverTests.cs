@@ -934,9 +934,10 @@ namespace Requester.Tests
 
         [Theory]
         [InlineData(typeof(ZB))]
+        [InlineData(typeof(Gama_M))]
         public void IecMeter_NoAnswerWithDumpOnIsLoggedAsNothing(Type driver)
         {
-            // the dump of a read that got no byte: ZB's ReadData then returns 0
+            // the dump of a read that got no byte: ZB's ReadData then returns 0, Gama's handshake sends its option select again
             var log = driver.GetMethod("PrepareBufToLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             Assert.Equal("", log.Invoke(null, new object[] { new char[64], 0 }));
         }
