@@ -412,6 +412,41 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Concentrator_DlmsDataCarriesItsPayloadToTheMeter()
+        {
+            // a concentrator that answers a DLMS request with the payload the request carries
+            var qt = new QualeTo.Protocol();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var dcu = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (TcpClient c = listener.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    s.ReadTimeout = 5000;
+                    byte[] req = new byte[4096];
+                    int n = s.Read(req, 0, req.Length);
+                    var meter = (QualeTo.cGetData)qt.ByteArrayToClass(req, QualeTo.Protocol.RequestHeaderSize, n - QualeTo.Protocol.RequestHeaderSize - 1);
+                    byte[] reply = QualeTo.Protocol.CreateResponse(QualeTo.ResponseType.DLMSData, qt.ClassToByteArray(meter.value));
+                    s.Write(reply, 0, reply.Length);
+                    System.Threading.Thread.Sleep(300);
+                }
+            });
+            try
+            {
+                Assert.True(qt.Connect("127.0.0.1", Port(listener)));
+                typeof(QualeTo.Protocol).GetField("userLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(qt, QualeTo.eUserLevel.ReadWrite);
+                Assert.Equal(new byte[] { 0xC0, 0x01, 0xC1 }, qt.SendDLMSData(new QualeTo.cGetData { mSerial = 7123456 }, new byte[] { 0xC0, 0x01, 0xC1 }));
+                qt.Close();
+                Assert.True(dcu.Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void Modbus_RtuFrameCrcAndExceptionReplies()
         {
             var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));

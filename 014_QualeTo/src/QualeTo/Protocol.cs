@@ -1268,6 +1268,7 @@ namespace QualeTo
                 ErrMessage = ResponseType.NoAccess.ToString();
                 return null;
             }
+            meter.value = data;
             byte[] mdata = ClassToByteArray(meter);
             byte[] response;
             response = SendRequest(RequestType.DLMSData, mdata);
