@@ -364,11 +364,14 @@ namespace Requester.Tests
         public void Concentrator_ReplyWhoseHeaderComesInTwoPiecesIsRead()
         {
             var time = new DateTime(2024, 5, 1, 10, 0, 0);
+            var qt = new QualeTo.Protocol();
             byte[] reply = TelnoVik.Protocol.CreateResponse(TelnoVik.ResponseType.DCTime, TelnoVik.Protocol.ClassToByteArray(time));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var dcu = System.Threading.Tasks.Task.Run(() =>
             {
+                // a TelnoVik concentrator, then a QualeTo one
+                for (int i = 0; i < 2; i++, reply = QualeTo.Protocol.CreateResponse(QualeTo.ResponseType.DCTime, qt.ClassToByteArray(time)))
                 using (TcpClient c = listener.AcceptTcpClient())
                 {
                     NetworkStream s = c.GetStream();
@@ -386,6 +389,9 @@ namespace Requester.Tests
                 Assert.True(dc.Connect("127.0.0.1", Port(listener)));
                 Assert.Equal(time, dc.GetDcTime());
                 dc.Close();
+                Assert.True(qt.Connect("127.0.0.1", Port(listener)));
+                Assert.Equal(time, qt.GetDcTime());
+                qt.Close();
                 Assert.True(dcu.Wait(TimeSpan.FromSeconds(10)));
             }
             finally

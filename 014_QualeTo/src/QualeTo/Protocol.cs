@@ -327,7 +327,14 @@ namespace QualeTo
                         return null;
                     if (ns.DataAvailable)
                     {
-                        ns.Read(responseHeader, 0, ResponseHeaderSize);
+                        int hdrRead = 0;
+                        while (hdrRead < ResponseHeaderSize)
+                        {
+                            int n = ns.Read(responseHeader, hdrRead, ResponseHeaderSize - hdrRead);
+                            if (n <= 0)
+                                throw new Exception("Read timeout");
+                            hdrRead += n;
+                        }
                         timeout = false;
                         needCount = BitConverter.ToInt32(responseHeader, 1) + CRCSize;
                         response = new byte[ResponseHeaderSize + needCount];
