@@ -621,23 +621,19 @@ and idnode = (select idnode from t_conftree where objref = {0} and typedenom = '
                         switch (GetGraphType())
                         {
                             case GraphType.Lines:
-                                foreach (var key in dataset.Keys)
+                                foreach (PointPairList ppl in dataset.Values)
                                 {
-                                    list = dataset[key];
                                     // In histogram mode, a point one interval before the first
                                     // point is added so the first step is drawn with full width.
-                                    if (list.Count > 0 && mnGraphLineHisto.Checked)
+                                    if (ppl.Count > 0 && mnGraphLineHisto.Checked)
                                     {
-                                        PointPairList ppl = dataset[key];
                                         int index = 0;
-                                        double x1 = new XDate(new XDate(list[0].X).DateTime.AddMinutes(-60 / tseans));
-                                        ppl.Insert(index, x1, list[0].Y);
+                                        double x1 = new XDate(new XDate(ppl[0].X).DateTime.AddMinutes(-60 / tseans));
+                                        ppl.Insert(index, x1, ppl[0].Y);
                                     }
                                 }
                                 if (viewF.EType == 1 && isGroupSelected())
                                 {
-                                    // This branch draws list, which after the loop above is the
-                                    // last channel's list, not the group's own list.
                                     myPane.AddCurve(dt1, list, GetColor(k), SymbolType.UserDefined);
                                 }
                                 else

@@ -305,6 +305,34 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheLineChartOfAGroupDrawsTheGroupsPoints()
+        {
+            dm.ExecCommand("insert into gr_descr (idgr, namegr) values (1, 'Group 1')");
+            dm.ExecCommand("insert into gr_sostav (idgr, idfiders, dr, znak, parentref) values (1, 1, 1, 1, -1)");
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    fViewDailyGr daily = view.Views.OfType<fViewDailyGr>().Single();
+                    Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13;
+                    Field<ComponentFactory.Krypton.Navigator.KryptonNavigator>(view, "TCTree").SelectedPage = Field<ComponentFactory.Krypton.Navigator.KryptonPage>(view, "tabGroups");
+                    var groups = Field<TreeView>(view, "TreeGroups");
+                    groups.SelectedNode = groups.Nodes[0];
+                    Field<TabControl>(daily, "TCSut").SelectedTab = Field<TabPage>(daily, "tabSutGr");
+                    Pump();
+                    ZedGraph.CurveItem group = Field<ZedGraph.ZedGraphControl>(daily, "zedGrSut").GraphPane.CurveList.Single();
+                    Assert.Equal(48, group.Points.Count);
+                    Assert.Equal(53.916, group.Points[0].Y, 3);
+                }
+            }
+            finally
+            {
+                dm.ExecCommand("delete from gr_sostav");
+                dm.ExecCommand("delete from gr_descr");
+            }
+        }
+
+        [Fact]
         public void ZonesColourTheTableAndLimitsHoldForTheZoneOfTheMoment()
         {
             using (fView view = OpenView("1"))
