@@ -79,8 +79,8 @@ namespace ARM
             myPane.XAxis.Scale.Min = 0;
             myPane.YAxis.Scale.Min = 0;
             myPane.XAxis.Type = AxisType.Linear;
-            // Start values that any real point will overwrite. If no point is read, they stay at
-            // their extremes and the Y-scale code below takes the general branch.
+            // Start values that any real point will overwrite. If no point is read, minY stays at
+            // its extreme and the Y-scale code below gives the empty axis from 0 to 1.
             double maxY = Double.MinValue;
             double minY = Double.MaxValue;
             zgc.IsShowHScrollBar = true;
@@ -768,7 +768,7 @@ and idnode = (select idnode from t_conftree where objref = {0} and typedenom = '
                             myPane.YAxis.Scale.Max = maxY > 0 ? maxY + maxY / 10 : maxY - maxY / 10;
                         }
                         else
-                            if (minY == 0 && maxY == 0)
+                            if (minY == 0 && maxY == 0 || minY == Double.MaxValue)
                         {
                             myPane.YAxis.Scale.Max = 1;
                         }
@@ -842,7 +842,7 @@ and idnode = (select idnode from t_conftree where objref = {0} and typedenom = '
                             myPane.YAxis.Scale.Max = maxY > 0 ? maxY + maxY / 10 : maxY - maxY / 10;
                         }
                         else
-                            if (minY == 0 && maxY == 0)
+                            if (minY == 0 && maxY == 0 || minY == Double.MaxValue)
                         {
                             myPane.YAxis.Scale.Max = 1;
                         }

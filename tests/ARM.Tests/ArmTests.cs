@@ -270,6 +270,12 @@ namespace ARM.Tests
                 ZedGraph.CurveItem feeder1 = pane.CurveList.Single(c => c.Label.Text.Contains("Feeder 1"));
                 Assert.Equal(24, feeder1.Points.Count);
                 Assert.Equal(0.111681, feeder1.Points[0].Y, 6);
+
+                // A day without data: an empty axis from 0 to 1.
+                Field<DateTimePicker>(daily, "dtSutBeg").Value = Oct13.AddMonths(1);
+                Pump();
+                Assert.Equal(0, pane.CurveList.Count);
+                Assert.Equal(new[] { 0.0, 1.0 }, new[] { pane.YAxis.Scale.Min, pane.YAxis.Scale.Max });
             }
             MainVar.useMW = false;
         }
