@@ -1552,14 +1552,14 @@ ORDER BY {9}
                         // The totals go into the columns of the first point that has the channel.
                         int nId = dtDrFiders.FirstOrDefault(pair => pair.Value.Contains(drId)).Key;
 
-                        DataGridViewColumn sumColumn = this.gridSut.Columns[string.Format("_{0}_{1}_{2}", drId, pdate.ToString(MainVar.cDT), "v")];
+                        DataGridViewColumn sumColumn = this.gridSut.Columns[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "v")];
                         List<object> tag = sumColumn != null ? sumColumn.Tag as List<object> : null;
                         if (tag != null && tag.Count > 1)
                         {
                             operationForGrid1 = (MainVar.Operations)tag[1];
                         }
 
-                        sumColumn = this.gridSut.Columns[string.Format("_{0}_{1}_{2}", drId, pdate.ToString(MainVar.cDT), "p")];
+                        sumColumn = this.gridSut.Columns[string.Format("{0}_{1}_{2}_{3}", nId, drId, pdate.ToString(MainVar.cDT), "p")];
                         tag = sumColumn != null ? sumColumn.Tag as List<object> : null;
                         if (tag != null && tag.Count > 1)
                         {

@@ -415,6 +415,33 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheForecastOverallTotalOfAChannelTakesItsIntegration()
+        {
+            // Every channel's integration is 2, the maximum.
+            dm.ExecCommand("alter function channels_get(integer) rename to channels_get_0");
+            dm.ExecCommand("create function channels_get(p integer) returns table (idfiders integer, dr integer, paramref integer, cname varchar, integration integer, unit integer, usekoef integer) as $$ select c.idfiders, c.dr, c.paramref, c.cname, 2, c.unit, c.usekoef from channels_get_0(p) c $$ language sql");
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                    Pump();
+                    fViewGr gr = view.Views.OfType<fViewGr>().Single();
+                    Field<DateTimePicker>(gr, "dtSutBeg").Value = Oct13;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbUsePred").Checked = true;
+                    Pump();
+                    var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(gr, "gridSut");
+                    Assert.Equal(80.0, Convert.ToDouble(grid.Rows[grid.Rows.Count - 1].Cells["2_1_13.10.2026_v"].Value), 3);
+                }
+            }
+            finally
+            {
+                dm.ExecCommand("drop function channels_get(integer)");
+                dm.ExecCommand("alter function channels_get_0(integer) rename to channels_get");
+            }
+        }
+
+        [Fact]
         public void AFeederSelectedAloneOrWithAnotherIsShown()
         {
             using (fView view = OpenView("2"))
