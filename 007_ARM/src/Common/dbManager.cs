@@ -266,8 +266,8 @@ namespace Common
                                         var filsum = Convert.ToDouble(filtered["real_val"]);
                                         // With 15-minute integration each row's value is split
                                         // evenly across two adjacent slots, so 10 goes into slots
-                                        // 2k and 2k+1 as 5 each. SumVal gets the unscaled,
-                                        // unrounded row total, not the sum of the two slots.
+                                        // 2k and 2k+1 as 5 each. SumVal gets the sum of the two
+                                        // scaled and rounded slots.
                                         fiderInfo.Val[tmpIndGr * 2].Val = fiderInfo.Val[tmpIndGr * 2 + 1].Val =
                                             filsum / 2.0 * dataKoef;
                                         
@@ -282,7 +282,7 @@ namespace Common
                                         RoundProcessing(task.RoundingType, task.RoundingPlace, ref curTails,
                                             ref fiderInfo.Val[tmpIndGr * 2 + 1].Val);
 
-                                        fiderInfo.SumVal += filsum;
+                                        fiderInfo.SumVal += fiderInfo.Val[tmpIndGr * 2].Val + fiderInfo.Val[tmpIndGr * 2 + 1].Val;
                                        
                                         fiderInfo.Val[tmpIndGr * 2].DataPresent = fiderInfo.Val[tmpIndGr * 2 + 1].DataPresent = true;
                                         fiderInfo.Val[tmpIndGr * 2].RCode = fiderInfo.Val[tmpIndGr * 2 + 1].RCode =
