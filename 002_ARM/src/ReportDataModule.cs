@@ -157,7 +157,7 @@ namespace ARM
         public static int GetObjectCount(int reportId)
         {
             // максимальное количество объектов в параметрах
-            int posCount = localDM.GetNumber("select coalesce(max(cnt), 0) as cnt from (select count(*) as cnt from rep_paramlist, rep_param, rep_vocab, rep_object where pl_pid=p_id and p_gid=voc_id and voc_gid=1 and pl_rid={0} and pl_id=o_plid group by pl_id) t", reportId);
+            int posCount = localDM.GetNumber("select coalesce(max(cnt), 0) as cnt from (select count(*) as cnt from rep_paramlist, rep_param, rep_vocab, rep_object where paramRef=p_id and p_gid=voc_id and voc_gid=1 and reportRef={0} and paramListId=o_plid group by paramListId) t", reportId);
             // With no objects selected in any parameter, every row of t_fiders is counted.
             if (posCount == 0)
                 posCount = localDM.GetNumber("select count(*) as cnt from t_fiders");
