@@ -246,6 +246,30 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void FiderFilter_APollFilterThatFindsNoFeederLetsNoneThrough()
+        {
+            // Feeder 1's meter of type 102 on no port, concentrator or master: no poll filter finds it until it is on an active port.
+            fx.Dm.ExecCommand("UPDATE t_schet SET idtypeschet = 102, idsubtypeschet = 102 WHERE idschet = 1");
+            try
+            {
+                Assert.Equal("-1,1", Program.dbManager.GetFilterFiders("102", -1));
+                Assert.Equal("-2", Program.dbManager.GetFilterFiders("102", 0));
+                Assert.Equal("-2", Program.dbManager.GetFilterFiders("-1", 0));
+                Assert.Equal("-2", Program.dbManager.GetFilterFiders("-1", 1));
+                fx.Dm.ExecCommand("INSERT INTO t_ports (idports, nameports, active) VALUES (901, 'Port 901', 1)");
+                fx.Dm.ExecCommand("INSERT INTO t_portdescr (idports, idfiders) VALUES (901, 1)");
+                Assert.Equal("-1,1", Program.dbManager.GetFilterFiders("102", 0));
+                Assert.Equal("-1,1", Program.dbManager.GetFilterFiders("-1", 0));
+            }
+            finally
+            {
+                fx.Dm.ExecCommand("DELETE FROM t_portdescr WHERE idports = 901");
+                fx.Dm.ExecCommand("DELETE FROM t_ports WHERE idports = 901");
+                fx.Dm.ExecCommand("UPDATE t_schet SET idtypeschet = NULL, idsubtypeschet = NULL WHERE idschet = 1");
+            }
+        }
+
+        [Fact]
         public void Day23Hours_IsCompleteWithoutTheSkippedHour()
         {
             // The last Sunday of March: 03:00 - 04:00 does not exist (ind 7 and 8).

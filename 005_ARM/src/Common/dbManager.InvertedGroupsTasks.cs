@@ -686,8 +686,8 @@ WHERE idtask = {0};",
                  "\t\t     and s.idSubTypeSchet=ut.idSubtype and s.idfiders=f.idfiders and s.isActive={0})\r\n" +
                  ") as t";
 
-            // "-1" means no filter from that criterion. A result of "-2" means a type filter was
-            // asked for but nothing matched.
+            // "-1" means no filter from that criterion. A result of "-2" means a type or poll filter
+            // was asked for but nothing matched.
             string TT = "-1";
             string TT3 = "-1";
             if (inTypeM != "-1")
@@ -760,6 +760,12 @@ WHERE idtask = {0};",
             if (TT == "-1" & inTypeM == "-1" & TT3 != "-1")
             {
                 TT = TT3;
+            }
+
+            // A poll filter that found no fiders gives "-2" whatever the type filter found.
+            if (inTypePoll != -1 & TT3 == "-1")
+            {
+                TT = "-2";
             }
 
             return TT;
