@@ -1257,7 +1257,7 @@ namespace ARM
                                     // The slot order in vKanal decides which channel number each
                                     // value column is stored under. Because of the else-free ifs,
                                     // several bits can set consecutive slots.
-                                    if ((Channels & 0xF0) > 0)
+                                    if ((Channels & 0xE0) > 0)
                                         vKanal[n++] = 1;
                                     if ((Channels & 0x10) > 0)
                                         vKanal[n++] = 3;

@@ -973,6 +973,75 @@ namespace Requester.Tests
                 Assert.Contains(BitConverter.ToString(signOn), BitConverter.ToString(sent.ToArray()));
         }
 
+        /// <summary>A plain ZB meter's reply block: STX, the lines, ETX and the block check.</summary>
+        private static byte[] ZbBlock(string text)
+        {
+            string block = "\x02" + text + "\x03";
+            byte bcc = 0;
+            for (int i = 1; i < block.Length; i++)
+                bcc ^= (byte)block[i];
+            return System.Text.Encoding.ASCII.GetBytes(block + (char)(bcc & 0x7F));
+        }
+
+        [Fact]
+        public void Zb_ProfileOfTheOnlyChannelBit0x10IsStoredAsChannel3()
+        {
+            // a plain meter whose profile configuration "80(801030)" enables the profile (0x80) with
+            // the channel byte 0x10 alone, at 30 minutes: each day one record of 05DC (1.5 per hour)
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient c = l.AcceptTcpClient())
+                        {
+                            c.ReceiveTimeout = 30000;
+                            NetworkStream ns = c.GetStream();
+                            var cmd = new System.Text.StringBuilder();
+                            for (int b; (b = ns.ReadByte()) >= 0; )
+                            {
+                                cmd.Append((char)(b & 0x7F));
+                                string q = cmd.ToString();
+                                // a line ends at LF, a framed command at the check byte after ETX
+                                if (q[0] == '\x01' ? q.Length < 2 || q[q.Length - 2] != '\x03' : q[q.Length - 1] != '\n')
+                                    continue;
+                                cmd.Clear();
+                                byte[] answer = null;
+                                if (q.StartsWith("/?"))
+                                    answer = System.Text.Encoding.ASCII.GetBytes("/ZFB4ZxB\r\n");
+                                else if (q.StartsWith("\x06" + "040"))
+                                    answer = ZbBlock("0(614)\r\n1(0)\r\n11(" + DateTime.Now.ToString("HH:mm:ss") + ")\r\n12(" + DateTime.Now.ToString("yy-MM-dd") + ")\r\n");
+                                else if (q.StartsWith("\x06" + "041"))
+                                    answer = new byte[] { 6 };
+                                else if (q.Contains("9040("))
+                                {
+                                    string day = q.Substring(q.IndexOf("9040(") + 5, 6);
+                                    answer = ZbBlock("80(801030)\r\n(" + day.Substring(0, 2) + "-" + day.Substring(2, 2) + "-" + day.Substring(4, 2) + " 00:00)\r\n4000(05DC)\r\n");
+                                }
+                                if (answer != null)
+                                    ns.Write(answer, 0, answer.Length);
+                            }
+                        }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+                catch (InvalidOperationException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                AddMeter(614, Port(l), 615, 109, "ZB", "1", "614");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 614);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            Assert.Equal(0.75, Convert.ToDouble(ModuleDB.SelectScalar("select max(val) from d_gr where idfiders = 615 and dr = 3")), 3);
+            Assert.Equal(0, Convert.ToInt32(ModuleDB.SelectScalar("select count(*) from d_gr where idfiders = 615 and dr <> 3")));
+        }
+
         [Theory]
         [InlineData(typeof(ZB))]
         [InlineData(typeof(Gama_M))]
