@@ -229,6 +229,19 @@ namespace MailServer.Tests
         }
 
         [Fact]
+        public void QuarterHours_TheDayTotalIsTheSumOfTheRoundedSlots()
+        {
+            // Half-hours of 0.35 split into quarters of 0.175, rounded to integers with the tail carried: the day is 17, not 16.8.
+            var day = new DateTime(2023, 7, 11);
+            fx.Profile(day, 1, i => 0.35);
+            int tr = fx.Transport(TransportType.ByFile, 'O');
+            var task = fx.Task(MaketTypes.Maket_30817, tr, day, "draminus = 0, drrplus = 0, drrminus = 0, roundtype = 4, roundplace = 0");
+            var data = Program.dbManager.GetFiderDataGR(task, day, true, false, MainVar.IntegrPeriodQuarterHour).First(f => f.dr == 1);
+            Assert.Equal(17, data.val.Sum(v => v.val), 6);
+            Assert.Equal(17, data.val_summ, 6);
+        }
+
+        [Fact]
         public void AutoCompensation_TheTaskOwnCompensationsOfTheDayGoToItsArchive()
         {
             // A compensation of feeder 1 from the task's earlier archive of the day, and one from another task's archive.

@@ -345,8 +345,8 @@ ORDER BY dr, ind";
 								{
 									// The source data is half-hourly, so each value is split
 									// evenly into two quarter-hour slots. Example: 10 kWh at ind 3
-									// gives 5 kWh in slots 4 and 5. val_summ adds the unscaled,
-									// unrounded source value.
+									// gives 5 kWh in slots 4 and 5. val_summ adds the two slots
+									// as scaled and rounded.
 									if (integration == MainVar.IntegrPeriodQuarterHour)
 									{
 										tmpVal = Convert.ToDouble(gr[i]["real_val"]);
@@ -357,7 +357,7 @@ ORDER BY dr, ind";
 										// order.
 										RoundProcessing(task.RoundingType, task.RoundingPlace,ref invertedGrTailStartVal, ref fiderInfo.val[index * 2].val);
 										RoundProcessing(task.RoundingType, task.RoundingPlace, ref invertedGrTailStartVal, ref fiderInfo.val[index * 2 + 1].val);
-										fiderInfo.val_summ += tmpVal;
+										fiderInfo.val_summ += fiderInfo.val[index * 2].val + fiderInfo.val[index * 2 + 1].val;
 										fiderInfo.val[index * 2].DataPresent = fiderInfo.val[index * 2 + 1].DataPresent = true;
 										fiderInfo.val[index * 2].rcode = fiderInfo.val[index * 2 + 1].rcode = Convert.ToInt32(gr[i]["rcode"]);
 									}
