@@ -415,9 +415,9 @@ ORDER BY dr, ind";
                                     RoundProcessing(task.RoundingType, task.RoundingPlace, ref add, ref fiderInfo.Val[pos * 2].Val);
                                     RoundProcessing(task.RoundingType, task.RoundingPlace, ref add, ref fiderInfo.Val[pos * 2 + 1].Val);
 
-                                    // The sum takes the raw row value, not the scaled and rounded
-                                    // halves.
-                                    fiderInfo.SumVal += value;
+                                    // The sum takes the scaled and rounded halves, as the other
+                                    // integrations do.
+                                    fiderInfo.SumVal += fiderInfo.Val[pos * 2].Val + fiderInfo.Val[pos * 2 + 1].Val;
                                     fiderInfo.Val[pos * 2].DataPresent = fiderInfo.Val[pos * 2 + 1].DataPresent = true;
                                     fiderInfo.Val[pos * 2].RCode = fiderInfo.Val[pos * 2 + 1].RCode = Convert.ToInt32(arr[i]["rcode"]);
                                 }
