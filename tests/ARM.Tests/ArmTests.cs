@@ -442,6 +442,46 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheForecastOfAnHourTakesTheMaximumOfAChannelWithIntegrationMaximum()
+        {
+            // Every channel's integration is 2, the maximum; the forecast is a tenth below the rising values of the morning.
+            dm.ExecCommand("alter function channels_get(integer) rename to channels_get_0");
+            dm.ExecCommand("create function channels_get(p integer) returns table (idfiders integer, dr integer, paramref integer, cname varchar, integration integer, unit integer, usekoef integer) as $$ select c.idfiders, c.dr, c.paramref, c.cname, 2, c.unit, c.usekoef from channels_get_0(p) c $$ language sql");
+            dm.ExecCommand("update d_gr30 set pr_val = real_val2 / 1.1 where dt in ('2026-10-13', '2026-10-25')");
+            dm.ExecCommand("update d_gr30 set pr_val = ind where dt = '2026-10-25' and h25 = 1");
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                    Pump();
+                    fViewGr gr = view.Views.OfType<fViewGr>().Single();
+                    Field<DateTimePicker>(gr, "dtSutBeg").Value = Oct13;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonRadioButton>(gr, "rb60min").Checked = true;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbUsePred").Checked = true;
+                    Pump();
+                    var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(gr, "gridSut");
+                    // The first hour's forecast is that of its second half hour.
+                    Assert.Equal(Math.Round(57.765 / 1.1, 2), Convert.ToDouble(grid.RowByInd(1).Cells["2_1_13.10.2026_p"].Value), 3);
+
+                    // And so is the forecast of the repeated hour, of the half hours 5 and 6.
+                    Config.Instance.Show25h = true;
+                    Field<DateTimePicker>(gr, "dtSutBeg").Value = new DateTime(2026, 10, 25);
+                    Pump();
+                    DataGridViewRow repeated = grid.Rows.Cast<DataGridViewRow>().Last(r => r.Tag is int && (int)r.Tag == 3);
+                    Assert.Equal(6.0, Convert.ToDouble(repeated.Cells["2_1_25.10.2026_p"].Value), 3);
+                }
+            }
+            finally
+            {
+                Config.Instance.Show25h = false;
+                dm.ExecCommand("drop function channels_get(integer)");
+                dm.ExecCommand("alter function channels_get_0(integer) rename to channels_get");
+                dm.ExecCommand("update d_gr30 set pr_val = null where dt in ('2026-10-13', '2026-10-25')");
+            }
+        }
+
+        [Fact]
         public void AFeederSelectedAloneOrWithAnotherIsShown()
         {
             using (fView view = OpenView("2"))
