@@ -1275,6 +1275,11 @@ ORDER BY {9}
                         {
                             dcTemp = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], row["dts"], "v")];
                             dcTemp2 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], row["dts"], "p")];
+                            if (usePred)
+                            {
+                                dcTemp3 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], row["dts"], "dif")];
+                                dcTemp4 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], row["dts"], "dif_p")];
+                            }
                         }
                         catch (Exception e1)
                         {
@@ -1287,8 +1292,8 @@ ORDER BY {9}
                             dcTemp2 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], ss, "p")];
                             if (usePred)
                             {
-                                dcTemp3 = this.gridSut.RowByInd(rIndex).Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], ss, "dif")];
-                                dcTemp4 = this.gridSut.RowByInd(rIndex).Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], ss, "dif_p")];
+                                dcTemp3 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], ss, "dif")];
+                                dcTemp4 = dgvr.Last().Cells[string.Format("{0}_{1}_{2}_{3}", row["idnode"], row["dr"], ss, "dif_p")];
                             }
                         }
                     }

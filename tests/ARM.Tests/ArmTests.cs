@@ -415,6 +415,38 @@ namespace ARM.Tests
         }
 
         [Fact]
+        public void TheForecastAnalysisOfTheRepeatedHourGoesIntoItsOwnRow()
+        {
+            // The 25th has 25 hours; the forecast is a tenth below the values.
+            dm.ExecCommand("update d_gr30 set pr_val = real_val2 / 1.1 where dt = '2026-10-25'");
+            Config.Instance.Show25h = true;
+            try
+            {
+                using (fView view = OpenView("1"))
+                {
+                    Field<TabControl>(view, "TCView").SelectedIndex = 1;
+                    Pump();
+                    fViewGr gr = view.Views.OfType<fViewGr>().Single();
+                    Field<DateTimePicker>(gr, "dtSutBeg").Value = new DateTime(2026, 10, 25);
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbUsePred").Checked = true;
+                    Field<ComponentFactory.Krypton.Toolkit.KryptonCheckBox>(gr, "cbShowPrognosisAnalysis").Checked = true;
+                    Pump();
+                    var grid = Field<ComponentFactory.Krypton.Toolkit.KryptonDataGridView>(gr, "gridSut");
+                    // The repeated half hours 5 and 6 of Feeder 1 have rows of their own, with their own difference.
+                    Assert.Equal(2, grid.Rows.Cast<DataGridViewRow>().Count(r => r.Tag is int && (int)r.Tag == 5));
+                    foreach (DataGridViewRow row in grid.Rows.Cast<DataGridViewRow>().Where(r => r.Tag is int))
+                        foreach (string col in new[] { "2_1_25.10.2026", "3_1_25.10.2026" })
+                            Assert.Equal(Convert.ToDouble(row.Cells[col + "_v"].Value) - Convert.ToDouble(row.Cells[col + "_p"].Value), Convert.ToDouble(row.Cells[col + "_dif"].Value), 3);
+                }
+            }
+            finally
+            {
+                Config.Instance.Show25h = false;
+                dm.ExecCommand("update d_gr30 set pr_val = null where dt = '2026-10-25'");
+            }
+        }
+
+        [Fact]
         public void TheForecastOverallTotalOfAChannelTakesItsIntegration()
         {
             // Every channel's integration is 2, the maximum.
