@@ -533,8 +533,8 @@ namespace ARM
                 
                 DateTime readTime = DateTime.Now;
               
-               // Set false on the first accepted byte; a partly filled buffer therefore counts as
-               // success, not timeout.
+               // Set false on the first accepted byte; a partly filled buffer is then a short
+               // packet, not a timeout.
                bool readTimeout = true;
 
                 ns.ReadTimeout = (int) timeOut;
@@ -599,6 +599,7 @@ namespace ARM
 
                 if (readTimeout)
                     throw new Exception(ARM.Properties.CommonResource.cReadTimeoutError + " timeOut=" + timeOut.ToString());
+                if (recvLen < length) throw new Exception(ARM.Properties.CommonResource.cShortPacketError);
             }
             catch
             {

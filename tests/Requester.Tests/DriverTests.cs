@@ -662,6 +662,35 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void NetworkPort_ReplyFromItsStartByteCutShortByTheTimeoutIsNotTakenAsRead()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var port = new NetworkPort(PortRow(Port(device), "")) { Active = true };
+            try
+            {
+                port.Open();
+                using (TcpClient c = device.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    // a whole frame of 4 bytes from 7E, after a byte of noise
+                    s.Write(new byte[] { 0x55, 0x7E, 1, 2, 3 }, 0, 5);
+                    byte[] buf = new byte[4];
+                    port.Read(2000, buf, 0x7E, buf.Length);
+                    Assert.Equal(new byte[] { 0x7E, 1, 2, 3 }, buf);
+                    // then only 3 bytes of the next frame before the time runs out
+                    s.Write(new byte[] { 0x7E, 5, 6 }, 0, 3);
+                    Assert.ThrowsAny<Exception>(() => port.Read(1000, buf, 0x7E, buf.Length));
+                }
+            }
+            finally
+            {
+                port.Close();
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public void NetworkPortUdp_ClientReadsTheRepliesToItsRequestFromTheirStartByte()
         {
             using (var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 5000 } })
