@@ -617,14 +617,14 @@ namespace ARM
             List<byte> rec = new List<byte>();
 
             byte[] buf = new byte[1];
-            // Goes through the Write-style Read(buffer, offset, count) of the base Port, not the
-            // stream directly.
-            if (Read(buf, 0, 1)>0)
+            // Reads the stream directly; the first byte is waited for up to timeOut.
+            ns.ReadTimeout = (int)timeOut;
+            if (ns.Read(buf, 0, 1)>0)
             {
                 rec.Add(buf[0]);
                 while (ns.CanRead && ns.DataAvailable)
                 {
-                    Read(buf, 0, 1);
+                    ns.Read(buf, 0, 1);
                     rec.Add(buf[0]);
                     if (rec.Count > 4096)
                         throw new Exception("Big data read...");

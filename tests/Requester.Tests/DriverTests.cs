@@ -691,6 +691,29 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void NetworkPort_ReplyOfUnknownLengthIsReadWhole()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var port = new NetworkPort(PortRow(Port(device), "")) { Active = true };
+            try
+            {
+                port.Open();
+                using (TcpClient c = device.AcceptTcpClient())
+                {
+                    c.GetStream().Write(new byte[] { 0x68, 1, 2, 3, 0x16 }, 0, 5);
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(new byte[] { 0x68, 1, 2, 3, 0x16 }, port.Read(2000, false));
+                }
+            }
+            finally
+            {
+                port.Close();
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public void NetworkPortUdp_ClientReadsTheRepliesToItsRequestFromTheirStartByte()
         {
             using (var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 5000 } })
