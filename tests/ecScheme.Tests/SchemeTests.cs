@@ -12,6 +12,8 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using ARM;
 using ARM.Common;
+using ComponentFactory.Krypton.Navigator;
+using ComponentFactory.Krypton.Toolkit;
 using Tests.Shared;
 using Xunit;
 using ZedGraph;
@@ -337,6 +339,32 @@ namespace ecScheme.Tests
             // Ub lags Ua by 120 degrees; Ia lags Ua by its angle U^I.
             Assert.Equal(Math.Cos(-2.0944), arrows[2].Location.X2, 3);
             Assert.Equal(0.7 * Math.Sin(-0.5), arrows[1].Location.Y2, 3);
+        }
+
+        [Fact]
+        public void VectorTabsOfAnOddCountShowTheSecondDiagramAgainOnTheFirstTab()
+        {
+            using (var form = new DispControlForm())
+            {
+                Field<List<int>>(form, "SelFidersList").AddRange(new[] { 1, 2, 3 });
+                Field<List<string>>(form, "SelFidersPathList").AddRange(new[] { "Path 1", "Path 2", "Path 3" });
+                Field<List<string>>(form, "SelFidersNameList").AddRange(new[] { "Feeder 1", "Feeder 2", "Feeder 3" });
+                Field<List<int>>(form, "SelQualityDiagFiders").AddRange(new[] { 1, 2, 3 });
+                form.Show();
+                Field<KryptonNavigator>(form, "pgDataControl").SelectedIndex = 1;
+                Field<KryptonNavigator>(form, "pgTypeViewMulti").SelectedIndex = 1;
+                Call(form, "PrepareVectorPanel");
+                var tabs = Field<KryptonNavigator>(form, "VectorViewBar");
+                var right = Field<Control>(form, "pnVector3");
+                Assert.True(right.Visible);
+                // The last tab holds the third feeder alone; the first tab holds two again.
+                tabs.SelectedIndex = 1;
+                Assert.False(right.Visible);
+                tabs.SelectedIndex = 0;
+                Assert.True(right.Visible);
+                Assert.Equal("Feeder 2", Field<KryptonListBox>(form, "lbZed3").Items[1]);
+                form.Close();
+            }
         }
 
         [Fact]

@@ -1195,7 +1195,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                 int n1 = (VectorViewBar.SelectedIndex) * 2 + 1;
 
 
-                if (VectorViewBar.SelectedIndex > 0)
+                if (VectorViewBar.SelectedIndex >= 0)
                 {
                     if (n1 == SelQualityDiagFiders.Count)
                     {
