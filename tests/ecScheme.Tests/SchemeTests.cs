@@ -342,6 +342,27 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void TrendCurvesOfAChosenSubsetOfFeedersBearTheirOwnNames()
+        {
+            DateTime end = DateTime.Now;
+            dm.ExecCommand("insert into sp_quality (idparam, txt, usekoef, dr) values (7, 'P sum', 3, 7)");
+            dm.ExecCommand("insert into d_quality (idfiders, dt, idparam, dr, val) values (2, {0}, 7, 0, 20), (3, {0}, 7, 0, 30)", MainVar.DateToDateTimeFormat(end.AddMinutes(-10)));
+            using (var form = new DispControlForm())
+            {
+                Field<List<int>>(form, "SelFidersList").AddRange(new[] { 1, 2, 3 });
+                Field<List<string>>(form, "SelFidersNameList").AddRange(new[] { "Feeder 1", "Feeder 2", "Feeder 3" });
+                Field<List<int>>(form, "SelQualityParamsGr").Clear();
+                Field<List<int>>(form, "SelQualityParamsGr").Add(7);
+                // The user keeps only the second and third feeders on the chart.
+                Field<List<int>>(form, "SelQualityGrFiders").AddRange(new[] { 2, 3 });
+                var chart = Field<ZedGraphControl>(form, "zedGrParam");
+                form.CreateGraphMulti(chart, end.AddHours(-1), end);
+                Assert.Equal(new[] { "Feeder 2 (P sum)", "Feeder 3 (P sum)" }, chart.GraphPane.CurveList.Select(c => c.Label.Text).ToArray());
+                Assert.Equal(20, chart.GraphPane.CurveList[0].Points[0].Y);
+            }
+        }
+
+        [Fact]
         public void VectorTabsOfAnOddCountShowTheSecondDiagramAgainOnTheFirstTab()
         {
             using (var form = new DispControlForm())

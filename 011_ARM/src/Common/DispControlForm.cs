@@ -491,7 +491,7 @@ namespace ARM.Common
 
                             // The color index follows the feeder position i, so every parameter of
                             // one feeder shares its color.
-                            if(list.Count>0) zp.AddCurve(SelFidersNameList[i] + " (" + str + ")", list, DispControlForm.GetColor(i), SymbolType.UserDefined);
+                            if(list.Count>0) zp.AddCurve(SelFidersNameList[SelFidersList.IndexOf(SelQualityGrFiders[i])] + " (" + str + ")", list, DispControlForm.GetColor(i), SymbolType.UserDefined);
 
                             
                         }
