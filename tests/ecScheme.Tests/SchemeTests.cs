@@ -363,6 +363,29 @@ namespace ecScheme.Tests
         }
 
         [Fact]
+        public void VectorDiagramsOfAChosenSubsetOfFeedersNameTheirOwnFeeders()
+        {
+            using (var form = new DispControlForm())
+            {
+                Field<List<int>>(form, "SelFidersList").AddRange(new[] { 1, 2, 3, 4 });
+                Field<List<string>>(form, "SelFidersPathList").AddRange(new[] { "Path 1", "Path 2", "Path 3", "Path 4" });
+                Field<List<string>>(form, "SelFidersNameList").AddRange(new[] { "Feeder 1", "Feeder 2", "Feeder 3", "Feeder 4" });
+                var chosen = Field<List<int>>(form, "SelQualityDiagFiders");
+                chosen.AddRange(new[] { 2, 3, 4 });
+                Call(form, "PrepareVectorPanel");
+                Assert.Equal(new[] { "Feeder 2 / Feeder 3", "Feeder 4" }, Field<KryptonNavigator>(form, "VectorViewBar").Pages.Select(p => p.Text).ToArray());
+
+                // Neither feeder has instant values, so each diagram gives way to its feeder's path and name.
+                chosen.Remove(4);
+                Call(form, "PrepareVectorPanel");
+                Call(form, "RefreshMultiVector");
+                Func<string, string> named = list => string.Join("|", Field<KryptonListBox>(form, list).Items.Cast<object>().Take(2));
+                Assert.Equal("Path 2|Feeder 2", named("lbZed1"));
+                Assert.Equal("Path 3|Feeder 3", named("lbZed3"));
+            }
+        }
+
+        [Fact]
         public void VectorTabsOfAnOddCountShowTheSecondDiagramAgainOnTheFirstTab()
         {
             using (var form = new DispControlForm())

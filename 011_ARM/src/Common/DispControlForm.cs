@@ -1029,10 +1029,10 @@ namespace ARM.Common
                 {
                     int n1 = (i - 1) * 2;
                     int n2 = n1 + 1;
-                    string s = SelFidersNameList[n1];
-                    if (n2 < SelFidersNameList.Count)
+                    string s = SelFidersNameList[SelFidersList.IndexOf(SelQualityDiagFiders[n1])];
+                    if (n2 < SelQualityDiagFiders.Count)
                     {
-                        s = s + " / " + SelFidersNameList[n2];
+                        s = s + " / " + SelFidersNameList[SelFidersList.IndexOf(SelQualityDiagFiders[n2])];
                     }
         
                     KryptonPage pg1 = new KryptonPage(s);
@@ -1219,7 +1219,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                         bool flag = !ResD;
                         if (flag)
                         {
-                            this.DrawNotDataList(this.zedGrVectDiag1, SelFidersPathList[i - 1], this.SelFidersNameList[i - 1], this.lbZed1, curDate);
+                            this.DrawNotDataList(this.zedGrVectDiag1, SelFidersPathList[SelFidersList.IndexOf(idFid)], this.SelFidersNameList[SelFidersList.IndexOf(idFid)], this.lbZed1, curDate);
                         }
                         else
 
@@ -1233,7 +1233,7 @@ join d_quality q2 on q2.idfiders = q1.idfiders and q2.dt = q1.dt", MainVar.FuncP
                         bool flag = !ResD;
                         if (flag)
                         {
-                            this.DrawNotDataList(this.zedGrVectDiag3, SelFidersPathList[i - 1], this.SelFidersNameList[i - 1], this.lbZed3, curDate);
+                            this.DrawNotDataList(this.zedGrVectDiag3, SelFidersPathList[SelFidersList.IndexOf(idFid)], this.SelFidersNameList[SelFidersList.IndexOf(idFid)], this.lbZed3, curDate);
                         }
                         else
 
