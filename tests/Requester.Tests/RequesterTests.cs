@@ -282,6 +282,10 @@ namespace Requester.Tests
             ModuleDB.ExecNonQuery("insert into t_schet (idschet, idfiders, idtypeschet, idgrcom, serial, dt_start, np) values (61, 61, 1008, 1, 61, current_date - 10, 1)");
             ModuleDB.ExecNonQuery("insert into t_sostavuspd (iduspd, idcontroller, idfiders) values (6, 1, 61)");
             DateTime half = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(-30);
+            // the session's requests are due at every hour, from midnight on (so it fails at any hour if they are not)
+            var master = new Protocols2.IEC10x.IEC104.IEC104(true, (ushort)1);
+            FuncClass.MakeIecRequestList(master, null, 60);
+            Assert.All(master.Requests, r => Assert.True(r.LastRequest + r.Interval < DateTime.Today));
             FuncClass.RequestRunning = true;
             var listener = new System.Threading.Thread(REQUEST.IEC10x_BeginToListen) { IsBackground = true };
             listener.Start();

@@ -48,7 +48,7 @@ namespace Protocols2.IEC10x
         /// <summary>
         /// Время последнего обращения
         /// </summary>
-        public DateTime LastRequest = DateTime.Today;
+        public DateTime LastRequest = DateTime.MinValue;
         /// <summary>
         /// Время через которое повторять запрос
         /// </summary>
