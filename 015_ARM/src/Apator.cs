@@ -1017,10 +1017,10 @@ public Apator(IDataReader myRead, Connect con)
                         if (p[chCount - 1] == 0 && (pp[chCount - 1] > 0 || np[chCount - 1] > 0 || nd[chCount - 1] > 0))
                             p[chCount - 1] = pp[chCount - 1] + np[chCount - 1] + nd[chCount - 1];
 
-                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (p[chCount - 1] * mwGP) + ", 1, 1, " + chCount + ", 8, 0, 255,1,0");
-                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (pp[chCount - 1] * mwGP) + ", 1, 1, " + chCount + ", 8, 1, 255,1,0");
-                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (np[chCount - 1] * mwGP) + ", 1, 1, " + chCount + ", 8, 2, 255,1,0");
-                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (nd[chCount - 1] * mwGP) + ", 1, 1, " + chCount + ", 8, 3, 255,1,0");
+                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (p[chCount - 1] * mwGN) + ", 1, 1, " + chCount + ", 8, 0, 255,1,0");
+                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (pp[chCount - 1] * mwGN) + ", 1, 1, " + chCount + ", 8, 1, 255,1,0");
+                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (np[chCount - 1] * mwGN) + ", 1, 1, " + chCount + ", 8, 2, 255,1,0");
+                        queryResult[count++] = MainVar.MakeExecSQL("AddToData", idFider + ", '" + dt.ToString(MainVar.cDTime) + "', " + (nd[chCount - 1] * mwGN) + ", 1, 1, " + chCount + ", 8, 3, 255,1,0");
                     }
                 } // for(page
 

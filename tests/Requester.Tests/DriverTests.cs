@@ -1147,6 +1147,67 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Apator_ArchiveReadingsScaledByTheirOwnMultiplier()
+        {
+            // a CORAX3 on the line, 7-bit even parity: its sign-on, the programming mode and R1 (the
+            // serial and clock), and the readout of channel 1's total and tariffs
+            Func<string, byte[]> even = t => t.Select(c => (byte)(Convert.ToString(c, 2).Count(b => b == '1') % 2 == 1 ? c | 0x80 : c)).ToArray();
+            Func<string, string> bcc = t => t + (char)t.Skip(1).Aggregate(0, (x, c) => x ^ c);
+            DateTime now = DateTime.Now;
+            string clock = string.Concat(new[] { now.Day, now.Month, now.Year - 2000, now.Second, now.Minute, now.Hour }.Select(x => x.ToString("X2")));
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient c = l.AcceptTcpClient())
+                        {
+                            c.ReceiveTimeout = 30000;
+                            Stream s = c.GetStream();
+                            string got = "";
+                            for (int b; (b = s.ReadByte()) >= 0; )
+                            {
+                                got += (char)(b & 0x7F);
+                                string answer = null;
+                                if (got[0] == '\u0001' && got.Length > 1 && got[got.Length - 2] == '\u0003')
+                                {
+                                    // R1 00(): STX, '(', the serial, then the clock at char 49 (CORAX3)
+                                    if (got.StartsWith("\u0001R1")) answer = bcc("\u0002(12345678".PadRight(49, '0') + clock + ")\u0003");
+                                    got = "";
+                                }
+                                else if (got[0] != '\u0001' && got.EndsWith("\r\n"))
+                                {
+                                    if (got.StartsWith("/?")) answer = "/APA5CORAX3-1234\r\n";
+                                    else if (got == "\u0006151\r\n") answer = bcc("\u0001P0\u0002(12345678)\u0003");
+                                    else if (got == "\u0006150\r\n") answer = bcc("\u00020.0.0(12345678)\r\n1.8.0(100*kWh)\r\n1.8.1(60*kWh)\r\n1.8.2(40*kWh)\r\n1.8.3(0*kWh)\r\n!\r\n\u0003");
+                                    else answer = bcc("\u0002!\r\n\u0003");
+                                    got = "";
+                                }
+                                if (answer != null) { byte[] a = even(answer); s.Write(a, 0, a.Length); }
+                            }
+                        }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                // readings in MWh (GN), the profile in kWh (GP)
+                AddMeter(5851, Port(l), 5852, 15851, "APATOR_CORAX3", "12345678", "12345678", "APATOR_GN_MBT", "1", "APATOR_GP_MBT", "0");
+                ModuleDB.ExecNonQuery("update t_schetextparam set active = 0 where idschet = 5852 and idtable = 2");
+                Assert.Contains(RequesterTests.RunDuePorts(), p => p.ID == 5851);
+            }
+            finally
+            {
+                l.Stop();
+            }
+            Assert.Equal(100000, Convert.ToDouble(ModuleDB.SelectScalar("select max(zn1) from d_autoread where idfiders = 5852 and dr = 1")));
+        }
+
+        [Fact]
         public void Sharky_TextReplyWhoseChecksumCoversEtxIsRead()
         {
             // STX, the text, ETX, then the 8-bit sum of all bytes after STX up to and including ETX
