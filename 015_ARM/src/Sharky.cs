@@ -506,6 +506,12 @@ namespace ARM
 
 		public override void SetTime(DateTime newTime)
 		{
+			// The text protocol has no clock setting, so it is reported as not supported.
+			if (useWZU)
+			{
+				base.SetTime(newTime);
+				return;
+			}
 			try
 			{
 

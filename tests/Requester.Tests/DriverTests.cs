@@ -1225,6 +1225,20 @@ namespace Requester.Tests
         }
 
         [Fact]
+        public void Sharky_SetTimeOverTheTextProtocolIsNotTakenForAnMBusRequest()
+        {
+            // SHARKY_PROT 1: the meter speaks the text protocol and has no M-Bus master
+            var line = (Line)FormatterServices.GetUninitializedObject(typeof(Line));
+            line.Answer = new MemoryStream();
+            line.Sent = new MemoryStream();
+            var meter = (MeterDevice)FormatterServices.GetUninitializedObject(typeof(Sharky));
+            meter.comPort = line;
+            typeof(Sharky).GetField("useWZU", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(meter, true);
+            meter.SetTime(DateTime.Now);
+            Assert.Equal(0, line.Sent.Length);
+        }
+
+        [Fact]
         public void Svtu11_CurrentValuesPastAStringAndPastParameter255()
         {
             // one page: parameter 300 a string "AB" with its terminator, parameter 301 the word
